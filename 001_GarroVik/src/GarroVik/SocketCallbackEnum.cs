@@ -1,0 +1,11 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Send is 0 and the default value.
+    /// </summary>
+    public enum SocketCallbackEnum
+    {
+        Send,
+        Receive
+    }
+}

@@ -1,0 +1,18 @@
+namespace GarroVik {
+    public static class WebHelperKeys {
+        public static string _contentTypeOfUrlEncoded;
+        public static string _contentTypeOfTextHtml;
+        public static string _contentTypeOfJson;
+        public static string _contentTypeOfZip;
+        /// <summary>
+        /// Static constructor fills these before any member is first read; fields stay writable.
+        /// </summary>
+        static WebHelperKeys() {
+            _contentTypeOfUrlEncoded = "application/x-www-form-urlencoded";
+            _contentTypeOfTextHtml = "text/html";
+            _contentTypeOfJson = "application/json";
+            _contentTypeOfZip = "application/zip";
+        }
+
+    }
+}

@@ -1,0 +1,12 @@
+using System.Runtime.InteropServices;
+using cYFU1CCMvGqVooIQsNW;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// The argument is passed by reference, so the callee sees and may change the caller's struct.
+    /// </summary>
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void CallbackInfoHandler(
+        ref PQnJR3CircQ5uIOexuC callback_info);
+}

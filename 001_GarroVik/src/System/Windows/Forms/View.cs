@@ -1,0 +1,13 @@
+namespace System.Windows.Forms;
+
+/// <summary>
+/// List display style. The values depend on member order.
+/// </summary>
+public enum View
+{
+	LargeIcon,
+	Details,
+	SmallIcon,
+	List,
+	Tile
+}

@@ -1,0 +1,9 @@
+namespace quameVik.Android;
+
+/// <summary>
+/// Only None is defined.
+/// </summary>
+public enum MqttStep
+{
+	None
+}

@@ -1,0 +1,11 @@
+namespace quameVik.Android;
+
+/// <summary>
+/// Codec query detail level.
+/// </summary>
+public enum RTCCodecMode
+{
+	None,
+	CodecName,
+	CodecDetail
+}

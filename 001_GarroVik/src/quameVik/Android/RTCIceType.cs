@@ -1,0 +1,10 @@
+namespace quameVik.Android;
+
+/// <summary>
+/// Server kind for ICE.
+/// </summary>
+public enum RTCIceType
+{
+	Stun,
+	Turn
+}

@@ -1,0 +1,10 @@
+namespace quameVik.Android;
+
+/// <summary>
+/// Session description role.
+/// </summary>
+public enum RTCSdpType
+{
+	OfferSdp,
+	AnswerSdp
+}

@@ -1,0 +1,10 @@
+namespace quameVik.Android;
+
+/// <summary>
+/// Signal channel transport.
+/// </summary>
+public enum RTCSignalType
+{
+	mqtt,
+	wss
+}

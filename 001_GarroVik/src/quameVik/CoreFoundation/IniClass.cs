@@ -1,0 +1,459 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace quameVik.CoreFoundation
+{
+    public static class IniClass
+    {
+        /// <summary>
+        /// Key分割符
+        /// </summary>
+        private static string keyDelimiter = "=";
+        /// <summary>
+        /// 注释
+        /// </summary>
+        private static string commentDelimiter = "#";
+
+        public static string KeyDelimiter { get => keyDelimiter;
+            set { keyDelimiter = value; } }
+        public static string CommentDelimiter { get => commentDelimiter;
+            set { commentDelimiter = value; } }
+
+        public static bool GetIniSectionKeyAsBoolean(string section, string key, string iniPath, bool defaultValue = false)
+        {
+            bool result = false;
+            var value = GetIniSectionKey(section, key, iniPath);
+            if (string.IsNullOrEmpty(value))
+            {
+                result = defaultValue;
+            }
+            else if (string.Compare(value, "true", StringComparison.OrdinalIgnoreCase) == 0)
+            {
+                result = true;
+            }
+            return result;
+        }
+        public static string GetIniSectionKey(string section, string key, string iniPath, int lenValue = 0)
+        {
+            string sValue = string.Empty;
+            if ((section != null) && (!string.IsNullOrEmpty(key)) && File.Exists(iniPath))
+            {
+                int num = 0;
+                int num2 = 0;
+                string[] textArray1 = File.ReadAllLines(iniPath);
+                if (string.IsNullOrEmpty(section))
+                {
+                    num2 = GetSectionTextPosEnd(textArray1, 0);
+                }
+                else
+                {
+                    num = GetSectionTextPosBegin(textArray1, section);
+                    num2 = GetSectionTextPosEnd(textArray1, num + 1);
+                }
+                if (!num.Equals(-1))
+                {
+                    for (int i = num; i < num2; i++)
+                    {
+                        if (IsKeyValueLine(textArray1[i]))
+                        {
+                            string[] splitText = textArray1[i].Split(new string[] { KeyDelimiter }, 2, StringSplitOptions.None);
+                            string trim = splitText[0].Trim();
+                            if (key.Equals(trim, StringComparison.OrdinalIgnoreCase))
+                            {
+                                sValue = splitText[1].Trim();
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+            return sValue;
+        }
+
+        /// <summary>
+        /// 获取Ini配置文件中所有分节名称
+        /// </summary>
+        /// <param name="sIniFileName">Ini文件全名</param>
+        /// <returns></returns>
+        public static string[] GetIniAllSection(string sIniFileName)
+        {
+            List<string> sectionNames = new List<string>();
+            if (File.Exists(sIniFileName))
+            {
+                String[] readText = File.ReadAllLines(sIniFileName);
+                if (readText != null && readText.Length > 0)
+                {
+                    for (int i = 0; i < readText.Length; i++)
+                    {
+                        string line = readText[i].Trim();
+                        if (IsSetcionLine(line) && !sectionNames.Contains(line))
+                            sectionNames.Add(line);
+                    }
+
+                }
+            }
+            return sectionNames.ToArray();
+        }
+
+        /// <summary>
+        /// 获取Ini文件中某分节的所有主键名
+        /// </summary>
+        /// <param name="sSection">分节名</param>
+        /// <param name="sIniFileName">Ini路径</param>
+        /// <returns></returns>
+        public static string[] GetIniSectionAllKey(string sSection, string sIniFileName)
+        {
+            List<string> keys = new List<string>();
+            if (File.Exists(sIniFileName))
+            {
+                int num = 0;
+                int num2 = 0;
+                string[] readText = File.ReadAllLines(sIniFileName);
+                if (readText != null && readText.Length > 0)
+                {
+                    //查找节在文件中的范围
+                    if (string.IsNullOrEmpty(sSection))
+                    {
+                        num2 = GetSectionTextPosEnd(readText, 0);
+                    }
+                    else
+                    {
+                        num = GetSectionTextPosBegin(readText, sSection);
+                        num2 = GetSectionTextPosEnd(readText, num + 1);
+                    }
+                    if (!num.Equals(-1))
+                    {
+                        for (int i = num; i < num2; i++)
+                        {
+                            if (string.IsNullOrEmpty(readText[i]))
+                                continue;
+                            if (IsKeyValueLine(readText[i]))
+                            {
+                                string[] spliteText = readText[i].Split(new string[] { KeyDelimiter }, 2, StringSplitOptions.None);
+                                string trim = spliteText[0].Trim();
+                                if (!keys.Contains(trim))
+                                    keys.Add(trim);
+                            }
+                        }
+                    }
+                }
+            }
+            return keys.ToArray();
+        }
+        private class FileLock
+        {
+            public string FilePath = string.Empty;
+        }
+
+        private static object _fileLocksSync = new object();
+        private static Dictionary<string, FileLock> _fileLocks = new Dictionary<string, FileLock>();
+        private static FileLock GetFileLock(string path) {
+            FileLock ret = null;
+            lock (_fileLocksSync) {
+                if (_fileLocks.ContainsKey(path))
+                {
+                    ret = _fileLocks[path];
+                }
+                else
+                {
+                    ret = new FileLock();
+                    ret.FilePath = path;
+                    _fileLocks[path] = ret;
+                }
+            }
+
+            return ret;
+        }
+
+        public static bool SetIniSectionKey(string section, string key, string value, string iniPath) {
+            if (string.IsNullOrEmpty(section) || string.IsNullOrEmpty(key) || string.IsNullOrEmpty(iniPath))
+            {
+                return false;
+            }
+
+            bool ret = false;
+            var alock = GetFileLock(iniPath);
+            lock (alock) {
+
+                int num = 0;
+                int num2 = 0;
+                string[] textArray1 = null;
+            try
+            {
+                if (!File.Exists(iniPath))
+                {
+                    textArray1 = new String[] { "[" + section + "]", key + KeyDelimiter + value };
+                }
+                else {
+                    textArray1 = File.ReadAllLines(iniPath);
+                }
+
+                if (string.IsNullOrEmpty(section))
+                {
+                    num2 = GetSectionTextPosEnd(textArray1, 0);
+                }
+                else
+                {
+                    num = GetSectionTextPosBegin(textArray1, section);
+                    num2 = GetSectionTextPosEnd(textArray1, num + 1);
+                }
+                StringBuilder strbOut = new StringBuilder();
+                if (num == -1)
+                {
+                    for (int j = 0; j < textArray1.Length; j++)
+                    {
+                        strbOut.AppendLine(textArray1[j]);
+                    }
+                    strbOut.AppendLine("[" + section + "]");
+                    strbOut.AppendLine(key + KeyDelimiter + value);
+                    ret = true;
+                }
+                else
+                {
+                    for (int i = 0; i < num; i++)
+                    {
+                        strbOut.AppendLine(textArray1[i]);
+                    }
+                    bool flag = false;
+                    for (int i = num; i < num2; i++)
+                    {
+                        string line = textArray1[i];
+                        if (GetKeyByKeyValueLine(line) == key)
+                        {
+                            strbOut.AppendLine(key + KeyDelimiter + value);
+                            flag = true;
+                        }
+                        else
+                        {
+                            strbOut.AppendLine(line);
+                        }
+                    }
+                    if (!flag)
+                    {
+                        strbOut.AppendLine(key + KeyDelimiter + value);
+                    }
+                    for (var i = num2; i < textArray1.Length; i++)
+                    {
+                        strbOut.AppendLine(textArray1[i]);
+                    }
+
+
+
+                }
+
+                File.WriteAllText(iniPath, strbOut.ToString(), Encoding.UTF8);
+                ret = true;
+            }
+            catch (Exception e2)
+            {
+                Utility.LogException(e2.ToString(), "读写Ini文件失败");
+            }
+            }
+            return ret;
+        }
+
+        public static void DeleteSectionKey(string section, string key, string iniPath)
+        {
+            if (string.IsNullOrEmpty(iniPath) || string.IsNullOrEmpty(key))
+            {
+                return;
+            }
+
+            var alock = GetFileLock(iniPath);
+            lock (alock) {
+             int num = 0;
+                int num2 = 0;
+                string[] textArray1 =null;
+
+            try
+            { 
+                 textArray1 = File.ReadAllLines(iniPath);
+
+                num = GetSectionTextPosBegin(textArray1, section);
+                num2 = GetSectionTextPosEnd(textArray1, num + 1); 
+                 
+                if (num == -1)
+                {
+                     return;
+                }
+                StringBuilder strbOut = new StringBuilder();
+                for (int i = 0; i < textArray1.Length; i++)
+                {
+                    if (i >= num && i < num2)
+                    {
+                        string line = textArray1[i].Split(new string[] { KeyDelimiter }, 2, StringSplitOptions.None)[0].Trim();
+                        if (key.Equals(line, StringComparison.OrdinalIgnoreCase))
+                        {
+                            continue;
+                        }
+                    }
+                    strbOut.AppendLine(textArray1[i]);
+                }
+                File.WriteAllText(iniPath, strbOut.ToString(), Encoding.UTF8);
+            }
+            catch (Exception e2)
+            {
+                Utility.LogException(e2.ToString(), "读写Ini文件失败");
+            }
+            }
+
+        }
+        public static void DeleteSection(string section, string iniPath)
+        {
+            if (string.IsNullOrEmpty(iniPath))
+            {
+                return;
+            }
+
+            var alock = GetFileLock(iniPath);
+            lock (alock)
+            {
+                int num = 0;
+                int num2 = 0;
+                string[] textArray1 = null;
+
+                try
+                {
+                    textArray1 = File.ReadAllLines(iniPath);
+
+                    num = GetSectionTextPosBegin(textArray1, section);
+                    num2 = GetSectionTextPosEnd(textArray1, num + 1);
+
+                    if (num == -1)
+                    {
+                        return;
+                    }
+                    StringBuilder strbOut = new StringBuilder();
+                    for (int i = 0; i < textArray1.Length; i++)
+                    {
+                        if (i < num || i >= num2)
+                        {
+                            strbOut.AppendLine(textArray1[i]);
+                        }
+                    }
+                    File.WriteAllText(iniPath, strbOut.ToString(), Encoding.UTF8);
+                }
+                catch (Exception e2)
+                {
+                    Utility.LogException(e2.ToString(), "读写Ini文件失败");
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// 获取分节开始位置，不存在则返回-1
+        /// </summary>
+        /// <param name="textLines">文本内容</param>
+        /// <param name="section">分节名称</param>
+        /// <returns></returns>
+        private static int GetSectionTextPosBegin(string[] textLines, string section)
+        {
+            if (section == null)
+            {
+                return 0;
+            }
+
+            for (int i = 0; i < textLines.Length; i++)
+            {
+                string text = textLines[i];
+                if (IsSetcionLine(text) && text.Substring(1, text.Length - 2).ToLower().Equals(section.ToLower()))
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+        /// <summary>
+        /// 获取分节结束位置
+        /// </summary>
+        /// <param name="textLines">文本内容</param>
+        /// <param name="position">开始位置</param>
+        /// <returns></returns>
+        private static int GetSectionTextPosEnd(string[] textLines, int position)
+        {
+            for (int i = position; i < textLines.Length; i++)
+            {
+                if (IsSetcionLine(textLines[i]))
+                {
+                    return i;
+                }
+            }
+            return textLines.Length;
+        }
+
+        /// <summary>
+        /// 判断是否为分节所在行
+        /// </summary>
+        /// <param name="line">行内容</param>
+        /// <returns></returns>
+        private static bool IsSetcionLine(string line)
+        {
+            if (string.IsNullOrWhiteSpace(line))
+            {
+                return false;
+            }
+            if (line.Trim()[0].Equals('[') && line[line.Length - 1].Equals(']'))
+            {
+                return true;
+            }
+            return false;
+        }
+        /// <summary>
+        /// 判断是否为注释
+        /// </summary>
+        /// <param name="line">行内容</param>
+        /// <returns></returns>
+        private static bool IsCommentLine(string line)
+        {
+            if (string.IsNullOrWhiteSpace(line))
+            {
+                return false;
+            }
+            if (string.IsNullOrEmpty(CommentDelimiter) || !line.Trim().StartsWith(CommentDelimiter, StringComparison.Ordinal))
+            {
+                return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// 判断是否为键值行
+        /// </summary>
+        /// <param name="line">行内容</param>
+        /// <returns></returns>
+        private static bool IsKeyValueLine(string line)
+        {
+            if (string.IsNullOrWhiteSpace(line))
+            {
+                return false;
+            }
+            if (IsSetcionLine(line) || IsCommentLine(line))
+            {
+                return false;
+            }
+            if (line.Contains(KeyDelimiter))
+            {
+                if (line.Length > 1)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+        /// <summary>
+        /// 获取行内容Key
+        /// </summary>
+        /// <param name="line">行内容</param>
+        /// <returns></returns>
+        private static string GetKeyByKeyValueLine(string line)
+        {
+            if (string.IsNullOrWhiteSpace(line) || !line.Contains(KeyDelimiter))
+            {
+                return "";
+            }
+            return line.Split(new string[] { KeyDelimiter }, 2, StringSplitOptions.None)[0].Trim();
+        }
+    }
+}

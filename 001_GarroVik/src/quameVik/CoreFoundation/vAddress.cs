@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+namespace quameVik.CoreFoundation
+{
+    /// <summary>
+    /// A postal address stored as eight semicolon-separated parts, with house number first and
+    /// country code last.
+    /// </summary>
+    public class vAddress : vItem
+    {
+        private string mCountry;
+        private string mCountryCode;
+        private string mProvince;
+        private string mCity;
+        private string mPostalCode;
+        private string mStreet;
+        private string mFloor;
+        private string mHouseNumber;
+        internal vAddress(string name, string parameters, string value, bool isCustom, Dictionary<string, string> dictExtend) : base(name, parameters, value, isCustom, dictExtend)
+        {
+            this.mCountry = string.Empty;
+            this.mCountryCode = string.Empty;
+            this.mProvince = string.Empty;
+            this.mCity = string.Empty;
+            this.mPostalCode = string.Empty;
+            this.mStreet = string.Empty;
+            this.mFloor = string.Empty;
+            this.mHouseNumber = string.Empty;
+            this.ResolveValue(value);
+        }
+        private void ResolveValue(string value)
+        {
+            // The limit of 8 keeps any further semicolons inside the last part. Because Split cuts
+            // at every ';', including escaped "\;", the Replace below finds no escape sequence
+            // left inside a part.
+            string[] array = this.mValue.Split(new char[]
+            {
+                ';'
+            }, 8);
+            string[] array2 = new string[8];
+            for (int i = 0; i < 8; i++)
+            {
+                if (i < array.Length)
+                {
+                    array2[i] = array[i].Replace("\\;", ";");
+                }
+                else
+                {
+                    // Missing trailing parts become empty, so "1;2" yields house number "1", floor
+                    // "2" and six empty parts.
+                    array2[i] = string.Empty;
+                }
+            }
+            this.mHouseNumber = array2[0];
+            this.mFloor = array2[1];
+            // Street line breaks are normalised to '\n', while the stored value uses '\r' on the
+            // line below.
+            this.mStreet = array2[2].Replace("\r", "\n");
+            this.mCity = array2[3];
+            this.mProvince = array2[4];
+            this.mPostalCode = array2[5];
+            this.mCountry = array2[6];
+            this.mCountryCode = array2[7];
+            this.mValue = this.mValue.Replace("\\n", "\r").Replace("\n", "\r");
+            string text = vItemKey.CountryCode;
+            // A country code in the extension data wins over the eighth part of the value.
+            if (this.mDictExtend.ContainsKey(text))
+            {
+                this.mCountryCode = this.mDictExtend[text];
+            }
+        }
+        public override string Value
+        {
+            get
+            {
+                // Rebuilt from the parts on every read and always ends with ';'. Parts are not
+                // re-escaped, so a ';' inside a part shifts the fields that follow.
+                StringBuilder stringBuilder = new StringBuilder();
+                stringBuilder.Append(this.mHouseNumber + ";");
+                stringBuilder.Append(this.mFloor + ";");
+                stringBuilder.Append(this.mStreet + ";");
+                stringBuilder.Append(this.mCity + ";");
+                stringBuilder.Append(this.mProvince + ";");
+                stringBuilder.Append(this.mPostalCode + ";");
+                stringBuilder.Append(this.mCountry + ";");
+                stringBuilder.Append(this.CountryCode + ";");
+                return stringBuilder.ToString();
+            }
+            set
+            {
+                // Writing the text does not re-parse it; the part properties, and so this getter,
+                // keep their old values.
+                base.Value = value;
+            }
+        }
+        public string HouseNumber
+        {
+            get
+            {
+                return this.mHouseNumber;
+            }
+            set
+            {
+                this.mHouseNumber = value;
+            }
+        }
+        public string Floor
+        {
+            get
+            {
+                return this.mFloor;
+            }
+            set
+            {
+                this.mFloor = value;
+            }
+        }
+        public string Street
+        {
+            get
+            {
+                return this.mStreet;
+            }
+            set
+            {
+                this.mStreet = value;
+            }
+        }
+        public string City
+        {
+            get
+            {
+                return this.mCity;
+            }
+            set
+            {
+                this.mCity = value;
+            }
+        }
+        public string Province
+        {
+            get
+            {
+                return this.mProvince;
+            }
+            set
+            {
+                this.mProvince = value;
+            }
+        }
+        public string PostalCode
+        {
+            get
+            {
+                return this.mPostalCode;
+            }
+            set
+            {
+                this.mPostalCode = value;
+            }
+        }
+        public string Country
+        {
+            get
+            {
+                return this.mCountry;
+            }
+            set
+            {
+                this.mCountry = value;
+            }
+        }
+        public string CountryCode
+        {
+            get
+            {
+                return this.mCountryCode;
+            }
+            set
+            {
+                this.mCountryCode = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarroVik
+{
+	/// <summary>
+	/// Air file download handler.
+	/// </summary>
+	public delegate void AirFileDownloadHandler(AirFileOperateArgs e);
+}

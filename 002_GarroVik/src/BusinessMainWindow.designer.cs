@@ -1,0 +1,9 @@
+namespace GarroVik
+{
+	partial class BusinessMainWindow
+	{
+		void ReleaseDesignerOutlets()
+		{
+		}
+	}
+}

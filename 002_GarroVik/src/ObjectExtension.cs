@@ -1,0 +1,1320 @@
+using System;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Linq;
+using AppKit;
+using Foundation;
+using System.Security.Cryptography;
+using System.Collections.Generic;
+using System.IO;
+using CoreGraphics;
+using Serilog;
+namespace GarroVik
+{
+    public static class ObjectExtension
+	{
+		public static T ToObject<T>(this object objValue)
+        {
+            T result;
+			result = default(T);
+			try
+			{
+				if (objValue != null)
+				{
+					// Only a direct cast or unboxing is done: a boxed int read as long fails and
+					// gives default(T).
+					result = (T)objValue;
+				}
+			}
+			catch
+			{
+				result = default(T);
+			}
+			return result;
+		}
+		public static T GetValue<T>(this object dbData, T defaltValue)
+		{
+			T result = defaltValue;
+			try
+			{
+				if (dbData != null && !(dbData is DBNull))
+				{
+					// ChangeType needs an IConvertible source; failures fall back to defaltValue
+					// silently.
+					result = (T)System.Convert.ChangeType(dbData, typeof(T));
+				}
+				else
+				{
+					result = defaltValue;
+				}
+			}
+			catch
+			{
+			}
+			return result;
+		}
+		public static bool IsEqualOrSubclassOf<T>(this Type type)
+		{
+			Type typeFromHandle = typeof(T);
+			return type.Equals(typeFromHandle) || type.IsSubclassOf(typeFromHandle);
+		}
+		public static bool IsEqualOrSubclassOf<T>(this object typeObject)
+		{
+			bool result;
+			if (typeObject == null)
+			{
+				result = false;
+			}
+			else
+			{
+				Type typeFromHandle = typeof(T);
+				Type type = typeObject.GetType();
+				result = (type.Equals(typeFromHandle) || type.IsSubclassOf(typeFromHandle));
+			}
+			return result;
+		}
+		public static JsonObject ToJsonParser(this string value)
+		{
+			JsonObject result;
+			if (value.IsNotEmpty())
+			{
+				result = JsonParser.ParseString(value);
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+		public static string ToSaveString(this JsonObject json)
+		{
+			return JsonParser.SaveString(json);
+		}
+		public static bool GetBool(this JsonObject jsObj, string strKey)
+		{
+			bool result = false;
+			try
+			{
+				if (jsObj != null && jsObj.ContainsKey(strKey))
+				{
+					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
+					if (jsonTypeCode == JsonTypeCode.Boolean)
+					{
+						result = (jsonType as JsonBoolean).Value;
+					}
+					else if (jsonTypeCode == JsonTypeCode.Number)
+					{
+						// A number counts as true only when it truncates to exactly 1; 2 or -1
+						// give false.
+						result = ((int)(jsonType as JsonNumber).Value == 1);
+					}
+					else
+					{
+						// Any other type is true only if its text equals "true" ignoring case and
+						// surrounding spaces.
+						result = jsonType.ToString().Compare("true");
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetJsonBool", new object[]{});
+			}
+			return result;
+		}
+		public static int GetInt(this JsonObject jsObj, string strKey)
+		{
+			int result = 0;
+			try
+			{
+				if (jsObj != null && jsObj.ContainsKey(strKey))
+				{
+					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
+					if (jsonTypeCode != JsonTypeCode.Null)
+					{
+						if (jsonTypeCode == JsonTypeCode.Number)
+						{
+							// The cast truncates toward zero. Out-of-range numbers are not
+							// checked.
+							result = (int)(jsonType as JsonNumber).Value;
+						}
+						else
+						{
+							// Non-number values are parsed from text; unparsable text gives 0
+							// instead of throwing.
+							result = jsonType.ToString().ToInt32();
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetJsonInt", new object[]{});
+			}
+			return result;
+		}
+		public static long GetLong(this JsonObject jsObj, string strKey)
+		{
+			long result = 0L;
+			try
+			{
+				if (jsObj != null && jsObj.ContainsKey(strKey))
+				{
+					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
+					if (jsonTypeCode != JsonTypeCode.Null)
+					{
+						if (jsonTypeCode == JsonTypeCode.Number)
+						{
+							result = (long)(jsonType as JsonNumber).Value;
+						}
+						else
+						{
+							result = jsonType.ToString().ToLong();
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetJsonLong", new object[]{});
+			}
+			return result;
+		}
+		public static double GetDouble(this JsonObject jsObj, string strKey)
+		{
+			double result = 0.0;
+			try
+			{
+				if (jsObj != null && jsObj.ContainsKey(strKey))
+				{
+					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
+					if (jsonTypeCode != JsonTypeCode.Null)
+					{
+						if (jsonTypeCode == JsonTypeCode.Number)
+						{
+							result = (jsonType as JsonNumber).Value;
+						}
+						else
+						{
+							result = jsonType.ToString().ToDouble();
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetJsonDouble", new object[]{});
+			}
+			return result;
+		}
+		public static JsonArray GetArray(this JsonObject jsObj, string strKey)
+		{
+			JsonArray result = null;
+			try
+			{
+				if (jsObj != null && jsObj.ContainsKey(strKey))
+				{
+					IJsonType jsonType = jsObj[strKey];
+					if (jsonType != null)
+					{
+						if (jsonType.JsonTypeCode == JsonTypeCode.Array)
+						{
+							result = (jsonType as JsonArray);
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetJsonArray", new object[]{});
+			}
+			return result;
+		}
+		public static JsonObject GetObject(this JsonObject jsObj, string strKey)
+		{
+			JsonObject result = null;
+			try
+			{
+				if (jsObj != null && jsObj.ContainsKey(strKey))
+				{
+					IJsonType jsonType = jsObj[strKey];
+					if (jsonType != null)
+					{
+						if (jsonType.JsonTypeCode == JsonTypeCode.Object)
+						{
+							result = (jsonType as JsonObject);
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetJsonObject", new object[]{});
+			}
+			return result;
+		}
+		/// <summary>
+		/// Unlike GetObject, this expects JSON encoded inside a string value and parses it.
+		/// Non-string values give null.
+		/// </summary>
+		public static JsonObject GetObjectByString(this JsonObject jsObj, string strKey)
+		{
+			JsonObject result = null;
+			try
+			{
+				if (jsObj != null && jsObj.ContainsKey(strKey))
+				{
+					IJsonType jsonType = jsObj[strKey];
+					if (jsonType != null)
+					{
+						if (jsonType.JsonTypeCode == JsonTypeCode.String)
+						{
+							string text = (jsonType as JsonString).Value;
+							if (text.IsNotEmpty())
+							{
+								result = JsonParser.ParseString(text);
+							}
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetJsonObject", new object[]{});
+			}
+			return result;
+		}
+		/// <summary>
+		/// strOptionalKey is used only when strKey is absent; if both exist, strKey wins even when
+		/// its value is null.
+		/// </summary>
+		public static string GetString(this JsonObject jsObj, string strKey, string strOptionalKey, bool saveString = false)
+		{
+			string empty = string.Empty;
+			try
+			{
+				string strKey2 = strKey;
+				if (jsObj != null && !jsObj.ContainsKey(strKey) && jsObj.ContainsKey(strOptionalKey))
+				{
+					strKey2 = strOptionalKey;
+				}
+				if (jsObj != null && jsObj.ContainsKey(strKey2))
+				{
+					IJsonType jsonType = jsObj[strKey2] as IJsonType;
+					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
+					// Strings are returned unquoted. Other non-null values are text from ToString,
+					// or serialized JSON when saveString is set. Null and missing values give an
+					// empty string.
+					if (jsonTypeCode == JsonTypeCode.String)
+					{
+						empty = (jsonType as JsonString).Value;
+					}
+					else if (jsonTypeCode != JsonTypeCode.Null)
+					{
+						if (saveString)
+						{
+							empty = JsonParser.SaveString(jsonType);
+						}
+						else
+						{
+							empty = jsonType.ToString();
+						}
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				Log.Warning(e, "GetJsonString", new object[]{});
+			}
+			return empty;
+		}
+		public static string GetString(this JsonObject jsObj, string strKey, bool saveString = false)
+		{
+			string empty = string.Empty;
+			try
+			{
+				if (jsObj != null && jsObj.ContainsKey(strKey))
+				{
+					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
+					if (jsonTypeCode == JsonTypeCode.String)
+					{
+						empty = (jsonType as JsonString).Value;
+					}
+					else if (jsonTypeCode != JsonTypeCode.Null)
+					{
+						if (saveString)
+						{
+							empty = JsonParser.SaveString(jsonType);
+						}
+						else
+						{
+							empty = jsonType.ToString();
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetJsonString", new object[]{});
+			}
+			return empty;
+		}
+	  public static CGPoint ToInt(this CGPoint point)
+	  {
+		nfloat x = point.X;
+		nfloat y = point.Y;
+		// The cast truncates toward zero, e.g. -1.7 becomes -1 and not -2, while sizes below are
+		// rounded up.
+		return new CGPoint((float)((int)x), (float)((int)y));
+	  }
+
+	  public static CGSize ToInt(this CGSize size)
+	  {
+		nfloat width = size.Width;
+		nfloat height = size.Height;
+		// Rounds up so content never gets clipped, e.g. 10.2 x 3.0 becomes 11 x 3.
+		return new CGSize(Math.Ceiling((double)width), Math.Ceiling((double)height));
+	  }
+
+	  public static CGRect ToInt(this CGRect rect)
+	  {
+		nfloat x = rect.X;
+		nfloat y = rect.Y;
+		nfloat width = rect.Width;
+		nfloat height = rect.Height;
+		// Each field is truncated on its own, so a rect at x 0.6 with width 10.6 becomes 0 and 10,
+		// and its right edge moves from 11.2 to 10.
+		return new CGRect((float)((int)x), (float)((int)y), (float)((int)width), (float)((int)height));
+	  }
+
+	  public static nfloat MaxY(this CGRect rect)
+	  {
+		return rect.Y + rect.Height;
+	  }
+
+	  public static nfloat MaxX(this CGRect rect)
+	  {
+		return rect.X + rect.Width;
+	  }
+
+	  public static nfloat MinY(this CGRect rect)
+	  {
+		return rect.Y;
+	  }
+
+	  public static nfloat MinX(this CGRect rect)
+	  {
+		return rect.X;
+	  }
+
+		public static bool IsALiveExt(this System.Threading.Thread thd)
+		{
+			bool result = false;
+			if (thd != null)
+			{
+				result = thd.IsAlive;
+			}
+			return result;
+		}
+		public static void AbortExt(this System.Threading.Thread thd)
+		{
+			if (thd != null && thd.IsAlive)
+			{
+				thd.Abort();
+			}
+		}
+		public static void AbortWithJoinExt(this System.Threading.Thread thd)
+		{
+			if (thd != null && thd.IsAlive)
+			{
+				thd.Abort();
+				// Join waits without a timeout, so it blocks if the thread catches the abort and
+				// keeps running.
+				thd.Join();
+			}
+		}
+
+
+		public static bool IsBase64(this string value)
+		{
+			// Anchored to whole-string, padded base64; an empty string fails because at least one
+			// final group is required.
+			Regex reg = new Regex("^([A-Za-z0-9+/]{4})*([A-Za-z0-9+/]{4}|[A-Za-z0-9+/]{3}=|[A-Za-z0-9+/]{2}==)$");
+
+			if (reg.IsMatch(value))
+			{
+				return true;
+			}
+			return false;
+		}
+		/// <summary>
+		/// Input that is not valid base64 is returned as its UTF-8 bytes instead of failing, so
+		/// callers cannot tell the two cases apart.
+		/// </summary>
+		public static byte[] FromBase64String(this string value)
+		{
+			byte[] bytes = null;
+			try
+			{
+				bytes = Convert.FromBase64String(value);
+			}
+			catch
+			{
+				bytes = Encoding.UTF8.GetBytes(value);
+			}
+			return bytes;
+		}
+		public static string TrimStart(this string value, string replaceStr)
+		{
+			string result = value;
+			// Matches the prefix case-insensitively and removes it once; the text is unchanged if
+			// the prefix is not at position 0.
+			if (value.IndexOf(replaceStr, StringComparison.OrdinalIgnoreCase) == 0)
+			{
+				result = value.Substring(replaceStr.Length);
+			}
+			return result;
+		}
+		public static string ToUrlEncode(this string value)
+		{
+			if (value.IsNotEmpty())
+			{
+				return WebHelper.ShareInstance.UrlEncode(value);
+			}
+			return "";
+		}
+		public static string ToUrlDecode(this string value)
+		{
+			if (value.IsNotEmpty())
+			{
+				return WebHelper.ShareInstance.UrlDecode(value);
+			}
+			return "";
+		}
+		public static string FormatExt(this string format, params object[] args)
+		{
+			return string.Format(format, args);
+		}
+		public static bool StartsWithEx(this string sourceValue, string value)
+		{
+			return sourceValue.StartsWith(value, StringComparison.OrdinalIgnoreCase);
+		}
+		public static bool EndsWithEx(this string sourceValue, string value)
+		{
+			return sourceValue.EndsWith(value, StringComparison.OrdinalIgnoreCase);
+		}
+		public static NSImage GetExtensionImage(this string fileName, bool isDirectory = false)
+		{
+			string text = Path.GetExtension(fileName).ToLower().TrimStart(new char[]
+			{
+
+				'.'
+			});
+			string text2 = "";
+			NSImage nSImage = null;
+			// An extension-specific icon "file_<ext>.png" wins over the category lists below,
+			// which are only used when no such image exists.
+			if (text.IsNotEmpty())
+			{
+				text2 = string.Format("file_{0}.png", text);
+				nSImage = NSImageExtension.LocalImage(text2);
+				if (nSImage == null)
+				{
+					switch (text)
+					{
+					case "app":
+						text2 = "file_files.png";
+						break;
+					case "eps":
+					case "dib":
+					case "rgb":
+					case "tif":
+					case "gig":
+					case "bmp":
+					case "psd":
+					case "tiff":
+					case "jpe":
+					case "pcx":
+					case "gif":
+						text2 = "file_picture.png";
+						break;
+					case "ra":
+					case "mod":
+					case "wav":
+					case "wma":
+					case "cd":
+					case "md":
+					case "asf":
+					case "aac":
+					case "mp3pro":
+					case "vqf":
+					case "flac":
+					case "ape":
+					case "mid":
+					case "ogg":
+					case "m4a":
+					case "aiff":
+					case "au":
+					case "mp1":
+					case "mp2":
+					case "cda":
+						text2 = "file_music.png";
+						break;
+					case "avi":
+					case "rmvb":
+					case "rm":
+					case "mov":
+					case "wmv":
+					case "dat":
+					case "mkv":
+					case "flv":
+					case "mpeg":
+					case "mpg":
+					case "qt":
+					case "ram":
+					case "viv":
+					case "mp4":
+						text2 = "file_video.png";
+						break;
+					case "xls":
+					case "xlsx":
+						text2 = "file_xls.png";
+						break;
+					default:
+						text2 = "file_file.png";
+						break;
+					}
+					nSImage = NSImageExtension.LocalImage(text2);
+				}
+			}
+			else if (isDirectory)
+			{
+				nSImage = NSImageExtension.LocalImage("file_files.png");
+			}
+			// Final fallback, so the generic icon is returned when no other image loads.
+			if (nSImage == null)
+			{
+				nSImage = NSImageExtension.LocalImage("file_file.png");
+			}
+			return nSImage;
+		}
+		/// <summary>
+		/// Returns only the icon file name. The image loaded for the extension check is disposed
+		/// here, and the text2 returned for a directory is chosen without checking that the file
+		/// exists.
+		/// </summary>
+		public static string GetExtensionImageFile(this string fileName, bool isDirectory = false)
+		{
+			string text = Path.GetExtension(fileName).ToLower().TrimStart(new char[]
+			{
+
+				'.'
+			});
+			string text2 = "";
+			NSImage nSImage = null;
+			if (text.IsNotEmpty())
+			{
+				text2 = string.Format("file_{0}.png", text);
+				nSImage = NSImageExtension.LocalImage(text2);
+				if (nSImage == null)
+				{
+					switch (text)
+					{
+					case "app":
+						text2 = "file_files.png";
+						break;
+					case "eps":
+					case "dib":
+					case "rgb":
+					case "tif":
+					case "gig":
+					case "bmp":
+					case "psd":
+					case "tiff":
+					case "jpe":
+					case "pcx":
+					case "gif":
+						text2 = "file_picture.png";
+						break;
+					case "ra":
+					case "mod":
+					case "wav":
+					case "wma":
+					case "cd":
+					case "md":
+					case "asf":
+					case "aac":
+					case "mp3pro":
+					case "vqf":
+					case "flac":
+					case "ape":
+					case "mid":
+					case "ogg":
+					case "m4a":
+					case "aiff":
+					case "au":
+					case "mp1":
+					case "mp2":
+					case "cda":
+						text2 = "file_music.png";
+						break;
+					case "avi":
+					case "rmvb":
+					case "rm":
+					case "mov":
+					case "wmv":
+					case "dat":
+					case "mkv":
+					case "flv":
+					case "mpeg":
+					case "mpg":
+					case "qt":
+					case "ram":
+					case "viv":
+					case "mp4":
+						text2 = "file_video.png";
+						break;
+					case "xls":
+					case "xlsx":
+						text2 = "file_xls.png";
+						break;
+					default:
+						text2 = "file_file.png";
+						break;
+					}
+				}
+			}
+			else if (isDirectory)
+			{
+				text2 = "file_files.png";
+			}
+			if (nSImage == null)
+			{
+				nSImage = NSImageExtension.LocalImage("file_file.png");
+			}
+			if (nSImage != null)
+			{
+				nSImage.DisposeEx();
+			}
+			return text2;
+		}
+		/// <summary>
+		/// With allowEmpty set, an array whose items join to nothing yields "" rather than a string
+		/// of separators, e.g. {"", ""} gives "" and not "(][)".
+		/// </summary>
+		public static string ToJoin(this string[] arr, string joinStr = "(][)", bool allowEmpty = true)
+		{
+			string text = "";
+			if (allowEmpty)
+			{
+
+				string str = string.Join("", arr);
+				if (str.Length != 0)
+				{
+					text = string.Join(joinStr, arr);
+				}
+			}
+			else
+			{
+				text = string.Join(joinStr, arr);
+			}
+			return text;
+		}
+		public static int GetIntFromJson(this string value, string key)
+		{
+			return JsonParser.ParseString(value).GetInt(key);
+		}
+		public static long GetLongFromJson(this string value, string key)
+		{
+			return JsonParser.ParseString(value).GetLong(key);
+		}
+		public static string GetJsonContent(this string value, AirDevice dev)
+		{
+			return JSonHelper.GetJsonContent(value, dev);
+		}
+		public static string GetJsonError(this string value, AirDevice dev)
+		{
+			return JSonHelper.GetJsonError(value, dev);
+		}
+		public static string GetHash(this string value)
+		{
+			string result = "";
+			if (value != null)
+			{
+				// string.GetHashCode can differ between processes and runtimes, so this value fits
+				// only in-memory comparisons.
+				result = value.GetHashCode().ToString();
+			}
+			return result;
+		}
+		public static string ToMD5(this string value)
+		{
+			MD5 mD = MD5.Create();
+			byte[] value2 = mD.ComputeHash(Encoding.UTF8.GetBytes(value));
+			return BitConverter.ToString(value2).Replace("-", "").ToLower();
+		}
+		public static string ToEncrypt(this string value)
+		{
+			return AirHelper.GetEncryptString(value, AirCommon.Get_Business_Key);
+		}
+		public static string ToDecrypt(this string value)
+		{
+			return AirHelper.GetDecryptString(value, AirCommon.Get_Business_Key);
+		}
+		public static string LastIndexString(this string value, char splitChar)
+		{
+			string result = "";
+			if (value == null)
+			{
+				result = "";
+			}
+			else
+			{
+				int num = value.LastIndexOf(splitChar);
+				if (num != -1)
+				{
+				    result = value.Substring(num + 1);
+				}
+			}
+			return result;
+		}
+	  public static string ToDBC(this string input)
+	  {
+			char[] array = input.ToCharArray();
+
+			for (int i = 0; i < array.Length; i++)
+			{
+				// The ideographic space U+3000 sits outside the full-width block, so it is mapped
+				// to a plain space separately.
+				if (array[i] == '　')
+				{
+					array[i] = ' ';
+				}
+				else if (array[i] > '\uff00' && array[i] < '\uff5f')
+				{
+					// Maps full-width ASCII forms U+FF01..U+FF5E to U+0021..U+007E by subtracting
+					// 0xFEE0 (65248), e.g. U+FF21 becomes 'A'.
+					array[i] = (char)((int)array[i] - 65248);
+				}
+			}
+			return new string(array);
+	  }
+
+		public static int ToInt32(this string str)
+		{
+			int result = 0;
+			int.TryParse(str, out result);
+			return result;
+		}
+		public static byte[] ToBytes(this string str)
+		{
+			return Encoding.UTF8.GetBytes(str);
+		}
+		public static long ToLong(this string str)
+		{
+			long result = 0L;
+			long.TryParse(str, out result);
+			return result;
+		}
+		public static double ToDouble(this string str)
+		{
+			double result = 0.0;
+			double.TryParse(str, out result);
+			return result;
+		}
+		public static bool Compare(this string strA, string strB)
+		{
+			bool result = false;
+			if (strA != null && strB != null)
+			{
+				// Null on either side gives false, even when both are null.
+				result = (string.Compare(strA.Trim(), strB.Trim(), true) == 0);
+			}
+			return result;
+		}
+		public static bool ContainsEx(this string a, string b)
+		{
+			return a.ContainsEx(b, StringComparison.OrdinalIgnoreCase);
+		}
+		public static bool ContainsEx(this string a, string b, StringComparison comparison)
+		{
+			bool result = false;
+			if (a != null)
+			{
+				// A ';' in b makes it a list of alternatives; any single match is enough. An empty
+				// alternative, e.g. from a trailing ';', matches everything.
+				if (b.Contains(";"))
+				{
+					string[] array = b.Split(';', StringSplitOptions.None);
+					for (int i = 0; i < array.Length; i++)
+					{
+						string value = array[i];
+						if (a.IndexOf(value, comparison) >= 0)
+						{
+							result = true;
+							return result;
+						}
+					}
+				}
+				else
+				{
+					result = (a.IndexOf(b, comparison) >= 0);
+				}
+			}
+			return result;
+		}
+		public static bool ContainsEx(this string a, string b, bool removeSpace = false)
+		{
+			bool result = false;
+			if (a != null)
+			{
+				if (removeSpace)
+				{
+					a = a.Replace(" ", "");
+				}
+				// Only the spaces in a are removed, not those in b.
+				result = (a.ToLower().IndexOf(b.ToLower(), StringComparison.OrdinalIgnoreCase) >= 0);
+			}
+			return result;
+		}
+		public static int StringIndexOf(this string source, string value, StringComparison comparisonType)
+		{
+			int result = -1;
+			if (source != null && value != null)
+			{
+				result = source.IndexOf(value, comparisonType);
+			}
+			return result;
+		}
+		/// <summary>
+		/// Whitespace-only text counts as empty.
+		/// </summary>
+		public static bool IsEmpty(this string str)
+		{
+			bool result = false;
+			if (str == null)
+			{
+				result = true;
+			}
+			else if (str.Trim().Length == 0)
+			{
+				result = true;
+			}
+			return result;
+		}
+		public static bool IsNotEmpty(this string str)
+		{
+			return !str.IsEmpty();
+		}
+		public static string ToJoin(this List<LinkNode> nodes)
+		{
+			string text = "";
+			foreach (LinkNode current in nodes)
+			{
+				text += (current.IsImage ? "" : current.Value);
+			}
+			return text;
+		}
+		/// <summary>
+		/// Splits text into plain and tagged runs. A tag "&lt;x&gt;...&lt;/x&gt;" whose closing
+		/// name matches case-insensitively becomes one node; an unmatched "&lt;...&gt;" is kept as
+		/// literal text; text after a "&lt;" with no "&gt;" is kept as is.
+		/// </summary>
+		public static List<LinkNode> ToLinkNodes(this string text)
+		{
+			int num = -1;
+			int num2 = -1;
+			int location = 0;
+			List<LinkNode> list = new List<LinkNode>();
+			num = text.IndexOf("<", StringComparison.OrdinalIgnoreCase);
+			if (num != -1)
+			{
+				while (num != -1)
+				{
+					if (num > 0)
+					{
+						list.Add(new LinkNode(text.Substring(0, num)));
+					}
+					num2 = text.IndexOf(">", num, StringComparison.OrdinalIgnoreCase);
+					if (num2 != -1)
+					{
+						string text2 = text.Substring(num + 1, num2 - num - 1).Trim();
+						string value = "";
+						int num3 = -1;
+						int num4 = -1;
+						bool matched = false;
+						num3 = text.IndexOf("</", num2, StringComparison.OrdinalIgnoreCase);
+						if (num3 >= 0)
+						{
+							num4 = text.IndexOf(">", num3 + 2, StringComparison.OrdinalIgnoreCase);
+							// If "</" has no later ">", num4 is -1 and Substring throws; callers
+							// get the exception.
+							if (text.Substring(num3 + 2, num4 - num3 - 2).Trim().Compare(text2))
+							{
+								num = num2 + 1;
+								num2 = num3;
+								value = text.Substring(num, num2 - num);
+								list.Add(new LinkNode(text2, value, location));
+								text = text.Substring(num4 + 1);
+								matched = true;
+							}
+						}
+						if (!matched)
+						{
+							list.Add(new LinkNode(text.Substring(num, num2 - num + 1)));
+							text = text.Substring(num2 + 1);
+						}
+					}
+					else
+					{
+						list.Add(new LinkNode(text));
+						break;
+					}
+					num = text.IndexOf("<", StringComparison.OrdinalIgnoreCase);
+					if (text.IsNotEmpty() && num == -1)
+					{
+						list.Add(new LinkNode(text));
+					}
+				}
+			}
+			else
+			{
+				list.Add(new LinkNode(text));
+			}
+			// Locations are recomputed at the end as running offsets over each node's Value, so
+			// the value passed to the constructor earlier is overwritten.
+			string text3 = "";
+			foreach (LinkNode current in list)
+			{
+				current.Location = text3.Length;
+				text3 += current.Value;
+			}
+			return list;
+		}
+		/// <summary>
+		/// Looks in the general resources first and falls back to the business resources when the
+		/// result equals the key. The false flag on the fallback stops the two methods from calling
+		/// each other forever.
+		/// </summary>
+		public static string LocalString(this string key, bool localBusiness = true)
+		{
+			// A null or empty key is returned unchanged; Compare then yields false, so no fallback
+			// lookup happens.
+			string text = string.IsNullOrEmpty(key) ? key : ResourcesHelper.GetString(key);
+			bool flag = text.Compare(key);
+			if (flag & localBusiness)
+			{
+				text = key.LocalBString(false);
+			}
+			return text;
+		}
+		/// <summary>
+		/// Mirror of LocalString: business resources first, then the general ones, with recursion
+		/// stopped by the false flag.
+		/// </summary>
+		public static string LocalBString(this string key, bool localString = true)
+		{
+			string text = string.IsNullOrEmpty(key) ? key : ResourcesHelper.GetBusinessString(key);
+			bool flag = text.Compare(key);
+			if (flag & localString)
+			{
+				text = key.LocalString(false);
+			}
+			return text;
+		}
+		public static string GetValueFromArray(this string value, char split, int index)
+		{
+			string result = "";
+			// An index past the end, including any negative index, gives "" instead of throwing.
+			string[] array = value.Split(split, StringSplitOptions.None);
+			if (array.Length > index)
+			{
+				result = array[index];
+			}
+			return result;
+		}
+		public static bool ContainsInvalidCharacter(this string str)
+		{
+			char[] anyOf = new char[]
+			{
+				'\\', '/', ':', '*', '"', '>', '<', '|', '\'', '&', '“', '”'
+			};
+			return str.IndexOfAny(anyOf) >= 0;
+		}
+		public static T GetValue<T>(this Newtonsoft.Json.Linq.JObject jobj, string key)
+		{
+			T result = default(T);
+			if (jobj != null)
+			{
+				try
+				{
+					Newtonsoft.Json.Linq.JToken input;
+					if (jobj.TryGetValue(key, out input))
+					{
+						result = Newtonsoft.Json.Linq.Extensions.Value<T>(input);
+					}
+				}
+				catch (Exception ex)
+				{
+					Log.Warning(ex, "JObject.GetValue<T>", new object[]{});
+				}
+			}
+			return result;
+		}
+		public static bool Contains(this Newtonsoft.Json.Linq.JObject jobj, string key)
+		{
+			bool result;
+			if (jobj == null)
+			{
+				result = false;
+			}
+			else
+			{
+				
+				Newtonsoft.Json.Linq.JToken jToken;
+				if (jobj.TryGetValue(key, out jToken))
+				{
+					result = true;
+				}
+				else
+				{
+					result = false;
+				}
+			}
+			return result;
+		}
+		public static T GetValue<T>(this Newtonsoft.Json.Linq.JObject jobject, string name, T defaultValue)
+		{
+			T result;
+			if (jobject == null)
+			{
+				result = defaultValue;
+			}
+			else if (jobject.Property(name) != null)
+			{
+				// Unlike the overload above, conversion errors are not caught here.
+				result = ((Newtonsoft.Json.Linq.JToken)jobject).Value<T>(name);
+			}
+			else
+			{
+				result = defaultValue;
+			}
+			return result;
+		}
+		public static byte[] ToBytes(this int value, int length = 4)
+		{
+
+			byte[] array = new byte[length];
+			for (int i = 0; i < length; i++)
+			{
+				// Writes big-endian: the lowest byte goes to the last slot, e.g. 258 with length 4
+				// gives 00 00 01 02. Lengths above 4 repeat the sign-shifted bytes because the
+				// shift count is masked to 0-31.
+				array[length - 1 - i] = (byte)(value >> i * 8 & 255);
+			}
+			return array;
+		}
+		public static string ToWebString(this System.Collections.Specialized.NameValueCollection value)
+		{
+			StringBuilder stringBuilder = new StringBuilder();
+
+			// Keys and values are written without URL encoding.
+			foreach (string text in value.Keys)
+			{
+				string value2 = value[text];
+				stringBuilder.AppendFormat("{0}={1}&", text, value2);
+			}
+			return ((object)stringBuilder).ToString().TrimEnd(new char[]
+			{
+
+				'&'
+			});
+		}
+		public static bool IsValidImageFile(this string file)
+		{
+			bool result = false;
+			try
+			{
+				if (File.Exists(file))
+				{
+					NSImage nSImage = new NSImage(file);
+					if (nSImage != null && nSImage.IsValid)
+					{
+						result = true;
+					}
+					if (nSImage != null)
+					{
+						nSImage.Dispose();
+						nSImage = null;
+					}
+				}
+			}
+			catch
+			{
+
+			}
+			return result;
+		}
+		public static CGSize GetImageSize(this string fileName)
+		{
+			CGSize result = CGSize.Empty;
+			try
+			{
+				NSImage nSImage = fileName.ToImage(false);
+				if (nSImage != null && NSImageExtension.IsValid(nSImage))
+				{
+					result = nSImage.Size;
+				}
+				if (nSImage != null)
+				{
+					nSImage.Dispose();
+					nSImage = null;
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetImageSize", new object[]{});
+			}
+			return result;
+		}
+		public static bool DeleteFile(this string filename)
+		{
+			bool result = false;
+			try
+			{
+				// An empty or whitespace name counts as deleted. Only IOException is caught; other
+				// errors such as denied access propagate.
+				if (filename.IsEmpty())
+				{
+					result = true;
+				}
+				else
+				{
+					if (File.Exists(filename))
+					{
+						File.Delete(filename);
+					}
+					result = true;
+				}
+			}
+			catch (IOException e)
+			{
+				Log.Warning(e, "DeleteFile", new object[]{});
+			}
+			return result;
+		}
+		public static bool MoveFile(this string sourceFile, string destFile)
+		{
+			bool result = false;
+			try
+			{
+				// The destination is removed first because File.Move fails when the target exists;
+				// if the move then fails, the old destination is already gone.
+				destFile.DeleteFile();
+				File.Move(sourceFile, destFile);
+				result = true;
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "FileMoveTo", new object[]{});
+			}
+			return result;
+		}
+		/// <summary>
+		/// A socket without a User is treated like no socket at all.
+		/// </summary>
+		public static bool Invalid(this AirSocket socket)
+		{
+			bool result = false;
+			if (socket == null)
+			{
+				result = true;
+			}
+			else if (socket.User == null)
+			{
+				result = true;
+			}
+			return result;
+		}
+		public static bool IsValid(this AirSocket socket)
+		{
+			return !socket.Invalid();
+		}
+		public static string ToHexString(this byte[] bytes)
+		{
+			return Common.ToHexString(bytes);
+		}
+		public static string ToHexString(this string value)
+		{
+			return ToHexString(ToBytes(value));
+		}
+		/// <summary>
+		/// Reads two hex digits per byte; an odd trailing digit is ignored, e.g. "ABC" gives one
+		/// byte 0xAB. Non-hex pairs throw from Convert.ToByte.
+		/// </summary>
+		public static byte[] ConvertHexToBytes(this string value)
+		{
+			byte[] array = new byte[value.Length / 2];
+
+			for (int i = 0; i < value.Length / 2; i++)
+			{
+				array[i] = System.Convert.ToByte(value.Substring(i * 2, 2), 16);
+			}
+			return array;
+		}
+		public static long ToLinuxByte(this long value)
+		{
+			// Integer division comes first, so any remainder under 1048576 is dropped, e.g.
+			// 1572864 becomes 1000000, not 1500000.
+			return value / 1048576L * 1000000L;
+		}
+		public static T Last<T>(this List<T> lst)
+		{
+			T result;
+			// Returns default(T) on an empty list instead of throwing, so for value types a real 0
+			// looks the same as empty.
+			if (lst.Count == 0)
+			{
+				result = default(T);
+			}
+			else
+			{
+				result = lst[lst.Count - 1];
+			}
+			return result;
+		}
+		public static int Removes<T>(this List<T> lst, Predicate<T> match)
+		{
+			int result = 0;
+			if (lst == null || lst.Count == 0)
+			{
+				result = 0;
+			}
+			else
+			{
+				try
+				{
+					result = lst.RemoveAll(match);
+				}
+				catch (Exception ex)
+				{
+					Log.Warning(ex, "Removes", new object[]{});
+				}
+			}
+			return result;
+		}
+		public static bool IsNotEmpty(this CGSize size)
+		{
+			return !size.IsEmpty;
+		}
+		public static bool IsNotEmpty(this CGRect rect)
+		{
+			return !rect.IsEmpty;
+		}
+	}
+}

@@ -1,0 +1,27 @@
+using Foundation;
+using Newtonsoft.Json.Linq;
+using WebKit;
+using SeldeVia;
+using SuperSocket.ClientEngine;
+using WebSocket4Net;
+using AppKit;
+using Serilog;
+
+namespace GarroVik
+{
+	/// <summary>
+	/// The codes run contiguously downward, from -1020004 to -1020011. A new code would continue at
+	/// -1020012.
+	/// </summary>
+	public enum UpdateSoftStateEnum
+	{
+		ShowWin = -1020004,
+		UpdateNow = -1020005,
+		UpdateIgnore = -1020006,
+		UpdateRemindMeLater = -1020007,
+		UpdateWinClose = -1020008,
+		UpdateSuccess = -1020009,
+		DownloadUploadPkgFailed = -1020010,
+		MD5NotMatch= -1020011
+	}
+}

@@ -1,0 +1,59 @@
+using System;
+using AppKit;
+using Foundation;
+using AVFoundation;
+
+namespace GarroVik
+{
+	public static class tbCommon
+	{
+		public static void PlaySound(string soundFile,EventHandler<AVStatusEventArgs> finishedPlaying = null)
+		{
+			if (!System.IO.File.Exists (soundFile)) {
+				return;
+			}
+			
+			try {
+				// The player is neither kept nor disposed, and finishedPlaying is never attached.
+				using (var pool = new NSAutoreleasePool())
+				{
+					var audioPlayer = AVAudioPlayer.FromUrl(NSUrl.FromFilename(soundFile));
+					audioPlayer.Volume = 1.0f;
+                    audioPlayer.Play();
+				}
+			}
+            catch (Exception ex)
+            {
+                Log.Warning(ex, "tbCommon.PlaySound");
+            }
+
+		}
+
+		/// <summary>
+		/// Null or empty input returns false without running the regex.
+		/// </summary>
+		public static bool MailIsValid(string acct)
+		{
+			bool res = false;
+
+			if (acct.IsNotEmpty())
+			{
+				var regex = new System.Text.RegularExpressions.Regex(@"^[\w!#$%&'*+/=?^_`{|}~-]+(?:\.[\w!#$%&'*+/=?^_`{|}~-]+)*@(?:[\w](?:[\w-]*[\w])?\.)+[\w](?:[\w-]*[\w])?$");
+
+				if (regex.IsMatch(acct))
+				{
+					res = true;
+				}
+			}
+    
+            return res;
+	
+		}
+
+        public static string RandomBoundary()
+        {
+            // Example output: ten dashes followed by 32 hex digits with no hyphens.
+            return string.Format("----------{0:N}", Guid.NewGuid());
+        }
+	}
+}
