@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using GarroVik.Common;
-using GarroVik.Common.Helper;
 using GarroVikBusiness;
 using GarroVik;
 

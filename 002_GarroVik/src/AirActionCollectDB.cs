@@ -15,6 +15,7 @@ namespace GarroVik
 
         private static AirActionCollectDB instance = null;
 
+        public static AirActionCollectDB Shares => ShareInstance;
         /// <summary>
         /// Double-checked lazy creation: threads that see null take the lock, and only the first to
         /// enter builds the instance.

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using SeldeVia;
-using GarroVikUtility.Model;
 using AudioToolbox;
 using AVFoundation;
 using CoreFoundation;

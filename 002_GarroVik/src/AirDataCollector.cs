@@ -24,6 +24,7 @@ namespace GarroVik
 
 		private static readonly object mInstanceLocker = new object();
 
+		public static AirDataCollector Shares => ShareInstance;
 		/// <summary>
 		/// Lazily created singleton. If the constructor throws, the warning is logged and null is
 		/// returned, so callers get null rather than an exception.
@@ -282,7 +283,7 @@ namespace GarroVik
 					result.Add("device_id", AirSocket.ShareInstance.DeviceID);
 					result.Add("account_id", AirSocket.ShareInstance.User?.AccountId);
                     result.Add("event_type", (int)pushState);
-                    result.Add("network", (int)NetworkType.Unknown);
+                    result.Add("network", (int)NetworkTypeEnum.None);
                     result.Add("app_ver", Common.GetSoftVersion());
                     result.Add("package_size", intPackageLength);
                     result.Add("err_code", 0);
@@ -332,7 +333,7 @@ namespace GarroVik
 					dictResult.Add("device_id", AirSocket.ShareInstance.DeviceID);
 					dictResult.Add("account_id", AirSocket.ShareInstance.User?.AccountId);
 					dictResult.Add("event_type", (int)pushState);
-					dictResult.Add("network", (int)NetworkType.Unknown);
+					dictResult.Add("network", (int)NetworkTypeEnum.None);
 					dictResult.Add("app_ver", Common.GetSoftVersion());
 					// The size is the character count of the serialized message JSON, not its byte
 					// length.
@@ -671,6 +672,24 @@ namespace GarroVik
             return JSonHelper.IsStatSuccess(WebHelper.ShareInstance.PostStringForJson(AirSetting.UrlAirMirrorCamera, (string)json));
         }
         #endregion
+
+        public bool SendBizForwardClient(object json)
+        {
+            return JSonHelper.IsStatSuccess(WebHelper.ShareInstance.PostStringForJson(AirSetting.UrlBizForwardClient, (string)json));
+        }
+
+        /// <summary>
+        /// The argument is the already encrypted record; the reply is decrypted with the business key.
+        /// </summary>
+        public bool SendAirMirrorUseLog(object json)
+        {
+            ExecuteResult webResult = WebHelper.ShareInstance.GetString(string.Format(AirSetting.UrlAirMirrorUseLog, (string)json));
+            if (webResult.NoError)
+            {
+                return JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(webResult.ToString(), AirCommon.Get_Business_Key));
+            }
+            return false;
+        }
 
         #region 域名登陆统计
         /// <summary>
@@ -1497,6 +1516,19 @@ namespace GarroVik
 			{
 				Log.Warning(ex, "AirDataCollector.AddTask");
 			}
+		}
+
+		public void AddTask(AirDataCollectorTaskHandler handler)
+		{
+			AddTask(handler, (object)null);
+		}
+
+		/// <summary>
+		/// Several values reach the handler as one object[] (e.g. SendPCStartUpStat reads three).
+		/// </summary>
+		public void AddTask(AirDataCollectorTaskHandler handler, params object[] objData)
+		{
+			AddTask(handler, (object)objData);
 		}
 
 		/// <summary>

@@ -124,8 +124,7 @@ namespace GarroVik
                 WebSocketVersion.None,
                 null,
                 SslProtocols.None,
-                0,
-                _runTimestamp
+                0
                 );
 
             _ws.Opened += ws_Opened;
@@ -142,7 +141,7 @@ namespace GarroVik
 
         public void Close(string fromModule)
         {
-            Log.Information("AirDevicePipe.Close -> name: {0}, from={1},RunTimestamp={2}", _device.Info, fromModule, _ws?.RunTimestamp);
+            Log.Information("AirDevicePipe.Close -> name: {0}, from={1},RunTimestamp={2}", _device.Info, fromModule, _runTimestamp);
             try
             {
                 if (_ws != null)

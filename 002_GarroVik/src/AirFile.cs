@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.Concurrent;
 using ObjCRuntime;
-using GarroVikUtility;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 namespace GarroVik

@@ -1,4 +1,3 @@
-using GarroVikBusinessLib;
 using AppKit;
 using Foundation;
 using System;

@@ -3,7 +3,6 @@ using Foundation;
 using AppKit;
 using System.Net;
 using System.Net.Sockets;
-using DataConnector;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 
@@ -27,6 +26,7 @@ namespace GarroVik
 		{
 		}
 
+		public static AirFileServer Shares => ShareInstance;
 		/// <summary>
 		/// Lazy creation has no lock, so two threads reaching it first at the same moment could
 		/// each build an instance.

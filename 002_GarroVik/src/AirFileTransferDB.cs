@@ -13,6 +13,7 @@ namespace GarroVik
     {
         private static AirFileTransferDB instance = null;
         private static readonly object locker = new object();
+        public static AirFileTransferDB Shares => ShareInstance;
         public static AirFileTransferDB ShareInstance
         {
             get

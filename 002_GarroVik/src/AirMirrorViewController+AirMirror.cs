@@ -9,6 +9,9 @@ namespace GarroVik
 	// 根据后台返回的ImageData，画图片
 	public partial class AirMirrorViewController
 	{
+		/// <summary>The last screenshot drawn, kept for saving and for redrawing it turned.</summary>
+		NSImage imgScreenshotObj;
+
 		private void doTransAirMirrorScreenshot(AirMirrorScreenshotArgs e)
 		{
 			// All view and image work must run on the main thread, so calls from other threads

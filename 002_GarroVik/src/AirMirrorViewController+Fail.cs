@@ -2,8 +2,6 @@ using System;
 using AppKit;
 using CoreGraphics;
 using Foundation;
-using AirMirrorSdk;
-using GarroVik.RealServer;
 
 
 namespace GarroVik

@@ -6,7 +6,6 @@ using AppKit;
 using Foundation;
 using CoreAnimation;
 using CoreGraphics;
-using WebSocketJsonLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

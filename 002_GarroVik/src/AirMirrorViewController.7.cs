@@ -1,7 +1,6 @@
 using System;
 using Foundation;
 using AppKit;
-using Capa.NET;
 using CoreGraphics;
 using SeldeVia;
 using System.Threading;
@@ -1097,7 +1096,7 @@ namespace GarroVik
                 // Records the given image, or else a copy of the current screenshot rotated for
                 // recording.
                 var img = image != null ? image.Copy() as NSImage :
-                    _recordsRotation == ImageRotationType.None ? imgScreenshotObj.Copy() as NSImage : getRotateImage(imgScreenshotObj, _recordsRotation, "addRecordsImage");
+                    _recordsRotation == ScreenRotationEnum.Normal ? imgScreenshotObj.Copy() as NSImage : getRotateImage(imgScreenshotObj, _recordsRotation, "addRecordsImage");
                 // The validity check is on the image argument, not on the copy, and the copy is
                 // disposed after it is added.
                 if (!NSImageExtension.Invalid(image))

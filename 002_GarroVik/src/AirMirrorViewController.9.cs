@@ -18,11 +18,13 @@ namespace GarroVik
             Customized = 1
         }
 
+#if false // second copy of AirMirrorTipActionCodeEnum (None, Action), the fuller one is built from AirMirrorViewController.7.cs
         private enum AirMirrorTipActionCodeEnum : int
         {
             None = 0,
             Action = 1
         }
+#endif
 
         /// <summary>
         /// Builds one JSON record for a screen-mirroring session outcome and queues it for the

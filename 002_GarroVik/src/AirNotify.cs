@@ -781,7 +781,7 @@ namespace GarroVik
                 if (dict.ContainsKey("actionTitles"))
                 {
                     var actionTitle = dict["actionTitles"];
-                    if (actionTitle.JsonTypeCode == JsonTypeCode.ArrayType)
+                    if (actionTitle.JsonTypeCode == JsonTypeCode.Array)
                     {
                         foreach (var action in (JsonArray)actionTitle)
                         {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using Serilog;
-using BinaryResources;
 
 namespace GarroVik
 {

@@ -14,6 +14,7 @@ namespace GarroVik
         private System.Version mDbVersion;
         private static AirNotifyDB instance = null;
         private static readonly object locker = new object();
+        public static AirNotifyDB Shares => ShareInstance;
         public static AirNotifyDB ShareInstance
         {
             get

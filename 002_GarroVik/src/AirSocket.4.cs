@@ -179,6 +179,7 @@ namespace GarroVik
 			}
 		}
 
+		public static AirSocket Shares => ShareInstance;
 		public static AirSocket ShareInstance
 		{
 			get

@@ -92,6 +92,12 @@ namespace GarroVik
 
 
 		public UserRoleTypeEnum RoleType;// 记录用户权限类型
+		public UserRoleTypeEnum UserRole { get => RoleType; set => RoleType = value; }
+
+		// Software deployment of the business account, filled by the add-devices window.
+		public int DeployStatus { get; set; }
+		public int DeployCode { get; set; }
+		public string DeployDaemonDownloadUrl { get; set; } = "";
 
 		public UserRoleAuthorizeEnum RoleAuthorize = UserRoleAuthorizeEnum.All;
 

@@ -2,19 +2,11 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Remoting.Messaging;
-using GarroVik.iOS;
-using TalreRa.Wpf.Core;
 using AppKit;
 using CoreGraphics;
 using Foundation;
 using Newtonsoft.Json;
 using ObjCRuntime;
-using RemoteClient.IO;
-using RemoteClient.Log;
-using RemoteClient.Monads;
-using RemoteClient.Settings;
-using RemoteClient.Setup;
-using RemoteClient.Utilty;
 
 namespace GarroVik
 {

@@ -6,10 +6,8 @@ using ObjCRuntime;
 using System.Text;
 using System.Threading;
 using System.Diagnostics;
-using GarroVik.Mac;
 using System.Web;
 using System.Collections.Specialized;
-using TeamDev.Connector;
 
 namespace GarroVik
 {

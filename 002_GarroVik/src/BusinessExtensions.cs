@@ -225,6 +225,7 @@ namespace GarroVik
 			this.IsMouseEntered = false;
 		}
 	}
+#if false // second copy of DrawCorner_Enum and DrawLineBorder_Enum, built from 002_GarroVik/src/EnumTypes.cs (this file stays for its view classes)
 	[Flags]
 	public enum DrawCorner_Enum
 	{
@@ -247,6 +248,7 @@ namespace GarroVik
 		Bottom = 8,
 		Left = 16
 	}
+#endif
 	[Register ("tbCustomCornerView")]
 	public class tbCustomCornerView:NSView
 	{

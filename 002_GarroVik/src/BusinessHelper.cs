@@ -6,7 +6,6 @@ using UserNotificationsUI;
 using UserNotifications;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using static GarroVik.EnteryConst.ProductSName;
 using WebKit;
 
 

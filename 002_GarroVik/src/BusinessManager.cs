@@ -3,10 +3,10 @@ using AppKit;
 using System.Collections.Generic;
 using System.Linq;
 using Foundation;
-using ModelKit;
 
 namespace GarroVik
 {
+#if false // second copy of BusinessItem, built from 001_GarroVik/src/GarroVik/BusinessItem.cs (the fuller tree node; its Id is this copy's Identifier). This file stays for BusinessOutlineViewDataSource
     public class BusinessItem: NSObject
     {
         #region property
@@ -115,6 +115,7 @@ namespace GarroVik
             this.Image = null;
         }
     }
+#endif
 
 	/// <summary>
 	/// Supplies a tree at most two levels deep. The root's children are devices or Groups, and only

@@ -16,7 +16,6 @@ using Newtonsoft.Json.Linq;
 using ObjCRuntime;
 using Serilog;
 using WebKit;
-using static GarroVik.FileWindowController;
 namespace GarroVik
 {
 	[Register ("BusinessSOSMirrorController")]

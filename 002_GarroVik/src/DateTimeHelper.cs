@@ -75,7 +75,7 @@ namespace GarroVik
 		/// <summary>
 		/// 两个日期相差（m分钟、s秒、y年、d天）
 		/// </summary>
-		static public int DateDiff (DateTime firstDate, DateTime secondDate, string diffType)
+		static public int DateDiff (DateTime firstDate, DateTime secondDate, string diffType = "s")
 		{
 			TimeSpan ts = firstDate.Subtract (secondDate);
 

@@ -7,7 +7,6 @@ using CoreImage;
 using Foundation;
 using Serilog;
 using WebKit;
-using XLabs;
 using Newtonsoft.Json;
 
 namespace GarroVik

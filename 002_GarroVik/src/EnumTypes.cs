@@ -719,7 +719,14 @@ namespace GarroVik
 		Exception = -1340010,
 		ConnectTakeup = -1340011,
 		ConnectTimeout = -1340012,
-		UserAuthorizeTimeout = -1340013
+		UserAuthorizeTimeout = -1340013,
+		AddonNotDownload = -1340014,
+		AddonNotOpen = -1340015,
+		NoScreenPermission = -1340016,
+		ScreenIsLocked = -1340017,
+		ForbidExternalAccess = -1340018,
+		AddonVersioinIsLower = -1340019,
+		NoFloatLayerPermission = -1340020,
 	}
 
 	public enum LoginStateEnum{
@@ -896,7 +903,8 @@ namespace GarroVik
 	{
 		MouseDown = 0,
 		MouseUp = 1,
-		MouseMove = 2
+		MouseMove = 2,
+		ScrollWheel = 3,
 	}
 
 	public enum MouseFunctionKey
@@ -930,6 +938,7 @@ namespace GarroVik
 		VoiceVolumn_Down = 25,
 		///锁屏
 		LockScreen = 26,
+		Delete = 13,
 
 	}
 
@@ -943,6 +952,8 @@ namespace GarroVik
 	{
 		LeftMouse = 0,
 		RightMouse = 1,
+		MiddleMouse = 2,
+		ScrollWheel = 3,
 	}
 
 	public enum NearbyShowEnum
@@ -1058,6 +1069,7 @@ namespace GarroVik
 		CancelConnect,
 	}
 
+#if false // second copy of ResourceStringKey (keys as constants), built from 001_GarroVik/src/GarroVik/ResourceStringKey.cs: its callers use the members as button and alert titles, which 001 localizes
 	public static class ResourceStringKey
 	{
 		//Abort 取消
@@ -1089,6 +1101,7 @@ namespace GarroVik
 		//Common_Exit
 		public const string Common_Exit = "common_exit";
 	}
+#endif
 
 	public static class ResourcesFileKey
 	{

@@ -17,6 +17,7 @@ namespace GarroVik
 
 		static object _locker = new object();
 
+		public static EventBus Shares => ShareInstance;
 		public static EventBus ShareInstance
 		{
 			get

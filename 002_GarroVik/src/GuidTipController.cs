@@ -6,7 +6,6 @@ using CoreImage;
 using Foundation;
 using Serilog;
 using WebKit;
-using XLabs;
 
 namespace GarroVik
 {

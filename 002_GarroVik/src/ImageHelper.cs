@@ -523,7 +523,7 @@ namespace GarroVik
 			return img;
 		}
 
-		public static NSColor NSColorFromRgb (int red, int green, int blue, float alpha)
+		public static NSColor NSColorFromRgb (int red, int green, int blue, float alpha = 1f)
 		{
 			NSColor color = null;
 			try {

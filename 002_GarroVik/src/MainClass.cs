@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 using SeldeVia;
 using System.IO;
-using SocketModel;
 using Serilog;
 
 namespace GarroVik

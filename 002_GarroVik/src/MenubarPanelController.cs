@@ -1348,9 +1348,9 @@ namespace GarroVik
                         } else if (action == (int)EnumTransferFailedAlertAction.NoTransfer) {
                             TransferManager.ShareInstance.SetFail(task);
                         } else if (action == (int)EnumTransferFailedAlertAction.DoNotSet) {
-                            var sheetWindowController = new TBSheetWindowController((int)AirAlterSheetEnum.TransferFailed, (button, code, obj) => {
+                            var sheetWindowController = new TBSheetWindowController((int)TBSheetWindowMode.Offline, (button, code, obj) => {
                                 switch (code) {
-                                case (int)EnumTransferFailedAlertButtons.BtnTransferFail:
+                                case (int)TBSheetWindowResult.Cancel:
                                     TransferManager.ShareInstance.SetFail(task);
                                     if (button.State == NSCellStateValue.On) {
                                         AirConfig.ShareInstance.TransferFailedAlert = (int)EnumTransferFailedAlertAction.NoTransfer;
@@ -1358,7 +1358,7 @@ namespace GarroVik
 
                                     button.Window.Close();
                                     break;
-                                case (int)EnumTransferFailedAlertButtons.BtnTransferAgain:
+                                case (int)TBSheetWindowResult.OK:
                                     TDConnector.ShareInstance.Collect(task.Device, AirModelKey.PopupWindow, task.IsRetry ? AirModelKey.TransferTransferByCloudTransferAgainBtn : AirModelKey.TransferTransferByCloudTransferFailedBtn);
                                     task.IsCloud = true;
                                     TransferManager.ShareInstance.Continue(task);
@@ -2203,7 +2203,7 @@ namespace GarroVik
 				IsSheetMode = true;
 				// The sheet callback closes the sheet first and then shows any queued alerts,
 				// since showAlert waits until no sheet is attached.
-				var sheetWindowController = new TBSheetWindowController ((int)AirAlterSheetEnum.AddFriendByEmail, (button, code, obj) => {
+				var sheetWindowController = new TBSheetWindowController ((int)TBSheetWindowMode.AddFriend, (button, code, obj) => {
 					button.Window.Close ();
 					showAlert ();
 

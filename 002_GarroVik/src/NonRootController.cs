@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Foundation;
 using CoreGraphics;
-using Threading;
 using Newtonsoft.Json.Linq;
 using ObjCRuntime;
 

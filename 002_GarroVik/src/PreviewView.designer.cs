@@ -8,7 +8,6 @@ using System.Linq;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using ModelKit;
 
 namespace GarroVik
 {

@@ -4,7 +4,6 @@ using AppKit;
 using System.IO;
 using CoreGraphics;
 using System.Text.RegularExpressions;
-using ModelKit;
 
 namespace GarroVik
 {

@@ -2,7 +2,6 @@ using AppKit;
 using System.Collections.Generic;
 using Foundation;
 using System;
-using Common;
 
 namespace GarroVik
 {

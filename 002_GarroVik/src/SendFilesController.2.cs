@@ -266,7 +266,7 @@ namespace GarroVik
 		/// <param name="e"></param>
 		private void txtSearch_Activate(object sender, tbNSEventArgs e)
 		{
-			if (e.EventType == tbNSEventType.End)
+			if (e.EventType == EventTypeEnum.EndEditing)
 			{
 				var searchText = txtSearch.StringValue;
 

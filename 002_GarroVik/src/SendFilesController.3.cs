@@ -6,7 +6,6 @@ using Foundation;
 using AppKit;
 using SeldeVia;
 using CoreText;
-using DataAccess;
 using Newtonsoft.Json;
 using Serilog;
 

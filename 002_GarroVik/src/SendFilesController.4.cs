@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using GarroVik.Components;
-using GarroVik.Fenix.iOS;
 using SeldeVia;
 using Foundation;
 using CoreGraphics;

@@ -2,13 +2,7 @@ using AppKit;
 using System.CodeDom.Compiler;
 using Foundation;
 using Newtonsoft.Json.Linq;
-using GarroVik.Pop;
-using GarroVik.Sound;
-using GarroVik.Logger;
-using GarroVik.APP;
 using SeldeVia;
-using GarroVik.Data;
-using GarroVik.Network;
 
 namespace GarroVik
 {

@@ -47,11 +47,13 @@ namespace GarroVik
 
         LoadTaskDetailTypeEnum _taskDetailDisplayMode;
 
+#if false // second copy of LoadTaskDetailTypeEnum (Self, Others: used nowhere), the one used is built from SendFilesController.7.cs
         enum LoadTaskDetailTypeEnum
         {
             Self,
             Others,
         }
+#endif
 
         GuidTipController _guidTip;
         #endregion

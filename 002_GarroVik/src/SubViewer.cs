@@ -2,7 +2,6 @@ using System;
 using Foundation;
 using AppKit;
 
-using Common;
 using System.Timers;
 
 namespace GarroVik

@@ -125,7 +125,7 @@ namespace GarroVik
 			// Right-aligned with a 20-point margin, using the base width of 450; the window's
 			// width never changes, only its height.
 			btnIKnow.SetFrameOrigin (new CGPoint (width - btnIKnow.Frame.Width - 20, 20).ToInt ());
-			((tbButton)(object)btnIKnow).SetStyle (true, "4,4,4,4", ThemeColor.White, ThemeColor.White, true, Common.ResourcesHelper.GetImage ("Button_Normal_Blue.png"), Common.ResourcesHelper.GetImage ("Button_Normal_Blue.png"), Common.ResourcesHelper.GetImage ("Button_Alternate_Business.png"));
+			((tbButton)(object)btnIKnow).SetStyle (true, "4,4,4,4", ThemeColor.White, ThemeColor.White, true, ResourcesHelper.GetImage ("Button_Normal_Blue.png"), ResourcesHelper.GetImage ("Button_Normal_Blue.png"), ResourcesHelper.GetImage ("Button_Alternate_Business.png"));
 		}
 
 		private void btnIKnow_Activated (object sender, EventArgs e)

@@ -1,5 +1,4 @@
 using AppKit;
-using Common;
 using CoreGraphics;
 using Foundation;
 using System;

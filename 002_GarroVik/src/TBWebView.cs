@@ -1,4 +1,3 @@
-using SeldeVia.Extensions;
 using AppKit;
 using CoreGraphics;
 using Foundation;
@@ -11,19 +10,25 @@ using WebKit;
 
 namespace GarroVik
 {
+#if false // second copies (identical), built from 002_GarroVik/src/EnumTypes.cs
     public delegate NSView HitTestDelegate(CGPoint point);
     public delegate NSDragOperation DragOperationEventHandler(NSDraggingInfo sender);
+#endif
     public delegate void TriggerSMSDelegate(string args);
+#if false // second copies (identical), built from 002_GarroVik/src/EnumTypes.cs
     public delegate void AskContactDelegate();
     public delegate void AskMessageDelegate(AskMessageActionEventArgs args);
     public delegate void AskFileUploadDelegate(AskFileUploadActionEventArgs args);
     public delegate void SendEmailDelegate(SendEmailEventArgs args);
     public delegate void FileActionDelegate(FileActionEventArgs args);
+#endif
     public delegate void TextActionDelegate(TextActionEventArgs args);
+#if false // second copies (identical), built from 002_GarroVik/src/EnumTypes.cs and HandlerDelegates.cs (AddRecipientDelegate)
     public delegate void ClearAllDelegate();
     public delegate void JsonDelegate(JToken args);
     public delegate void ShowSendSMSItemDelegate(string args);
     public delegate void AddRecipientDelegate(string args);
+#endif
     public delegate void TriggerNavigatingDelegate(string args);
     public delegate void TriggerPageLoadedDelegate(PageLoadedEventArgs args);
     public delegate void TriggerActiveDelegate(string operation, JToken args);

@@ -23,6 +23,7 @@ namespace GarroVik
             _queue = new Queue<TaskInfo>();
         }
 
+        public static TaskCommit Shares => ShareInstance;
         public static TaskCommit ShareInstance
         {
             get 

@@ -349,6 +349,9 @@ namespace GarroVik
 
 		public BlkputExtra BlockExtra { get; set; }
 
+		public bool IsAmsCloud => CloudType.Compare(Constants.AMS);
+		public bool IsLocalCloud => CloudType.Compare(Constants.LOCAL);
+
 		public bool IsAmazonaws
 		{
 			get{ 

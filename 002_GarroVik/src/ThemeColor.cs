@@ -1,5 +1,4 @@
 using AppKit;
-using Common;
 
 namespace GarroVik
 {

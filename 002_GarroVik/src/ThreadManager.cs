@@ -136,6 +136,7 @@ namespace GarroVik
         private static ThreadManager _instance = null;
         private static readonly object _locker = new object();
 
+        public static ThreadManager Shares => ShareInstance;
         public static ThreadManager ShareInstance
         {
             get

@@ -50,6 +50,7 @@ namespace GarroVik
             _taskTimer.Start();
         }
 
+        public static TransferManager Shares => ShareInstance;
         /// <summary>
         /// The share instance.
         /// </summary>

@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using Foundation;
 using System.Text;
 using CoreGraphics;
-using GarroVik.Socket;
 using System.IO;
 using System.ComponentModel;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using TalreRa.Wpf.Core;
 using AppKit;
 using Foundation;
 

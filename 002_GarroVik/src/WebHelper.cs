@@ -14,6 +14,7 @@ namespace GarroVik
 {
 	public class WebHelper : NSObject
 	{
+		public static WebHelper Shares => ShareInstance;
 		/// <summary>
 		/// This lazy singleton uses double-checked locking, so only one instance is created even
 		/// when threads race on first use.
@@ -499,6 +500,76 @@ namespace GarroVik
 				url = string.Format("{0}?{1}={2}", url, "session", session);
 			}
 			return this.GetString(url, 20, true, "", 1, true, "", true, false, "");
+		}
+
+		/// <summary>
+		/// Posts to jira.
+		/// </summary>
+		/// <returns>The to jira.</returns>
+		/// <param name="url">URL.</param>
+		/// <param name="zipFile">Zip file.</param>
+		/// <param name="fromModule">From module.</param>
+		public string PostToJira (string url, string zipFile, string fromModule)
+		{
+			var strOut = "";
+			fromModule += "_PostToJira";
+			try {
+				using (var pool = new NSAutoreleasePool ()) {
+					var urlRequest = new NSMutableUrlRequest (url.ToNSUrl (), NSUrlRequestCachePolicy.ReloadIgnoringCacheData, 20) {
+						HttpMethod = WebHelperKeys._httpMethodOfPost,
+						TimeoutInterval = 20
+					};
+
+					var boundary = tbCommon.RandomBoundary ();
+					urlRequest [WebHelperKeys._contentType] = WebHelperKeys._contentTypeOfZip;
+					// The second assignment to the same header replaces the first, so only the
+					// multipart type with its boundary is sent.
+					urlRequest [WebHelperKeys._contentType] = "multipart/form-data;boundary=" + boundary;
+					urlRequest ["From"] = "feedback@reports.example";
+					urlRequest ["User-Agent"] = "IOS";
+					urlRequest.Body = GetPostDataFromFile (zipFile, new NameValueCollection (), boundary);
+
+					// Content-Length is taken from the built body. If GetPostDataFromFile returned
+					// null, this line throws and the catch below logs the exception.
+					urlRequest [WebHelperKeys._contentLength] = urlRequest.Body.Length.ToString ();
+
+					var receivedResponse = new NSUrlResponse ();
+					var error = new NSError ((NSString)fromModule, 0, new NSDictionary ());
+					var receivedData = NSUrlConnection.SendSynchronousRequest (urlRequest, out receivedResponse, out error);
+					if (error != null) {
+						Log.Warning (error.ToString (), fromModule);
+					} else {
+						if (receivedData != null && receivedData.Length > 0) {
+							strOut = receivedData.ToString ();
+						}
+						if (receivedResponse != null) {
+							var response = receivedResponse as NSHttpUrlResponse;
+							if (response != null) {
+								long statusCode = response.StatusCode;
+								if (statusCode == 200) {
+									// A 200 reply is reported as "succeeded" and any other status
+									// as its number, replacing the body read above.
+									strOut = "succeeded";
+								} else {
+									strOut = response.StatusCode.ToString ();
+								}
+							}
+						}
+					}
+
+					if (receivedResponse != null) {
+						receivedResponse.Dispose ();
+					}
+					if (urlRequest != null) {
+						urlRequest.Dispose ();
+					}
+				}
+			} catch (System.Threading.ThreadAbortException) {
+			} catch (Exception ex) {
+				Log.Warning (ex, fromModule);
+			}
+
+			return strOut;
 		}
 
 		public ExecuteResult GetString(string url)

@@ -1056,7 +1056,7 @@ namespace GarroVik
                                         // Style Three stretches the background horizontally only.
                                         // Any other style uses the nine-part stretch across the
                                         // whole rect.
-                                        if (d.ButtonBackgroundStyle == ButtonBackgroundStyle.Three)
+                                        if (d.ButtonBackgroundStyle == DrawControlButtonBackgroundStyle.ThreePart)
                                         {
                                             img = d.ButtonBackground.GetThreePartImage(d.ButtonPosition.Width, d.ButtonSplit);
                                         }

@@ -3,7 +3,6 @@ using System;
 using Foundation;
 using ObjCRuntime;
 using CoreGraphics;
-using Common;
 
 namespace GarroVik
 {

@@ -2,7 +2,6 @@ using SeldeVia;
 using CoreGraphics;
 using Foundation;
 using System;
-using GarroVikBusinessMobile;
 using AppKit;
 
 namespace GarroVik

@@ -4,7 +4,6 @@ using System.Linq;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using SharpAirBiz1;
 using System.Threading;
 using ObjCRuntime;
 

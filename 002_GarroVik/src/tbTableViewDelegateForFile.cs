@@ -1,5 +1,4 @@
 using System;
-using GarroVikBusinessLib;
 using AppKit;
 using CoreGraphics;
 using Foundation;

@@ -1,6 +1,5 @@
 using AppKit;
 using System;
-using System.Json;
 using Foundation;
 
 namespace GarroVik

@@ -19,6 +19,7 @@ namespace GarroVik
         private static readonly object padlock = new object(); //单例锁
         private static readonly object lockitem = new object(); //操作锁
 
+        public static ActionCollectDB ShareInstance => Shares;
         public static ActionCollectDB Shares
         {
             get

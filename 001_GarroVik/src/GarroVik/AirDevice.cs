@@ -28,6 +28,14 @@ namespace GarroVik
 	/// </summary>
 	public partial class AirDevice : NSObject
 	{
+		/// <summary>
+		/// Hidden-string lookup, as StringTable.Get: every id gives null.
+		/// </summary>
+		static string ___CN(int id)
+		{
+			return null;
+		}
+
 		bool _hasLinkLan;
 		/// <summary>
 		/// 是否已连接过局域网
@@ -1369,6 +1377,93 @@ namespace GarroVik
 					}
 				}
 				#endregion
+
+				// State the device list and the transfer views keep on the device.
+				int _batchTaskCount;
+				public int BatchTaskCount {
+					get { return _batchTaskCount; }
+					set { _batchTaskCount = value < 0 ? 0 : value; }
+				}
+				public string TaskDescription { get; set; } = string.Empty;
+				public int TaskProgressValue { get; set; } = -1;
+				public bool IsTransFile { get; set; }
+				public bool IsFriend { get; set; }
+				public bool DisConnected { get; set; }
+				public bool IsOpenSOSWebSocket { get; set; }
+				List<AirNotify> _notifys;
+				public List<AirNotify> Notifys {
+					get { return _notifys ?? (_notifys = new List<AirNotify>()); }
+					set { if (value == null) { _notifys?.Clear(); } _notifys = value; }
+				}
+				Dictionary<string, AirNotify> _blackList;
+				public Dictionary<string, AirNotify> BlackList {
+					get { return _blackList ?? (_blackList = new Dictionary<string, AirNotify>()); }
+					set { if (value == null) { _blackList?.Clear(); } _blackList = value; }
+				}
+		public bool IsBeta { get; set; }
+
+		public NSImage StatusSmallIcon {
+			get {
+				var tmp = NSImageExtension.LocalImage("ic_device_offline.png");
+				if (DeviceType == AirDeviceType.iOS) {
+					tmp = NSImageExtension.LocalImage("ic_device_online.png");
+				} else {
+					if (Status == AirDeviceStatus.Wan || Status == AirDeviceStatus.Lan) {
+						if (Status == AirDeviceStatus.Lan) {
+							tmp = NSImageExtension.LocalImage("ic_device_online.png");
+						}else{
+							if (NetOption != null) {
+								if (NetOption.UseWiFi == false) {
+									tmp = NSImageExtension.LocalImage("ic_device_date.png");
+							} else { if (Status == AirDeviceStatus.Wan) {
+										tmp = NSImageExtension.LocalImage("ic_device_cloud.png");
+									}}}
+							}
+					} else {
+						// When Status is neither Lan nor Wan, the icon is chosen by the
+						// extension's online check and by UIStatus.
+						if (AirDeviceExtensions.IsOnline(this)) {
+							if (NetOption.UseWiFi || UIStatus == AirDeviceStatus.Lan) {
+								tmp = NSImageExtension.LocalImage("ic_device_online.png");
+							} else {
+								tmp = NSImageExtension.LocalImage("ic_device_date.png");
+							}
+						}
+					}
+				}
+
+				return tmp;
+			}
+		}
+
+		public void GetBetaRelation() {
+			JObject obj = new JObject();
+
+			// The request is encrypted with the business key before it goes into the URL. The
+			// reply is decrypted with the same key.
+			obj.Add("device_type", 24);
+			obj.Add("phone_app_ver", AppVersion);
+
+			string requestString = obj.ToString(Newtonsoft.Json.Formatting.None);
+			string encryptStr = AirHelper.GetEncryptString(requestString, AirCommon.Get_Business_Key);
+			var result = WebHelper.ShareInstance.GetString(string.Format(AirSetting.UrlGetBetaRelation, encryptStr),
+										Socket.SessionToken, 30, AirSetting.TokenInfo.Mode_Type);
+			if (result.NoError) {
+				string resultString = AirHelper.GetDecryptString(result.ToString(), AirCommon.Get_Business_Key);
+
+				JsonObject json = JsonParser.ParseString(resultString);
+				// Fields are updated only when the reply code is 1 and a data object is present;
+				// otherwise they are left as they were.
+				if (json.GetInt("code") == 1) {
+					var data = json["data"] as JsonObject;
+					if (data != null) {
+						IsBeta = data.GetInt("beta") == 1;
+						LastMacVersion = data.GetInt("last_mac_inner_version");
+					}
+				}
+			}
+		}
+
 
 				#region 【客户端版本控制】
 				public bool IsBiz {

@@ -355,7 +355,7 @@ namespace GarroVik
 			}
 		}
 
-        public static void TryLinkLan(this AirDevice dev, Action<AirDevice> afterAction, string fromModule)
+        public static void TryLinkLan(this AirDevice dev, Action<AirDevice> afterAction, string fromModule = "")
         {
             Log.Information("Test_LinkLan >>>>> TryLinkLan", dev?.DeviceID, fromModule);
             // dev must not be null, because its DeviceID is read directly here.
@@ -640,6 +640,15 @@ namespace GarroVik
 				}
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// An app older than the oldest version the program tells apart (below V1050), which
+		/// stops its virtual display only through the old request; an unknown version is not.
+		/// </summary>
+		public static bool IsAbsoluteEarlierVersion(this AirDevice dev)
+		{
+			return dev != null && int.TryParse(dev.AppVersion, out int ver) && ver < 100022;
 		}
 
 		public static bool IsEqualOrGreaterV1050(this AirDevice dev)

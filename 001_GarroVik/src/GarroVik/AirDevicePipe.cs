@@ -847,7 +847,7 @@ namespace GarroVik
                     if (body != null)
                     {
                         packet["content"] = body;
-                        quameVik.Android.MyLog.LogFile(quameVik.CoreFoundation.JsonParser.FormatJson(JsonParser.SaveString(packet)), MyLog.JsonPath, true);
+                        quameVik.Android.MyLog.LogFile(JsonParser.FormatJson(JsonParser.SaveString(packet)), MyLog.JsonPath, true);
                         var cmd = body.GetString(CommonKeys.command, false);
                         var pid = body.GetString(CommonKeys.pid, false);
                         var onlineStatus = AirHelper.AgoraOnlineStatus;
@@ -1052,7 +1052,7 @@ namespace GarroVik
                 if (body != null)
                 {
                     packet["content"] = body;
-                    quameVik.Android.MyLog.LogFile(quameVik.CoreFoundation.JsonParser.FormatJson(JsonParser.SaveString(packet)), MyLog.JsonPath, true);
+                    quameVik.Android.MyLog.LogFile(JsonParser.FormatJson(JsonParser.SaveString(packet)), MyLog.JsonPath, true);
                     var pid = body.GetString(CommonKeys.pid, false);
                     var cmd = MyMqtt.GetCmd(pid);
                     if (cmd == "CheckPassword")

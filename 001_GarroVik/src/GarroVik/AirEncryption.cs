@@ -18,6 +18,7 @@ namespace GarroVik
         public string PublicKeyMd5          { get { return _publicKeyMd5; } }
         public bool IsUpdateKey { get { return _blnIsUpdateKey; } }
 
+        public static AirEncryption ShareInstance => Shares;
         public static AirEncryption Shares
         {
             get

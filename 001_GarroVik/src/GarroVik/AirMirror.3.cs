@@ -22,7 +22,7 @@ namespace GarroVik
             try
             {
                 var dm = DisplayMode;
-                if (dm == AirFeatureTypeEnum.AirMirror || dm == AirFeatureTypeEnum.VirtualDisplay || dm == AirFeatureTypeEnum.VirtualCamera)
+                if (dm == AirFeatureTypeEnum.AirMirror || dm == AirFeatureTypeEnum.VirtualDisplay || dm == AirFeatureTypeEnum.Camera)
                 {
                     //屏蔽屏幕重复刷新的定时器
                     vy2V6ve5At3?.Change(Timeout.Infinite, Timeout.Infinite);
@@ -257,7 +257,7 @@ namespace GarroVik
                     IsSupportMultiGesture = android7xState && jo.GetInt(CommonKeys.gesturemode) == 1;
                     if (AirConfig.Shares.AllowsVisibleSafeMode)
                     {
-                        SafeMode = jo.GetInt(CommonKeys.safemode) == 1 ? SafeModeEnum.Normal : SafeModeEnum.Initial;
+                        SafeMode = jo.GetInt(CommonKeys.safemode) == 1 ? SafeModeEnum.Normal : SafeModeEnum.None;
                         if (SafeMode == SafeModeEnum.Normal)
                         {
                             int safeModeTipId = jo.GetInt(CommonKeys.safemodetip);
@@ -269,7 +269,7 @@ namespace GarroVik
                     {
                         switch (Device.RootState)
                         {
-                            case AirRootState.Yes:
+                            case AirRootState.Rooted:
                             case AirRootState.Unknow:
                             case AirRootState.Adbshell:
                                 break;

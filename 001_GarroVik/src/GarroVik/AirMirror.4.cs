@@ -317,7 +317,7 @@ namespace GarroVik
             var timestamp = DateTimeHelper.CurrentUnixMilliseconds;
             var costSeconds = this.PC4V6TWADFl.GetCostSeconds();
             // Capture types are checked in order: non-root first, then camera, then root.
-            var category = this.ctmVM0A4Nfe() ? AirFeatureTypeEnum.NonRootScreenCapture : this.mGfVMupfLah() ? AirFeatureTypeEnum.Camera : AirFeatureTypeEnum.RootScreenCapture;
+            var category = this.ctmVM0A4Nfe() ? AirFeatureTypeEnum.AirMirror : this.mGfVMupfLah() ? AirFeatureTypeEnum.Camera : AirFeatureTypeEnum.VirtualDisplay;
             // The remote identifiers and region are used only when the device supports remote use
             // and the RS token is valid. Otherwise the Biz fields are used.
             var isRemote = this.Device != null && this.Device.IsRemoteSupport && TokenManager.RS.IsValid;
@@ -483,7 +483,7 @@ namespace GarroVik
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_API_USE_SECOND, useCostSeconds),
                 };
 
-                AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendCameraUseLog, dict.ToString(Newtonsoft.Json.Formatting.None));
+                AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendAirMirrorCamera, dict.ToString(Newtonsoft.Json.Formatting.None));
             }
             catch (Exception ex)
             {

@@ -71,7 +71,7 @@ namespace GarroVik
 				data.Add("session_id", Session);
 
 				data.Add("usesecond", usesecond);
-				AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendScreenCaptureUseLog, data.ToString(Formatting.None));
+				AirDataCollector.Shares.AddTask(AirDataCollector.Shares.SendAirMirrorScreenshotStat, data.ToString(Formatting.None));
 			}
 			catch (Exception ex)
 			{
@@ -282,7 +282,7 @@ namespace GarroVik
 							if (webrtc == WebRTCStateEnum.Connected)
 							{
 								//被其他客户端使用
-								Device.LinkState = LinkDeviceStateEnum.UsedByAnother;
+								Device.LinkState = LinkDeviceStateEnum.UseByOther;
 								Ld0V68s1dCj.OnCallBack(AirMsgType.RtcUseByOtherClient, Device, "", jo);
 								return;
 							}

@@ -196,5 +196,8 @@ namespace GarroVik
         RSAddonError,
         RSDisplayScreenChanged,
         RSWallpaperResult,
+        CloseConnectWindow,
+        StartHomePageWatch,
+        StopHomePageWatch,
     }
 }

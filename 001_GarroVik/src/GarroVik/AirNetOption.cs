@@ -14,6 +14,7 @@ namespace GarroVik
         public string IPAddress = string.Empty;
         public int Port;
         public int WsPort;
+        public int SocketPort { get => WsPort; set => WsPort = value; }
         public int SslPort;
         /// <summary>
         /// FilePort defaults to 8765 when the reply lacks "file_port". The other ports default to

@@ -657,6 +657,13 @@ namespace GarroVik
 
         public static string UrlCameraUseLog => AirUrl.Shares.UrlCameraUseLog;
 
+        public static string UrlAirMirrorScreenshotStat => UrlScreenCaptureUseLog;
+        public static string UrlAirMirrorCamera => UrlCameraUseLog;
+        public static string UrlStreamingRSLog => AirUrl.Shares.UrlStreamingRSLog;
+        public static string UrlAirCloudStat => AirUrl.Shares.UrlAirCloudStat;
+        public static string UrlAirIMEStat => AirUrl.Shares.UrlAirIMEStat;
+        public static string UrlHowToAddDevices => AirUrl.Shares.UrlHowToAddDevices;
+
         public static string UrlGetBusinessCommonConfig => AirUrl.Shares.UrlGetBusinessCommonConfig;
 
         public static TokenInfo TokenInfo => tokenInfo;

@@ -9,6 +9,7 @@ namespace GarroVik
     public class BusinessItem : NSObject
     {
         public string Id { get; set; } //Current Node Id
+        public string Identifier { get => Id; set => Id = value; }
         public string ParentId { get; set; } //Current Node Parent Id
         public BusinessItem Parent { get; set; }
         /// <summary>

@@ -4,7 +4,6 @@ using Foundation;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using AirConfig;
 
 namespace GarroVik
 {
@@ -108,7 +107,7 @@ namespace GarroVik
         /// <returns>The children path.</returns>
         /// <param name="path">Path.</param>
         /// <param name="parentPath">Parent path.</param>
-        public static long GetChildrenPath(ref List<string> lstPath, string path, string parentPath)
+        public static long GetChildrenPath(ref List<string> lstPath, string path, string parentPath = "")
         {
             long lngFolderSize = 0;
             DirectoryInfo di = new DirectoryInfo(path);

@@ -10,6 +10,8 @@ namespace GarroVik
     /// </summary>
     public class AirDeviceInfo : NSObject
     {
+        public string Title { get; set; }
+
         public string Value { get; set; }
 
         public bool DrawLine { get; set; }
@@ -33,6 +35,7 @@ namespace GarroVik
             // Value starts empty rather than null, so a row with no value set still has text to
             // show.
             Value = "";
+            Title = "";
             // Index is the creation time in Unix milliseconds as text, so rows built within the
             // same millisecond get the same Index.
             Index = DateTimeHelper.CurrentUnixMilliseconds.ToString();

@@ -40,6 +40,9 @@ namespace GarroVik
         /// </summary>
         public static NSColor PanelBackground { get; } = NSColor.FromDeviceWhite(1f, 0.9f);
         public static NSColor PopoverBackground { get; } = FromRgb(220, 222, 224, 1f);
+        public static NSColor PanelBackgroundColor => PanelBackground;
+        public static NSColor PopoverBackgroundColor => PopoverBackground;
+        public static NSColor ScreenBackgroundColor { get; } = FromRgb(61, 61, 61, 1f);
         public static NSColor PopoverOpaqueBackground { get; } = FromRgb(0, 0, 0, 0.85f);
         public static NSColor PopoverOpaqueHoverBackground { get; } = FromRgb(0, 0, 0, 0.35f);
         public static NSColor SafeModeBackground { get; } = FromRgb(19, 149, 241, 1f);
@@ -119,7 +122,7 @@ namespace GarroVik
         /// instead of throwing if NSColor creation fails, so callers and the static initialisers
         /// above can receive a null colour.
         /// </summary>
-        public static NSColor FromRgb(int red, int green, int blue, float alpha)
+        public static NSColor FromRgb(int red, int green, int blue, float alpha = 1f)
         {
             NSColor color = null;
             try

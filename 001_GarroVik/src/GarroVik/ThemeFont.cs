@@ -1,4 +1,3 @@
-using quameVik.ObjC;
 
 using AppKit;
 using Foundation;

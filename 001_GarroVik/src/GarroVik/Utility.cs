@@ -9,7 +9,6 @@ using System.Threading;
 using System.Timers;
 using quameVik.Android;
 using quameVik.CoreFoundation;
-using quameVikMac;
 
 namespace GarroVik
 {

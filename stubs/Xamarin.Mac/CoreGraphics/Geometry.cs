@@ -50,6 +50,7 @@ namespace CoreGraphics
         public static implicit operator CGSize(System.Drawing.SizeF s) => new CGSize(s.Width, s.Height);
         public static implicit operator CGSize(System.Drawing.Size s) => new CGSize(s.Width, s.Height);
         public System.Drawing.SizeF ToSizeF() => new System.Drawing.SizeF((float)Width, (float)Height);
+        public System.Drawing.Size ToSize() => new System.Drawing.Size((int)Width, (int)Height);
         public bool Equals(CGSize other) => this == other;
         public override bool Equals(object obj) => obj is CGSize s && this == s;
         public override int GetHashCode() => Width.GetHashCode() ^ (Height.GetHashCode() << 7);

@@ -19,7 +19,7 @@ namespace Foundation
     }
 
     [Register("NSObject", true)]
-    public class NSObject : INativeObject, IDisposable, IEquatable<NSObject>
+    public partial class NSObject : INativeObject, IDisposable, IEquatable<NSObject>
     {
         static long lastHandle;
         static readonly Dictionary<IntPtr, WeakReference<NSObject>> live = new Dictionary<IntPtr, WeakReference<NSObject>>();
@@ -27,9 +27,11 @@ namespace Foundation
 
         public NSObject()
         {
-            handle = new IntPtr(Interlocked.Increment(ref lastHandle));
+            handle = NewHandle();
             lock (live) live[handle] = new WeakReference<NSObject>(this);
         }
+
+        internal static IntPtr NewHandle() => new IntPtr(Interlocked.Increment(ref lastHandle));
 
         public NSObject(IntPtr handle) : this() { }
         public NSObject(IntPtr handle, bool alloced) : this() { }
@@ -40,8 +42,7 @@ namespace Foundation
         public Class Class => new Class(GetType());
         public virtual string Description => GetType().Name;
         public virtual string DebugDescription => Description;
-        public virtual nuint GetNativeHash() => (nuint)(ulong)(uint)GetHashCode();
-        public bool IsDisposed => handle == IntPtr.Zero;
+        public virtual nuint GetNativeHash() => (nuint)(ulong)(uint)System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 
         internal static NSObject Lookup(IntPtr h)
         {
@@ -58,20 +59,47 @@ namespace Foundation
         public virtual bool RespondsToSelector(Selector sel) => sel?.FindMethod(this) != null;
         public virtual NSObject PerformSelector(Selector sel) { sel?.Perform(this); return null; }
         public virtual NSObject PerformSelector(Selector sel, NSObject obj) { sel?.Perform(this, obj); return null; }
+        /// <summary>performSelector:withObject:afterDelay: — runs on the calling thread's run loop.</summary>
         public virtual void PerformSelector(Selector sel, NSObject obj, double delay)
         {
-            if (delay <= 0) { MainQueue.Post(() => sel?.Perform(this, obj)); return; }
-            var t = new Timer(_ => MainQueue.Post(() => sel?.Perform(this, obj)), null, TimeSpan.FromSeconds(delay), Timeout.InfiniteTimeSpan);
-            GC.KeepAlive(t);
+            var target = this;
+            NSTimer timer = null;
+            timer = NSTimer.CreateTimer(delay, t => { lock (pending) pending.Remove(timer); sel?.Perform(target, obj); });
+            timer.PerformRequest = Tuple.Create<NSObject, Selector, NSObject>(this, sel, obj);
+            lock (pending) pending.Add(timer);
+            timer.AddTo(RunLoopCore.Current);
         }
 
-        public virtual bool IsEqual(NSObject anObject) => Equals(anObject);
-        public bool Equals(NSObject other) => ReferenceEquals(this, other);
+        static readonly List<NSTimer> pending = new List<NSTimer>();
+
+        /// <summary>Cancels the delayed PerformSelector requests with this target, selector and argument.</summary>
+        public static void CancelPreviousPerformRequest(NSObject aTarget, Selector selector, NSObject argument)
+        {
+            List<NSTimer> hit;
+            lock (pending)
+            {
+                hit = pending.FindAll(t => ReferenceEquals(t.PerformRequest.Item1, aTarget) && t.PerformRequest.Item2 == selector
+                                           && Equals(t.PerformRequest.Item3, argument));
+                pending.RemoveAll(hit.Contains);
+            }
+            foreach (var t in hit) t.Invalidate();
+        }
+
+        /// <summary>isEqual: identity here; value classes (NSString, NSNumber, ...) compare contents.</summary>
+        public virtual bool IsEqual(NSObject anObject) => ReferenceEquals(this, anObject);
+        public bool Equals(NSObject other) => other is object && IsEqual(other);
         public override bool Equals(object obj) => obj is NSObject o && Equals(o);
-        public override int GetHashCode() => handle == IntPtr.Zero ? base.GetHashCode() : handle.GetHashCode();
+        public override int GetHashCode() => (int)(ulong)GetNativeHash();
         public override string ToString() => Description;
 
-        public virtual NSObject Copy() => (NSObject)MemberwiseClone();
+        /// <summary>A member-wise copy with its own handle (classes with contents to copy override).</summary>
+        public virtual NSObject Copy()
+        {
+            var c = (NSObject)MemberwiseClone();
+            c.handle = NewHandle();
+            lock (live) live[c.handle] = new WeakReference<NSObject>(c);
+            return c;
+        }
         public virtual NSObject MutableCopy() => Copy();
         public NSObject Retain() => this;
         public void Release() { }

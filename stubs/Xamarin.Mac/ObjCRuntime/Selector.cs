@@ -76,5 +76,7 @@ namespace ObjCRuntime
         public static IntPtr dlopen(string path, int mode) => IntPtr.Zero;
         public static IntPtr dlsym(IntPtr handle, string symbol) => IntPtr.Zero;
         public static int dlclose(IntPtr handle) => 0;
+        /// <summary>The value of a global pointer symbol; zero, as no native library is loaded here.</summary>
+        public static IntPtr GetIntPtr(IntPtr handle, string symbol) => IntPtr.Zero;
     }
 }

@@ -25,8 +25,8 @@ namespace System
         public static implicit operator nfloat(long value) => new nfloat((double)value);
         public static implicit operator nfloat(uint value) => new nfloat((double)value);
         public static implicit operator nfloat(ulong value) => new nfloat((double)value);
-        public static implicit operator nfloat(IntPtr value) => new nfloat((double)(long)value);
-        public static implicit operator nfloat(UIntPtr value) => new nfloat((double)(ulong)value);
+        public static implicit operator nfloat(nint value) => new nfloat((double)(long)value);
+        public static implicit operator nfloat(nuint value) => new nfloat((double)(ulong)value);
         public static explicit operator nfloat(decimal value) => new nfloat((double)value);
         public static implicit operator double(nfloat value) => value.v;
         public static explicit operator float(nfloat value) => (float)value.v;
@@ -37,7 +37,8 @@ namespace System
         public static explicit operator short(nfloat value) => (short)value.v;
         public static explicit operator byte(nfloat value) => (byte)value.v;
         public static explicit operator decimal(nfloat value) => (decimal)value.v;
-        public static explicit operator IntPtr(nfloat value) => (IntPtr)(long)value.v;
+        public static explicit operator nint(nfloat value) => (nint)(long)value.v;
+        public static explicit operator nuint(nfloat value) => (nuint)(ulong)value.v;
 
         public static nfloat operator +(nfloat a) => a;
         public static nfloat operator -(nfloat a) => new nfloat(-a.v);

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using GarroVik;
 using CoreGraphics;
 using quameVik.CoreFoundation;
+using Common = quameVik.CoreFoundation.Common;
 using MQTTnet;
 using MQTTnet.Client;
 using MQTTnet.Formatter;

@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using quameVik.CoreFoundation;
+using JsonObject = GarroVik.JsonObject;
+using JsonParser = GarroVik.JsonParser;
 using AppKit;
 using System.Security.Cryptography;
 using System.Linq;

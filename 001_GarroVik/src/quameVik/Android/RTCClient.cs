@@ -1877,7 +1877,7 @@ namespace quameVik.Android
             if (mRemoteIceList.Contains(ice))
                 return;
             // Strings that do not parse as JSON are dropped before reaching the native library.
-            if (quameVik.CoreFoundation.JsonParser.ParseJson(ice) == null)
+            if (GarroVik.JsonParser.ParseJson(ice) == null)
             {
                 return;
             }

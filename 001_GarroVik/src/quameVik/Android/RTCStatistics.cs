@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using quameVik.CoreFoundation;
+using Common = quameVik.CoreFoundation.Common;
 using System.Timers;
 using System.Threading;
 using GarroVik;

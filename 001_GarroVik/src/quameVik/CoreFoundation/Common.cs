@@ -19,6 +19,11 @@ using System.Runtime.Serialization.Formatters.Binary;
 using CoreGraphics;
 using ICSharpCode.SharpZipLib.Zip;
 using quameVik.CoreFoundation.SevenZip;
+using CompressionMethod = quameVik.CoreFoundation.SevenZip.CompressionMethod;
+using JsonArray = GarroVik.JsonArray;
+using JsonObject = GarroVik.JsonObject;
+using JsonParser = GarroVik.JsonParser;
+using JsonWriter = GarroVik.JsonWriter;
 
 namespace quameVik.CoreFoundation
 {
@@ -3033,7 +3038,7 @@ namespace quameVik.CoreFoundation
             {
                 long offset = 0L;
                 ZipFile zipFile = new ZipFile(fs, true);
-                foreach (ZipEntry ze in zipFile.Entrys)
+                foreach (ZipEntry ze in zipFile)
                 {
                     if (ze.Name.EndsWith("/iTunesMetadata.plist", StringComparison.OrdinalIgnoreCase))
                     {

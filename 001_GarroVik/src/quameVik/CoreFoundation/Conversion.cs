@@ -2,6 +2,7 @@ using quameVik.Android;
 using System;
 using System.Globalization;
 using System.Text;
+using GarroVik;
 
 namespace quameVik.CoreFoundation
 {

@@ -9,6 +9,8 @@ using System.Collections;
 using System.Text;
 using System.Linq.Expressions;
 using System.Linq;
+using GarroVik;
+using System.Windows.Forms;
 
 namespace quameVik.CoreFoundation
 {

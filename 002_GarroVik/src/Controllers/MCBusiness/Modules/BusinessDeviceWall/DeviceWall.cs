@@ -2,7 +2,6 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
-using Common;
 using System.Timers;
 
 namespace GarroVik.Controllers.MCBusiness.Modules.BusinessDeviceWall

@@ -1,0 +1,514 @@
+using System;
+using System.Threading;
+using CoreGraphics;
+using Foundation;
+using WebSocket4Net;
+
+namespace GarroVik
+{
+	/// <summary>
+	/// The mirror's state and the helpers the other parts call: the device and the account
+	/// socket it runs on, the VNC websocket, the timing watches, the flags of the current run,
+	/// the events its windows listen to and the phone requests of the VDS and camera modes.
+	/// </summary>
+	public partial class AirMirror : NSObject
+	{
+		/// <summary>Seconds to wait for the phone to accept and answer a mirror request over WAN.</summary>
+		public const int WaitVdsAuthTimeout = 60;
+
+		/// <summary>Seconds to wait for a reply that brings the first image (at most 45 s).</summary>
+		public const int WaitVdsRecvImageTimeout = 45;
+
+		#region 对象
+
+		public AirDevice Device { get; private set; }
+
+		public bool IsExtend { get; private set; }
+
+		/// <summary>The account's socket, through which every request to the phone goes.</summary>
+		AirSocket Ld0V68s1dCj;
+
+		/// <summary>The VNC/VDS websocket of this run.</summary>
+		WebSocket gOiV6Qe33bn;
+
+		/// <summary>Whether gOiV6Qe33bn was opened.</summary>
+		bool LXvV6CQGDOs;
+
+		AirStreamClient RklV6xM916c;
+
+		public VncSocketMember VncSocket { get; } = new VncSocketMember();
+
+		public NonrootParameter NonRootPara { get; } = new NonrootParameter();
+
+		AirWatchs _watchs;
+
+		AirWatchs nJZVMwQpSKd()
+		{
+			if (_watchs == null)
+			{
+				_watchs = new AirWatchs();
+			}
+			return _watchs;
+		}
+
+		public AirWatch ConnectWatch => nJZVMwQpSKd()[AirWatchKeys.ConnectKey];
+		public AirWatch UseWatch => nJZVMwQpSKd()[AirWatchKeys.UseKey];
+		public AirWatch RunApiWatch => nJZVMwQpSKd()[AirWatchKeys.RunApiKey];
+		public AirWatch SafeModeWatch => nJZVMwQpSKd()[AirWatchKeys.SafeModeKey];
+		public AirWatch GetTurnServerWatch => nJZVMwQpSKd()[AirWatchKeys.GetTurnServerKey];
+
+		#endregion
+
+		#region 运行状态
+
+		/// <summary>The feature of this run (mirror, camera, virtual display).</summary>
+		AirFeatureTypeEnum jqqV6ffUmZ5;
+
+		public AirFeatureTypeEnum DisplayMode
+		{
+			get { return jqqV6ffUmZ5; }
+			set { jqqV6ffUmZ5 = value; }
+		}
+
+		public AirFeatureTypeEnum Featuretype => DisplayMode;
+
+		/// <summary>Start time of this run (Unix ms), which tells its teardown from an older run's.</summary>
+		long UjGV6EYqTDn;
+
+		public long RunTimestamp => UjGV6EYqTDn;
+
+		/// <summary>Count of the window's connections to the phone; frames and tasks of an older one are told apart by it.</summary>
+		public int CurrentConnect { get; set; }
+
+		/// <summary>Whether this run goes through the media stream rather than the VNC socket.</summary>
+		bool zoGV6FM9KKa;
+
+		AirMirrorStatusEnum aXrVMyhvf0R;
+
+		public AirMirrorStatusEnum Status { get; set; }
+		public bool IsRunning { get; set; }
+		public bool IsStopped { get; set; }
+		public new bool IsDisposed { get; set; }
+		public bool IsPause { get; set; }
+		public bool IsActivated { get; set; }
+		public bool IsAccessibilityOn { get; set; }
+		public bool IsSupportAccessibilityOn { get; set; }
+		public bool IsSupportMultiGesture { get; set; }
+		public bool IsStartScreensharing { get; set; }
+		public bool IsARCamera { get; set; }
+		public bool IsUseARCamera { get; set; }
+		public bool HaveTriedControled { get; set; }
+		public bool HaveControled { get; set; }
+		public bool HaveClickSafeMode { get; set; }
+		public bool HasOpenVoice { get; set; }
+		public bool HasImage { get; set; }
+		public bool IsWebRTC { get; set; }
+		public bool IsInline { get; set; }
+		public bool ShiftOn { get; set; }
+		public SafeModeEnum SafeMode { get; set; }
+		public AddOnControlModeEnum AddOnControl { get; set; }
+		public AirMirrorQualityEnum CurrentQuality { get; set; }
+		public OpenAudioPlayStatusEnum OpenAudioPlayState { get; set; }
+		public OpenAudioPlayStatusEnum OpenVoipPlayState { get; set; }
+		public int VoipDuration { get; set; }
+		public CGRect DisplayResolution { get; set; }
+		public CGRect RealResolution { get; set; }
+
+		/// <summary>Version of the phone's mirror module, from its start reply.</summary>
+		public long Version { get; set; }
+
+		/// <summary>A phone that reports a mirror version has the newer tool set.</summary>
+		public long NewVersionNumber => 1;
+
+		/// <summary>Session id of this use, sent with its logs.</summary>
+		public string Session { get; set; }
+
+		/// <summary>USB serial number of the phone (no-root mirror over USB).</summary>
+		public string SerialNumber { get; set; }
+
+		/// <summary>Serial number the phone reported, cached.</summary>
+		string cxUVMA50lA8;
+
+		/// <summary>Whether the device's mirror object is being closed (Close sets it, Dispose clears it).</summary>
+		public bool IsClosing => Device?.IsClosingMirrorObject == true;
+
+		void nB0VOOLqyQZ()
+		{
+			Device.SetMirrorObjectCloseState(false);
+		}
+
+		void ResetToken()
+		{
+			Session = Common.NewGuid();
+		}
+
+		bool IsUseStreamMirror()
+		{
+			return AirConfig.ShareInstance.AllowUseStream && Device.CanUseStream();
+		}
+
+		// The kind of capture of the current run: the non-root mirror, the camera, or the
+		// virtual display (root).
+		bool ctmVM0A4Nfe() => DisplayMode == AirFeatureTypeEnum.AirMirror;
+		bool mGfVMupfLah() => DisplayMode == AirFeatureTypeEnum.Camera;
+		bool c4UVM3Fhnka() => DisplayMode == AirFeatureTypeEnum.VirtualDisplay;
+
+		/// <summary>Finds the device of this mirror in a list.</summary>
+		bool r9uVM97aw1r(AirDevice dev)
+		{
+			return dev != null && dev.DeviceID.Compare(Device.DeviceID);
+		}
+
+		#endregion
+
+		#region 画面与统计
+
+		/// <summary>The quality last asked of the phone.</summary>
+		AirMirrorQualityEnum tYpVMUwnlA0;
+
+		/// <summary>Whether the first image of the socket came (and the quality was set after it).</summary>
+		bool XJYV6di2AbE;
+
+		/// <summary>Whether any data came over the socket.</summary>
+		bool n3sV64h9UQV;
+
+		/// <summary>Whether images are taken in; cleared when the VDS stops.</summary>
+		bool cChVMeEoXJg;
+
+		/// <summary>Whether received frames are dropped without being counted.</summary>
+		bool DFDVMcVVLkd;
+
+		void QL3VOqRD5EH(bool dropFrames)
+		{
+			DFDVMcVVLkd = dropFrames;
+		}
+
+		/// <summary>Whether the VDS was authorised on the phone.</summary>
+		bool NWrV6IUybw2;
+
+		/// <summary>Whether the phone answered the last refresh (IsVncReady).</summary>
+		bool LBcV6bxXuKp;
+
+		/// <summary>Refresh requests in a row that brought no image.</summary>
+		int J2HV6jEXaOt;
+
+		ManualResetEvent z6fV6X5ULBT;
+		ManualResetEvent JFLV6hbyniF;
+
+		void WnUVMQ3JwjW(bool ready)
+		{
+			IsVncReady = ready;
+		}
+
+		ManualResetEvent YvUVMDB1HuX()
+		{
+			return EventWaiting;
+		}
+
+		/// <summary>The heartbeat and refresh timer.</summary>
+		System.Threading.Timer vy2V6ve5At3;
+
+		void OnHeartBeat(object state)
+		{
+			SendHeartBeatPacket();
+			CheckRefreshRate();
+		}
+
+		/// <summary>The modifier keys held down on the remote.</summary>
+		KeyFlags olPVMYj9gdN;
+
+		DateTime zf1V6KEuIUi;
+		TouchEventTypeEnum J3oV67XAQH9;
+
+		/// <summary>When the socket opened; the first image's delay and the lock report count from it.</summary>
+		DateTime F5yV6HDp1nJ;
+
+		/// <summary>Seconds from the socket's opening to the first image.</summary>
+		long yh9V6aec69T;
+
+		DateTime Dg2V6eOAabI;
+		DateTime PC4V6TWADFl;
+		DateTime ebFV6kAo1Kt;
+
+		/// <summary>Bytes of images received in this run.</summary>
+		double Mr9V6GK068L;
+
+		/// <summary>Bytes in the current one-second window, and the largest window.</summary>
+		long DgGV6q2dFWw;
+		long GHeV6lXHQPO;
+
+		long LIsV6mOlJmL;
+		long sLUV6Lb570p;
+
+		/// <summary>The display rect of the first image (camera and stream).</summary>
+		CGRect g6FV6og9x4i;
+
+		bool? EjfV6Sf1Pr7;
+		int RgQV6VMFy4W;
+		bool AncV62E2LMj;
+
+		VDSResultEnum p06V6NoXZAP;
+
+		public CameraResultEnum CameraStatus { get; set; }
+		public bool IsSwitchCamera { get; set; }
+		public bool IsRearCamera { get; set; }
+		public bool IsFlashOn { get; set; }
+		public int CameraCurrentID { get; set; }
+		public bool IsCameraOpen { get; set; }
+		public bool IsSetCameraFlash { get; set; }
+		public bool SetCameraFlashOpenState { get; set; }
+
+		/// <summary>Camera destroy events still to be ignored (a camera switch closes and reopens it).</summary>
+		public int IgnoreCameraDestroy { get; set; }
+
+		int SveVMbKqW8T;
+		int VdnVMd6WS3e;
+
+		public int CameraOrientation
+		{
+			get { return SveVMbKqW8T; }
+			set { SveVMbKqW8T = value; }
+		}
+
+		public int CameraOriginalOrientation
+		{
+			get { return VdnVMd6WS3e; }
+			set { VdnVMd6WS3e = value; }
+		}
+
+		bool PQXV6Yk4IAP;
+		bool YjUV6yJNht1;
+
+		void pHxVMVi2wZM()
+		{
+			IsOpenAutoSyncClip = SwitchIme(1);
+		}
+
+		#endregion
+
+		#region 事件
+
+		EventHandler<AirMirrorScreenshotArgs> StrVMjFXThW;
+		EventHandler<CloseVncSocketArgs> SNMVMaaTbjL;
+		EventHandler bOQVM7lFtEN;
+		EventHandler<int> QbGVMo9BVLO;
+
+		public event EventHandler<AirMirrorScreenshotArgs> ScreenshotCallBack
+		{
+			add { StrVMjFXThW += value; }
+			remove { StrVMjFXThW -= value; }
+		}
+
+		public event EventHandler<CloseVncSocketArgs> CloseVncSocketCallBack
+		{
+			add { SNMVMaaTbjL += value; }
+			remove { SNMVMaaTbjL -= value; }
+		}
+
+		public event EventHandler StreamStateChanged
+		{
+			add { bOQVM7lFtEN += value; }
+			remove { bOQVM7lFtEN -= value; }
+		}
+
+		public event EventHandler<int> OrientationChanged
+		{
+			add { QbGVMo9BVLO += value; }
+			remove { QbGVMo9BVLO -= value; }
+		}
+
+		#endregion
+
+		#region 套接字
+
+		void XBJVOWkSnm2(object sender, EventArgs e) => OnVncSocketOpened(sender, e);
+		void uJLVOpeGGiA(object sender, EventArgs e) => OnVncSocketClosed(sender, e);
+		void BqKVOixnn4i(object sender, SuperSocket.ClientEngine.ErrorEventArgs e) => OnVncSocketError(sender, e);
+
+		/// <summary>
+		/// Closes the VNC websocket of the run that runTimestamp names (0: of whatever run).
+		/// </summary>
+		void CYWVOmIgu4Y(string fromModule, long runTimestamp)
+		{
+			try
+			{
+				if (runTimestamp != 0 && runTimestamp != UjGV6EYqTDn)
+				{
+					return;
+				}
+				StopHeartBeat();
+				var socket = gOiV6Qe33bn;
+				if (socket != null && LXvV6CQGDOs)
+				{
+					Log.Information("CloseVncSocket {0}, {1}", fromModule, Device?.Info);
+					LXvV6CQGDOs = false;
+					if (socket.State == WebSocketState.Open || socket.State == WebSocketState.Connecting)
+					{
+						socket.Close();
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "AirMirror.CloseVncSocket");
+			}
+		}
+
+		void StopVDSWebsocket(long runTimestamp)
+		{
+			CYWVOmIgu4Y("StopVDSWebsocket", runTimestamp);
+		}
+
+		/// <summary>The socket address for a WAN run (and for the VDS to listen on).</summary>
+		bool L3HVOod6aME() => InitVncSocketUrl();
+
+		bool CreateWebsocketToWss(string fromModule) => InitVncSocketUrl();
+
+		bool CreateForwardSocket(string fromModule) => CreateVncSocket();
+
+		void TA0VOY6pPgm()
+		{
+			CYWVOmIgu4Y("StopWebAirMirror", UjGV6EYqTDn);
+		}
+
+		void nnRVOM1VXaT(string fromModule) => SendSessionPacket(fromModule);
+
+		void SendData(byte[] buffer) => SendVncData(buffer);
+
+		void SendStreamRemote(byte[] buffer)
+		{
+			Stream?.SendData(buffer);
+		}
+
+		void SetVdsQuality(AirMirrorQualityEnum quality)
+		{
+			SetVncQuality(quality, "SetVdsQuality");
+		}
+
+		public void GetFullImage() => GetVdsFullImage();
+
+		/// <summary>Starts a run over the media stream (remote support).</summary>
+		public void Start(AirFeatureTypeEnum mode) => Start(mode, true);
+
+		#endregion
+
+		#region 请求
+
+		ExecuteResult R2cVO7D2l1s(string url, int timeSec, int timeOut, bool inIniSocket, bool inRecvNow, bool useE2ee, bool ignoreVerify7bb)
+		{
+			return GetDataFromPhoneWithRetry(url, timeSec, timeOut, inIniSocket, inRecvNow, useE2ee, ignoreVerify7bb);
+		}
+
+		ExecuteResult ExecuteRequest(string url, int timeSec, int timeOut, bool inIniSocket, bool inRecvNow, bool useE2ee, bool ignoreVerify7bb)
+		{
+			return GetDataFromPhoneWithRetry(url, timeSec, timeOut, inIniSocket, inRecvNow, useE2ee, ignoreVerify7bb);
+		}
+
+		/// <summary>
+		/// A VDS request to the phone: None when it reports success, the phone's error code
+		/// (VersionNotSupport ... AELimitScreenshot) when it refuses, with its safe-mode flag and
+		/// media key.
+		/// </summary>
+		ExecuteVDSResult ExecuteVdsRequest(string url, bool inIniSocket, bool inRecvNow, bool useE2ee)
+		{
+			var result = new ExecuteVDSResult();
+			var ret = GetDataFromPhoneWithRetry(url, 15, WaitVdsAuthTimeout, inIniSocket, inRecvNow, useE2ee, false);
+			var json = ret.Value as JsonObject;
+			if (ret.Code == 1 && json != null)
+			{
+				if (json.GetInt(CommonKeys.result) == 1)
+				{
+					result.Code = VDSResultEnum.None;
+				}
+				else if (json.ContainsKey(CommonKeys.errorcode))
+				{
+					result.Code = (VDSResultEnum)json.GetInt(CommonKeys.errorcode);
+				}
+				else
+				{
+					result.Code = VDSResultEnum.InitVDSFail;
+				}
+				result.IsSafeMode = json.GetInt(CommonKeys.safemode) == 1;
+				result.MqttKey = json.GetString(CommonKeys.key, false);
+			}
+			else if (ret.Code == -1008)
+			{
+				result.Code = VDSResultEnum.NoRemoteAccess;
+			}
+			Log.Information("ExecuteVdsRequest {0}, {1}, {2}", url, result, Device?.Info);
+			return result;
+		}
+
+		/// <summary>Stops the VDS of an old phone on LAN and ends the run.</summary>
+		void UsbStopVDS()
+		{
+			var runTimestamp = UjGV6EYqTDn;
+			StopVDS(false, runTimestamp);
+			Dispose("UsbStopVDS", runTimestamp);
+		}
+
+		public void SendUseLog(int status, int errorCode)
+		{
+			SendUseLog(status, errorCode, "");
+		}
+
+		void OenVOUyB1JY(int status, int errorCode, string errorText) => SendStreamingUseLog(status, errorCode, errorText);
+
+		void h5aVOsq5Cwr(int status, int errorCode, string errorText) => SendMirrorUseLog(status, errorCode, errorText);
+
+		public void SendStreamingLog(int status, int errorCode, string errorText) => SendStreamingUseLog(status, errorCode, errorText);
+
+		void CwVVO6dP4hl(bool status, string fromModule) => SendVncLockOperation(status, fromModule);
+
+		#endregion
+
+		#region 声音与摄像头
+
+		public AudioPlayoutputStatusEnum OpenVoipPlayoutput()
+		{
+			return EnableVoip(true);
+		}
+
+		public bool StopVoipPlayoutput()
+		{
+			return EnableVoip(false) == AudioPlayoutputStatusEnum.Success;
+		}
+
+		/// <summary>The current camera frame from the phone.</summary>
+		public NSData GetCameraImage()
+		{
+			return GetImageFromPhone(string.Format(AirPhoneInterface.URL_Camera_Frame2, Ld0V68s1dCj.Biz_DeviceID));
+		}
+
+		/// <summary>A photo taken by the phone's current camera, turned by rotation degrees.</summary>
+		public NSData SaveCameraImage(int rotation)
+		{
+			var format = zoGV6FM9KKa ? AirPhoneInterface.URL_CAMERA_STREAMING_TAKE_PIC : AirPhoneInterface.URL_CAMERA_TAKE_PIC;
+			return GetImageFromPhone(string.Format(format, Ld0V68s1dCj.Biz_DeviceID, CameraCurrentID, rotation));
+		}
+
+		/// <summary>A full-resolution screenshot of the virtual display.</summary>
+		public NSData SaveVDSImage()
+		{
+			return GetHighDefinitionScreenshot();
+		}
+
+		/// <summary>Stops the camera on the phone (or its stream) and ends the run.</summary>
+		public void StopCamera(bool forcedStop, bool ignoreVerify7bb, long runTimestamp)
+		{
+			CameraStatus = CameraResultEnum.StopCamera;
+			if (zoGV6FM9KKa)
+			{
+				StopStreaming(forcedStop);
+			}
+			else
+			{
+				var ret = GetDataFromPhoneWithRetry(string.Format(AirPhoneInterface.URL_Camera_Stop, Ld0V68s1dCj.Biz_DeviceID), 15, 45, false, false, false, ignoreVerify7bb);
+				Log.Debug("StopCamera {0}, {1}", Device?.Info, ret);
+			}
+			Dispose("StopCamera", runTimestamp == 0 ? UjGV6EYqTDn : runTimestamp);
+		}
+
+		#endregion
+	}
+}

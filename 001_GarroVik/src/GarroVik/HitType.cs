@@ -1,0 +1,11 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Kind of an analytics hit.
+    /// </summary>
+    public enum HitType
+    {
+        Event,
+        PageView
+    }
+}

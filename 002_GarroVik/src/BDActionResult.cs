@@ -1,0 +1,12 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Outcome of fetching the deployment package.
+    /// </summary>
+    public enum BDActionResult
+    {
+        None,
+        Succeed,
+        Fail
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Actions of the links in the add-device text.
+    /// </summary>
+    public enum CustomLinkActionNameEnum
+    {
+        download,
+        copyUrl
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Kind of a guide tip, passed as its show time.
+    /// </summary>
+    public enum PopoverType
+    {
+        Succeed,
+        Closing
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// HTTP methods, by name.
+    /// </summary>
+    public enum WebMethod
+    {
+        GET
+    }
+}

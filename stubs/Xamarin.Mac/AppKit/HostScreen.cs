@@ -1,0 +1,361 @@
+// Stand-in for macOS (AppKit): the screen and the mouse of this host, which has no display.
+// It writes one line to stderr for each window shown, hidden or closed, each alert or panel run
+// and each notification shown, and reads plain commands from stdin (one per line), run on the
+// main thread:
+//   windows                 list the open windows
+//   show <window>           a window's outlets: name, type, text or title, state, hidden
+//   click <outlet|title>    click a button (or choose a menu item) in the open windows
+//   type <outlet> <text>    type text into a field (then Return), as a person would
+//   menu [<title>]          choose an item of the main menu (without a title: list them)
+//   quit                    NSApplication.Terminate
+// <window> is a window's number (#2 or 2), its controller's or class name, or its title.
+// While an alert or panel waits, a line that answers it goes to it (the last one asked first):
+// for an alert a button number or title (empty line = the first button), for a panel a path.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Foundation;
+
+namespace AppKit
+{
+    internal static class HostScreen
+    {
+        static readonly object outGate = new object();
+        static readonly object gate = new object();
+        static readonly List<Question> questions = new List<Question>();
+        static Thread reader;
+        static volatile bool reading;
+
+        sealed class Question
+        {
+            public Func<string, string> Match;
+            public Action<string> Then;
+            public volatile bool Done;
+            public string Answer;
+        }
+
+        public static void Write(string line)
+        {
+            lock (outGate)
+            {
+                Console.Error.WriteLine(line);
+                Console.Error.Flush();
+            }
+        }
+
+        internal static void WindowEvent(NSWindow w, string what) => Write($"window {what}: {Describe(w)}");
+
+        /// <summary>Hook for a notification shown to the user (NSUserNotificationCenter).</summary>
+        internal static void Notification(string title, string subtitle, string text)
+            => Write("notification: " + string.Join(" | ", new[] { title, subtitle, text }.Where(s => !string.IsNullOrEmpty(s))));
+
+        // ---- Questions (alerts, panels) ----
+
+        /// <summary>Writes the prompt and waits, running the main loop, for the stdin line that
+        /// answers it (match gives the answer, or null for a line that is no answer). Null when
+        /// nothing reads stdin (no host, or stdin ended).</summary>
+        internal static string Ask(string prompt, Func<string, string> match)
+        {
+            Write(prompt);
+            var q = Enqueue(match, null);
+            if (q == null) return null;
+            while (!q.Done)
+            {
+                if (MainQueue.IsMainThread)
+                {
+                    try { MainQueue.RunOnce(TimeSpan.FromMilliseconds(100)); }
+                    catch (Exception e) { NSApplication.ReportException(e); }
+                }
+                else Thread.Sleep(50);
+            }
+            return q.Answer;
+        }
+
+        /// <summary>Writes the prompt; then runs on the main thread with the answer (null when nothing
+        /// reads stdin).</summary>
+        internal static void AskLater(string prompt, Func<string, string> match, Action<string> then)
+        {
+            Write(prompt);
+            if (Enqueue(match, then) != null) return;
+            if (MainQueue.IsPumping) MainQueue.Post(() => then(null));
+            else then(null);
+        }
+
+        static Question Enqueue(Func<string, string> match, Action<string> then)
+        {
+            lock (gate)
+            {
+                if (!reading) return null;
+                var q = new Question { Match = match, Then = then };
+                questions.Add(q);
+                return q;
+            }
+        }
+
+        static void Complete(Question q, string answer)
+        {
+            q.Answer = answer;
+            q.Done = true;
+            if (q.Then != null) MainQueue.Post(() => q.Then(answer));
+            MainQueue.Wake();
+        }
+
+        static bool TryAnswer(string line)
+        {
+            lock (gate)
+            {
+                if (questions.Count == 0) return false;
+                var q = questions[questions.Count - 1];     // the one asked last (an alert run from another's loop ends first)
+                var answer = q.Match(line);
+                if (answer == null) return false;
+                questions.RemoveAt(questions.Count - 1);
+                Complete(q, answer);
+                return true;
+            }
+        }
+
+        // ---- Reading stdin ----
+
+        internal static void StartReading()
+        {
+            lock (gate)
+            {
+                if (reader != null) return;
+                reading = true;
+                reader = new Thread(ReadLoop) { IsBackground = true, Name = "stdin commands" };
+            }
+            reader.Start();
+        }
+
+        static void ReadLoop()
+        {
+            try
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    if (TryAnswer(line)) continue;
+                    var command = line;
+                    MainQueue.Post(() => Run(command));
+                }
+            }
+            catch (Exception e) { Write("stdin: " + e.Message); }
+            lock (gate)
+            {
+                reading = false;
+                foreach (var q in questions) Complete(q, null);
+                questions.Clear();
+            }
+        }
+
+        // ---- Commands ----
+
+        const string Usage = "commands: windows | show <window> | click <outlet|title> | type <outlet> <text> | menu [<title>] | quit";
+
+        internal static void Run(string line)
+        {
+            line = (line ?? "").Trim();
+            if (line.Length == 0) return;
+            int sp = line.IndexOf(' ');
+            string verb = (sp < 0 ? line : line.Substring(0, sp)).ToLowerInvariant();
+            string rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+            try
+            {
+                switch (verb)
+                {
+                    case "windows": ListWindows(); break;
+                    case "show": Show(rest); break;
+                    case "click": Click(rest); break;
+                    case "type": TypeText(rest); break;
+                    case "menu": ChooseMenu(rest); break;
+                    case "quit": NSApplication.SharedApplication.Terminate(null); break;
+                    default: Write(Usage); break;
+                }
+            }
+            catch (Exception e) { NSApplication.ReportException(e); }
+        }
+
+        static IEnumerable<NSWindow> OpenWindows()
+        {
+            var all = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).ToList();
+            var key = all.FirstOrDefault(w => w.IsKeyWindow);
+            if (key != null) { all.Remove(key); all.Insert(0, key); }
+            return all;
+        }
+
+        static string NameOf(NSWindow w)
+            => w.WindowController?.GetType().Name ?? w.ContentViewController?.GetType().Name ?? w.GetType().Name;
+
+        static string Describe(NSWindow w)
+        {
+            var s = $"#{w.WindowNumber} {NameOf(w)}";
+            if (!string.IsNullOrEmpty(w.Title)) s += $" \"{w.Title}\"";
+            if (w.IsKeyWindow) s += " (key)";
+            if (w.SheetParent != null) s += $" (sheet of #{w.SheetParent.WindowNumber})";
+            return s;
+        }
+
+        static void ListWindows()
+        {
+            var list = OpenWindows().ToList();
+            Write($"windows: {list.Count}");
+            foreach (var w in list) Write("  " + Describe(w));
+        }
+
+        static NSWindow FindWindow(string name)
+        {
+            var all = NSApplication.SharedApplication.Windows;
+            string n = name.TrimStart('#');
+            if (long.TryParse(n, out long num)) return all.FirstOrDefault(w => (long)w.WindowNumber == num);
+            return OpenWindows().Concat(all).FirstOrDefault(w => Same(NameOf(w), name) || Same(w.GetType().Name, name) || Same(w.Title, name));
+        }
+
+        static bool Same(string a, string b) => a != null && string.Equals(a.Trim().TrimEnd('…', '.'), b.Trim().TrimEnd('…', '.'), StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>A window's outlets: those of the nibs whose root is the window or a view in it;
+        /// for a window made in code, its views.</summary>
+        static List<KeyValuePair<string, NSObject>> OutletsOf(NSWindow w)
+        {
+            var result = new List<KeyValuePair<string, NSObject>>();
+            foreach (var nib in NibLoader.Loaded)
+            {
+                if (nib.Root == w || (nib.Root is NSView v && v.Window == w))
+                    foreach (var o in nib.Outlets)
+                        if (!result.Any(r => r.Key == o.Key && r.Value == o.Value)) result.Add(o);
+            }
+            if (result.Count == 0 && w.ContentView != null)
+                foreach (var v in Descendants(w.ContentView))
+                    result.Add(new KeyValuePair<string, NSObject>(string.IsNullOrEmpty(v.Identifier) ? "-" : v.Identifier, v));
+            return result;
+        }
+
+        static IEnumerable<NSView> Descendants(NSView root)
+        {
+            foreach (var v in root.Subviews)
+            {
+                yield return v;
+                foreach (var d in Descendants(v)) yield return d;
+            }
+        }
+
+        static void Show(string name)
+        {
+            var w = FindWindow(name);
+            if (w == null) { Write($"show: no window '{name}'"); return; }
+            Write("window " + Describe(w) + (w.IsVisible ? "" : " (not shown)"));
+            foreach (var o in OutletsOf(w)) Write("  " + DescribeOutlet(o.Key, o.Value));
+        }
+
+        static string DescribeOutlet(string name, NSObject o)
+        {
+            var parts = new List<string> { name, o.GetType().Name };
+            string text = o is NSButton b ? b.Title
+                : o is NSControl c ? c.StringValue
+                : o is NSTextView tv ? tv.Value
+                : o is NSMenuItem mi ? mi.Title
+                : null;
+            if (text != null) parts.Add("\"" + text.Replace("\n", "\\n") + "\"");
+            if (o is NSButton button) parts.Add("state=" + button.State);
+            if (o is NSControl control && !control.Enabled) parts.Add("disabled");
+            if (o is NSView view && view.IsHiddenOrHasHiddenAncestor) parts.Add("hidden");
+            if (o is NSMenuItem item && item.Hidden) parts.Add("hidden");
+            return string.Join("  ", parts);
+        }
+
+        /// <summary>An outlet (by name) or a button (by title) in the open windows, key window first.</summary>
+        static NSObject FindControl(string what)
+        {
+            var windows = OpenWindows().ToList();
+            foreach (var w in windows)
+                foreach (var o in OutletsOf(w))
+                    if (o.Key == what) return o.Value;
+            foreach (var w in windows)
+                foreach (var o in OutletsOf(w))
+                    if (Same(o.Key, what)) return o.Value;
+            foreach (var w in windows)
+                foreach (var v in Descendants(w.ContentView))
+                    if (v is NSButton b && !b.IsHiddenOrHasHiddenAncestor && Same(b.Title, what)) return b;
+            return null;
+        }
+
+        static void Click(string what)
+        {
+            if (what.Length == 0) { Write(Usage); return; }
+            var target = FindControl(what) ?? FindMenuItem(what);
+            switch (target)
+            {
+                case NSControl control:
+                    if (control.IsHiddenOrHasHiddenAncestor) { Write($"click: {what} is hidden"); return; }
+                    if (!control.Enabled) { Write($"click: {what} is disabled"); return; }
+                    Write($"click: {what}");
+                    control.PerformClick(null);
+                    break;
+                case NSMenuItem item:
+                    Choose(item, what);
+                    break;
+                default:
+                    Write(target == null ? $"click: nothing named '{what}' in the open windows or the menu" : $"click: {what} is a {target.GetType().Name}, not a button");
+                    break;
+            }
+        }
+
+        static void TypeText(string rest)
+        {
+            int sp = rest.IndexOf(' ');
+            string name = sp < 0 ? rest : rest.Substring(0, sp);
+            string text = sp < 0 ? "" : rest.Substring(sp + 1);
+            var found = FindControl(name);
+            if (found is NSView v && v.IsHiddenOrHasHiddenAncestor) { Write($"type: {name} is hidden"); return; }
+            switch (found)
+            {
+                case NSTextField field:
+                    Write($"type: {name}");
+                    field.Window?.MakeFirstResponder(field);
+                    field.EnterText(text);
+                    break;
+                case NSTextView view:
+                    Write($"type: {name}");
+                    view.Window?.MakeFirstResponder(view);
+                    view.Value = text;
+                    break;
+                case null:
+                    Write($"type: no field '{name}' in the open windows");
+                    break;
+                case NSObject other:
+                    Write($"type: {name} is a {other.GetType().Name}, not a text field");
+                    break;
+            }
+        }
+
+        static NSMenuItem FindMenuItem(string title)
+            => NSApplication.SharedApplication.MainMenu?.Leaves().Select(l => l.item).FirstOrDefault(i => Same(i.Title, title));
+
+        static void ChooseMenu(string title)
+        {
+            if (title.Length == 0)
+            {
+                foreach (var (path, leaf) in NSApplication.SharedApplication.MainMenu?.Leaves() ?? Enumerable.Empty<(string, NSMenuItem)>())
+                    if (!leaf.IsHiddenOrHasHiddenAncestor) Write("  " + path + (Available(leaf) ? "" : "  (disabled)"));
+                return;
+            }
+            var item = FindMenuItem(title);
+            if (item == null) { Write($"menu: no item '{title}'"); return; }
+            Choose(item, title);
+        }
+
+        static void Choose(NSMenuItem item, string what)
+        {
+            if (item.IsHiddenOrHasHiddenAncestor || !Available(item))
+            {
+                Write($"menu: '{what}' is not available");
+                return;
+            }
+            Write($"menu: {item.Title}");
+            if (!item.Perform()) Write($"menu: nothing answers '{item.Title}'");
+        }
+
+        /// <summary>An item with nothing to send is disabled, as AppKit shows it.</summary>
+        static bool Available(NSMenuItem item) => item.Enabled && (item.Action != null || item.HasActivatedHandler);
+    }
+}

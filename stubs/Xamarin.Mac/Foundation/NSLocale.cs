@@ -1,0 +1,48 @@
+// Stand-in for macOS (Foundation): NSLocale from the process's .NET culture (en_US when the
+// environment sets none, as under LANG=C).
+using System.Globalization;
+
+namespace Foundation
+{
+    [Register("NSLocale", true)]
+    public class NSLocale : NSObject
+    {
+        internal readonly CultureInfo Culture;
+
+        public NSLocale(string identifier) { Culture = CultureInfo.GetCultureInfo((identifier ?? "").Replace('_', '-')); }
+        NSLocale(CultureInfo culture) { Culture = culture; }
+
+        public static NSLocale CurrentLocale
+        {
+            get
+            {
+                var c = CultureInfo.CurrentCulture;
+                return new NSLocale(c.Name.Length == 0 ? CultureInfo.GetCultureInfo("en-US") : c);
+            }
+        }
+
+        public static string[] PreferredLanguages
+        {
+            get
+            {
+                var c = CultureInfo.CurrentUICulture;
+                return new[] { c.Name.Length == 0 ? "en-US" : c.Name };
+            }
+        }
+
+        public string LocaleIdentifier => Culture.Name.Replace('-', '_');
+        public string Identifier => LocaleIdentifier;
+        public string LanguageCode => Culture.TwoLetterISOLanguageName;
+
+        /// <summary>The region (null for a language-only locale).</summary>
+        public string CountryCode
+        {
+            get
+            {
+                if (Culture.IsNeutralCulture) return null;
+                try { return new RegionInfo(Culture.Name).TwoLetterISORegionName; }
+                catch (System.ArgumentException) { return null; }
+            }
+        }
+    }
+}
