@@ -234,6 +234,8 @@ namespace GarroVik
             }
         }
 
+        public static AirConfig Shares => ShareInstance;
+
         public string AndroidQPopupDontSupportToutchKey
         {
             get

@@ -139,6 +139,12 @@ namespace GarroVik
 
         public WebSocket WebSocket { get => _ws; }
 
+        // The 001 callers' forms: this pipe keeps no opened flag to reset, and the third Send
+        // argument only names the caller for the log.
+        public void Close(string fromModule, bool resetPipeIsOpened) => Close(fromModule);
+
+        public void Send(string sendtext, string sendvalue, string fromModule) => Send(sendtext, sendvalue);
+
         public void Close(string fromModule)
         {
             Log.Information("AirDevicePipe.Close -> name: {0}, from={1},RunTimestamp={2}", _device.Info, fromModule, _runTimestamp);

@@ -30,6 +30,13 @@ namespace MQTTnet.Client
         const byte CONNECT = 1, CONNACK = 2, PUBLISH = 3, PUBACK = 4, PUBREC = 5, PUBREL = 6, PUBCOMP = 7,
                    SUBSCRIBE = 8, SUBACK = 9, PINGREQ = 12, PINGRESP = 13, DISCONNECT = 14;
         static readonly TimeSpan KeepAlive = TimeSpan.FromSeconds(15);
+        /// <summary>MQTT 3.1.1's CONNACK return codes 0 to 5.</summary>
+        static readonly MqttClientConnectResultCode[] ConnAckCodes =
+        {
+            MqttClientConnectResultCode.Success, MqttClientConnectResultCode.UnsupportedProtocolVersion,
+            MqttClientConnectResultCode.ClientIdentifierNotValid, MqttClientConnectResultCode.ServerUnavailable,
+            MqttClientConnectResultCode.BadUserNameOrPassword, MqttClientConnectResultCode.NotAuthorized,
+        };
 
         readonly MqttNetEventLogger logger;
         readonly SemaphoreSlim writeLock = new SemaphoreSlim(1, 1);
@@ -95,7 +102,7 @@ namespace MQTTnet.Client
             catch { Close(); throw; }
             if (header[0] >> 4 != CONNACK || ack.Length < 2) { Close(); throw new IOException("broker did not answer with CONNACK"); }
 
-            var result = new MqttClientConnectResult { ResultCode = ack[1] == 0 ? MqttClientConnectResultCode.Success : (MqttClientConnectResultCode)(131 + ack[1]) };
+            var result = new MqttClientConnectResult { ResultCode = ack[1] < ConnAckCodes.Length ? ConnAckCodes[ack[1]] : MqttClientConnectResultCode.ServerUnavailable };
             if (result.ResultCode != MqttClientConnectResultCode.Success)
             {
                 Log("connect refused: " + result.ResultCode);

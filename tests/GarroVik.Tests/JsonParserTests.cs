@@ -44,6 +44,8 @@ namespace GarroVik.Tests
             Assert.Equal(1.2345678901234568E+29, ((JsonNumber)numbers[7]).Value);
             // A long beyond double precision is written back digit for digit.
             Assert.Equal("[0,-7,9007199254740993,1.5,-0.25,2000,0.01,1.2345678901234568E+29]", JsonParser.SaveString(numbers));
+            // Beyond double's range a number reads as infinity rather than failing the whole text.
+            Assert.Equal(double.NegativeInfinity, ((JsonNumber)((JsonObject)JsonParser.ParseJson("{\"x\":-1e400}"))["x"]).Value);
         }
 
         [Fact]
@@ -62,8 +64,8 @@ namespace GarroVik.Tests
         {
             JsonArray list = new JsonArray();
             list.Add("a\u0001");
-            list.Add(3);
-            list.Add(true);
+            list.Add(new JsonNumber(3));
+            list.Add(JsonBoolean.True);
             JsonObject json = new JsonObject
             {
                 { "text", "line1\nline2" },

@@ -1546,7 +1546,7 @@ namespace GarroVik
 				}
 				#endregion
 
-				public void OnDeviceStatusChanged(AirDeviceStatus status, string fromModule) {
+				public void OnDeviceStatusChanged(AirDeviceStatus status, string fromModule = "") {
 					Log.Debug (___CN(445232), status, Info, fromModule);
 
 					var arg = new AirDeviceStatusArgs (this, status);

@@ -31,6 +31,12 @@ namespace GarroVik
 			return false;
 		}
 
+		public static bool IsOnline(this AirDevice device)
+		{
+			if (device == null) return false;
+			return device.UIStatus == AirDeviceStatus.Lan || device.UIStatus == AirDeviceStatus.Wan;
+		}
+
 		public static bool IsEQAndDroid4x4(this AirDevice dev)
 		{
 			if (dev != null){

@@ -41,21 +41,6 @@ namespace GarroVik
             Add(item == null ? (IJsonType)JsonNull.Null : new JsonString(item));
         }
 
-        public void Add(long item)
-        {
-            Add(new JsonNumber(item));
-        }
-
-        public void Add(double item)
-        {
-            Add(new JsonNumber(item));
-        }
-
-        public void Add(bool item)
-        {
-            Add(item ? JsonBoolean.True : JsonBoolean.False);
-        }
-
         public void Insert(int index, IJsonType item)
         {
             _items.Insert(index, item ?? JsonNull.Null);

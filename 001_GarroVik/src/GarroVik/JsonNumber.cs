@@ -16,10 +16,6 @@ namespace GarroVik
 
         private readonly bool _isLong;
 
-        public JsonNumber(int value) : this((long)value)
-        {
-        }
-
         public JsonNumber(long value)
         {
             _value = value;

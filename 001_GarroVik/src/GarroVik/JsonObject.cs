@@ -4,9 +4,9 @@ using System.Collections.Generic;
 namespace GarroVik
 {
     /// <summary>
-    /// A JSON object: names in the order they were added, each with one JSON value. Add throws
-    /// on a name already present, the indexer sets or replaces; reading a missing name gives null.
-    /// A null value is kept as JsonNull.Null. ToString gives the JSON text.
+    /// A JSON object: names in the order they were added, each with one JSON value. Add throws on
+    /// a name already present or a null name; the indexer sets or replaces. Reading a missing or
+    /// null name gives null; a null value is kept as JsonNull.Null. ToString gives the JSON text.
     /// </summary>
     public class JsonObject : IJsonType, IDictionary<string, IJsonType>
     {
@@ -44,7 +44,7 @@ namespace GarroVik
             get
             {
                 IJsonType value;
-                return _values.TryGetValue(key, out value) ? value : null;
+                return TryGetValue(key, out value) ? value : null;
             }
             set
             {

@@ -316,7 +316,13 @@ namespace GarroVik
                 {
                     return new JsonNumber(longValue);
                 }
-                return new JsonNumber(double.Parse(number, NumberStyles.Float, CultureInfo.InvariantCulture));
+                double doubleValue;
+                if (!double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out doubleValue))
+                {
+                    // Only a number beyond double's range fails here; like JavaScript, it reads as infinity.
+                    doubleValue = number[0] == '-' ? double.NegativeInfinity : double.PositiveInfinity;
+                }
+                return new JsonNumber(doubleValue);
             }
 
             private void RequireDigits()

@@ -31,7 +31,6 @@ namespace AppKit
         public virtual double Duration { get; set; } = 0.25;
         public virtual CAMediaTimingFunction TimingFunction { get; set; }
         public virtual Action CompletionHandler { get; set; }
-        public virtual bool AllowsImplicitAnimation { get; set; }
 
         public static void BeginGrouping() => Groups.Push(new NSAnimationContext());
 
@@ -62,9 +61,6 @@ namespace AppKit
         NSAppearance(string name) { Name = name; }
 
         public static NSString NameAqua { get; } = new NSString("NSAppearanceNameAqua");
-        public static NSString NameDarkAqua { get; } = new NSString("NSAppearanceNameDarkAqua");
-        public static NSString NameVibrantDark { get; } = new NSString("NSAppearanceNameVibrantDark");
-        public static NSString NameVibrantLight { get; } = new NSString("NSAppearanceNameVibrantLight");
 
         public static NSAppearance GetAppearance(NSString name) => name == null ? null : new NSAppearance(name.ToString());
         public static NSAppearance CurrentAppearance { get; set; } = new NSAppearance("NSAppearanceNameAqua");

@@ -15,7 +15,6 @@ namespace AppKit
         readonly List<CGPoint> points = new List<CGPoint>();
         CGPoint current;
         CGPoint subpathStart;
-        nfloat[] dash;
 
         public NSBezierPath() { }
         public NSBezierPath(NSCoder coder) { }
@@ -24,7 +23,6 @@ namespace AppKit
         public static nfloat DefaultLineWidth { get; set; } = 1;
 
         public static NSBezierPath FromRect(CGRect rect) { var p = new NSBezierPath(); p.AppendPathWithRect(rect); return p; }
-        public static NSBezierPath FromOvalInRect(CGRect rect) { var p = new NSBezierPath(); p.AppendPathWithOvalInRect(rect); return p; }
         public static NSBezierPath FromRoundedRect(CGRect rect, nfloat xRadius, nfloat yRadius)
         {
             var p = new NSBezierPath();
@@ -35,18 +33,14 @@ namespace AppKit
         public static void FillRect(CGRect rect) { }
         public static void StrokeRect(CGRect rect) { }
         public static void StrokeLine(CGPoint point1, CGPoint point2) { }
-        public static void ClipRect(CGRect rect) { }
 
         public virtual nfloat LineWidth { get; set; } = DefaultLineWidth;
         public virtual NSLineCapStyle LineCapStyle { get; set; }
         public virtual NSLineJoinStyle LineJoinStyle { get; set; }
         public virtual NSWindingRule WindingRule { get; set; }
-        public virtual nfloat MiterLimit { get; set; } = 10;
         public virtual nfloat Flatness { get; set; } = (nfloat)0.6;
 
         public virtual bool IsEmpty => points.Count == 0;
-        public virtual nint ElementCount => points.Count;
-        public virtual CGPoint CurrentPoint => current;
 
         public virtual CGRect Bounds
         {
@@ -58,7 +52,6 @@ namespace AppKit
             }
         }
 
-        public virtual CGRect ControlPointBounds => Bounds;
         public virtual bool Contains(CGPoint point) => Bounds.Contains(point);
 
         public virtual void MoveTo(CGPoint point) { points.Add(point); current = subpathStart = point; }
@@ -67,14 +60,7 @@ namespace AppKit
         {
             points.Add(controlPoint1); points.Add(controlPoint2); points.Add(endPoint); current = endPoint;
         }
-        public virtual void RelativeMoveTo(CGPoint point) => MoveTo(new CGPoint(current.X + point.X, current.Y + point.Y));
-        public virtual void RelativeLineTo(CGPoint point) => LineTo(new CGPoint(current.X + point.X, current.Y + point.Y));
-        public virtual void RelativeCurveTo(CGPoint endPoint, CGPoint controlPoint1, CGPoint controlPoint2)
-            => CurveTo(new CGPoint(current.X + endPoint.X, current.Y + endPoint.Y),
-                new CGPoint(current.X + controlPoint1.X, current.Y + controlPoint1.Y),
-                new CGPoint(current.X + controlPoint2.X, current.Y + controlPoint2.Y));
         public virtual void ClosePath() => current = subpathStart;
-        public virtual void RemoveAllPoints() { points.Clear(); current = subpathStart = CGPoint.Empty; }
 
         public virtual void AppendPathWithRect(CGRect rect)
         {
@@ -122,22 +108,12 @@ namespace AppKit
             for (int i = 1; i < points.Length; i++) LineTo(points[i]);
         }
 
-        public virtual void AppendPath(NSBezierPath path)
-        {
-            if (path == null) return;
-            points.AddRange(path.points);
-            if (path.points.Count > 0) current = path.current;
-        }
-
         public virtual void TransformUsingAffineTransform(NSAffineTransform transform)
         {
             if (transform == null) return;
             for (int i = 0; i < points.Count; i++) points[i] = transform.TransformPoint(points[i]);
             current = transform.TransformPoint(current);
         }
-
-        public virtual void SetLineDash(nfloat[] pattern, nfloat phase) => dash = pattern;
-        public virtual void GetLineDash(out nfloat[] pattern, out nfloat phase) { pattern = dash ?? new nfloat[0]; phase = 0; }
 
         public virtual void Fill() { }
         public virtual void Stroke() { }

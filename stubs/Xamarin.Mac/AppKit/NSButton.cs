@@ -23,27 +23,6 @@ namespace AppKit
 
         public new NSButtonCell Cell { get => ButtonCell; set => base.Cell = value; }
 
-        public static NSButton CreateButton(string title, Action action)
-        {
-            var b = new NSButton { Title = title };
-            if (action != null) b.Activated += (s, e) => action();
-            return b;
-        }
-
-        public static NSButton CreateCheckbox(string title, Action action)
-        {
-            var b = CreateButton(title, action);
-            b.SetButtonType(NSButtonType.Switch);
-            return b;
-        }
-
-        public static NSButton CreateRadioButton(string title, Action action)
-        {
-            var b = CreateButton(title, action);
-            b.SetButtonType(NSButtonType.Radio);
-            return b;
-        }
-
         public virtual string Title { get => base.Cell.Title; set { base.Cell.Title = value; NeedsDisplay = true; } }
         public virtual NSAttributedString AttributedTitle
         {
@@ -63,9 +42,7 @@ namespace AppKit
         public virtual string KeyEquivalent { get => ButtonCell?.KeyEquivalent; set { if (ButtonCell != null) ButtonCell.KeyEquivalent = value; } }
         public virtual NSEventModifierMask KeyEquivalentModifierMask { get => ButtonCell?.KeyEquivalentModifierMask ?? 0; set { if (ButtonCell != null) ButtonCell.KeyEquivalentModifierMask = value; } }
         public virtual bool AllowsMixedState { get => base.Cell.AllowsMixedState; set => base.Cell.AllowsMixedState = value; }
-        public virtual NSColor BezelColor { get; set; }
         public virtual NSColor ContentTintColor { get; set; }
-        public virtual bool ImageHugsTitle { get; set; }
 
         public virtual NSCellStateValue State
         {
@@ -76,7 +53,6 @@ namespace AppKit
         public virtual void SetButtonType(NSButtonType aType) => ButtonCell?.SetButtonType(aType);
         public virtual void SetNextState() => base.Cell.SetNextState();
         public virtual void Highlight(bool flag) => Highlighted = flag;
-        public virtual void SetTitleWithMnemonic(string stringWithAmpersand) => Title = stringWithAmpersand?.Replace("&", "");
 
         public override void PerformClick(NSObject sender)
         {

@@ -73,7 +73,6 @@ namespace AppKit
         public virtual NSLineBreakMode LineBreakMode { get; set; }
         public virtual bool TruncatesLastVisibleLine { get; set; }
         public virtual bool Wraps { get; set; }
-        public virtual bool Scrollable { get; set; }
         public virtual bool UsesSingleLineMode { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public virtual bool Editable { get; set; }
@@ -81,7 +80,6 @@ namespace AppKit
         public virtual bool Bordered { get; set; }
         public virtual bool Bezeled { get; set; }
         public virtual bool Highlighted { get; set; }
-        public virtual bool ShowsFirstResponder { get; set; }
         public virtual nint Tag { get; set; }
         public virtual NSObject Target { get; set; }
         public virtual Selector Action { get; set; }
@@ -96,7 +94,6 @@ namespace AppKit
 
         public virtual CGSize CellSize => CGSize.Empty;
         public virtual CGSize CellSizeForBounds(CGRect bounds) => bounds.Size;
-        public virtual CGRect DrawingRectForBounds(CGRect theRect) => theRect;
         public virtual CGRect TitleRectForBounds(CGRect theRect) => theRect;
         public virtual CGRect ImageRectForBounds(CGRect theRect) => theRect;
 
@@ -158,7 +155,6 @@ namespace AppKit
         public virtual NSImageScaling ImageScaling { get; set; }
         public virtual NSBezelStyle BezelStyle { get; set; }
         public virtual NSColor BackgroundColor { get; set; }
-        public virtual bool ImageDimsWhenDisabled { get; set; } = true;
         public virtual bool ShowsBorderOnlyWhileMouseInside { get; set; }
         public virtual bool Transparent { get; set; }
         public virtual string KeyEquivalent { get; set; } = string.Empty;
@@ -176,7 +172,6 @@ namespace AppKit
 
         public virtual CGRect DrawTitle(NSAttributedString title, CGRect frame, NSView controlView) => frame;
         public virtual void DrawImage(NSImage image, CGRect frame, NSView controlView) { }
-        public virtual void DrawBezelWithFrame(CGRect frame, NSView controlView) { }
         public virtual void MouseEntered(NSEvent theEvent) { }
         public virtual void MouseExited(NSEvent theEvent) { }
     }
@@ -197,8 +192,6 @@ namespace AppKit
         public virtual NSTextFieldBezelStyle BezelStyle { get; set; }
         public virtual string PlaceholderString { get; set; }
         public virtual NSAttributedString PlaceholderAttributedString { get; set; }
-        public virtual string[] AllowedInputSourceLocales { get; set; }
-        public virtual NSText SetUpFieldEditorAttributes(NSText textObj) => textObj;
     }
 
     public enum NSTextFieldBezelStyle : ulong { Square = 0, Rounded = 1 }
@@ -210,7 +203,6 @@ namespace AppKit
         public NSSecureTextFieldCell(string aString) : base(aString) { }
         public NSSecureTextFieldCell(NSCoder coder) : base(coder) { }
         protected internal NSSecureTextFieldCell(IntPtr handle) : base(handle) { }
-        public virtual bool EchosBullets { get; set; } = true;
     }
 
     [Register("NSSearchFieldCell", true)]
@@ -220,8 +212,6 @@ namespace AppKit
         public NSSearchFieldCell(string aString) : base(aString) { }
         public NSSearchFieldCell(NSCoder coder) : base(coder) { }
         protected internal NSSearchFieldCell(IntPtr handle) : base(handle) { }
-        public virtual NSButtonCell SearchButtonCell { get; set; } = new NSButtonCell();
-        public virtual NSButtonCell CancelButtonCell { get; set; } = new NSButtonCell();
         public virtual bool SendsWholeSearchString { get; set; }
         public virtual bool SendsSearchStringImmediately { get; set; }
         public virtual nint MaximumRecents { get; set; }

@@ -1,8 +1,8 @@
-// Stand-in for macOS (AppKit.NSCollectionView, NSCollectionViewItem, NSCollectionViewLayout and
-// the collection view protocols): setting Content makes one item per object
-// (NewItemForRepresentedObject: a new item and view of the prototype's classes) and adds the
-// items' views; ReloadData asks the data source for sections, counts and items. Items are laid
-// out in a grid of MinItemSize cells. Selection is kept and told to the delegate.
+// Stand-in for macOS (AppKit.NSCollectionView, NSCollectionViewItem and the collection view
+// protocols): setting Content makes one item per object (NewItemForRepresentedObject: a new item
+// and view of the prototype's classes) and adds the items' views; ReloadData asks the data source
+// for sections, counts and items. Items are laid out in a grid of MinItemSize cells; the selection
+// is kept.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +20,6 @@ namespace AppKit
     public class NSCollectionView : NSView
     {
         readonly List<NSCollectionViewItem> items = new List<NSCollectionViewItem>();
-        readonly Dictionary<string, Type> itemClasses = new Dictionary<string, Type>();
         NSObject[] content = new NSObject[0];
         NSObject weakDelegate, weakDataSource;
 
@@ -36,15 +35,12 @@ namespace AppKit
         public virtual INSCollectionViewDataSource DataSource { get => weakDataSource as INSCollectionViewDataSource; set => weakDataSource = value as NSObject; }
 
         public virtual NSCollectionViewItem ItemPrototype { get; set; }
-        public virtual NSCollectionViewLayout CollectionViewLayout { get; set; }
         public virtual CGSize MinItemSize { get; set; }
         public virtual CGSize MaxItemSize { get; set; }
-        public virtual nuint MaxNumberOfRows { get; set; }
         public virtual nuint MaxNumberOfColumns { get; set; }
         public virtual bool Selectable { get; set; }
         public virtual bool AllowsMultipleSelection { get; set; }
         public virtual bool AllowsEmptySelection { get; set; } = true;
-        public virtual NSColor[] BackgroundColors { get; set; } = new NSColor[0];
         public virtual NSView BackgroundView { get; set; }
 
         public virtual NSObject[] Content
@@ -92,9 +88,6 @@ namespace AppKit
         }
 
         public virtual NSCollectionViewItem ItemAtIndex(nint index) => index >= 0 && index < items.Count ? items[(int)index] : null;
-        public virtual CGRect FrameForItemAtIndex(nint index) => ItemAtIndex(index)?.View?.Frame ?? CGRect.Empty;
-        public virtual nint NumberOfSections => 1;
-        public virtual nint GetNumberOfItems(nint section) => items.Count;
         public virtual NSCollectionViewItem[] VisibleItems() => items.ToArray();
 
         /// <summary>Lays the item views out left to right, top to bottom, in cells of MinItemSize.</summary>
@@ -110,13 +103,9 @@ namespace AppKit
         }
 
         // ---- data source (the newer API) ----
-        public virtual void RegisterClassForItem(Type itemClass, string identifier) { if (identifier != null) itemClasses[identifier] = itemClass; }
 
-        public virtual NSCollectionViewItem MakeItem(string identifier, NSIndexPath indexPath)
-        {
-            if (identifier == null || !itemClasses.TryGetValue(identifier, out var type) || type.GetConstructor(Type.EmptyTypes) == null) return null;
-            return (NSCollectionViewItem)Activator.CreateInstance(type);
-        }
+        /// <summary>An item from a class or nib registered under the identifier in AppKit; none are registered here.</summary>
+        public virtual NSCollectionViewItem MakeItem(string identifier, NSIndexPath indexPath) => null;
 
         public virtual void ReloadData()
         {
@@ -146,17 +135,6 @@ namespace AppKit
                 for (int i = 0; i < items.Count; i++) items[i].Selected = selection.Contains(i);
             }
         }
-
-        /// <summary>What clicking an item does (the host's input).</summary>
-        public virtual void ClickItem(nint index)
-        {
-            if (!Selectable || index < 0 || index >= items.Count) return;
-            var set = new NSMutableIndexSet();
-            set.Add((nuint)(ulong)(long)index);
-            SelectionIndexes = set;
-            DelegateCall.Send(weakDelegate, "collectionView:didSelectItemsAtIndexPaths:", this,
-                new NSSet(NSIndexPath.FromItemSection(index, 0)));
-        }
     }
 
     [Register("NSCollectionViewItem", true)]
@@ -171,30 +149,9 @@ namespace AppKit
         public virtual bool Selected { get; set; }
         public virtual NSImageView ImageView { get; set; }
         public virtual NSTextField TextField { get; set; }
-        public virtual NSCollectionViewItemHighlightState HighlightState { get; set; }
     }
 
     public enum NSCollectionViewItemHighlightState : long { None = 0, ForSelection = 1, ForDeselection = 2, AsDropTarget = 3 }
-
-    [Register("NSCollectionViewLayout", true)]
-    public class NSCollectionViewLayout : NSObject
-    {
-        public NSCollectionViewLayout() { }
-        protected internal NSCollectionViewLayout(IntPtr handle) : base(handle) { }
-        public virtual NSCollectionView CollectionView { get; internal set; }
-        public virtual void InvalidateLayout() { }
-    }
-
-    [Register("NSCollectionViewFlowLayout", true)]
-    public class NSCollectionViewFlowLayout : NSCollectionViewLayout
-    {
-        public NSCollectionViewFlowLayout() { }
-        protected internal NSCollectionViewFlowLayout(IntPtr handle) : base(handle) { }
-        public virtual CGSize ItemSize { get; set; } = new CGSize(50, 50);
-        public virtual nfloat MinimumLineSpacing { get; set; } = 10;
-        public virtual nfloat MinimumInteritemSpacing { get; set; } = 10;
-        public virtual NSEdgeInsets SectionInset { get; set; }
-    }
 
     [Register("NSCollectionViewDataSource", false)]
     public class NSCollectionViewDataSource : NSObject, INSCollectionViewDataSource
@@ -214,9 +171,6 @@ namespace AppKit
         public NSCollectionViewDelegate() { }
         protected NSCollectionViewDelegate(NSObjectFlag t) : base(t) { }
         protected internal NSCollectionViewDelegate(IntPtr handle) : base(handle) { }
-
-        [Export("collectionView:didSelectItemsAtIndexPaths:")] public virtual void ItemsSelected(NSCollectionView collectionView, NSSet indexPaths) { }
-        [Export("collectionView:didDeselectItemsAtIndexPaths:")] public virtual void ItemsDeselected(NSCollectionView collectionView, NSSet indexPaths) { }
     }
 
     [Register("NSCollectionViewDelegateFlowLayout", false)]
@@ -225,8 +179,5 @@ namespace AppKit
         public NSCollectionViewDelegateFlowLayout() { }
         protected NSCollectionViewDelegateFlowLayout(NSObjectFlag t) : base(t) { }
         protected internal NSCollectionViewDelegateFlowLayout(IntPtr handle) : base(handle) { }
-
-        [Export("collectionView:layout:sizeForItemAtIndexPath:")] public virtual CGSize SizeForItem(NSCollectionView collectionView, NSCollectionViewLayout collectionViewLayout, NSIndexPath indexPath) => CGSize.Empty;
-        [Export("collectionView:layout:insetForSectionAtIndex:")] public virtual NSEdgeInsets InsetForSection(NSCollectionView collectionView, NSCollectionViewLayout collectionViewLayout, nint section) => new NSEdgeInsets();
     }
 }

@@ -54,14 +54,9 @@ namespace AppKit
         public virtual NSControlSize ControlSize { get => Cell.ControlSize; set => Cell.ControlSize = value; }
         public virtual bool Continuous { get; set; }
         public virtual bool IgnoresMultiClick { get; set; }
-        public virtual bool RefusesFirstResponder { get; set; }
 
         public virtual void SizeToFit() { }
-        public virtual bool AbortEditing() => true;
-        public virtual void ValidateEditing() { }
         public virtual NSText CurrentEditor => null;
-        public virtual void UpdateCell(NSCell aCell) => NeedsDisplay = true;
-        public virtual void SetNeedsDisplay() => NeedsDisplay = true;
 
         /// <summary>What a mouse click does: nothing when disabled, else the action is sent.</summary>
         public virtual void PerformClick(NSObject sender)

@@ -27,20 +27,15 @@ namespace AppKit
         public virtual CGPoint HotSpot { get; }
 
         public static NSCursor ArrowCursor { get; } = new NSCursor("arrow");
-        public static NSCursor IBeamCursor { get; } = new NSCursor("IBeam");
         public static NSCursor PointingHandCursor { get; } = new NSCursor("pointingHand");
         public static NSCursor ClosedHandCursor { get; } = new NSCursor("closedHand");
         public static NSCursor OpenHandCursor { get; } = new NSCursor("openHand");
         public static NSCursor ResizeLeftCursor { get; } = new NSCursor("resizeLeft");
         public static NSCursor ResizeRightCursor { get; } = new NSCursor("resizeRight");
         public static NSCursor ResizeLeftRightCursor { get; } = new NSCursor("resizeLeftRight");
-        public static NSCursor ResizeUpCursor { get; } = new NSCursor("resizeUp");
-        public static NSCursor ResizeDownCursor { get; } = new NSCursor("resizeDown");
         public static NSCursor ResizeUpDownCursor { get; } = new NSCursor("resizeUpDown");
         public static NSCursor CrosshairCursor { get; } = new NSCursor("crosshair");
         public static NSCursor DragLinkCursor { get; } = new NSCursor("dragLink");
-        public static NSCursor DragCopyCursor { get; } = new NSCursor("dragCopy");
-        public static NSCursor OperationNotAllowedCursor { get; } = new NSCursor("operationNotAllowed");
 
         public static NSCursor CurrentCursor => current ?? ArrowCursor;
         public static NSCursor CurrentSystemCursor => CurrentCursor;
@@ -50,7 +45,6 @@ namespace AppKit
         public virtual void Pop() { lock (stack) current = stack.Count > 0 ? stack.Pop() : ArrowCursor; }
         public static void Hide() { }
         public static void Unhide() { }
-        public static void SetHiddenUntilMouseMoves(bool flag) { }
     }
 
     [Register("NSTrackingArea", true)]

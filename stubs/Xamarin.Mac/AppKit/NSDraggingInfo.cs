@@ -20,11 +20,6 @@ namespace AppKit
         public virtual NSPasteboard DraggingPasteboard { get; }
         public virtual CGPoint DraggingLocation { get; }
         public virtual NSDragOperation DraggingSourceOperationMask { get; } = NSDragOperation.Every;
-        public virtual NSObject DraggingSource => null;
-        public virtual NSWindow DraggingDestinationWindow => null;
-        public virtual nint DraggingSequenceNumber => 0;
-        public virtual nint NumberOfValidItemsForDrop { get; set; } = 1;
-        public virtual bool AnimatesToDestination { get; set; }
     }
 
     public struct NSEdgeInsets

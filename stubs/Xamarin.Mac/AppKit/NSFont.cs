@@ -27,18 +27,13 @@ namespace AppKit
 
         public static nfloat SystemFontSize => 13;
         public static nfloat SmallSystemFontSize => 11;
-        public static nfloat LabelFontSize => 10;
 
         public static NSFont SystemFontOfSize(nfloat fontSize) => new NSFont(SystemFamily, SystemFamily, Size(fontSize), NSFontWeight.Regular, 0);
         public static NSFont SystemFontOfSize(nfloat fontSize, nfloat weight)
             => new NSFont(SystemFamily, SystemFamily, Size(fontSize), weight, weight >= NSFontWeight.Semibold ? NSFontTraitMask.Bold : 0);
         public static NSFont BoldSystemFontOfSize(nfloat fontSize) => new NSFont(".AppleSystemUIFontBold", SystemFamily, Size(fontSize), NSFontWeight.Bold, NSFontTraitMask.Bold);
         public static NSFont MonospacedDigitSystemFontOfSize(nfloat fontSize, nfloat weight) => SystemFontOfSize(fontSize, weight);
-        public static NSFont LabelFontOfSize(nfloat fontSize) => SystemFontOfSize(fontSize);
         public static NSFont UserFontOfSize(nfloat fontSize) => new NSFont("Helvetica", "Helvetica", Size(fontSize), NSFontWeight.Regular, 0);
-        public static NSFont UserFixedPitchFontOfSize(nfloat fontSize) => new NSFont("Menlo-Regular", "Menlo", Size(fontSize), NSFontWeight.Regular, NSFontTraitMask.FixedPitch);
-        public static NSFont ControlContentFontOfSize(nfloat fontSize) => SystemFontOfSize(fontSize);
-        public static NSFont MenuFontOfSize(nfloat fontSize) => SystemFontOfSize(fontSize);
 
         /// <summary>A font by PostScript name: the family is the part before the dash.</summary>
         public static NSFont FromFontName(string fontName, nfloat fontSize)
@@ -62,13 +57,6 @@ namespace AppKit
         public virtual nfloat Ascender => PointSize * 0.95f;
         public virtual nfloat Descender => -PointSize * 0.24f;
         public virtual nfloat Leading => 0;
-        public virtual nfloat CapHeight => PointSize * 0.7f;
-        public virtual nfloat XHeight => PointSize * 0.52f;
-        public virtual nfloat UnderlinePosition => -PointSize * 0.1f;
-        public virtual nfloat UnderlineThickness => PointSize * 0.05f;
-        public virtual bool IsFixedPitch => (Traits & NSFontTraitMask.FixedPitch) != 0;
-        public virtual CGRect BoundingRectForFont => new CGRect(0, Descender, PointSize, Ascender - Descender);
-        public virtual CGSize MaximumAdvancement => new CGSize(PointSize, 0);
         public virtual nfloat DefaultLineHeightForFont() => Ascender - Descender + Leading;
 
         public override bool IsEqual(NSObject anObject)
@@ -79,14 +67,12 @@ namespace AppKit
 
     public static class NSFontWeight
     {
-        public static nfloat UltraLight => -0.8f;
         public static nfloat Thin => -0.6f;
         public static nfloat Light => -0.4f;
         public static nfloat Regular => 0;
         public static nfloat Medium => 0.23f;
         public static nfloat Semibold => 0.3f;
         public static nfloat Bold => 0.4f;
-        public static nfloat Heavy => 0.56f;
         public static nfloat Black => 0.62f;
     }
 
@@ -99,9 +85,6 @@ namespace AppKit
         protected internal NSFontManager(IntPtr handle) : base(handle) { }
 
         public static NSFontManager SharedFontManager => shared;
-
-        public virtual string[] AvailableFonts => new[] { "Helvetica", "Helvetica-Bold", "Menlo-Regular", "PingFangSC-Regular" };
-        public virtual string[] AvailableFontFamilies => new[] { "Helvetica", "Menlo", "PingFang SC" };
 
         /// <summary>A font of the family with the traits and size (weight 5 is regular, 9 bold, as in AppKit).</summary>
         public virtual NSFont FontWithFamily(string family, NSFontTraitMask traits, nint weight, nfloat size)
@@ -117,8 +100,5 @@ namespace AppKit
 
         public virtual NSFont ConvertFont(NSFont fontObj, nfloat size)
             => fontObj == null ? null : new NSFont(fontObj.FontName, fontObj.FamilyName, size, fontObj.Weight, fontObj.Traits);
-
-        public virtual NSFontTraitMask TraitsOfFont(NSFont fontObj) => fontObj?.Traits ?? 0;
-        public virtual nint WeightOfFont(NSFont fontObj) => fontObj == null ? 0 : fontObj.Weight >= NSFontWeight.Bold ? 9 : 5;
     }
 }

@@ -40,20 +40,10 @@ namespace AppKit
             if (Stack.Count > 0 && Stack.Peek().Image == image) Stack.Pop();
         }
 
-        public static NSGraphicsContext FromBitmap(NSBitmapImageRep bitmapRep) => new NSGraphicsContext { size = bitmapRep?.Size ?? new CGSize(1, 1) };
-        public static NSGraphicsContext FromWindow(NSWindow window) => new NSGraphicsContext();
-        public static NSGraphicsContext FromCGContext(CGContext graphicsPort, bool initialFlippedState) => new NSGraphicsContext { cgContext = graphicsPort, IsFlipped = initialFlippedState };
-        public static NSGraphicsContext FromGraphicsPort(CGContext graphicsPort, bool initialFlippedState) => FromCGContext(graphicsPort, initialFlippedState);
-
-        public static void GlobalSaveGraphicsState() => CurrentContext.SaveGraphicsState();
-        public static void GlobalRestoreGraphicsState() => CurrentContext.RestoreGraphicsState();
-
         public virtual NSImageInterpolation ImageInterpolation { get; set; }
         public virtual bool ShouldAntialias { get; set; } = true;
         public virtual NSCompositingOperation CompositingOperation { get; set; } = NSCompositingOperation.SourceOver;
         public virtual bool IsFlipped { get; private set; }
-        public virtual bool IsDrawingToScreen => Image == null;
-        public virtual CGPoint PatternPhase { get; set; }
 
         public virtual CGContext CGContext
         {
@@ -65,8 +55,6 @@ namespace AppKit
             }
         }
 
-        public virtual CGContext GraphicsPort => CGContext;
-
         public virtual void SaveGraphicsState() => saved.Push(Tuple.Create(ImageInterpolation, ShouldAntialias, CompositingOperation));
 
         public virtual void RestoreGraphicsState()
@@ -75,8 +63,6 @@ namespace AppKit
             var s = saved.Pop();
             ImageInterpolation = s.Item1; ShouldAntialias = s.Item2; CompositingOperation = s.Item3;
         }
-
-        public virtual void FlushGraphics() { }
     }
 
     public static class NSGraphics
@@ -119,40 +105,8 @@ namespace AppKit
             Prepend(c, s, -s, c, 0, 0);
         }
 
-        public virtual void PrependTransform(NSAffineTransform transform)
-        {
-            if (transform != null) Prepend(transform.m11, transform.m12, transform.m21, transform.m22, transform.tx, transform.ty);
-        }
-
-        public virtual void AppendTransform(NSAffineTransform transform)
-        {
-            if (transform == null) return;
-            var copy = new NSAffineTransform(transform);
-            copy.Prepend(m11, m12, m21, m22, tx, ty);
-            m11 = copy.m11; m12 = copy.m12; m21 = copy.m21; m22 = copy.m22; tx = copy.tx; ty = copy.ty;
-        }
-
-        public virtual void Invert()
-        {
-            double det = m11 * m22 - m12 * m21;
-            if (det == 0) return;
-            double i11 = m22 / det, i12 = -m12 / det, i21 = -m21 / det, i22 = m11 / det;
-            double itx = -(tx * i11 + ty * i21), ity = -(tx * i12 + ty * i22);
-            m11 = i11; m12 = i12; m21 = i21; m22 = i22; tx = itx; ty = ity;
-        }
-
         public virtual CGPoint TransformPoint(CGPoint aPoint)
             => new CGPoint(m11 * aPoint.X + m21 * aPoint.Y + tx, m12 * aPoint.X + m22 * aPoint.Y + ty);
-
-        public virtual CGSize TransformSize(CGSize aSize)
-            => new CGSize(m11 * aSize.Width + m21 * aSize.Height, m12 * aSize.Width + m22 * aSize.Height);
-
-        public virtual NSBezierPath TransformBezierPath(NSBezierPath path)
-        {
-            var copy = new NSBezierPath();
-            if (path != null) { copy.AppendPath(path); copy.TransformUsingAffineTransform(this); }
-            return copy;
-        }
 
         public virtual void Concat() { }
         public virtual void Set() { }

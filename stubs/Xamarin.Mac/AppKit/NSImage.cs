@@ -77,13 +77,7 @@ namespace AppKit
         public virtual bool SetName(string aString) { Name = aString; return true; }
         public virtual bool Template { get; set; }
         public virtual bool IsValid => size.Width > 0 && size.Height > 0 || cgImage != null || Bytes != null;
-        public virtual bool Flipped { get; set; }
         public virtual NSColor BackgroundColor { get; set; }
-        public virtual bool MatchesOnlyOnBestFittingAxis { get; set; }
-        public virtual NSImageCacheMode CacheMode { get; set; }
-        public virtual NSEdgeInsets CapInsets { get; set; }
-        public virtual NSImageResizingMode ResizingMode { get; set; }
-        public virtual string AccessibilityDescription { get; set; }
 
         public virtual NSImageRep[] Representations()
         {
@@ -92,13 +86,9 @@ namespace AppKit
         }
 
         public virtual void AddRepresentation(NSImageRep imageRep) { if (imageRep != null) reps.Add(imageRep); }
-        public virtual void AddRepresentations(NSImageRep[] imageReps) { if (imageReps != null) foreach (var r in imageReps) AddRepresentation(r); }
-        public virtual void RemoveRepresentation(NSImageRep imageRep) => reps.Remove(imageRep);
-        public virtual NSImageRep BestRepresentation(CGRect rect, NSGraphicsContext referenceContext, NSDictionary hints) => Representations()[0];
 
         // ---- focus and drawing (nothing is drawn) ----
         public virtual void LockFocus() => NSGraphicsContext.PushImage(this);
-        public virtual void LockFocusFlipped(bool flipped) => NSGraphicsContext.PushImage(this);
         public virtual void UnlockFocus() => NSGraphicsContext.PopImage(this);
 
         public virtual void Draw(CGRect rect) { }
@@ -114,8 +104,6 @@ namespace AppKit
         public virtual NSData AsTiff() => NSData.FromArray(ImageCodec.Encode(Bytes, size, NSBitmapImageFileType.Tiff));
 
         public virtual CGImage CGImage => cgImage ?? (cgImage = ImageCodec.BlankCGImage(size));
-
-        public virtual CGImage AsCGImage(ref CGRect proposedDestRect, NSGraphicsContext referenceContext, NSDictionary hints) => CGImage;
     }
 
     public enum NSImageCacheMode : ulong { Default = 0, Always, BySize, Never }
@@ -134,7 +122,6 @@ namespace AppKit
         public virtual nint PixelsHigh { get; set; }
         public virtual nint BitsPerSample { get; set; } = 8;
         public virtual bool HasAlpha { get; set; } = true;
-        public virtual bool Opaque { get; set; }
         public virtual string ColorSpaceName { get; set; } = "NSCalibratedRGBColorSpace";
 
         public virtual bool Draw() => true;
@@ -188,16 +175,10 @@ namespace AppKit
             BitsPerPixel = pBits;
         }
 
-        public static NSImageRep ImageRepFromData(NSData data) => new NSBitmapImageRep(data);
-
         public virtual nint SamplesPerPixel { get; set; } = 4;
         public virtual nint BitsPerPixel { get; set; } = 32;
         public virtual nint BytesPerRow => PixelsWide * (BitsPerPixel / 8);
-        public virtual bool IsPlanar => false;
-        public virtual IntPtr BitmapData => IntPtr.Zero;
         public virtual CGImage CGImage => ImageCodec.BlankCGImage(Size);
-
-        public virtual NSData TiffRepresentation => RepresentationUsingTypeProperties(NSBitmapImageFileType.Tiff, null);
 
         public virtual NSData RepresentationUsingTypeProperties(NSBitmapImageFileType storageType, NSDictionary properties)
             => NSData.FromArray(ImageCodec.Encode(Bytes, Size, storageType));
@@ -206,7 +187,6 @@ namespace AppKit
             => RepresentationUsingTypeProperties(storageType, null);
 
         public virtual NSColor ColorAt(nint x, nint y) => NSColor.Clear;
-        public virtual void SetColorAt(NSColor color, nint x, nint y) { }
     }
 
     /// <summary>Reading sizes and encoding images through System.Drawing (libgdiplus on Mono).</summary>

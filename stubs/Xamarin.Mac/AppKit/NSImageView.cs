@@ -27,7 +27,6 @@ namespace AppKit
         public virtual NSImageFrameStyle ImageFrameStyle { get => ImageCell?.ImageFrameStyle ?? 0; set { if (ImageCell != null) ImageCell.ImageFrameStyle = value; } }
         public virtual bool Animates { get; set; } = true;
         public virtual bool Editable { get => Cell.Editable; set => Cell.Editable = value; }
-        public virtual bool AllowsCutCopyPaste { get; set; } = true;
         public virtual NSColor ContentTintColor { get; set; }
     }
 }

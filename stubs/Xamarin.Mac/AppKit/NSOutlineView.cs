@@ -32,12 +32,6 @@ namespace AppKit
         public new virtual INSOutlineViewDelegate Delegate { get => WeakDelegate as INSOutlineViewDelegate; set => WeakDelegate = value as NSObject; }
         public new virtual INSOutlineViewDataSource DataSource { get => WeakDataSource as INSOutlineViewDataSource; set => WeakDataSource = value as NSObject; }
 
-        public virtual NSTableColumn OutlineTableColumn { get; set; }
-        public virtual nfloat IndentationPerLevel { get; set; } = 16;
-        public virtual bool IndentationMarkerFollowsCell { get; set; } = true;
-        public virtual bool AutoresizesOutlineColumn { get; set; } = true;
-        public virtual bool AutosaveExpandedItems { get; set; }
-
         // ---- the rows ----
         internal override nint AskRowCount()
         {
@@ -81,15 +75,10 @@ namespace AppKit
         public virtual NSObject ItemAtRow(nint row) => Item(row);
         public virtual nint RowForItem(NSObject item) => item == null ? -1 : items.IndexOf(item);
         public virtual nint LevelForRow(nint row) => row >= 0 && row < levels.Count ? levels[(int)row] : -1;
-        public virtual nint LevelForItem(NSObject item) => LevelForRow(RowForItem(item));
         public virtual NSObject GetParent(NSObject item) { var r = RowForItem(item); return r >= 0 ? parents[(int)r] : null; }
         public virtual bool IsExpandable(NSObject item) => DelegateCall.Get(WeakDataSource, "outlineView:isItemExpandable:", false, this, item);
-        public virtual bool IsItemExpanded(NSObject item) => item != null && expanded.Contains(item);
         public virtual nint GetNumberOfChildren(NSObject item) => DelegateCall.Get(WeakDataSource, "outlineView:numberOfChildrenOfItem:", (nint)0, this, item);
         public virtual NSObject GetChild(nint index, NSObject parent) => DelegateCall.Get<NSObject>(WeakDataSource, "outlineView:child:ofItem:", null, this, index, parent);
-        public virtual CGRect FrameOfOutlineCellAtRow(nint row)
-            => row < 0 ? CGRect.Empty : new CGRect((long)LevelForRow(row) * IndentationPerLevel, RectOfRow(row).Y, IndentationPerLevel, RectOfRow(row).Height);
-        public virtual void SetDropItem(NSObject item, nint index) { }
 
         // ---- expanding ----
         public virtual void ExpandItem(NSObject item) => ExpandItem(item, false);

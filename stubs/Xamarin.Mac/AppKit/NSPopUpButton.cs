@@ -28,16 +28,11 @@ namespace AppKit
         }
 
         public virtual bool PullsDown { get; set; }
-        public virtual bool AutoenablesItems { get; set; } = true;
-        public virtual NSRectEdge PreferredEdge { get; set; } = NSRectEdge.MaxYEdge;
 
         public virtual NSMenuItem[] Items() => Menu.Items;
         public virtual nint ItemCount => Menu.Count;
-        public virtual string[] ItemTitles => Menu.Items.Select(i => i.Title).ToArray();
         public virtual NSMenuItem ItemAtIndex(nint index) => index >= 0 && index < Menu.Count ? Menu.ItemAt(index) : null;
-        public virtual string ItemTitle(nint index) => ItemAtIndex(index)?.Title;
         public virtual NSMenuItem ItemWithTitle(string title) => Menu.Items.FirstOrDefault(i => i.Title == title);
-        public virtual NSMenuItem LastItem => Menu.Count > 0 ? Menu.ItemAt(Menu.Count - 1) : null;
         public virtual nint IndexOfItem(NSMenuItem item) => Array.IndexOf(Menu.Items, item);
         public virtual nint IndexOfItem(string title) => Array.FindIndex(Menu.Items, i => i.Title == title);
         public virtual nint IndexOfItem(nint tag) => Array.FindIndex(Menu.Items, i => i.Tag == tag);
@@ -59,7 +54,6 @@ namespace AppKit
         public virtual nint IndexOfSelectedItem => selected < Menu.Count ? selected : -1;
         public virtual NSMenuItem SelectedItem => ItemAtIndex(IndexOfSelectedItem);
         public virtual string TitleOfSelectedItem => SelectedItem?.Title;
-        public virtual nint SelectedTag => SelectedItem?.Tag ?? -1;
 
         public virtual void SelectItem(nint index)
         {
@@ -69,8 +63,6 @@ namespace AppKit
 
         public virtual void SelectItem(NSMenuItem item) => SelectItem(IndexOfItem(item));
         public virtual void SelectItem(string title) => SelectItem(IndexOfItem(title));
-        public virtual bool SelectItemWithTag(nint tag) { var i = IndexOfItem(tag); SelectItem(i); return i >= 0; }
-        public virtual void SynchronizeTitleAndSelectedItem() => SelectItem(selected);
 
         /// <summary>What picking an item from the open menu does: it becomes selected and the action is sent.</summary>
         public virtual void ChooseItem(nint index)

@@ -27,14 +27,10 @@ namespace AppKit
         }
         public virtual bool Indeterminate { get; set; } = true;
         public virtual bool Bezeled { get; set; } = true;
-        public virtual bool UsesThreadedAnimation { get; set; }
-        public virtual bool IsDisplayedWhenStopped { get; set; } = true;
         public virtual NSProgressIndicatorStyle Style { get; set; }
         public virtual NSControlSize ControlSize { get; set; }
-        public virtual NSControlTint ControlTint { get; set; }
         internal bool Animating { get; private set; }
 
-        public virtual void IncrementBy(double delta) => DoubleValue = value + delta;
         public virtual void StartAnimation(NSObject sender) => Animating = true;
         public virtual void StopAnimation(NSObject sender) => Animating = false;
         public virtual void SizeToFit() { }
@@ -61,9 +57,6 @@ namespace AppKit
         protected NSOpenGLView(NSObjectFlag t) : base(t) { }
         protected internal NSOpenGLView(IntPtr handle) : base(handle) { }
 
-        public virtual void PrepareOpenGL() { }
-        public virtual void ReshapeView() { }
         public virtual void Update() { }
-        public virtual void ClearGLContext() { }
     }
 }

@@ -46,7 +46,6 @@ namespace AppKit
         public virtual void SwipeWithEvent(NSEvent theEvent) => NextResponder?.SwipeWithEvent(theEvent);
 
         public virtual bool PerformKeyEquivalent(NSEvent theEvent) => false;
-        public virtual void InterpretKeyEvents(NSEvent[] eventArray) { }
         public virtual void DoCommandBySelector(Selector selector) => NextResponder?.DoCommandBySelector(selector);
         public virtual bool TryToPerformwith(Selector anAction, NSObject anObject)
             => (anAction?.Perform(this, anObject) ?? false) || (NextResponder?.TryToPerformwith(anAction, anObject) ?? false);

@@ -67,20 +67,7 @@ namespace AppKit
         public virtual bool DrawsBackground { get => contentView?.DrawsBackground ?? false; set { if (contentView != null) contentView.DrawsBackground = value; } }
         public virtual NSBorderType BorderType { get; set; }
         public virtual NSScrollerStyle ScrollerStyle { get; set; } = NSScrollerStyle.Overlay;
-        public virtual NSScrollElasticity VerticalScrollElasticity { get; set; }
-        public virtual NSScrollElasticity HorizontalScrollElasticity { get; set; }
-        public virtual NSEdgeInsets ContentInsets { get; set; }
-        public virtual NSEdgeInsets ScrollerInsets { get; set; }
-        public virtual bool AutomaticallyAdjustsContentInsets { get; set; } = true;
-        public virtual nfloat LineScroll { get; set; } = 10;
-        public virtual nfloat VerticalLineScroll { get; set; } = 10;
-        public virtual nfloat HorizontalLineScroll { get; set; } = 10;
-        public virtual nfloat PageScroll { get; set; } = 10;
-        public virtual bool ScrollsDynamically { get; set; } = true;
-        public virtual bool AllowsMagnification { get; set; }
         public virtual nfloat Magnification { get; set; } = 1;
-        public virtual nfloat MinMagnification { get; set; } = 0.25f;
-        public virtual nfloat MaxMagnification { get; set; } = 4;
 
         public override CGRect Frame
         {
@@ -114,8 +101,6 @@ namespace AppKit
             contentView.ScrollToPoint(new CGPoint(b.X - theEvent.ScrollingDeltaX, b.Y - theEvent.ScrollingDeltaY));
             ReflectScrolledClipView(contentView);
         }
-
-        public virtual void FlashScrollers() { }
     }
 
     [Register("NSClipView", true)]
@@ -143,8 +128,6 @@ namespace AppKit
 
         public virtual NSColor BackgroundColor { get; set; } = NSColor.ControlBackground;
         public virtual bool DrawsBackground { get; set; } = true;
-        public virtual bool CopiesOnScroll { get; set; } = true;
-        public virtual NSCursor DocumentCursor { get; set; }
         public virtual CGRect DocumentRect => documentView?.Frame ?? Bounds;
         public virtual CGRect DocumentVisibleRect => documentView == null ? Bounds : CGRect.Intersect(Bounds, documentView.Frame);
 
@@ -174,15 +157,8 @@ namespace AppKit
         protected NSScroller(NSObjectFlag t) : base(t) { }
         protected internal NSScroller(IntPtr handle) : base(handle) { }
 
-        public static nfloat ScrollerWidth => 15;
-        public static nfloat GetScrollerWidth(NSControlSize controlSize, NSScrollerStyle scrollerStyle) => controlSize == NSControlSize.Regular ? 15 : 11;
-        public static NSScrollerStyle PreferredScrollerStyle => NSScrollerStyle.Overlay;
-
         public virtual nfloat KnobProportion { get; set; } = 1;
         public virtual NSScrollerStyle ScrollerStyle { get; set; } = NSScrollerStyle.Overlay;
-        public virtual NSScrollerKnobStyle KnobStyle { get; set; }
-        public virtual NSScrollerPart HitPart => NSScrollerPart.None;
-        public virtual NSScrollerPart TestPart(CGPoint thePoint) => NSScrollerPart.None;
 
         /// <summary>The part's rect within the scroller: the slot is the whole bounds, the knob its share of it.</summary>
         public virtual CGRect RectForPart(NSScrollerPart partCode)

@@ -35,9 +35,6 @@ namespace AppKit
         public virtual nfloat DividerThickness => DividerStyle == NSSplitViewDividerStyle.Thin ? 1 : 9;
         public virtual NSColor DividerColor => NSColor.Grid;
         public virtual string AutosaveName { get; set; }
-        public virtual bool ArrangesAllSubviews { get; set; } = true;
-
-        public virtual bool IsSubviewCollapsed(NSView subview) => subview != null && subview.Hidden;
 
         nfloat Length(NSView v) => IsVertical ? v.Frame.Width : v.Frame.Height;
 
@@ -106,8 +103,6 @@ namespace AppKit
             else
                 AdjustSubviews();
         }
-
-        public virtual void DrawDivider(CGRect rect) { }
     }
 
     [Register("NSSplitViewDelegate", false)]
@@ -120,10 +115,8 @@ namespace AppKit
         [Export("splitView:canCollapseSubview:")] public virtual bool CanCollapse(NSSplitView splitView, NSView subview) => false;
         [Export("splitView:constrainMinCoordinate:ofSubviewAt:")] public virtual nfloat SetMinCoordinateOfSubview(NSSplitView splitView, nfloat proposedMinimumPosition, nint subviewDividerIndex) => proposedMinimumPosition;
         [Export("splitView:constrainMaxCoordinate:ofSubviewAt:")] public virtual nfloat SetMaxCoordinateOfSubview(NSSplitView splitView, nfloat proposedMaximumPosition, nint subviewDividerIndex) => proposedMaximumPosition;
-        [Export("splitView:constrainSplitPosition:ofSubviewAt:")] public virtual nfloat ConstrainSplitPosition(NSSplitView splitView, nfloat proposedPosition, nint subviewDividerIndex) => proposedPosition;
         [Export("splitView:resizeSubviewsWithOldSize:")] public virtual void Resize(NSSplitView splitView, CGSize oldSize) { }
         [Export("splitView:shouldAdjustSizeOfSubview:")] public virtual bool ShouldAdjustSize(NSSplitView splitView, NSView view) => true;
-        [Export("splitViewWillResizeSubviews:")] public virtual void SplitViewWillResizeSubviews(NSNotification notification) { }
         [Export("splitViewDidResizeSubviews:")] public virtual void DidResizeSubviews(NSNotification notification) { }
     }
 }

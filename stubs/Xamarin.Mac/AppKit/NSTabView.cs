@@ -46,9 +46,7 @@ namespace AppKit
 
         public virtual nint Count => items.Count;
         public virtual NSTabViewItem Selected => selected;
-        public virtual NSTabViewType TabViewType { get; set; }
         public virtual bool DrawsBackground { get; set; } = true;
-        public virtual bool AllowsTruncatedLabels { get; set; }
         public virtual NSFont Font { get; set; }
         public virtual NSControlSize ControlSize { get; set; }
         public virtual CGRect ContentRect => Bounds;
@@ -97,11 +95,6 @@ namespace AppKit
 
         public virtual void SelectAt(nint index) { if (index >= 0 && index < items.Count) Select(items[(int)index]); }
         public virtual void Select(NSObject identifier) => SelectAt(IndexOf(identifier));
-        public virtual void SelectFirst(NSObject sender) => SelectAt(0);
-        public virtual void SelectLast(NSObject sender) => SelectAt(items.Count - 1);
-        public virtual void SelectNext(NSObject sender) => SelectAt(IndexOf(selected) + 1);
-        public virtual void SelectPrevious(NSObject sender) => SelectAt(IndexOf(selected) - 1);
-        public virtual NSTabViewItem TabViewItemAtPoint(CGPoint point) => null;
     }
 
     public enum NSTabState : ulong { Selected = 0, Background = 1, Pressed = 2 }
@@ -123,13 +116,11 @@ namespace AppKit
         public virtual NSColor Color { get; set; }
         public virtual NSTabView TabView { get; internal set; }
         public virtual NSView InitialFirstResponder { get; set; }
-        public virtual NSTabState TabState => TabView?.Selected == this ? NSTabState.Selected : NSTabState.Background;
         public virtual NSView View
         {
             get => view ?? (view = new NSView());
             set => view = value;
         }
-        public virtual CGSize SizeOfLabel(bool computeMin) => TextMetrics.Measure(Label, (NSFont)null);
     }
 
     [Register("NSBox", true)]
@@ -145,16 +136,11 @@ namespace AppKit
 
         public virtual string Title { get; set; } = "Title";
         public virtual NSFont TitleFont { get; set; }
-        public virtual NSTitlePosition TitlePosition { get; set; } = NSTitlePosition.AtTop;
-        public virtual NSBoxType BoxType { get; set; }
         public virtual NSBorderType BorderType { get; set; } = NSBorderType.GrooveBorder;
         public virtual NSColor BorderColor { get; set; }
-        public virtual NSColor FillColor { get; set; }
         public virtual nfloat BorderWidth { get; set; } = 1;
         public virtual nfloat CornerRadius { get; set; }
         public virtual bool Transparent { get; set; }
-        public virtual CGSize ContentViewMargins { get; set; }
-        public virtual CGRect BorderRect => Bounds;
         public virtual CGRect TitleRect => CGRect.Empty;
 
         public virtual NSView ContentView

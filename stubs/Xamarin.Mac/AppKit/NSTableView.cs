@@ -42,31 +42,15 @@ namespace AppKit
         public virtual nfloat RowHeight { get; set; } = 17;
         public virtual CGSize IntercellSpacing { get; set; } = new CGSize(3, 2);
         public virtual NSTableHeaderView HeaderView { get; set; }
-        public virtual NSView CornerView { get; set; }
         public virtual NSTableViewSelectionHighlightStyle SelectionHighlightStyle { get; set; }
         public virtual NSColor BackgroundColor { get; set; } = NSColor.ControlBackground;
-        public virtual NSColor GridColor { get; set; } = NSColor.Grid;
-        public virtual NSTableViewGridStyle GridStyleMask { get; set; }
-        public virtual bool UsesAlternatingRowBackgroundColors { get; set; }
         public virtual bool AllowsMultipleSelection { get; set; }
         public virtual bool AllowsEmptySelection { get; set; } = true;
-        public virtual bool AllowsColumnSelection { get; set; }
-        public virtual bool AllowsColumnReordering { get; set; } = true;
-        public virtual bool AllowsColumnResizing { get; set; } = true;
-        public virtual bool AllowsTypeSelect { get; set; } = true;
-        public virtual bool FloatsGroupRows { get; set; } = true;
-        public virtual bool UsesAutomaticRowHeights { get; set; }
-        public virtual NSTableViewColumnAutoresizingStyle ColumnAutoresizingStyle { get; set; }
         public virtual NSSortDescriptor[] SortDescriptors { get; set; } = new NSSortDescriptor[0];
-        public virtual NSTableColumn HighlightedTableColumn { get; set; }
         public virtual Selector DoubleAction { get; set; }
         public virtual string AutosaveName { get; set; }
-        public virtual bool AutosaveTableColumns { get; set; }
-        public virtual bool VerticalMotionCanBeginDrag { get; set; } = true;
 
         public virtual void SetDraggingSourceOperationMask(NSDragOperation mask, bool isLocal) { }
-        public virtual void SetDropRowDropOperation(nint row, NSTableViewDropOperation dropOperation) { }
-        public virtual void SizeLastColumnToFit() { }
         public virtual void Tile() { }
 
         // ---- columns ----
@@ -84,16 +68,6 @@ namespace AppKit
         {
             if (columns.Remove(tableColumn)) tableColumn.TableView = null;
         }
-
-        public virtual void MoveColumn(nint oldIndex, nint newIndex)
-        {
-            var c = columns[(int)oldIndex];
-            columns.RemoveAt((int)oldIndex);
-            columns.Insert((int)newIndex, c);
-        }
-
-        public virtual nint FindColumn(NSString identifier) => columns.FindIndex(c => c.Identifier == identifier?.ToString());
-        public virtual NSTableColumn FindTableColumn(NSString identifier) => columns.FirstOrDefault(c => c.Identifier == identifier?.ToString());
 
         // ---- rows and their views ----
         public virtual nint RowCount => rowCount;
@@ -186,13 +160,6 @@ namespace AppKit
         }
 
         public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => ReloadData();
-        public virtual void NoteNumberOfRowsChanged() => ReloadData();
-        public virtual void NoteHeightOfRowsWithIndexesChanged(NSIndexSet indexSet) => ReloadData();
-        public virtual void BeginUpdates() { }
-        public virtual void EndUpdates() { }
-        public virtual void InsertRows(NSIndexSet indexes, NSTableViewAnimation animationOptions) => ReloadData();
-        public virtual void RemoveRows(NSIndexSet indexes, NSTableViewAnimation animationOptions) => ReloadData();
-        public virtual void MoveRow(nint oldIndex, nint newIndex) => ReloadData();
 
         public virtual NSTableRowView GetRowView(nint row, bool makeIfNecessary) => rowViews.TryGetValue(row, out var rv) ? rv : null;
 
@@ -213,27 +180,6 @@ namespace AppKit
             return -1;
         }
 
-        public virtual nint ColumnForView(NSView view)
-        {
-            for (var v = view; v != null; v = v.Superview)
-                if (v.Superview is NSTableRowView)
-                {
-                    nfloat x = 0;
-                    for (int i = 0; i < columns.Count; i++)
-                    {
-                        if (columns[i].Hidden) continue;
-                        if (v.Frame.X == x) return i;
-                        x += columns[i].Width + IntercellSpacing.Width;
-                    }
-                }
-            return -1;
-        }
-
-        public virtual void EnumerateAvailableRowViews(Action<NSTableRowView, nint> handler)
-        {
-            foreach (var kv in rowViews.OrderBy(k => k.Key).ToList()) handler(kv.Value, kv.Key);
-        }
-
         /// <summary>A view made from a registered nib in AppKit; none are registered here, so null (callers then make their own).</summary>
         public virtual NSView MakeView(string identifier, NSObject owner) => null;
 
@@ -252,13 +198,6 @@ namespace AppKit
             return new CGRect(x, 0, columns[(int)column].Width, RowsHeight(rowCount));
         }
 
-        public virtual CGRect GetCellFrame(nint column, nint row)
-        {
-            var r = RectOfRow(row);
-            var c = RectOfColumn(column);
-            return new CGRect(c.X, r.Y, c.Width, r.Height);
-        }
-
         public virtual nint GetRow(CGPoint point)
         {
             for (nint row = 0; row < rowHeights.Count; row++) if (RectOfRow(row).Contains(point)) return row;
@@ -272,11 +211,9 @@ namespace AppKit
         }
 
         public virtual void ScrollRowToVisible(nint row) { if (row >= 0 && row < rowCount) ScrollRectToVisible(RectOfRow(row)); }
-        public virtual void ScrollColumnToVisible(nint column) { }
 
         // ---- selection ----
         public virtual nint SelectedRow => selection.Count == 0 ? -1 : (nint)selection.Min;
-        public virtual nint SelectedRowCount => selection.Count;
         public virtual NSIndexSet SelectedRows => IndexSet(selection);
         public virtual nint SelectedColumn => -1;
         public virtual nint ClickedRow { get; private set; } = -1;
@@ -302,9 +239,6 @@ namespace AppKit
         }
 
         public virtual void SelectRow(nint row, bool byExtendingSelection) => SetSelection(new[] { (long)row }, byExtendingSelection);
-
-        public virtual void SelectRows(NSIndexSet indexes, bool byExtendingSelection)
-            => SetSelection((indexes?.ToArray() ?? new nuint[0]).Select(i => (long)(ulong)i), byExtendingSelection);
 
         public virtual void DeselectRow(nint row) => SetSelection(selection.Where(r => r != (long)row).ToList(), false);
         public virtual void DeselectAll(NSObject sender) => SetSelection(new long[0], false);
@@ -350,11 +284,8 @@ namespace AppKit
         public virtual NSCell DataCell { get; set; } = new NSTextFieldCell();
         public virtual bool Editable { get; set; } = true;
         public virtual bool Hidden { get; set; }
-        public virtual string HeaderToolTip { get; set; }
         public virtual NSSortDescriptor SortDescriptorPrototype { get; set; }
-        public virtual NSTableColumnResizing ResizingMask { get; set; } = NSTableColumnResizing.Autoresizing | NSTableColumnResizing.UserResizingMask;
         public virtual void SizeToFit() { }
-        public virtual NSCell DataCellForRow(nint row) => DataCell;
     }
 
     [Flags]
@@ -373,8 +304,6 @@ namespace AppKit
         public virtual NSTextField TextField { get; set; }
         public virtual NSImageView ImageView { get; set; }
         public virtual NSBackgroundStyle BackgroundStyle { get; set; }
-        public virtual NSTableViewRowSizeStyle RowSizeStyle { get; set; }
-        public virtual string[] DraggingImageComponents => new string[0];
     }
 
     public enum NSTableViewRowSizeStyle : long { Default = -1, Custom = 0, Small = 1, Medium = 2, Large = 3 }
@@ -391,19 +320,11 @@ namespace AppKit
         bool selected;
         public virtual bool Selected { get => selected; set { selected = value; NeedsDisplay = true; } }
         public virtual bool Emphasized { get; set; } = true;
-        public virtual bool GroupRowStyle { get; set; }
         public virtual bool Floating { get; set; }
-        public virtual bool TargetForDropOperation { get; set; }
         public virtual NSColor BackgroundColor { get; set; }
-        public virtual NSBackgroundStyle InteriorBackgroundStyle => selected ? NSBackgroundStyle.Dark : NSBackgroundStyle.Light;
         public virtual NSTableViewSelectionHighlightStyle SelectionHighlightStyle { get; set; }
-        public virtual NSTableViewDraggingDestinationFeedbackStyle DraggingDestinationFeedbackStyle { get; set; }
-        public virtual nint NumberOfColumns => Subviews.Length;
-        public virtual NSView ViewAtColumn(nint column) => column >= 0 && column < Subviews.Length ? Subviews[(int)column] : null;
         public virtual void DrawBackground(CGRect dirtyRect) { }
         public virtual void DrawSelection(CGRect dirtyRect) { }
-        public virtual void DrawSeparator(CGRect dirtyRect) { }
-        public virtual void DrawDraggingDestinationFeedback(CGRect dirtyRect) { }
     }
 
     public enum NSTableViewDraggingDestinationFeedbackStyle : long { None = -1, Regular = 0, SourceList = 1, Gap = 2 }
@@ -418,11 +339,7 @@ namespace AppKit
         protected internal NSTableHeaderView(IntPtr handle) : base(handle) { }
 
         public virtual NSTableView TableView { get; set; }
-        public virtual nint DraggedColumn => -1;
-        public virtual nint ResizedColumn => -1;
-        public virtual nfloat DraggedDistance => 0;
         public virtual nint GetColumn(CGPoint point) => TableView?.GetColumn(point) ?? -1;
-        public virtual CGRect GetHeaderRect(nint column) => TableView == null ? CGRect.Empty : new CGRect(TableView.RectOfColumn(column).X, 0, TableView.RectOfColumn(column).Width, Frame.Height);
     }
 
     [Register("NSTableHeaderCell", true)]
@@ -432,8 +349,5 @@ namespace AppKit
         public NSTableHeaderCell(string aString) : base(aString) { }
         public NSTableHeaderCell(NSCoder coder) : base(coder) { }
         protected internal NSTableHeaderCell(IntPtr handle) : base(handle) { }
-
-        public virtual void DrawSortIndicator(CGRect cellFrame, NSView controlView, bool ascending, nint priority) { }
-        public virtual CGRect GetSortIndicatorRect(CGRect theRect) => new CGRect(theRect.Right - 12, theRect.Y, 12, theRect.Height);
     }
 }

@@ -23,24 +23,16 @@ namespace AppKit
         [Export("tableView:viewForTableColumn:row:")] public virtual NSView GetViewForItem(NSTableView tableView, NSTableColumn tableColumn, nint row) => null;
         [Export("tableView:rowViewForRow:")] public virtual NSTableRowView CoreGetRowView(NSTableView tableView, nint row) => null;
         [Export("tableView:didAddRowView:forRow:")] public virtual void DidAddRowView(NSTableView tableView, NSTableRowView rowView, nint row) { }
-        [Export("tableView:didRemoveRowView:forRow:")] public virtual void DidRemoveRowView(NSTableView tableView, NSTableRowView rowView, nint row) { }
         [Export("tableView:willDisplayCell:forTableColumn:row:")] public virtual void WillDisplayCell(NSTableView tableView, NSObject cell, NSTableColumn tableColumn, nint row) { }
         [Export("tableView:shouldEditTableColumn:row:")] public virtual bool ShouldEditTableColumn(NSTableView tableView, NSTableColumn tableColumn, nint row) => false;
         [Export("selectionShouldChangeInTableView:")] public virtual bool SelectionShouldChange(NSTableView tableView) => true;
         [Export("tableView:shouldSelectRow:")] public virtual bool ShouldSelectRow(NSTableView tableView, nint row) => true;
-        [Export("tableView:shouldSelectTableColumn:")] public virtual bool ShouldSelectTableColumn(NSTableView tableView, NSTableColumn tableColumn) => true;
-        [Export("tableView:mouseDownInHeaderOfTableColumn:")] public virtual void MouseDownInHeaderOfTableColumn(NSTableView tableView, NSTableColumn tableColumn) { }
         [Export("tableView:didClickTableColumn:")] public virtual void DidClickTableColumn(NSTableView tableView, NSTableColumn tableColumn) { }
-        [Export("tableView:didDragTableColumn:")] public virtual void DidDragTableColumn(NSTableView tableView, NSTableColumn tableColumn) { }
         [Export("tableView:heightOfRow:")] public virtual nfloat GetRowHeight(NSTableView tableView, nint row) => tableView?.RowHeight ?? 17;
         [Export("tableView:isGroupRow:")] public virtual bool IsGroupRow(NSTableView tableView, nint row) => false;
-        [Export("tableView:sizeToFitWidthOfColumn:")] public virtual nfloat GetSizeToFitColumnWidth(NSTableView tableView, nint column) => 100;
-        [Export("tableView:shouldReorderColumn:toColumn:")] public virtual bool ShouldReorder(NSTableView tableView, nint columnIndex, nint newColumnIndex) => true;
         [Export("tableViewSelectionDidChange:")] public virtual void SelectionDidChange(NSNotification notification) { }
         [Export("tableViewSelectionIsChanging:")] public virtual void SelectionIsChanging(NSNotification notification) { }
-        [Export("tableViewColumnDidMove:")] public virtual void ColumnDidMove(NSNotification notification) { }
         [Export("tableViewColumnDidResize:")] public virtual void ColumnDidResize(NSNotification notification) { }
-        [Export("tableView:dataCellForTableColumn:row:")] public virtual NSCell GetDataCell(NSTableView tableView, NSTableColumn tableColumn, nint row) => null;
     }
 
     [Register("NSTableViewDataSource", false)]
@@ -54,7 +46,6 @@ namespace AppKit
         [Export("tableView:objectValueForTableColumn:row:")] public virtual NSObject GetObjectValue(NSTableView tableView, NSTableColumn tableColumn, nint row) => null;
         [Export("tableView:setObjectValue:forTableColumn:row:")] public virtual void SetObjectValue(NSTableView tableView, NSObject theObject, NSTableColumn tableColumn, nint row) { }
         [Export("tableView:sortDescriptorsDidChange:")] public virtual void SortDescriptorsChanged(NSTableView tableView, NSSortDescriptor[] oldDescriptors) { }
-        [Export("tableView:writeRowsWithIndexes:toPasteboard:")] public virtual bool WriteRows(NSTableView tableView, NSIndexSet rowIndexes, NSPasteboard pboard) => false;
         [Export("tableView:validateDrop:proposedRow:proposedDropOperation:")] public virtual NSDragOperation ValidateDrop(NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) => NSDragOperation.None;
         [Export("tableView:acceptDrop:row:dropOperation:")] public virtual bool AcceptDrop(NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) => false;
         [Export("tableView:namesOfPromisedFilesDroppedAtDestination:forDraggedRowsWithIndexes:")] public virtual string[] FilesDropped(NSTableView tableView, NSUrl dropDestination, NSIndexSet indexSet) => new string[0];
@@ -76,8 +67,6 @@ namespace AppKit
         [Export("outlineView:shouldShowOutlineCellForItem:")] public virtual bool ShouldShowOutlineCell(NSOutlineView outlineView, NSObject item) => true;
         [Export("outlineView:shouldSelectItem:")] public virtual bool ShouldSelectItem(NSOutlineView outlineView, NSObject item) => true;
         [Export("selectionShouldChangeInOutlineView:")] public virtual bool SelectionShouldChange(NSOutlineView outlineView) => true;
-        [Export("outlineView:shouldExpandItem:")] public virtual bool ShouldExpandItem(NSOutlineView outlineView, NSObject item) => true;
-        [Export("outlineView:shouldCollapseItem:")] public virtual bool ShouldCollapseItem(NSOutlineView outlineView, NSObject item) => true;
         [Export("outlineView:shouldEditTableColumn:item:")] public virtual bool ShouldEditTableColumn(NSOutlineView outlineView, NSTableColumn tableColumn, NSObject item) => false;
         [Export("outlineView:didClickTableColumn:")] public virtual void DidClickTableColumn(NSOutlineView outlineView, NSTableColumn tableColumn) { }
         [Export("outlineView:mouseDownInHeaderOfTableColumn:")] public virtual void MouseDown(NSOutlineView outlineView, NSTableColumn tableColumn) { }
@@ -85,7 +74,6 @@ namespace AppKit
         [Export("outlineViewSelectionIsChanging:")] public virtual void SelectionIsChanging(NSNotification notification) { }
         [Export("outlineViewItemWillExpand:")] public virtual void ItemWillExpand(NSNotification notification) { }
         [Export("outlineViewItemDidExpand:")] public virtual void ItemDidExpand(NSNotification notification) { }
-        [Export("outlineViewItemWillCollapse:")] public virtual void ItemWillCollapse(NSNotification notification) { }
         [Export("outlineViewItemDidCollapse:")] public virtual void ItemDidCollapse(NSNotification notification) { }
         [Export("outlineViewColumnDidResize:")] public virtual void ColumnDidResize(NSNotification notification) { }
     }
@@ -107,12 +95,6 @@ namespace AppKit
         [Export("outlineView:validateDrop:proposedItem:proposedChildIndex:")] public virtual NSDragOperation ValidateDrop(NSOutlineView outlineView, NSDraggingInfo info, NSObject item, nint index) => NSDragOperation.None;
         [Export("outlineView:acceptDrop:item:childIndex:")] public virtual bool AcceptDrop(NSOutlineView outlineView, NSDraggingInfo info, NSObject item, nint index) => false;
         [Export("outlineView:namesOfPromisedFilesDroppedAtDestination:forDraggedItems:")] public virtual string[] FilesDropped(NSOutlineView outlineView, NSUrl dropDestination, NSArray items) => new string[0];
-    }
-
-    public static class NSTableViewDelegate_Extensions
-    {
-        public static void DidClickTableColumn(this INSTableViewDelegate This, NSTableView tableView, NSTableColumn tableColumn)
-            => DelegateCall.Send(This, "tableView:didClickTableColumn:", tableView, tableColumn);
     }
 
     public static class NSOutlineViewDelegate_Extensions

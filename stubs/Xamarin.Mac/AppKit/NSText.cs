@@ -54,12 +54,9 @@ namespace AppKit
         public virtual NSTextAlignment Alignment { get; set; } = NSTextAlignment.Natural;
         public virtual bool Editable { get; set; } = true;
         public virtual bool Selectable { get; set; } = true;
-        public virtual bool RichText { get; set; } = true;
         public virtual bool ImportsGraphics { get; set; }
         public virtual bool FieldEditor { get; set; }
         public virtual bool UsesFontPanel { get; set; }
-        public virtual bool HorizontallyResizable { get; set; }
-        public virtual bool VerticallyResizable { get; set; } = true;
         public virtual CGSize MaxSize { get; set; } = new CGSize(float.MaxValue, float.MaxValue);
         public virtual CGSize MinSize { get; set; }
         public virtual NSRange SelectedRange { get; set; }
@@ -141,34 +138,18 @@ namespace AppKit
 
         public virtual NSLayoutManager LayoutManager => TextContainer.LayoutManager;
         public virtual CGSize TextContainerInset { get; set; }
-        public virtual CGPoint TextContainerOrigin => new CGPoint(TextContainerInset.Width, TextContainerInset.Height);
         public virtual NSDictionary LinkTextAttributes { get; set; }
-        public virtual NSDictionary SelectedTextAttributes { get; set; }
         public virtual NSDictionary TypingAttributes { get; set; }
-        public virtual bool AutomaticLinkDetectionEnabled { get; set; }
         public virtual bool AutomaticDataDetectionEnabled { get; set; }
         public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
-        public virtual bool AutomaticQuoteSubstitutionEnabled { get; set; }
-        public virtual bool AutomaticSpellingCorrectionEnabled { get; set; }
-        public virtual bool ContinuousSpellCheckingEnabled { get; set; }
-        public virtual bool GrammarCheckingEnabled { get; set; }
-        public virtual bool AllowsUndo { get; set; }
-        public virtual bool DisplaysLinkToolTips { get; set; } = true;
-        public virtual NSColor InsertionPointColor { get; set; }
 
         public virtual NSRange SelectionRange(NSRange proposedCharRange, NSSelectionGranularity granularity) => proposedCharRange;
         public virtual void SetSelectedRange(NSRange charRange) => SelectedRange = charRange;
         public virtual void SetSelectedRange(NSRange charRange, NSSelectionAffinity affinity, bool stillSelectingFlag) => SelectedRange = charRange;
-        public virtual nuint CharacterIndexForInsertion(CGPoint point) => (nuint)(ulong)Value.Length;
-        public virtual void SetSpellingState(nint value, NSRange charRange) { }
         public virtual bool ShouldChangeTextInRange(NSRange affectedCharRange, string replacementString) => ShouldChangeText(affectedCharRange, replacementString);
 
         internal override bool ShouldChangeText(NSRange range, string text)
             => DelegateCall.Get(WeakDelegate, "textView:shouldChangeTextInRange:replacementString:", true, this, range, text);
-
-        /// <summary>What clicking a link in the text does: the delegate is asked, then the link's handler.</summary>
-        public virtual bool ClickedOnLink(NSObject link, nuint charIndex)
-            => DelegateCall.Get(WeakDelegate, "textView:clickedOnLink:atIndex:", false, this, link, charIndex);
     }
 
     [Register("NSTextViewDelegate", false)]
@@ -182,11 +163,7 @@ namespace AppKit
         [Export("textDidChange:")] public virtual void TextDidChange(NSNotification notification) { }
         [Export("textDidEndEditing:")] public virtual void TextDidEndEditing(NSNotification notification) { }
         [Export("textShouldBeginEditing:")] public virtual bool TextShouldBeginEditing(NSText textObject) => true;
-        [Export("textShouldEndEditing:")] public virtual bool TextShouldEndEditing(NSText textObject) => true;
-        [Export("textView:clickedOnLink:atIndex:")] public virtual bool LinkClicked(NSTextView textView, NSObject link, nuint charIndex) => false;
         [Export("textView:shouldChangeTextInRange:replacementString:")] public virtual bool ShouldChangeTextInRange(NSTextView textView, NSRange affectedCharRange, string replacementString) => true;
-        [Export("textView:doCommandBySelector:")] public virtual bool DoCommandBySelector(NSTextView textView, Selector commandSelector) => false;
-        [Export("textViewDidChangeSelection:")] public virtual void DidChangeSelection(NSNotification notification) { }
     }
 
     [Register("NSTextStorage", true)]
@@ -200,14 +177,12 @@ namespace AppKit
         public NSTextStorage(NSCoder coder) { }
         protected internal NSTextStorage(IntPtr handle) { }
 
-        public virtual NSLayoutManager[] LayoutManagers => managers.ToArray();
         public virtual void AddLayoutManager(NSLayoutManager obj)
         {
             if (obj == null || managers.Contains(obj)) return;
             managers.Add(obj);
             obj.TextStorage = this;
         }
-        public virtual void RemoveLayoutManager(NSLayoutManager obj) { if (managers.Remove(obj)) obj.TextStorage = null; }
         public virtual NSFont Font { get; set; }
         public virtual NSColor ForegroundColor { get; set; }
     }
@@ -221,10 +196,7 @@ namespace AppKit
         protected internal NSTextContainer(IntPtr handle) : base(handle) { }
 
         public virtual CGSize Size { get; set; }
-        public virtual CGSize ContainerSize { get => Size; set => Size = value; }
         public virtual nfloat LineFragmentPadding { get; set; } = 5;
-        public virtual bool WidthTracksTextView { get; set; }
-        public virtual bool HeightTracksTextView { get; set; }
         public virtual nuint MaximumNumberOfLines { get; set; }
         public virtual NSLineBreakMode LineBreakMode { get; set; }
         public virtual NSLayoutManager LayoutManager { get; set; }
@@ -241,12 +213,8 @@ namespace AppKit
         protected internal NSLayoutManager(IntPtr handle) : base(handle) { }
 
         public virtual NSTextStorage TextStorage { get; set; }
-        public virtual NSTextContainer[] TextContainers => containers.ToArray();
         public virtual NSTypesetterBehavior TypesetterBehavior { get; set; } = NSTypesetterBehavior.LatestBehavior;
         public virtual bool UsesFontLeading { get; set; } = true;
-        public virtual bool AllowsNonContiguousLayout { get; set; }
-        public virtual bool BackgroundLayoutEnabled { get; set; } = true;
-        public virtual nuint NumberOfGlyphs => (nuint)(ulong)(TextStorage?.Length ?? 0);
 
         public virtual void AddTextContainer(NSTextContainer container)
         {
@@ -254,15 +222,6 @@ namespace AppKit
             containers.Add(container);
             container.LayoutManager = this;
         }
-
-        public virtual void RemoveTextContainer(nint index)
-        {
-            if (index < 0 || index >= containers.Count) return;
-            containers[(int)index].LayoutManager = null;
-            containers.RemoveAt((int)index);
-        }
-
-        public virtual void EnsureLayoutForTextContainer(NSTextContainer container) { }
 
         /// <summary>The estimated extent of the text, wrapped to the container's width.</summary>
         public virtual CGRect GetUsedRectForTextContainer(NSTextContainer container)
@@ -278,8 +237,6 @@ namespace AppKit
             return new CGRect(0, 0, size.Width, size.Height);
         }
 
-        public virtual NSRange GetGlyphRange(NSTextContainer container) => new NSRange(0, TextStorage?.Length ?? 0);
-        public virtual NSRange GlyphRangeForTextContainer(NSTextContainer container) => GetGlyphRange(container);
         public virtual CGRect BoundingRectForGlyphRange(NSRange glyphRange, NSTextContainer container) => GetUsedRectForTextContainer(container);
 
         /// <summary>The character under a point, estimating each character as an equal share of the line.</summary>
@@ -293,9 +250,7 @@ namespace AppKit
             return (nuint)(ulong)Math.Min((long)len - 1, (long)(share * (long)len));
         }
 
-        public virtual nuint GetCharacterIndex(nuint glyphIndex) => glyphIndex;
         public virtual nuint CharacterIndexForGlyphAtIndex(nuint glyphIndex) => glyphIndex;
-        public virtual void DrawGlyphs(NSRange glyphsToShow, CGPoint origin) { }
         public virtual void DrawBackground(NSRange glyphsToShow, CGPoint origin) { }
     }
 
@@ -333,6 +288,5 @@ namespace AppKit
         public virtual NSTextAttachment Attachment { get; set; }
         public virtual CGPoint CellBaselineOffset => CGPoint.Empty;
         public override CGSize CellSize => Image?.Size ?? CGSize.Empty;
-        public virtual bool WantsToTrackMouse() => true;
     }
 }

@@ -33,11 +33,6 @@ namespace AppKit
 
         internal override NSCell CreateCell() => new NSTextFieldCell();
 
-        public static NSTextField CreateLabel(string stringValue)
-            => new NSTextField { StringValue = stringValue, Editable = false, Selectable = false, Bordered = false, DrawsBackground = false };
-        public static NSTextField CreateWrappingLabel(string stringValue) => CreateLabel(stringValue);
-        public static NSTextField CreateTextField(string stringValue) => new NSTextField { StringValue = stringValue };
-
         NSTextFieldCell TextCell => base.Cell as NSTextFieldCell;
 
         public new NSTextFieldCell Cell { get => TextCell; set => base.Cell = value; }
@@ -62,9 +57,7 @@ namespace AppKit
         public virtual bool Bezeled { get => base.Cell.Bezeled; set => base.Cell.Bezeled = value; }
         public virtual bool Editable { get => base.Cell.Editable; set => base.Cell.Editable = value; }
         public virtual bool Selectable { get => base.Cell.Selectable; set => base.Cell.Selectable = value; }
-        public virtual nfloat PreferredMaxLayoutWidth { get; set; }
         public virtual nint MaximumNumberOfLines { get; set; }
-        public virtual bool AllowsEditingTextAttributes { get; set; }
         public virtual bool ImportsGraphics { get; set; }
 
         public override bool AcceptsFirstResponder() => Editable || Selectable;
@@ -139,7 +132,6 @@ namespace AppKit
         internal override NSCell CreateCell() => new NSSearchFieldCell();
 
         public virtual string[] RecentSearches { get; set; } = new string[0];
-        public virtual string RecentsAutosaveName { get; set; }
         public virtual bool SendsWholeSearchString { get; set; }
         public virtual bool SendsSearchStringImmediately { get; set; }
         public virtual nint MaximumRecents { get; set; }
@@ -166,13 +158,8 @@ namespace AppKit
         public virtual nint Count => items.Count;
         public virtual NSObject[] Values => items.ToArray();
         public virtual nint SelectedIndex => selected;
-        public virtual NSObject SelectedValue => selected >= 0 && selected < items.Count ? items[(int)selected] : null;
-        public virtual bool UsesDataSource { get; set; }
-        public virtual bool Completes { get; set; }
         public virtual bool HasVerticalScroller { get; set; } = true;
         public virtual nint VisibleItems { get; set; } = 5;
-        public virtual nfloat ItemHeight { get; set; } = 16;
-        public virtual bool ButtonBordered { get; set; } = true;
 
         public virtual void Add(NSObject aString) => items.Add(aString);
         public virtual void Add(NSObject[] items) { if (items != null) this.items.AddRange(items); }
@@ -180,10 +167,8 @@ namespace AppKit
         public virtual void Remove(NSObject anObject) => items.Remove(anObject);
         public virtual void RemoveAt(nint index) => items.RemoveAt((int)index);
         public virtual void RemoveAll() { items.Clear(); selected = -1; }
-        public virtual NSObject GetItemObject(nint index) => items[(int)index];
         public virtual nint IndexOf(NSObject anObject) => items.IndexOf(anObject);
         public virtual void ReloadData() { }
-        public virtual void NoteNumberOfItemsChanged() { }
 
         public virtual void SelectItem(nint index)
         {
@@ -195,8 +180,6 @@ namespace AppKit
             DelegateCall.Send(WeakDelegate, "comboBoxSelectionDidChange:", n);
             NSNotificationCenter.DefaultCenter?.PostNotificationName(SelectionDidChangeNotification, this);
         }
-
-        public virtual void DeselectItem(nint index) { if (selected == index) selected = -1; }
     }
 
     [Register("NSTextFieldDelegate", false)]
@@ -220,8 +203,5 @@ namespace AppKit
         public NSSearchFieldDelegate() { }
         protected NSSearchFieldDelegate(NSObjectFlag t) : base(t) { }
         protected internal NSSearchFieldDelegate(IntPtr handle) : base(handle) { }
-
-        [Export("searchFieldDidStartSearching:")] public virtual void SearchingStarted(NSSearchField sender) { }
-        [Export("searchFieldDidEndSearching:")] public virtual void SearchingEnded(NSSearchField sender) { }
     }
 }

@@ -66,20 +66,10 @@ namespace AppKit
         public virtual void SetFrameOrigin(CGPoint newOrigin) => Frame = new CGRect(newOrigin, frame.Size);
         public virtual void SetFrameSize(CGSize newSize) => Frame = new CGRect(frame.Location, newSize);
         public virtual void SetBoundsOrigin(CGPoint newOrigin) => Bounds = new CGRect(newOrigin, bounds.Size);
-        public virtual void SetBoundsSize(CGSize newSize) => Bounds = new CGRect(bounds.Location, newSize);
-        public virtual nfloat FrameRotation { get; set; }
-        public virtual nfloat FrameCenterRotation { get; set; }
-        public virtual nfloat BoundsRotation { get; set; }
         public virtual bool IsFlipped => false;
         public virtual bool IsOpaque => false;
         public virtual CGRect VisibleRect() => bounds;
-        public virtual CGSize FittingSize => frame.Size;
-        public virtual CGSize IntrinsicContentSize => new CGSize(-1, -1);
-        public virtual bool TranslatesAutoresizingMaskIntoConstraints { get; set; } = true;
-        public virtual bool NeedsLayout { get; set; }
         public virtual void Layout() { }
-        public virtual void LayoutSubtreeIfNeeded() { }
-        public virtual bool InLiveResize => false;
 
         public virtual bool PostsFrameChangedNotifications { get; set; } = true;
         public virtual bool PostsBoundsChangedNotifications { get; set; } = true;
@@ -180,28 +170,6 @@ namespace AppKit
             sup.NeedsDisplay = true;
         }
 
-        public virtual void RemoveFromSuperviewWithoutNeedingDisplay() => RemoveFromSuperview();
-
-        public virtual void ReplaceSubviewWith(NSView oldView, NSView newView)
-        {
-            int at = subviews.IndexOf(oldView);
-            if (at < 0) { AddSubview(newView); return; }
-            oldView.RemoveFromSuperview();
-            Insert(newView, at);
-        }
-
-        public virtual bool IsDescendantOf(NSView aView)
-        {
-            for (var v = this; v != null; v = v.superview) if (v == aView) return true;
-            return false;
-        }
-
-        public virtual NSView AncestorSharedWithView(NSView aView)
-        {
-            for (var v = this; v != null; v = v.superview) if (aView != null && aView.IsDescendantOf(v)) return v;
-            return null;
-        }
-
         public virtual NSView ViewWithTag(nint aTag)
         {
             if (Tag == aTag) return this;
@@ -235,7 +203,6 @@ namespace AppKit
         public virtual void ViewDidMoveToSuperview() { }
         public virtual void DidAddSubview(NSView subview) { }
         public virtual void WillRemoveSubview(NSView subview) { }
-        public virtual void ViewWillStartLiveResize() { }
         public virtual void ViewDidEndLiveResize() { }
         public virtual void ViewDidHide() { }
         public virtual void ViewDidUnhide() { }
@@ -265,17 +232,12 @@ namespace AppKit
         public virtual string AccessibilityIdentifier { get; set; }
         public virtual NSFocusRingType FocusRingType { get; set; }
         public virtual NSShadow Shadow { get; set; }
-        public virtual bool CanDrawConcurrently { get; set; }
         public virtual bool IsDrawingFindIndicator => false;
         public virtual NSAppearance Appearance { get; set; }
         public virtual NSAppearance EffectiveAppearance => Appearance ?? superview?.EffectiveAppearance ?? NSAppearance.CurrentAppearance;
         public virtual bool MouseDownCanMoveWindow => !IsOpaque;
-        public virtual bool AcceptsFirstMouse(NSEvent theEvent) => false;
-        public virtual NSMenu MenuForEvent(NSEvent theEvent) => Menu;
         public virtual void WillOpenMenu(NSMenu menu, NSEvent theEvent) { }
-        public virtual void DidCloseMenu(NSMenu menu, NSEvent theEvent) { }
         public virtual NSView NextKeyView { get; set; }
-        public virtual NSView PreviousKeyView => null;
         /// <summary>Animations run at once here, so the animator proxy is the view itself.</summary>
         public virtual NSObject Animator => this;
 
@@ -292,26 +254,16 @@ namespace AppKit
 
         public virtual CALayer Layer { get => layer; set => layer = value; }
         public virtual CALayer MakeBackingLayer() => new CALayer();
-        public virtual bool WantsUpdateLayer => false;
-        public virtual void UpdateLayer() { }
 
         // ---- display ----
         public virtual bool NeedsDisplay { get; set; }
         public virtual void SetNeedsDisplayInRect(CGRect invalidRect) => NeedsDisplay = true;
-        public virtual void SetNeedsDisplay() => NeedsDisplay = true;
         public virtual void Display() => NeedsDisplay = false;
         public virtual void DisplayIfNeeded() => NeedsDisplay = false;
         public virtual void DisplayRect(CGRect rect) => NeedsDisplay = false;
         public virtual void DrawRect(CGRect dirtyRect) { }
-        public virtual bool LockFocusIfCanDraw() => false;
         public virtual void LockFocus() { }
         public virtual void UnlockFocus() { }
-        public virtual bool NeedsToDraw(CGRect rect) => NeedsDisplay;
-
-        public virtual NSBitmapImageRep BitmapImageRepForCachingDisplayInRect(CGRect rect)
-            => new NSBitmapImageRep(rect.Size);
-        public virtual void CacheDisplay(CGRect rect, NSBitmapImageRep bitmapImageRep) { }
-        public virtual NSData DataWithPdfInsideRect(CGRect rect) => NSData.FromArray(new byte[0]);
 
         // ---- coordinates (flipping is not modelled) ----
         CGPoint ToWindow(CGPoint p)
@@ -334,14 +286,8 @@ namespace AppKit
         public virtual CGPoint ConvertPointToView(CGPoint aPoint, NSView aView) => aView == null ? ToWindow(aPoint) : aView.FromWindow(ToWindow(aPoint));
         public virtual CGRect ConvertRectFromView(CGRect aRect, NSView aView) => new CGRect(ConvertPointFromView(aRect.Location, aView), aRect.Size);
         public virtual CGRect ConvertRectToView(CGRect aRect, NSView aView) => new CGRect(ConvertPointToView(aRect.Location, aView), aRect.Size);
-        public virtual CGSize ConvertSizeFromView(CGSize aSize, NSView aView) => aSize;
-        public virtual CGSize ConvertSizeToView(CGSize aSize, NSView aView) => aSize;
-        public virtual CGPoint ConvertPointToBacking(CGPoint aPoint) => aPoint;
-        public virtual CGPoint ConvertPointFromBacking(CGPoint aPoint) => aPoint;
         public virtual CGRect ConvertRectToBacking(CGRect aRect) => aRect;
         public virtual CGRect ConvertRectFromBacking(CGRect aRect) => aRect;
-        public virtual CGRect ConvertRectToLayer(CGRect aRect) => aRect;
-        public virtual CGRect ConvertRectFromLayer(CGRect aRect) => aRect;
 
         /// <summary>The deepest visible view under aPoint (in the superview's coordinates).</summary>
         public virtual NSView HitTest(CGPoint aPoint)
@@ -374,21 +320,15 @@ namespace AppKit
 
         public virtual void AddCursorRect(CGRect aRect, NSCursor cursor) => cursorRects.Add(new KeyValuePair<CGRect, NSCursor>(aRect, cursor));
         public virtual void RemoveCursorRect(CGRect aRect, NSCursor cursor) => cursorRects.RemoveAll(c => c.Key == aRect && c.Value == cursor);
-        public virtual void DiscardCursorRects() => cursorRects.Clear();
         public virtual void ResetCursorRects() { }
 
         // ---- drag and drop (NSDraggingDestination) ----
         public virtual void RegisterForDraggedTypes(string[] newTypes)
             => draggedTypes = draggedTypes.Union(newTypes ?? new string[0]).ToArray();
         public virtual void UnregisterDraggedTypes() => draggedTypes = new string[0];
-        public virtual string[] RegisteredDragTypes() => draggedTypes;
 
         public virtual NSDragOperation DraggingEntered(NSDraggingInfo sender) => NSDragOperation.None;
         public virtual NSDragOperation DraggingUpdated(NSDraggingInfo sender) => NSDragOperation.None;
-        public virtual void DraggingExited(NSDraggingInfo sender) { }
-        public virtual void DraggingEnded(NSDraggingInfo sender) { }
-        public virtual bool PrepareForDragOperation(NSDraggingInfo sender) => true;
         public virtual bool PerformDragOperation(NSDraggingInfo sender) => false;
-        public virtual void ConcludeDragOperation(NSDraggingInfo sender) { }
     }
 }

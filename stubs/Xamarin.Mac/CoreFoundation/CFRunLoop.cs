@@ -21,7 +21,6 @@ namespace CoreFoundation
         internal CFRunLoop(RunLoopCore core) { Core = core; }
 
         public static NSString ModeDefault { get; } = NSRunLoop.NSDefaultRunLoopMode;
-        public static NSString ModeCommon { get; } = NSRunLoop.NSRunLoopCommonModes;
 
         public static CFRunLoop Current => RunLoopCore.Current.CFRunLoop;
         public static CFRunLoop Main => MainQueue.Core.CFRunLoop;
@@ -31,17 +30,7 @@ namespace CoreFoundation
             RunLoopCore.Current.Run(DateTime.MaxValue, false);
         }
 
-        public CFRunLoopExitReason RunInMode(NSString mode, double seconds, bool returnAfterSourceHandled)
-        {
-            DateTime limit = seconds >= 1e9 ? DateTime.MaxValue : DateTime.UtcNow.AddSeconds(Math.Max(0, seconds));
-            return RunLoopCore.Current.Run(limit, returnAfterSourceHandled);
-        }
-
-        public CFRunLoopExitReason RunInMode(string mode, double seconds, bool returnAfterSourceHandled)
-            => RunInMode((NSString)null, seconds, returnAfterSourceHandled);
-
         public void Stop() => Core.Stop();
         public void WakeUp() => Core.Wake();
-        public bool IsWaiting => false;
     }
 }

@@ -228,19 +228,7 @@ namespace Foundation
             r.TextEncodingName = type.Split(';').Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("charset=", StringComparison.OrdinalIgnoreCase))?.Substring(8).Trim('"');
             bool encoded = !string.IsNullOrEmpty(resp.Headers["Content-Encoding"]);
             r.ExpectedContentLength = encoded ? -1 : resp.ContentLength;
-            r.SuggestedFilename = SuggestedName(resp.Headers["Content-Disposition"], r.Url);
             return r;
-        }
-
-        static string SuggestedName(string disposition, NSUrl url)
-        {
-            if (disposition != null)
-            {
-                int i = disposition.IndexOf("filename=", StringComparison.OrdinalIgnoreCase);
-                if (i >= 0) return disposition.Substring(i + 9).Split(';')[0].Trim().Trim('"');
-            }
-            string last = url?.LastPathComponent;
-            return string.IsNullOrEmpty(last) || last == "/" ? "Unknown" : last;
         }
 
         static void LoadFile(NSUrl url, Sink sink)
@@ -252,7 +240,7 @@ namespace Foundation
                 sink.Finished(NSError.Make(NSError.NSUrlErrorDomain, -1100, "The requested URL was not found on this server.", null, url.AbsoluteString));
                 return;
             }
-            var r = new NSUrlResponse(url, MimeType(url.PathExtension), bytes.Length, null) { SuggestedFilename = url.LastPathComponent };
+            var r = new NSUrlResponse(url, MimeType(url.PathExtension), bytes.Length, null);
             if (!sink.Response(r)) { sink.Finished(Cancelled(url.AbsoluteString)); return; }
             if (bytes.Length > 0) sink.Data(new NSData(bytes, false));
             sink.Finished(null);

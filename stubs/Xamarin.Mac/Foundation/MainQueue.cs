@@ -1,4 +1,4 @@
-// Stand-in for macOS: the main thread and its run loop. The host (NSApplication.Main, NSRunLoop)
+// Stand-in for macOS (Foundation): the main thread and its run loop. The host (NSApplication.Main, NSRunLoop)
 // pumps this queue; InvokeOnMainThread/BeginInvokeOnMainThread and timers post to it.
 // RunLoopCore is one thread's run loop (queued calls, timers, sources such as URL connections);
 // the main thread's is MainQueue.Core, every other thread gets its own on first use.
@@ -83,7 +83,7 @@ namespace Foundation
         readonly List<NSTimer> timers = new List<NSTimer>();
         readonly bool isMain;
         int sources;
-        bool stopped;
+        bool stopped, woken;
         NSRunLoop nsLoop;
         CoreFoundation.CFRunLoop cfLoop;
 
@@ -116,7 +116,8 @@ namespace Foundation
         public void AddSource() { lock (gate) sources++; }
         public void RemoveSource() { lock (gate) { if (sources > 0) sources--; Monitor.PulseAll(gate); } }
 
-        public void Wake() { lock (gate) Monitor.PulseAll(gate); }
+        /// <summary>Makes a RunOnce waiting on this loop return.</summary>
+        public void Wake() { lock (gate) { woken = true; Monitor.PulseAll(gate); } }
 
         /// <summary>CFRunLoopStop: the run in progress (or the next one) returns.</summary>
         public void Stop() { lock (gate) { stopped = true; Monitor.PulseAll(gate); } }
@@ -135,6 +136,7 @@ namespace Foundation
                 while (true)
                 {
                     DateTime now = DateTime.UtcNow;
+                    if (woken) { woken = false; break; }
                     if (queue.Count > 0 || (wakeOnStop && stopped) || !HasWorkLocked) break;
                     DateTime next = deadline;
                     foreach (var t in timers) if (t.DueUtc < next) next = t.DueUtc;

@@ -33,28 +33,14 @@ namespace Foundation
         {
             lock (handlers) handlers[(eventClass, eventID)] = (handler, handleEventSelector);
         }
-
-        public void RemoveEventHandler(AEEventClass eventClass, AEEventID eventID)
-        {
-            lock (handlers) handlers.Remove((eventClass, eventID));
-        }
     }
 
     [Register("NSAppleEventDescriptor", true)]
     public class NSAppleEventDescriptor : NSObject
     {
-        readonly Dictionary<uint, NSAppleEventDescriptor> parameters = new Dictionary<uint, NSAppleEventDescriptor>();
-
-        public NSAppleEventDescriptor() { }
-        NSAppleEventDescriptor(string text) { StringValue = text; }
-
-        public static NSAppleEventDescriptor FromString(string str) => new NSAppleEventDescriptor(str);
-
         public string StringValue { get; }
 
-        public NSAppleEventDescriptor ParamDescriptorForKeyword(uint keyword)
-            => parameters.TryGetValue(keyword, out var d) ? d : null;
-
-        public void SetParamDescriptorforKeyword(NSAppleEventDescriptor descriptor, uint keyword) => parameters[keyword] = descriptor;
+        /// <summary>The parameter for the keyword (none here: no event carries parameters).</summary>
+        public NSAppleEventDescriptor ParamDescriptorForKeyword(uint keyword) => null;
     }
 }

@@ -44,7 +44,6 @@ namespace Foundation
         }
 
         public static NSArray FromNSObjects(params NSObject[] items) => new NSArray(items.Select(o => o ?? NSNull.Null));
-        public static NSArray FromObjects(params object[] items) => new NSArray(items.Select(FromObject));
         public static NSArray FromArray<T>(T[] items) where T : NSObject => FromNSObjects(items);
         public static T[] FromArray<T>(NSArray weakArray) where T : NSObject
             => weakArray?.items.Select(o => o as T).ToArray();

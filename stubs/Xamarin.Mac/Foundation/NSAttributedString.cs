@@ -8,17 +8,6 @@ using System.Linq;
 
 namespace Foundation
 {
-    [Flags]
-    public enum NSAttributedStringEnumeration : ulong
-    {
-        None = 0,
-        Reverse = 2,
-        LongestEffectiveRangeNotRequired = 0x100000,
-    }
-
-    public delegate void NSAttributedRangeCallback(NSDictionary attrs, NSRange range, ref bool stop);
-    public delegate void NSAttributedStringCallback(NSObject value, NSRange range, ref bool stop);
-
     [Register("NSAttributedString", true)]
     public partial class NSAttributedString : NSObject
     {
@@ -89,44 +78,6 @@ namespace Foundation
             return new NSAttributedString { text = text.Substring((int)start, (int)len), attrs = attrs.GetRange((int)start, (int)len) };
         }
 
-        public void EnumerateAttributes(NSRange range, NSAttributedStringEnumeration options, NSAttributedRangeCallback callback)
-        {
-            Check(range.Location, range.Length);
-            bool stop = false;
-            foreach (var r in Runs(range, options, a => a))
-            {
-                callback(attrs[(int)r.Location], r, ref stop);
-                if (stop) break;
-            }
-        }
-
-        public void EnumerateAttribute(NSString attributeName, NSRange inRange, NSAttributedStringEnumeration options, NSAttributedStringCallback callback)
-        {
-            Check(inRange.Location, inRange.Length);
-            bool stop = false;
-            foreach (var r in Runs(inRange, options, a => a.ObjectForKey(attributeName)))
-            {
-                callback(attrs[(int)r.Location].ObjectForKey(attributeName), r, ref stop);
-                if (stop) break;
-            }
-        }
-
-        List<NSRange> Runs(NSRange range, NSAttributedStringEnumeration options, Func<NSDictionary, NSObject> key)
-        {
-            var runs = new List<NSRange>();
-            int end = (int)(range.Location + range.Length);
-            for (int i = (int)range.Location; i < end;)
-            {
-                int j = i + 1;
-                var k = key(attrs[i]);
-                while (j < end && Equals(key(attrs[j]), k)) j++;
-                runs.Add(new NSRange(i, j - i));
-                i = j;
-            }
-            if ((options & NSAttributedStringEnumeration.Reverse) != 0) runs.Reverse();
-            return runs;
-        }
-
         public override NSObject Copy() => new NSAttributedString(this);
         public override NSObject MutableCopy() => new NSMutableAttributedString(this);
 
@@ -183,8 +134,6 @@ namespace Foundation
             Insert(value, range.Location);
         }
 
-        public void SetString(NSAttributedString attrString) => Replace(new NSRange(0, Length), attrString);
-
         void Change(NSRange range, Action<NSMutableDictionary> edit)
         {
             Check(range.Location, range.Length);
@@ -219,13 +168,6 @@ namespace Foundation
         {
             if (attrs == null) throw new ArgumentNullException(nameof(attrs));
             Change(range, m => m.AddEntries(attrs));
-        }
-
-        public void SetAttributes(NSDictionary attrs, NSRange range)
-        {
-            Check(range.Location, range.Length);
-            var a = attrs == null ? none : (NSDictionary)attrs.Copy();
-            for (int i = (int)range.Location; i < range.Location + range.Length; i++) this.attrs[i] = a;
         }
 
         public void RemoveAttribute(string name, NSRange range) => Change(range, m => m.Remove(new NSString(name)));

@@ -50,7 +50,6 @@ namespace Foundation
         bool IsApp => Directory.Exists(Path.Combine(BundlePath, "Contents"));
 
         public string ResourcePath => IsApp ? Path.Combine(BundlePath, "Contents", "Resources") : BundlePath;
-        public NSUrl ResourceUrl => NSUrl.FromFilename(ResourcePath);
 
         public string ExecutablePath
         {
@@ -92,7 +91,6 @@ namespace Foundation
             }
         }
 
-        public NSObject ObjectForInfoDictionary(string key) => InfoDictionary.ObjectForKey(new NSString(key));
 
         // ---- resources ----
 
@@ -125,9 +123,6 @@ namespace Foundation
             }
             return null;
         }
-
-        public NSUrl GetUrlForResource(string name, string fileExtension)
-            => PathForResource(name, fileExtension) is string p ? NSUrl.FromFilename(p) : null;
 
         /// <summary>URLForImageResource: the image file with that name and any image extension.</summary>
         public NSUrl GetUrlForImageResource(string name)

@@ -9,30 +9,17 @@ namespace Foundation
     public class NSDate : NSObject
     {
         static readonly DateTime reference = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        const double Seconds1970To2001 = 978307200;
 
         public NSDate() : this((DateTime.UtcNow - reference).TotalSeconds) { }
         NSDate(double secondsSinceReferenceDate) { SecondsSinceReferenceDate = secondsSinceReferenceDate; }
 
         public double SecondsSinceReferenceDate { get; }
-        public double SecondsSince1970 => SecondsSinceReferenceDate + Seconds1970To2001;
         public double SecondsSinceNow => SecondsSinceReferenceDate - Now.SecondsSinceReferenceDate;
 
         public static NSDate Now => new NSDate();
         public static NSDate DistantFuture { get; } = new NSDate(63113904000);
-        public static NSDate DistantPast { get; } = new NSDate(-63114076800);
 
         public static NSDate FromTimeIntervalSinceNow(double secs) => new NSDate(Now.SecondsSinceReferenceDate + secs);
-        public static NSDate FromTimeIntervalSinceReferenceDate(double secs) => new NSDate(secs);
-        public static NSDate FromTimeIntervalSince1970(double secs) => new NSDate(secs - Seconds1970To2001);
-        public NSDate AddSeconds(double secs) => new NSDate(SecondsSinceReferenceDate + secs);
-        public double GetSecondsSince(NSDate anotherDate) => SecondsSinceReferenceDate - anotherDate.SecondsSinceReferenceDate;
-
-        public NSComparisonResult Compare(NSDate other)
-        {
-            int c = SecondsSinceReferenceDate.CompareTo(other.SecondsSinceReferenceDate);
-            return c < 0 ? NSComparisonResult.Ascending : c > 0 ? NSComparisonResult.Descending : NSComparisonResult.Same;
-        }
 
         internal DateTime ToUtcDateTime()
         {

@@ -84,7 +84,6 @@ namespace Foundation
             return value != null;
         }
 
-        public NSObject[] KeysForObject(NSObject obj) => order.Where(k => map[k].Equals(obj)).ToArray();
 
         public virtual NSObject this[NSObject key]
         {
@@ -154,10 +153,7 @@ namespace Foundation
         /// <summary>Sets the value for the key (replacing an existing one).</summary>
         public void Add(NSObject key, NSObject value) => Put(key, value);
         public bool Remove(NSObject key) => Take(key);
-        public void RemoveObjectForKey(NSObject key) => Take(key);
         public void Clear() => TakeAll();
-        public void RemoveAllObjects() => TakeAll();
-        public void SetObject(NSObject obj, NSObject key) => Put(key, obj);
         public void AddEntries(NSDictionary other)
         {
             foreach (var k in other.order) Put(k, other.map[k]);

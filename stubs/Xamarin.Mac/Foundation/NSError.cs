@@ -10,15 +10,13 @@ namespace Foundation
     public class NSError : NSObject
     {
         public static NSString CocoaErrorDomain { get; } = new NSString("NSCocoaErrorDomain");
-        public static NSString PosixErrorDomain { get; } = new NSString("NSPOSIXErrorDomain");
         public static NSString NSUrlErrorDomain { get; } = new NSString("NSURLErrorDomain");
         public static NSString LocalizedDescriptionKey { get; } = new NSString("NSLocalizedDescription");
         public static NSString FilePathErrorKey { get; } = new NSString("NSFilePath");
-        public static NSString UnderlyingErrorKey { get; } = new NSString("NSUnderlyingError");
 
         internal const int FileNoSuchFileError = 4, FileReadUnknownError = 256, FileWriteUnknownError = 512,
             FileWriteNoPermissionError = 513, FileWriteUnsupportedSchemeError = 518, FileReadNoSuchFileError = 260,
-            FileWriteFileExistsError = 516, PropertyListReadCorruptError = 3840, PropertyListWriteInvalidError = 3852;
+            PropertyListReadCorruptError = 3840, PropertyListWriteInvalidError = 3852;
 
         public NSError() : this(new NSString(""), 0, null) { }
         public NSError(NSString domain, nint code) : this(domain, code, null) { }
@@ -29,8 +27,6 @@ namespace Foundation
             UserInfo = userInfo ?? new NSDictionary();
         }
 
-        public static NSError FromDomain(NSString domain, nint code) => new NSError(domain, code);
-        public static NSError FromDomain(NSString domain, nint code, NSDictionary userInfo) => new NSError(domain, code, userInfo);
 
         public string Domain { get; }
         public nint Code { get; }
@@ -46,7 +42,6 @@ namespace Foundation
             }
         }
 
-        public string LocalizedFailureReason => UserInfo.ObjectForKey(new NSString("NSLocalizedFailureReason"))?.ToString();
 
         public override string Description
             => "Error Domain=" + Domain + " Code=" + Code + " \"" + LocalizedDescription + "\""

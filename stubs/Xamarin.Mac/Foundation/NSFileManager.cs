@@ -114,16 +114,12 @@ namespace Foundation
         public NSDate CreationDate { get; set; }
         public NSDate ModificationDate { get; set; }
         public NSFileType? Type { get; set; }
-        public bool? Immutable { get; set; }
     }
 
     public class NSFileSystemAttributes
     {
         public ulong Size { get; internal set; }
         public ulong FreeSize { get; internal set; }
-        public long Nodes { get; internal set; }
-        public long FreeNodes { get; internal set; }
-        public uint Number { get; internal set; }
     }
 
     [Register("NSFileManager", true)]
@@ -131,7 +127,6 @@ namespace Foundation
     {
         public static NSFileManager DefaultManager { get; } = new NSFileManager();
 
-        public string CurrentDirectory => Directory.GetCurrentDirectory();
 
         public bool FileExists(string path) => File.Exists(path) || Directory.Exists(path);
 
@@ -171,7 +166,6 @@ namespace Foundation
             }
         }
 
-        public NSData Contents(string path) => NSData.FromFile(path);
 
         public NSFileAttributes GetAttributes(string path) => GetAttributes(path, out _);
 
@@ -191,7 +185,6 @@ namespace Foundation
                 CreationDate = (NSDate)info.CreationTimeUtc,
                 ModificationDate = (NSDate)info.LastWriteTimeUtc,
                 Type = link ? NSFileType.SymbolicLink : info is DirectoryInfo ? NSFileType.Directory : NSFileType.Regular,
-                Immutable = (info.Attributes & FileAttributes.ReadOnly) != 0,
             };
         }
 

@@ -7,8 +7,6 @@ namespace Foundation
     {
         public virtual string StringFor(NSObject value) => null;
 
-        public virtual string EditingStringFor(NSObject value) => StringFor(value);
-
         public virtual bool GetObjectValue(out NSObject obj, string str, out NSString error)
         {
             obj = null;

@@ -7,13 +7,6 @@ using System.Net;
 
 namespace Foundation
 {
-    public enum NSHttpCookieAcceptPolicy : ulong
-    {
-        Always = 0,
-        Never = 1,
-        OnlyFromMainDocumentDomain = 2,
-    }
-
     [Register("NSHTTPCookie", true)]
     public class NSHttpCookie : NSObject
     {
@@ -39,7 +32,6 @@ namespace Foundation
         public NSDate ExpiresDate { get; }
         public bool IsSecure { get; }
         public bool IsHttpOnly { get; }
-        public bool IsSessionOnly => ExpiresDate == null;
 
         internal bool Expired => ExpiresDate != null && ExpiresDate.SecondsSinceNow <= 0;
 
@@ -70,7 +62,6 @@ namespace Foundation
 
         public static NSHttpCookieStorage SharedStorage { get; } = new NSHttpCookieStorage();
 
-        public NSHttpCookieAcceptPolicy AcceptPolicy { get; set; }
 
         public NSHttpCookie[] Cookies
         {
@@ -83,7 +74,6 @@ namespace Foundation
         public void SetCookie(NSHttpCookie cookie)
         {
             if (cookie == null) throw new ArgumentNullException(nameof(cookie));
-            if (AcceptPolicy == NSHttpCookieAcceptPolicy.Never) return;
             lock (cookies)
             {
                 cookies.RemoveAll(c => c.Name == cookie.Name && string.Equals(c.Domain, cookie.Domain, StringComparison.OrdinalIgnoreCase) && c.Path == cookie.Path);

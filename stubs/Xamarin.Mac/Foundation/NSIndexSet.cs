@@ -20,23 +20,10 @@ namespace Foundation
         }
 
         public static NSIndexSet FromIndex(nint value) => new NSIndexSet((nuint)value);
-        public static NSIndexSet FromNSRange(NSRange indexRange) => new NSIndexSet(indexRange);
-        public static NSIndexSet FromArray(nuint[] items)
-        {
-            var s = new NSIndexSet();
-            foreach (var i in items) s.set.Add(i);
-            return s;
-        }
-        public static NSIndexSet FromArray(int[] items) => FromArray(items.Select(i => (nuint)i).ToArray());
-
         public nuint Count => (nuint)set.Count;
-        /// <summary>NSNotFound when empty.</summary>
-        public nuint FirstIndex => set.Count == 0 ? (nuint)(ulong)long.MaxValue : set.Min;
-        public nuint LastIndex => set.Count == 0 ? (nuint)(ulong)long.MaxValue : set.Max;
         public bool Contains(nuint index) => set.Contains(index);
         public bool Contains(nint index) => index >= 0 && set.Contains((nuint)index);
         public nuint[] ToArray() => set.ToArray();
-        public T[] ToArray<T>() => set.Select(i => (T)Convert.ChangeType((ulong)i, typeof(T))).ToArray();
 
         public IEnumerator<nuint> GetEnumerator() => set.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -65,15 +52,10 @@ namespace Foundation
 
         NSIndexPath(nuint[] indexes) { this.indexes = indexes; }
 
-        public static NSIndexPath Create(params nuint[] indexes) => new NSIndexPath((nuint[])indexes.Clone());
-        public static NSIndexPath FromIndex(nuint index) => new NSIndexPath(new[] { index });
         public static NSIndexPath FromItemSection(nint item, nint section) => new NSIndexPath(new[] { (nuint)section, (nuint)item });
 
         public nint Length => indexes.Length;
-        public nuint IndexAtPosition(nint position) => position < indexes.Length ? indexes[position] : (nuint)(ulong)long.MaxValue;
-        public nuint[] GetIndexes() => (nuint[])indexes.Clone();
 
-        public nint Section => indexes.Length > 0 ? (nint)indexes[0] : 0;
         public nint Item => indexes.Length > 1 ? (nint)indexes[1] : 0;
 
         public override bool IsEqual(NSObject anObject) => anObject is NSIndexPath p && p.indexes.SequenceEqual(indexes);

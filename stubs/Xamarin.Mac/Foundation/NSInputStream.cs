@@ -13,15 +13,11 @@ namespace Foundation
         NSInputStream(Func<Stream> open) { this.open = open; }
 
         public static NSInputStream FromFile(string path) => new NSInputStream(() => File.OpenRead(path));
-        public static NSInputStream FromData(NSData data) => new NSInputStream(() => new MemoryStream(data.ToArray(), false));
 
         internal Stream Stream => stream ?? (stream = open());
 
-        public void Open() { _ = Stream; }
         public void Close() { stream?.Dispose(); stream = null; }
-        public bool HasBytesAvailable() => Stream.CanRead && (!Stream.CanSeek || Stream.Position < Stream.Length);
 
-        public nint Read(byte[] buffer, nuint len) => Stream.Read(buffer, 0, (int)Math.Min((ulong)buffer.Length, (ulong)len));
 
         protected override void Dispose(bool disposing)
         {

@@ -9,7 +9,6 @@ namespace Foundation
     {
         internal readonly CultureInfo Culture;
 
-        public NSLocale(string identifier) { Culture = CultureInfo.GetCultureInfo((identifier ?? "").Replace('_', '-')); }
         NSLocale(CultureInfo culture) { Culture = culture; }
 
         public static NSLocale CurrentLocale
@@ -21,18 +20,7 @@ namespace Foundation
             }
         }
 
-        public static string[] PreferredLanguages
-        {
-            get
-            {
-                var c = CultureInfo.CurrentUICulture;
-                return new[] { c.Name.Length == 0 ? "en-US" : c.Name };
-            }
-        }
-
         public string LocaleIdentifier => Culture.Name.Replace('-', '_');
-        public string Identifier => LocaleIdentifier;
-        public string LanguageCode => Culture.TwoLetterISOLanguageName;
 
         /// <summary>The region (null for a language-only locale).</summary>
         public string CountryCode

@@ -74,11 +74,6 @@ namespace Foundation
         }
         public void RemoveObserver(NSObject observer, string aName, NSObject anObject)
             => RemoveObserver(observer, aName == null ? null : new NSString(aName), anObject);
-        public void RemoveObservers(IEnumerable<NSObject> keys)
-        {
-            foreach (var k in keys) RemoveObserver(k);
-        }
-
         public virtual void PostNotification(NSNotification notification)
         {
             if (notification == null) throw new ArgumentNullException(nameof(notification));

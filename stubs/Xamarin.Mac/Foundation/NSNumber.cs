@@ -34,13 +34,7 @@ namespace Foundation
         public static NSNumber FromBoolean(bool value) => new NSNumber(value);
         public static NSNumber FromInt16(short value) => new NSNumber(value);
         public static NSNumber FromInt32(int value) => new NSNumber(value);
-        public static NSNumber FromInt64(long value) => new NSNumber(value);
-        public static NSNumber FromNInt(nint value) => new NSNumber(value);
-        public static NSNumber FromUInt32(uint value) => new NSNumber(value);
-        public static NSNumber FromUInt64(ulong value) => new NSNumber(value);
-        public static NSNumber FromFloat(float value) => new NSNumber(value);
         public static NSNumber FromDouble(double value) => new NSNumber(value);
-        public static NSNumber FromNFloat(nfloat value) => new NSNumber(value);
 
         public static implicit operator NSNumber(bool value) => new NSNumber(value);
         public static implicit operator NSNumber(int value) => new NSNumber(value);
@@ -56,11 +50,8 @@ namespace Foundation
         public long Int64Value => kind == Kind.Real ? (long)d : kind == Kind.UInt ? (long)ul : l;
         public ulong UInt64Value => kind == Kind.Real ? (ulong)d : kind == Kind.UInt ? ul : (ulong)l;
         public double DoubleValue => kind == Kind.Real ? d : kind == Kind.UInt ? ul : (double)l;
-        public short Int16Value => (short)Int64Value;
         public int Int32Value => (int)Int64Value;
-        public uint UInt32Value => (uint)Int64Value;
         public nint NIntValue => (nint)Int64Value;
-        public nuint NUIntValue => (nuint)UInt64Value;
         public float FloatValue => (float)DoubleValue;
         public nfloat NFloatValue => (nfloat)DoubleValue;
 
@@ -93,22 +84,9 @@ namespace Foundation
             return l.CompareTo(other.l);
         }
 
-        public NSComparisonResult Compare(NSNumber otherNumber)
-        {
-            int c = CompareTo(otherNumber);
-            return c < 0 ? NSComparisonResult.Ascending : c > 0 ? NSComparisonResult.Descending : NSComparisonResult.Same;
-        }
-
-        public bool IsEqualToNumber(NSNumber number) => CompareTo(number) == 0;
         public override bool IsEqual(NSObject anObject) => anObject is NSNumber n && CompareTo(n) == 0;
         public override int GetHashCode() => DoubleValue.GetHashCode();
         public override nuint GetNativeHash() => (nuint)(ulong)(uint)GetHashCode();
     }
 
-    public enum NSComparisonResult : long
-    {
-        Ascending = -1,
-        Same = 0,
-        Descending = 1,
-    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for macOS (Foundation.NSObject): key-value coding and observing, and FromObject.
+// Stand-in for macOS (Foundation): NSObject — key-value coding and observing, and FromObject.
 // Keys are answered by the object's [Export("key")] properties, else by a property of that name.
 // Observers are told of a change when the class calls WillChangeValue/DidChangeValue for the key
 // (as a hand-written KVO-compliant setter does on macOS).
@@ -33,7 +33,6 @@ namespace Foundation
         public static NSString ChangeKindKey { get; } = new NSString("kind");
         public static NSString ChangeNewKey { get; } = new NSString("new");
         public static NSString ChangeOldKey { get; } = new NSString("old");
-        public static NSString ChangeNotificationIsPriorKey { get; } = new NSString("notificationIsPrior");
 
         /// <summary>Wraps a .NET value: null → NSNull, numbers and bool → NSNumber, string → NSString,
         /// arrays → NSArray.</summary>
@@ -168,14 +167,6 @@ namespace Foundation
             foreach (var o in ObservationsFor(forKey))
             {
                 if ((o.Options & NSKeyValueObservingOptions.Old) != 0) o.Old = CurrentValue(forKey);
-                if ((o.Options & NSKeyValueObservingOptions.Prior) != 0)
-                {
-                    var change = new NSMutableDictionary();
-                    change.Add(ChangeKindKey, new NSNumber((ulong)NSKeyValueChange.Setting));
-                    change.Add(ChangeNotificationIsPriorKey, new NSNumber(true));
-                    if (o.Old != null) change.Add(ChangeOldKey, o.Old);
-                    o.Observer.ObserveValue(new NSString(o.KeyPath), this, change, o.Context);
-                }
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for macOS (Foundation.NSObject): a plain .NET object with a unique non-zero handle
+// Stand-in for macOS (Foundation): NSObject — a plain .NET object with a unique non-zero handle
 // (zero after Dispose), main-thread calls through the host's run loop, and selectors answered
 // by the object's own [Export]/[Action] methods.
 using System;

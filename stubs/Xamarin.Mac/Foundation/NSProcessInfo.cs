@@ -1,7 +1,6 @@
 // Stand-in for macOS (Foundation): NSProcessInfo from the running process and System.Environment.
 // OperatingSystemVersion is this machine's own OS version.
 using System;
-using System.Diagnostics;
 
 namespace Foundation
 {
@@ -35,20 +34,6 @@ namespace Foundation
             }
         }
 
-        public string OperatingSystemVersionString => Environment.OSVersion.VersionString;
-        public string ProcessName => Process.GetCurrentProcess().ProcessName;
-        public int ProcessIdentifier => Process.GetCurrentProcess().Id;
-        public string[] Arguments => Environment.GetCommandLineArgs();
-        public string HostName => Environment.MachineName;
-        public nint ProcessorCount => Environment.ProcessorCount;
-        public string GloballyUniqueString => Guid.NewGuid().ToString().ToUpperInvariant();
 
-        public bool IsOperatingSystemAtLeastVersion(NSOperatingSystemVersion version)
-        {
-            var v = OperatingSystemVersion;
-            return v.Major != version.Major ? v.Major > version.Major
-                 : v.Minor != version.Minor ? v.Minor > version.Minor
-                 : v.PatchVersion >= version.PatchVersion;
-        }
     }
 }

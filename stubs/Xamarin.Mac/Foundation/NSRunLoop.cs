@@ -16,21 +16,6 @@ namespace Foundation
         Other = 1000,
     }
 
-    public static class NSRunLoopModeExtensions
-    {
-        public static NSString GetConstant(this NSRunLoopMode self)
-        {
-            switch (self)
-            {
-                case NSRunLoopMode.Common: return NSRunLoop.NSRunLoopCommonModes;
-                case NSRunLoopMode.ConnectionReply: return NSRunLoop.NSRunLoopConnectionReplyMode;
-                case NSRunLoopMode.ModalPanel: return NSRunLoop.NSRunLoopModalPanelMode;
-                case NSRunLoopMode.EventTracking: return NSRunLoop.NSRunLoopEventTracking;
-                default: return NSRunLoop.NSDefaultRunLoopMode;
-            }
-        }
-    }
-
     [Register("NSRunLoop", true)]
     public class NSRunLoop : NSObject
     {
@@ -39,10 +24,6 @@ namespace Foundation
         internal NSRunLoop(RunLoopCore core) { Core = core; }
 
         public static NSString NSDefaultRunLoopMode { get; } = new NSString("kCFRunLoopDefaultMode");
-        public static NSString NSRunLoopCommonModes { get; } = new NSString("kCFRunLoopCommonModes");
-        public static NSString NSRunLoopConnectionReplyMode { get; } = new NSString("NSConnectionReplyMode");
-        public static NSString NSRunLoopModalPanelMode { get; } = new NSString("NSModalPanelRunLoopMode");
-        public static NSString NSRunLoopEventTracking { get; } = new NSString("NSEventTrackingRunLoopMode");
 
         /// <summary>The calling thread's run loop.</summary>
         public static NSRunLoop Current => RunLoopCore.Current.NSRunLoop;
@@ -50,7 +31,6 @@ namespace Foundation
         /// <summary>The main thread's run loop (the host's).</summary>
         public static NSRunLoop Main => MainQueue.Core.NSRunLoop;
 
-        public NSString CurrentMode => NSDefaultRunLoopMode;
 
         public CoreFoundation.CFRunLoop GetCFRunLoop() => Core.CFRunLoop;
 
@@ -74,18 +54,8 @@ namespace Foundation
             }
         }
 
-        /// <summary>runMode:beforeDate: runs once, returning after the first source handled or at the
-        /// date; false when the loop has nothing to run.</summary>
-        public bool RunUntil(NSString runLoopMode, NSDate limitDate)
-            => Core.Run(limitDate?.ToUtcDateTime() ?? DateTime.UtcNow, true) != CoreFoundation.CFRunLoopExitReason.Finished;
-        public bool RunUntil(NSRunLoopMode mode, NSDate limitDate) => RunUntil(mode.GetConstant(), limitDate);
-
         public void Stop() => Core.Stop();
         public void WakeUp() => Core.Wake();
 
-        /// <summary>Queues a block on this loop.</summary>
-        public void Perform(Action block) => Core.Post(block);
-        public void Perform(NSString[] modes, Action block) => Core.Post(block);
-        public void Perform(NSRunLoopMode[] modes, Action block) => Core.Post(block);
     }
 }

@@ -20,7 +20,6 @@ namespace Foundation
         }
 
         public nuint Count => (nuint)items.Count;
-        public NSObject AnyObject => items.FirstOrDefault();
         public bool Contains(NSObject id) => items.Contains(id);
         public T[] ToArray<T>() where T : class, INativeObject => items.Select(o => o as T).ToArray();
 

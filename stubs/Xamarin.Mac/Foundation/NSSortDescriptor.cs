@@ -12,7 +12,6 @@ namespace Foundation
 
         public string Key { get; }
         public bool Ascending { get; }
-        public NSSortDescriptor ReversedSortDescriptor => new NSSortDescriptor(Key, !Ascending);
 
         public override bool IsEqual(NSObject anObject) => anObject is NSSortDescriptor d && d.Key == Key && d.Ascending == Ascending;
         public override int GetHashCode() => (Key ?? "").GetHashCode() ^ Ascending.GetHashCode();

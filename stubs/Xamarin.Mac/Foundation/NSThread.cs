@@ -12,7 +12,7 @@ namespace Foundation
         [ThreadStatic] static NSThread current;
         readonly Action body;
         Thread thread;
-        volatile bool cancelled, executing, finished;
+        volatile bool cancelled, finished;
 
         public NSThread() { }
 
@@ -23,7 +23,7 @@ namespace Foundation
 
         public NSThread(Action action) { body = action; }
 
-        NSThread(Thread running) { thread = running; executing = true; }
+        NSThread(Thread running) { thread = running; }
 
         /// <summary>True on the main thread (the host's).</summary>
         public static bool IsMain => MainQueue.IsMainThread;
@@ -45,13 +45,9 @@ namespace Foundation
         {
             if (timeInterval > 0) Thread.Sleep(TimeSpan.FromSeconds(timeInterval));
         }
-        public static void SleepUntil(NSDate date) => SleepFor(date.SecondsSinceNow);
 
         public string Name { get; set; }
-        public nuint StackSize { get; set; }
-        public double ThreadPriority { get; set; } = 0.5;
         public bool IsCancelled => cancelled;
-        public bool IsExecuting => executing;
         public bool IsFinished => finished;
 
         public void Cancel() => cancelled = true;
@@ -59,8 +55,7 @@ namespace Foundation
         public void Start()
         {
             if (thread != null) throw new ObjCException(new NSException("NSInvalidArgumentException", "-[NSThread start]: attempt to start the thread again", null));
-            thread = new Thread(Run, (int)StackSize) { IsBackground = true, Name = Name };
-            executing = true;
+            thread = new Thread(Run) { IsBackground = true, Name = Name };
             thread.Start();
         }
 
@@ -71,7 +66,7 @@ namespace Foundation
         {
             current = this;
             try { Main(); }
-            finally { executing = false; finished = true; }
+            finally { finished = true; }
         }
     }
 

@@ -49,23 +49,12 @@ namespace Foundation
         public double TimeInterval { get; private set; }
         public bool Repeats { get; private set; }
         public NSObject UserInfo { get; private set; }
-        public double Tolerance { get; set; }
         public bool IsValid { get { lock (sync) return valid; } }
 
         /// <summary>Target, selector and argument of a delayed NSObject.PerformSelector.</summary>
         internal Tuple<NSObject, Selector, NSObject> PerformRequest;
 
         internal DateTime DueUtc { get { lock (sync) return due; } }
-
-        public NSDate FireDate
-        {
-            get { lock (sync) return NSDate.FromUtcDateTime(due); }
-            set
-            {
-                lock (sync) due = value != null ? value.ToUtcDateTime() : DateTime.MaxValue;
-                foreach (var l in Loops()) l.Wake();
-            }
-        }
 
         // ---- creating ----
 
@@ -74,9 +63,6 @@ namespace Foundation
         public static NSTimer CreateTimer(double interval, bool repeats, Action<NSTimer> block)
             => new NSTimer(NSDate.FromTimeIntervalSinceNow(interval), interval, repeats, block);
         public static NSTimer CreateTimer(double seconds, Action<NSTimer> action) => CreateTimer(seconds, false, action);
-        public static NSTimer CreateTimer(TimeSpan when, Action<NSTimer> action) => CreateTimer(when.TotalSeconds, false, action);
-        public static NSTimer CreateRepeatingTimer(double seconds, Action<NSTimer> action) => CreateTimer(seconds, true, action);
-        public static NSTimer CreateRepeatingTimer(TimeSpan when, Action<NSTimer> action) => CreateTimer(when.TotalSeconds, true, action);
 
         /// <summary>Creates the timer and schedules it on the calling thread's run loop.</summary>
         public static NSTimer CreateScheduledTimer(double seconds, NSObject target, Selector selector, NSObject userInfo, bool repeats)
@@ -84,9 +70,9 @@ namespace Foundation
         public static NSTimer CreateScheduledTimer(double interval, bool repeats, Action<NSTimer> block)
             => Schedule(CreateTimer(interval, repeats, block));
         public static NSTimer CreateScheduledTimer(double seconds, Action<NSTimer> action) => Schedule(CreateTimer(seconds, action));
-        public static NSTimer CreateScheduledTimer(TimeSpan when, Action<NSTimer> action) => Schedule(CreateTimer(when, action));
-        public static NSTimer CreateRepeatingScheduledTimer(double seconds, Action<NSTimer> action) => Schedule(CreateRepeatingTimer(seconds, action));
-        public static NSTimer CreateRepeatingScheduledTimer(TimeSpan when, Action<NSTimer> action) => Schedule(CreateRepeatingTimer(when, action));
+        public static NSTimer CreateScheduledTimer(TimeSpan when, Action<NSTimer> action) => Schedule(CreateTimer(when.TotalSeconds, action));
+        public static NSTimer CreateRepeatingScheduledTimer(double seconds, Action<NSTimer> action) => Schedule(CreateTimer(seconds, true, action));
+        public static NSTimer CreateRepeatingScheduledTimer(TimeSpan when, Action<NSTimer> action) => Schedule(CreateTimer(when.TotalSeconds, true, action));
 
         static NSTimer Schedule(NSTimer t)
         {
@@ -107,14 +93,6 @@ namespace Foundation
         List<RunLoopCore> Loops() { lock (sync) return new List<RunLoopCore>(loops); }
 
         // ---- firing ----
-
-        /// <summary>Fires now without changing the schedule; a non-repeating timer is then invalidated.</summary>
-        public void Fire()
-        {
-            if (!IsValid) return;
-            Call();
-            if (!Repeats) Invalidate();
-        }
 
         internal void FireFromLoop(RunLoopCore loop)
         {

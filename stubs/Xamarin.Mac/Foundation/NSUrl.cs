@@ -58,7 +58,6 @@ namespace Foundation
             return new NSUrl(FileUrlString(full, dir), (NSUrl)null);
         }
 
-        public static NSUrl CreateFileUrl(string[] pathComponents) => FromFilename(string.Join("/", pathComponents));
 
         static string FileUrlString(string path, bool isDir)
         {
@@ -102,7 +101,7 @@ namespace Foundation
 
         // ---- parsing (RFC 3986) ----
 
-        string scheme, user, password, host, port, path, query, fragment;
+        string scheme, host, port, path, query;
         bool hasAuthority;
 
         static bool Parse(string s, NSUrl u)
@@ -116,7 +115,7 @@ namespace Foundation
             }
             string rest = s;
             int h = rest.IndexOf('#');
-            if (h >= 0) { u.fragment = rest.Substring(h + 1); rest = rest.Substring(0, h); }
+            if (h >= 0) rest = rest.Substring(0, h);
             int q = rest.IndexOf('?');
             if (q >= 0) { u.query = rest.Substring(q + 1); rest = rest.Substring(0, q); }
             int colon = rest.IndexOf(':');
@@ -136,14 +135,7 @@ namespace Foundation
                 string auth = end < 0 ? rest : rest.Substring(0, end);
                 rest = end < 0 ? "" : rest.Substring(end);
                 int at = auth.LastIndexOf('@');
-                if (at >= 0)
-                {
-                    string ui = auth.Substring(0, at);
-                    auth = auth.Substring(at + 1);
-                    int pc = ui.IndexOf(':');
-                    u.user = pc < 0 ? ui : ui.Substring(0, pc);
-                    if (pc >= 0) u.password = ui.Substring(pc + 1);
-                }
+                if (at >= 0) auth = auth.Substring(at + 1);
                 int pcolon = auth.LastIndexOf(':');
                 if (pcolon >= 0 && pcolon > auth.LastIndexOf(']'))
                 {
@@ -175,15 +167,10 @@ namespace Foundation
         public NSUrl AbsoluteUrl => Resolved;
         public string RelativeString => text;
         public string Scheme => Resolved.scheme;
-        public string Host => Resolved.hasAuthority ? Unescape(Resolved.host) : null;
+        public string Host => Resolved.hasAuthority && Resolved.host.Length > 0 ? Unescape(Resolved.host) : null;
         public NSNumber Port => Resolved.port is string p && p.Length > 0 ? new NSNumber(long.Parse(p)) : null;
-        public string User => Unescape(Resolved.user);
-        public string Password => Unescape(Resolved.password);
         public string Query => Resolved.query;
-        public string Fragment => Resolved.fragment;
-        public string ResourceSpecifier => text.Substring(scheme == null ? 0 : scheme.Length + 1);
         public bool IsFileUrl => string.Equals(Scheme, "file", StringComparison.OrdinalIgnoreCase);
-        public NSUrl FilePathUrl => IsFileUrl ? this : null;
 
         /// <summary>The decoded path, without a trailing slash (except for the root).</summary>
         public string Path
@@ -197,42 +184,8 @@ namespace Foundation
             }
         }
 
-        public string RelativePath { get { string p = Unescape(path); return p.Length > 1 ? p.TrimEnd('/') : p; } }
         public string LastPathComponent => System.IO.Path.GetFileName(Path ?? "") is string n && n.Length > 0 ? n : (Path == "/" ? "/" : "");
         public string PathExtension => System.IO.Path.GetExtension(Path ?? "").TrimStart('.');
-        public string[] PathComponents
-        {
-            get
-            {
-                string p = Path;
-                if (string.IsNullOrEmpty(p)) return new string[0];
-                var parts = new System.Collections.Generic.List<string>();
-                if (p.StartsWith("/", StringComparison.Ordinal)) parts.Add("/");
-                parts.AddRange(p.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
-                return parts.ToArray();
-            }
-        }
-
-        public NSUrl Append(string pathComponent, bool isDirectory)
-        {
-            string abs = AbsoluteString;
-            int cut = abs.IndexOfAny(new[] { '?', '#' });
-            string head = cut < 0 ? abs : abs.Substring(0, cut), tail = cut < 0 ? "" : abs.Substring(cut);
-            if (!head.EndsWith("/", StringComparison.Ordinal)) head += "/";
-            return FromString(head + Escape(pathComponent, PathAllowed) + (isDirectory ? "/" : "") + tail);
-        }
-
-        public NSUrl RemoveLastPathComponent()
-        {
-            string abs = AbsoluteString;
-            int cut = abs.IndexOfAny(new[] { '?', '#' });
-            string head = cut < 0 ? abs : abs.Substring(0, cut);
-            int start = head.IndexOf("//", StringComparison.Ordinal);
-            int slash = head.TrimEnd('/').LastIndexOf('/');
-            if (slash <= (start < 0 ? -1 : head.IndexOf('/', start + 2) - 1)) return this;
-            return FromString(head.Substring(0, slash + 1));
-        }
-
         public static implicit operator Uri(NSUrl url) => url == null ? null : new Uri(url.AbsoluteString, UriKind.RelativeOrAbsolute);
         public static implicit operator NSUrl(Uri uri) => uri == null ? null : FromString(uri.IsAbsoluteUri ? uri.AbsoluteUri : uri.OriginalString);
 

@@ -8,19 +8,10 @@ using Security;
 
 namespace Foundation
 {
-    public enum NSUrlCredentialPersistence : ulong
-    {
-        None = 0,
-        ForSession = 1,
-        Permanent = 2,
-        Synchronizable = 3,
-    }
-
     [Register("NSURLProtectionSpace", true)]
     public class NSUrlProtectionSpace : NSObject
     {
         public static NSString AuthenticationMethodServerTrust { get; } = new NSString("NSURLAuthenticationMethodServerTrust");
-        public static NSString AuthenticationMethodDefault { get; } = new NSString("NSURLAuthenticationMethodDefault");
 
         internal NSUrlProtectionSpace(string host, nint port, string protocol, string method, SecTrust trust)
         {
@@ -35,7 +26,6 @@ namespace Foundation
         public nint Port { get; }
         public string Protocol { get; }
         public string AuthenticationMethod { get; }
-        public string Realm => null;
         public SecTrust ServerSecTrust { get; }
     }
 
@@ -45,14 +35,7 @@ namespace Foundation
         NSUrlCredential() { }
 
         public static NSUrlCredential FromTrust(SecTrust trust) => new NSUrlCredential { Trust = trust };
-        public static NSUrlCredential FromUserPasswordPersistance(string user, string password, NSUrlCredentialPersistence persistence)
-            => new NSUrlCredential { User = user, Password = password, Persistence = persistence };
-
         internal SecTrust Trust { get; private set; }
-        public string User { get; private set; }
-        public string Password { get; private set; }
-        public NSUrlCredentialPersistence Persistence { get; private set; }
-        public bool HasPassword => Password != null;
     }
 
     public interface INSUrlAuthenticationChallengeSender : INativeObject
@@ -73,10 +56,6 @@ namespace Foundation
 
         public NSUrlProtectionSpace ProtectionSpace { get; }
         public INSUrlAuthenticationChallengeSender Sender { get; }
-        public nint PreviousFailureCount => 0;
-        public NSUrlCredential ProposedCredential => null;
-        public NSUrlResponse FailureResponse => null;
-        public NSError Error => null;
     }
 
     /// <summary>The answer to a server-trust challenge, given once (by the delegate, its completion
@@ -99,7 +78,5 @@ namespace Foundation
             => Give(credential?.Trust != null ? Kind.Accept : Kind.Default);
         public void ContinueWithoutCredential(NSUrlAuthenticationChallenge challenge) => Give(Kind.Default);
         public void CancelAuthenticationChallenge(NSUrlAuthenticationChallenge challenge) => Give(Kind.Cancel);
-        public void PerformDefaultHandling(NSUrlAuthenticationChallenge challenge) => Give(Kind.Default);
-        public void RejectProtectionSpaceAndContinue(NSUrlAuthenticationChallenge challenge) => Give(Kind.Default);
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for macOS (Foundation): NSUrlConnection and its delegates. A connection loads on a pool
-// thread (HttpLoader) and delivers the delegate's calls on the run loop it was scheduled on (the
-// run loop of the thread that created it, unless scheduled elsewhere), as macOS does: a connection
-// started on a thread that does not run its loop gets no calls until the loop runs.
+// thread (HttpLoader) and delivers the delegate's calls on the run loop of the thread that started
+// it, as macOS does: a connection started on a thread that does not run its loop gets no calls
+// until that loop runs.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,11 +15,9 @@ namespace Foundation
     public class NSUrlConnectionDelegate : NSObject, INSUrlConnectionDelegate
     {
         public virtual void FailedWithError(NSUrlConnection connection, NSError error) { }
-        public virtual bool ConnectionShouldUseCredentialStorage(NSUrlConnection connection) => true;
         public virtual void WillSendRequestForAuthenticationChallenge(NSUrlConnection connection, NSUrlAuthenticationChallenge challenge) { }
         public virtual bool CanAuthenticateAgainstProtectionSpace(NSUrlConnection connection, NSUrlProtectionSpace protectionSpace) => false;
         public virtual void ReceivedAuthenticationChallenge(NSUrlConnection connection, NSUrlAuthenticationChallenge challenge) { }
-        public virtual void CanceledAuthenticationChallenge(NSUrlConnection connection, NSUrlAuthenticationChallenge challenge) { }
     }
 
     [Register("NSURLConnectionDataDelegate", false)]
@@ -53,26 +51,14 @@ namespace Foundation
         public static NSUrlConnection FromRequest(NSUrlRequest request, INSUrlConnectionDelegate connectionDelegate)
             => new NSUrlConnection(request, connectionDelegate);
 
-        public NSUrlRequest OriginalRequest => request;
-        public NSUrlRequest CurrentRequest { get; private set; }
 
-        public static bool CanHandleRequest(NSUrlRequest request)
-        {
-            string s = request?.Url?.Scheme?.ToLowerInvariant();
-            return s == "http" || s == "https" || s == "file";
-        }
-
-        public void Schedule(NSRunLoop aRunLoop, NSString forMode) { if (loop == null) loop = aRunLoop.Core; }
-        public void Schedule(NSRunLoop aRunLoop, NSRunLoopMode forMode) => Schedule(aRunLoop, forMode.GetConstant());
-        public void Unschedule(NSRunLoop aRunLoop, NSString forMode) { }
 
         /// <summary>Starts loading (once; later calls do nothing).</summary>
         public void Start()
         {
             if (Interlocked.Exchange(ref started, 1) != 0) return;
-            if (loop == null) loop = RunLoopCore.Current;
+            loop = RunLoopCore.Current;
             loop.AddSource();
-            CurrentRequest = request;
             var sink = new Sink(this);
             Task.Run(() => HttpLoader.Run(request, sink, cancel.Token));
         }
@@ -109,7 +95,7 @@ namespace Foundation
         static bool Overrides(object d, string name)
         {
             var m = d?.GetType().GetMethod(name);
-            return m != null && m.DeclaringType.Assembly != typeof(NSObject).Assembly;
+            return m != null && m.DeclaringType != m.GetBaseDefinition().DeclaringType;
         }
 
         /// <summary>Reports to the delegate on the connection's run loop.</summary>
@@ -140,10 +126,8 @@ namespace Foundation
 
             public override NSUrlRequest WillRedirect(NSUrlRequest newRequest, NSHttpUrlResponse redirectResponse)
             {
-                var next = DD != null && Overrides(DD, nameof(NSUrlConnectionDataDelegate.WillSendRequest))
+                return DD != null && Overrides(DD, nameof(NSUrlConnectionDataDelegate.WillSendRequest))
                     ? Ask(() => DD.WillSendRequest(c, newRequest, redirectResponse), null) : newRequest;
-                if (next != null) c.CurrentRequest = next;
-                return next;
             }
 
             public override ChallengeAnswer.Kind Challenge(NSUrlAuthenticationChallenge challenge, ChallengeAnswer answer)

@@ -37,7 +37,6 @@ namespace Foundation
             timeout = timeoutInterval;
         }
 
-        public static NSUrlRequest FromUrl(NSUrl url) => new NSUrlRequest(url);
 
         public NSUrl Url => url;
         public NSUrlRequestCachePolicy CachePolicy => cachePolicy;
@@ -117,7 +116,6 @@ namespace Foundation
         /// <summary>-1 when unknown.</summary>
         public long ExpectedContentLength { get; internal set; } = -1;
         public string TextEncodingName { get; internal set; }
-        public string SuggestedFilename { get; internal set; }
     }
 
     [Register("NSHTTPURLResponse", true)]
@@ -127,18 +125,11 @@ namespace Foundation
         {
             Url = url;
             StatusCode = statusCode;
-            HttpVersion = httpVersion;
             AllHeaderFields = headerFields ?? new NSDictionary();
         }
 
         public nint StatusCode { get; }
         public NSDictionary AllHeaderFields { get; }
-        internal string HttpVersion { get; }
 
-        public static string LocalizedStringForStatusCode(nint statusCode)
-        {
-            string s = ((System.Net.HttpStatusCode)(int)statusCode).ToString();
-            return int.TryParse(s, out _) ? "server error" : System.Text.RegularExpressions.Regex.Replace(s, "(?<=[a-z])([A-Z])", " $1").ToLowerInvariant();
-        }
     }
 }

@@ -175,7 +175,7 @@ namespace Foundation
         static bool Overrides(object d, string name, int parameters)
         {
             foreach (var m in d?.GetType().GetMethods() ?? new System.Reflection.MethodInfo[0])
-                if (m.Name == name && m.GetParameters().Length == parameters && m.DeclaringType.Assembly != typeof(NSObject).Assembly) return true;
+                if (m.Name == name && m.GetParameters().Length == parameters && m.DeclaringType != m.GetBaseDefinition().DeclaringType) return true;
             return false;
         }
 

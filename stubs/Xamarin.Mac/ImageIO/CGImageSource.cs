@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using CoreGraphics;
 using Foundation;
 
@@ -40,9 +41,10 @@ namespace ImageIO
                     dimensions.Contains(FrameDimension.Page.Guid) ? FrameDimension.Page : null;
                 count = dimension != null ? image.GetFrameCount(dimension) : 1;
             }
-            catch (Exception)
+            catch (Exception e) when (e is ArgumentException || e is OutOfMemoryException || e is ExternalException
+                || e is TypeInitializationException || e is DllNotFoundException)
             {
-                // Data that is no image: a source with no images, as ImageIO answers.
+                // Data that is no image (or no image library): a source with no images, as ImageIO answers.
                 image = null;
                 count = 0;
             }

@@ -54,6 +54,7 @@ namespace WebKit
         public string CustomUserAgent { get; set; }
         public bool AllowsLinkPreview { get; set; }
         public NSUrl Url { get; private set; }
+        [Export("loading")]
         public bool IsLoading { get; private set; }
         public double EstimatedProgress { get; private set; }
 
@@ -64,8 +65,17 @@ namespace WebKit
         public void StopLoading()
         {
             generation++;
-            IsLoading = false;
+            SetLoading(false);
             EstimatedProgress = 0;
+        }
+
+        /// <summary>Observers of "loading" are told of each change, as WebKit does.</summary>
+        void SetLoading(bool loading)
+        {
+            if (IsLoading == loading) return;
+            WillChangeValue("loading");
+            IsLoading = loading;
+            DidChangeValue("loading");
         }
 
         /// <summary>No script runs: the completion handler gets null on the main thread.</summary>
@@ -80,7 +90,7 @@ namespace WebKit
             int load = ++generation;
             var navigation = new WKNavigation();
             Url = request.Url;
-            IsLoading = true;
+            SetLoading(true);
             EstimatedProgress = 0.1;
             var d = NavigationDelegate as WKNavigationDelegate;
             bool Live() => load == generation;
@@ -93,7 +103,7 @@ namespace WebKit
                 var url = request.Url;
                 if (url != null && url.IsFileUrl && !File.Exists(url.Path) && !Directory.Exists(url.Path))
                 {
-                    IsLoading = false;
+                    SetLoading(false);
                     EstimatedProgress = 0;
                     // NSURLErrorFileDoesNotExist
                     d?.DidFailProvisionalNavigation(this, navigation, new NSError(new NSString("NSURLErrorDomain"), -1100));
@@ -102,7 +112,7 @@ namespace WebKit
                 EstimatedProgress = 0.5;
                 d?.DidCommitNavigation(this, navigation);
                 if (!Live()) return;
-                IsLoading = false;
+                SetLoading(false);
                 EstimatedProgress = 1;
                 d?.DidFinishNavigation(this, navigation);
             }
@@ -135,6 +145,8 @@ namespace WebKit
         public bool JavaScriptCanOpenWindowsAutomatically { get; set; }
         public bool JavaEnabled { get; set; }
         public bool PlugInsEnabled { get; set; }
+        [Export("developerExtrasEnabled")]
+        internal bool DeveloperExtrasEnabled { get; set; }
     }
 
     public interface IWKScriptMessageHandler : INativeObject, IDisposable

@@ -1,7 +1,8 @@
 // Stand-in for macOS (WebKit's WebView, WebFrame, WebScriptObject and their delegates): a web view
 // keeps the request loaded and its back/forward list, and reports each load to its frame load
 // delegate on the main thread (started, committed, window object cleared, finished; a missing file
-// fails). Pages are neither fetched nor shown, and no script runs.
+// fails). Pages are neither fetched nor shown, and no script runs; the script window object keeps
+// the values set on it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -121,6 +122,7 @@ namespace WebKit
             var d = view.FrameLoadDelegate;
             bool Live() => load == generation;
 
+            if (!Live()) return;
             d?.StartedProvisionalLoad(view, this);
             if (!Live()) return;
             var url = request.Url;
@@ -153,7 +155,14 @@ namespace WebKit
     [Register("WebScriptObject", true)]
     public class WebScriptObject : NSObject
     {
+        readonly Dictionary<string, NSObject> properties = new Dictionary<string, NSObject>();
+
         internal WebScriptObject() { }
+
+        /// <summary>A script object takes any key: it becomes a property of the script's object.</summary>
+        public override void SetValueForKey(NSObject value, NSString key) => properties[key.ToString()] = value;
+
+        public override NSObject ValueForKey(NSString key) => properties.TryGetValue(key.ToString(), out var v) ? v : null;
 
         /// <summary>No script runs on this host: the call answers null (undefined).</summary>
         public NSObject CallWebScriptMethod(string name, NSObject[] arguments) => null;
