@@ -898,7 +898,7 @@ namespace GarroVik
             var user = _socket.User;
             // The null-conditional makes the comparison false when there is no user, so the
             // business-type check then lets the reboot go ahead.
-            if (user?.BusinessType <= BusinessType.DisabledAD)
+            if (user?.BusinessType <= BusinessTypeEnum.DisabledAD)
             {
                 showOkAlert("biz_reboot_feature_cannot_use_tips".LocalBString(), "Common_OK".LocalString());
                 return;

@@ -224,6 +224,7 @@ namespace GarroVik
 	public enum BusinessTypeEnum
 	{
 		None = 0,
+		DisabledAD = None,
 		Basic = 1,
 		Pro  = 2,
 		Enterprise = 3,

@@ -1,3 +1,4 @@
+using System;
 using AppKit;
 using Foundation;
 using ObjCRuntime;

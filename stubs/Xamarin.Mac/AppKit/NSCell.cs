@@ -90,7 +90,6 @@ namespace AppKit
         public virtual NSBackgroundStyle BackgroundStyle { get; set; }
         public virtual NSMenu Menu { get; set; }
         public virtual string Identifier { get; set; }
-        public virtual NSCellType Type { get; set; }
 
         public virtual CGSize CellSize => CGSize.Empty;
         public virtual CGSize CellSizeForBounds(CGRect bounds) => bounds.Size;
@@ -107,8 +106,6 @@ namespace AppKit
 
         public override NSObject Copy() => (NSObject)MemberwiseClone();
     }
-
-    public enum NSCellType : ulong { Null = 0, Text = 1, Image = 2 }
 
     [Register("NSActionCell", true)]
     public class NSActionCell : NSCell

@@ -151,8 +151,6 @@ namespace AppKit
         public virtual NSTextField TextField { get; set; }
     }
 
-    public enum NSCollectionViewItemHighlightState : long { None = 0, ForSelection = 1, ForDeselection = 2, AsDropTarget = 3 }
-
     [Register("NSCollectionViewDataSource", false)]
     public class NSCollectionViewDataSource : NSObject, INSCollectionViewDataSource
     {

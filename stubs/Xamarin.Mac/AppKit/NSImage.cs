@@ -106,9 +106,6 @@ namespace AppKit
         public virtual CGImage CGImage => cgImage ?? (cgImage = ImageCodec.BlankCGImage(size));
     }
 
-    public enum NSImageCacheMode : ulong { Default = 0, Always, BySize, Never }
-    public enum NSImageResizingMode : long { Tile = 0, Stretch = 1 }
-
     [Register("NSImageRep", true)]
     public class NSImageRep : NSObject
     {

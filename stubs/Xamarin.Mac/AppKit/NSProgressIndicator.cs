@@ -36,8 +36,6 @@ namespace AppKit
         public virtual void SizeToFit() { }
     }
 
-    public enum NSControlTint : ulong { Default = 0, Blue = 1, Graphite = 6, Clear = 7 }
-
     [Register("NSBrowser", true)]
     public class NSBrowser : NSControl
     {

@@ -176,5 +176,4 @@ namespace AppKit
         public virtual void DrawKnobSlot(CGRect slotRect, bool highlight) { }
     }
 
-    public enum NSScrollerKnobStyle : long { Default = 0, Dark = 1, Light = 2 }
 }

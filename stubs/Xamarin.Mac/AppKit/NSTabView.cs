@@ -97,8 +97,6 @@ namespace AppKit
         public virtual void Select(NSObject identifier) => SelectAt(IndexOf(identifier));
     }
 
-    public enum NSTabState : ulong { Selected = 0, Background = 1, Pressed = 2 }
-
     [Register("NSTabViewItem", true)]
     public class NSTabViewItem : NSObject
     {

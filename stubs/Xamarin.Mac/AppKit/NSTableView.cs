@@ -288,9 +288,6 @@ namespace AppKit
         public virtual void SizeToFit() { }
     }
 
-    [Flags]
-    public enum NSTableColumnResizing : ulong { None = 0, Autoresizing = 1, UserResizingMask = 2 }
-
     [Register("NSTableCellView", true)]
     public class NSTableCellView : NSView
     {
@@ -305,8 +302,6 @@ namespace AppKit
         public virtual NSImageView ImageView { get; set; }
         public virtual NSBackgroundStyle BackgroundStyle { get; set; }
     }
-
-    public enum NSTableViewRowSizeStyle : long { Default = -1, Custom = 0, Small = 1, Medium = 2, Large = 3 }
 
     [Register("NSTableRowView", true)]
     public class NSTableRowView : NSView
@@ -326,8 +321,6 @@ namespace AppKit
         public virtual void DrawBackground(CGRect dirtyRect) { }
         public virtual void DrawSelection(CGRect dirtyRect) { }
     }
-
-    public enum NSTableViewDraggingDestinationFeedbackStyle : long { None = -1, Regular = 0, SourceList = 1, Gap = 2 }
 
     [Register("NSTableHeaderView", true)]
     public class NSTableHeaderView : NSView

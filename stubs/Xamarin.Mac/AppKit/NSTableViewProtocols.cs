@@ -97,6 +97,12 @@ namespace AppKit
         [Export("outlineView:namesOfPromisedFilesDroppedAtDestination:forDraggedItems:")] public virtual string[] FilesDropped(NSOutlineView outlineView, NSUrl dropDestination, NSArray items) => new string[0];
     }
 
+    public static class NSTableViewDelegate_Extensions
+    {
+        public static void DidClickTableColumn(this INSTableViewDelegate This, NSTableView tableView, NSTableColumn tableColumn)
+            => DelegateCall.Send(This, "tableView:didClickTableColumn:", tableView, tableColumn);
+    }
+
     public static class NSOutlineViewDelegate_Extensions
     {
         public static void DidClickTableColumn(this INSOutlineViewDelegate This, NSOutlineView outlineView, NSTableColumn tableColumn)

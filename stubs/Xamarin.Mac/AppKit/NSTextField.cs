@@ -12,7 +12,6 @@ namespace AppKit
 {
     public interface INSTextFieldDelegate : INativeObject, IDisposable { }
     public interface INSSearchFieldDelegate : INSTextFieldDelegate { }
-    public interface INSComboBoxDelegate : INSTextFieldDelegate { }
 
     public delegate bool NSControlCommand(NSControl control, NSTextView textView, Selector commandSelector);
 

@@ -42,6 +42,7 @@ namespace AppKit
             get => frame;
             set
             {
+                if (frame == value) return;
                 var oldSize = frame.Size;
                 frame = value;
                 if (oldSize != value.Size)

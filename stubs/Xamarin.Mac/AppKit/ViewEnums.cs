@@ -176,44 +176,12 @@ namespace AppKit
 
     public enum NSTableViewSelectionHighlightStyle : long { None = -1, Regular = 0, SourceList = 1 }
 
-    [Flags]
-    public enum NSTableViewGridStyle : ulong
-    {
-        None = 0, SolidVerticalLine = 1, SolidHorizontalLine = 2, DashedHorizontalGridLine = 8
-    }
-
-    [Flags]
-    public enum NSTableViewAnimation : ulong
-    {
-        None = 0, Fade = 1, Gap = 2, SlideUp = 0x10, SlideDown = 0x20, SlideLeft = 0x30, SlideRight = 0x40
-    }
-
-    public enum NSTableViewColumnAutoresizingStyle : ulong
-    {
-        None = 0, Uniform, Sequential, ReverseSequential, LastColumnOnly, FirstColumnOnly
-    }
-
     public enum NSBorderType : ulong { NoBorder = 0, LineBorder = 1, BezelBorder = 2, GrooveBorder = 3 }
-
-    public enum NSBoxType : ulong { NSBoxPrimary = 0, NSBoxSecondary = 1, NSBoxSeparator = 2, NSBoxOldStyle = 3, NSBoxCustom = 4 }
-
-    public enum NSTitlePosition : ulong { NoTitle = 0, AboveTop, AtTop, BelowTop, AboveBottom, AtBottom, BelowBottom }
 
     public enum NSControlSize : ulong { Regular = 0, Small = 1, Mini = 2, Large = 3 }
 
     public enum NSScrollerStyle : long { Legacy = 0, Overlay = 1 }
 
-    public enum NSScrollElasticity : long { Automatic = 0, None = 1, Allowed = 2 }
-
-    public enum NSTabViewType : ulong
-    {
-        NSTopTabsBezelBorder = 0, NSLeftTabsBezelBorder = 1, NSBottomTabsBezelBorder = 2, NSRightTabsBezelBorder = 3,
-        NSNoTabsBezelBorder = 4, NSNoTabsLineBorder = 5, NSNoTabsNoBorder = 6
-    }
-
-    public enum NSCollectionViewScrollPosition : ulong { None = 0 }
-
     public enum NSWritingDirection : long { Natural = -1, LeftToRight = 0, RightToLeft = 1 }
 
-    public enum NSUserInterfaceLayoutDirection : long { LeftToRight = 0, RightToLeft = 1 }
 }

@@ -91,7 +91,6 @@ namespace Foundation
             }
         }
 
-
         // ---- resources ----
 
         IEnumerable<string> SearchFolders(string inDirectory)

@@ -83,7 +83,6 @@ namespace Foundation
 
         public byte[] ToArray() => (byte[])Bytes_.Clone();
 
-
         public override string ToString() => ToString(NSStringEncoding.UTF8);
         public string ToString(NSStringEncoding encoding) => NSString.FromData(this, encoding)?.ToString() ?? string.Empty;
 

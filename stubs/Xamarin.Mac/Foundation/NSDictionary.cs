@@ -84,7 +84,6 @@ namespace Foundation
             return value != null;
         }
 
-
         public virtual NSObject this[NSObject key]
         {
             get => ObjectForKey(key);

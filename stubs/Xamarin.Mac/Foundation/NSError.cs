@@ -27,7 +27,6 @@ namespace Foundation
             UserInfo = userInfo ?? new NSDictionary();
         }
 
-
         public string Domain { get; }
         public nint Code { get; }
         public NSDictionary UserInfo { get; }
@@ -41,7 +40,6 @@ namespace Foundation
                 return "The operation couldn’t be completed. (" + Domain + " error " + Code + ".)";
             }
         }
-
 
         public override string Description
             => "Error Domain=" + Domain + " Code=" + Code + " \"" + LocalizedDescription + "\""

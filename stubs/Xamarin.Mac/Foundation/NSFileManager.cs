@@ -127,7 +127,6 @@ namespace Foundation
     {
         public static NSFileManager DefaultManager { get; } = new NSFileManager();
 
-
         public bool FileExists(string path) => File.Exists(path) || Directory.Exists(path);
 
         public bool FileExists(string path, ref bool isDirectory)
@@ -165,7 +164,6 @@ namespace Foundation
                 return null;
             }
         }
-
 
         public NSFileAttributes GetAttributes(string path) => GetAttributes(path, out _);
 

@@ -13,8 +13,6 @@ namespace Foundation
 
         public string PreferredFilename { get; set; }
         public string Filename { get; set; }
-        public bool IsRegularFile => true;
-        public bool IsDirectory => false;
 
         public NSData GetRegularFileContents() => contents;
     }

@@ -62,7 +62,6 @@ namespace Foundation
 
         public static NSHttpCookieStorage SharedStorage { get; } = new NSHttpCookieStorage();
 
-
         public NSHttpCookie[] Cookies
         {
             get { lock (cookies) { cookies.RemoveAll(c => c.Expired); return cookies.ToArray(); } }

@@ -18,7 +18,6 @@ namespace Foundation
 
         public void Close() { stream?.Dispose(); stream = null; }
 
-
         protected override void Dispose(bool disposing)
         {
             if (disposing) Close();

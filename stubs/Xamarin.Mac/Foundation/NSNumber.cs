@@ -88,5 +88,4 @@ namespace Foundation
         public override int GetHashCode() => DoubleValue.GetHashCode();
         public override nuint GetNativeHash() => (nuint)(ulong)(uint)GetHashCode();
     }
-
 }

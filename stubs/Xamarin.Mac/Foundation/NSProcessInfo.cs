@@ -33,7 +33,5 @@ namespace Foundation
                 return new NSOperatingSystemVersion(v.Major, Math.Max(0, v.Minor), Math.Max(0, v.Build));
             }
         }
-
-
     }
 }

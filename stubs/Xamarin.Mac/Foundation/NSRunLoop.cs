@@ -31,7 +31,6 @@ namespace Foundation
         /// <summary>The main thread's run loop (the host's).</summary>
         public static NSRunLoop Main => MainQueue.Core.NSRunLoop;
 
-
         public CoreFoundation.CFRunLoop GetCFRunLoop() => Core.CFRunLoop;
 
         public void AddTimer(NSTimer timer, NSString forMode) => timer?.AddTo(Core);
@@ -56,6 +55,5 @@ namespace Foundation
 
         public void Stop() => Core.Stop();
         public void WakeUp() => Core.Wake();
-
     }
 }

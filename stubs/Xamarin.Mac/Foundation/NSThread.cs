@@ -12,7 +12,7 @@ namespace Foundation
         [ThreadStatic] static NSThread current;
         readonly Action body;
         Thread thread;
-        volatile bool cancelled, finished;
+        volatile bool cancelled;
 
         public NSThread() { }
 
@@ -48,7 +48,6 @@ namespace Foundation
 
         public string Name { get; set; }
         public bool IsCancelled => cancelled;
-        public bool IsFinished => finished;
 
         public void Cancel() => cancelled = true;
 
@@ -65,8 +64,7 @@ namespace Foundation
         void Run()
         {
             current = this;
-            try { Main(); }
-            finally { finished = true; }
+            Main();
         }
     }
 

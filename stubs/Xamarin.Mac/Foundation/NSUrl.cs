@@ -58,7 +58,6 @@ namespace Foundation
             return new NSUrl(FileUrlString(full, dir), (NSUrl)null);
         }
 
-
         static string FileUrlString(string path, bool isDir)
         {
             if (path == null) throw new ArgumentNullException(nameof(path));
@@ -165,7 +164,6 @@ namespace Foundation
 
         public string AbsoluteString => BaseUrl == null || scheme != null ? text : Resolved.text;
         public NSUrl AbsoluteUrl => Resolved;
-        public string RelativeString => text;
         public string Scheme => Resolved.scheme;
         public string Host => Resolved.hasAuthority && Resolved.host.Length > 0 ? Unescape(Resolved.host) : null;
         public NSNumber Port => Resolved.port is string p && p.Length > 0 ? new NSNumber(long.Parse(p)) : null;
@@ -184,7 +182,6 @@ namespace Foundation
             }
         }
 
-        public string LastPathComponent => System.IO.Path.GetFileName(Path ?? "") is string n && n.Length > 0 ? n : (Path == "/" ? "/" : "");
         public string PathExtension => System.IO.Path.GetExtension(Path ?? "").TrimStart('.');
         public static implicit operator Uri(NSUrl url) => url == null ? null : new Uri(url.AbsoluteString, UriKind.RelativeOrAbsolute);
         public static implicit operator NSUrl(Uri uri) => uri == null ? null : FromString(uri.IsAbsoluteUri ? uri.AbsoluteUri : uri.OriginalString);

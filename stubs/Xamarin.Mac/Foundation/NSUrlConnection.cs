@@ -51,8 +51,6 @@ namespace Foundation
         public static NSUrlConnection FromRequest(NSUrlRequest request, INSUrlConnectionDelegate connectionDelegate)
             => new NSUrlConnection(request, connectionDelegate);
 
-
-
         /// <summary>Starts loading (once; later calls do nothing).</summary>
         public void Start()
         {

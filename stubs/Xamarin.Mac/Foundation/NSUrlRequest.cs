@@ -37,7 +37,6 @@ namespace Foundation
             timeout = timeoutInterval;
         }
 
-
         public NSUrl Url => url;
         public NSUrlRequestCachePolicy CachePolicy => cachePolicy;
         public double TimeoutInterval => timeout;
@@ -130,6 +129,5 @@ namespace Foundation
 
         public nint StatusCode { get; }
         public NSDictionary AllHeaderFields { get; }
-
     }
 }

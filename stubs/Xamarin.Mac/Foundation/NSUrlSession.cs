@@ -37,7 +37,6 @@ namespace Foundation
     [Register("NSURLSessionDelegate", false)]
     public class NSUrlSessionDelegate : NSObject, INSUrlSessionDelegate
     {
-        public virtual void DidBecomeInvalid(NSUrlSession session, NSError error) { }
         public virtual void DidReceiveChallenge(NSUrlSession session, NSUrlAuthenticationChallenge challenge,
             Action<NSUrlSessionAuthChallengeDisposition, NSUrlCredential> completionHandler)
             => completionHandler(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
@@ -46,12 +45,9 @@ namespace Foundation
     [Register("NSURLSessionTaskDelegate", false)]
     public class NSUrlSessionTaskDelegate : NSUrlSessionDelegate
     {
-        public virtual void WillPerformHttpRedirection(NSUrlSession session, NSUrlSessionTask task, NSHttpUrlResponse response,
-            NSUrlRequest newRequest, Action<NSUrlRequest> completionHandler) => completionHandler(newRequest);
         public virtual void DidReceiveChallenge(NSUrlSession session, NSUrlSessionTask task, NSUrlAuthenticationChallenge challenge,
             Action<NSUrlSessionAuthChallengeDisposition, NSUrlCredential> completionHandler)
             => completionHandler(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
-        public virtual void DidSendBodyData(NSUrlSession session, NSUrlSessionTask task, long bytesSent, long totalBytesSent, long totalBytesExpectedToSend) { }
         public virtual void DidCompleteWithError(NSUrlSession session, NSUrlSessionTask task, NSError error) { }
     }
 
@@ -69,22 +65,13 @@ namespace Foundation
         NSUrlSessionConfiguration() { }
 
         public static NSUrlSessionConfiguration DefaultSessionConfiguration => new NSUrlSessionConfiguration();
-        public static NSUrlSessionConfiguration EphemeralSessionConfiguration => new NSUrlSessionConfiguration { HttpShouldSetCookies = false };
 
         public double TimeoutIntervalForRequest { get; set; } = 60;
-        public double TimeoutIntervalForResource { get; set; } = 604800;
-        public NSDictionary HttpAdditionalHeaders { get; set; }
-        public NSUrlRequestCachePolicy RequestCachePolicy { get; set; }
-        public bool HttpShouldSetCookies { get; set; } = true;
-        public bool AllowsCellularAccess { get; set; } = true;
-        public nint HttpMaximumConnectionsPerHost { get; set; } = 6;
     }
 
     [Register("NSURLSession", true)]
     public class NSUrlSession : NSObject
     {
-        static int lastTaskId;
-        bool invalidated;
 
         NSUrlSession(NSUrlSessionConfiguration configuration, INSUrlSessionDelegate sessionDelegate, NSOperationQueue delegateQueue)
         {
@@ -93,10 +80,6 @@ namespace Foundation
             DelegateQueue = delegateQueue ?? NSOperationQueue.Serial();
         }
 
-        public static NSUrlSession SharedSession { get; } = new NSUrlSession(NSUrlSessionConfiguration.DefaultSessionConfiguration, null, null);
-
-        public static NSUrlSession FromConfiguration(NSUrlSessionConfiguration configuration)
-            => new NSUrlSession(configuration, null, null);
         public static NSUrlSession FromConfiguration(NSUrlSessionConfiguration configuration, INSUrlSessionDelegate sessionDelegate, NSOperationQueue delegateQueue)
             => new NSUrlSession(configuration, sessionDelegate, delegateQueue);
 
@@ -107,26 +90,16 @@ namespace Foundation
         public NSUrlSessionDataTask CreateDataTask(NSUrlRequest request)
         {
             if (request == null) throw new ArgumentNullException(nameof(request));
-            if (invalidated) throw new ObjCRuntime.ObjCException(new NSException("NSGenericException", "Task created in a session that has been invalidated", null));
-            return new NSUrlSessionDataTask(this, Prepare(request), (nuint)Interlocked.Increment(ref lastTaskId));
+            return new NSUrlSessionDataTask(this, Prepare(request));
         }
 
-        public NSUrlSessionDataTask CreateDataTask(NSUrl url) => CreateDataTask(new NSUrlRequest(url));
-
-        /// <summary>The request with the configuration's headers, timeout and cookie setting applied.</summary>
+        /// <summary>The request with the configuration's timeout when it has the default one.</summary>
         NSUrlRequest Prepare(NSUrlRequest request)
         {
             var r = (NSMutableUrlRequest)request.MutableCopy();
-            if (Configuration.HttpAdditionalHeaders != null)
-                foreach (var kv in Configuration.HttpAdditionalHeaders)
-                    if (r[kv.Key.ToString()] == null) r[kv.Key.ToString()] = kv.Value.ToString();
             if (request.TimeoutInterval == 60) r.TimeoutInterval = Configuration.TimeoutIntervalForRequest;
-            if (!Configuration.HttpShouldSetCookies) r.ShouldHandleCookies = false;
             return r;
         }
-
-        public void FinishTasksAndInvalidate() => invalidated = true;
-        public void InvalidateAndCancel() => invalidated = true;
     }
 
     [Register("NSURLSessionTask", true)]
@@ -136,22 +109,16 @@ namespace Foundation
         internal readonly CancellationTokenSource cancel = new CancellationTokenSource();
         int resumed;
 
-        internal NSUrlSessionTask(NSUrlSession session, NSUrlRequest request, nuint id)
+        internal NSUrlSessionTask(NSUrlSession session, NSUrlRequest request)
         {
             this.session = session;
-            OriginalRequest = CurrentRequest = request;
-            TaskIdentifier = id;
+            OriginalRequest = request;
         }
 
-        public nuint TaskIdentifier { get; }
         public NSUrlRequest OriginalRequest { get; }
-        public NSUrlRequest CurrentRequest { get; internal set; }
         public NSUrlResponse Response { get; internal set; }
         public NSError Error { get; internal set; }
         public NSUrlSessionTaskState State { get; internal set; } = NSUrlSessionTaskState.Suspended;
-        public string TaskDescription { get; set; }
-        public long CountOfBytesReceived { get; internal set; }
-        public long CountOfBytesSent { get; internal set; }
 
         /// <summary>Starts the task (the first time; a task cannot be restarted).</summary>
         public void Resume()
@@ -161,8 +128,6 @@ namespace Foundation
             var sink = new Sink(this);
             Task.Run(() => HttpLoader.Run(OriginalRequest, sink, cancel.Token));
         }
-
-        public void Suspend() { }
 
         public void Cancel()
         {
@@ -203,12 +168,7 @@ namespace Foundation
 
             public override NSUrlRequest WillRedirect(NSUrlRequest newRequest, NSHttpUrlResponse redirectResponse)
             {
-                var td = TD;
-                var next = td != null && Overrides(td, nameof(NSUrlSessionTaskDelegate.WillPerformHttpRedirection), 5)
-                    ? Ask<NSUrlRequest>(h => td.WillPerformHttpRedirection(t.session, t, redirectResponse, newRequest, h), null)
-                    : newRequest;
-                if (next != null) t.CurrentRequest = next;
-                return next;
+                return newRequest;
             }
 
             public override ChallengeAnswer.Kind Challenge(NSUrlAuthenticationChallenge challenge, ChallengeAnswer answer)
@@ -234,13 +194,6 @@ namespace Foundation
                 }
             }
 
-            public override void SentBody(long written, long total, long expected)
-            {
-                t.CountOfBytesSent = total;
-                var td = TD;
-                if (td != null) Post(() => td.DidSendBodyData(t.session, t, written, total, expected));
-            }
-
             public override bool Response(NSUrlResponse response)
             {
                 t.Response = response;
@@ -252,7 +205,6 @@ namespace Foundation
 
             public override void Data(NSData data)
             {
-                t.CountOfBytesReceived += (long)data.Length;
                 var dd = DD;
                 if (dd != null && t is NSUrlSessionDataTask dt) Post(() => dd.DidReceiveData(t.session, dt, data));
             }
@@ -271,6 +223,6 @@ namespace Foundation
     [Register("NSURLSessionDataTask", true)]
     public class NSUrlSessionDataTask : NSUrlSessionTask
     {
-        internal NSUrlSessionDataTask(NSUrlSession session, NSUrlRequest request, nuint id) : base(session, request, id) { }
+        internal NSUrlSessionDataTask(NSUrlSession session, NSUrlRequest request) : base(session, request) { }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for macOS (Foundation): NSUserDefaults. Each domain (the app's bundle identifier, else
 // its name; NSGlobalDomain) is an XML property list in $XDG_CONFIG_HOME/Preferences (~/.config/
 // Preferences), written back at once on every change, as macOS's cfprefsd would on synchronize.
-// Lookups go: the app's domain, NSGlobalDomain, then the registered defaults.
+// Lookups go: the app's domain, then NSGlobalDomain.
 using System;
 using System.IO;
 using System.Linq;
@@ -11,13 +11,12 @@ namespace Foundation
     [Register("NSUserDefaults", true)]
     public class NSUserDefaults : NSObject
     {
-        public static NSString GlobalDomain { get; } = new NSString("NSGlobalDomain");
+        const string GlobalDomain = "NSGlobalDomain";
 
         static NSUserDefaults standard;
         readonly object gate = new object();
         readonly string domain;
         NSMutableDictionary values;
-        readonly NSMutableDictionary registered = new NSMutableDictionary();
 
         NSUserDefaults(string domain) { this.domain = domain; }
 
@@ -63,7 +62,7 @@ namespace Foundation
             {
                 var v = Values.ObjectForKey(key);
                 if (v == null && domain != GlobalDomain) v = PersistentDomainForName(GlobalDomain)?.ObjectForKey(key);
-                return v ?? registered.ObjectForKey(key);
+                return v;
             }
         }
 
@@ -81,30 +80,12 @@ namespace Foundation
 
         public nint IntForKey(string defaultName) => Number(defaultName, n => n.NIntValue, s => (nint)s.LongValue(), 0);
         public double DoubleForKey(string defaultName) => Number(defaultName, n => n.DoubleValue, s => s.DoubleValue(), 0);
-        public float FloatForKey(string defaultName) => (float)DoubleForKey(defaultName);
         public bool BoolForKey(string defaultName) => Number(defaultName, n => n.BoolValue, s => s.BoolValue(), false);
 
         T Number<T>(string key, Func<NSNumber, T> fromNumber, Func<string, T> fromString, T otherwise)
         {
             var v = ObjectForKey(key);
             return v is NSNumber n ? fromNumber(n) : v is NSString s ? fromString(s.ToString()) : otherwise;
-        }
-
-        public NSData DataForKey(string defaultName) => ObjectForKey(defaultName) as NSData;
-        public NSDictionary DictionaryForKey(string defaultName) => ObjectForKey(defaultName) as NSDictionary;
-        public NSArray ArrayForKey(string defaultName) => ObjectForKey(defaultName) as NSArray;
-        public string[] StringArrayForKey(string defaultName)
-            => ArrayForKey(defaultName) is NSArray a && a.items.All(o => o is NSString) ? a.items.Select(o => o.ToString()).ToArray() : null;
-
-        public NSDictionary ToDictionary()
-        {
-            lock (gate)
-            {
-                var d = new NSMutableDictionary(registered);
-                if (domain != GlobalDomain && PersistentDomainForName(GlobalDomain) is NSDictionary g) d.AddEntries(g);
-                d.AddEntries(Values);
-                return d;
-            }
         }
 
         // ---- writing ----
@@ -123,16 +104,10 @@ namespace Foundation
         public void SetString(string value, string defaultName) => SetValueForKey(value == null ? null : new NSString(value), new NSString(defaultName));
         public void SetInt(nint value, string defaultName) => SetValueForKey(new NSNumber(value), new NSString(defaultName));
         public void SetDouble(double value, string defaultName) => SetValueForKey(new NSNumber(value), new NSString(defaultName));
-        public void SetFloat(float value, string defaultName) => SetValueForKey(new NSNumber(value), new NSString(defaultName));
         public void SetBool(bool value, string defaultName) => SetValueForKey(new NSNumber(value), new NSString(defaultName));
         public void RemoveObject(string defaultName) => SetValueForKey(null, new NSString(defaultName));
 
         public override NSObject ValueForKey(NSString key) => ObjectForKey(key);
-
-        public void RegisterDefaults(NSDictionary registrationDictionary)
-        {
-            lock (gate) registered.AddEntries(registrationDictionary);
-        }
 
         /// <summary>Changes are written at once; this only reports success.</summary>
         public bool Synchronize() => true;
@@ -146,19 +121,6 @@ namespace Foundation
             if (domainName == domain) lock (gate) return (NSDictionary)Values.Copy();
             var d = PropertyList.ReadFile(FileOf(domainName), false) as NSDictionary;
             return d ?? (domainName == GlobalDomain ? new NSDictionary() : null);
-        }
-
-        public void SetPersistentDomain(NSDictionary domain, string domainName)
-        {
-            Directory.CreateDirectory(NSSearchPath.PreferencesFolder);
-            PropertyList.ToXml(domain ?? new NSDictionary())?.Save(FileOf(domainName), true);
-            if (domainName == this.domain) lock (gate) values = null;
-        }
-
-        public void RemovePersistentDomain(string domainName)
-        {
-            try { File.Delete(FileOf(domainName)); } catch (IOException) { }
-            if (domainName == domain) lock (gate) values = null;
         }
     }
 

@@ -17,14 +17,6 @@ namespace Foundation
         Binary = 200,
     }
 
-    [Flags]
-    public enum NSPropertyListMutabilityOptions : ulong
-    {
-        Immutable = 0,
-        MutableContainers = 1,
-        MutableContainersAndLeaves = 2,
-    }
-
     internal static class PropertyList
     {
         const string Header = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n"
@@ -175,31 +167,11 @@ namespace Foundation
     {
         /// <summary>Only the XML format is written here; others give an error.</summary>
         public static NSData DataWithPropertyList(NSObject plist, NSPropertyListFormat format, out NSError error)
-            => DataWithPropertyList(plist, format, NSPropertyListWriteOptions.Immutable, out error);
-
-        public static NSData DataWithPropertyList(NSObject plist, NSPropertyListFormat format, NSPropertyListWriteOptions options, out NSError error)
         {
             var data = format == NSPropertyListFormat.Xml ? PropertyList.ToXml(plist) : null;
             error = data == null ? NSError.Make(NSError.CocoaErrorDomain, NSError.PropertyListWriteInvalidError, "Property list invalid for format") : null;
             return data;
         }
-
-        public static NSObject PropertyListWithData(NSData data, NSPropertyListReadOptions options, out NSPropertyListFormat format, out NSError error)
-        {
-            format = NSPropertyListFormat.Xml;
-            var o = data == null ? null : PropertyList.Read(data.Bytes_, options != NSPropertyListReadOptions.Immutable);
-            error = o == null ? NSError.Make(NSError.CocoaErrorDomain, NSError.PropertyListReadCorruptError, "The data couldn’t be read because it isn’t in the correct format.") : null;
-            return o;
-        }
-    }
-
-    public enum NSPropertyListWriteOptions : ulong { Immutable = 0 }
-
-    public enum NSPropertyListReadOptions : ulong
-    {
-        Immutable = 0,
-        MutableContainers = 1,
-        MutableContainersAndLeaves = 2,
     }
 
     [Flags]

@@ -74,13 +74,6 @@ namespace SystemConfiguration
             return true;
         }
 
-        public bool Unschedule(CFRunLoop runLoop, string mode)
-        {
-            NetworkChange.NetworkAddressChanged -= Changed;
-            loop = null;
-            return true;
-        }
-
         void Changed(object sender, EventArgs e)
         {
             var l = loop;

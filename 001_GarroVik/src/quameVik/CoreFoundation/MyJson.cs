@@ -60,8 +60,8 @@ namespace quameVik.CoreFoundation
 			valueTypes.Add(typeof(CGRect));
 			valueTypes.Add(typeof(Padding));
 			valueTypes.Add(typeof(nfloat));
-			valueTypes.Add(typeof(@nint));
-			valueTypes.Add(typeof(@nuint));
+			valueTypes.Add(typeof(nint));
+			valueTypes.Add(typeof(nuint));
 		}
 
 
@@ -209,13 +209,13 @@ namespace quameVik.CoreFoundation
 						{ "cy", (int)rect.Height }
 					};
 				}
-				else if (objValue is @nint)
+				else if (objValue is nint)
 				{
-					jsonValue = new JsonNumber((long)(@nint)objValue);
+					jsonValue = new JsonNumber((long)(nint)objValue);
 				}
-				else if (objValue is @nuint)
+				else if (objValue is nuint)
 				{
-					jsonValue = new JsonNumber((ulong)(@nuint)objValue);
+					jsonValue = new JsonNumber((ulong)(nuint)objValue);
 				}
 				else if (objValue is nfloat)
 				{
@@ -996,17 +996,17 @@ namespace quameVik.CoreFoundation
 			{
 				return (nfloat)(double)value;
 			}
-			if(valueType == typeof(@nuint))
+			if(valueType == typeof(nuint))
 			{
-				return (@nuint)(uint)value;
+				return (nuint)(uint)value;
 			}
-			if(valueType == typeof(@nint))
+			if(valueType == typeof(nint))
 			{
 				// nint/nuint/nfloat targets are unboxed through exact casts, so the boxed value
 				// must already be int, uint or double; a long or float box throws
 				// InvalidCastException before Convert.ChangeType is reached. Every other target
 				// type goes to Convert.ChangeType.
-				return (@nint)(int)value;
+				return (nint)(int)value;
 			}
 
 			return Convert.ChangeType(value, valueType);
