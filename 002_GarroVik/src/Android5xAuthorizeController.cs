@@ -56,9 +56,9 @@ namespace GarroVik
 		private void initControls()
 		{
 			lblSDAuthFail.StringValue = "";
-			imgSDAuthGuid1.Image = NSImage.LocalImage("file_authorize_step1.png");
-			imgSDAuthGuid2.Image = NSImage.LocalImage("file_authorize_step2.png");
-			imgSDAuthGuid3.Image = NSImage.LocalImage("file_authorize_step3.png");
+			imgSDAuthGuid1.Image = NSImageExtension.LocalImage("file_authorize_step1.png");
+			imgSDAuthGuid2.Image = NSImageExtension.LocalImage("file_authorize_step2.png");
+			imgSDAuthGuid3.Image = NSImageExtension.LocalImage("file_authorize_step3.png");
 
 			btnDoneSDAuth.Title = "File_Authorize_Done".LocalString();
 			btnNextSDAuth.Title = "File_Authorize_NextTime".LocalString();
@@ -92,8 +92,8 @@ namespace GarroVik
 			imgSDAuthGuid1.Image = ResourcesHelper.GetImage("file_authorize_step1.png");
 			imgSDAuthGuid2.Image = ResourcesHelper.GetImage("file_authorize_step2.png");
 
-			btnNextSDAuth.SetStyle (true, "4,4,4,4", ThemeColor.Black, ThemeColor.Gray, true, NSImage.LocalImage("Button_Normal_White.png"), NSImage.LocalImage("Button_Normal_Gray.png"), NSImage.LocalImage("Button_Alternate_Gray.png"));
-			btnDoneSDAuth.SetStyle (true, "4,4,4,4", ThemeColor.White, ThemeColor.Gray, true, NSImage.LocalImage("Button_Normal_Business.png"), NSImage.LocalImage("Button_Normal_Gray.png"), NSImage.LocalImage("Button_Alternate_Business.png"));
+			btnNextSDAuth.SetStyle (true, "4,4,4,4", ThemeColor.Black, ThemeColor.Gray, true, NSImageExtension.LocalImage("Button_Normal_White.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), NSImageExtension.LocalImage("Button_Alternate_Gray.png"));
+			btnDoneSDAuth.SetStyle (true, "4,4,4,4", ThemeColor.White, ThemeColor.Gray, true, NSImageExtension.LocalImage("Button_Normal_Business.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), NSImageExtension.LocalImage("Button_Alternate_Business.png"));
 
 			btnNextSDAuth.Activated += btnNextSDAuth_Activated;
 			btnDoneSDAuth.Activated += btnDoneSDAuth_Activated;

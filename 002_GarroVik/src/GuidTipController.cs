@@ -277,7 +277,7 @@ namespace GarroVik
 			}
 			imgGuidTip.Tag = 0;
 			imgGuidTip.Animates = imageName.Contains (".gif");
-			imgGuidTip.Image = imageName.Contains (".gif") ? NSImage.LocalGifImage (imageName, true) : NSImage.LocalImage (imageName);
+			imgGuidTip.Image = imageName.Contains (".gif") ? NSImageExtension.LocalGifImage (imageName, true) : NSImageExtension.LocalImage (imageName);
 			imgGuidTip.SetFrameSize (imageSize);
 			imgGuidTip.Hidden = false;
 

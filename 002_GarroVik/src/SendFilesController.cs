@@ -203,7 +203,7 @@ namespace GarroVik
             viewEmptyDevices.RemoveFromSuperview();
             if (imgEmptyDevices.Image != null)
                 imgEmptyDevices.Image.Dispose();
-            imgEmptyDevices.Image = NSImage.LocalImage("biz_pic_empty.png");
+            imgEmptyDevices.Image = NSImageExtension.LocalImage("biz_pic_empty.png");
 
             tbvDevices.AddSubViewEx(viewEmptyDevices);
         }
@@ -212,58 +212,58 @@ namespace GarroVik
         {
             imgDistributing.Hidden = true;
 
-            btnTaskHistoryPrev.Image = NSImage.LocalImage("biz_ic_left.png");
-            btnTaskHistoryNext.Image = NSImage.LocalImage("biz_ic_right.png");
+            btnTaskHistoryPrev.Image = NSImageExtension.LocalImage("biz_ic_left.png");
+            btnTaskHistoryNext.Image = NSImageExtension.LocalImage("biz_ic_right.png");
 
-            imgDetailTitle.Image = NSImage.LocalImage("biz_pic_distribute.png");
-            imgFirstTitle.Image = NSImage.LocalImage("biz_pic_sendfile_guid.png");
-            imgFirstEmpty.Image = NSImage.LocalImage("biz_pic_empty.png");
-            imgIcon1.Image = NSImage.LocalImage("biz_ic_list.png");
-            imgIcon2.Image = NSImage.LocalImage("biz_ic_add.png");
-            imgIcon3.Image = NSImage.LocalImage("biz_ic_device_default.png");
-            imgIcon4.Image = NSImage.LocalImage("biz_ic_device_selected.png");
-            imgIcon5.Image = NSImage.LocalImage("biz_ic_address.png");
-            imgIcon6.Image = NSImage.LocalImage("biz_ic_upload.png");
+            imgDetailTitle.Image = NSImageExtension.LocalImage("biz_pic_distribute.png");
+            imgFirstTitle.Image = NSImageExtension.LocalImage("biz_pic_sendfile_guid.png");
+            imgFirstEmpty.Image = NSImageExtension.LocalImage("biz_pic_empty.png");
+            imgIcon1.Image = NSImageExtension.LocalImage("biz_ic_list.png");
+            imgIcon2.Image = NSImageExtension.LocalImage("biz_ic_add.png");
+            imgIcon3.Image = NSImageExtension.LocalImage("biz_ic_device_default.png");
+            imgIcon4.Image = NSImageExtension.LocalImage("biz_ic_device_selected.png");
+            imgIcon5.Image = NSImageExtension.LocalImage("biz_ic_address.png");
+            imgIcon6.Image = NSImageExtension.LocalImage("biz_ic_upload.png");
 
-            btnSelectSavePath.Image = NSImage.LocalImage("icon_arrow_down.png");
+            btnSelectSavePath.Image = NSImageExtension.LocalImage("icon_arrow_down.png");
 
-            imgTaskSuccTitle.Image = NSImage.LocalImage("biz_pic_success.png");
-            imgEmptyTaskDetail.Image = NSImage.LocalImage("pic_missionfailed.png");
+            imgTaskSuccTitle.Image = NSImageExtension.LocalImage("biz_pic_success.png");
+            imgEmptyTaskDetail.Image = NSImageExtension.LocalImage("pic_missionfailed.png");
 
-            btnSelectAllTask.Image = NSImage.LocalImage("biz_ic_default.png");
-            btnSelectAllTask.AlternateImage = NSImage.LocalImage("biz_ic_selected.png");
+            btnSelectAllTask.Image = NSImageExtension.LocalImage("biz_ic_default.png");
+            btnSelectAllTask.AlternateImage = NSImageExtension.LocalImage("biz_ic_selected.png");
 
-            btnAutoInstallApk.Image = NSImage.LocalImage("biz_ic_default.png");
-            btnAutoInstallApk.AlternateImage = NSImage.LocalImage("biz_ic_selected.png");
+            btnAutoInstallApk.Image = NSImageExtension.LocalImage("biz_ic_default.png");
+            btnAutoInstallApk.AlternateImage = NSImageExtension.LocalImage("biz_ic_selected.png");
 
-            btnCoverFile.Image = NSImage.LocalImage("biz_ic_default.png");
-            btnCoverFile.AlternateImage = NSImage.LocalImage("biz_ic_selected.png");
+            btnCoverFile.Image = NSImageExtension.LocalImage("biz_ic_default.png");
+            btnCoverFile.AlternateImage = NSImageExtension.LocalImage("biz_ic_selected.png");
 
-            btnSelectedFiles.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.LightBlueColor, ThemeColor.GrayTextColor, true, NSImage.LocalImage("biz_button_blue.png"), NSImage.LocalImage("biz_button_blue.png"), NSImage.LocalImage("biz_button_blue_mousedown.png"), true);
-            btnSelectedAllDevices.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.LightBlueColor, ThemeColor.GrayTextColor, true, NSImage.LocalImage("biz_button_blue.png"), NSImage.LocalImage("biz_button_blue.png"), NSImage.LocalImage("biz_button_blue_mousedown.png"), true);
-            btnCancelSelected.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.LightBlueColor, ThemeColor.GrayTextColor, true, NSImage.LocalImage("biz_button_blue.png"), NSImage.LocalImage("biz_button_blue.png"), NSImage.LocalImage("biz_button_blue_mousedown.png"), true);
-            btnOk.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.White, ThemeColor.LightGray, true, NSImage.LocalImage("Button_Normal_Blue.png"), NSImage.LocalImage("Button_Normal_Gray.png"), NSImage.LocalImage("Button_Alternate_Business.png"), true);
-            btnCancel.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.BlackTextColor, ThemeColor.GrayTextColor, true, NSImage.LocalImage("Button_Normal_White.png"), NSImage.LocalImage("Button_Normal_Gray.png"), NSImage.LocalImage("Button_Normal_Gray.png"), true);
+            btnSelectedFiles.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.LightBlueColor, ThemeColor.GrayTextColor, true, NSImageExtension.LocalImage("biz_button_blue.png"), NSImageExtension.LocalImage("biz_button_blue.png"), NSImageExtension.LocalImage("biz_button_blue_mousedown.png"), true);
+            btnSelectedAllDevices.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.LightBlueColor, ThemeColor.GrayTextColor, true, NSImageExtension.LocalImage("biz_button_blue.png"), NSImageExtension.LocalImage("biz_button_blue.png"), NSImageExtension.LocalImage("biz_button_blue_mousedown.png"), true);
+            btnCancelSelected.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.LightBlueColor, ThemeColor.GrayTextColor, true, NSImageExtension.LocalImage("biz_button_blue.png"), NSImageExtension.LocalImage("biz_button_blue.png"), NSImageExtension.LocalImage("biz_button_blue_mousedown.png"), true);
+            btnOk.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.White, ThemeColor.LightGray, true, NSImageExtension.LocalImage("Button_Normal_Blue.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), NSImageExtension.LocalImage("Button_Alternate_Business.png"), true);
+            btnCancel.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.BlackTextColor, ThemeColor.GrayTextColor, true, NSImageExtension.LocalImage("Button_Normal_White.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), true);
 
             btnFirstCreateTask1.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.LightBlueColor, ThemeColor.GrayTextColor, true,
-                NSImage.LocalImage("biz_button_blue.png"),
-                NSImage.LocalImage("biz_button_gray.png"),
-                NSImage.LocalImage("biz_button_blue_mousedown.png"), true);
+                NSImageExtension.LocalImage("biz_button_blue.png"),
+                NSImageExtension.LocalImage("biz_button_gray.png"),
+                NSImageExtension.LocalImage("biz_button_blue_mousedown.png"), true);
             btnFirstCreateTask2.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.White, ThemeColor.White, true,
-                NSImage.LocalImage("Button_Normal_Blue.png"),
-                NSImage.LocalImage("Button_Normal_Gray.png"),
-                NSImage.LocalImage("Button_Alternate_Business.png"), true);
+                NSImageExtension.LocalImage("Button_Normal_Blue.png"),
+                NSImageExtension.LocalImage("Button_Normal_Gray.png"),
+                NSImageExtension.LocalImage("Button_Alternate_Business.png"), true);
             btnViewDetail.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.White, ThemeColor.White, true,
-                NSImage.LocalImage("Button_Normal_Blue.png"),
-                NSImage.LocalImage("Button_Normal_Gray.png"),
-                NSImage.LocalImage("Button_Alternate_Business.png"), true);
+                NSImageExtension.LocalImage("Button_Normal_Blue.png"),
+                NSImageExtension.LocalImage("Button_Normal_Gray.png"),
+                NSImageExtension.LocalImage("Button_Alternate_Business.png"), true);
 
             btnTaskComplete.ToObject<tbButton>().SetStyle(true, "2,2,2,2", ThemeColor.LightBlueColor, ThemeColor.White, true,
-                NSImage.LocalImage("biz_button_blue.png"),
-                NSImage.LocalImage("biz_button_blue.png"),
-                NSImage.LocalImage("biz_button_blue_mousedown.png"), true);
+                NSImageExtension.LocalImage("biz_button_blue.png"),
+                NSImageExtension.LocalImage("biz_button_blue.png"),
+                NSImageExtension.LocalImage("biz_button_blue_mousedown.png"), true);
 
-            imgSendFileGuid.Image = NSImage.LocalImage("biz_pic_sendfile_guid.png");
+            imgSendFileGuid.Image = NSImageExtension.LocalImage("biz_pic_sendfile_guid.png");
         }
 
         #endregion
@@ -701,7 +701,7 @@ namespace GarroVik
                         {
                             Identifier = "no.devices",
                             Name = "Transfer_Device_None".LocalString(true),
-                            Image = NSImage.LocalImage("icon_device_online_40.png"),
+                            Image = NSImageExtension.LocalImage("icon_device_online_40.png"),
                             ItemType = BusinessItemTypeEnum.Item
                         };
                     }

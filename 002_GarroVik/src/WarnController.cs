@@ -35,12 +35,12 @@ namespace GarroVik
             { 
 				if(value)
 				{
-					imgTip.Image = NSImage.LocalImage("ic_notification_on.png");
+					imgTip.Image = NSImageExtension.LocalImage("ic_notification_on.png");
 					lblTip.StringValue = ("Menubar_Disable_Disturb_Tip").LocalString();
 				}
 				else
 				{
-					imgTip.Image = NSImage.LocalImage("ic_notification_off.png");
+					imgTip.Image = NSImageExtension.LocalImage("ic_notification_off.png");
 					lblTip.StringValue = ("Menubar_Enable_Disturb_Tip").LocalString();
 				}
 			}

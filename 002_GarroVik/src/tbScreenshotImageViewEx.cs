@@ -333,12 +333,12 @@ namespace GarroVik
             {
                 //AutoHotSpot的移动为左右移动
                 var hotspot = NSCursor.ResizeLeftRightCursor.HotSpot;
-                this._move_Cursor = new NSCursor(NSImage.LocalImage("move_cursor.tiff"), hotspot);
+                this._move_Cursor = new NSCursor(NSImageExtension.LocalImage("move_cursor.tiff"), hotspot);
 
-                this._resize_Cursor_0 = new NSCursor(NSImage.LocalImage("resize_cursor_0.tiff"), hotspot);
-                this._resize_Cursor_45 = new NSCursor(NSImage.LocalImage("resize_cursor_45.tiff"), hotspot);
-                this._resize_Cursor_90 = new NSCursor(NSImage.LocalImage("resize_cursor_90.tiff"), hotspot);
-                this._resize_Cursor_135 = new NSCursor(NSImage.LocalImage("resize_cursor_135.tiff"), hotspot);
+                this._resize_Cursor_0 = new NSCursor(NSImageExtension.LocalImage("resize_cursor_0.tiff"), hotspot);
+                this._resize_Cursor_45 = new NSCursor(NSImageExtension.LocalImage("resize_cursor_45.tiff"), hotspot);
+                this._resize_Cursor_90 = new NSCursor(NSImageExtension.LocalImage("resize_cursor_90.tiff"), hotspot);
+                this._resize_Cursor_135 = new NSCursor(NSImageExtension.LocalImage("resize_cursor_135.tiff"), hotspot);
             }
             catch (Exception ex)
             {

@@ -142,6 +142,9 @@ namespace Foundation
             wr.Timeout = ms;
             wr.ReadWriteTimeout = ms;
             wr.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+            // As CFNetwork: up to 6 connections to a host, and no "Expect: 100-continue" round trip.
+            wr.ServicePoint.ConnectionLimit = Math.Max(wr.ServicePoint.ConnectionLimit, 6);
+            wr.ServicePoint.Expect100Continue = false;
             wr.UserAgent = DefaultUserAgent;
             if (req.CachePolicy == NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData
                 || req.CachePolicy == NSUrlRequestCachePolicy.ReloadIgnoringLocalAndRemoteCacheData)

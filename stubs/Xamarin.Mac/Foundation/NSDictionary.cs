@@ -84,21 +84,9 @@ namespace Foundation
             return value != null;
         }
 
-        public virtual NSObject this[NSObject key]
-        {
-            get => ObjectForKey(key);
-            set => throw new NotSupportedException("NSDictionary is immutable.");
-        }
-        public virtual NSObject this[NSString key]
-        {
-            get => ObjectForKey(key);
-            set => throw new NotSupportedException("NSDictionary is immutable.");
-        }
-        public virtual NSObject this[string key]
-        {
-            get => key == null ? throw new ArgumentNullException(nameof(key)) : ObjectForKey(new NSString(key));
-            set => throw new NotSupportedException("NSDictionary is immutable.");
-        }
+        public NSObject this[NSObject key] => ObjectForKey(key);
+        public NSObject this[NSString key] => ObjectForKey(key);
+        public NSObject this[string key] => key == null ? throw new ArgumentNullException(nameof(key)) : ObjectForKey(new NSString(key));
 
         /// <summary>Key-value coding on a dictionary reads the entry.</summary>
         public override NSObject ValueForKey(NSString key) => ObjectForKey(key);
@@ -158,9 +146,9 @@ namespace Foundation
             foreach (var k in other.order) Put(k, other.map[k]);
         }
 
-        public override NSObject this[NSObject key] { get => ObjectForKey(key); set => Put(key, value); }
-        public override NSObject this[NSString key] { get => ObjectForKey(key); set => Put(key, value); }
-        public override NSObject this[string key]
+        public new NSObject this[NSObject key] { get => ObjectForKey(key); set => Put(key, value); }
+        public new NSObject this[NSString key] { get => ObjectForKey(key); set => Put(key, value); }
+        public new NSObject this[string key]
         {
             get => base[key];
             set => Put(new NSString(key ?? throw new ArgumentNullException(nameof(key))), value);

@@ -14,9 +14,9 @@ namespace Foundation
         public static NSString LocalizedDescriptionKey { get; } = new NSString("NSLocalizedDescription");
         public static NSString FilePathErrorKey { get; } = new NSString("NSFilePath");
 
-        internal const int FileNoSuchFileError = 4, FileReadUnknownError = 256, FileWriteUnknownError = 512,
+        internal const int FileNoSuchFileError = 4, FileWriteUnknownError = 512,
             FileWriteNoPermissionError = 513, FileWriteUnsupportedSchemeError = 518, FileReadNoSuchFileError = 260,
-            PropertyListReadCorruptError = 3840, PropertyListWriteInvalidError = 3852;
+            PropertyListWriteInvalidError = 3852;
 
         public NSError() : this(new NSString(""), 0, null) { }
         public NSError(NSString domain, nint code) : this(domain, code, null) { }

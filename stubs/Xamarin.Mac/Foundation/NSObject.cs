@@ -28,7 +28,24 @@ namespace Foundation
         public NSObject()
         {
             handle = NewHandle();
-            lock (live) live[handle] = new WeakReference<NSObject>(this);
+            Register(this);
+        }
+
+        static int pruneAt = 4096;
+
+        /// <summary>Records the object under its handle; entries of collected objects are dropped
+        /// whenever the table has doubled since the last sweep.</summary>
+        static void Register(NSObject o)
+        {
+            lock (live)
+            {
+                live[o.handle] = new WeakReference<NSObject>(o);
+                if (live.Count < pruneAt) return;
+                var dead = new List<IntPtr>();
+                foreach (var kv in live) if (!kv.Value.TryGetTarget(out _)) dead.Add(kv.Key);
+                foreach (var h in dead) live.Remove(h);
+                pruneAt = Math.Max(4096, live.Count * 2);
+            }
         }
 
         internal static IntPtr NewHandle() => new IntPtr(Interlocked.Increment(ref lastHandle));
@@ -97,7 +114,8 @@ namespace Foundation
         {
             var c = (NSObject)MemberwiseClone();
             c.handle = NewHandle();
-            lock (live) live[c.handle] = new WeakReference<NSObject>(c);
+            c.observations = null;
+            Register(c);
             return c;
         }
         public virtual NSObject MutableCopy() => Copy();

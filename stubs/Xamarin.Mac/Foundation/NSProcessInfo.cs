@@ -1,5 +1,6 @@
 // Stand-in for macOS (Foundation): NSProcessInfo from the running process and System.Environment.
-// OperatingSystemVersion is this machine's own OS version.
+// OperatingSystemVersion: this host stands in for macOS 10.15.7 (the machine's own kernel version
+// is no macOS version, and the code branches on macOS versions).
 using System;
 
 namespace Foundation
@@ -27,11 +28,7 @@ namespace Foundation
 
         public NSOperatingSystemVersion OperatingSystemVersion
         {
-            get
-            {
-                var v = Environment.OSVersion.Version;
-                return new NSOperatingSystemVersion(v.Major, Math.Max(0, v.Minor), Math.Max(0, v.Build));
-            }
+            get { return new NSOperatingSystemVersion(10, 15, 7); }
         }
     }
 }

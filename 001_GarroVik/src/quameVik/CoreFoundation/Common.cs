@@ -24,6 +24,7 @@ using JsonArray = GarroVik.JsonArray;
 using JsonObject = GarroVik.JsonObject;
 using JsonParser = GarroVik.JsonParser;
 using JsonWriter = GarroVik.JsonWriter;
+using GarroVik;
 
 namespace quameVik.CoreFoundation
 {

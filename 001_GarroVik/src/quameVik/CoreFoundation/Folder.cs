@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using Foundation;
 using System.Globalization;
+using GarroVik;
 
 
 namespace quameVik.CoreFoundation
