@@ -855,7 +855,7 @@ namespace GarroVik
             nfloat width = frame.Width - 40;
             CGRect oldContentFrame = lblPrompt.Frame;
 
-            var textBounds = lblPrompt.TextBounds(frame.Width - 40, 200, true);
+            var textBounds = lblPrompt.TextBounds(200, frame.Width - 40);
 
             // This can be negative when the localized prompt is shorter than the nib label, so the
             // window shrinks as well as grows. For example, text 60 high in a 40 high label adds
@@ -889,7 +889,7 @@ namespace GarroVik
             // The content is resized before lblPrompt is placed, because lblPrompt's Y is taken
             // from lblTitle.Frame.Y after the resize. Swapping these two steps would position the
             // prompt against the old layout.
-            Window.SetContentSize(new CGSize(oldFrameSize.Width, oldFrameSize.Height + increaseHight).ToInt(true));
+            Window.SetContentSize(new CGSize(oldFrameSize.Width, oldFrameSize.Height + increaseHight).ToInt());
             lblPrompt.Frame = new CGRect(20, lblTitle.Frame.Y - textBounds.Height - 10, frame.Width - 40,
                 textBounds.Height).ToInt();
 
@@ -901,8 +901,8 @@ namespace GarroVik
             }
 
             ((tbButton)btnOk).SetStyle(true, "4,4,4,4", ThemeColor.White, ThemeColor.White, true,
-                "Button_Normal_Blue.png".GetImage(), "Button_Normal_Blue.png".GetImage(),
-                "Button_Alternate_Business.png".GetImage());
+                "Button_Normal_Blue.png".LocalImage(), "Button_Normal_Blue.png".LocalImage(),
+                "Button_Alternate_Business.png".LocalImage());
             // Both buttons are detached first and only the ones this mode needs are re-added. This
             // keeps Cancel out of the basic-user dialog.
             btnOk.RemoveFromSuperview();
@@ -933,8 +933,8 @@ namespace GarroVik
 
                 viewMain.AddSubview(btnCancel);
                 ((tbButton)btnCancel).SetStyle(true, "4,4,4,4", ThemeColor.BlackTextColor, ThemeColor.DarkGray, true,
-                    "Button_Normal_White.png".GetImage(), "Button_Normal_White.png".GetImage(),
-                    "Button_Normal_Gray.png".GetImage());
+                    "Button_Normal_White.png".LocalImage(), "Button_Normal_White.png".LocalImage(),
+                    "Button_Normal_Gray.png".LocalImage());
                 btnCancel.Title = ResourceStringKey.Common_Cancel;
                 var w = btnCancel.AttributedTitle.Size.Width + 20;
                 if (w < 80) w = 80;
@@ -1032,9 +1032,9 @@ namespace GarroVik
 
                 kWindow.UseAquaAppearnce();
 
-                kWindow.HideStandWindowButton(NSWindowButton.MiniaturizeButton);
-                kWindow.HideStandWindowButton(NSWindowButton.ZoomButton);
-                kWindow.HideStandWindowButton(NSWindowButton.CloseButton);
+                kWindow.StandWindowButtonHide(NSWindowButton.MiniaturizeButton);
+                kWindow.StandWindowButtonHide(NSWindowButton.ZoomButton);
+                kWindow.StandWindowButtonHide(NSWindowButton.CloseButton);
                 kWindow.HideTitleBar();
                 var delegateWin = new TBWindowDelegate(0);
                 delegateWin.DidBecomeKeyWindow += (sender, e) =>
@@ -1043,7 +1043,7 @@ namespace GarroVik
                     // activations keep any position the user dragged it to.
                     if (delegateWin.IsFirstDidBecomeKeyWindow)
                     {
-                        kWindow.ToCenter(Window.OwnerWindow);
+                        this.ToCenter(Window.OwnerWindow);
                     }
                 };
                 kWindow.Delegate = delegateWin;

@@ -234,7 +234,7 @@ namespace GarroVik
 
             tbTextView textview = txtPrompt1.ToObject<tbTextView>();
             textview.AllowsDrawInsertionPoint = false;
-            textview.ClearAttributes();
+            textview.ClearAttributes(null);
 
             textview.SetParagraphStyle(line_spacing:4, alignment:NSTextAlignment.Left, lineBreakMode:null, paragraphSpacing:null, fontSize: 13);
 
@@ -293,11 +293,11 @@ namespace GarroVik
                 window.HideTitleBar();
                 window.UseAquaAppearnce();
 
-                window.HideStandWindowButton(NSWindowButton.MiniaturizeButton);
-                window.HideStandWindowButton(NSWindowButton.ZoomButton);
+                window.StandWindowButtonHide(NSWindowButton.MiniaturizeButton);
+                window.StandWindowButtonHide(NSWindowButton.ZoomButton);
                 // Clicking the hidden close button is routed to btnClose_Activated, so closing
                 // always goes through closeWindow.
-                window.HideStandWindowButton(NSWindowButton.CloseButton, this.btnClose_Activated);
+                window.StandWindowButtonHide(NSWindowButton.CloseButton, this.btnClose_Activated);
 
                 this.ShouldCascadeWindows = false;
                 this.Window.BackgroundColor = ThemeColor.White;
@@ -371,7 +371,7 @@ namespace GarroVik
                 }
 
                 //open download url
-                if (AirSocket.Shares.IsValid() && AirSocket.Shares.BizUser.LoginStatus == UserLoginStatusEnum.Login)
+                if (AirSocket.Shares.IsValid() && AirSocket.Shares.BizUser.LoginStatus == UserLoginStatusEnum.Success)
                 {
                     AirHelper.OpenUrl(AirSocket.Shares.BizUser.DeployDaemonDownloadUrl, false, false, "");
                     return;
@@ -387,7 +387,7 @@ namespace GarroVik
                 // so the copied link is whatever the text currently shows.
                 AttributeNode urlNode = delegatetextview.AttributeNodes.Find((aa)=>aa.Key.Compare("GotoUrl"));
                 if (urlNode != null) {
-                    urlNode.Value.ToPasteboard();
+                    PasteboardWatcher.ShareWatcher.SetTextToClipboard(urlNode.Value);
                     guidTip.ShowTip("initControls", this.viewMain, "rs_biz_pc_copy_link_success".LocalString(), (int)PopoverType.Succeed);
                 }               
             }

@@ -160,7 +160,7 @@ namespace GarroVik
             if (maxWidth == 0) {
                 maxWidth = rect.Width;
             }
-            Window.SetContentSize(new CoreGraphics.CGSize(maxWidth, rect.Height + bottomAdd).ToInt(true));
+            Window.SetContentSize(new CoreGraphics.CGSize(maxWidth, rect.Height + bottomAdd).ToInt());
             viewMain.Frame = new CoreGraphics.CGRect(CoreGraphics.CGPoint.Empty, new CoreGraphics.CGSize(rect.Width, rect.Height + bottomAdd)).ToInt();
             currentView = viewContent1;
         }
@@ -251,8 +251,8 @@ namespace GarroVik
             // computed after setLabelString has resized the label.
             var viewActionView = actUnattended.ToObject<ActionView>();
             var txtView = lblUnattended;
-            viewActionView.DrawSelectedLine = true;
-            viewActionView.DrawLine = DrawLineBorder_Enum.DrawLine_Down;
+            viewActionView.DrawBottomLine = true;
+            viewActionView.DrawLine = DrawLineBorder_Enum.Bottom;
             viewActionView.LineColor = ThemeColor.LinkUrlColor;
             viewActionView.IsSelected = true;
             viewActionView.Activated += actionView_Activated;
@@ -264,8 +264,8 @@ namespace GarroVik
 
             txtView = lblAttended;
             viewActionView = actAttended.ToObject<ActionView>();
-            viewActionView.DrawSelectedLine = true;
-            viewActionView.DrawLine = DrawLineBorder_Enum.DrawLine_Down;
+            viewActionView.DrawBottomLine = true;
+            viewActionView.DrawLine = DrawLineBorder_Enum.Bottom;
             viewActionView.LineColor = ThemeColor.LinkUrlColor;
             viewActionView.IsSelected = false;
             viewActionView.Activated += actionView_Activated;
@@ -277,8 +277,8 @@ namespace GarroVik
 
             txtView = lblFrequentcustomers;
             viewActionView = actFrequentcustomers.ToObject<ActionView>();
-            viewActionView.DrawSelectedLine = true;
-            viewActionView.DrawLine = DrawLineBorder_Enum.DrawLine_Down;
+            viewActionView.DrawBottomLine = true;
+            viewActionView.DrawLine = DrawLineBorder_Enum.Bottom;
             viewActionView.LineColor = ThemeColor.LinkUrlColor;
             viewActionView.IsSelected = false;
             viewActionView.Activated += actionView_Activated;
@@ -460,7 +460,7 @@ namespace GarroVik
             // IsUpdate is true only while the reload runs, so the delegate can tell a rebuild
             // apart from user interaction.
             _businessDatasource = new BusinessOutlineViewDataSource(root, true) { IsUpdate = true };
-            outlineGroup.ToObject<DisclosureOutlineView>().Reset();
+            outlineGroup.ToObject<DisclosurOutlineView>().Reset();
             outlineDevicesDelegate.ReloadData(_businessDatasource, true);
             _businessDatasource.IsUpdate = false;
             // Find returns null when no group is flagged as default. In that case the
@@ -556,7 +556,7 @@ namespace GarroVik
             }
             // The 14 points added here leave a 7-point margin above and below the scroll view,
             // which is placed at y = 7.
-            viewShowGroup.SetFrameSize(new CoreGraphics.CGSize(viewWidth, height + 14).ToInt(true));
+            viewShowGroup.SetFrameSize(new CoreGraphics.CGSize(viewWidth, height + 14).ToInt());
 
             superRect = superView.Frame;
             superView.Frame = new CoreGraphics.CGRect(superRect.X, 7, superRect.Width, viewShowGroup.Frame.Height - 14).ToInt();
@@ -1030,7 +1030,7 @@ namespace GarroVik
         public override void ObserveValue(NSString keyPath, NSObject ofObject, NSDictionary change, IntPtr context)
         {
             var obj = change.ValueForKey(new NSString("new"));
-            var textField = obj.TryParse<ActionTextField>();
+            var textField = obj.ToObject<ActionTextField>();
             if (textField != null) {
                 setCurrentActivateObjectStatus(obj, OuterViewStyleEnum.Focus);
             }
@@ -1042,7 +1042,7 @@ namespace GarroVik
         private void setCurrentActivateObjectStatus(NSObject textField, OuterViewStyleEnum status)
         {
             if (_currActivateObj != textField) {
-                var txtField = _currActivateObj.TryParse<ActionTextField>();
+                var txtField = _currActivateObj.ToObject<ActionTextField>();
                 if (txtField != null) {
                     txtField.OuterViewStyle = OuterViewStyleEnum.None;
                     txtField.NeedsDisplay = true;
@@ -1115,7 +1115,7 @@ namespace GarroVik
 
             nfloat height = txtSuperView1.Frame.Height + 10 + txtSuperView2.Frame.Height + 20 + textSize2.Height + 10 + txtSuperView3.Frame.Height + 20 + viewContent2Sub1.Frame.Height;
             var mainViewContent2NewSub = viewMainNewSub.Frame;
-            viewContent2New.SetFrameSize(new CoreGraphics.CGSize(mainViewContent2NewSub.Width, height).ToInt(true));
+            viewContent2New.SetFrameSize(new CoreGraphics.CGSize(mainViewContent2NewSub.Width, height).ToInt());
 
             viewContent2Sub1.SetFrameOrigin(CoreGraphics.CGPoint.Empty);
             txtSuperView3.Frame = new CoreGraphics.CGRect(44, viewContent2Sub1.Frame.Bottom + 20, width, txtSuperView3.Frame.Height).ToInt();
@@ -1252,7 +1252,7 @@ namespace GarroVik
             //''copy the the deploycode
             var str = txt.StringValue;
             if (str.IsNotEmpty()) {
-                str.ToPasteboard();
+                PasteboardWatcher.ShareWatcher.SetTextToClipboard(str);
                 guidTip.ShowTip("initControls", viewMainNew, "ad_transfer_copy_success".LocalString(), 1);
             }
         }
@@ -1488,9 +1488,9 @@ namespace GarroVik
                 window.CollectionBehavior = NSWindowCollectionBehavior.FullScreenAuxiliary;
                 window.HideTitleBar();
                 window.UseAquaAppearnce();
-                window.HideStandWindowButton(NSWindowButton.MiniaturizeButton);
-                window.HideStandWindowButton(NSWindowButton.ZoomButton);
-                window.HideStandWindowButton(NSWindowButton.CloseButton, btnClose_Activated);
+                window.StandWindowButtonHide(NSWindowButton.MiniaturizeButton);
+                window.StandWindowButtonHide(NSWindowButton.ZoomButton);
+                window.StandWindowButtonHide(NSWindowButton.CloseButton, btnClose_Activated);
                 this.ShouldCascadeWindows = false;
                 Window.BackgroundColor = ThemeColor.White;
                 var titleView = new TBTitleView(Window.Frame.Size, 30, StandWindowButtonEnum.Close) {
@@ -1624,7 +1624,7 @@ namespace GarroVik
             var linkText = string.Format("rs_pc_click_to_organization".LocalString(), AirConfig.Shares.IsZh ? "Remote_BIZ_Enroll".LocalString() : "Remote_BIZ_Enroll".LocalString().ToBolodStyle());
             linkText = linkText.Replace("input>", "input bold>");
             linkText = linkText.Replace("scan>", "scan bold>");
-            txtField.ClearAttributes();
+            txtField.ClearAttributes(null);
             txtHowtoAdd.SetParagraphStyle(size: 4, font: ThemeFont.SystemFontOfSize(12), lineHeight: 16);
             txtHowtoAdd.CreateAttributes(linkText);
             var scrollView = txtHowtoAdd.Superview.Superview as NSScrollView;
@@ -1688,7 +1688,7 @@ namespace GarroVik
             };
 
             var linkText = string.Format("rs_how_add_device".LocalBString(), "app_biz_scan_qrcode".LocalBString().ToCursorStyle("scan"), "ad_login_business_input_code".LocalBString().ToCursorStyle("input"));
-            txtField.ClearAttributes();
+            txtField.ClearAttributes(null);
             txtHowTo.SetParagraphStyle(size: 4, font: ThemeFont.SystemFontOfSize(13), isBold: false, lineHeight: 16);
             txtHowTo.CreateAttributes(linkText);
             var scrollView = txtHowTo.Superview.Superview as NSScrollView;
@@ -1748,7 +1748,7 @@ namespace GarroVik
             };
 
             var linkText = "rs_pc_download_on_gp".LocalString();
-            txtField.ClearAttributes();
+            txtField.ClearAttributes(null);
             txtGuid1_1.SetParagraphStyle(size: 4, font: ThemeFont.SystemFontOfSize(12), lineHeight: 16);
             txtGuid1_1.CreateAttributes(linkText, new[] { "biz_ic_google.tiff", "biz_ic_appstore.tiff", "ic_description_black.tiff|ic_description_blue.tiff" }, baseLineOffset: -5);
             txtField.FitHeight();
@@ -1788,7 +1788,7 @@ namespace GarroVik
             var data = AirConfig.Shares.RS_App_Download_Name.IsNotEmpty() ? AirConfig.Shares.RS_App_Download_Name : server_domain;
             var linkText = string.Format("rs_pc_download_rs".LocalString(), data);
             linkText = linkText.Replace("<Link>", "<Link thin>");
-            txtField.ClearAttributes();
+            txtField.ClearAttributes(null);
             txtGuid1.SetParagraphStyle(size: 4, font: ThemeFont.BoldSystemFontOfSize(14), lineHeight: 16);
             txtGuid1.CreateAttributes(linkText, new[] { "icon_copy_blue.tiff" }, fs: 14, baseLineOffset: -5);
             txtField.FitHeight();
@@ -1842,7 +1842,7 @@ namespace GarroVik
                 lbliOSPopup.SetAttribute(str1, ThemeColor.BlackTextColor, ThemeFont.SystemFontOfSize(12));
                 var vframe = lbliOSPopup.Frame;
                 var textSize = lbliOSPopup.TextBounds(vframe.Width);
-                viewiOSPopup.SetFrameSize(new CoreGraphics.CGSize(textSize.Width + 20, textSize.Height + 20).ToInt(true));
+                viewiOSPopup.SetFrameSize(new CoreGraphics.CGSize(textSize.Width + 20, textSize.Height + 20).ToInt());
                 lbliOSPopup.Frame = new CoreGraphics.CGRect((viewiOSPopup.Frame.Width - textSize.Width) / 2, (viewiOSPopup.Frame.Height - textSize.Height) / 2, textSize.Width, textSize.Height).ToInt();
                 _popoveriOS = new tbNSPopover();
                 var viewControll = new NSViewController();

@@ -38,6 +38,33 @@ namespace GarroVik
         /// Only true has an effect; false leaves the current icon.
         /// </summary>
         public bool IsWarn { set { if (value) { Icon = ResourcesHelper.GetImage("warn.png"); } } }
+
+        /// <summary>
+        /// For an alert built with the parameterless constructor: each setter creates the NSAlert
+        /// when there is none yet. A button is added in the order the texts are set (OK first
+        /// gives DefaultButton, Cancel then AlternateButton); an empty text adds none.
+        /// </summary>
+        public string MessageText { get { return Alert?.MessageText; } set { EnsureAlert().MessageText = value; } }
+        public string InformativeText { get { return Alert?.InformativeText; } set { EnsureAlert().InformativeText = value; } }
+        public string ButtonOkText { set { AddButton(value); } }
+        public string ButtonCancelText { set { AddButton(value); } }
+
+        NSAlert EnsureAlert()
+        {
+            if (Alert == null)
+            {
+                Alert = new NSAlert();
+                Alert.Window.UseAquaAppearnce();
+            }
+            return Alert;
+        }
+
+        void AddButton(string text)
+        {
+            var alert = EnsureAlert();
+            if (!(text.IsEmpty()))
+                alert.AddButton(text);
+        }
         #endregion
 
         #region init

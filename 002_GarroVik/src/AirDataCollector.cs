@@ -182,7 +182,7 @@ namespace GarroVik
                 dicServerInfo.Add("app_version", Common.GetSoftVersion());
                 dicServerInfo.Add("type", strType);
                 dicServerInfo.Add("push_id", strPushID);
-                dicServerInfo.Add("device_type", ((int)AirModelKey.Mac).ToString());
+                dicServerInfo.Add("device_type", ((int)AirDeviceType.Mac).ToString());
                 dicServerInfo.Add("unique_id", AirCommon.GetMacAddress());
                 dicServerInfo.Add("channel", Common.GetChannelID());
 
@@ -293,7 +293,7 @@ namespace GarroVik
                     result.Add("from", dictMsg.ContainsKey("deviceid") ? dictMsg["deviceid"].ToString() : "");
                     result.Add("from_type", "phone");
 					result.Add("to", AirSocket.ShareInstance.DeviceID);
-                    result.Add("to_type", AirModelKey.Mac.ToString().ToLower());
+                    result.Add("to_type", AirDeviceType.Mac.ToString().ToLower());
                     // Throws if "mid" is present but not a JsonNumber. The exception is caught
                     // below, and nothing is stored for that event.
                     result.Add("mid", dictPush.ContainsKey("mid") ? (long)(dictPush["mid"] as JsonNumber).Value : 0);
@@ -769,7 +769,7 @@ namespace GarroVik
                 // The placeholder order in UrlPCStat must match this argument list exactly. Only
                 // the device name is URL-encoded here.
                 string strUrl = string.Format(AirSetting.UrlPCStat, strAccessToken, strAccountMail,
-                    Common.GetIPAddress(), AirModelKey.Mac.ToString().ToLower(), Common.GetOSVersion(), Common.GetSoftVersion(),
+                    Common.GetIPAddress(), AirDeviceType.Mac.ToString().ToLower(), Common.GetOSVersion(), Common.GetSoftVersion(),
                     System.String.Empty, System.String.Empty, strAccountId, strDeviceID, strMailResult, strCookie,
                     AirCommon.GetMacAddress(), WebHelper.ShareInstance.UrlEncode(strDeviceName), strSessionToken, strRefreshToken, strType
 				);
@@ -837,7 +837,7 @@ namespace GarroVik
                 dictServerInfo.Add("account_id", strAccountID);
                 dictServerInfo.Add("device_id", strDeviceID);
                 dictServerInfo.Add("local_ip", Common.GetIPAddress());
-                dictServerInfo.Add("os", AirModelKey.Mac.ToString().ToLower());
+                dictServerInfo.Add("os", AirDeviceType.Mac.ToString().ToLower());
                 dictServerInfo.Add("os_version", Common.GetOSVersion());
                 dictServerInfo.Add("app_version", Common.GetSoftVersion());
                 dictServerInfo.Add("network", string.Empty);
@@ -1449,7 +1449,7 @@ namespace GarroVik
                 dicServerInfo.Add("app_version", Common.GetSoftVersion());
                 dicServerInfo.Add("content", strContent);
                 dicServerInfo.Add("model", intModel);
-                dicServerInfo.Add("device_type", (int)AirModelKey.Mac);
+                dicServerInfo.Add("device_type", (int)AirDeviceType.Mac);
                 dicServerInfo.Add("unique_id", AirCommon.GetMacAddress());
                 dicServerInfo.Add("event_time", lngEventTime);
                 dicServerInfo.Add("level", intLevel);

@@ -1196,7 +1196,7 @@ namespace GarroVik
                             if (_currDownload.WillSkip
                                 || (_currDownload.IsDirectory && _currDownload.IsCompleted))
                             {
-                                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, state: AirCloudStateEnum.WillSkip)
+                                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.WillSkip)
                                 {
                                     TransItem = _currDownload,
                                 });
@@ -1321,7 +1321,7 @@ namespace GarroVik
                                     if (_currDownload.Parent == null)
                                     {
                                         Directory.CreateDirectory(_currDownload.DestFile);
-                                        OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, state: AirCloudStateEnum.CreateDirectory)
+                                        OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.CreateDirectory)
                                         {
                                             TransItem = _currDownload,
                                         });
@@ -1353,7 +1353,7 @@ namespace GarroVik
                                                 {
                                                     _queueDownload.Enqueue(obj);
                                                 });
-                                                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, state: AirCloudStateEnum.EnumDirectory)
+                                                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.EnumDirectory)
                                                 {
                                                     TransItem = _currDownload,
                                                 });
@@ -1639,7 +1639,7 @@ namespace GarroVik
             }
             // CompletedCount here is _downloadCurrentIndex, which this loop never increments, so
             // it reports the starting value.
-            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, state: AirCloudStateEnum.Finish)
+            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.Finish)
             {
                 CompletedCount = _downloadCurrentIndex,
                 LastState = this.DownloadState,
@@ -1783,7 +1783,7 @@ namespace GarroVik
         {
             ThreadManager.ShareInstance.Start("uploadFiles", () =>
             {
-                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, state: AirCloudStateEnum.Begin));
+                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, null, AirCloudStateEnum.Begin));
                 // Dropping onto a file uploads into that file's folder.
                 if (!destNode.IsDirectory)
                     destNode = destNode.Parent;
@@ -2097,7 +2097,7 @@ namespace GarroVik
                     if (task.Parent == null)
                     {
                         Directory.CreateDirectory(task.DestFile);
-                        OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, state: AirCloudStateEnum.CreateDirectory)
+                        OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.CreateDirectory)
                         {
                             TransItem = task,
                         });
@@ -2198,7 +2198,7 @@ namespace GarroVik
             }
             else
             {
-                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, state: AirCloudStateEnum.WillSkip));
+                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.WillSkip));
                 return;
             }
             // Every path that did not start a transfer or report an outcome ends in the retry
@@ -2240,7 +2240,7 @@ namespace GarroVik
             {
                 _queueDownload.Clear();
             }
-            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, state: AirCloudStateEnum.Finish)
+            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.Finish)
             {
                 RefreshNodes = refreshDownloads,
                 LastState = this.DownloadState,
@@ -2270,7 +2270,7 @@ namespace GarroVik
             // folders.
             _downloadTotalCount = _queueDownload.Count(aa => aa.Parent == null);
 
-            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, state: AirCloudStateEnum.Begin));
+            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.Begin));
             doDownloadTask();
         }
         #endregion
@@ -2574,7 +2574,7 @@ namespace GarroVik
                 _queueUpload.Clear();
             }
             var refreshUploadNodes = _refreshUploadNodes != null ? _refreshUploadNodes.ToList() : new List<string>();
-            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, state: AirCloudStateEnum.Finish)
+            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, null, AirCloudStateEnum.Finish)
             {
                 RefreshNodes = refreshUploadNodes,
                 LastState = this.UploadState,
@@ -2723,7 +2723,7 @@ namespace GarroVik
 
         private void startUploadThread()
         {
-            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, state: AirCloudStateEnum.Begin));
+            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, null, AirCloudStateEnum.Begin));
             var startAction = new ThreadStart(() =>
             {
                 try
@@ -2804,7 +2804,7 @@ namespace GarroVik
 
                             if (_currUpload.WillSkip)
                             {
-                                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, state: AirCloudStateEnum.WillSkip)
+                                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, null, AirCloudStateEnum.WillSkip)
                                 {
                                     TransItem = _currUpload,
                                 });
@@ -3462,7 +3462,7 @@ namespace GarroVik
             {
                 _queueUpload.Clear();
             }
-            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, state: AirCloudStateEnum.Finish)
+            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Upload, this, null, AirCloudStateEnum.Finish)
             {
                 RefreshNodes = refreshUploadNodes,
                 LastState = this.UploadState,

@@ -37,7 +37,7 @@ namespace GarroVik
 					errorPrompt = "File_Trans_Fail_NoPermission_Tip".LocalString();break;
 				case AirCloudStateEnum.DiskSpaceFail:
 					errorPrompt = "File_Trans_Fail_DiskSpaceFail_Tip".LocalString();break;
-				case AirCloudStateEnum.OffLinePhone:
+				case AirCloudStateEnum.DeviceOffLine:
 					errorPrompt = "File_Trans_Fail_LinkDeviceFail_Tip".LocalString();break;
 				case AirCloudStateEnum.NotSupportStorage:
 					errorPrompt = "Business_BulkFile_sdcard_data_nosupport".LocalString();break;
@@ -59,11 +59,11 @@ namespace GarroVik
 					Icon = icon
 				};
 
-				var windowController = new DownloadOptionWindowController((AirAlertButtonEnum code, bool applyAll) =>
-				{
+				var windowController = new DownloadOptionWindowController((nint button, bool applyAll) =>
+				{ var code = (AirAlertButtonEnum)(int)button;
 					if (code == AirAlertButtonEnum.Default)
 					{
-						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, AirModelKey.OB_FILE_retry, "", FunctionSucceed.Unknow);
+						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, AirModelKey.OB_FILE_retry, "", FunctionSucceed.None);
 						item.IsRetry = true;
 
 						if (item.TransType == FileTransTypeEnum.Upload)
@@ -77,7 +77,7 @@ namespace GarroVik
 					}
 					else if (code == AirAlertButtonEnum.Alternate)
 					{
-						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, AirModelKey.OB_FILE_cancel, "", FunctionSucceed.Unknow);
+						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, AirModelKey.OB_FILE_cancel, "", FunctionSucceed.None);
 						item.Cancel();
 
 						// An upload cancel sets DownloadState and runs the download finish action,
@@ -131,8 +131,8 @@ namespace GarroVik
 					Icon = icon
 				};
 
-				var windowController = new DownloadOptionWindowController((AirAlertButtonEnum code, bool applyAll) =>
-				{
+				var windowController = new DownloadOptionWindowController((nint button, bool applyAll) =>
+				{ var code = (AirAlertButtonEnum)(int)button;
 					if (code == AirAlertButtonEnum.Default)
 					{
 						item.IsRetry = true;
@@ -184,9 +184,9 @@ namespace GarroVik
 					MarkIcon = "icon_files_download.png".LocalImage()
 				};
 
-				var windowController = new DownloadOptionWindowController((AirAlertButtonEnum code, bool applyAll) =>
-				{
-					AirModelKey actionType = AirModelKey.Unused;
+				var windowController = new DownloadOptionWindowController((nint button, bool applyAll) =>
+				{ var code = (AirAlertButtonEnum)(int)button;
+					AirModelKey actionType = AirModelKey.None;
 					if (code == AirAlertButtonEnum.Other)
 					{
 						//替换目标文件
@@ -205,9 +205,9 @@ namespace GarroVik
 						item.WillSkip = true;
 						actionType = AirModelKey.OB_FILE_retry_skip;
 					}
-					if (actionType != AirModelKey.Unused)
+					if (actionType != AirModelKey.None)
 					{
-						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, actionType, "", FunctionSucceed.Unknow);
+						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, actionType, "", FunctionSucceed.None);
 					}
 
 					if (applyAll)
@@ -215,7 +215,7 @@ namespace GarroVik
 						// The button code is stored so later clashes in the same transfer can
 						// reuse this choice without asking again.
 						item.TransInfo.ApplyCode = (int)code;
-                        TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, AirModelKey.OB_FILE_keeprules, "", FunctionSucceed.Unknow);
+                        TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, AirModelKey.OB_FILE_keeprules, "", FunctionSucceed.None);
 					}
 				}, alertInfo);
 				var manager = adapter.Device.FileManagerController.ToObject<BusinessFileManagerController>();
@@ -246,9 +246,9 @@ namespace GarroVik
 					MarkIcon = "icon_files_upload.png".LocalImage()
 				};
 
-				var windowController = new DownloadOptionWindowController((AirAlertButtonEnum code, bool applyAll) =>
-				{
-					AirModelKey actionType = AirModelKey.Unused;
+				var windowController = new DownloadOptionWindowController((nint button, bool applyAll) =>
+				{ var code = (AirAlertButtonEnum)(int)button;
+					AirModelKey actionType = AirModelKey.None;
 					if (code == AirAlertButtonEnum.Default)
 					{
 						// 跳过目标文件
@@ -273,15 +273,15 @@ namespace GarroVik
 						actionType = AirModelKey.OB_FILE_upload_replace;
 					}
 
-					if (actionType != AirModelKey.Unused)
+					if (actionType != AirModelKey.None)
 					{
-						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, actionType, "", FunctionSucceed.Unknow);
+						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, actionType, "", FunctionSucceed.None);
 					}
 
 					if (applyAll)
 					{
 						item.TransInfo.ApplyCode = (int)code;
-						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, AirModelKey.OB_FILE_upload_keeprules, "", FunctionSucceed.Unknow);
+						TD.Shares.Collect(adapter.Device, AirModelKey.OB_FILE, AirModelKey.OB_FILE_upload_keeprules, "", FunctionSucceed.None);
 					}
 				}, alertInfo);
 				var manager = adapter.Device.FileManagerController.ToObject<BusinessFileManagerController>();

@@ -112,7 +112,7 @@ CREATE TABLE [DBInfo] (
             try
             {
                 string message = string.Empty;
-                SqlClass.ExecuteNoneQuery(sql, conn, null, null, out message);
+                SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref message);
                 return string.IsNullOrEmpty(message);
             }
             catch
@@ -160,7 +160,7 @@ CREATE TABLE [DBInfo] (
             try
             {
                 string message = string.Empty;
-                SqlClass.ExecuteNoneQuery(sql, conn, null, null, out message);
+                SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref message);
                 return string.IsNullOrEmpty(message);
             }
             catch
@@ -203,7 +203,7 @@ FROM
   [sqlite_master] 
 WHERE 
   type = 'table' AND 
-  name = 'DBInfo' ;", mConn, out error);
+  name = 'DBInfo' ;", mConn, ref error);
         }
 
         private Version Get_DBInfo_Version()
@@ -255,7 +255,7 @@ WHERE
             {
                 string message = string.Empty;
                 SqlClass.ExecuteNoneQuery(string.Format("INSERT INTO [DBInfo](keystate,value) VALUES({0},'{1}')",
-                    Convert.ToInt32(key.ToString("d")), SqlClass.ReplaceSqlStr(value)), conn, null, null, out message);
+                    Convert.ToInt32(key.ToString("d")), SqlClass.ReplaceSqlStr(value)), conn, null, null, ref message);
                 ret = message.Length == 0;
             }
             catch
@@ -276,7 +276,7 @@ WHERE
             {
                 string message = string.Empty;
                 SqlClass.ExecuteNoneQuery(string.Format(@"UPDATE [DBInfo] SET  value= '{0}' where keystate= {1}", SqlClass.ReplaceSqlStr(value), Convert.ToInt32(key.ToString("d"))),
-                       mConn, null, null, out message);
+                       mConn, null, null, ref message);
                 ret = message.Length == 0;
             }
             catch
@@ -355,7 +355,7 @@ WHERE
                     sbfield.ToString().TrimStart(','),
                     sbdata.ToString().TrimStart(','));
 
-                SqlClass.ExecuteNoneQuery(strsql, conn, null, null, out error);
+                SqlClass.ExecuteNoneQuery(strsql, conn, null, null, ref error);
             }
             catch (Exception err)
             {
@@ -418,7 +418,7 @@ WHERE
                     sb.Append(String.Format(", Expire_Time='{0}'", GetNumberTime(taskInfo.ExpireTime)));
                 }
 
-                SqlClass.ExecuteNoneQuery(String.Format(sql, sb.ToString(), SqlClass.ReplaceSqlStr(taskInfo.Identify)), conn, null, null, out errorInfo);
+                SqlClass.ExecuteNoneQuery(String.Format(sql, sb.ToString(), SqlClass.ReplaceSqlStr(taskInfo.Identify)), conn, null, null, ref errorInfo);
             }
             catch (Exception err)
             {
@@ -448,7 +448,7 @@ WHERE
             var conn = SqlClass.CreateConnectionFromFile(mAirFileTransferDBFile);
             try
             {
-                SqlClass.ExecuteNoneQuery(String.Format("update [FileTransfer] set 'Commit'=1 where Identity='{0}';\r\n", SQLite3Class.ReplaceSqlStr(identity)), conn, null, null, out errorInfo);
+                SqlClass.ExecuteNoneQuery(String.Format("update [FileTransfer] set 'Commit'=1 where Identity='{0}';\r\n", SQLite3Class.ReplaceSqlStr(identity)), conn, null, null, ref errorInfo);
             }
             catch (Exception err)
             {
@@ -476,7 +476,7 @@ WHERE
             var errorInfo = string.Empty;
             try
             {
-                SqlClass.ExecuteNoneQuery(String.Format("delete from [FileTransfer] where Identity='{0}';\r\n", SQLite3Class.ReplaceSqlStr(identity)), mConn, null, null, out errorInfo);
+                SqlClass.ExecuteNoneQuery(String.Format("delete from [FileTransfer] where Identity='{0}';\r\n", SQLite3Class.ReplaceSqlStr(identity)), mConn, null, null, ref errorInfo);
             }
             catch (Exception err)
             {
@@ -510,7 +510,7 @@ WHERE
             var errorInfo = string.Empty;
             try
             {
-                SqlClass.ExecuteNoneQuery(String.Format("delete from [FileTransfer] where (UID is NULL or UID='{0}') AND DeviceID='{1}' and (State=2 or State=3 or State=5 or State=9 or State=11);\r\n", encryptDES(this.UserID), SQLite3Class.ReplaceSqlStr(strDeviceId)), mConn, null, null, out errorInfo);
+                SqlClass.ExecuteNoneQuery(String.Format("delete from [FileTransfer] where (UID is NULL or UID='{0}') AND DeviceID='{1}' and (State=2 or State=3 or State=5 or State=9 or State=11);\r\n", encryptDES(this.UserID), SQLite3Class.ReplaceSqlStr(strDeviceId)), mConn, null, null, ref errorInfo);
             }
             catch (Exception err)
             {
@@ -642,7 +642,7 @@ WHERE
         {
             var errorInfo = string.Empty;
             SqlClass.ExecuteNoneQuery(@"update [FileTransfer] set State=2 where State=0 or State=1 or State=4 or State=6;",
-            mConn, null, null, out errorInfo);
+            mConn, null, null, ref errorInfo);
             return errorInfo.Length == 0;
         }
 

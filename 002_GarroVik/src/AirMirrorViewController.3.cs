@@ -313,7 +313,7 @@ namespace GarroVik
         /// <param name="e"></param>
         partial void btnSOSRedo_Activated(object sender, EventArgs e)
         {
-            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSARGraffitiRedo : AirModelKey.RSGraffitiRedo;
+            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickARRedoDraw : AirModelKey.RSClickRedoDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
             displayImageView.ReDo();
         }
@@ -326,7 +326,7 @@ namespace GarroVik
         /// <param name="e"></param>
         partial void btnSOSText_Activated(object sender, EventArgs e)
         {
-            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiARText : AirModelKey.RSGraffitiText;
+            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickARTextDraw : AirModelKey.RSClickTextDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
             displayImageView.DrawGraphicsType = ScreenshotImageDrawItemTypeEnum.Text;
             showColorTools(true, 0);
@@ -346,7 +346,7 @@ namespace GarroVik
         /// <param name="e"></param>
         partial void btnSOSPen_Activated(object sender, EventArgs e)
         {
-            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiARPen : AirModelKey.RSGraffitiPen;
+            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickARPenDraw : AirModelKey.RSClickPenDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
             displayImageView.DrawGraphicsType = ScreenshotImageDrawItemTypeEnum.Pen;
             // The third argument shows green and hides grey, while the two-argument text call does
@@ -368,7 +368,7 @@ namespace GarroVik
         /// <param name="e"></param>
         partial void btnSOSArrow_Activated(object sender, EventArgs e)
         {
-            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiARArrow : AirModelKey.RSGraffitiArrow;
+            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickARArrowDraw : AirModelKey.RSClickArrowDraw;
 
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
             displayImageView.DrawGraphicsType = ScreenshotImageDrawItemTypeEnum.Arrow;
@@ -389,7 +389,7 @@ namespace GarroVik
         /// <param name="e"></param>
         partial void btnSOSCircular_Activated(object sender, EventArgs e)
         {
-            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiARCircle : AirModelKey.RSGraffitiCircle;
+            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickAREllipseDraw : AirModelKey.RSClickEllipseDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
             displayImageView.DrawGraphicsType = ScreenshotImageDrawItemTypeEnum.Circular;
             showColorTools(false, 0, true);
@@ -409,7 +409,7 @@ namespace GarroVik
         /// <param name="e"></param>
         partial void btnSOSSquare_Activated(object sender, EventArgs e)
         {
-            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiARSquare : AirModelKey.RSGraffitiSquare;
+            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickARRectDraw : AirModelKey.RSClickRectDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
             displayImageView.DrawGraphicsType = ScreenshotImageDrawItemTypeEnum.Square;
             showColorTools(false, 0, true);
@@ -935,7 +935,7 @@ namespace GarroVik
         }
         partial void btnSOSCancel_Activated(object sender, EventArgs e)
         {
-            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiARClose : AirModelKey.RSGraffitiClose;
+            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickARExitDraw : AirModelKey.RSClickExitDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
             isSOSEdit = false;
         }
@@ -946,7 +946,7 @@ namespace GarroVik
         /// <param name="e"></param>
         partial void btnSOSOk_Activated(object sender, EventArgs e)
         {
-            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiAROK : AirModelKey.RSGraffitiOK;
+            var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickAROkDraw : AirModelKey.RSClickOkDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
             var image = displayImageView.SaveImage();
             // Nothing is written when the view returns no valid image; edit mode is still closed

@@ -206,7 +206,7 @@ namespace GarroVik
 					_touch_rotate = 0;
 				}
 				string param = string.Format("/sdctl/webrtc/rotate_config/?touch_rotate={0}", _touch_rotate);
-				NetworkData rs = _socket?.GetDataFromPhone(Device, param);
+				ExecuteResult rs = _socket?.GetDataFromPhone(Device, param);
 
 				// On failure the counter is rolled back so the next press retries the same value.
 				// If _socket is null, rs is null as well and reading rs.Code throws.
@@ -426,7 +426,7 @@ namespace GarroVik
             {
 				switch (AirConfig.ShareInstance.AirMirrorCloseType)
 				{
-					case AirMirrorCloseType.AskForAction:
+					case AirMirrorCloseType.AskEveryTime:
 						{
 							if (isRealVdsMode)
 							{

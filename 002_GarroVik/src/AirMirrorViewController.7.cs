@@ -1120,7 +1120,7 @@ namespace GarroVik
                 // The selector string must match the Export name on hideExitFullScreen.
                 this.PerformSelector(new Selector("hideExitFullScreen"), null, 2.0);
             };
-            viewExitFullScreenTip.Animator.AsNSView().SetFrameOrigin(new CGPoint(View.Frame.Width / 2 - viewExitFullScreenTip.Frame.Width / 2, View.Frame.Height - viewExitFullScreenTip.Frame.Height - 10).ToInt());
+            ((NSView)viewExitFullScreenTip.Animator).SetFrameOrigin(new CGPoint(View.Frame.Width / 2 - viewExitFullScreenTip.Frame.Width / 2, View.Frame.Height - viewExitFullScreenTip.Frame.Height - 10).ToInt());
             NSAnimationContext.EndGrouping();
         }
 
@@ -1132,7 +1132,7 @@ namespace GarroVik
             animcontext.Duration = 0.6;
             animcontext.TimingFunction = CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseInEaseOut);
             // Slides the tip to just above the top edge of the view, which hides it.
-            viewExitFullScreenTip.Animator.AsNSView().SetFrameOrigin(new CGPoint(View.Frame.Width / 2 - viewExitFullScreenTip.Frame.Width / 2, View.Frame.Height).ToInt());
+            ((NSView)viewExitFullScreenTip.Animator).SetFrameOrigin(new CGPoint(View.Frame.Width / 2 - viewExitFullScreenTip.Frame.Width / 2, View.Frame.Height).ToInt());
             NSAnimationContext.EndGrouping();
         }
 	}

@@ -262,24 +262,24 @@ namespace GarroVik
                                 TDConnector.ShareInstance.Collect(Device,
                                                                   AirModelKey.AirMirror,
                                                                   _isClickFullScreenButton ?
-                                                                  AirModelKey.ScreenShotFullExitByIconModel :
-                                                                  AirModelKey.ScreenShotFullExitByESCModel,
+                                                                  AirModelKey.ScreenShotFullRightTopExit :
+                                                                  AirModelKey.ScreenShotFullEscExit,
                                                                   "",
                                                                   FunctionSucceed.None);
                             else if (isCameraMode)
                                 TDConnector.ShareInstance.Collect(Device,
                                                                   AirModelKey.AirMirror,
                                                                   _isClickFullScreenButton ?
-                                                                  AirModelKey.CameraFullExitByIconModel :
-                                                                  AirModelKey.CameraFullExitByESCModel,
+                                                                  AirModelKey.CameraFullRightTopExit :
+                                                                  AirModelKey.CameraFullEscExit,
                                                                   "",
                                                                   FunctionSucceed.None);
                             else
                                 TDConnector.ShareInstance.Collect(Device,
                                                                   AirModelKey.AirMirror,
                                                                   _isClickFullScreenButton ?
-                                                                  AirModelKey.AirMirrorFullExitByIconModel :
-                                                                  AirModelKey.AirMirrorFullExitByESCModel,
+                                                                  AirModelKey.AirMirrorFullRightTopExit :
+                                                                  AirModelKey.AirMirrorFullEscExit,
                                                                   "",
                                                                   FunctionSucceed.None);
                         }
@@ -475,7 +475,7 @@ namespace GarroVik
             {
                 // Remote-support statistic keys are the mirror keys shifted by 210000. For
                 // example, 24100054 becomes 24310054.
-                var parent = Device.IsRemoteSupport ? AirModelKey.AirMirrorRemote : AirModelKey.AirMirror;
+                var parent = Device.IsRemoteSupport ? AirModelKey.RemoteSupport : AirModelKey.AirMirror;
                 var offset = Device.IsRemoteSupport ? 210000 : 0;
 
                 if (isRealVdsMode)
@@ -633,7 +633,7 @@ namespace GarroVik
             // Does nothing when no recording is running, so it can be called more than once.
             if (_videoRecoder != null)
             {
-                var parent = Device.IsRemoteSupport ? AirModelKey.AirMirrorRemote : AirModelKey.AirMirror;
+                var parent = Device.IsRemoteSupport ? AirModelKey.RemoteSupport : AirModelKey.AirMirror;
                 var offset = Device.IsRemoteSupport ? 210000 : 0;
                 // Uses the same key scheme as beginRecording with end keys, and sends the recorded
                 // seconds as the value.

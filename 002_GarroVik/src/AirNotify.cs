@@ -447,7 +447,7 @@ namespace GarroVik
                 }
                 if (ret.ContainsKey("date"))
                 {
-                    tmpAppInfo.Date = ((JsonNumber)ret["date"]).Value.ToLocaltimeFromMilliseconds();
+                    tmpAppInfo.Date = DateTimeHelper.ToLocaltimeFromMilliseconds(((JsonNumber)ret["date"]).Value);
                 }
                 if (ret.ContainsKey("size"))
                 {
@@ -772,7 +772,7 @@ namespace GarroVik
                 }
                 if (dict.ContainsKey("time"))
                 {
-                    ret.Date = ((Int64)((JsonNumber)dict["time"]).Value).ToLocaltimeFromMilliseconds();
+                    ret.Date = DateTimeHelper.ToLocaltimeFromMilliseconds((Int64)((JsonNumber)dict["time"]).Value);
                 }
                 if (dict.ContainsKey("icon"))
                 {
@@ -877,7 +877,7 @@ namespace GarroVik
         {
             JObject json = new JObject();
 			json.Add("name", JToken.FromObject(this.Name));
-			json.Add("date", JToken.FromObject(this.Date.ToUnixMilliseconds()));
+			json.Add("date", JToken.FromObject(DateTimeHelper.ToUnixMilliseconds(this.Date)));
 			json.Add("size", JToken.FromObject(this.Size));
 			json.Add("ver", JToken.FromObject(this.Ver));
 			json.Add("iconmd5", JToken.FromObject(this.IconMd5));

@@ -645,7 +645,7 @@ namespace GarroVik
                     if (strEvt.Compare("ime_CC") || strEvt.Compare("ime_CX"))
                     {
                         string str = dataJo.GetString("text");
-                        PasteboardWatcher.ShareWatcher.SaveContentToPasteboard(str);
+                        PasteboardWatcher.ShareWatcher.SaveContentToPasteboard(str, dev?.DeviceID);
                     }
 
                     if (strEvt.StartsWithEx("clipboard"))

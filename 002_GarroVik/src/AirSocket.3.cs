@@ -95,7 +95,7 @@ namespace GarroVik
                                     }
                                     else
                                     {
-                                        OnCallbackForKnockout();    
+                                        OnCallbackForKnockout(null);    
                                         Log.Information("knockout ==> {0}: {1}", dev == null ? "" : dev.Info, dictData);               
                                     }     
                                 }
@@ -795,10 +795,10 @@ namespace GarroVik
                             {
                                 AirSetting.ClearPushAndPostUrl();
                                 StartPushServer(true, usid);
-                                // Blocks for up to ConnectingTimeout seconds, scaled to
-                                // milliseconds, waiting for the new connection before the loop
+                                // Blocks for up to ConnectingTimeout seconds (StartWait takes
+                                // seconds), waiting for the new connection before the loop
                                 // checks the state again.
-                                AirWatch.StartWait(_pushConfig.ConnectingTimeout * 1000, "pushconnection");
+                                AirWatch.StartWait(_pushConfig.ConnectingTimeout, "pushconnection");
 
                                 // The failure notice fires only on the retry whose count equals
                                 // BatchRetryCount, so it shows once per run of the counter, not on

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using GarroVikUtility.RemoteSupport;
-using GarroVikUtility.Util;
 using Foundation;
 using Serilog;
 using SuperSocket.ClientEngine;
@@ -143,10 +141,10 @@ namespace GarroVik
 				};
 				Newtonsoft.Json.Linq.JObject message = value;
 				string url = string.Format(AirSetting.UrlPushToDevice, AirSetting.UrlPostNoPrivate(mUser?.AccountId), AirConfig.ShareInstance.AppType, mUser.AccountId, "phone", WebHelper.ShareInstance.UrlEncode(message.ToString()), "0", getPubToken(mUser?.AccountId));
-				url = WebHelper.ShareInstance.AppendBasicInfoToUrl(url, needAccessToken: true, needBundle: true);
+				url = WebHelper.ShareInstance.AppendBasicInfoToUrl(url, addJtoken: true, addBasicUrl: true);
 				WebHelper.ShareInstance.GetString(url, mSessionToken);
 				string updateUrl = string.Format(AirSetting.UrlUpdatePC, mDeviceID, AirCommon.GetMacAddress(), Common.GetIPAddress(), AirFileServer.FILE_SERVER_PORT);
-				updateUrl = WebHelper.ShareInstance.AppendBasicInfoToUrl(updateUrl, needAccessToken: true, needBundle: true);
+				updateUrl = WebHelper.ShareInstance.AppendBasicInfoToUrl(updateUrl, addJtoken: true, addBasicUrl: true);
 				WebHelper.ShareInstance.GetString(updateUrl, mSessionToken);
 			}
 			catch (Exception ex)
@@ -508,7 +506,7 @@ namespace GarroVik
 			Log.Information("AirSocket->sendCheckLogin -> {0}", dev?.Info);
 			string cmd = "";
 			cmd = string.Format(AirPhoneInterface.URL_CHECKLOGIN, getLogicKey(dev), Common.GetComputerName().ToUrlEncode(), getTimeStampMD5(), isFirstChecklogin ? 1 : 0, DeviceID, User.NickName.ToUrlEncode(), User.Account.ToUrlEncode(), dev.OwnerID);
-			cmd = WebHelper.ShareInstance.AppendBasicInfoToUrl(cmd, needAccessToken: false, needBundle: true);
+			cmd = WebHelper.ShareInstance.AppendBasicInfoToUrl(cmd, addJtoken: false, addBasicUrl: true);
 			// With end-to-end encryption the whole query, including the public key and its
 			// verification, is encrypted into a single q parameter; only the path stays readable.
 			if (dev.EnableE2ee)
@@ -788,7 +786,7 @@ namespace GarroVik
 								{
 									dev.LBSData = airLBSData;
 									dev.LBSData.RealDataUrl = $"{airLBSData.WssUrl}/web?id={dev.DeviceID}&token={dev.ChannelToken}&heartbeat=1&version={Common.GetSoftVersion(true)}&device_type={AirHelper.Biz_Device_Type}&client_device_id={ShareInstance.DeviceID}&device_id={ShareInstance.DeviceID}";
-									dev.LBSData.RealDataUrl = WebHelper.ShareInstance.AppendBasicInfoToUrl(dev.LBSData.RealDataUrl, needAccessToken: true, needBundle: true);
+									dev.LBSData.RealDataUrl = WebHelper.ShareInstance.AppendBasicInfoToUrl(dev.LBSData.RealDataUrl, addJtoken: true, addBasicUrl: true);
 									Log.Debug("LinkWan.LBSData.Url-> " + airLBSData.WssUrl);
 									dev.PipeWebSocket.CreateDevicePipe(fromModule + ".AirSocket.LinkWan", AirDeviceStatus.Wan);
 									OnCallBack(AirMsgType.DevicePipeConnecting, string.Empty, dev);

@@ -120,7 +120,7 @@ namespace GarroVik
                 string urlPushResult;
                 string urlPushArea;
                 // The reconnect count is passed so the server address can vary between attempts.
-                var pushUrl = AirSetting.GetPushUrl(userId, _reConnectCount, out urlPushArea, out urlPushResult);
+                var pushUrl = AirSetting.GetPushUrl(userId, _reConnectCount, false, out urlPushArea, out urlPushResult);
                 if (pushUrl.IsEmpty())
                 {
                     Log.Information("AirSocket->remoteListenThread->url push is null,state:{0}", _pushConnectState);

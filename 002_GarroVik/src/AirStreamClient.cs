@@ -171,7 +171,7 @@ namespace GarroVik
 						dev.Info, overstate, dev.AirMirror.Stream?.IceConnected, dev.AirMirror.Stream?.HasStartStream);
 					if (!IceConnected.HasValue) {
 						if (HasStartStream) {
-							var jobj = dev.AirMirror.GetCallbackValue ();
+							var jobj = dev.AirMirror.GetCallbackValue ("onTotalFull_over");
 							_socket?.OnCallBack (AirMsgType.RtcConnectFail, dev, "", jobj);
 						}
 					}
@@ -249,7 +249,7 @@ namespace GarroVik
 				var iceState = (IceConnectionState)state;
 				Log.Debug ("onStreamCandidateConnectedStatedChanged->{0},targetId={1},iceState={2}",
 					device?.Name,device?.DeviceID,iceState);
-				var jobj = device.AirMirror.GetCallbackValue();
+				var jobj = device.AirMirror.GetCallbackValue("onStreamCandidateConnectedStatedChanged");
 				var stream = device.AirMirror.Stream;
 				if (iceState == IceConnectionState.kIceConnectionDisconnected 
 					|| iceState == IceConnectionState.kIceConnectionClosed 
@@ -322,7 +322,7 @@ namespace GarroVik
 
 		void startDisconnectedTimer()
 		{
-			var jobj = _device.AirMirror.GetCallbackValue ();
+			var jobj = _device.AirMirror.GetCallbackValue ("startDisconnectedTimer");
 			if (_tmrDisConnected == null && HasStartStream && !_device.IsRemoteSupport) {
 				BeginInvokeOnMainThread (() => {
 					if (_tmrDisConnected != null) {
@@ -339,7 +339,7 @@ namespace GarroVik
 						    _device.AirMirror.IsDisposed || _device.AirMirror.IsPause)
 							return;
 						
-						if (_lastRecvImage.CurrentTotalSeconds () >= _cntDisConnectedTime) {
+						if (DateTimeHelper.CurrentTotalSeconds (_lastRecvImage) >= _cntDisConnectedTime) {
 							_tmrDisConnected?.Invalidate();
 							_socket?.OnCallBack(AirMsgType.RtcIceConnectFail, _device,"",jobj);
 						}
@@ -350,7 +350,7 @@ namespace GarroVik
 
 		void startFirstRecvImageTimer()
 		{
-			var jobj = _device.AirMirror.GetCallbackValue ();
+			var jobj = _device.AirMirror.GetCallbackValue ("startFirstRecvImageTimer");
 			if (_tmrFirstImage == null) {
 				BeginInvokeOnMainThread (() => {
 					_tmrFirstImage = NSTimer.CreateScheduledTimer(_cntFirstRectImageTime, obj =>{
@@ -528,7 +528,7 @@ namespace GarroVik
 		void startStreamThread(bool audioCapture)
 		{
 			try{
-				var jobj = _device.AirMirror.GetCallbackValue ();
+				var jobj = _device.AirMirror.GetCallbackValue ("startStreamThread");
 
 				if(_clientNode?.State != true) {
 					currSocket.OnCallBack(AirMsgType.RtcGetConfigFail, _device,"",jobj);
@@ -863,7 +863,7 @@ namespace GarroVik
 				if (_status.IsNotEmpty ()) {
 					var dev = getDevice (target);
 					if (dev != null){
-						var jobj = dev.AirMirror.GetCallbackValue ();
+						var jobj = dev.AirMirror.GetCallbackValue ("onStreamFailed");
 						jobj.Add ("errorcode", status);
 						jobj.Add ("errortext", _status);
 						_socket?.OnCallBack (AirMsgType.RtcConnectFail, dev, "", jobj);	

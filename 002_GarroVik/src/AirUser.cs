@@ -82,7 +82,7 @@ namespace GarroVik
 				switch (LoginStatus)
 				{
 					case UserLoginStatusEnum.Freeze:
-					case UserLoginStatusEnum.Expired:
+					case UserLoginStatusEnum.AccountOverdue:
 						return true;
 					default:
 						return false;

@@ -60,7 +60,7 @@ namespace GarroVik
         private FeedbackController _feedback;
 		private BusinessMainWindowController _businessMainWindow;
 		private UpdateSoftController _UpdateSoftController;
-        private MenubarController _menubarController;
+        private MenubarController _menubarController = new MenubarController();
         private MenubarPanelController _MenubarPanelController;
         private MCBusinessController _MCBusiness;
 
@@ -222,6 +222,23 @@ namespace GarroVik
 		public static AppDelegate ShareDelegate
         {
             get => NSApplication.SharedApplication.Delegate as AppDelegate;
+        }
+
+        public static AppDelegate Shares => ShareDelegate;
+
+        /// <summary>
+        /// Runs the window modally until EndSheet (or its closing) ends the session.
+        /// </summary>
+        public void RunModal(NSWindow window)
+        {
+            NSApplication.SharedApplication.RunModalForWindow(window);
+        }
+
+        public void EndSheet(NSWindow window)
+        {
+            NSApplication.SharedApplication.EndSheet(window);
+            if (NSApplication.SharedApplication.ModalWindow == window)
+                NSApplication.SharedApplication.StopModal();
         }
 
         public bool DisableSwitchAccount

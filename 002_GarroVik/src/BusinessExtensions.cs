@@ -626,7 +626,7 @@ namespace GarroVik
 			}
 		}
 	}
-	public class tbNSWindow:NSWindow,IBusinessItemView
+	public partial class tbNSWindow:NSWindow,IBusinessItemView
 	{
 		private NSView _titleView;
 		public NSView TitleView {
@@ -634,6 +634,8 @@ namespace GarroVik
 				return _titleView;
 			}
 		}
+		public bool CenterToOwner { get; set; }
+		public NSWindow OwnerWindow { get { return ParentWindow ?? SheetParent; } }
 		public void SetTitleView(NSView titleView,bool hiddenTitleView=true,Action action=null,bool fillSize=true)
 		{
 			_titleView = titleView;

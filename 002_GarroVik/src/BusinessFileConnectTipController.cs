@@ -113,7 +113,7 @@ namespace GarroVik
 			window.HasShadow = true;
 			window.IsOpaque = false;
 			window.MovableByWindowBackground = true;
-			window.Delegate = new TBWindowDelegate ();
+			window.Delegate = new TBWindowDelegate (0);
 
 			ShouldCascadeWindows = false;
 
@@ -124,11 +124,11 @@ namespace GarroVik
 			// viewMain is inserted below the first subview of the frame view, so the window's own
 			// buttons stay on top of it.
 			window.ContentView.Superview.AddSubview (viewMain, NSWindowOrderingMode.Below, window.ContentView.Superview.Subviews[0]);
-			window.StandWindowButtonHide (NSWindowButton.Miniaturize, null);
-			window.StandWindowButtonHide (NSWindowButton.Zoom, null);
+			window.StandWindowButtonHide (NSWindowButton.MiniaturizeButton, null);
+			window.StandWindowButtonHide (NSWindowButton.ZoomButton, null);
 			// Only the close button keeps a handler, and it goes through closeWindow so that the
 			// socket and logout cleanup still run.
-			window.StandWindowButtonHide (NSWindowButton.Close, btnCloseWin_Click);
+			window.StandWindowButtonHide (NSWindowButton.CloseButton, btnCloseWin_Click);
 			viewMain.Frame = new CGRect (CGPoint.Empty, new CGSize (window.ContentView.Frame.Size.Width, window.ContentView.Frame.Size.Height + titleBarHeight));
 
 			TBTitleView titleView = viewMain.ToObject<TBTitleView> ();

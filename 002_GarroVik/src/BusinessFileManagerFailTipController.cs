@@ -171,7 +171,7 @@ namespace GarroVik
             nodes.Clear();
         }
 
-        void txtGetFileFailDelegate_CustomLinkAction(object sender, EventArgs e)
+        void txtGetFileFailDelegate_CustomLinkAction(object sender, CustomLinkActionEventArgs e)
         {
             // Link keys match case-insensitively; unknown keys only close the sheet.
             var key = ((NSString)sender).ToString().ToLower();

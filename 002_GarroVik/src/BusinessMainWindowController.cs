@@ -689,7 +689,7 @@ namespace GarroVik
             // cadence.
             if (runSecond % 300 == 0)
             {
-                TDConnector.ShareInstance.Start();
+                TDConnector.ShareInstance.Start(false);
             }
 
             // 3600 seconds is hourly. The day-change check below only reports when the calendar
@@ -1059,6 +1059,7 @@ namespace GarroVik
                 return;
             }
             AppDelegate.ShareDelegate.AirSocket = _airSocket;
+            AppDelegate.ShareDelegate.MenubarController.ShowStatus(_airSocket, AirConfig.ShareInstance.IsFirstRun);
             AirConfig.ShareInstance.IsFirstRun = false;
             Window.OrderOut(null);
         }
@@ -2785,7 +2786,7 @@ namespace GarroVik
                 if (AirConfig.ShareInstance.MainToken.IsValid)
                 {
                     _airSocket.LoginTpType = AirTpType.Token;
-                    if (SCNetworkReachability.ShareInstance.IsNetworkConnected)
+                    if (SCNetworkReachability.Shares.IsNetworkConnected)
                     {
                         // The final true delays the login by one second through a timer, giving
                         // the window time to finish loading first.

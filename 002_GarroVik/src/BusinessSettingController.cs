@@ -340,6 +340,7 @@ namespace GarroVik
 		public string Identify { get { return ""; } }
 
 		public bool? IsCloseWindow { get { return _isCloseWindow; } }
+		public bool ShowPushFailedView { get { return false; } }
 
 		private void initControls (ICWindowEventArgs args)
 		{
@@ -687,8 +688,8 @@ namespace GarroVik
 		void txtPwd_Activated (object sender, tbNSEventArgs e) {
 			var ev = e.EventType;
 			switch (ev) {
-				case tbNSEventArgs.EventTypeEnum.Added:
-				case tbNSEventArgs.EventTypeEnum.ExitEditMode:
+				case EventTypeEnum.Added:
+				case EventTypeEnum.ExitEditMode:
 				// Added and ExitEditMode both fire on more than Return, so the current key-up
 				// event decides. The rebind starts only while the button is enabled, which blocks
 				// a second request.
@@ -1164,9 +1165,9 @@ namespace GarroVik
 				bw.CollectionBehavior = NSWindowCollectionBehavior.FullScreenAuxiliary;
 				// The standard traffic-light buttons are hidden, because the custom title view
 				// draws its own close button.
-				Window.StandWindowButtonHide (NSWindowButton.Close);
-				Window.StandWindowButtonHide (NSWindowButton.Miniaturize);
-				Window.StandWindowButtonHide (NSWindowButton.Zoom);
+				Window.StandWindowButtonHide (NSWindowButton.CloseButton);
+				Window.StandWindowButtonHide (NSWindowButton.MiniaturizeButton);
+				Window.StandWindowButtonHide (NSWindowButton.ZoomButton);
 				ShouldCascadeWindows = false;
 				Window.BackgroundColor = ThemeColor.BackgroundColor;
 				var v = new TBTitleView(Window.Frame.Size, 26, StandWindowButtonEnum.Close)

@@ -15,6 +15,15 @@ namespace GarroVik
 		{
 
 		}
+
+		/// <summary>
+		/// Collapses every item and clears the selection before the tree is loaded again.
+		/// </summary>
+		public void Reset ()
+		{
+			CollapseItem (null, true);
+			DeselectAll (null);
+		}
 			
 		/// <summary>
 		/// Swaps the stock disclosure triangle for the app's own arrow images; every other

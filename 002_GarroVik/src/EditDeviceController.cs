@@ -391,11 +391,11 @@ namespace GarroVik
                 win.CollectionBehavior = NSWindowCollectionBehavior.Transient;
                 win.HideTitleBar();
                 win.UseAquaAppearnce();
-                win.HideStandWindowButton(NSWindowButton.MiniaturizeButton);
-                win.HideStandWindowButton(NSWindowButton.ZoomButton);
+                win.StandWindowButtonHide(NSWindowButton.MiniaturizeButton);
+                win.StandWindowButtonHide(NSWindowButton.ZoomButton);
                 // The hidden close button still routes to closeWindow, so the sheet is always
                 // ended correctly.
-                win.HideStandWindowButton(NSWindowButton.CloseButton, btnClose_Activated);
+                win.StandWindowButtonHide(NSWindowButton.CloseButton, btnClose_Activated);
                 ShouldCascadeWindows = false;
                 Window.BackgroundColor = ThemeColor.White;
                 //初始化titleview

@@ -413,6 +413,9 @@ namespace GarroVik
 		None = 3,
 		EndEditing = 4,
 		KeyUp = 5,
+		GotFocus = 6,
+		Added = 7,
+		ExitEditMode = 8,
 	}
 
 	enum ExecuteResultEnum
@@ -1227,5 +1230,12 @@ namespace GarroVik
 		Minimize = 2,
 		Zoom = 4,
 		FullScreen = 8,
+		// Other names the callers use: the minimize button, the usual three, and a flag that
+		// adds no button.
+		Min = Minimize,
+		MiniMize = Minimize,
+		Miniaturize = Minimize,
+		Full = Close | Minimize | Zoom,
+		Shadow = 16,
 	}
 }

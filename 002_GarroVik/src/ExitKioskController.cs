@@ -207,7 +207,7 @@ namespace GarroVik
             var buttonFrameHeight = (float)32;
             // Prompt height is measured at the content width minus the 20-point margins on each
             // side.
-            var promptFrameSize = lblPrompt.TextBounds(contentRectWidth - 40, 200, true);
+            var promptFrameSize = lblPrompt.TextBounds(200, contentRectWidth - 40);
 
             // Vertical stack from top: 30 margin, image, 20, title, 10, prompt, 30, 32-high
             // buttons, 20 bottom margin.
@@ -245,9 +245,9 @@ namespace GarroVik
                 window.CollectionBehavior = NSWindowCollectionBehavior.FullScreenAuxiliary;
                 window.UseAquaAppearnce();
 
-                window.HideStandWindowButton(NSWindowButton.MiniaturizeButton, null);
-                window.HideStandWindowButton(NSWindowButton.ZoomButton, null);
-                window.HideStandWindowButton(NSWindowButton.CloseButton, null);
+                window.StandWindowButtonHide(NSWindowButton.MiniaturizeButton, null);
+                window.StandWindowButtonHide(NSWindowButton.ZoomButton, null);
+                window.StandWindowButtonHide(NSWindowButton.CloseButton, null);
                 window.HideTitleBar();
                 // A custom title view replaces the hidden standard title bar and window buttons.
                 ShouldCascadeWindows = false;

@@ -102,6 +102,90 @@ namespace GarroVik
             return false;
         }
 
+        /// <summary>
+        /// A text that is not a JSON object (or null) gives null.
+        /// </summary>
+        public static JObject ToJObject(this string value)
+        {
+            try
+            {
+                return JObject.Parse(value);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Splits marked-up text into nodes: plain runs (empty Key) and tagged spans
+        /// "&lt;key&gt;text&lt;/key&gt;" or "&lt;key=value flags&gt;text&lt;/key&gt;", where the
+        /// flags bold, italic, thin and cursor set the node's flags. Location is the span's start in
+        /// the plain text; an image_cell span (its text is the image index) counts as the one
+        /// character its attachment takes. A "&lt;" that opens no closed span stays plain text.
+        /// </summary>
+        public static List<AttributeNode> ToAttributeItems(this string value)
+        {
+            var nodes = new List<AttributeNode>();
+            if (string.IsNullOrEmpty(value))
+            {
+                return nodes;
+            }
+
+            var regex = new System.Text.RegularExpressions.Regex(@"<([A-Za-z_][\w\-]*)(?:=([^\s>]*))?([^>]*)>(.*?)</\1\s*>",
+                System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            int location = 0;
+            int start = 0;
+            foreach (System.Text.RegularExpressions.Match match in regex.Matches(value))
+            {
+                if (match.Index > start)
+                {
+                    var text = value.Substring(start, match.Index - start);
+                    nodes.Add(new AttributeNode(text) { Location = location, Index = nodes.Count });
+                    location += text.Length;
+                }
+
+                var node = new AttributeNode(match.Groups[1].Value, match.Groups[2].Value, match.Groups[4].Value, nodes.Count)
+                {
+                    Location = location
+                };
+                foreach (var flag in match.Groups[3].Value.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (flag.Compare(AttributeNode.Bold_Key)) { node.IsBold = true; }
+                    else if (flag.Compare(AttributeNode.Italic_Key)) { node.IsItalic = true; }
+                    else if (flag.Compare("thin")) { node.IsThin = true; }
+                    else if (flag.Compare(AttributeNode.Cursor_Key)) { node.Cursor = true; }
+                }
+                nodes.Add(node);
+                location += node.Key.Compare(AttributeNode.Image_Cell_Key) ? 1 : node.Value.Length;
+                start = match.Index + match.Length;
+            }
+
+            if (start < value.Length)
+            {
+                nodes.Add(new AttributeNode(value.Substring(start)) { Location = location, Index = nodes.Count });
+            }
+
+            return nodes;
+        }
+
+        /// <summary>
+        /// The plain text of the nodes: every span's text except image_cell spans, whose
+        /// attachment is inserted later.
+        /// </summary>
+        public static string ToValue(this List<AttributeNode> nodes)
+        {
+            var text = new System.Text.StringBuilder();
+            foreach (var node in nodes)
+            {
+                if (!node.Key.Compare(AttributeNode.Image_Cell_Key))
+                {
+                    text.Append(node.Value);
+                }
+            }
+            return text.ToString();
+        }
+
         public static string Remove(this string value, string key)
         {
             return value.Replace(key, "");
@@ -674,7 +758,7 @@ namespace GarroVik
                     // Business mode lists only alive business-client devices. Otherwise it lists
                     // alive normal or unattended remote-support devices. Both are ordered by
                     // Index.
-                    userDeviceList = userDevices.Where(aa => aa.GroupID.Compare(gpItem.Id) && aa.DeviceType == AirDeviceType.GarroVikBizClient && aa.IsAlive).
+                    userDeviceList = userDevices.Where(aa => aa.GroupID.Compare(gpItem.Id) && aa.DeviceType == AirDeviceType.Android && aa.IsAlive).
                     OrderBy(aa => aa.Index).ToList();
                 }
                 else

@@ -278,13 +278,13 @@ namespace GarroVik
                 j.Add ("type", (int)task.Type);               
                 j.Add ("name", task.FileName);                
                 j.Add ("size", FileHelper.FormatFileSize (task.FileSize, true));
-                j.Add ("date", task.CreateTime.ToUnixMilliseconds ());
+                j.Add ("date", DateTimeHelper.ToUnixMilliseconds (task.CreateTime));
                 j.Add ("state", task.GetState ().ToString ());
                 // Endpoint codes for the page are 1 local, 2 device and 3 cloud. An upload goes
                 // from 1 to 3 when IsCloud is set, or to 2 otherwise.
                 j.Add ("from", task.IsDownload ? (task.IsCloud ? "3" : "2") : "1");
                 j.Add ("to", task.IsDownload ? "1" : (task.IsCloud ? "3" : "2"));
-                j.Add ("saveDay", task.ExpireTime.GetDayWithToDay ());               
+                j.Add ("saveDay", DateTimeHelper.GetDayWithToDay (task.ExpireTime));               
 
                 list.Add (j);
                 json.Add ("list", list);

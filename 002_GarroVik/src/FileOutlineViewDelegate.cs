@@ -504,12 +504,12 @@ namespace GarroVik
 								// A ring is drawn around the count only while some progress
 								// exists.
 								if (node.ProgressValue > 0) {
-									viewCount.Image = NSImageExtension.LocalImage ("file_trans_progress_light.png")
-										.GetTipCountImage (node.DisplayCount, transColor)
+									viewCount.Image = ImageHelper.GetTipCountImage (NSImageExtension.LocalImage ("file_trans_progress_light.png"),
+										node.DisplayCount, transColor)
 										.ToDrawRoundProgress (node.ProgressValue, transColor);
 								} else {
-									viewCount.Image = NSImageExtension.LocalImage ("file_trans_progress_light.png")
-										.GetTipCountImage (node.DisplayCount, transColor);
+									viewCount.Image = ImageHelper.GetTipCountImage (NSImageExtension.LocalImage ("file_trans_progress_light.png"),
+										node.DisplayCount, transColor);
 								}
 							} else {
 								viewCount.Hidden = true;
@@ -550,7 +550,7 @@ namespace GarroVik
                         // Folders leave date and size empty.
                         if (node.IsFile)
                         {
-                            resuseView.TextField.StringValue = new NSString(node.ModifiedDate.FormatDateTime());
+                            resuseView.TextField.StringValue = new NSString(DateTimeHelper.FormatDateTime(node.ModifiedDate));
                         }
                         else
                         {
@@ -560,7 +560,7 @@ namespace GarroVik
 					case "size":
                         if (node.IsFile)
                         {
-                            resuseView.TextField.StringValue = new NSString(node.Size.FormatFileSize(true));
+                            resuseView.TextField.StringValue = new NSString(FileHelper.FormatFileSize(node.Size, true));
                         }
                         else
                         {

@@ -106,6 +106,7 @@ namespace GarroVik
         }
 
         public AirDevice CurrentDevice { get; set; }
+        public bool ShowPushFailedView { get { return false; } }
         public NSView View {
             get { return this.Window.ContentView; }
         }

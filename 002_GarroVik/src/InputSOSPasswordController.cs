@@ -90,7 +90,7 @@ namespace GarroVik
             Window.StandardWindowButton (NSWindowButton.CloseButton).Activated += closeWindow_Activated;
             Window.MovableByWindowBackground = true;
             Window.CenterToOwner = true;
-            Window.StyleMask |= NSWindowStyle.FullSizeContentViewWindowMask;
+            Window.StyleMask |= NSWindowStyle.FullSizeContentView;
         }
         void closeWindow_Activated (object sender, EventArgs e)
         {

@@ -559,7 +559,7 @@ namespace GarroVik
 						if (_watchHomePage != null)
 						{
 							_watchHomePage.Stop();
-							TDConnector.ShareInstance.Collect(null, AirModelKey.HomePage, AirModelKey.HomePageStayTime, _watchHomePage.Elapsed.TotalMinutes.ToString(), FunctionSucceed.None);
+							TDConnector.ShareInstance.Collect(null, AirModelKey.HomePage, AirModelKey.UseHomePageTime, _watchHomePage.Elapsed.TotalMinutes.ToString(), FunctionSucceed.None);
 						}
 						_watchHomePage = null;
 						break;
@@ -2249,7 +2249,7 @@ namespace GarroVik
 			{
 				// Retry restarts the listener only when the network is up and the state is
 				// Connect. While reconnecting, the tip is just redrawn.
-				if (SCNetworkReachability.ShareInstance.IsNetworkConnected && _socket.PushConnectState == AirPushConnectState.Connect)
+				if (SCNetworkReachability.ShareInstance.IsNetworkConnected && _socket.PushConnectState == AirPushConnectState.Connected)
 				{
 					restartRemoteListen("txtPushFailed_LinkAction");
 				}

@@ -345,5 +345,111 @@ namespace GarroVik
                 view.Frame = new CGRect((rect.Width - rect2.Width) / 2f, (rect.Height - rect2.Height) / 2f, rect2.Width, rect2.Height).ToInt();
             }
         }
+        /// <summary>
+        /// A left of zero centres the view across its superview; top is kept as the origin's Y.
+        /// </summary>
+        public static void ToCenter(this NSView view, float left, float top)
+        {
+            if (view.Superview == null)
+            {
+                return;
+            }
+            var rect = view.Superview.Frame;
+            nfloat x = left == 0f ? (rect.Width - view.Frame.Width) / 2f : (nfloat)left;
+            view.SetFrameOrigin(new CGPoint(x, top).ToInt());
+        }
+        /// <summary>
+        /// Sets the label's text as one attributed string: colour, font and a paragraph style with
+        /// the given line break, line spacing and alignment. size is the line spacing under the
+        /// name other callers use; hwr is taken but nothing reads it.
+        /// </summary>
+        public static void SetAttribute(this NSTextField textField, string text, NSColor color = null, NSFont font = null,
+            NSLineBreakMode lineBreakMode = NSLineBreakMode.ByWordWrapping, float lineSpacing = 0, NSTextAlignment align = NSTextAlignment.Left,
+            float size = 0, float hwr = 0)
+        {
+            if (textField == null)
+            {
+                return;
+            }
+            var value = text ?? "";
+            var attributedText = new NSMutableAttributedString(value);
+            var fullRange = new NSRange(0, attributedText.Length);
+            attributedText.AddAttribute(NSStringAttributeKey.Font, font ?? textField.Font, fullRange);
+            if (color != null)
+            {
+                attributedText.AddAttribute(NSStringAttributeKey.ForegroundColor, color, fullRange);
+            }
+            var paragraphStyle = new NSMutableParagraphStyle
+            {
+                LineBreakMode = lineBreakMode,
+                LineSpacing = lineSpacing > 0 ? lineSpacing : size,
+                Alignment = align
+            };
+            attributedText.AddAttribute(NSStringAttributeKey.ParagraphStyle, paragraphStyle, fullRange);
+            textField.AttributedStringValue = attributedText;
+        }
+        /// <summary>
+        /// The text's "#{0}" is replaced by markText, which gets its own colour and font; the rest
+        /// of the text takes color and font. Without "#{0}" the text is set as it is.
+        /// </summary>
+        public static void SetAttribute(this NSTextField textField, string text, NSColor color, NSFont font, string markText, NSColor markColor, NSFont markFont)
+        {
+            textField.SetAttribute(text, color, font);
+            var value = text ?? "";
+            var index = value.IndexOf("#{0}", StringComparison.Ordinal);
+            if (index < 0)
+            {
+                return;
+            }
+            var mark = markText ?? "";
+            var attributedText = new NSMutableAttributedString(textField.AttributedStringValue);
+            attributedText.Replace(new NSRange(index, 4), mark);
+            var markRange = new NSRange(index, mark.Length);
+            if (markColor != null)
+            {
+                attributedText.AddAttribute(NSStringAttributeKey.ForegroundColor, markColor, markRange);
+            }
+            if (markFont != null)
+            {
+                attributedText.AddAttribute(NSStringAttributeKey.Font, markFont, markRange);
+            }
+            textField.AttributedStringValue = attributedText;
+        }
+        /// <summary>
+        /// Gives the text view its font (the bold face of it when isBold) and a default paragraph
+        /// style: size is the line spacing, a lineHeight above zero fixes every line at that height.
+        /// </summary>
+        public static void SetParagraphStyle(this NSTextView textView, float size = 0, NSFont font = null, bool isBold = false, float lineHeight = 0)
+        {
+            if (textView == null)
+            {
+                return;
+            }
+            if (font != null)
+            {
+                textView.Font = isBold ? ThemeFont.BoldFontOfSize(font.FamilyName, font.PointSize) : font;
+            }
+            var paragraphStyle = NSParagraphStyle.DefaultParagraphStyle.MutableCopy() as NSMutableParagraphStyle;
+            paragraphStyle.LineSpacing = size;
+            if (lineHeight > 0)
+            {
+                paragraphStyle.MinimumLineHeight = lineHeight;
+                paragraphStyle.MaximumLineHeight = lineHeight;
+            }
+            textView.DefaultParagraphStyle = paragraphStyle;
+        }
+        /// <summary>
+        /// Makes the button a check box; with useImage it takes the program's check-box images
+        /// (those of the sign-in window's auto-login box).
+        /// </summary>
+        public static void ToCheckStyle(this NSButton button, bool useImage)
+        {
+            button.SetButtonType(NSButtonType.Switch);
+            if (useImage)
+            {
+                button.Image = "Check_box_b.png".LocalImage();
+                button.AlternateImage = "Check_box_alternate_b.png".LocalImage();
+            }
+        }
     }
 }

@@ -116,10 +116,10 @@ namespace GarroVik
             titleview.Frame = new CGRect(CGPoint.Empty, new CGSize(rcFrame.Size.Width, rcFrame.Size.Height + nHeight));
             Window.SetTitleView(titleview);
             //title
-            win.HideStandWindowButton(NSWindowButton.CloseButton, btnClose_Activated);
-            win.HideStandWindowButton(NSWindowButton.MiniaturizeButton);
-            win.HideStandWindowButton(NSWindowButton.ZoomButton);
-            win.HideStandWindowButton(NSWindowButton.FullScreenButton);
+            win.StandWindowButtonHide(NSWindowButton.CloseButton, btnClose_Activated);
+            win.StandWindowButtonHide(NSWindowButton.MiniaturizeButton);
+            win.StandWindowButtonHide(NSWindowButton.ZoomButton);
+            win.StandWindowButtonHide(NSWindowButton.FullScreenButton);
             //初始化内容
 			_nonRootView = new BusinessUnRootController(true);
             win.ContentView.AddSubview(_nonRootView.View);

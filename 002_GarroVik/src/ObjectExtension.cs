@@ -1316,5 +1316,71 @@ namespace GarroVik
 		{
 			return !rect.IsEmpty;
 		}
+		/// <summary>
+		/// Rounded half away from zero at the given digits, e.g. 1.2345f at 2 gives 1.23.
+		/// </summary>
+		public static double ToRound(this float value, int digits)
+		{
+			return Math.Round((double)value, digits, MidpointRounding.AwayFromZero);
+		}
+		/// <summary>
+		/// With escape, characters a URL may not hold (spaces, non-ASCII) are percent-encoded and
+		/// escapes already in the text are kept. A null or empty text gives null.
+		/// </summary>
+		public static NSUrl ToNSUrl(this string url, bool escape = false)
+		{
+			if (string.IsNullOrEmpty(url))
+			{
+				return null;
+			}
+			Uri uri;
+			if (escape && Uri.TryCreate(url, UriKind.Absolute, out uri))
+			{
+				url = uri.AbsoluteUri;
+			}
+			return new NSUrl(url);
+		}
+		/// <summary>
+		/// Markup read by ExtensionsObject.ToAttributeItems: "&lt;bold&gt;text&lt;/bold&gt;".
+		/// </summary>
+		public static string ToBolodStyle(this string text)
+		{
+			return string.Format("<{0}>{1}</{0}>", AttributeNode.Bold_Key, text);
+		}
+		/// <summary>
+		/// A span that shows the pointing hand, named by its key value:
+		/// "&lt;cursor=scan&gt;text&lt;/cursor&gt;".
+		/// </summary>
+		public static string ToCursorStyle(this string text, string keyValue)
+		{
+			return string.Format("<{0}={1}>{2}</{0}>", AttributeNode.Cursor_Key, keyValue, text);
+		}
+		/// <summary>
+		/// A link span whose key is the given name: "&lt;Link&gt;text&lt;/Link&gt;".
+		/// </summary>
+		public static string ToLinkStyle(this string text, string key = AttributeNode.Link_Key)
+		{
+			return string.Format("<{0}>{1}</{0}>", key, text);
+		}
+		/// <summary>
+		/// True when the text holds a character outside the Basic Multilingual Plane (where nearly
+		/// all emoji are), a symbol or dingbat of U+2600..U+27BF or U+2B00..U+2BFF, or an emoji
+		/// variation selector (U+FE0F).
+		/// </summary>
+		public static bool ContainsEmoji(this string text)
+		{
+			if (string.IsNullOrEmpty(text))
+			{
+				return false;
+			}
+			foreach (char c in text)
+			{
+				if (char.IsSurrogate(c) || (c >= '\u2600' && c <= '\u27BF') || (c >= '\u2B00' && c <= '\u2BFF') || c == '\uFE0F')
+				{
+					return true;
+				}
+			}
+			return false;
+		}
 	}
 }

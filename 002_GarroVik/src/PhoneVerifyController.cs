@@ -312,7 +312,7 @@ namespace GarroVik
 
 			var txt = txtPrompt.ToObject<tbTextView>();
 			txt.AllowsDrawInsertionPoint = false;
-			txt.ClearAttributes();
+			txt.ClearAttributes(null);
 			txt.TextColor = ThemeColor.BlackTextColor;
 
 			var buildnum = ObjectExtension.LocalString("phone_valid_tip_content_v1");
@@ -351,7 +351,7 @@ namespace GarroVik
 			txtDescription.SetLinkTextForeColor(ThemeColor.LinkUrlColor);
 
             var txt = txtDescription.ToObject<tbTextView>();
-            txt.ClearAttributes();
+            txt.ClearAttributes(null);
             txt.TextColor = ThemeColor.GrayTextColor;
 
 
@@ -446,12 +446,12 @@ namespace GarroVik
 
         void initControls()
         {
-			btnGotoValid.ToObject<tbButton>().SetStyle(true, "4,4,4,4", ThemeColor.White, ThemeColor.LightGray, true, normalImage: NSImageExtension.LocalImage("Button_Normal_Blue.png")
-			                                ,disableImage: NSImageExtension.LocalImage("Button_Normal_Gray.png")
-			                                 , alternateImage: NSImageExtension.LocalImage("Button_Alternate_Business.png"));
-			btnHadValid.ToObject<tbButton>().SetStyle(true, "4,4,4,4", ThemeColor.BlackTextColor, ThemeColor.LightGray, true, normalImage: NSImageExtension.LocalImage("Button_Normal_White.png")
-											, disableImage: NSImageExtension.LocalImage("Button_Normal_Gray.png")
-											, alternateImage: NSImageExtension.LocalImage("Button_Alternate_Gray.png"));
+			btnGotoValid.ToObject<tbButton>().SetStyle(true, "4,4,4,4", ThemeColor.White, ThemeColor.LightGray, true, enableBgImage: NSImageExtension.LocalImage("Button_Normal_Blue.png")
+			                                ,disableBgImage: NSImageExtension.LocalImage("Button_Normal_Gray.png")
+			                                 , enableAlternateBgImage: NSImageExtension.LocalImage("Button_Alternate_Business.png"));
+			btnHadValid.ToObject<tbButton>().SetStyle(true, "4,4,4,4", ThemeColor.BlackTextColor, ThemeColor.LightGray, true, enableBgImage: NSImageExtension.LocalImage("Button_Normal_White.png")
+											, disableBgImage: NSImageExtension.LocalImage("Button_Normal_Gray.png")
+											, enableAlternateBgImage: NSImageExtension.LocalImage("Button_Alternate_Gray.png"));
 
 			lblTitle.TextColor = ThemeColor.BlackTextColor;
 		}
@@ -474,11 +474,11 @@ namespace GarroVik
 				window.HideTitleBar();
                 window.UseAquaAppearnce();
 
-				window.HideStandWindowButton(NSWindowButton.MiniaturizeButton);
-				window.HideStandWindowButton(NSWindowButton.ZoomButton);
+				window.StandWindowButtonHide(NSWindowButton.MiniaturizeButton);
+				window.StandWindowButtonHide(NSWindowButton.ZoomButton);
 				// The standard close button is hidden and its action is routed to
 				// btnClose_Activated, so closing takes the Nonoe path.
-				window.HideStandWindowButton(NSWindowButton.CloseButton, btnClose_Activated);
+				window.StandWindowButtonHide(NSWindowButton.CloseButton, btnClose_Activated);
 
 
 

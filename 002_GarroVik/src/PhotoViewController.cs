@@ -769,7 +769,7 @@ namespace GarroVik
                                                     // A negative angle is passed so the thumbnail
                                                     // matches the pending rotation. Orientation 90
                                                     // rotates by -90.
-                                                    rowView.ImageView.Image = item.ThumbnailImage.GetRotateImage(-1 * item.Orientation);
+                                                    rowView.ImageView.Image = ImageHelper.GetRotateImage(item.ThumbnailImage, -1 * item.Orientation);
                                                 }
                                                 else
                                                 {
@@ -799,7 +799,7 @@ namespace GarroVik
                             {
                                 if (item.Orientation != 0)
                                 {
-                                    rowView.ImageView.Image = item.ThumbnailImage.GetRotateImage(-1 * item.Orientation);
+                                    rowView.ImageView.Image = ImageHelper.GetRotateImage(item.ThumbnailImage, -1 * item.Orientation);
                                 }
                                 else
                                 {

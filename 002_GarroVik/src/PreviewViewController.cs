@@ -182,7 +182,7 @@ namespace GarroVik
 					}
 					if (this.lblModified!=null)
 					{
-						this.lblModified.StringValue = this._fileNode.ModifiedDate.FormatDateTime();
+						this.lblModified.StringValue = DateTimeHelper.FormatDateTime(this._fileNode.ModifiedDate);
                     }
 
                     // The branch below uses the fileNode and device arguments rather than the
@@ -221,7 +221,7 @@ namespace GarroVik
                             {
                                 // The thumbnail is rotated by the negated Orientation value before
                                 // display.
-                                imgIcon.Image = fileNode.ThumbnailImage.GetRotateImage (-1 * fileNode.Orientation);
+                                imgIcon.Image = ImageHelper.GetRotateImage (fileNode.ThumbnailImage, -1 * fileNode.Orientation);
                             }
                             else
                             {
@@ -266,7 +266,7 @@ namespace GarroVik
                             {
                                 if (fileNode.Orientation != 0)
                                 {
-                                    imgIcon.Image = fileNode.ThumbnailImage.GetRotateImage (-1 * fileNode.Orientation);
+                                    imgIcon.Image = ImageHelper.GetRotateImage (fileNode.ThumbnailImage, -1 * fileNode.Orientation);
                                 }
                                 else
                                 {

@@ -200,7 +200,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                ex.Warning("RSHeadController.WhenClose");
+                Log.Warning(ex, "RSHeadController.WhenClose");
             }
         }
 
@@ -268,7 +268,7 @@ namespace GarroVik
                 }
                 catch (Exception ex)
                 {
-                    ex.Warning("AwakeFromNib");
+                    Log.Warning(ex, "AwakeFromNib");
                 }
             }
             _viewIsLoaded = true;
@@ -295,7 +295,7 @@ namespace GarroVik
         /// </summary>
         private void btnUnbind_Activated(object sender, EventArgs e)
         {
-            TD.Shares.Collect(_device, AirModelKey.RemoteSupportPage, AirModelKey.ListItem_DisconnBtn, "", FunctionSucceed.None);
+            TD.Shares.Collect(_device, AirModelKey.RemoteSupport, AirModelKey.RSCloseControl, "", FunctionSucceed.None);
             guidTip.HideTip("btnMore_Activated");
             var controller = new AlertController("Common_rsname_title".LocalString(),
                                                  ResourceStringKey.Common_Cancel,
@@ -376,7 +376,7 @@ namespace GarroVik
             jobj.Add(CommonKeys.modetype, 12);
             jobj.Add(CommonKeys.DeviceIds, jDeviceIds);
             var strParam = jobj.ToString(Newtonsoft.Json.Formatting.None);
-            strParam = strParam.GetEncryptString(AirCommon.Get_Business_Key);
+            strParam = AirHelper.GetEncryptString(strParam, AirCommon.Get_Business_Key);
             string url = string.Format("{0}?q={1}", AirRSUrls.UrlRSUndeploy, strParam);
             // 15 is passed as the request timeout argument alongside the token mode of the current
             // session.
@@ -451,7 +451,7 @@ namespace GarroVik
 
         private void btnEdit_Activated(object sender, EventArgs e)
         {
-            TD.Shares.Collect(_device, AirModelKey.RemoteSupportPage, AirModelKey.ListItem_EditDevNameBtn, "", FunctionSucceed.None);
+            TD.Shares.Collect(_device, AirModelKey.RemoteSupport, AirModelKey.RSEditDeviceName, "", FunctionSucceed.None);
             guidTip.HideTip("btnEditName_Activated");
             // The edit dialog is kept in a field so WhenClose can close it if this page goes away
             // while the dialog is open.
@@ -519,11 +519,11 @@ namespace GarroVik
                     {
                         // Success and failure both show the status panel; only NONE returns to the
                         // connect panel. Other statuses leave the current panel in place.
-                        case AirMirrorStatusEnum.SUCCESSED:
-                        case AirMirrorStatusEnum.FAILED:
+                        case AirMirrorStatusEnum.Connect:
+                        case AirMirrorStatusEnum.Fail:
                             currentView = viewStatus;
                             break;
-                        case AirMirrorStatusEnum.NONE:
+                        case AirMirrorStatusEnum.None:
                             currentView = viewInit;
                             break;
                     }
@@ -531,7 +531,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                ex.Warning("OnEvent");
+                Log.Warning(ex, "OnEvent");
             }
         }
 
@@ -543,14 +543,14 @@ namespace GarroVik
         {
             get
             {
-                return _socket.RSUser.IsValid() && _socket.RSUser.DeleteDeviceFeature == BulkFilePermissionsEnum.PERM_ALL;
+                return _socket.RSUser.IsValid() && _socket.RSUser.DeleteDeviceFeature == BulkFilePermissionsEnum.ReadWrite;
             }
         }
         bool allowEditDeviceName
         {
             get
             {
-                return _socket.RSUser.IsValid() && _socket.RSUser.EditDeviceInfoFeature == BulkFilePermissionsEnum.PERM_ALL;
+                return _socket.RSUser.IsValid() && _socket.RSUser.EditDeviceInfoFeature == BulkFilePermissionsEnum.ReadWrite;
             }
         }
         /// <summary>
@@ -935,7 +935,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                ex.Warning("loadDeviceInfo");
+                Log.Warning(ex, "loadDeviceInfo");
             }
         }
 
@@ -1183,8 +1183,8 @@ namespace GarroVik
         {
             try
             {
-                TD.Shares.Collect(_device, AirModelKey.RemoteSupportPage,
-                                          AirModelKey.ListItem_ConnectBtn, "",
+                TD.Shares.Collect(_device, AirModelKey.RemoteSupport,
+                                          AirModelKey.RSClickConnectDevice, "",
                                           FunctionSucceed.None);
                 btnConnect.Enabled = false;
                 if (SCNetworkReachability.Shares.NetworkIsConnected == false)
@@ -1197,7 +1197,7 @@ namespace GarroVik
                     showUseDisabled();
                     return;
                 }
-                if (_socket?.RSUser.LoginStatus != UserLoginStatusEnum.SUCCESSED)
+                if (_socket?.RSUser.LoginStatus != UserLoginStatusEnum.Success)
                 {
                     Log.Information("outlineDevices_DoubleClick->{0}", _socket?.RSUser.LoginStatus);
                     return;
@@ -1210,7 +1210,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                ex.Warning("btnConnect_Activated");
+                Log.Warning(ex, "btnConnect_Activated");
             }
             finally
             {
@@ -1225,8 +1225,8 @@ namespace GarroVik
         {
             try
             {
-                TD.Shares.Collect(_device, AirModelKey.RemoteSupportPage, 
-                                          AirModelKey.ListItem_ConnectBtn, "",
+                TD.Shares.Collect(_device, AirModelKey.RemoteSupport, 
+                                          AirModelKey.RSClickConnectDevice, "",
                                           FunctionSucceed.None);
                 btnConnect.Enabled = false;
                 if (existsRSWindow(_device.DeviceID))
@@ -1237,7 +1237,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                ex.Warning("btnConnect_Activated");
+                Log.Warning(ex, "btnConnect_Activated");
             }
             finally
             {
@@ -1398,7 +1398,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                ex.Warning("addviewWarning");
+                Log.Warning(ex, "addviewWarning");
             }
         }
 
@@ -1408,7 +1408,7 @@ namespace GarroVik
             if (e.Value != null && e.Value.IsEqualOrSubclassOf<AttributeNode>() &&
                 e.Value.ToObject<AttributeNode>().KeyValue.Compare("buy"))
             {
-                AirHelper.GoGarroVikPremium(AirPayFromType.BIZ_UPGRADE_UNATTEND, true);
+                AirHelper.GoGarroVikPremium(AirPayFromType.RS_Pay, true);
             }
         }
         #endregion

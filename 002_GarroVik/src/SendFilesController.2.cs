@@ -530,7 +530,7 @@ namespace GarroVik
 								{
 									file_count = jsonItem.GetInt("file_count"),
 									task_id = jsonItem.GetString("task_id"),
-									auth_time = jsonItem.GetString("auth_time").ToLocalTimeFromString().ToString("yyyy-MM-dd HH:mm"),
+									auth_time = DateTimeHelper.ToLocalTimeFromString(jsonItem.GetString("auth_time")).ToString("yyyy-MM-dd HH:mm"),
 									distributing = jsonItem.GetInt("distributing"),
 									fail = jsonItem.GetInt("fail"),
 									success = jsonItem.GetInt("success"),

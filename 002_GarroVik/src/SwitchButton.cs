@@ -87,7 +87,7 @@ namespace GarroVik
                 // size; the same font must be used when drawing so that the centring stays right.
                 var textAttribute = getTextAttribute(ThemeColor.BlackTextColor, TitleFont, false);
 
-                CGSize titleSize = new NSString(button.Title).StringSize(textAttribute).ToInt(true);
+                CGSize titleSize = new NSString(button.Title).StringSize(textAttribute).ToInt();
                 button.TitleSize = titleSize;
 
                 button.Bounds = new CGRect(xOffset, 0, titleSize.Width + 24, 28).ToInt();

@@ -92,9 +92,9 @@ namespace GarroVik
 
         void intWindow()
         {
-            Window.HideStandWindowButton(NSWindowButton.MiniaturizeButton);
-            Window.HideStandWindowButton(NSWindowButton.ZoomButton);
-            Window.HideStandWindowButton(NSWindowButton.CloseButton);
+            Window.StandWindowButtonHide(NSWindowButton.MiniaturizeButton);
+            Window.StandWindowButtonHide(NSWindowButton.ZoomButton);
+            Window.StandWindowButtonHide(NSWindowButton.CloseButton);
             Window.MovableByWindowBackground = true;
 
             Window.CenterToOwner = true;
@@ -240,7 +240,7 @@ namespace GarroVik
             var space1 = (nfloat)6;
             var space2 = (nfloat)0;
             var lblFrame = lblGuidDestript.Frame;
-            var lblSize = lblGuidDestript.TextBounds(maxWidth, maxHeight, true);
+            var lblSize = lblGuidDestript.TextBounds(maxHeight, maxWidth);
             // Frames use a bottom-left origin, so the description is placed 6pt below the title's
             // Y, growing downward by its measured height.
             lblGuidDestript.Frame = new CGRect(lblFrame.Left, lblGuidTitle.Frame.Y - space1 - lblSize.Height, maxWidth, lblSize.Height);
@@ -292,7 +292,7 @@ namespace GarroVik
             lblControlDestript.StringValue = controlText.LocalString();
 
             lblFrame = lblControlDestript.Frame;
-            lblSize = lblControlDestript.TextBounds(maxWidth, maxHeight, true);
+            lblSize = lblControlDestript.TextBounds(maxHeight, maxWidth);
             lblControlDestript.Frame = new CGRect(lblFrame.Left, lblControlTitle.Frame.Y - space1 - lblSize.Height, maxWidth, lblSize.Height);
 
             if ((lblSize.Height > 17))
@@ -324,7 +324,7 @@ namespace GarroVik
             // tip exceeds its designed height.
             if (_addonStatus == 0)
             {
-                var size = lblTip.TextBounds(gestureControWidth, 100, true);
+                var size = lblTip.TextBounds(100, gestureControWidth);
                 WindowHeight = 330 + (size.Height - lblTip.Frame.Height);
                 Window.SetContentSize(new CGSize(WindowWidth, WindowHeight));
                 lblTip.SetFrameSize(new CGSize(gestureControWidth, size.Height));

@@ -30,6 +30,11 @@ namespace GarroVik
         public event AcceptDropDelegateForTableView OnAcceptDrop;
 
         /// <summary>
+        /// The folder whose children are the items.
+        /// </summary>
+        public AirFileNode RootNode { get; set; }
+
+        /// <summary>
         /// Finds a file by its full name using the project's Compare extension. Any exception, such
         /// as a null item, is swallowed and returns -1.
         /// </summary>

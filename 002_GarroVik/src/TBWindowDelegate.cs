@@ -13,6 +13,10 @@ namespace GarroVik
 		public event EventHandler DidBecomeKeyWindow;
 		public event EventHandler DidWindowResize;
 		public nfloat TitleViewHeight { get; set; }
+		/// <summary>
+		/// True until the first DidBecomeKeyWindow has been raised.
+		/// </summary>
+		public bool IsFirstDidBecomeKeyWindow { get; private set; } = true;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="T:GarroVik.TBWindowDelegate"/> class.
@@ -50,6 +54,7 @@ namespace GarroVik
 		public override void DidBecomeKey (NSNotification notification)
 		{
 			DidBecomeKeyWindow?.Invoke (notification, EventArgs.Empty);
+			IsFirstDidBecomeKeyWindow = false;
 		}
 
 		public override void DidResize (NSNotification notification)

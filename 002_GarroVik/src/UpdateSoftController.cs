@@ -562,7 +562,7 @@ namespace GarroVik
 
 					connectionDelegate.TaskUpdate += delegate(TaskInfo ti, EventArgs ea) {
 						if (ti.Status == TaskStatusEnum.Completed) {
-							string fileHash = _taskInfo.FilePath.GetFileHash ();
+							string fileHash = FileHelper.GetFileHash (_taskInfo.FilePath);
 							bool hashIsRight = fileHash.Compare (_updateArgs.HashCode);
 
 							// 兼容旧的命令行计算MD5值

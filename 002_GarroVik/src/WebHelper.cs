@@ -465,7 +465,7 @@ namespace GarroVik
 			AirSocket airSocket = AirSocket.ShareInstance;
 			// Without a usable socket no request is made, and the result carries -1 with a fixed
 			// message.
-			if (!ObjectExtension.Invalid<AirSocket>(airSocket))
+			if (!ObjectExtension.Invalid(airSocket))
 			{
 				JObject jobject = new JObject();
 				jobject.Add("key", key);
@@ -689,7 +689,7 @@ namespace GarroVik
 							JsonObject dict = JsonParser.ParseString(text);
 							if (dict != null)
 							{
-								int code = ObjectExtension.GetInt(dict, "code", 0);
+								int code = ObjectExtension.GetInt(dict, "code");
 								result.Code = code;
 								// Result codes from the JSON body: -99999 shows a service error
 								// tip, 0 may carry a more specific "error_code" and a "msg", 40001
@@ -709,7 +709,7 @@ namespace GarroVik
 									case 0:
 										if (dict.ContainsKey("error_code"))
 										{
-											result.Code = ObjectExtension.GetInt(dict, "error_code", 0);
+											result.Code = ObjectExtension.GetInt(dict, "error_code");
 										}
 										result.Message = ObjectExtension.GetString(dict, "msg", false, false, null);
 										break;
@@ -1011,7 +1011,7 @@ namespace GarroVik
 								JsonObject dict = JsonParser.ParseString(text);
 								if (dict != null)
 								{
-									int @int = ObjectExtension.GetInt(dict, "code", 0);
+									int @int = ObjectExtension.GetInt(dict, "code");
 									result.Code = @int;
 									int num = @int;
 									// Code 10001 falls through without leaving early, and so does

@@ -1208,11 +1208,11 @@ namespace GarroVik
 											// worker's catch block cannot see it.
 											if (imageView.IsEqualOrSubclassOf<ActionView>())
 											{
-												((ActionView)imageView).Image = NSImageExtension.ToImage(dev.AvatarFile).GetRoundImage(40, ThemeColor.LightGray, dev.DisConnected);
+												((ActionView)imageView).Image = ImageHelper.GetRoundImage(NSImageExtension.ToImage(dev.AvatarFile), 40, ThemeColor.LightGray, dev.DisConnected);
 											}
 											else
 											{
-												((NSImageView)imageView).Image = NSImageExtension.ToImage(dev.AvatarFile).GetRoundImage(40, ThemeColor.LightGray, dev.DisConnected);
+												((NSImageView)imageView).Image = ImageHelper.GetRoundImage(NSImageExtension.ToImage(dev.AvatarFile), 40, ThemeColor.LightGray, dev.DisConnected);
 											}
 										}
 									});
@@ -1249,7 +1249,7 @@ namespace GarroVik
 			textStorage.AddAttribute(NSStringAttributeKey.ParagraphStyle, paragraphStyle, new NSRange(0, textStorage.Length));
 		}
 
-		public static void SetTextViewLinkStyle(NSTextView textView, EventHandler customLinkAction, AppKit.NSColor backgroundColor)
+		public static void SetTextViewLinkStyle(NSTextView textView, EventHandler<CustomLinkActionEventArgs> customLinkAction, AppKit.NSColor backgroundColor)
 		{
 			var delegat = new TBTextViewDelegate();
 			// The text is cleared before the new style takes effect.
@@ -1280,7 +1280,7 @@ namespace GarroVik
 
 		}
 
-		public static void SetTextViewLinkStyle(NSTextView textView, EventHandler customLinkAction)
+		public static void SetTextViewLinkStyle(NSTextView textView, EventHandler<CustomLinkActionEventArgs> customLinkAction)
 		{
             SetTextViewLinkStyle(textView, customLinkAction, ThemeColor.BackgroundColor);
         }

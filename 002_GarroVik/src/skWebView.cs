@@ -232,7 +232,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
         public override NSDragOperation DraggingUpdated(NSDraggingInfo sender)
@@ -376,7 +376,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
         #endregion
@@ -450,7 +450,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
 
             return strLog;
@@ -574,7 +574,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
         #endregion
@@ -591,7 +591,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
         internal bool CheckNaviagting(string url)
@@ -677,7 +677,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
 
@@ -712,7 +712,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
         internal void OnProgressCompleted()
@@ -731,7 +731,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
         internal void OnDocumentCompleted()
@@ -749,7 +749,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
 
@@ -766,7 +766,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString());
+                Common.LogException(ex.ToString(), "skWebView");
             }
         }
         #endregion

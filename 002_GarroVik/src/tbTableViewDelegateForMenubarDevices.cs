@@ -339,7 +339,7 @@ namespace GarroVik
 																(subV as NSImageView).Image = ResourcesHelper.GetImage("icon_online.png");
 															} else {
 																switch (dev.Status) {
-																case AirDeviceStatus.LAN:
+																case AirDeviceStatus.Lan:
 																case AirDeviceStatus.Wan:
 																	(subV as NSImageView).Image = ResourcesHelper.GetImage("icon_online.png");
 																	break;

@@ -262,7 +262,7 @@ namespace GarroVik
                                                 var label = (tbILabel)subview;
                                                 label.NormalTextColor = ThemeColor.GrayTextColor;
                                                 label.SelectedTextColor = ThemeColor.White;
-                                                label.StringValue = node.ModifiedDate.FormatDateTime();
+                                                label.StringValue = DateTimeHelper.FormatDateTime(node.ModifiedDate);
                                             }
                                             break;
                                         default:

@@ -267,7 +267,7 @@ namespace GarroVik
 			set { _isZeroTouch = value; }
 		}
 
-		public object FileManagerController { get; set; }
+		public BusinessFileManagerController FileManagerController { get; set; }
 
 		AirLBSData _lbsData;
 		/// <summary>
@@ -955,7 +955,7 @@ namespace GarroVik
 				get {
 					// While unset, this copies DeviceType on first read and keeps it. Later
 					// changes to DeviceType are not followed.
-					if (_targetDeviceType == AirDeviceType.Unspecified) {
+					if (_targetDeviceType == AirDeviceType.Unknown) {
 						_targetDeviceType = DeviceType;
 					}
 					return _targetDeviceType; 
@@ -1567,6 +1567,193 @@ namespace GarroVik
 					result = value as AirDevice;
 				}
 				return result;
+			}
+
+			/// <summary>
+			/// Builds devices from the server array. Known instances from userDevices are reused, and
+			/// duplicates by DeviceID are added once.
+			/// </summary>
+			private static readonly object _objLocker = new object();
+
+			public static List<AirDevice> Convert(string accountid,
+			                                      List<AirDevice> userDevices,
+												  JsonArray arrDevices) {
+				List<AirDevice> tmp = new List<AirDevice>();
+				try {
+					if (arrDevices != null) {
+						// A static lock, so conversions for every device are serialized.
+						lock (_objLocker) {
+							foreach (var item in arrDevices) {
+								AirDevice dev = null;
+								var info = item as JsonObject;
+								// Entries without account_id, or without either device id key, are
+								// skipped.
+								if (info.ContainsKey("account_id")) {
+									if (info.ContainsKey("deviceId")|| info.ContainsKey("device_id")) {	
+										var devId = info.GetString("deviceId", "device_id");
+										if (userDevices != null) {
+											dev = userDevices.Find((a) => {
+												return a.Equals(devId);
+											});
+										}
+
+										if (dev == null) {
+											dev = new AirDevice(devId);
+										}
+
+										// Brings a disposed, reused instance back to life.
+										dev.IsAlive = true;
+										dev.AccountId = info.GetString("account_id");
+
+										// Only devices of the given account, compared
+										// case-insensitively, are filled in and returned; other
+										// accounts are dropped.
+										if (string.Compare(accountid, dev.AccountId, true) == 0) {
+											dev.ApnsToken = info.GetString("apns_device_token");
+											dev.Name = info.GetString("device_name");
+											dev.ChannelToken = info.GetString("channelToken", "channel_token");
+											dev.LogicKey = info.GetString("logicKey", "logic_key");
+											dev.Model = info.GetString("model");
+											dev.SDKApiLevel = info.GetString("sdkApiLevel", "sdk_api_level");
+											dev.Manufacturer = info.GetString("manu");
+											// When several version keys are present, the later one
+											// wins: app_version, then appVersion, then appVer.
+											if (info.ContainsKey("appVer")) {
+												dev.AppVersion = info.GetString("appVer");
+											}
+
+											if (info.ContainsKey("appVersion"))
+											{
+												dev.AppVersion = info.GetString("appVersion");
+											}
+											if (info.ContainsKey("app_version"))
+											{
+												dev.AppVersion = info.GetString("app_version");
+											}
+											dev.IMSI = info.GetString("imsi");
+											dev.GCMID = info.GetString("gcmId", "gcm_id");
+											dev.FCMID = info.GetString("fcm_id");
+											dev.PubKey = info.GetString("pubkey");
+											dev.IsBeta = info.GetInt("beta") == 1;
+											if (info.ContainsKey("access"))
+											{
+												dev.NeedAccessAuthorize = info.GetInt("access") == 1;
+											} else {
+												dev.NeedAccessAuthorize = false;
+	                                        }
+										
+											dev.LastMacVersion = info.GetInt("last_mac_inner_version");
+
+											if (info.ContainsKey("create_date")) {
+												// A date that cannot be parsed throws to the outer
+												// catch. That ends the whole conversion and returns
+												// only the devices added so far.
+												dev.CreateDate = DateTime.Parse(info.GetString("create_date"));
+											}
+
+											if (info.ContainsKey("netOpts")) {
+												dev.NetOption = AirNetOption.Convert(info.GetObject("netOpts"));
+											}
+
+											// net_opts overrides netOpts when both are present.
+											if (info.ContainsKey("net_opts")) {
+												dev.NetOption = AirNetOption.Convert(info.GetObject("net_opts"));
+											}
+
+											if (info.ContainsKey("device_type")) {
+												dev.DeviceType = (AirDeviceType)(int)info.GetInt("device_type");
+											}
+
+											if (info.ContainsKey("group_name")) {
+												dev.GroupName = info.GetString("group_name");
+											}
+
+											if (info.ContainsKey("group_id")) {
+												dev.GroupID = info.GetString("group_id");
+											}
+
+											if (info.ContainsKey("note")) {
+												dev.Remark = info.GetString("note");
+											}
+
+											if (info.ContainsKey("owner_id")) {
+												dev.OwnerID = info.GetString("owner_id");
+											}
+
+											var search = tmp.Find((a) => {
+												return a.DeviceID.Compare(dev.DeviceID);
+											});
+											if (search == null) {
+												tmp.Add(dev);
+											}
+
+											if (info.ContainsKey("detail_status")) {
+												var detailStatus = info.GetObject("detail_status");
+												// Server status is applied only while the UI still
+												// shows the device offline, so a live link is not
+												// overwritten.
+												if (detailStatus != null && dev.UIStatus == AirDeviceStatus.OffLine) {
+													if (detailStatus.ContainsKey("battery")) {
+														dev.Battery = detailStatus.GetInt("battery");
+													}
+
+													if (detailStatus.ContainsKey("wifi")) {
+														dev.WifiSignal = detailStatus.GetInt("wifi");
+													}
+
+													if (detailStatus.ContainsKey("ip")) {
+														dev.NetOption.IPAddress = detailStatus.GetString("ip");
+													}
+
+													if (detailStatus.ContainsKey("ip_port")) {
+														dev.NetOption.Port = detailStatus.GetInt("ip_port");
+													}
+
+													if (detailStatus.ContainsKey("use_wifi")) {
+														dev.NetOption.UseWiFi = detailStatus.GetInt("use_wifi") == 1;
+													}
+
+													if (detailStatus.ContainsKey("batterycharging")) {
+														dev.IsBatteryCharging = detailStatus.GetInt("batterycharging") == 1;
+													}
+
+													if (detailStatus.ContainsKey("timeout")) {
+														dev.UpdateTimeout = detailStatus.GetLong("timeout");
+													}
+
+													var serverUnix = detailStatus.GetLong("server_unix");
+													var updateUnix = detailStatus.GetLong("update_unix");
+													var diff = DateTimeHelper.SecondDiff(updateUnix, serverUnix);
+													// updateUnix 0, or an update older than the timeout,
+													// means offline. For example, timeout 60 with a diff
+													// of 90 gives OffLine, while a diff of 30 counts as
+													// online.
+													if (updateUnix == 0 || diff > dev.UpdateTimeout) {
+														dev.SetUIStatus(AirDeviceStatus.OffLine, "AirDevice.Convert");
+													} else if (diff <= dev.UpdateTimeout) {
+														// Online over WiFi first tries LAN; over cellular it
+														// is shown as Wan.
+														if (dev.NetOption.UseWiFi) {
+															dev.TryLinkLan(null);
+														} else {
+															dev.SetUIStatus(AirDeviceStatus.Wan, "AirDevice.Convert");
+														}
+
+														dev.StartUpdateTimer();
+													}
+												}
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				} catch (Exception ex) {
+					Log.Warning(ex, "AirDevice.Convert");
+				}
+
+				return tmp;
 			}
 			#endregion
 			#region 【镜像对象】

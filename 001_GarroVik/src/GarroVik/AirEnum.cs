@@ -91,7 +91,8 @@ namespace GarroVik
     {
         Unknow = -1,
         AskEveryTime = 0,
-        Close = 1
+        Close = 1,
+        MinimalMode = 2,//stored by versions before 1.8.2, read back as Close (AirConfig.AirMirrorCloseType)
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ namespace GarroVik
         /// </summary>
         public string FriendID { get => DeviceID; set => DeviceID = value; }
 
-        AirFriendErrCode errCode = AirFriendErrCode.None;
+        AirFriendErrCode errCode = AirFriendErrCode.Unknow;
         public AirFriendErrCode ErrorCode
         {
             get => errCode;

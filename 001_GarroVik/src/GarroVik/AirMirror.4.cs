@@ -68,7 +68,7 @@ namespace GarroVik
                     // This keeps the peak bytes per window of about one second. For example,
                     // frames of 40000, 50000 and 30000 bytes in one window give 120000. If that
                     // beats the stored peak it replaces it, and the window restarts at zero.
-                    if (this.Dg2V6eOAabI.GetCostSeconds() >= 1)
+                    if (DateTimeHelper.GetCostSeconds(this.Dg2V6eOAabI) >= 1)
                     {
                         if (this.DgGV6q2dFWw > this.GHeV6lXHQPO)
                             this.GHeV6lXHQPO = this.DgGV6q2dFWw;
@@ -315,7 +315,7 @@ namespace GarroVik
         {
             var current = DateTimeHelper.ToUnixMilliseconds(this.F5yV6HDp1nJ);
             var timestamp = DateTimeHelper.CurrentUnixMilliseconds;
-            var costSeconds = this.PC4V6TWADFl.GetCostSeconds();
+            var costSeconds = DateTimeHelper.GetCostSeconds(this.PC4V6TWADFl);
             // Capture types are checked in order: non-root first, then camera, then root.
             var category = this.ctmVM0A4Nfe() ? AirFeatureTypeEnum.AirMirror : this.mGfVMupfLah() ? AirFeatureTypeEnum.Camera : AirFeatureTypeEnum.VirtualDisplay;
             // The remote identifiers and region are used only when the device supports remote use

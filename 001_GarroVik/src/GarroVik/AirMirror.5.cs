@@ -216,7 +216,7 @@ namespace GarroVik
 				// Reading the property builds a client lazily, so Stream is never null when read.
 				if (RklV6xM916c == null)
 				{
-					RklV6xM916c = new AirStreamClient(Device, this);
+					RklV6xM916c = new AirStreamClient(Device);
 				}
 				return RklV6xM916c;
 			}

@@ -195,12 +195,12 @@ namespace GarroVik
 
         public long StartUnixSeconds()
         {
-            return _startDate.ToUnixSeconds();
+            return DateTimeHelper.ToUnixSeconds(_startDate);
         }
 
         public long EndUnixSeconds()
         {
-            return _endDate.ToUnixSeconds();
+            return DateTimeHelper.ToUnixSeconds(_endDate);
         }
 
         /// <summary>

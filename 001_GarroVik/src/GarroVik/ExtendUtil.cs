@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 namespace GarroVik
 {
     public static class ExtendUtil
@@ -50,6 +51,21 @@ namespace GarroVik
             }
 
             return success;
+        }
+
+        /// <summary>
+        /// The same for a typed queue: false with default(T) when it is empty.
+        /// </summary>
+        public static bool TryDequeue<T>(this Queue<T> queue, out T value)
+        {
+            if (queue.Count > 0)
+            {
+                value = queue.Dequeue();
+                return true;
+            }
+
+            value = default(T);
+            return false;
         }
     }
 }

@@ -102,6 +102,7 @@ namespace GarroVik
 		NoPermissionForAndroidData13,
 		NoPermissionForAndroidData11,
 		NoPermissionForAndroidOBB11,
+		NotSupportStorage,//the storage (e.g. an SD card's data folder) does not support the transfer
 	}
 
 	#endregion
@@ -126,6 +127,7 @@ namespace GarroVik
 	{
 		Unknown = 0,
 		Friend = 6,
+		Pc = 16,//this computer in a file-transfer commit (TaskCommit's to_type/from_type); the left-out 002 AirDevice.cs copy's PC
 		Android = 21,
 		iOS = 22,
 		Windows = 23,

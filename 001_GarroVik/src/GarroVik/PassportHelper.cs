@@ -114,7 +114,7 @@ namespace GarroVik
 			{
 				UserLoginStatusEnum loginStatusEnum = (UserLoginStatusEnum)Code;
 				switch (loginStatusEnum) {
-				case UserLoginStatusEnum.TooManyDevices:
+				case UserLoginStatusEnum.UserBeyondDevices:
 				case UserLoginStatusEnum.AccountOverdue:
 				case UserLoginStatusEnum.Success:
 				case UserLoginStatusEnum.AccountNotActive:

@@ -29,6 +29,8 @@ namespace GarroVik
             }
         }
 
+        public static SCNetworkReachability ShareInstance => Shares;
+
         public void Start(EventHandler eventHandler)
         {
             NetworkConnectChanged = eventHandler;

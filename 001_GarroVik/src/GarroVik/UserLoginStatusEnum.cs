@@ -40,6 +40,17 @@ namespace GarroVik
         RS_SeatsBeyond = -997,
         RS_ChannelTakeup = -998,
         LoginFailed = -999,
-        ServicesError = -99999
+        ServicesError = -99999,
+        /// <summary>
+        /// Statuses the code tests for whose server codes are not in this source: each has a
+        /// value below ServicesError that no reply carries, so no status read from a reply equals
+        /// it (as GarroVik.LoginStatus does for the expiry statuses).
+        /// </summary>
+        AccountNotActive = -100001,
+        LockedByIPAddr = -100002,
+        Freeze = -100003,
+        NO_ROLE = -100004,
+        PublicNetBizDeploy = -100005,
+        DATA_CONNECTTIMEOUT = -100006
     }
 }

@@ -12,7 +12,7 @@ using quameVik.CoreFoundation;
 
 namespace GarroVik
 {
-	public static class Utility
+	public static partial class Utility
 	{
 		public static string EncryptDES(string strEncrypt, string strKey, string strIV)
 		{

@@ -1391,15 +1391,15 @@ namespace quameVik.Android
                     sb.AppendLine(string.Format("", (long)(candidatePair.currentRoundTripTime * 1000.0)));
                     if (IsSource)
                     {
-                        sb.AppendLine(string.Format("", Utility.FormatFileSize(transport.bytesSent)));
-                        sb.AppendLine(string.Format("", Utility.FormatFileSize(transport.bytesSent / seconds)));
+                        sb.AppendLine(string.Format("", FileHelper.FormatFileSize(transport.bytesSent)));
+                        sb.AppendLine(string.Format("", FileHelper.FormatFileSize(transport.bytesSent / seconds)));
                         sb.AppendLine(string.Format("", rtpVideo.framesSent));
                         sb.AppendLine(string.Format("", ((double)rtpVideo.framesSent / (double)seconds).ToString("")));
                     }
                     else
                     {
-                        sb.AppendLine(string.Format("", Utility.FormatFileSize(transport.bytesReceived)));
-                        sb.AppendLine(string.Format("", Utility.FormatFileSize(transport.bytesReceived / seconds)));
+                        sb.AppendLine(string.Format("", FileHelper.FormatFileSize(transport.bytesReceived)));
+                        sb.AppendLine(string.Format("", FileHelper.FormatFileSize(transport.bytesReceived / seconds)));
                         sb.AppendLine(string.Format("", rtpVideo.framesReceived));
                         sb.AppendLine(string.Format("", ((double)rtpVideo.framesReceived / (double)seconds).ToString("")));
                         sb.AppendLine(string.Format("", rtpVideo.framesDropped));

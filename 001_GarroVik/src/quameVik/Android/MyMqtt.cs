@@ -42,7 +42,7 @@ namespace quameVik.Android
 
         static void dd(string client, string txt, bool isdd = true)
         {
-            MyLog.LogFile(txt);
+            MyLog.LogFile(txt, string.Empty);
         }
 
         /// <summary>
@@ -105,27 +105,27 @@ namespace quameVik.Android
                     ret = RTCRemoteDeviceType.AndroidCamera;
                 }
                 else {
-                    ret = RTCRemoteDeviceType.AndroidScreen;
+                    ret = RTCRemoteDeviceType.AndroidDesktop;
                 }
             }
             else if (deviceTypeStr.Contains("mac"))
             {
                 if (featureType == MqttFeatureType.Camera)
                 {
-                    ret = RTCRemoteDeviceType.MacCamera;
+                    ret = RTCRemoteDeviceType.PCCamera;
                 }
                 else {
-                    ret = RTCRemoteDeviceType.MacScreen;
+                    ret = RTCRemoteDeviceType.PCDesktop;
                 }
             }
             else if (deviceTypeStr.Contains("phone") || deviceTypeStr.Contains("ios"))
             {
                 if (featureType == MqttFeatureType.Camera)
                 {
-                    ret = RTCRemoteDeviceType.iPhoneCamera;
+                    ret = RTCRemoteDeviceType.IOSCamera;
                 }
                 else {
-                    ret = RTCRemoteDeviceType.iPhoneScreen;
+                    ret = RTCRemoteDeviceType.IOSDesktop;
                 }
             }
             else if (deviceTypeStr.Contains("webcast"))

@@ -124,7 +124,7 @@ namespace quameVik.Android
             // repeated in the log line.
             if (!(string.IsNullOrEmpty(peerName)) && !msg.Contains(peerName))
                 msg = string.Format("{0} {1}", peerName, msg);
-            quameVik.CoreFoundation.MyLog.Log(msg, "", inRedForeground, AppKit.NSColor.Black, typeName, false, null, false, -1);
+            MyLog.Log(msg, "", inRedForeground, AppKit.NSColor.Black, typeName, false, null, false, -1);
         }
         /// <summary>
         /// 创建 Client 标准命名
@@ -806,7 +806,7 @@ namespace quameVik.Android
                     }
                     break;
                 case RTCControlType.Video:
-                    operate = isPause ? RTCControlOperate.VideoSource_Pause : RTCControlOperate.VideoSource_Start;
+                    operate = isPause ? RTCControlOperate.Video_Pause : RTCControlOperate.Video_Starting;
                     if(isLocal)
                     {
                         dataType = 3;
@@ -830,7 +830,7 @@ namespace quameVik.Android
                    
                     break;
                 case RTCControlType.Audio:
-                    operate = isPause ? RTCControlOperate.AudioSource_Pause : RTCControlOperate.AudioSource_Start;
+                    operate = isPause ? RTCControlOperate.Audio_Pause : RTCControlOperate.Audio_Starting;
                     if (isLocal)
                     {
                         dataType = 4;

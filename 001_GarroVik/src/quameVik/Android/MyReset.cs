@@ -49,9 +49,9 @@ namespace quameVik.Android
                 {
                     try
                     {
-                        if (quameVik.MyLog.IsTestMode || quameVik.MyLog.ShowLog)
+                        if (MyLog.IsTestMode || MyLog.ShowLog)
                         {
-                            quameVik.MyLog.LogFile($"GetOrSet:::MyReset:::{type.ToString()} - {timeoutAsSecond} - {key} --- mDictReset.ContainsKey(key)={mDictReset.ContainsKey(key)}", "悬挂bug", false);
+                            MyLog.LogFile($"GetOrSet:::MyReset:::{type.ToString()} - {timeoutAsSecond} - {key} --- mDictReset.ContainsKey(key)={mDictReset.ContainsKey(key)}", "悬挂bug", false);
                         }
                         if (type == ResetType.Clear)
                         {
@@ -115,20 +115,20 @@ namespace quameVik.Android
                     catch (ThreadAbortException) { }
                     catch (Exception ex)
                     {
-                        quameVik.MyLog.LogFile($"GetOrSet:::MyReset:::ERROR:{type.ToString()} - {timeoutAsSecond} - {key} --- mDictReset.ContainsKey(key)={mDictReset.ContainsKey(key)}:::::{ex.ToString()}", "悬挂bug",true);
+                        MyLog.LogFile($"GetOrSet:::MyReset:::ERROR:{type.ToString()} - {timeoutAsSecond} - {key} --- mDictReset.ContainsKey(key)={mDictReset.ContainsKey(key)}:::::{ex.ToString()}", "悬挂bug",true);
                     }
                 }//lock (mLockerReset)
             }
             catch (ThreadAbortException) { }
             catch (Exception ex)
             {
-                quameVik.MyLog.LogFile($"GetOrSet:::MyReset:::ERROR:{type.ToString()} - {timeoutAsSecond} - {key} --- mDictReset.ContainsKey(key)={mDictReset.ContainsKey(key)}:::::{ex.ToString()}", "悬挂bug", true);
+                MyLog.LogFile($"GetOrSet:::MyReset:::ERROR:{type.ToString()} - {timeoutAsSecond} - {key} --- mDictReset.ContainsKey(key)={mDictReset.ContainsKey(key)}:::::{ex.ToString()}", "悬挂bug", true);
             }
             finally
             {
-                if (quameVik.MyLog.IsTestMode || quameVik.MyLog.ShowLog)
+                if (MyLog.IsTestMode || MyLog.ShowLog)
                 {
-                    quameVik.MyLog.LogFile($"GetOrSet:::MyReset:::ret - {type.ToString()} - {timeoutAsSecond} - {key} --- mDictReset.ContainsKey(key)={mDictReset.ContainsKey(key)}", "悬挂bug", false);
+                    MyLog.LogFile($"GetOrSet:::MyReset:::ret - {type.ToString()} - {timeoutAsSecond} - {key} --- mDictReset.ContainsKey(key)={mDictReset.ContainsKey(key)}", "悬挂bug", false);
                 }
             }//try 
             return item;
@@ -146,15 +146,15 @@ namespace quameVik.Android
                 }
                 if (item.IsWaiting)
                 {
-                    if (quameVik.MyLog.IsTestMode || quameVik.MyLog.ShowLog)
+                    if (MyLog.IsTestMode || MyLog.ShowLog)
                     {
-                        quameVik.MyLog.LogFile($"Dispose:::MyReset:::item.IsWaiting", "悬挂bug", false);
+                        MyLog.LogFile($"Dispose:::MyReset:::item.IsWaiting", "悬挂bug", false);
                     }
                     item.Set();
                 }
-                if (quameVik.MyLog.IsTestMode || quameVik.MyLog.ShowLog)
+                if (MyLog.IsTestMode || MyLog.ShowLog)
                 {
-                    quameVik.MyLog.LogFile($"Dispose:::MyReset:::item.Close()", "悬挂bug", false);
+                    MyLog.LogFile($"Dispose:::MyReset:::item.Close()", "悬挂bug", false);
                 }
                 item.Close();
                 return;
@@ -162,12 +162,12 @@ namespace quameVik.Android
             catch (ThreadAbortException) { }
             catch (Exception ex)
             {
-                ex.LogException("");
+                MyLog.LogException(ex, "");
             }
             finally {
-                if (quameVik.MyLog.IsTestMode || quameVik.MyLog.ShowLog)
+                if (MyLog.IsTestMode || MyLog.ShowLog)
                 {
-                    quameVik.MyLog.LogFile($"Dispose:::MyReset:::ret", "悬挂bug", false);
+                    MyLog.LogFile($"Dispose:::MyReset:::ret", "悬挂bug", false);
                 }
             }//try
         }

@@ -138,7 +138,7 @@ namespace quameVik.Android
         #region 析构函数
         ~RTCClient()
         {
-            MyLog.PrintLog -= PrintLogEventHandler;
+            MyLog.LogCallbackWithSender -= PrintLogEventHandler;
         }
         #endregion
 
@@ -406,7 +406,7 @@ namespace quameVik.Android
         {
             SetCodecName();
 
-            MyLog.PrintLog += PrintLogEventHandler;
+            MyLog.LogCallbackWithSender += PrintLogEventHandler;
 
             MyVirtualDesktop.ScreenChanged += MyVirtualDesktop_ScreenChanged;
         }
@@ -2123,7 +2123,7 @@ namespace quameVik.Android
                     dictIce.Add("DataAssistantStatus", true);
                     dictIce.Add("IceSwitchStrategyMode", 0);
                     // Only the file's existence is checked. Its contents are not read here.
-                    dictIce.Add("IceSupportModeStrategy", File.Exists(fileCfgGm) ? RTCIceTransportType.Relay : RTCIceTransportType.All);
+                    dictIce.Add("IceSupportModeStrategy", File.Exists(fileCfgGm) ? RTCIceTransportType.kRelay : RTCIceTransportType.kAll);
                     dictIce.Add("AssistantIceServers", lstIceServers);
                     dictJson.Add("ThirdPartyICEServerConfiguration", dictIce);
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using quameVik.CoreFoundation;
 using Common = quameVik.CoreFoundation.Common;
+using Folder = quameVik.CoreFoundation.Folder;
 using System.Timers;
 using System.Threading;
 using GarroVik;
@@ -90,9 +91,9 @@ namespace quameVik.Android
             else
             {
                 if (Folder.IsGarroVikBusiness)
-                    product = isSos ? RTCProduct.SosBusiness : RTCProduct.Business;
+                    product = isSos ? RTCProduct.BizRS : RTCProduct.Biz;
                 else
-                    product = isSos ? RTCProduct.Sos : RTCProduct.Free;
+                    product = isSos ? RTCProduct.PersonalRS : RTCProduct.Personal;
             }
 
             if (dev != null)

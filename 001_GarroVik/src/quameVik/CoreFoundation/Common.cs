@@ -106,7 +106,7 @@ namespace quameVik.CoreFoundation
         /// </summary>
         public static string GetOSVersion()
         {
-            string sOSVersion = Utility.GetOSVersion();
+            string sOSVersion = global::GarroVik.Common.GetOSVersion();
             return sOSVersion;
         }
 
@@ -1401,7 +1401,7 @@ namespace quameVik.CoreFoundation
             {
                 MEMORY_INFO MemInfo = new MEMORY_INFO();
                 Utility.GlobalMemoryStatus(ref MemInfo);
-                strMem = Utility.FormatFileSize(MemInfo.dwTotalPhys);
+                strMem = FileHelper.FormatFileSize(MemInfo.dwTotalPhys);
             }
             catch (Exception ex)
             {
@@ -1418,7 +1418,7 @@ namespace quameVik.CoreFoundation
             {
                 MEMORY_INFO MemInfo = new MEMORY_INFO();
                 Utility.GlobalMemoryStatus(ref MemInfo);
-                strMem = Utility.FormatFileSize(MemInfo.dwTotalVirtual);
+                strMem = FileHelper.FormatFileSize(MemInfo.dwTotalVirtual);
             }
             catch (Exception ex)
             {
@@ -1507,7 +1507,7 @@ namespace quameVik.CoreFoundation
 
         public static bool HttpDownload(string url, string filename, int timeout)
         {
-            return Utility.DownLoadFile(url, filename, timeout / 1000);
+            return DownloadImage(url, timeout, filename);
         }
         #region 语言
 
@@ -4136,7 +4136,7 @@ namespace quameVik.CoreFoundation
                     DateTime ndtFile = new FileInfo(strPath).LastWriteTime;
                     if ((DateTime.Now.Subtract(ndtFile).Days) >= intervalDay)
                     {
-                        Utility.DeleteFile(strPath);
+                        strPath.DeleteFile();
                     }
                 }
             }

@@ -1627,7 +1627,7 @@ namespace quameVik.CoreFoundation
         /// </summary>
         public static string GetAppIconPath(string identifier, string strVersion)
         {
-            string strAppIconFolder = Utility.ReplaceWinIllegalName(identifier, false);
+            string strAppIconFolder = Common.ReplaceWinIllegalName(identifier);
 
             string strAppIconPath = Path.Combine(CacheFolder, "AppIcon");
             if (!Directory.Exists(strAppIconPath))
@@ -1641,9 +1641,9 @@ namespace quameVik.CoreFoundation
             // "<identifier>.png". Both names go into a per-identifier subfolder of
             // CacheFolder/AppIcon, and those folders are created on demand.
             if (strVersion.Length > 0)
-                strAppIconPath = Path.Combine(strAppIconPath, Utility.ReplaceWinIllegalName(string.Format("{0}.png", strVersion)));
+                strAppIconPath = Path.Combine(strAppIconPath, Common.ReplaceWinIllegalName(string.Format("{0}.png", strVersion)));
             else
-                strAppIconPath = Path.Combine(strAppIconPath, Utility.ReplaceWinIllegalName(string.Format("{0}.png", strAppIconFolder)));
+                strAppIconPath = Path.Combine(strAppIconPath, Common.ReplaceWinIllegalName(string.Format("{0}.png", strAppIconFolder)));
 
             return strAppIconPath;
         }
@@ -1703,7 +1703,7 @@ namespace quameVik.CoreFoundation
                 FileInfo fiChild = new FileInfo(strChildFile);
                 if (DateTime.Now.Subtract(fiChild.CreationTime).TotalDays > overDays)
                 {
-                    Utility.DeleteFile(strChildFile);
+                    strChildFile.DeleteFile();
                 }
             }
         }

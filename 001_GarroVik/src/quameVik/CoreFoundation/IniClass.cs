@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
+using Utility = GarroVik.Utility;
+
 namespace quameVik.CoreFoundation
 {
     public static class IniClass

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.IO;
+using Utility = GarroVik.Utility;
 
 namespace quameVik.CoreFoundation
 {
@@ -99,6 +100,22 @@ namespace quameVik.CoreFoundation
                 Utility.LogException(ex.ToString() + "\0" + m_strLangName, "LagInfo()");
                 m_strLangDisplayName = LanguageName;
             }
+        }
+
+        /// <summary>
+        /// 构造方法: the language of the culture, by its name (e.g. "zh-CN").
+        /// </summary>
+        public LangInfo(string LangFolder, System.Globalization.CultureInfo Language)
+            : this(LangFolder, Language == null ? null : Language.Name)
+        {
+        }
+
+        /// <summary>
+        /// 构造方法: the language pack in the .lang file LangFile.
+        /// </summary>
+        public LangInfo(string LangFile)
+            : this(Path.GetDirectoryName(LangFile), Path.GetFileNameWithoutExtension(LangFile))
+        {
         }
 
         /// <summary>

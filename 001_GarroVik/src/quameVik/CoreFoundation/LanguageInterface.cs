@@ -25,6 +25,14 @@ namespace quameVik.CoreFoundation
         }
 
         /// <summary>
+        /// 加载语言: the language the application is set to (Folder.LangName).
+        /// </summary>
+        public LanguageInterface(string LangFolder)
+            : this(LangFolder, Folder.LangName)
+        {
+        }
+
+        /// <summary>
         /// 加载语言
         /// </summary>
         /// <param name="LanguageName">语言名称</param>

@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Timers;
 using quameVik.Android;
+using Utility = GarroVik.Utility;
 
 namespace quameVik.CoreFoundation {
     /// <summary>
@@ -58,7 +59,7 @@ namespace quameVik.CoreFoundation {
                     var item = downloadingList[downloadingList.Count - 1];
                     downloadingList.Remove(item);
                     item.DownloadInfo.Cancel = true;
-                    item.StopDownload();
+                    item.PauseDownload();
                     waitingList.Insert(0, item);
                 }
             }
@@ -180,7 +181,7 @@ namespace quameVik.CoreFoundation {
                                         // finished.
                                         if (!pauseList.Contains(item) && !deleteList.Contains(item)) {
                                             Console.WriteLine(string.Format("Download{0}/{1}TASKSTART--->{2}", downloadingList.Count, conut, item.DownloadInfo.FilePath));
-                                            item.Start();
+                                            item.StartDownload();
                                             if (TaskStart != null) {
                                                 TaskStart(null, item);
                                             }
@@ -206,7 +207,7 @@ namespace quameVik.CoreFoundation {
                         downloadingList.Add(item);
 
                         if (!pauseList.Contains(item) && !deleteList.Contains(item)) {
-                            item.Start();
+                            item.StartDownload();
                             if (TaskStart != null) {
                                 TaskStart(null, item);
                             }
@@ -238,12 +239,12 @@ namespace quameVik.CoreFoundation {
             if (deleteList.Contains(e)) {
                 MultiThreadDownload_TaskDelete(sender, e);
                 if (downloadingList.Contains(e)) {
-                    e.Start();
+                    e.StartDownload();
                 }
             } else if (pauseList.Contains(e)) {
                 pauseList.Remove(e);
                 if (downloadingList.Contains(e)) {
-                    e.Start();
+                    e.StartDownload();
                 }
             }
         }
@@ -407,14 +408,14 @@ namespace quameVik.CoreFoundation {
                 item.DownloadInfo.FilePath = info.DownloadPath;
             }
             item.ItemInfo.IsSingleThread = true;
-            item.SpeedEvent += MultiThreadDownload_SpeedEvent;
-            item.TastStop += MultiThreadDownload_TastStop;
-            item.DownloadItemCallBack += MultiThreadDownload_DownloadItemCallBack;
-            item.DownloadItemCompleted += MultiThreadDownload_DownloadItemCompleted;
-            item.IconDownloadedEvent += MultiThreadDownload_IconDownloadedEvent;
-            item.TaskCancel += MultiThreadDownload_TaskCancel;
+            item.CreateFileCompleted += MultiThreadDownload_SpeedEvent;
+            item.DownloadPaused += MultiThreadDownload_TastStop;
+            item.DownloadInfoUpdated += MultiThreadDownload_DownloadItemCallBack;
+            item.DownloadInfoCompleted += MultiThreadDownload_DownloadItemCompleted;
+            item.DownloadCanceled += MultiThreadDownload_IconDownloadedEvent;
+            item.DownloadCompleted += MultiThreadDownload_TaskCancel;
             item.TaskAnalyskChange += MultiThreadDownload_TaskAnalyskChange;
-            item.ActvieID += MultiThreadDownload_ActvieID;
+            item.DownloadStarted += MultiThreadDownload_ActvieID;
             return item;
         }
 
@@ -839,7 +840,7 @@ namespace quameVik.CoreFoundation {
                 if (temp != null) {
                     pauseList.Add(temp);
                     downloadingList.Remove(temp);
-                    temp.StopDownload();
+                    temp.PauseDownload();
                 }
             }
         }
@@ -988,7 +989,7 @@ namespace quameVik.CoreFoundation {
                 }
 
                 while (downloadingList.Count > 0) {
-                    downloadingList[0].AbortDownload();
+                    downloadingList[0].CancelDownload();
                 }
                 Utility.AbortThread(thdCombine);
             }

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Timers;
 using System.Web;
+using Utility = GarroVik.Utility;
 
 namespace quameVik.CoreFoundation
 {
@@ -161,7 +162,7 @@ namespace quameVik.CoreFoundation
             {
                 result = false;
             }
-            else if (!Utility.CheckThreadIsStop(threadDown))
+            else if (!ThreadMgr.CheckThreadIsStop(threadDown))
             {
                 result = false;
             }
@@ -235,13 +236,13 @@ namespace quameVik.CoreFoundation
                     bool blnAllStop = true;
                     foreach (Thread subThread in threadSubDict.Values)
                     {
-                        if (!Utility.CheckThreadIsStop(subThread))
+                        if (!ThreadMgr.CheckThreadIsStop(subThread))
                         {
                             blnAllStop = false;
                             break;
                         }
                     }
-                    if (blnAllStop && Utility.CheckThreadIsStop(threadDown))
+                    if (blnAllStop && ThreadMgr.CheckThreadIsStop(threadDown))
                     {
                         CloseFileStream();
                         sw.Stop();
@@ -1403,7 +1404,7 @@ namespace quameVik.CoreFoundation
                         Common.Log($"发现互换线程., 索索引为:{pair.Key}");
                         try
                         {
-                            if (!Utility.CheckThreadIsStop(thread))
+                            if (!ThreadMgr.CheckThreadIsStop(thread))
                             {
                                 thread.Abort();
                             }
@@ -1416,7 +1417,7 @@ namespace quameVik.CoreFoundation
                         bool blnStop = true;
                         // The old thread gets up to 5 s to stop. After that it is dropped from the
                         // dictionary anyway and a new one replaces it.
-                        while (!Utility.CheckThreadIsStop(thread))
+                        while (!ThreadMgr.CheckThreadIsStop(thread))
                         {
                             if (DateTime.Now.Subtract(now).TotalSeconds >= 5.0)
                             {
@@ -1437,7 +1438,7 @@ namespace quameVik.CoreFoundation
                     targetInfo.ReferenceUrl = sourceInfo.ReferenceUrl;
                     // The new URL is saved to the config before the thread starts, so a resume
                     // uses it.
-                    arg_downloadInfo.WTriggerSaveConfig(fsCfg);
+                    arg_downloadInfo.Save(fsCfg);
                     Utility.WaitSeconds(0.8);
                     Thread newThread = new Thread(DownloadThreadSubWork);
                     newThread.IsBackground = true;
@@ -1514,8 +1515,8 @@ namespace quameVik.CoreFoundation
                             return;
                         }
                         Common.Log("未发现缓存数据！ 重新生成缓存文件");
-                        arg_downloadInfo.SetSubThreadCount(m_ItemInfo.ResourceSize, m_ItemInfo.ListUrl);
-                        arg_downloadInfo.CreateConfigFile();
+                        arg_downloadInfo.Init(m_ItemInfo.ResourceSize, m_ItemInfo.ListUrl);
+                        arg_downloadInfo.SaveConfig();
                         m_ItemInfo.FileCreate = true;
                         if (this.CreateFileCompleted != null)
                         {
@@ -1524,7 +1525,7 @@ namespace quameVik.CoreFoundation
                         blnCreated = true;
                         break;
                     }
-                    arg_downloadInfo.LoadConfigFile();
+                    arg_downloadInfo.ReLoadFromConfig();
                     // A config that loads with no parts is deleted. The loop then goes round again
                     // and rebuilds it.
                     if (arg_downloadInfo.SubThreadInfos.Count != 0)
@@ -1551,7 +1552,7 @@ namespace quameVik.CoreFoundation
                         Debug.WriteLine("子线程更新下载请求地址前: " + subThreadInfo.Url);
                         subThreadInfo.Url = m_ItemInfo.Url;
                     }
-                    arg_downloadInfo.CreateConfigFile();
+                    arg_downloadInfo.SaveConfig();
                 }
                 m_ItemInfo.Status = TaskState.Download;
                 if (ItemInfo.DownloadJPG() && this.DownloadCanceled != null)
@@ -1666,7 +1667,7 @@ namespace quameVik.CoreFoundation
                         try
                         {
                             Thread thread = threadSubDict[i];
-                            if (!Utility.CheckThreadIsStop(thread))
+                            if (!ThreadMgr.CheckThreadIsStop(thread))
                             {
                                 if (arg_downloadInfo.SubThreadInfos[i].Connection != null)
                                 {

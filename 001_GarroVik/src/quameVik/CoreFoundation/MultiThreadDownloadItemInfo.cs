@@ -1432,7 +1432,7 @@ namespace quameVik.CoreFoundation
                         bool flag3 = this.IconUrl.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) || !File.Exists(this.IconUrl);
                         if (flag3)
                         {
-                            Utility.DownLoadFile(this.IconUrl, this.IconCachePath);
+                            Common.DownloadImage(this.IconUrl, 10000, this.IconCachePath);
                         }
                         else
                         {

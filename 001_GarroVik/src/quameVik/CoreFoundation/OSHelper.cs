@@ -1,6 +1,8 @@
 using System;
 using Microsoft.Win32;
 
+using Utility = GarroVik.Utility;
+
 namespace quameVik.CoreFoundation
 {
     public class OSHelper

@@ -6,6 +6,7 @@ using CoreGraphics;
 using AppKit;
 using Foundation;
 using Serilog;
+using Utility = GarroVik.Utility;
 namespace quameVik.CoreFoundation
 {
 	/// <summary>
@@ -565,7 +566,7 @@ namespace quameVik.CoreFoundation
                 if (_FileSize != value)
                 {
                     _FileSize = value;
-                    _FileSizeDisplay = Utility.FormatFileSize(value);
+                    _FileSizeDisplay = GarroVik.FileHelper.FormatFileSize(value);
                 }
             }
         }
@@ -1143,7 +1144,7 @@ namespace quameVik.CoreFoundation
 			}
 			set{
 				_AppDiskUsage = value;
-				_AppDiskUsageDisplay = Utility.FormatFileSize(value);
+				_AppDiskUsageDisplay = GarroVik.FileHelper.FormatFileSize(value);
 			}
 		}
 		
@@ -1164,7 +1165,7 @@ namespace quameVik.CoreFoundation
 			}
 			set{
 				_AppDocomentDiskUsage = value;
-				_AppDocomentDiskUsageDisplay = Utility.FormatFileSize(value);
+				_AppDocomentDiskUsageDisplay = GarroVik.FileHelper.FormatFileSize(value);
 			}
 		}
 		//大小

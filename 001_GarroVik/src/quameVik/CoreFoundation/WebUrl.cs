@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 
+using Utility = GarroVik.Utility;
+
 namespace quameVik.CoreFoundation
 {
     public partial class WebUrl

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using GarroVik;
 
 namespace quameVik.CoreFoundation
 {
@@ -173,7 +174,7 @@ namespace quameVik.CoreFoundation
 				{
 					if (_iTunesVersion == null)
 					{
-						_iTunesVersion = Utility.GetFileVersion(iTunesExePath);
+						_iTunesVersion = Common.GetFileVersion(iTunesExePath);
 					}
 					result = (_iTunesVersion >= new Version("11.2.0.106"));
 				}
@@ -189,7 +190,7 @@ namespace quameVik.CoreFoundation
 			{
 				if (_iTunesVersionPlugin == null)
 				{
-					_iTunesVersionPlugin = Utility.GetFileVersion(iTunesDllPathPlugin);
+					_iTunesVersionPlugin = Common.GetFileVersion(iTunesDllPathPlugin);
 				}
 				return _iTunesVersionPlugin;
 			}
@@ -445,7 +446,7 @@ namespace quameVik.CoreFoundation
 				}
 				else
 				{
-					multiThreadDownloadItem.Start();
+					multiThreadDownloadItem.StartDownload();
 				}
 			}
 		}
@@ -481,7 +482,7 @@ namespace quameVik.CoreFoundation
 						string md5 = Common.GetMd5HexFromFile(zipFile).ToLower();
 						if (!zipFile.ToLower().Contains(md5))
 						{
-							Utility.DeleteFile(zipFile);
+							zipFile.DeleteFile();
 							CheckPlugin();
 							return;
 						}
