@@ -824,7 +824,7 @@ namespace GarroVik
                         promptString = "Common_blackScreen_basic".LocalBString(true);
                         // If BizUser is null, the ?. makes the comparison false, so the "not
                         // owner" upgrade text is shown.
-                        if (AirSocket.Shares.BizUser?.UserRole == UserRoleTypeEnum.Master)
+                        if (AirSocket.Shares.BizUser?.UserRole == UserRoleTypeEnum.PrimaryAccount)
                         {
                             promptString += "\n" + "common_biz_upgrade".LocalBString(true);
                         }

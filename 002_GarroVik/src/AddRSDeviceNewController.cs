@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
-using GarroVikHelper;
 using AppKit;
 using Foundation;
 using Newtonsoft.Json;
@@ -1750,7 +1749,7 @@ namespace GarroVik
             var linkText = "rs_pc_download_on_gp".LocalString();
             txtField.ClearAttributes(null);
             txtGuid1_1.SetParagraphStyle(size: 4, font: ThemeFont.SystemFontOfSize(12), lineHeight: 16);
-            txtGuid1_1.CreateAttributes(linkText, new[] { "biz_ic_google.tiff", "biz_ic_appstore.tiff", "ic_description_black.tiff|ic_description_blue.tiff" }, baseLineOffset: -5);
+            txtGuid1_1.CreateAttributes(linkText, new[] { "biz_ic_google.tiff", "biz_ic_appstore.tiff", "ic_description_black.tiff|ic_description_blue.tiff" }, imageAttachmentAdjust: -5);
             txtField.FitHeight();
         }
 
@@ -1790,7 +1789,7 @@ namespace GarroVik
             linkText = linkText.Replace("<Link>", "<Link thin>");
             txtField.ClearAttributes(null);
             txtGuid1.SetParagraphStyle(size: 4, font: ThemeFont.BoldSystemFontOfSize(14), lineHeight: 16);
-            txtGuid1.CreateAttributes(linkText, new[] { "icon_copy_blue.tiff" }, fs: 14, baseLineOffset: -5);
+            txtGuid1.CreateAttributes(linkText, new[] { "icon_copy_blue.tiff" }, fontSize: 14, imageAttachmentAdjust: -5);
             txtField.FitHeight();
         }
 

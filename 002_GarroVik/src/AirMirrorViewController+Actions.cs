@@ -522,13 +522,13 @@ namespace GarroVik
         void btnOpenAudio_Activated(object sender, EventArgs e)
         {
             var state = Device.AirMirror.OpenAudioPlayState;
-            TDConnector.ShareInstance.Collect(Device, AirModelKey.AirMirror, state == OpenAudioPlayStatusEnum.Play ? AirModelKey.AirMirrorCloseAudio : AirModelKey.AirMirrorOpenAudio);
+            TDConnector.ShareInstance.Collect(Device, AirModelKey.AirMirror, state == OpenAudioPlayStatusEnum.Opened ? AirModelKey.AirMirrorCloseAudio : AirModelKey.AirMirrorOpenAudio);
             _popoverMore?.Close();
             if (state == OpenAudioPlayStatusEnum.Opening)
             {
                 return;
             }
-            var open = state != OpenAudioPlayStatusEnum.Play;
+            var open = state != OpenAudioPlayStatusEnum.Opened;
             var url = string.Format(AirPhoneInterface.URL_AUDIO_ENABLE, open ? 1 : 0, (int)Device.AirMirror.DisplayMode);
             if (!open)
             {

@@ -285,12 +285,12 @@ namespace GarroVik
 			NSImage imgRotate = null;
             using (var pool = new NSAutoreleasePool())
             {
-                imgRotate = screenRotation == ScreenRotationEnum.None ? 
+                imgRotate = screenRotation == ScreenRotationEnum.Normal ? 
                             (NSImage)imgScreenshotObj.Copy() : 
                             getRotateImage(imgScreenshotObj, screenRotation, "displayImage");
                 // While a screenshot operation is in progress, the visible image is left as it is
                 // unless a refresh is forced. The recording cache is still updated.
-                if (!isScreenshotOp || refreshImage)
+                if (!_isScreenshot || refreshImage)
                 {
                     displayImageView.ImageObject = imgRotate;
                 }
@@ -317,7 +317,7 @@ namespace GarroVik
 				var rtDisplay = new CGRect(CGPoint.Empty,
 				                           new CGSize(image.Size.Width * _screenZoomScale,
 				                                      image.Size.Height * _screenZoomScale)).ToInt();
-				if (rotation == ScreenRotationEnum.None)
+				if (rotation == ScreenRotationEnum.Normal)
 				{
 					imgReturn = new NSImage(rtDisplay.Size);
 					if (!imgReturn.Size.IsEmpty)
@@ -739,7 +739,7 @@ namespace GarroVik
 		{
 			// Portrait here means None or Bottom rotation. For portrait the width and height are
 			// swapped before comparing with the limits.
-			bool isPortrait = RealRotation == ScreenRotationEnum.None || RealRotation == ScreenRotationEnum.Bottom;
+			bool isPortrait = RealRotation == ScreenRotationEnum.Normal || RealRotation == ScreenRotationEnum.Bottom;
 			var channel = _isFullScreen ? 2 : 0;
 			nfloat titleHeight = toolbarHeight;
 			nfloat toolbar = _isFullScreen ? 0 : _titleHeight;

@@ -286,7 +286,7 @@ namespace GarroVik
 				abortTransAirMirrorScreenshotThread();
 				endRecording(false);
 				stopVoipTicker();
-				isSOSEdit = false;
+				_isSOSEdit = false;
 				resetButtons();
 				viewTitle.Hidden = false;
 				hideGuidTip();

@@ -249,7 +249,7 @@ namespace GarroVik
             if (isOpen)
             {
                 setbtnOpenVoipState(state == AudioPlayoutputStatusEnum.Success);
-                Device.AirMirror.OpenVoipPlayState = (state == AudioPlayoutputStatusEnum.Success) ? OpenAudioPlayStatusEnum.Opened : OpenAudioPlayStatusEnum.Closed;
+                Device.AirMirror.OpenVoipPlayState = (state == AudioPlayoutputStatusEnum.Success) ? OpenAudioPlayStatusEnum.Opened : OpenAudioPlayStatusEnum.None;
             }
             switch (state)
             {
@@ -326,7 +326,7 @@ namespace GarroVik
             _popoverMore?.Close();
             // A null User gives a null BusinessType, and the comparison is then false, so the
             // check lets the call go on.
-            if (_socket.User?.BusinessType <= BusinessTypeEnum.BizFree)
+            if (_socket.User?.BusinessType <= BusinessTypeEnum.None)
             {
                 showOkAlert("biz_reboot_feature_cannot_use_tips".LocalBString(), "Common_OK".LocalString(), false);
                 return;
@@ -371,10 +371,10 @@ namespace GarroVik
                     // Every branch below that does not start a worker has to do this itself, or
                     // the button stays dead.
                     setbtnOpenVoipEnabled(false);
-                    if (Device.AirMirror.OpenVoipPlayState == OpenAudioPlayStatusEnum.Closed)
+                    if (Device.AirMirror.OpenVoipPlayState == OpenAudioPlayStatusEnum.None)
                     {
                         // Voice and one-way audio cannot run together; audio must be closed first.
-                        if (Device.AirMirror.OpenAudioPlayState != OpenAudioPlayStatusEnum.Closed)
+                        if (Device.AirMirror.OpenAudioPlayState != OpenAudioPlayStatusEnum.None)
                         {
                             showOkAlert("Common_stream_cannot_use_voip".LocalBString(), "", true);
                             afterVoip(Device.AirMirror.CurrentConnect, false, 0L);

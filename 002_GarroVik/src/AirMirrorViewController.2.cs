@@ -616,9 +616,9 @@ namespace GarroVik
 				txtView.Font = ThemeFont.SystemFontRegular;
 				txtView.BackgroundColor = ThemeColor.BackgroundColor;
 				txtView.TextColor = ThemeColor.TabItemTextColor;
-				// FitSize runs after the text, font and alignment are set, so the size is measured
+				// FitHeight runs after the text, font and alignment are set, so the size is measured
 				// from the final content.
-				txtView.FitSize ();
+				txtView.FitHeight ();
 				txtView.DrawsBackground = true;
 			}
 			btnIme.ToolTip = "Common_AirMirror_ChangeKeyboard_Tip".LocalString();

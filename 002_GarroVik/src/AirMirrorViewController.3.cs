@@ -12,7 +12,6 @@ namespace GarroVik
     /// <summary>
     /// 投屏 View
     /// </summary>
-    [Register("AirMirrorViewController")]
     public partial class AirMirrorViewController : NSViewController
     {
         #region 投屏
@@ -669,7 +668,7 @@ namespace GarroVik
                 _popoverMore = new tbNSPopover();
 
                 var controller = new NSViewController();
-                viewToolsMore.BackgroundColor = ThemeColor.PopoverBackgroundColor;
+                viewToolsMore.ToObject<WhiteView>().BackgroundColor = ThemeColor.PopoverBackgroundColor;
                 controller.View = new tbPopoverView(viewToolsMore.Frame, ThemeColor.PopoverBackgroundColor);
                 controller.View.AddSubview(viewToolsMore);
                 _popoverMore.ContentViewController = controller;
@@ -802,7 +801,7 @@ namespace GarroVik
 
             var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiAROpenPanel : AirModelKey.RSGraffitiOpenPanel;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
-            isSOSEdit = true;
+            _isSOSEdit = true;
         }
         void setColorButtonState(NSButton button)
         {
@@ -921,7 +920,7 @@ namespace GarroVik
                 else
                 {
                     var result = Device.AirMirror.RestartDevice();
-                    if (!result)
+                    if (result != 1)
                     {
                         showViewOperateTip("AirMirror_Reboot_Fail_Tip".LocalBString(), 5);
                     }
@@ -937,7 +936,7 @@ namespace GarroVik
         {
             var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickARExitDraw : AirModelKey.RSClickExitDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
-            isSOSEdit = false;
+            _isSOSEdit = false;
         }
         /// <summary>
         /// 标注_结束标注 并保存截图
@@ -976,7 +975,7 @@ namespace GarroVik
                 // above.
                 image?.Dispose();
             }
-            isSOSEdit = false;
+            _isSOSEdit = false;
         }
         #endregion
     }

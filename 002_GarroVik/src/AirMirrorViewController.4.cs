@@ -5,19 +5,8 @@ using System.IO;
 using CoreGraphics;
 using Foundation;
 using AppKit;
-using AirUtilty;
-using AirUtilty.Ssl;
-using AirUtilty.Service;
-using AirUtilty.Native;
-using AirUtilty.Serilog;
-using AirUtilty.Enums;
-using AirUtilty.Bus;
-using AirUtilty.Bus.Params;
-using AirUtilty.Utils;
 using System.Collections.Generic;
 using SuperSocket.ClientEngine;
-using AirUtilty.Auth;
-using AppKitExtensions.NSAnimations;
 
 namespace GarroVik
 {
@@ -910,7 +899,7 @@ namespace GarroVik
 			// already received, or the not-ready failure if the phone screen is not ready.
 			if (Device.IsRemoteSupport)
 			{
-				Device.PipeWebSocket.SendStreamStatus(AirUtilty.Enums.RemoteSupportStreamStatus.Connected);
+				Device.PipeWebSocket.SendStreamStatus(RemoteSupportStreamStatus.Connected);
 				if (Device.AirMirror.Stream.HasRecvImage)
 				{ 
 					showviewScreenshot(_rtDisplay, true, "ShowConnecting");

@@ -34,7 +34,7 @@ namespace GarroVik
 			}
 			_popoverMore?.Close();
 			// Only Success maps to Play; Failure, denial and Close all map to Stop.
-			Device.AirMirror.OpenAudioPlayState = (state == AudioPlayoutputStatusEnum.Success) ? OpenAudioPlayStatusEnum.Play : OpenAudioPlayStatusEnum.Stop;
+			Device.AirMirror.OpenAudioPlayState = (state == AudioPlayoutputStatusEnum.Success) ? OpenAudioPlayStatusEnum.Opened : OpenAudioPlayStatusEnum.None;
 			string fromModule = $"setOpenAudioPlayState->{state}";
 			hideGuidTip(fromModule, null);
 			hideviewOperateTip(fromModule);
@@ -270,7 +270,7 @@ namespace GarroVik
 								hideGuidTip(fromModule);
 								if (!_allowARCameraAirrow && Device.IsSupportAR == true)
 								{
-									showviewFirstShowARCamera(isFromBackground: true);
+									showviewFirstShowARCamera(isFirstStep: true);
 								}
 							}
 						}
@@ -284,7 +284,7 @@ namespace GarroVik
 						if (Device.IsSupportAR == true && Device.AirMirror.IsARCamera && AirConfig.ShareInstance.IsFirstStartARCamera && !_isSOSEdit)
 						{
 							AirConfig.ShareInstance.IsFirstStartARCamera = false;
-							showviewFirstShowARCamera(isFromBackground: false);
+							showviewFirstShowARCamera(isFirstStep: false);
 						}
 						else
 						{
@@ -307,7 +307,7 @@ namespace GarroVik
 							if (e.Value != null && Device.AirMirror.OpenVoipPlayState == OpenAudioPlayStatusEnum.Opening)
 							{
 								bool success = Convert.ToInt32(e.Value) == 1;
-								setOpenVoipPlayState(success ? AudioPlayoutputStatusEnum.Success : AudioPlayoutputStatusEnum.Failure, isFromRemote: true);
+								setOpenVoipPlayState(success ? AudioPlayoutputStatusEnum.Success : AudioPlayoutputStatusEnum.Failure, isOpen: true);
 							}
 							break;
 						}
@@ -335,7 +335,7 @@ namespace GarroVik
 					case AirMsgType.RtcIceConnectFail:
 					case AirMsgType.RtcGetConfigFail:
 					case AirMsgType.RtcNetworkFail:
-						setViewFail(AirMirrorError.ConnectFail, fromModule, "", isShowRetryButton: true, 0, e.Type);
+						setViewFail(AirMirrorError.ConnectFail, fromModule, "", closeConnect: true, 0, e.Type);
 						break;
 					case AirMsgType.RtcRootNotAllow:
 					case AirMsgType.RtcRootBreak:
@@ -356,7 +356,7 @@ namespace GarroVik
 						{
 							int errorCode = json.GetInt("errorcode");
 							string errorText = json.GetString("errortext");
-							setViewFail(AirMirrorError.ConnectFail, fromModule, errorText, isShowRetryButton: true, errorCode, e.Type);
+							setViewFail(AirMirrorError.ConnectFail, fromModule, errorText, closeConnect: true, errorCode, e.Type);
 						}
 						break;
 					case AirMsgType.RtcIceDisconnected:
@@ -392,7 +392,7 @@ namespace GarroVik
 						setViewFail(AirMirrorError.ConnectFailBySelf, fromModule);
 						break;
 					case AirMsgType.RtcCantRecvImage:
-						setViewFail(AirMirrorError.CantRecvImage, fromModule, "", isShowRetryButton: true, 0, e.Type, isAutoRetry: true);
+						setViewFail(AirMirrorError.CantRecvImage, fromModule, "", closeConnect: true, 0, e.Type);
 						break;
 					case AirMsgType.NeedAccessAuthorize:
 						if (CurrentView == viewInit)
@@ -442,12 +442,12 @@ namespace GarroVik
 							Log.Information("AirMirror.recv ime event: {0},Device: {1}", imeEvent, Device.Info);
 							if (imeEvent.Compare("ime_show") || imeEvent.Compare("select_airime"))
 							{
-								changeImeState(isImeOn: true);
+								changeImeState(state: true);
 								Device.PipeWebSocket.StartImeHeartBeat();
 							}
 							else if (imeEvent.Compare("select_otherime"))
 							{
-								changeImeState(isImeOn: false);
+								changeImeState(state: false);
 							}
 							break;
 						}
@@ -571,8 +571,8 @@ namespace GarroVik
 			// Clearing the image view must run on the main thread because this method can be
 			// reached from socket callbacks.
 			displayImageView.InvokeOnMainThread(displayImageView.Clear);
-			isSOSEdit = false;
-			endRecording(isStop: false);
+			_isSOSEdit = false;
+			endRecording(showTip: false);
 		}
 
 		private void airMirror_StreamStateChanged(object sender, EventArgs e)
@@ -603,7 +603,7 @@ namespace GarroVik
 				Device.AirMirror.IsRunning = false;
 				Device.PipeWebSocket.Close("closeAirMirror_CallBack");
 				btnResolution.State = NSCellStateValue.Off;
-				endRecording(isStop: false);
+				endRecording(showTip: false);
 				stopVoipTicker();
 				if (_isFullScreen)
 				{
@@ -615,7 +615,7 @@ namespace GarroVik
 				else if (View != null)
 				{
 					CGPoint location = View.Frame.Location;
-					setWindowFrame(new CGRect(location, new CGSize(_windowSize.Width, _windowSize.Height + ((nfloat)((IsInline == false) ? viewTitle.Frame.Height : 0.0)))), animate: false, "closeAirMirror_CallBack");
+					setWindowFrame(new CGRect(location, new CGSize(_windowSize.Width, _windowSize.Height + ((nfloat)((IsInline == false) ? viewTitle.Frame.Height : 0.0)))), resize: false, "closeAirMirror_CallBack");
 				}
 				// Only these two codes show a failure view; other close codes only reset state.
 				switch (e.ErrorCode)
@@ -760,7 +760,7 @@ namespace GarroVik
 				// aborts it, so the next frame recreates it.
 				if (item == null)
 				{
-					ThreadManager.ShareInstance.Add(key, isBackground: true, doAirMirrorScreenshot);
+					ThreadManager.ShareInstance.Add(key, canAbort: true, doAirMirrorScreenshot);
 				}
 				else if ((item.Thread.ThreadState & ThreadState.WaitSleepJoin) == ThreadState.WaitSleepJoin)
 				{

@@ -76,7 +76,7 @@ namespace GarroVik
 					}else {
 						viewSize = View.Superview.Frame;
 					}
-					if (_displayImageType == DisplayImageType.ShowByNormal)
+					if (_displayImageType == AirMirrorDisplayImageTypeEnum.Suitable)
 					{
 						//平铺完整显示
 						frameView = new CGRect(0, 0, viewSize.Width, viewSize.Height);

@@ -629,7 +629,7 @@ namespace GarroVik
 
             // During a screenshot, real VDS or camera mode, input is not sent to the device,
             // unless the camera is AR.
-            if (Device.AirMirror.IsARCamera == false && (isScreenshotOp || isRealVdsMode || isCameraMode))
+            if (Device.AirMirror.IsARCamera == false && (_isScreenshot || isRealVdsMode || isCameraMode))
             {
                 return;
             }
@@ -909,8 +909,8 @@ namespace GarroVik
                 Log.Warning(ex.ToString(), "saveImage");
             }
             // Reset on every path, including early returns that skip it are not covered: the
-            // connection and closing returns above leave isScreenshotOp set.
-            isScreenshotOp = false;
+            // connection and closing returns above leave _isScreenshot set.
+            _isScreenshot = false;
             AirMirrorTipActionCodeEnum actionCode = AirMirrorTipActionCodeEnum.None;
             if (labelMessage.Compare("AirMirror_Screenshot_Save"))
             {
@@ -962,7 +962,7 @@ namespace GarroVik
                     {
                         showViewOperateTip(ResourcesHelper.GetString("AirMirror_Screenshot_Saving"), 60, AirMirrorTipActionCodeEnum.None);
                     }
-                    isScreenshotOp = true;
+                    _isScreenshot = true;
 
                     // Captured before the background work starts, so saveImage can reject results
                     // that belong to a reconnected session.

@@ -506,7 +506,7 @@ namespace GarroVik
                 // The rotation at the start is kept. Width and height are swapped for the other
                 // rotations, so the video keeps the frame size taken here.
                 _recordsRotation = RealRotation;
-                var isHorizontal = RealRotation == ScreenRotationEnum.Default || RealRotation == ScreenRotationEnum.Bottom;
+                var isHorizontal = RealRotation == ScreenRotationEnum.Normal || RealRotation == ScreenRotationEnum.Bottom;
                 int video_width = isHorizontal ? (int)_imgScreenshot.Size.Width : (int)_imgScreenshot.Size.Height;
                 int video_height = isHorizontal ? (int)_imgScreenshot.Size.Height : (int)_imgScreenshot.Size.Width;
                 // The recorder is created with a fixed 10 frames per second.

@@ -463,7 +463,7 @@ namespace GarroVik
                 {
                     // Exceptions are only logged. If one is thrown partway through, the old view
                     // may already be removed while _currentView still refers to it.
-                    Log.Warning(ex);
+                    Log.Warning(ex, "CurrentView");
                 }
             }
         }

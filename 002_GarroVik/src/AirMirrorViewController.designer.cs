@@ -80,19 +80,19 @@ namespace GarroVik
 		private System.Threading.ManualResetEvent _waitVDSAuth; // 等待VDS权限合并阻塞
 		private System.Threading.ManualResetEvent _waitVDSStillAsk; // VDS "仍要询问" 播放阻塞
 
-		private  ScreenRotationEnum _recordsRotation = ScreenRotationEnum.AirScreenRotationEnumHorizontal; 
+		private  ScreenRotationEnum _recordsRotation = ScreenRotationEnum.Left; 
 		/// <summary>
 		/// 手动旋转录制视频方向
 		/// </summary>
-		private  ScreenRotationEnum _manualRotation = ScreenRotationEnum.AirScreenRotationEnumBottom; 
+		private  ScreenRotationEnum _manualRotation = ScreenRotationEnum.Bottom; 
 		/// <summary>
 		/// 手动旋转当前大小
 		/// </summary>
-		private  ScreenRotationEnum _currentRotation = ScreenRotationEnum.AirScreenRotationEnumBottom; 
+		private  ScreenRotationEnum _currentRotation = ScreenRotationEnum.Bottom; 
 		/// <summary>
 		/// 全屏初始化视频方向
 		/// </summary>
-		private  ScreenRotationEnum _screenRotation = ScreenRotationEnum.AirScreenRotationEnumVertical; 
+		private  ScreenRotationEnum _screenRotation = ScreenRotationEnum.Normal; 
 
 		/// <summary>
 		/// 是否在截图内容展示视图

@@ -932,9 +932,9 @@ namespace GarroVik
 			}
 		}
 
-		public void OnCallbackForSwitchAccount()
+		public void OnCallbackForSwitchAccount(bool showAlert = true)
 		{
-			OnCallBack(AirMsgType.SwitchAccount, dev: null, err: null, value: string.Empty);
+			OnCallBack(AirMsgType.SwitchAccount, dev: null, err: null, value: showAlert);
 		}
 
 		public void OnCallbackForChangedLanguageAndAutoLogin()

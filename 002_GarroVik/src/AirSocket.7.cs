@@ -145,7 +145,7 @@ namespace GarroVik
                     // code against any NetworkErrorEnum value.
                     int netErrCode = loginrst.ErrorCode.Value;
                     bool netWrokErr = Enum.GetValues(typeof(NetworkErrorEnum)).Cast<object>().Any(e => netErrCode == Convert.ToInt32(e));
-                    args = new LoginEventArg(-1130000 + netErrCode, loginrst.Message ?? "", null);
+                    args = new LoginEventArg(-1130000 + netErrCode, "", null);
                     onLoginCallBack(netWrokErr ? AirMsgType.UserLoginNetworkError : AirMsgType.UserLoginFailed, args);
                     return;
                 }
@@ -175,7 +175,7 @@ namespace GarroVik
 
                 // The returned account must equal the one entered, ignoring case and surrounding
                 // spaces; otherwise the request for the entered account is handed back.
-                if (usr != null && !usr.Account.IsEmpty() && !acct.IsEmpty() && string.Compare(usr.Account.Trim(), acct.Trim(), true) != 0)
+                if (usr != null && !usr.Account.IsEmpty() && string.Compare(usr.Account.Trim(), acct.Trim(), true) != 0)
                 {
                     args = new LoginEventArg(-1120003, AirHelper.GetLoginReq(acct, pwd, validCode, validType), jsonObj);
                     onLoginCallBack(AirMsgType.UserAccountDoesNotMatch, args);
@@ -183,15 +183,15 @@ namespace GarroVik
                 }
 
                 var loginStatus = (UserLoginStatusEnum)signIn.Code;
-                // A valid remote-support user counts as success even when the overall sign-in code
-                // reports a failure.
+                // A valid remote-support user (one whose own sign-in succeeded, as AirUser.IsValid
+                // means) counts as success even when the overall sign-in code reports a failure.
                 if (loginStatus != UserLoginStatusEnum.Success && rsUser.LoginStatus == UserLoginStatusEnum.Success)
                 {
                     loginStatus = UserLoginStatusEnum.Success;
                 }
                 // Codes share the -1100000 base and are always negative, so status 3 gives
                 // -1100003.
-                args = new LoginEventArg(-1100000 + ((int)loginStatus > 0 ? -(int)loginStatus : (int)loginStatus), signIn.Msg.IsEmpty() ? jsonStr : signIn.Msg, jsonObj);
+                args = new LoginEventArg(-1100000 + ((int)loginStatus > 0 ? -(int)loginStatus : (int)loginStatus), signIn.Msg ?? jsonStr, jsonObj);
                 switch (loginStatus)
                 {
                     case UserLoginStatusEnum.LoginAccountDoesnotExist:
@@ -405,8 +405,6 @@ namespace GarroVik
                     Log.Warning(ex, "AirSocket.Logout");
                 }
                 UserDeviceGroups = null;
-                SOSDevices.Clear();
-                mlstHistoryMsg.Clear();
                 User = null;
                 RSUser = null;
                 mSessionToken = string.Empty;
@@ -587,7 +585,7 @@ namespace GarroVik
                 }
                 JObject json = new JObject
                 {
-                    { CommonKeys.accountid, mUser.AccountId }
+                    { "account_id", mUser.AccountId }
                 };
                 string q = AirHelper.GetEncryptString(json.ToString(Formatting.None), AirCommon.Get_Business_Key);
                 ExecuteResult result = WebHelper.ShareInstance.GetString(string.Format(AirSetting.UrlGetBusinessGroup, q), mSessionToken, LAN_DATA_TIMEOUT, AirHelper.Biz_Mode_Type);
@@ -646,7 +644,8 @@ namespace GarroVik
 
         /// <summary>
         /// A notice for each device of the new list that is still marked new (refreshDevices clears
-        /// the mark of every device that was already in the list).
+        /// the mark of every device that was already in the list): the add-device title over the
+        /// device's name.
         /// </summary>
         private void addNewDeviceNotify(List<AirDevice> devices)
         {
@@ -656,7 +655,7 @@ namespace GarroVik
             }
             foreach (var dev in devices.Where(aa => aa.IsNewDevice))
             {
-                CreateCustomNotify(dev, string.Format("Parent_Device_Add".LocalString(), dev.Name));
+                CreateCustomNotify(dev, dev.Name, "Parent_Device_Add".LocalString());
             }
         }
 
@@ -755,11 +754,11 @@ namespace GarroVik
                     }
                     if (!dev.IsLinked)
                     {
+                        dev.LinkWatch.Start();
                         LinkWan(dev, fromModule);
-                        if (!dev.IsLinked)
-                        {
-                            dev.LinkWatch.Wait(WanConnTimeout);
-                        }
+                        // Every reply of the device to its check-login finishes the link watch, so
+                        // the wait ends with the first answer or after the WAN timeout.
+                        Utility.WaitSeconds(WanConnTimeout, () => dev.IsLinked || dev.LinkWatch.IsStarted != true);
                     }
                     bool linked = dev.IsLinked;
                     OnCallBack(linked ? AirMsgType.LinkDevice : AirMsgType.LinkDeviceFail, dev);

@@ -44,7 +44,7 @@ namespace GarroVik
                     return SortForFriend(aItem, bItem);
                 if (aItem.TransferFrom == AirTransferFrom.Nearby && bItem.TransferFrom == AirTransferFrom.Nearby)
                     return SortForNearby(aItem, bItem);
-                if (aItem.TransferFrom == AirTransferFrom.None && bItem.TransferFrom == AirTransferFrom.None)
+                if (aItem.TransferFrom == AirTransferFrom.Transfer && bItem.TransferFrom == AirTransferFrom.Transfer)
                     return SortForDevice(aItem, bItem);
             }
             catch

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SeldeVia;
-using GarroVikUtility.Model;
 using Foundation;
 using Newtonsoft.Json.Linq;
 
@@ -456,6 +455,22 @@ namespace GarroVik
 				}
 			} catch (Exception ex) {
 				Log.Warning (ex, "AirRSUser.Convert");
+			}
+		}
+
+		/// <summary>
+		/// The sign-in's remote-support part: ParseRS fills this user's empty fields, and rsUser
+		/// gets the login status and the member data. The shared account id is taken from it only
+		/// when nothing set it before.
+		/// </summary>
+		public void ParseRSData(JsonObject dict, AirRSUser rsUser) {
+			ParseRS(dict);
+			rsUser.LoginStatus = this.RS_LoginStatus;
+			var data = dict.GetObject("rs_data")?.GetObject("data");
+			if (data != null) {
+				rsUser.ParseData(data);
+				if (AirConfig.ShareInstance.AccountID.IsEmpty())
+					AirConfig.ShareInstance.AccountID = rsUser.AccountId;
 			}
 		}
 

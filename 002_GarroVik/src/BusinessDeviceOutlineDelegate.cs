@@ -384,7 +384,7 @@ namespace GarroVik
 				bool isDevice = objitem.ItemType == BusinessItemTypeEnum.Device;
 				// The rows "no.devices" and "mc.disableduser" are placeholders, so they get no
 				// checkbox and show the item's own name.
-				bool isdis = (objitem.ItemType == BusinessItemTypeEnum.Default) && (objitem.Identifier.Compare("no.devices") || objitem.Identifier.Compare("mc.disableduser"));
+				bool isdis = (objitem.ItemType == BusinessItemTypeEnum.Item) && (objitem.Identifier.Compare("no.devices") || objitem.Identifier.Compare("mc.disableduser"));
 
 				if (isDevice && objitem.Device == null)
 				{
@@ -508,8 +508,8 @@ namespace GarroVik
 						var itemNameView = columnView.GetSubViewForIdentifier("itemname");
 						if (itemNameView != null)
 						{
-							itemNameView.Hidden = objitem.ItemType != BusinessItemTypeEnum.Default;
-							if (objitem.ItemType == BusinessItemTypeEnum.Default)
+							itemNameView.Hidden = objitem.ItemType != BusinessItemTypeEnum.Item;
+							if (objitem.ItemType == BusinessItemTypeEnum.Item)
 							{
 								var _itemNameView = itemNameView.ToObject<NSTextField>();
 								_itemNameView.StringValue = objitem.Name;
@@ -670,7 +670,7 @@ namespace GarroVik
 		private void setGroupNameView(NSView subview,BusinessItem objitem)
 		{
 			//设备and默认是否是多态或禁用
-			bool isHidden = objitem.ItemType == BusinessItemTypeEnum.Default
+			bool isHidden = objitem.ItemType == BusinessItemTypeEnum.Item
 									|| objitem.ItemType == BusinessItemTypeEnum.Device;
 			if (!isHidden)
 			{

@@ -3687,7 +3687,7 @@ namespace GarroVik
             if (outlineView.SortDescriptors.Length > 0)
             {
                 NSSortDescriptor descriptor = outlineView.SortDescriptors[0];
-                SortMode_Enum sortMode = descriptor.Ascending ? SortMode_Enum.ByAscending : SortMode_Enum.ByDescending;
+                SortMode_Enum sortMode = descriptor.Ascending ? SortMode_Enum.Asc : SortMode_Enum.Desc;
                 // Column sort keys may be "a|b", in which case the second piece is the property
                 // sorted on.
                 string[] keys = descriptor.Key.Split(new string[] { "|" }, StringSplitOptions.None);

@@ -5,7 +5,7 @@ namespace GarroVik
 {
     public class CustomTextFieldFormatter : NSFormatter
     {
-        public delegate bool IsPartialStringValidHander(string partialString, out string newString);
+        public delegate bool IsPartialStringValidHander(CustomTextFieldFormatter formatter, string partialString, out string newString);
 
         public event IsPartialStringValidHander IsPartialStringValidEvent;
         private readonly int _maxLength;
@@ -14,6 +14,20 @@ namespace GarroVik
         {
             _maxLength = maxLength;
         }
+
+        /// <summary>
+        /// Becomes the field's formatter at once, so a caller that only keeps the formatter (to
+        /// handle IsPartialStringValidEvent) still has it in force.
+        /// </summary>
+        public CustomTextFieldFormatter(NSTextField textField, int maxLength) : this(maxLength)
+        {
+            if (textField != null)
+            {
+                textField.Formatter = this;
+            }
+        }
+
+        public int MaxLength => _maxLength;
 
         public override string StringFor(NSObject value)
         {
@@ -37,7 +51,7 @@ namespace GarroVik
 
             if (IsPartialStringValidEvent != null)
             {
-                return IsPartialStringValidEvent(partialString, out newString);
+                return IsPartialStringValidEvent(this, partialString, out newString);
             }
             // Too long input is rejected, with newString holding the first _maxLength characters.
             if (partialString.Length > _maxLength)

@@ -106,6 +106,8 @@ namespace GarroVik
 		BizSendFile = 7,
 		RemoteSupport = 8,
 		RemoteSupport_SR = 9,  //主机发起传送
+		StunMAC = 10,//a device the list shows with its avatar, as Nearby; nothing sets it here
+		Server = 11,//a transfer header's "came through the server": the phone's code is not in this source, 11 is one no header here carries
 	}
 
 	public enum AirTransferGroupKey
@@ -178,6 +180,7 @@ namespace GarroVik
 		DisabledUser = 1,
 		NoDevices = 2,
 		DisplayUrl = 3,
+		UnBoundDevice = 4,
 	}
 	public static class BusinessItemKey
 	{
@@ -416,6 +419,7 @@ namespace GarroVik
 		GotFocus = 6,
 		Added = 7,
 		ExitEditMode = 8,
+		MouseClick = 9,
 	}
 
 	enum ExecuteResultEnum
@@ -453,6 +457,8 @@ namespace GarroVik
 		None = 0,           
 		Succeed = 1,        
 		Failure = 2,        
+		Lan = 3,
+		Wan = 4,
 	}
 
 	public enum GestureTypeEnum
@@ -493,6 +499,7 @@ namespace GarroVik
 		ImageTitleDescription = 1,
 		Progress = 2,
 		Text = 3,
+		ImageDescriptionTitle = 4,
 	}
 
 	public delegate NSView HitTestDelegate (CGPoint aPoint);
@@ -965,6 +972,7 @@ namespace GarroVik
 		Unknow = -1,
 		Normal = 0,
 		Nearby = 1,
+		Auto = 2,//shown while files are dragged over the panel (MenubarPanelController)
 	}
 
 	/// <summary>
@@ -1024,6 +1032,11 @@ namespace GarroVik
 		None = 0,
 		Opening = 1,
 		Opened = 2,
+		// The phone's sound is Play or Stop, the voice call Opened or Closed; the stopped and closed
+		// states are the idle one, so a session starts (None) as stopped and closed.
+		Play = Opened,
+		Stop = None,
+		Closed = None,
 	}
 
 	public enum PerformActionEnum

@@ -18,7 +18,7 @@ namespace GarroVik
             // and overdue flags decide instead.
             return user.LoginStatus == LoginStatus.ExpireLongTime ||
                user.LoginStatus == LoginStatus.ExpireShortTime ||
-               (user.RSType != RSTypeEnum.Free && user.Expire_Days <= 7 && user.Expire_Days > 0) ||
+               (user.RSType != RSTypeEnum.None && user.Expire_Days <= 7 && user.Expire_Days > 0) ||
                user.IsTrialUserOverdue || user.IsPayUserOverdue ||
                 user.CounselorLimit < user.CounselorUsingCount;
         }
@@ -239,7 +239,7 @@ namespace GarroVik
 
         public static bool CanbeIgnored(this AirMirrorError error)
         {
-            return error == AirMirrorError.ErrorNone
+            return error == AirMirrorError.Unknow
                 || error == AirMirrorError.ScreenCap_ScreenOff
                 || error == AirMirrorError.ScreenCap_NotReady
                 || error == AirMirrorError.ScreenCap_NoScreenFailed;
@@ -605,7 +605,7 @@ namespace GarroVik
         public static void SetCheckState(this BusinessItem item, bool state, bool onlyBack = false)
         {
             item.IsChecked = state;
-            if (item.ItemType == BusinessItemTypeEnum.DeviceGroup)
+            if (item.ItemType == BusinessItemTypeEnum.Groups)
             {
                 if (onlyBack)
                 {
@@ -788,7 +788,7 @@ namespace GarroVik
             {
                 Id = group.Id,
                 Name = name,
-                ItemType = BusinessItemTypeEnum.DeviceGroup,
+                ItemType = BusinessItemTypeEnum.Groups,
                 GroupName = name,
                 Index = index,
                 IsExpand = item != null && item.IsExpand
@@ -865,7 +865,7 @@ namespace GarroVik
                 for (int i = item.Children.Count - 1; i >= 0; i--)
                 {
                     var node = item.Children[i];
-                    if (node.ItemType == BusinessItemTypeEnum.DeviceGroup)
+                    if (node.ItemType == BusinessItemTypeEnum.Groups)
                     {
                         // A group whose Children list is null throws here. The exception is logged
                         // and the rest of the pruning stops.
@@ -925,7 +925,7 @@ namespace GarroVik
             var result = item.Children.FindAll(aa => aa.ItemType == BusinessItemTypeEnum.Device).Count;
             foreach (var node in item.Children)
             {
-                if (node.ItemType == BusinessItemTypeEnum.DeviceGroup)
+                if (node.ItemType == BusinessItemTypeEnum.Groups)
                 {
                     result += node.ChildDevicesCount();
                 }
@@ -939,7 +939,7 @@ namespace GarroVik
             var result = item.Children.FindAll(aa => aa.ItemType == BusinessItemTypeEnum.Device && aa.Device.IsUIOnline()).Count;
             foreach (var node in item.Children)
             {
-                if (node.ItemType == BusinessItemTypeEnum.DeviceGroup)
+                if (node.ItemType == BusinessItemTypeEnum.Groups)
                 {
                     result += node.ChildOnlineDevicesCount();
                 }

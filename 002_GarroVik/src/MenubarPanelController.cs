@@ -888,7 +888,7 @@ namespace GarroVik
 							var aAlert = new AirAlert (string.Format (ResourcesHelper.GetString ("Transfer_Nearby_AddFriend_Title"), dev.Mail), ResourcesHelper.GetString ("Common_OK"), ResourcesHelper.GetString ("Common_Cancel"), ResourcesHelper.GetString ("Transfer_Nearby_AddFriend_Text")) {
 								Icon = ResourcesHelper.GetImage ("add_friend.png"),
 								Action = (obj) => {
-									TDConnector.ShareInstance.Collect (dev, AirModelKey.PopupAddFriendFromNearby, obj == AirAlert.DefaultButton ? AirModelKey.APAlertAddFriendOK : AirModelKey.APAlertAddFriendCancel);
+									TDConnector.ShareInstance.Collect (dev, AirModelKey.PopupAddFriendFromNearby, obj == AirAlert.DefaultButton ? AirModelKey.AllowAddFriend : AirModelKey.DenyAddFriend);
 									if (obj == AirAlert.DefaultButton) {
 										var thread = new Thread (new ThreadStart (delegate {
 											try {
@@ -1359,7 +1359,7 @@ namespace GarroVik
                                     button.Window.Close();
                                     break;
                                 case (int)TBSheetWindowResult.OK:
-                                    TDConnector.ShareInstance.Collect(task.Device, AirModelKey.PopupWindow, task.IsRetry ? AirModelKey.TransferTransferByCloudTransferAgainBtn : AirModelKey.TransferTransferByCloudTransferFailedBtn);
+                                    TDConnector.ShareInstance.Collect(task.Device, AirModelKey.PopupWindow, task.IsRetry ? AirModelKey.RetryUploadCloud : AirModelKey.UploadCloud);
                                     task.IsCloud = true;
                                     TransferManager.ShareInstance.Continue(task);
                                     if (button.State == NSCellStateValue.On) {
@@ -1569,7 +1569,7 @@ namespace GarroVik
 					if (!showProgress) {
 						aDevice.TaskDescription = ResourcesHelper.GetString ("Transfer_HasFailure");
 					} else {
-						if (task.Status == TaskStatusEnum.Pending || task.Status == TaskStatusEnum.Connecting) {
+						if (task.Status == TaskStatusEnum.Wait || task.Status == TaskStatusEnum.Connecting) {
 							aDevice.TaskDescription = ResourcesHelper.GetString ("Transfer_Connecting");
 						} else {
 							aDevice.TaskDescription = string.Format ("{0}/{1}\t\t{2}", currentCompletedTaskCount, totalCount, task.Speed);
@@ -2208,7 +2208,7 @@ namespace GarroVik
 					showAlert ();
 
 					IsSheetMode = false;
-					TDConnector.ShareInstance.Collect (null, AirModelKey.PopupAddFriendFromEmail, code == 1 ? AirModelKey.APAlertAddFriendOK : AirModelKey.APAlertAddFriendCancel);
+					TDConnector.ShareInstance.Collect (null, AirModelKey.PopupAddFriendFromEmail, code == 1 ? AirModelKey.AllowAddFriend : AirModelKey.DenyAddFriend);
 					if (code == 1) {
 						// 确定
 						var aFrd = (AirFriend)obj;

@@ -840,7 +840,7 @@ namespace GarroVik
                 if (device != null) {
                     // ShowDeviceInfo is only decided once: if still unset, the sender device is
                     // shown only when at most one device is connected.
-                    if (device.TransferFrom == AirTransferFrom.UserHandle && !airNotify.ShowDeviceInfo.HasValue) {
+                    if (device.TransferFrom == AirTransferFrom.Transfer && !airNotify.ShowDeviceInfo.HasValue) {
                         //　是自己设备并且是后台收到的消息
                         airNotify.ShowDeviceInfo = _socket.DeviceCount <= 1;
                     }

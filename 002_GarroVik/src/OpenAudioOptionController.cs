@@ -42,7 +42,7 @@ namespace GarroVik
 		public override NSWindow Window
 		{
 			get { return alert.Window; }
-			set { }
+			set { base.Window = value; }
 		}
 
 		public override void ShowWindow(NSObject sender)

@@ -441,7 +441,7 @@ namespace GarroVik
             }
             else
             {
-                btnConnect.Enabled = (!state && (rsUser.RSType != RSTypeEnum.FREE_VERSION || allowsUse));
+                btnConnect.Enabled = (!state && (rsUser.RSType != RSTypeEnum.None || allowsUse));
             }
             if (tip.IsNotEmpty())
             {
@@ -1109,7 +1109,7 @@ namespace GarroVik
             }
             else
             {
-                btnConnect.Enabled = (_socket.RSUser.RSType != RSTypeEnum.FREE_VERSION && allowsUse);
+                btnConnect.Enabled = (_socket.RSUser.RSType != RSTypeEnum.None && allowsUse);
             }
         }
 

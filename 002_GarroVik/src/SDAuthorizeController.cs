@@ -236,9 +236,9 @@ namespace GarroVik
 
 				sdauthorize.HideTitleBar ();
 				sdauthorize.UseAquaAppearnce ();
-				sdauthorize.StandWindowButtonHide(NSWindowButton.MiniaturizeButton,null);
-				sdauthorize.StandWindowButtonHide(NSWindowButton.ZoomButton,null);
-				sdauthorize.StandWindowButtonHide(NSWindowButton.CloseButton, btnClose_Activated);
+				sdauthorize.StandWindowButtonHide (NSWindowButton.MiniaturizeButton,null);
+				sdauthorize.StandWindowButtonHide (NSWindowButton.ZoomButton,null);
+				sdauthorize.StandWindowButtonHide (NSWindowButton.CloseButton, btnClose_Activated);
 				ShouldCascadeWindows = false;
 				Window.BackgroundColor = ThemeColor.White;
 				var view = new TBTitleView (Window.Frame.Size, 30, StandWindowButtonEnum.None) {

@@ -258,14 +258,14 @@ namespace GarroVik
                 // whole item.
                 if (align == ScreenshotImageAlignEnum.None && item.DrawPath != null)
                 {
-                    align = item.DrawPath.Contains(point) ? ScreenshotImageAlignEnum.All : ScreenshotImageAlignEnum.None;
+                    align = item.DrawPath.Contains(point) ? ScreenshotImageAlignEnum.Inside : ScreenshotImageAlignEnum.None;
                 }
             }
             else if (item.DrawType == ScreenshotImageDrawItemTypeEnum.Pen)
             {
                 if (item.DrawPath != null)
                 {
-                    align = item.DrawPath.Contains(point) ? ScreenshotImageAlignEnum.All : ScreenshotImageAlignEnum.None;
+                    align = item.DrawPath.Contains(point) ? ScreenshotImageAlignEnum.Inside : ScreenshotImageAlignEnum.None;
                 }
             }
             else

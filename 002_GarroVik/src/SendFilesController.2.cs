@@ -54,7 +54,7 @@ namespace GarroVik
 					tbvUploadTask.ReloadData(NSIndexSet.FromIndex(index), NSIndexSet.FromIndex(0));
 				}
 
-				var hasNotFinish = tbvTaskDataSource.Items.Any((TaskInfo aa) => ((aa.Status == TaskStatusEnum.Waiting) || (aa.Status == TaskStatusEnum.Start)));
+				var hasNotFinish = tbvTaskDataSource.Items.Any((TaskInfo aa) => ((aa.Status == TaskStatusEnum.Wait) || (aa.Status == TaskStatusEnum.Start)));
 
 				// The OK button is re-evaluated only when a task ends and no task is still waiting
 				// or running. It is enabled if at least one file completed, so a batch where every

@@ -215,7 +215,7 @@ namespace GarroVik
 
 			var ds = tbvUploadTaskDataSource;
 			// Distribution is refused while any upload is still waiting or running.
-			if (ds.Items.Any (aa => aa.Status == TaskStatusEnum.Waiting || aa.Status == TaskStatusEnum.Start)) {
+			if (ds.Items.Any (aa => aa.Status == TaskStatusEnum.Wait || aa.Status == TaskStatusEnum.Start)) {
 				showTextAlertOK (ObjectExtension.LocalBString ("SendFiles_TaskIsRun_Prompt", true), "");
 				return;
 			}

@@ -207,7 +207,7 @@ namespace GarroVik
         {
             if (sender == viewGestureGuid)
             {
-                if (e == MouseOperateEnum.MouseEntered)
+                if (e == MouseOperateEnum.Enter)
                 {
                     imgGuidRightImage.Image = NSImageExtension.LocalImage("rs_arrow_hover.png");
                 }
@@ -218,7 +218,7 @@ namespace GarroVik
             }
             else
             {
-                if (e == MouseOperateEnum.MouseEntered)
+                if (e == MouseOperateEnum.Enter)
                 {
                     imgControlRight.Image = NSImageExtension.LocalImage("rs_arrow_hover.png");
                 }

@@ -114,7 +114,7 @@ namespace GarroVik
                         continue;
                     }
 
-                    if (task.Status == TaskStatusEnum.wait && task.IsDownload)
+                    if (task.Status == TaskStatusEnum.Wait && task.IsDownload)
                     {
                         continue;
                     }

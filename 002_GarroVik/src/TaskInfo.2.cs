@@ -46,6 +46,7 @@ namespace GarroVik
         Verifying = 2,
         Cancelled = 3,
         Allows = 4,
+        Refused = -100,//the phone's reply code for a refused batch is not in this source: -100 is one no reply carries, so a refusal reads as an unknown reply
     }
 
     //传输状态

@@ -189,6 +189,13 @@ namespace GarroVik
             this.TextColor = textColor;
             this.NeedsDisplay = true;
         }
+        /// <summary>
+        /// The input-box style the other input views get with SetStyle(true, 2).
+        /// </summary>
+        public void SetStyle()
+        {
+            SetStyle(true, 2);
+        }
         public void SetStyle(bool drawOuterboder, float cornerRadius)
         {
             this.DrawOuterBorder = drawOuterboder;

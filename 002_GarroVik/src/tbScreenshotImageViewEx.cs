@@ -371,7 +371,7 @@ namespace GarroVik
 
 
 
-        void onMouseEvent(CGPoint locationPoint, MouseEventTypeEnum eventType, bool hasOtherPoint = false, bool canDoGestures = true, MouseTypeEnum mouseType = MouseTypeEnum.Left, bool isMouseDragged = false)
+        void onMouseEvent(CGPoint locationPoint, MouseEventTypeEnum eventType, bool hasOtherPoint = false, bool canDoGestures = true, MouseTypeEnum mouseType = MouseTypeEnum.LeftMouse, bool isMouseDragged = false)
         {
             // Gesture detection runs on mouse-up before the event is forwarded.
             if (eventType == MouseEventTypeEnum.MouseUp && AllowsGestures && canDoGestures)
@@ -462,11 +462,11 @@ namespace GarroVik
                 //左右滑动
                 if (xDist < 0)
                 {
-                    this.onMouseGesturesEvent(GestureTypeEnum.Left, _lastLocation, currLocation, (int)startTicks);
+                    this.onMouseGesturesEvent(GestureTypeEnum.LeftScroll, _lastLocation, currLocation, (int)startTicks);
                 }
                 else
                 {
-                    this.onMouseGesturesEvent(GestureTypeEnum.Right, _lastLocation, currLocation, (int)startTicks);
+                    this.onMouseGesturesEvent(GestureTypeEnum.RightScroll, _lastLocation, currLocation, (int)startTicks);
                 }
             }
             else
@@ -474,11 +474,11 @@ namespace GarroVik
                 //上下滑动
                 if (yDist < 0)
                 {
-                    this.onMouseGesturesEvent(GestureTypeEnum.TopBottom, _lastLocation, currLocation, (int)startTicks);
+                    this.onMouseGesturesEvent(GestureTypeEnum.DownScroll, _lastLocation, currLocation, (int)startTicks);
                 }
                 else
                 {
-                    this.onMouseGesturesEvent(GestureTypeEnum.BottomTop, _lastLocation, currLocation, (int)startTicks);
+                    this.onMouseGesturesEvent(GestureTypeEnum.UpScroll, _lastLocation, currLocation, (int)startTicks);
                 }
             }
         }
@@ -582,7 +582,7 @@ namespace GarroVik
                 {
                     this._lastMouseMove = mpt;
                     this._dtSendMouseMove = DateTime.UtcNow;
-                    this.onMouseEvent(mpt, MouseEventTypeEnum.MouseMove, false, true, MouseTypeEnum.Left, false);
+                    this.onMouseEvent(mpt, MouseEventTypeEnum.MouseMove, false, true, MouseTypeEnum.LeftMouse, false);
                 }else
                 {
                     // Forwarded hover moves are sent at most once every 10 ms, and only while no
@@ -591,7 +591,7 @@ namespace GarroVik
                     {
                         this._lastMouseMove = mpt;
                         this._dtSendMouseMove = DateTime.UtcNow;
-                        this.onMouseEvent(mpt, MouseEventTypeEnum.MouseMove, false, true, MouseTypeEnum.Left, false);
+                        this.onMouseEvent(mpt, MouseEventTypeEnum.MouseMove, false, true, MouseTypeEnum.LeftMouse, false);
                     }
                     
                 }
@@ -716,16 +716,16 @@ namespace GarroVik
                                 // than 3 points and was held at least MousePressTimer seconds.
                                 if (xDist <= 3 && yDist <= 3 && endTicks >= this.MousePressTimer * 1000)
                                 {
-                                    this.onMouseGesturesEvent(GestureTypeEnum.Press, _lastLocation, _lastLocation, (int)endTicks);
+                                    this.onMouseGesturesEvent(GestureTypeEnum.LongClick, _lastLocation, _lastLocation, (int)endTicks);
                                 }
                                 else
                                 {
-                                    this.onMouseEvent(mpt, MouseEventTypeEnum.MouseUp, false, !_lastLocation.IsEmpty && !AllowsDrawGraphics, MouseTypeEnum.Left, true);
+                                    this.onMouseEvent(mpt, MouseEventTypeEnum.MouseUp, false, !_lastLocation.IsEmpty && !AllowsDrawGraphics, MouseTypeEnum.LeftMouse, true);
                                 }
                             }
                             else
                             {
-                                this.onMouseEvent(mpt, MouseEventTypeEnum.MouseUp, false, !_lastLocation.IsEmpty && !AllowsDrawGraphics, MouseTypeEnum.Left, true);
+                                this.onMouseEvent(mpt, MouseEventTypeEnum.MouseUp, false, !_lastLocation.IsEmpty && !AllowsDrawGraphics, MouseTypeEnum.LeftMouse, true);
                             }
 
                             if (AllowsDrawGraphics)
@@ -784,14 +784,14 @@ namespace GarroVik
                     case NSEventType.LeftMouseDragged:
                         if (isInRect)
                         {
-                            this.onMouseEvent(mpt, MouseEventTypeEnum.MouseMove, false, true, MouseTypeEnum.Left, true);
+                            this.onMouseEvent(mpt, MouseEventTypeEnum.MouseMove, false, true, MouseTypeEnum.LeftMouse, true);
                         }
                         else
                         {
                             // When the drag leaves the view, a mouse-up is forwarded to the
                             // remote. The loop keeps running when drawing or view dragging is on,
                             // so a resize that began at a corner is not cut off.
-                            this.onMouseEvent(mpt, MouseEventTypeEnum.MouseUp, false, !_lastLocation.IsEmpty, MouseTypeEnum.Left, true); //必须是有左键按下过才算
+                            this.onMouseEvent(mpt, MouseEventTypeEnum.MouseUp, false, !_lastLocation.IsEmpty, MouseTypeEnum.LeftMouse, true); //必须是有左键按下过才算
                             //缩放窗口时不用，有些应用直接拉左下或右下角之前就按下了，导致不能缩放
                             if (!AllowsDrawGraphics && !AllowDragMoveView)
                             {
@@ -944,7 +944,7 @@ namespace GarroVik
         {
             if (!this.allowsMouseDown(true)) return;
 
-            this.onMouseEvent(theEvent.LocationInWindow, MouseEventTypeEnum.MouseDown, true, true, MouseTypeEnum.Right);
+            this.onMouseEvent(theEvent.LocationInWindow, MouseEventTypeEnum.MouseDown, true, true, MouseTypeEnum.RightMouse);
 
             var isExit = true;
             while (isExit)
@@ -961,17 +961,17 @@ namespace GarroVik
                         {
                             this.AddCursorRect(this.VisibleRect(), NSCursor.OpenHandCursor);
                         }
-                        this.onMouseEvent(theEvent.LocationInWindow, MouseEventTypeEnum.MouseUp, true, false, MouseTypeEnum.Right, true);
+                        this.onMouseEvent(theEvent.LocationInWindow, MouseEventTypeEnum.MouseUp, true, false, MouseTypeEnum.RightMouse, true);
                         isExit = false;
                         break;
                     case NSEventType.RightMouseDragged:
                         if (isInRect)
                         {
-                            this.onMouseEvent(theEvent.LocationInWindow, MouseEventTypeEnum.MouseMove, true, true, MouseTypeEnum.Right, true);
+                            this.onMouseEvent(theEvent.LocationInWindow, MouseEventTypeEnum.MouseMove, true, true, MouseTypeEnum.RightMouse, true);
                         }
                         else
                         {
-                            this.onMouseEvent(theEvent.LocationInWindow, MouseEventTypeEnum.MouseUp, true, true, MouseTypeEnum.Right, true);
+                            this.onMouseEvent(theEvent.LocationInWindow, MouseEventTypeEnum.MouseUp, true, true, MouseTypeEnum.RightMouse, true);
                             isExit = false;
                         }
                         break;

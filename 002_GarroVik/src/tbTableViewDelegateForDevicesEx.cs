@@ -202,7 +202,7 @@ namespace GarroVik
                                                             // "#bind.device#" entries show no tooltip. Other
                                                             // devices show their status image and status
                                                             // tooltip.
-                                                            case AirTransferFrom.None:
+                                                            case AirTransferFrom.Transfer:
                                                                 if (device.DeviceType == AirDeviceType.iOS)
                                                                 {
                                                                     ((NSImageView)subview).Image = device.StatusRegularImage;
@@ -260,7 +260,7 @@ namespace GarroVik
                                                                 }
                                                                 else if (device.Status == AirDeviceStatus.Wan)
                                                                 {
-                                                                    if (device.TransferFrom != AirTransferFrom.None && device.NetOption.UseWiFi)
+                                                                    if (device.TransferFrom != AirTransferFrom.Transfer && device.NetOption.UseWiFi)
                                                                     {
                                                                         subview.Hidden = true;
                                                                         break;

@@ -251,7 +251,7 @@ namespace GarroVik
 													{
 														subV.Hidden = false;
 														subV.ToolTip = string.Empty;
-														if (dev.TransferFrom == AirTransferFrom.Own) {;
+														if (dev.TransferFrom == AirTransferFrom.Transfer) {;
 															if (dev.DeviceType == AirDeviceType.iOS) {
 																//不用显示顶底菜单状态  -> 设备名旁显示boxIP
 																subV.ToObject<NSImageView> ().Image = dev.StatusRegularImage;
@@ -287,7 +287,7 @@ namespace GarroVik
 																// The cloud icon shows only for WAN devices that are
 																// linked and are either own devices or not using
 																// WiFi.
-																if((dev.TransferFrom == AirTransferFrom.Own)  ||!dev.NetOption.UseWiFi) {
+																if((dev.TransferFrom == AirTransferFrom.Transfer)  ||!dev.NetOption.UseWiFi) {
 																	if (dev.IsLinked) {
 																		subV.ToObject<NSImageView> ().Image = ResourcesHelper.GetImage ("icon_cloud");
 																	} else {
@@ -313,8 +313,8 @@ namespace GarroVik
 														phoneL.IsSelected = isSelectedRow;
 														// The text starts at x 77 for own devices and at x
 														// 64 for all others.
-														subV.SetFrameOrigin (new CGPoint (dev.TransferFrom== AirTransferFrom.Own?77:64, subV.Frame.Y));
-														if (dev.TransferFrom == AirTransferFrom.Own) {
+														subV.SetFrameOrigin (new CGPoint (dev.TransferFrom== AirTransferFrom.Transfer?77:64, subV.Frame.Y));
+														if (dev.TransferFrom == AirTransferFrom.Transfer) {
 															if (dev.DeviceType == AirDeviceType.iOS) {
 																// Own iOS devices show an http address on port 8888.
 																// With no NetOption the text is empty.
@@ -334,7 +334,7 @@ namespace GarroVik
 													break;
 												case "imgstate":
 													{
-														if (dev.TransferFrom == AirTransferFrom.Own) {
+														if (dev.TransferFrom == AirTransferFrom.Transfer) {
 															if(dev.DeviceType == AirDeviceType.iOS) {
 																(subV as NSImageView).Image = ResourcesHelper.GetImage("icon_online.png");
 															} else {

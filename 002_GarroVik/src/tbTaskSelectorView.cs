@@ -302,7 +302,7 @@ namespace GarroVik
 		}
 		private void onMouseOperate(bool value)
 		{
-			MouseOperate?.Invoke(this, value ? MouseOperateEnum.Enter : MouseOperateEnum.Exit);
+			MouseOperate?.Invoke(this, value ? MouseOperateEnum.Enter : MouseOperateEnum.Exist);
 		}
 
 		private bool isMouseDown {

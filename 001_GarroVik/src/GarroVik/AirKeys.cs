@@ -65,5 +65,13 @@ namespace GarroVik
         public const string Open_AirMirror = "Open_AirMirror";
 
         public const string ResetRemoteSupportKey = "reset_remotesupport";
+
+        /// <summary>
+        /// Keys and version of the phone agent's clipboard call (PasteboardWatcher): not in this
+        /// source, so null like a hidden string, and the call fails and is logged.
+        /// </summary>
+        public static readonly string Data;
+        public static readonly string Version;
+        public static readonly string Version2;
     }
 }

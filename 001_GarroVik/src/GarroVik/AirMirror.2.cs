@@ -331,7 +331,7 @@ namespace GarroVik
 				endy, duration);
 			Log.Debug("执行手势：", url);
 			var phoneResult = Ld0V68s1dCj.GetDataFromPhone(Device, url, 15, WaitVdsAuthTimeout, true, false, null,
-				"", "", true, "执行手势：", "", true);
+				"", "", true, "执行手势：");
 			if (phoneResult.Code == 1)
 			{
 				var obj = JsonParser.ParseString(phoneResult.ToString());
@@ -356,7 +356,7 @@ namespace GarroVik
 			var result = 0;
 			var url = string.Format(AirPhoneInterface.Url_Perform_Action, (int) action);
 			var phoneResult = Ld0V68s1dCj.GetDataFromPhone(Device, url, 15, WaitVdsAuthTimeout, true, false, null,
-				"", "", true, "执行手势：", "", true);
+				"", "", true, "执行手势：");
 			if (phoneResult.Code == 1)
 			{
 				var obj = JsonParser.ParseString(phoneResult.ToString());

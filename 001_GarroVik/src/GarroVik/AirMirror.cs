@@ -440,7 +440,7 @@ namespace GarroVik
 					getUrl = Device.LBSBitData.WebUrl + getUrl;
 				}
 
-				ExecuteResult ret = WebHelper.Shares.GetString(getUrl, calltimeout, true, "", 1, true, "", true, true, "", Device.UseTls12(), "", 0, true);
+				ExecuteResult ret = WebHelper.Shares.GetString(getUrl, calltimeout, true, "", 1, true, "", true, true, "");
 				if (ret.IsOk)
 				{
 					result = ret.Value as NSData;

@@ -788,6 +788,34 @@ namespace GarroVik
 		DTContinueNewTask,
 		DTTaskDetailFail,
 		DTTaskDetailSucc,
-		DTTaskDetailWarn
+		DTTaskDetailWarn,
+
+		//Events the program reports whose numbers are not in this source: they get a block of
+		//their own (29000000..), outside every group above, so none reports as a known event.
+		AMAirmirrorExpand = 29000000,
+		AMCameraExpand,
+		AMRealVdsExpand,
+		RSGraffitiOpenPanel,
+		RSGraffitiAROpenPanel,
+		BizBindPieNewClick,
+		BizBindPieNewCopy,
+		BizBindPieNewEnroll,
+		BizBindPieMannedClick,
+		BizBindPieMannedCopy,
+		BizBindPieUnattendClick,
+		BizBindPieUnattendUrlClick,
+		BizBindingCopyClick,
+		BizBindingLearnMoreClick,
+		OB_FILE,
+		OB_FILE_retry,
+		OB_FILE_cancel,
+		OB_FILE_keeprules,
+		OB_FILE_retry_replace,
+		OB_FILE_retry_skip,
+		OB_FILE_dl_keepboth,
+		OB_FILE_upload_replace,
+		OB_FILE_upload_skip,
+		OB_FILE_upload_keepboth,
+		OB_FILE_upload_keeprules
 	}
 }

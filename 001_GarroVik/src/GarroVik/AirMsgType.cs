@@ -199,5 +199,11 @@ namespace GarroVik
         CloseConnectWindow,
         StartHomePageWatch,
         StopHomePageWatch,
+        RS_DEVICE_STATUS,//a remote-support device's status changed (the RS head page)
+        RS_DEVICE_INFO,//a remote-support device's info arrived: Msg is the JsonObject with device_info
+        UPDATE_RS_USER_NOTIFY,//the remote-support account's rights changed: Value false asks for a refresh
+        REFRESH_COUSEOR_LIST,//refresh a sidebar list: Value is its key ("mc.rs")
+        com_skip_phone_verify,//the phone-verify window was skipped
+        com_check_phone_verify,//the phone-verify window asks for a check
     }
 }

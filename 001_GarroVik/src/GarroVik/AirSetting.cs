@@ -92,7 +92,7 @@ namespace GarroVik
                 string local =  GetLocalDeployUrl();
 
                 string url = String.Format(AirUrl.Shares.UrlLocalDeployGetConfig, local);
-                ExecuteResult _resultx = WebHelper.Shares.GetString(url, 5, true, "", 1, true, "", true, false, "", false, "", 0L, false);
+                ExecuteResult _resultx = WebHelper.Shares.GetString(url, 5, true, "", 1, true, "", true, false, "");
                 if (_resultx.Code == 0)
                 {
                     JsonObject _json = _resultx.JsonObject;
@@ -168,7 +168,7 @@ namespace GarroVik
 
         static int QueryLbsDomain(string url)
         {
-            ExecuteResult _result = WebHelper.Shares.GetString(url, 5, true, "", 1, false, "", true, false, "", false, "", 0L, false);
+            ExecuteResult _result = WebHelper.Shares.GetString(url, 5, true, "", 1, false, "", true, false, "");
             Log.Information("LoadDomain--{0},{1} {2}",_result.Code,_result.Message,"");
             if (_result.Code == 1)
             {
@@ -189,7 +189,7 @@ namespace GarroVik
 
         static bool CheckDomainReachable()
         {
-            ExecuteResult _result = WebHelper.Shares.GetString(UrlCheckDomain, 5, false, "", 1, true, "", true, false, "", false, "", 0L, false);
+            ExecuteResult _result = WebHelper.Shares.GetString(UrlCheckDomain, 5, false, "", 1, true, "", true, false, "");
             Log.Information("LoadDomain--{0}", _result.ErrorCode);
             if (!_result.NoError)
             {
@@ -452,10 +452,10 @@ namespace GarroVik
             {
                 if (string.IsNullOrEmpty(useTcp))
                 {
-                    useTcp = "";
+                    useTcp = "true";
                     if (string.IsNullOrEmpty(useTcp))
                     {
-                        useTcp = "";
+                        useTcp = "true";
                     }
                 }
                 return bool.Parse(useTcp);

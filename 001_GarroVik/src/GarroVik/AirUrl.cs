@@ -970,6 +970,27 @@ namespace GarroVik
             get { return logDomain + StringTable.Get(414088); }
         }
         /// <summary>
+        /// Paths of the three addresses only the 002 callers name (cloud and IME statistics, the
+        /// how-to-add-devices page). They are hidden strings whose table ids are not in this
+        /// source, so they read as a missing lookup does (null).
+        /// </summary>
+        static readonly string pathAirCloudStat = null, pathAirIMEStat = null, pathHowToAddDevices = null;
+        public string UrlAirCloudStat
+        {
+            get { return logDomain + pathAirCloudStat; }
+        }
+        public string UrlAirIMEStat
+        {
+            get { return logDomain + pathAirIMEStat; }
+        }
+        /// <summary>
+        /// A business web page; its path takes the UI language as {0}.
+        /// </summary>
+        public string UrlHowToAddDevices
+        {
+            get { return businessWebDomain + pathHowToAddDevices; }
+        }
+        /// <summary>
         /// Business : GET SMS common config
         /// </summary>
         public string UrlGetBusinessCommonConfig

@@ -163,7 +163,7 @@ namespace GarroVik
                 {
                     // The request flag takes priority over allows. When request is false, allows
                     // alone picks Allows or Refused.
-                    var sendVerifyType = request ? TaskVerifyType.Request : (allows ? TaskVerifyType.Allows : TaskVerifyType.Refused);
+                    var sendVerifyType = request ? TaskVerifyType.RequestVerify : (allows ? TaskVerifyType.Allows : TaskVerifyType.Refuse);
 
                     var accoundId = string.Empty;
                     var uid = string.Empty;

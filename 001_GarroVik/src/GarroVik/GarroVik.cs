@@ -321,6 +321,14 @@ namespace GarroVik
 		AddonVersioinIsLower = 63, //辅助功能版本过低，需要升级
 		NoFloatLayerPermission = 64,
 		CheckFeaturesFail = 65,
+		//Set and tested by the program itself only
+		SearchDevice = 66,//progress: looking for the device
+		QueryingRootState = 67,//progress: asking the device for its root state
+		ScreenCap_ScreenOff = 68,
+		ScreenCap_NotReady = 69,
+		ScreenCap_NoScreenFailed = 70,
+		RS_UserDisconnect = 71,//the customer ended the remote-support session
+		RS_ServerDisConnect = 72,//the server ended it
 	}
 	#endregion
 }

@@ -13,5 +13,10 @@ namespace GarroVik
         None = 0,
         Basic = 1,
         Standard = 2,
+        /// <summary>
+        /// The server's code for a trial plan is not in this source: -1 is one no reply carries,
+        /// so no account reads as a trial.
+        /// </summary>
+        Trial = -1,
     }
 }

@@ -947,7 +947,7 @@ namespace GarroVik
 			{
 
 				var timeBegin = DateTime.Now;
-				ExecuteResult ret = WebHelper.Shares.GetString(url,Socket.SessionToken, mode: AirRSUrls.TokenInfo.Mode_Type);
+				ExecuteResult ret = WebHelper.Shares.GetString(url,Socket.SessionToken, mode_Type: AirRSUrls.TokenInfo.Mode_Type);
 
 				if (ret.NoError) {
 					var respone = ret.ToString();
@@ -1047,7 +1047,7 @@ namespace GarroVik
 			{
 
 				var timeBegin = DateTime.Now;
-				ExecuteResult ret = WebHelper.Shares.GetString(url,Socket.SessionToken, mode: AirSetting.TokenInfo.Mode_Type);
+				ExecuteResult ret = WebHelper.Shares.GetString(url,Socket.SessionToken, mode_Type: AirSetting.TokenInfo.Mode_Type);
 
 				if (ret.NoError) {
 					var respone = ret.ToString();
@@ -1143,7 +1143,7 @@ namespace GarroVik
 				request.Url = url.ToNSUrl(true);
 			}
 
-            data = WebHelper.Shares.GetPostDataFromFile(task.FilePath,dic, boundary,cloudType,"");
+            data = WebHelper.Shares.GetPostDataFromFile(task.FilePath,dic, boundary);
 			}catch(Exception e) {
 				Log.Warning (e, "FillTaskData");
 			}
@@ -1223,7 +1223,7 @@ namespace GarroVik
 					request.Url = url.ToNSUrl (true);
 				}
 
-				data = WebHelper.Shares.GetPostDataFromFile (task.FilePath, dic, boundary, cloudType, fileName);
+				data = WebHelper.Shares.GetPostDataFromFile (task.FilePath, dic, boundary);
 			} catch (Exception e) {
 				Log.Warning (e, "sosTaskData");
 			}

@@ -122,7 +122,7 @@ namespace GarroVik
             }
             // Only a task that has not started adds to the total; a task in any other status
             // leaves it unchanged.
-            if (task.Status == TaskStatusEnum.UnStart)
+            if (task.Status == TaskStatusEnum.Wait)
             {
                 this.TotalCount++;
             }

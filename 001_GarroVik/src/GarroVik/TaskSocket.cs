@@ -450,7 +450,7 @@ namespace GarroVik
 			{
 				Log.Warning(ex, "ReceiveFileFail->11334");
 			}
-			if (taskInfo != null && (taskInfo.Status == TaskStatusEnum.Start || taskInfo.Status == TaskStatusEnum.None) && taskInfo.FileSize > 0 && taskInfo.CompletedSize < taskInfo.FileSize)
+			if (taskInfo != null && (taskInfo.Status == TaskStatusEnum.Start || taskInfo.Status == TaskStatusEnum.Wait) && taskInfo.FileSize > 0 && taskInfo.CompletedSize < taskInfo.FileSize)
 			{
 				//PC没有来取消的情况
 				UpdateTask(taskInfo, TaskStatusEnum.Failed);

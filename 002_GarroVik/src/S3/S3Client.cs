@@ -111,7 +111,7 @@ namespace S3
 				_task.ProgressValue = (int)(_task.CompletedSize * 100 / _task.FileSize);
 				onTaskUpdate(_task);
 				var completeBlockResult = Mkfile();
-				onTaskUpdate(completeBlockResult ? TaskStatusEnum.Succeeded : TaskStatusEnum.Failed);
+				onTaskUpdate(completeBlockResult ? TaskStatusEnum.Completed : TaskStatusEnum.Failed);
 			}
 		}
 

@@ -329,14 +329,20 @@ namespace AppKit
         }
 
         static NSMenuItem FindMenuItem(string title)
-            => NSApplication.SharedApplication.MainMenu?.Leaves().Select(l => l.item).FirstOrDefault(i => Same(i.Title, title));
+        {
+            var items = NSApplication.SharedApplication.MainMenu?.Leaves().Select(l => l.item).ToList() ?? new List<NSMenuItem>();
+            return items.FirstOrDefault(i => Same(i.Title, title)) ?? items.FirstOrDefault(i => Same(NibTitle(i), title));
+        }
+
+        static string NibTitle(NSMenuItem item) => MainMenuNib.NibTitles.TryGetValue(item, out var t) ? t : null;
 
         static void ChooseMenu(string title)
         {
             if (title.Length == 0)
             {
                 foreach (var (path, leaf) in NSApplication.SharedApplication.MainMenu?.Leaves() ?? Enumerable.Empty<(string, NSMenuItem)>())
-                    if (!leaf.IsHiddenOrHasHiddenAncestor) Write("  " + path + (Available(leaf) ? "" : "  (disabled)"));
+                    if (!leaf.IsHiddenOrHasHiddenAncestor)
+                        Write("  " + path + (NibTitle(leaf) is string t && t != leaf.Title ? $"  [{t}]" : "") + (Available(leaf) ? "" : "  (disabled)"));
                 return;
             }
             var item = FindMenuItem(title);

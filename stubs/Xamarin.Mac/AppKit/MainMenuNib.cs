@@ -13,6 +13,11 @@ namespace AppKit
 {
     internal static class MainMenuNib
     {
+        /// <summary>The titles the nib gave its items, which the delegate may retitle (with its
+        /// hidden strings, to their keys): the host finds an item by either.</summary>
+        internal static readonly System.Runtime.CompilerServices.ConditionalWeakTable<NSMenuItem, string> NibTitles
+            = new System.Runtime.CompilerServices.ConditionalWeakTable<NSMenuItem, string>();
+
         // title, action, tag, key equivalent; null title = separator
         static readonly (string title, string action, int tag, string key)[] AppMenu =
         {
@@ -99,7 +104,9 @@ namespace AppKit
             foreach (var e in entries)
             {
                 if (e.title == null) { sub.AddItem(NSMenuItem.SeparatorItem); continue; }
-                sub.AddItem(new NSMenuItem(e.title, e.action == null ? null : new Selector(e.action), e.key) { Tag = e.tag });
+                var entry = new NSMenuItem(e.title, e.action == null ? null : new Selector(e.action), e.key) { Tag = e.tag };
+                NibTitles.Add(entry, e.title);
+                sub.AddItem(entry);
             }
             var item = new NSMenuItem(title) { Submenu = sub };
             return item;

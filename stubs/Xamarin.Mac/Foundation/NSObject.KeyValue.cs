@@ -30,9 +30,14 @@ namespace Foundation
 
     public partial class NSObject
     {
-        public static NSString ChangeKindKey { get; } = new NSString("kind");
-        public static NSString ChangeNewKey { get; } = new NSString("new");
-        public static NSString ChangeOldKey { get; } = new NSString("old");
+        // Made on first use: NSObject's own statics (in NSObject.cs) must exist before any NSString.
+        static class ChangeKeys
+        {
+            internal static readonly NSString Kind = new NSString("kind"), New = new NSString("new"), Old = new NSString("old");
+        }
+        public static NSString ChangeKindKey => ChangeKeys.Kind;
+        public static NSString ChangeNewKey => ChangeKeys.New;
+        public static NSString ChangeOldKey => ChangeKeys.Old;
 
         /// <summary>Wraps a .NET value: null → NSNull, numbers and bool → NSNumber, string → NSString,
         /// arrays → NSArray.</summary>

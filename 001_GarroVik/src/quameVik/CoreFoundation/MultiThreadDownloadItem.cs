@@ -71,6 +71,12 @@ namespace quameVik.CoreFoundation
 
         public event EventHandler<MultiThreadDownloadCompletedEventArgs> DownloadInfoCompleted;
 
+        /// <summary>
+        /// For a store download whose address has to be analysed again; the queue then sends the
+        /// task back to analysis. Nothing in the item raises it.
+        /// </summary>
+        public event EventHandler<MultiThreadDownloadItem> TaskAnalyskChange;
+
         public DownloadAction Action
         {
             get
