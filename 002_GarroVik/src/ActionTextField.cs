@@ -46,32 +46,6 @@ namespace GarroVik
         public bool IsPaste { get; set; } = false;
 
         public string Remark { get; set; } = string.Empty;
-
-        /// <summary>
-        /// The box around the field (a WhiteView in the nib). OuterViewStyle colours its border:
-        /// Focus blue, Error red, None the usual line colour.
-        /// </summary>
-        public NSView OuterView { get; set; }
-
-        private OuterViewStyleEnum _outerViewStyle = OuterViewStyleEnum.None;
-
-        public OuterViewStyleEnum OuterViewStyle
-        {
-            get
-            {
-                return _outerViewStyle;
-            }
-            set
-            {
-                _outerViewStyle = value;
-                if (OuterView is WhiteView view)
-                {
-                    view.OuterBorderColor = value == OuterViewStyleEnum.Focus ? ThemeColor.LightBlueColor :
-                        value == OuterViewStyleEnum.Error ? ThemeColor.Red : ThemeColor.LineColor;
-                    view.NeedsDisplay = true;
-                }
-            }
-        }
         #endregion
 
         #region Overrides

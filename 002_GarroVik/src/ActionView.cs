@@ -36,14 +36,6 @@ namespace GarroVik
         public bool DrawBottomLine { get; set; } = false;
 
         /// <summary>
-        /// The selection line's colour, height and, when not empty, its own rectangle (callers
-        /// put it under a label inside the view).
-        /// </summary>
-        public NSColor LineColor { get; set; } = ThemeColor.LightBlueColor;
-        public float LineWidth { get; set; } = 3;
-        public CoreGraphics.CGRect DrawLineRect { get; set; } = CoreGraphics.CGRect.Empty;
-
-        /// <summary>
         /// 设置是否开启拖拽功能
         /// </summary>
         public bool CanDragItem
@@ -275,15 +267,11 @@ namespace GarroVik
                     {
                         if (this.DrawBottomLine)
                         {
-                            var bottomlineheight = this.LineWidth;
+                            var bottomlineheight = 3;
                             var ltrtmargin = 1;
                             CoreGraphics.CGRect toDraw = CoreGraphics.CGRect.Empty;
-                            (this.LineColor ?? ThemeColor.LightBlueColor).Set();
-                            if (!this.DrawLineRect.IsEmpty)
-                            {
-                                toDraw = this.DrawLineRect;
-                            }
-                            else if (this.DrawLine == DrawLineBorder_Enum.Top)
+                            ThemeColor.LightBlueColor.Set();
+                            if (this.DrawLine == DrawLineBorder_Enum.Top)
                             {
                                 toDraw = new CoreGraphics.CGRect(ltrtmargin, frame.Height - bottomlineheight, frame.Width - ltrtmargin * 2, bottomlineheight);
                             }

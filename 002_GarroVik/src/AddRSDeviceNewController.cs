@@ -1356,7 +1356,7 @@ namespace GarroVik
                 if (devicename.ToDBC().IndexOfAny(invalidChar.Replace(" ", "").ToCharArray()) >= 0 ||
                     devicename.ContainsEmoji()) {
                     var tips = devicename.ContainsEmoji() ? "pay_coupon_error_5".LocalString() : string.Format("no_special_char_common".LocalString(), invalidChar);
-                    guidTip.ShowTip("saveDeviceName", viewContent3, tips, 2, other: true);
+                    guidTip.ShowTip("saveDeviceName", viewContent3, tips, 2);
                     Window.MakeFirstResponder(txtDeviceName);
                     // Puts the caret at the end of the name, so the user can correct it without
                     // the whole text being selected.
@@ -1436,7 +1436,7 @@ namespace GarroVik
                 this.BeginInvokeOnMainThread(() => this.showGuidTip(tip, timer, action, subView));
                 return;
             }
-            guidTip.ShowTip("", subView ?? viewMain, tip, timer, action, 0, 0, 4, 24, false, true);
+            guidTip.ShowTip("", subView ?? viewMain, tip, timer, action);
         }
 
         /// <summary>

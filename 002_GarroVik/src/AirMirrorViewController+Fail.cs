@@ -286,10 +286,10 @@ namespace GarroVik
 				abortTransAirMirrorScreenshotThread();
 				endRecording(false);
 				stopVoipTicker();
-				_isSOSEdit = false;
+				isSOSEdit = false;
 				resetButtons();
 				viewTitle.Hidden = false;
-				hideGuidTip();
+				hideGuidTip("showViewFail");
 				closeQualityWindow();
 				closeAlert();
 				viewToolsMore.RemoveFromSuperview();

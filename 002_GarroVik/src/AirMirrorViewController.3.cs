@@ -801,7 +801,7 @@ namespace GarroVik
 
             var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSGraffitiAROpenPanel : AirModelKey.RSGraffitiOpenPanel;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
-            _isSOSEdit = true;
+            isSOSEdit = true;
         }
         void setColorButtonState(NSButton button)
         {
@@ -936,7 +936,7 @@ namespace GarroVik
         {
             var eventId = Device.AirMirror.IsARCamera ? AirModelKey.RSClickARExitDraw : AirModelKey.RSClickExitDraw;
             TDConnector.ShareInstance.Collect(Device, AirModelKey.RemoteSupport, eventId);
-            _isSOSEdit = false;
+            isSOSEdit = false;
         }
         /// <summary>
         /// 标注_结束标注 并保存截图
@@ -975,7 +975,7 @@ namespace GarroVik
                 // above.
                 image?.Dispose();
             }
-            _isSOSEdit = false;
+            isSOSEdit = false;
         }
         #endregion
     }

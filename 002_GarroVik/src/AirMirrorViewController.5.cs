@@ -571,7 +571,7 @@ namespace GarroVik
 			// Clearing the image view must run on the main thread because this method can be
 			// reached from socket callbacks.
 			displayImageView.InvokeOnMainThread(displayImageView.Clear);
-			_isSOSEdit = false;
+			isSOSEdit = false;
 			endRecording(showTip: false);
 		}
 

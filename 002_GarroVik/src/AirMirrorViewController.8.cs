@@ -512,7 +512,7 @@ namespace GarroVik
                 // The recorder is created with a fixed 10 frames per second.
                 _videoRecoder = new AirVideoRecoder(outputfile, video_width, video_height, 10, Device?.Info);
                 _videoRecoder.Create();
-                addRecordsImage();
+                addRecordsImage(null);
                 if (_isFullScreen || Device.IsRemoteSupport)
                 {
                     setviewFullScreenRecordsTip(true);

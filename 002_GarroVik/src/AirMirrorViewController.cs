@@ -453,7 +453,7 @@ namespace GarroVik
                             // A screenshot view with a zero width or height is treated as an image
                             // error instead of taking keyboard and mouse focus.
                             if (viewScreenshot.Frame.Width == 0 || viewScreenshot.Frame.Height == 0)
-                                this.setViewFail(AirMirrorError.ImageError);
+                                this.setViewFail(AirMirrorError.ImageError, "CurrentView");
                             else
                                 BecomeResponder();
                         }

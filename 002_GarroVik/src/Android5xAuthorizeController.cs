@@ -92,8 +92,8 @@ namespace GarroVik
 			imgSDAuthGuid1.Image = ResourcesHelper.GetImage("file_authorize_step1.png");
 			imgSDAuthGuid2.Image = ResourcesHelper.GetImage("file_authorize_step2.png");
 
-			btnNextSDAuth.SetStyle (true, "4,4,4,4", ThemeColor.Black, ThemeColor.Gray, true, NSImageExtension.LocalImage("Button_Normal_White.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), NSImageExtension.LocalImage("Button_Alternate_Gray.png"));
-			btnDoneSDAuth.SetStyle (true, "4,4,4,4", ThemeColor.White, ThemeColor.Gray, true, NSImageExtension.LocalImage("Button_Normal_Business.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), NSImageExtension.LocalImage("Button_Alternate_Business.png"));
+			btnNextSDAuth.ToObject<tbButton> ().SetStyle (true, "4,4,4,4", ThemeColor.Black, ThemeColor.Gray, true, NSImageExtension.LocalImage("Button_Normal_White.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), NSImageExtension.LocalImage("Button_Alternate_Gray.png"));
+			btnDoneSDAuth.ToObject<tbButton> ().SetStyle (true, "4,4,4,4", ThemeColor.White, ThemeColor.Gray, true, NSImageExtension.LocalImage("Button_Normal_Business.png"), NSImageExtension.LocalImage("Button_Normal_Gray.png"), NSImageExtension.LocalImage("Button_Alternate_Business.png"));
 
 			btnNextSDAuth.Activated += btnNextSDAuth_Activated;
 			btnDoneSDAuth.Activated += btnDoneSDAuth_Activated;

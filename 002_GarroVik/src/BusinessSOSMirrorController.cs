@@ -954,7 +954,7 @@ namespace GarroVik
                 ButtonOkText = "Common_OK".LocalString(),
                 MessageText = "",
                 InformativeText = "rs_connect_alert_disconnect_active".LocalBString(),
-                Action = new Action<System.nint>((code) =>
+                Action = new Action<nint>((code) =>
                 {
                     if (code == AirAlert.DefaultButton)
                     {
@@ -2404,7 +2404,7 @@ namespace GarroVik
                 ButtonCancelText = "Common_Cancel".LocalString(),
                 MessageText = "",
                 InformativeText = "rs_voipcall_hangup_title".LocalBString(),
-                Action = new Action<System.nint>((code) =>
+                Action = new Action<nint>((code) =>
                 {
                     if (code == AirAlert.DefaultButton)
                     {
@@ -2438,7 +2438,7 @@ namespace GarroVik
 				ButtonOkText = buttonText,
 				MessageText = "",
 				InformativeText = msg,
-				Action = new Action<System.nint>((code) => {
+				Action = new Action<nint>((code) => {
 					if (code == AirAlert.DefaultButton) {
 						if (action != null) {
 							action();
@@ -2832,7 +2832,7 @@ namespace GarroVik
 				ButtonCancelText = "Common_Cancel".LocalString(),
 				MessageText = "",
 				InformativeText = msg,
-				Action = new Action<System.nint>((code) =>
+				Action = new Action<nint>((code) =>
 				{
 					if (code == AirAlert.DefaultButton)
 					{
@@ -3348,7 +3348,7 @@ namespace GarroVik
                     ButtonCancelText = "Common_Cancel".LocalString(),
                     MessageText = "",
                     InformativeText = "rs_alert_leave_chat".LocalBString(),
-                    Action = new Action<System.nint>((code) =>
+                    Action = new Action<nint>((code) =>
                     {
                         if (code == (int)AirAlert.DefaultButton)
                         {

@@ -5,7 +5,7 @@ namespace GarroVik
 {
     public class CustomTextFieldFormatter : NSFormatter
     {
-        public delegate bool IsPartialStringValidHander(CustomTextFieldFormatter formatter, string partialString, out string newString);
+        public delegate bool IsPartialStringValidHander(string partialString, out string newString);
 
         public event IsPartialStringValidHander IsPartialStringValidEvent;
         private readonly int _maxLength;
@@ -16,8 +16,7 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Becomes the field's formatter at once, so a caller that only keeps the formatter (to
-        /// handle IsPartialStringValidEvent) still has it in force.
+        /// Becomes the field's formatter at once.
         /// </summary>
         public CustomTextFieldFormatter(NSTextField textField, int maxLength) : this(maxLength)
         {
@@ -26,8 +25,6 @@ namespace GarroVik
                 textField.Formatter = this;
             }
         }
-
-        public int MaxLength => _maxLength;
 
         public override string StringFor(NSObject value)
         {
@@ -51,7 +48,7 @@ namespace GarroVik
 
             if (IsPartialStringValidEvent != null)
             {
-                return IsPartialStringValidEvent(this, partialString, out newString);
+                return IsPartialStringValidEvent(partialString, out newString);
             }
             // Too long input is rejected, with newString holding the first _maxLength characters.
             if (partialString.Length > _maxLength)

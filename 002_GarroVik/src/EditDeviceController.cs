@@ -169,8 +169,7 @@ namespace GarroVik
             if (name.IsNotEmpty() && name.ContainsEmoji())
             {
                 guidTip.ShowTip("saveDeviceName", viewMain,
-                                "pay_coupon_error_5".LocalString(), 2, null,
-                                0, 0, 4);
+                                "pay_coupon_error_5".LocalString(), 2, null);
 
                 Window.MakeFirstResponder(txtName);
                 if (txtName.CurrentEditor != null)
@@ -189,8 +188,7 @@ namespace GarroVik
             {
                 var msg = string.Format("no_special_char_common".LocalString(), specialChar);
                 guidTip.ShowTip("saveDeviceName", viewMain,
-                                msg, 2, null,
-                                0, 0, 4);
+                                msg, 2, null);
                 Window.MakeFirstResponder(txtName);
                 if (txtName.CurrentEditor != null)
                 {
@@ -202,8 +200,7 @@ namespace GarroVik
             if (remark.IsNotEmpty() && remark.ContainsEmoji())
             {
                 guidTip.ShowTip("saveDeviceName", viewMain,
-                                "pay_coupon_error_5".LocalString(), 2, null,
-                                0, 0, 4);
+                                "pay_coupon_error_5".LocalString(), 2, null);
 
                 Window.MakeFirstResponder(txtRemark);
                 return;
@@ -214,8 +211,7 @@ namespace GarroVik
             {
                 var msg = string.Format("no_special_char_common".LocalString(), specialChar);
                 guidTip.ShowTip("saveDeviceName", viewMain,
-                                msg, 2, null,
-                                0, 0, 4);
+                                msg, 2, null);
                 Window.MakeFirstResponder(txtRemark);
                 return;
             }

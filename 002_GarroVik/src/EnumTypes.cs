@@ -1032,11 +1032,6 @@ namespace GarroVik
 		None = 0,
 		Opening = 1,
 		Opened = 2,
-		// The phone's sound is Play or Stop, the voice call Opened or Closed; the stopped and closed
-		// states are the idle one, so a session starts (None) as stopped and closed.
-		Play = Opened,
-		Stop = None,
-		Closed = None,
 	}
 
 	public enum PerformActionEnum

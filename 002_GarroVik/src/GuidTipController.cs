@@ -51,6 +51,8 @@ namespace GarroVik
 		/// The lazily created shared controller, built under a lock so that concurrent first calls
 		/// create only one. It stays null if loading the nib throws.
 		/// </summary>
+		public static GuidTipController Shares => ShareInstance;
+
 		public static GuidTipController ShareInstance
 		{
 			get

@@ -346,26 +346,11 @@ namespace GarroVik
             }
         }
         /// <summary>
-        /// A left of zero centres the view across its superview; top is kept as the origin's Y.
-        /// </summary>
-        public static void ToCenter(this NSView view, float left, float top)
-        {
-            if (view.Superview == null)
-            {
-                return;
-            }
-            var rect = view.Superview.Frame;
-            nfloat x = left == 0f ? (rect.Width - view.Frame.Width) / 2f : (nfloat)left;
-            view.SetFrameOrigin(new CGPoint(x, top).ToInt());
-        }
-        /// <summary>
         /// Sets the label's text as one attributed string: colour, font and a paragraph style with
-        /// the given line break, line spacing and alignment. size is the line spacing under the
-        /// name other callers use; hwr is taken but nothing reads it.
+        /// the given line break, line spacing and alignment.
         /// </summary>
         public static void SetAttribute(this NSTextField textField, string text, NSColor color = null, NSFont font = null,
-            NSLineBreakMode lineBreakMode = NSLineBreakMode.ByWordWrapping, float lineSpacing = 0, NSTextAlignment align = NSTextAlignment.Left,
-            float size = 0, float hwr = 0)
+            NSLineBreakMode lineBreakMode = NSLineBreakMode.ByWordWrapping, float lineSpacing = 0, NSTextAlignment align = NSTextAlignment.Left)
         {
             if (textField == null)
             {
@@ -382,7 +367,7 @@ namespace GarroVik
             var paragraphStyle = new NSMutableParagraphStyle
             {
                 LineBreakMode = lineBreakMode,
-                LineSpacing = lineSpacing > 0 ? lineSpacing : size,
+                LineSpacing = lineSpacing,
                 Alignment = align
             };
             attributedText.AddAttribute(NSStringAttributeKey.ParagraphStyle, paragraphStyle, fullRange);
@@ -414,29 +399,6 @@ namespace GarroVik
                 attributedText.AddAttribute(NSStringAttributeKey.Font, markFont, markRange);
             }
             textField.AttributedStringValue = attributedText;
-        }
-        /// <summary>
-        /// Gives the text view its font (the bold face of it when isBold) and a default paragraph
-        /// style: size is the line spacing, a lineHeight above zero fixes every line at that height.
-        /// </summary>
-        public static void SetParagraphStyle(this NSTextView textView, float size = 0, NSFont font = null, bool isBold = false, float lineHeight = 0)
-        {
-            if (textView == null)
-            {
-                return;
-            }
-            if (font != null)
-            {
-                textView.Font = isBold ? ThemeFont.BoldFontOfSize(font.FamilyName, font.PointSize) : font;
-            }
-            var paragraphStyle = NSParagraphStyle.DefaultParagraphStyle.MutableCopy() as NSMutableParagraphStyle;
-            paragraphStyle.LineSpacing = size;
-            if (lineHeight > 0)
-            {
-                paragraphStyle.MinimumLineHeight = lineHeight;
-                paragraphStyle.MaximumLineHeight = lineHeight;
-            }
-            textView.DefaultParagraphStyle = paragraphStyle;
         }
         /// <summary>
         /// Makes the button a check box; with useImage it takes the program's check-box images

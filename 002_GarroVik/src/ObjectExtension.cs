@@ -1348,14 +1348,6 @@ namespace GarroVik
 			return string.Format("<{0}>{1}</{0}>", AttributeNode.Bold_Key, text);
 		}
 		/// <summary>
-		/// A span that shows the pointing hand, named by its key value:
-		/// "&lt;cursor=scan&gt;text&lt;/cursor&gt;".
-		/// </summary>
-		public static string ToCursorStyle(this string text, string keyValue)
-		{
-			return string.Format("<{0}={1}>{2}</{0}>", AttributeNode.Cursor_Key, keyValue, text);
-		}
-		/// <summary>
 		/// A link span whose key is the given name: "&lt;Link&gt;text&lt;/Link&gt;".
 		/// </summary>
 		public static string ToLinkStyle(this string text, string key = AttributeNode.Link_Key)

@@ -161,7 +161,7 @@ namespace GarroVik
 				return;
 			}
 
-			guidTip.ShowTip("showGuid", viewMain, tip,timer,action,0, 0, -1, 24, runModal: _isRunModal,topMostWindow:true);
+			guidTip.ShowTip("showGuid", viewMain, tip,timer,action);
 		}
 
         void btnGotoValid_Activated(object sender, EventArgs e)

@@ -147,6 +147,9 @@ namespace AppKit
         public virtual void SetSelectedRange(NSRange charRange) => SelectedRange = charRange;
         public virtual void SetSelectedRange(NSRange charRange, NSSelectionAffinity affinity, bool stillSelectingFlag) => SelectedRange = charRange;
         public virtual bool ShouldChangeTextInRange(NSRange affectedCharRange, string replacementString) => ShouldChangeText(affectedCharRange, replacementString);
+        /// <summary>Draws the caret (nothing is drawn here).</summary>
+        [Export("drawInsertionPointInRect:color:turnedOn:")]
+        public virtual void DrawInsertionPoint(CGRect rect, NSColor color, bool turnedOn) { }
 
         internal override bool ShouldChangeText(NSRange range, string text)
             => DelegateCall.Get(WeakDelegate, "textView:shouldChangeTextInRange:replacementString:", true, this, range, text);
@@ -164,6 +167,10 @@ namespace AppKit
         [Export("textDidEndEditing:")] public virtual void TextDidEndEditing(NSNotification notification) { }
         [Export("textShouldBeginEditing:")] public virtual bool TextShouldBeginEditing(NSText textObject) => true;
         [Export("textView:shouldChangeTextInRange:replacementString:")] public virtual bool ShouldChangeTextInRange(NSTextView textView, NSRange affectedCharRange, string replacementString) => true;
+        [Export("textView:doCommandBySelector:")] public virtual bool DoCommandBySelector(NSTextView textView, Selector commandSelector) => false;
+        [Export("textView:clickedOnLink:atIndex:")] public virtual bool LinkClicked(NSTextView textView, NSObject link, nuint charIndex) => false;
+        [Export("textView:clickedOnCell:inRect:atIndex:")] public virtual void CellClicked(NSTextView textView, NSTextAttachmentCell cell, CGRect cellFrame, nuint charIndex) { }
+        [Export("textView:menu:forEvent:atIndex:")] public virtual NSMenu MenuForEvent(NSTextView view, NSMenu menu, NSEvent theEvent, nuint charIndex) => menu;
     }
 
     [Register("NSTextStorage", true)]
