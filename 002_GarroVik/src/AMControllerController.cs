@@ -98,6 +98,15 @@ namespace GarroVik
             }
         }
 
+        /// <summary>
+        /// Null until the view sits in a window.
+        /// </summary>
+        public NSWindow Window {
+            get {
+                return View.Window;
+            }
+        }
+
         #endregion
 
         private AirSocket _socket;
@@ -431,7 +440,7 @@ namespace GarroVik
                 return;
             }
 
-            int index = tbvDevices.SelectedRow.ToInt ();
+            int index = (int)tbvDevices.SelectedRow;
             if (index != -1) {
                 if (index < _dsDevices.Count) {
                     AirDevice dev = _dsDevices.Items [index];

@@ -855,7 +855,7 @@ namespace GarroVik
             nfloat width = frame.Width - 40;
             CGRect oldContentFrame = lblPrompt.Frame;
 
-            var textBounds = lblPrompt.TextBounds(200, frame.Width - 40);
+            var textBounds = lblPrompt.TextBounds(200, (float)(frame.Width - 40));
 
             // This can be negative when the localized prompt is shorter than the nib label, so the
             // window shrinks as well as grows. For example, text 60 high in a 40 high label adds

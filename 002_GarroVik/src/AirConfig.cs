@@ -2808,6 +2808,103 @@ namespace GarroVik
                 SaveSetting();
             }
         }
+
+        /// <summary>
+        /// The business config's "show safe mode" switch; it lasts for the session only.
+        /// </summary>
+        public bool AllowsVisibleSafeMode { get; set; }
+
+        /// <summary>
+        /// The largest pasteboard text (characters) or image (bytes) that is synced with the
+        /// phone. The agent's own limit is not in this source: 1 MB here.
+        /// </summary>
+        public uint PasteboardDataSyncMaxLength { get; set; } = 1024 * 1024;
+
+        /// <summary>
+        /// Default countdown, in seconds, of an alert that presses its button by itself.
+        /// </summary>
+        public int AutoCloseTimes { get; set; } = 5;
+
+        /// <summary>
+        /// Flags the phone-verify window leaves behind: skipped, and to be asked again after an
+        /// account switch.
+        /// </summary>
+        public bool SkipPhoneVerify { get; set; }
+
+        public bool SwitchAccountPhoneVerify { get; set; }
+
+        public bool IsZh
+        {
+            get
+            {
+                return Language == LanguageEnum.zh_CN || Language == LanguageEnum.zh_TW;
+            }
+        }
+
+        /// <summary>
+        /// The type and id last entered in the upload-log window.
+        /// </summary>
+        public string BugType
+        {
+            get { return Read(AirConfigKey.BugTypeKey); }
+            set { Write(AirConfigKey.BugTypeKey, value ?? ""); }
+        }
+
+        public string BugID
+        {
+            get { return Read(AirConfigKey.BugIDKey); }
+            set { Write(AirConfigKey.BugIDKey, value ?? ""); }
+        }
+
+        /// <summary>
+        /// Cached files older than this many days are deleted; 7 when nothing is stored.
+        /// </summary>
+        public int SmallestCacheDays
+        {
+            get
+            {
+                int days;
+                return int.TryParse(Read(AirConfigKey.SmallestCacheDaysKey), out days) ? days : 7;
+            }
+        }
+
+        /// <summary>
+        /// The stored streaming quality; with nothing stored none of the named qualities.
+        /// </summary>
+        public AirMirrorQualityEnum DynamicImageQuality
+        {
+            get
+            {
+                int value;
+                int.TryParse(Read(AirConfigKey.DynamicImageQualityKey), out value);
+                return (AirMirrorQualityEnum)value;
+            }
+        }
+
+        /// <summary>
+        /// Whether the phone rings when a voice call opens; on unless turned off.
+        /// </summary>
+        public bool EnableVoipRing
+        {
+            get
+            {
+                var result = Read(AirConfigKey.EnableVoipRingKey);
+                return result.IsEmpty() || result.Compare("1");
+            }
+        }
+
+        /// <summary>
+        /// The last device-info reply of a remote-support device, kept per device id.
+        /// </summary>
+        public string GetRSDeviceInfo(string deviceId)
+        {
+            return Read("RSDeviceInfo", deviceId);
+        }
+
+        public void WriteRSDeviceInfo(string deviceId, string value)
+        {
+            Write("RSDeviceInfo", deviceId, value ?? "");
+        }
         #endregion
     }
 }

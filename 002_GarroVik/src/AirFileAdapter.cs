@@ -3256,7 +3256,7 @@ namespace GarroVik
             OnCallback(new AirFileOperateArgs(task.TransType == FileTransTypeEnum.Upload ? AirFileOperateEnum.Upload : AirFileOperateEnum.Download, this, task.Target, task.SourceFile, task.Target.FullName) { FileSize = 0, OriginalNode = task.DestNode, TransItem = task, State = state, ShowNotify = showNotify });
         }
 
-        private string getNewFilenameFromLocal(string destPath, string filename, bool isDirectory)
+        internal string getNewFilenameFromLocal(string destPath, string filename, bool isDirectory)
         {
             string rt = filename;
             try
@@ -3292,7 +3292,7 @@ namespace GarroVik
             return rt;
         }
 
-        private string getNewFilenameFromDevice(List<AirFileNode> nodes, string filename, bool isDirectory)
+        internal string getNewFilenameFromDevice(List<AirFileNode> nodes, string filename, bool isDirectory)
         {
             string rt = filename;
             try
@@ -3562,7 +3562,7 @@ namespace GarroVik
         {
             if (parentNode == null) { return; }
             // Read-only parents fail at once with WriteFail, without contacting the phone.
-            AirFileOperateArgs e = new AirFileOperateArgs(AirFileOperateEnum.CreateDirectory, this, parentNode) { OperateCatalog = catalogNode };
+            AirFileOperateArgs e = new AirFileOperateArgs(AirFileOperateEnum.CreateDirectory, this, parentNode, AirCloudStateEnum.None) { OperateCatalog = catalogNode };
             if (parentNode.IsReadOnly)
             {
                 OnCallback(e.Set(AirCloudStateEnum.WriteFail));
@@ -3972,7 +3972,7 @@ namespace GarroVik
             if (node == null) { return; }
             string oldFullname = node.FullName;
             string decodepath = Path.Combine(node.FatherPath, newName);
-            AirFileOperateArgs args = new AirFileOperateArgs(AirFileOperateEnum.Rename, this, node) { OperateCatalog = catalogNode };
+            AirFileOperateArgs args = new AirFileOperateArgs(AirFileOperateEnum.Rename, this, node, AirCloudStateEnum.None) { OperateCatalog = catalogNode };
 
             // A name already present in the same folder is refused before contacting the phone.
             // The visible name is reset to the old one each time a check fails.

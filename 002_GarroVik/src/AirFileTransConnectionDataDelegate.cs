@@ -275,7 +275,7 @@ namespace GarroVik
                         return;
                     }
                     _args.State = AirCloudStateEnum.Running;
-                    _args.ReceivedSize += data.Length;
+                    _args.ReceivedSize += (long)data.Length;
                     _args.TransItem.LastTransTime = DateTime.Now;
                     _args.TransItem.TransSize = _args.ReceivedSize;
                     _args.TransItem.TaskState = AirFileTaskStateEnum.Running;

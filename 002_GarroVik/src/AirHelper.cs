@@ -496,6 +496,12 @@ namespace GarroVikBusiness
             }
         }
 
+        /// <summary>The open remote-support window of this share code, or null.</summary>
+        public static BusinessSOSMirrorController GetRSWindowController(string shareCode)
+        {
+            return OpenRSControllers().FirstOrDefault(c => c.ShareCode.Compare(shareCode));
+        }
+
         /// <summary>Open remote-support windows other than the one of this share code.</summary>
         public static int GetRSWindowControllerCount(string shareCode)
         {

@@ -469,6 +469,52 @@ namespace GarroVik
 			}
 		}
 
+		/// <summary>
+		/// A key of a remote computer, in the channel's tag/length/value form (TouchMsgTypeEnum's
+		/// PC_Key_* tags): PC_Key_Type (1 byte: the EventKeyboard value), PC_Key_Code (4 bytes:
+		/// the Windows key value), then PC_Key_Ctrl (1 byte: KeyFlags) when modifiers are given.
+		/// </summary>
+		public void SendKeyboard (System.Windows.Forms.Keys key, EventKeyboard type)
+		{
+			sendPCKey (key, type, null, "SendKeyboard");
+		}
+
+		/// <summary>
+		/// A key pressed and released with the given modifiers held, e.g. Ctrl+Alt+Delete.
+		/// </summary>
+		public void SendCtrlAndKey (System.Windows.Forms.Keys key, bool control, bool alt, bool shift, bool command, bool capital, string fromModule)
+		{
+			var flags = KeyFlags.None;
+			if (control) flags |= KeyFlags.Control;
+			if (alt) flags |= KeyFlags.Alt;
+			if (shift) flags |= KeyFlags.Shift;
+			if (command) flags |= KeyFlags.Command;
+			if (capital) flags |= KeyFlags.Capital;
+			sendPCKey (key, EventKeyboard.KeyDownAndUp, flags, fromModule);
+		}
+
+		void sendPCKey (System.Windows.Forms.Keys key, EventKeyboard type, KeyFlags? flags, string fromModule)
+		{
+			try {
+				var buf = new System.Collections.Generic.List<byte> ();
+				buf.AddRange (((int)TouchMsgTypeEnum.PC_Key_Type).ToBytes (1));
+				buf.AddRange (1.ToBytes (1));
+				buf.AddRange (((int)type).ToBytes (1));
+				buf.AddRange (((int)TouchMsgTypeEnum.PC_Key_Code).ToBytes (1));
+				buf.AddRange (4.ToBytes (1));
+				buf.AddRange (((int)key).ToBytes (4));
+				if (flags.HasValue) {
+					buf.AddRange (((int)TouchMsgTypeEnum.PC_Key_Ctrl).ToBytes (1));
+					buf.AddRange (1.ToBytes (1));
+					buf.AddRange (((int)flags.Value).ToBytes (1));
+				}
+				SendData (buf.ToArray ());
+				Log.Verbose ("PCKey", _device?.Info, key, type, flags, fromModule);
+			} catch (Exception ex) {
+				Log.Warning (ex, "AirStreamClient.sendPCKey");
+			}
+		}
+
 		#endregion Long Connect
 
 		#region doStreaming

@@ -127,6 +127,12 @@ namespace GarroVik
 
 		public DateTime RS_Trial_Expire_Time { get; set; }
 
+		/// <summary>
+		/// Days until the business plan expires, as AirUserBase keeps it for the remote-support
+		/// account; 0 while unknown.
+		/// </summary>
+		public int Expire_Days { get; set; }
+
 		public UserLoginStatusEnum RS_LoginStatus { get; set; }
 
 		/// <summary>

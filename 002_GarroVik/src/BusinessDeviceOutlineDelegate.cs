@@ -95,7 +95,7 @@ namespace GarroVik
 						dataSource = OutlineView?.DataSource as BusinessOutlineViewDataSource;
 
 					if (dataSource == null)
-						dataSource = new BusinessOutlineViewDataSource(null);
+						dataSource = new BusinessOutlineViewDataSource(null, false);
 				}
 				catch (Exception ex)
 				{

@@ -1955,7 +1955,7 @@ namespace GarroVik
                 return;
             }
             TDConnector.ShareInstance.Collect(_device, AirModelKey.FileManager, AirModelKey.FMClickDeleteLocal, "", FunctionSucceed.None);
-            nint rows = outlineLocal.SelectedRows.Count;
+            nint rows = (nint)outlineLocal.SelectedRows.Count;
             string msg = string.Format("File_Delete_Tip".LocalString(), rows);
 
             AirAlert alert = new AirAlert("", "Common_OK".LocalString(), "Common_Cancel".LocalString(), msg);

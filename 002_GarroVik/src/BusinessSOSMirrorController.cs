@@ -5,9 +5,7 @@ using System.Linq;
 using System.Web;
 using System.Xml;
 using GarroVikBusiness;
-using GarroVikQT;
 using AppKit;
-using AuthCenter;
 using AVFoundation;
 using CoreAnimation;
 using CoreGraphics;
@@ -109,6 +107,29 @@ namespace GarroVik
 			_runTimestamp = DateTimeHelper.CurrentUnixMilliseconds;
 			_rsCode = rsCode;
 			_rsRemark = rsRemark;
+		}
+
+		/// <summary>
+		/// A remote-support device of the account (the RS head page): it connects through its
+		/// share code as a typed-in code does, with the device's name as the remark. The id names
+		/// the window's device until the link brings the device; the other arguments are not used
+		/// (the share-code reply brings the device's own type and key).
+		/// </summary>
+		public BusinessSOSMirrorController(string deviceId, string shareCode, string name, bool isRSDevice, int deviceType, string pubKey) : this(shareCode, name)
+		{
+			_deviceId = deviceId;
+		}
+
+		private string _deviceId = "";
+
+		public string CurrentDeviceId
+		{
+			get { return _device != null ? _device.DeviceID : _deviceId; }
+		}
+
+		public bool IsClosedWindow
+		{
+			get { return _closeWindow; }
 		}
 		#endregion
 
@@ -3308,10 +3329,10 @@ namespace GarroVik
 			}
 			btnSendText.ToObject<tbButton>().SetStyle(true, "4,4,4,4", ThemeColor.White, NSColor.Gray, true, ResourcesHelper.GetImage("Button_Normal_Blue.png"), ResourcesHelper.GetImage("Button_Normal_Gray.png"), ResourcesHelper.GetImage("Button_Alternate_Business.png"));
 			btnSendText.Enabled = false;
-			btnCancelVoip.ToObject<tbFlatButton>().SetStyle(ThemeColor.LightBlueColor);
+			btnCancelVoip.ToObject<tbFlatButton>().SetStyle(ThemeColor.LightBlueColor, ThemeColor.LightBlueColor, false, true, true);
 			btnCancelVoip.ToObject<tbFlatButton>().AddHandCursor = true;
 
-			btnRetryLoadDeviceInfo.ToObject<tbFlatButton>().SetStyle(ThemeColor.LightBlueColor);
+			btnRetryLoadDeviceInfo.ToObject<tbFlatButton>().SetStyle(ThemeColor.LightBlueColor, ThemeColor.LightBlueColor, false, true, true);
 			btnRetryLoadDeviceInfo.ToObject<tbFlatButton>().AddHandCursor = true;
 
 			

@@ -215,7 +215,7 @@ namespace GarroVik
                     delX.OnFinishedLoad += flDelegate_OnFinishedLoad;
                     delX.OnFailedProvisionalLoad += flDelegate_OnFailedProvisionalLoad;
 
-                    ((tbFlatButton)this.btnRetry).SetStyle(ThemeColor.Blue, ThemeColor.Blue);
+                    ((tbFlatButton)this.btnRetry).SetStyle(ThemeColor.Blue, ThemeColor.Blue, false, true, true);
                 }
                 btnRetry.Hidden = true;
                 viewPrompt.Hidden = false;

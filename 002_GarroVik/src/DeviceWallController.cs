@@ -137,7 +137,7 @@ namespace GarroVik
         {
             tbButton btnRefresh = this.btnHomeRefresh as tbButton;
             // 添加按钮动画
-            btnRefresh.SetAnimation(ThemeColor.DarkGray, 0f);
+            btnRefresh.SetAnimation(ThemeColor.DarkGray, 0f, 1.2f, 6.5f, 320f);
             // 设置播放速度
             btnRefresh.Interval = 0.009;
 

@@ -207,7 +207,7 @@ namespace GarroVik
             var buttonFrameHeight = (float)32;
             // Prompt height is measured at the content width minus the 20-point margins on each
             // side.
-            var promptFrameSize = lblPrompt.TextBounds(200, contentRectWidth - 40);
+            var promptFrameSize = lblPrompt.TextBounds(200, (float)(contentRectWidth - 40));
 
             // Vertical stack from top: 30 margin, image, 20, title, 10, prompt, 30, 32-high
             // buttons, 20 bottom margin.

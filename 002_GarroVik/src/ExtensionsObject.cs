@@ -23,6 +23,14 @@ namespace GarroVik
                 user.CounselorLimit < user.CounselorUsingCount;
         }
 
+        /// <summary>
+        /// A signed-in remote-support account: present and with a Success login status.
+        /// </summary>
+        public static bool IsValid(this AirRSUser user)
+        {
+            return user != null && user.LoginStatus == UserLoginStatusEnum.Success;
+        }
+
         public static bool AllowShowWarningView(this AirUser user)
         {
             return user.LoginStatus == LoginStatus.ExpireShortTime ||

@@ -6,7 +6,6 @@ using System.Text;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using CoreTracking;
 using GarroVik;
 
 namespace GarroVik

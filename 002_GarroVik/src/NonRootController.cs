@@ -121,7 +121,7 @@ namespace GarroVik
             win.StandWindowButtonHide(NSWindowButton.ZoomButton);
             win.StandWindowButtonHide(NSWindowButton.FullScreenButton);
             //初始化内容
-			_nonRootView = new BusinessUnRootController(true);
+			_nonRootView = new BusinessUnRootController();
             win.ContentView.AddSubview(_nonRootView.View);
             // Height is content + system title - custom title. For example, 622 + 28 - 32 = 618
             // points below the title view.
@@ -149,7 +149,7 @@ namespace GarroVik
 
 			if (!fromView && _nonRootView != null)
 			{
-				_nonRootView.WhenClose(ICWindowEventArgs.Empty);
+				_nonRootView.Deactivate(ICWindowEventArgs.Empty);
             }
             
             // Must stay last: the window is released on close.
@@ -166,7 +166,7 @@ namespace GarroVik
         /// </summary>
         public void Run(AirDevice device, string deviceName, int localPort, int globalPort, int tlsPort, bool useStream)
         {
-            _nonRootView?.Run(device, deviceName, localPort, globalPort, tlsPort, useStream);
+            _nonRootView?.Run(device, deviceName, localPort, globalPort, useStream);
         }
     }
 }

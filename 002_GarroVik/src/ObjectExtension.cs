@@ -364,6 +364,15 @@ namespace GarroVik
 			}
 			return empty;
 		}
+	  /// <summary>
+	  /// Rounded half to even through double, e.g. 2.5 gives 2 and 3.5 gives 4 (as quameVik's
+	  /// ClassExtend3 does).
+	  /// </summary>
+	  public static int ToInt(this nfloat num)
+	  {
+		return Convert.ToInt32((double)num);
+	  }
+
 	  public static CGPoint ToInt(this CGPoint point)
 	  {
 		nfloat x = point.X;

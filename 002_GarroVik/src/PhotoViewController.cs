@@ -292,7 +292,7 @@ namespace GarroVik
                     showAlertEx_SDAuthorizeGuidFor4x4(false);
                 }
                 //判断是否ex_sd5.0之上
-                else if (this._fileAdapter.Device.IsAndDroidEqualOrGreater5x() && string.IsNullOrEmpty(_fileAdapter.Ex_SDCard_Uri))
+                else if (AirHelper.IsAndDroidEqualOrGreater5x(this._fileAdapter.Device) && string.IsNullOrEmpty(_fileAdapter.Ex_SDCard_Uri))
                 {
                     showAlertEx_SDAuthorizeGuidFor5x(fromModule);
                 }
@@ -300,7 +300,7 @@ namespace GarroVik
 
             // The result is computed apart from the message, so a caller can check the block
             // silently with showMessage false.
-            if (this._fileAdapter.Device.IsAndDroid4x4() || (this._fileAdapter.Device.IsAndDroidEqualOrGreater5x() && string.IsNullOrEmpty(this._fileAdapter.Ex_SDCard_Uri)))
+            if (this._fileAdapter.Device.IsAndDroid4x4() || (AirHelper.IsAndDroidEqualOrGreater5x(this._fileAdapter.Device) && string.IsNullOrEmpty(this._fileAdapter.Ex_SDCard_Uri)))
             {
                 result = true;
             }

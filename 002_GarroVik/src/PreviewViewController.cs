@@ -2,7 +2,6 @@ using System;
 
 using Foundation;
 using AppKit;
-using ModelKit;
 using CoreGraphics;
 using System.IO;
 

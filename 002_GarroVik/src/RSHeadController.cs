@@ -132,7 +132,7 @@ namespace GarroVik
                                 font: ThemeFont.SystemFontOfSize(13),
                                 lineBreakMode: NSLineBreakMode.ByWordWrapping, lineSpacing: 4f,
                                 align: NSTextAlignment.Left);
-            var size = lblInit.TextBounds(300, area.Width - 20);
+            var size = lblInit.TextBounds(300, (float)(area.Width - 20));
             lblInit.Frame = new CGRect((area.Width - size.Width) / 2f,
                                     imgInit.Frame.Y - size.Height - 30,
                                     size.Width, size.Height).ToInt();
@@ -141,7 +141,7 @@ namespace GarroVik
             lblStatus.SetAttribute("rs_device_under_remote_control".LocalBString(),
                                   color: ThemeColor.GrayTextColor,
                                  font: ThemeFont.SystemFontOfSize(13), lineSpacing: 4f);
-            size = lblStatus.TextBounds(300, area.Width - 20);
+            size = lblStatus.TextBounds(300, (float)(area.Width - 20));
             lblStatus.Frame = new CGRect((area.Width - size.Width) / 2f,
                                          imgStatus.Frame.Y - size.Height - 30,
                                          size.Width, size.Height).ToInt();
@@ -351,7 +351,7 @@ namespace GarroVik
             // close itself looks the window up by share code, not by device id.
             if (existsRSWindow(_device.DeviceID))
             {
-                var controller = WinHelper.GetRSWindowController(_device.ShareCode);
+                var controller = AirHelper.GetRSWindowController(_device.ShareCode);
                 if (controller != null)
                 {
                     controller.CloseWindow();

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using AppKit;
 using Foundation;
 using CoreGraphics;
-using GarroVikSocket;
 using SeldeVia;
 using Newtonsoft.Json.Linq;
 

@@ -717,7 +717,7 @@ namespace GarroVik
                         if (_socket.UserDevices.Any(aa => aa.GroupID.Compare(aitem.Identifier)))
                         {
                             var gpitem = getBusinessItemForGroup(aitem, index);
-                            foreach (var aDevice in _socket.UserDevices.Where(aa => aa.GroupID.Compare(aitem.Identifier)).OrderBy(aa => aa.DeviceName))
+                            foreach (var aDevice in _socket.UserDevices.Where(aa => aa.GroupID.Compare(aitem.Identifier)).OrderBy(aa => aa.Name))
                             {
                                 // getBusinessItemForDevice returns the existing tree item when one
                                 // exists. Because of this, check marks survive the rebuild.

@@ -8,7 +8,7 @@ using Serilog;
 
 namespace GarroVik
 {
-	partial class ShowLoginController : NSWindowController
+	public partial class ShowLoginController : NSWindowController
 	{
         /// <summary>
         /// Auto-close timer for the timed OpenPanel overloads; a later call replaces it without

@@ -240,7 +240,7 @@ namespace GarroVik
             var space1 = (nfloat)6;
             var space2 = (nfloat)0;
             var lblFrame = lblGuidDestript.Frame;
-            var lblSize = lblGuidDestript.TextBounds(maxHeight, maxWidth);
+            var lblSize = lblGuidDestript.TextBounds(maxHeight, (float)maxWidth);
             // Frames use a bottom-left origin, so the description is placed 6pt below the title's
             // Y, growing downward by its measured height.
             lblGuidDestript.Frame = new CGRect(lblFrame.Left, lblGuidTitle.Frame.Y - space1 - lblSize.Height, maxWidth, lblSize.Height);
@@ -292,7 +292,7 @@ namespace GarroVik
             lblControlDestript.StringValue = controlText.LocalString();
 
             lblFrame = lblControlDestript.Frame;
-            lblSize = lblControlDestript.TextBounds(maxHeight, maxWidth);
+            lblSize = lblControlDestript.TextBounds(maxHeight, (float)maxWidth);
             lblControlDestript.Frame = new CGRect(lblFrame.Left, lblControlTitle.Frame.Y - space1 - lblSize.Height, maxWidth, lblSize.Height);
 
             if ((lblSize.Height > 17))
@@ -324,7 +324,7 @@ namespace GarroVik
             // tip exceeds its designed height.
             if (_addonStatus == 0)
             {
-                var size = lblTip.TextBounds(100, gestureControWidth);
+                var size = lblTip.TextBounds(100, (float)gestureControWidth);
                 WindowHeight = 330 + (size.Height - lblTip.Frame.Height);
                 Window.SetContentSize(new CGSize(WindowWidth, WindowHeight));
                 lblTip.SetFrameSize(new CGSize(gestureControWidth, size.Height));

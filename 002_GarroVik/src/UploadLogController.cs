@@ -116,7 +116,7 @@ namespace GarroVik
                     string desktopPath = Folder.DesktopFolder + "/" + zipName;
                     // The zip is built in the documents folder and then moved, so a failed move
                     // leaves it there.
-                    ObjectExtension.MoveTo(zipPath, desktopPath);
+                    ObjectExtension.MoveFile(zipPath, desktopPath);
 
                     if (System.IO.File.Exists(desktopPath))
                     {

@@ -711,7 +711,7 @@ namespace GarroVik
 										{
 											result.Code = ObjectExtension.GetInt(dict, "error_code");
 										}
-										result.Message = ObjectExtension.GetString(dict, "msg", false, false, null);
+										result.Message = ObjectExtension.GetString(dict, "msg");
 										break;
 									case 40001:
 										// The callbacks for a kicked-out session and a missing

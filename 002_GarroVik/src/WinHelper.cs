@@ -1284,5 +1284,93 @@ namespace GarroVik
 		{
             SetTextViewLinkStyle(textView, customLinkAction, ThemeColor.BackgroundColor);
         }
+
+		/// <summary>
+		/// The warning of the remote-support account (RSHeadController): "Text" is the seat
+		/// warning when more seats are in use than bought, otherwise the plan's expiry tip;
+		/// "Buy" is true for the account's owner, who can buy.
+		/// </summary>
+		public static JsonObject GetRSWariningText()
+		{
+			var result = new JsonObject();
+			var user = AirSocket.Shares.RSUser;
+			if (user == null)
+			{
+				return result;
+			}
+			var isOwner = user.RoleType == RSUserRoleTypeEnum.Owner;
+			string text;
+			if (user.CounselorLimit < user.CounselorUsingCount)
+			{
+				// Joined without a space in Chinese and Japanese, as the seat alerts do.
+				text = "rs_biz_seats_exceed".LocalBString() + (AirConfig.ShareInstance.CurrentUILanguage.ContainsEx("cn;tw;ja") ? "" : " ") +
+					(isOwner ? "rs_biz_seats_exceed_owner" : "rs_biz_seats_exceed_member").LocalBString();
+			}
+			else
+			{
+				text = string.Format("Common_biz_feature_expire_tips".LocalBString(), "pc_rs_intro_title".LocalBString());
+			}
+			result.Add("Text", text);
+			result.Add("Buy", isOwner);
+			return result;
+		}
+
+		/// <summary>
+		/// A warning bar across the top of view (identifier "_viewWarning", warning colours, the
+		/// text wrapped to the width). With buy, an upgrade link (key value "buy") follows the text;
+		/// a click on a link calls linkActivated with its AttributeNode. addView false only lays
+		/// out the bar already there. resize gets the bar so the caller can fit its other views;
+		/// the bar's height is returned (0 when there is no bar).
+		/// </summary>
+		public static nfloat AddWariningView(bool addView, NSView view, string text, Action<NSView> resize, EventHandler<tbNSEventArgs> linkActivated, bool buy)
+		{
+			var bar = view.GetSubViewForIdentifier("_viewWarning") as WhiteView;
+			if (bar == null)
+			{
+				if (!addView)
+				{
+					return 0;
+				}
+				bar = new WhiteView
+				{
+					Identifier = "_viewWarning",
+					BackgroundColor = ThemeColor.WarnBackgroundColor,
+					DrawLineBorder = DrawLineBorder_Enum.Bottom,
+					LineColor = ThemeColor.WarnLineColor,
+				};
+				var label = new LinkTextField(linkActivated)
+				{
+					Bordered = false,
+					Editable = false,
+					Selectable = false,
+					DrawsBackground = false,
+					Font = ThemeFont.SystemFontOfSize(12),
+					TextColor = ThemeColor.WarnTextColor,
+				};
+				bar.AddSubview(label);
+				view.AddSubview(bar);
+			}
+			var lbl = bar.Subviews[0] as LinkTextField;
+			if (addView)
+			{
+				var value = text ?? "";
+				if (buy)
+				{
+					value += " " + string.Format("<{0}=buy>{1}</{0}>", AttributeNode.Link_Key, "common_biz_upgrade".LocalBString(true));
+				}
+				lbl.Clear();
+				lbl.AttributeItems = lbl.CreateAttributes(value, textColor: ThemeColor.WarnTextColor, textFont: lbl.Font, lineSpacing: 2);
+			}
+			// 34 high unless the wrapped text needs more (its height plus 8), 30 points of margin
+			// on each side, as the overdue bar of the mirror head.
+			var width = view.Frame.Width;
+			lbl.SetFrameSize(new CGSize(width - 60, 34));
+			var size = lbl.TextBounds(300, (float)(width - 60));
+			nfloat height = (nfloat)Math.Max(34, Math.Ceiling((double)size.Height) + 8);
+			bar.Frame = new CGRect(0, view.Frame.Height - height, width, height);
+			lbl.Frame = new CGRect(30, (height - size.Height) / 2, width - 60, size.Height).ToInt();
+			resize?.Invoke(bar);
+			return height;
+		}
 	}
 }

@@ -7,7 +7,6 @@ using System.Linq;
 using ObjCRuntime;
 using CoreFoundation;
 using Metal;
-using GarroVikBusiness.Mac;
 using GarroVik;
 using Serilog;
 

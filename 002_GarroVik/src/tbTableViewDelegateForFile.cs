@@ -288,7 +288,7 @@ namespace GarroVik
 						break;
 					case "modifytime":
 						// Top-level remote folders show "--" for their date.
-						if (node.IsDirectory && node.Level == 1 && !_isLocal)
+						if (node.IsDirectory && node.Indent == 1 && !_isLocal)
 						{
 							cellView.TextField.StringValue = "--";
 						}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Mono.Data.Sqlite;
 using quameVik.CoreFoundation;
 using Xunit;
@@ -70,15 +71,15 @@ namespace GarroVik.Tests
             var args = new MultiThreadDownloadEventArgs { FilePath = path };
             try
             {
-                args.Init(1000000, new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("http://host/f", "http://host/r") });
+                Call(args, "Init", 1000000L, new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("http://host/f", "http://host/r") });
                 Assert.Equal(2, args.SubThreadInfos.Count);
                 Assert.Equal(999999, args.SubThreadInfos[1].To);
                 args.SubThreadInfos[0].ReceiveLength = 500000;
                 args.SubThreadInfos[1].ReceiveLength = 1234;
-                args.SaveConfig();
+                Call(args, "SaveConfig");
 
                 var resumed = new MultiThreadDownloadEventArgs { FilePath = path };
-                resumed.ReLoadFromConfig();
+                Call(resumed, "ReLoadFromConfig");
                 Assert.Equal(1000000, resumed.ResourceSize);
                 Assert.Equal(2, resumed.SubThreadInfos.Count);
                 Assert.True(resumed.SubThreadInfos[0].IsCompleted);
@@ -91,6 +92,12 @@ namespace GarroVik.Tests
             {
                 File.Delete(args.ConfigPath);
             }
+        }
+
+        // The part file's members are internal to the program (the download item calls them).
+        static void Call(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
         }
     }
 }

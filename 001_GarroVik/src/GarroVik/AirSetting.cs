@@ -673,7 +673,7 @@ namespace GarroVik
         {
             get
             {
-                return AirConfig.Shares.StreamFPS;
+                return AirConfig.Shares.StreamRate;
             }
             set
             {

@@ -315,7 +315,7 @@ namespace GarroVik
                 else
                 {
                     // string.Join with a start index and count needs at least two elements.
-                    user = $"/{string.Join('/', uarray, 0, 2)}/";               
+                    user = $"/{string.Join("/", uarray, 0, 2)}/";               
                 }
                 return user;
             }

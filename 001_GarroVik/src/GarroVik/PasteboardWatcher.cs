@@ -216,7 +216,7 @@ namespace GarroVik
             }
         }
 
-		private bool CanCheckPasteboard => this.socketObj != null && !this.socketObj.Invalid() && this.generalPasteboard != null && AirConfig.Shares.AutoSyncPasteboard;
+		private bool CanCheckPasteboard => this.socketObj != null && !this.socketObj.Invalid() && this.generalPasteboard != null && AirConfig.Shares.AutoSyncPasteboard == 1;
 
 		/// <summary>
 		/// Callbacks from a stale, already replaced timer are ignored.

@@ -1,4 +1,3 @@
-using AppleMobileDeviceLib;
 using Foundation;
 using quameVik.CoreFoundation;
 using quameVik.Device;

@@ -139,9 +139,16 @@ namespace Qiniu
 				int first = Math.Min(chunkSize, data.Length);
 				CallRet ret = Post(string.Format("{0}/mkblk/{1}", UpHost, data.Length), data, 0, first, "application/octet-stream");
 				Dictionary<string, string> reply = ret.OK ? ParseReply(ret.Response) : null;
+				long sent = 0;
 				while (reply != null)
 				{
 					long offset = Convert.ToInt64(reply["offset"]);
+					// A reply that does not take the block further fails this attempt.
+					if (offset <= sent)
+					{
+						break;
+					}
+					sent = offset;
 					if (offset >= data.Length)
 					{
 						block.Ctx = reply["ctx"];

@@ -225,8 +225,15 @@ namespace AppKit
                         if (!result.Any(r => r.Key == o.Key && r.Value == o.Value)) result.Add(o);
             }
             if (result.Count == 0 && w.ContentView != null)
+            {
+                // A nib's view shown in a window made in code (a popover's content) keeps its outlet name.
+                var named = NibLoader.Loaded.SelectMany(n => n.Outlets).ToList();
                 foreach (var v in Descendants(w.ContentView))
-                    result.Add(new KeyValuePair<string, NSObject>(string.IsNullOrEmpty(v.Identifier) ? "-" : v.Identifier, v));
+                {
+                    string name = named.FirstOrDefault(o => o.Value == v).Key;
+                    result.Add(new KeyValuePair<string, NSObject>(name ?? (string.IsNullOrEmpty(v.Identifier) ? "-" : v.Identifier), v));
+                }
+            }
             return result;
         }
 

@@ -137,6 +137,8 @@ namespace AppKit
         }
 
         public virtual NSLayoutManager LayoutManager => TextContainer.LayoutManager;
+        /// <summary>characterIndexForPoint: (NSTextInputClient), from the layout manager's glyph estimate.</summary>
+        public virtual nuint CharacterIndex(CGPoint point) => LayoutManager.CharacterIndexForGlyphAtIndex(LayoutManager.GlyphIndexForPoint(point, TextContainer));
         public virtual CGSize TextContainerInset { get; set; }
         public virtual NSDictionary LinkTextAttributes { get; set; }
         public virtual NSDictionary TypingAttributes { get; set; }
