@@ -240,16 +240,19 @@ namespace AppKit
                 {
                     contentView = new NSView(ContentRectFor(new CGRect(0, 0, frame.Width, frame.Height)));
                     contentView.SetWindow(this);
+                    FrameView.AddSubview(contentView, NSWindowOrderingMode.Below, FrameView.Subviews.FirstOrDefault());
                 }
                 return contentView;
             }
             set
             {
                 if (contentView == value) return;
+                contentView?.RemoveFromSuperview();
                 contentView?.SetWindow(null);
                 contentView = value;
                 if (value != null)
                 {
+                    FrameView.AddSubview(value, NSWindowOrderingMode.Below, FrameView.Subviews.FirstOrDefault());
                     value.SetWindow(this);
                     LayoutContent();
                 }
@@ -263,12 +266,35 @@ namespace AppKit
             contentView.Frame = new CGRect(0, 0, c.Width, c.Height);
         }
 
+        // The frame view (the content view's superview) and the title bar inside it that holds the
+        // standard buttons, as AppKit's theme frame does: code reaches them through
+        // ContentView.Superview and StandardWindowButton(...).Superview.Superview.
+        NSView frameView, titlebar;
+        NSView FrameView
+        {
+            get
+            {
+                if (frameView == null)
+                {
+                    frameView = new NSView(new CGRect(0, 0, frame.Width, frame.Height));
+                    frameView.SetWindow(this);
+                    var container = new NSView(new CGRect(0, frame.Height - 22, frame.Width, 22));
+                    titlebar = new NSView(new CGRect(0, 0, frame.Width, 22));
+                    container.AddSubview(titlebar);
+                    frameView.AddSubview(container);
+                }
+                return frameView;
+            }
+        }
         public virtual NSButton StandardWindowButton(NSWindowButton b)
         {
             lock (buttons)
             {
                 if (!buttons.TryGetValue(b, out var button))
+                {
                     buttons[b] = button = new NSButton(new CGRect(7 + 20 * (int)b, 3, 14, 16));
+                    var _ = FrameView; titlebar.AddSubview(button);
+                }
                 return button;
             }
         }
