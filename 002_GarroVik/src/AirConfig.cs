@@ -2400,12 +2400,13 @@ namespace GarroVik
                     var token = jsonObject.GetValue<JObject>("Token");
                     if (token != null)
                     {
-                        var mode_type = token.GetValue<string>("Mode_Type");
-                        var _token = token.GetValue<string>("Token");
-                        var _refreshtoken = token.GetValue<string>("RefreshToken");
-                        var tokenexpired = token.GetValue<int>("TokenExpired");
-                        var refreshtokenexpired = token.GetValue<int>("RefreshTokenExpired");
-                        var lasttokentime = token.GetValue<long>("LastTokenTime");
+                        // The names TokenInfo.JObject writes in saveToKeyChain.
+                        var mode_type = token.GetValue<string>("x-type");
+                        var _token = token.GetValue<string>("x-atoken");
+                        var _refreshtoken = token.GetValue<string>("x-rtoken");
+                        var tokenexpired = token.GetValue<int>("expires_in");
+                        var refreshtokenexpired = token.GetValue<int>("refresh_expires_in");
+                        var lasttokentime = token.GetValue<long>("last_time");
 
                         if (mode_type.IsNotEmpty())
                         {

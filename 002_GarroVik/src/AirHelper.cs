@@ -214,24 +214,24 @@ namespace GarroVikBusiness
         {
             var req = new JObject
             {
-                { "mail", acct ?? "" },
-                { "pwd", pwd ?? "" },
-                { "devicetype", Biz_Device_Type },
-                { "modetype", Biz_Mode_Type },
-                { "uniqueid", AirConfig.ShareInstance.Unique_Device_ID },
-                { "name", Common.GetComputerName() },
-                { "mac", AirCommon.GetMacAddress() },
-                { "localip", Common.GetIPAddress() },
-                { "osverion", Common.GetOSVersion() },
-                { "appver", Common.GetSoftVersion(true) },
-                { "appchannel", Common.GetChannelID() },
-                { "lang", AirConfig.ShareInstance.CurrentUILanguage },
-                { "pubkey", AirEncryption.Shares.PublicKey },
+                { CommonKeys.mail, acct ?? "" },
+                { CommonKeys.pwd, pwd ?? "" },
+                { CommonKeys.devicetype, Biz_Device_Type },
+                { CommonKeys.modetype, Biz_Mode_Type },
+                { CommonKeys.uniqueid, AirConfig.ShareInstance.Unique_Device_ID },
+                { CommonKeys.name, Common.GetComputerName() },
+                { CommonKeys.mac, AirCommon.GetMacAddress() },
+                { CommonKeys.localip, Common.GetIPAddress() },
+                { CommonKeys.osverion, Common.GetOSVersion() },
+                { CommonKeys.appver, Common.GetSoftVersion(true) },
+                { CommonKeys.appchannel, Common.GetChannelID() },
+                { CommonKeys.lang, AirConfig.ShareInstance.CurrentUILanguage },
+                { CommonKeys.pubkey, AirEncryption.Shares.PublicKey },
             };
             if (!string.IsNullOrEmpty(validCode))
             {
-                req.Add("code2fa", validCode);
-                req.Add("codetype2fa", (int)validType);
+                req.Add(CommonKeys.code2fa, validCode);
+                req.Add(CommonKeys.codetype2fa, (int)validType);
             }
             return req.ToString(Formatting.None);
         }
@@ -245,7 +245,7 @@ namespace GarroVikBusiness
         {
             var useToken = !string.IsNullOrEmpty(utoken);
             var req = useToken
-                ? new JObject { { "accountid", acctId ?? "" }, { "utoken", utoken }, { "devicetype", Biz_Device_Type }, { "uniqueid", AirConfig.ShareInstance.Unique_Device_ID } }.ToString(Formatting.None)
+                ? new JObject { { CommonKeys.accountid, acctId ?? "" }, { CommonKeys.utoken, utoken }, { CommonKeys.devicetype, Biz_Device_Type }, { CommonKeys.uniqueid, AirConfig.ShareInstance.Unique_Device_ID } }.ToString(Formatting.None)
                 : GetLoginReq(acct, pwd, validCode, validType);
             var url = useToken ? AirSetting.UrlAutoLogin : AirSetting.UrlLogin;
             var result = WebHelper.Shares.PostData(url, GetEncryptArrayForParamQ(req, AirCommon.Get_Business_Key), 20, 1, false, false);
@@ -396,7 +396,7 @@ namespace GarroVikBusiness
                 return null;
             }
             var current = Common.GetSoftVersion(true);
-            var version = json.GetString("version", false);
+            var version = json.GetString(CommonKeys.version, false);
             if (string.IsNullOrEmpty(version) || Common.GetVersionNumber(version) <= Common.GetVersionNumber(current))
             {
                 return null;
@@ -405,13 +405,13 @@ namespace GarroVikBusiness
             {
                 CurrentVersion = current,
                 NewVersion = version,
-                InnerVersion = json.GetInt("innerver"),
-                CanIgnore = json.GetBool("canignore"),
-                IsForce = json.GetBool("forceupdate"),
-                HashCode = json.GetString("md5", false),
-                FileUrl = json.GetString("urldownload", false),
-                UpdateLogUrl = json.GetString("urlupdatelog", false),
-                NavigateUrl = json.GetString("urlnavigate", false),
+                InnerVersion = json.GetInt(CommonKeys.innerver),
+                CanIgnore = json.GetBool(CommonKeys.canignore),
+                IsForce = json.GetBool(CommonKeys.forceupdate),
+                HashCode = json.GetString(CommonKeys.md5, false),
+                FileUrl = json.GetString(CommonKeys.urldownload, false),
+                UpdateLogUrl = json.GetString(CommonKeys.urlupdatelog, false),
+                NavigateUrl = json.GetString(CommonKeys.urlnavigate, false),
             };
             if (!string.IsNullOrEmpty(linkUrl))
             {

@@ -197,11 +197,8 @@ namespace GarroVik
 					if (!isImageVertical)
 					{
 						//横屏
-						oriHeight = rtScreenshot.Height * _screenZoomScale;
-						// In landscape the toolbar, title and offset heights are added to the
-						// width, not the height. This follows the swapped axes of the rotated
-						// image.
-						oriWidth = rtScreenshot.Width * _screenZoomScale + toolsheight + titleHeight + offsetLeft;
+						oriWidth = rtScreenshot.Height * _screenZoomScale;
+						oriHeight = rtScreenshot.Width * _screenZoomScale + toolsheight + titleHeight + offsetLeft;
 					}
 					else
 					{

@@ -123,7 +123,7 @@ namespace GarroVik
                 doDecryptBody(dictMsg, dev, out blnDecryResult, out blnIsEncry, out enType);
                 // Statistics are recorded before the duplicate check, so repeated deliveries are
                 // still counted.
-                addToPushRecvStat(blnIsEncry, true, dict, dictMsg, intMsgLen);
+                addToPushRecvStat(blnIsEncry, blnDecryResult, dict, dictMsg, intMsgLen);
 
                 if (AirHelper.IsVerboseLog)
                 {

@@ -417,7 +417,7 @@ namespace GarroVik
 							this.CompanyName = data.GetString("company_name");
 						}
 						//biz_id
-						if (dict.ContainsKey("biz_id")) {
+						if (data.ContainsKey("biz_id")) {
 							this.Biz_ID = data.GetString("biz_id");
 						}
 						this.RS_RemarkName = data.GetString("remark_name");

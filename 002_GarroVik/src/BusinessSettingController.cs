@@ -1044,7 +1044,7 @@ namespace GarroVik
 					if (btnRevFilePath.ItemCount >= 3) {
 						btnRevFilePath.ItemAtIndex (0).Title = thisMenuName;
 					} else {
-						addPopupPathItems (btnScreenshotsPath, AirConfig.ShareInstance.ScreenshotPath, ResourcesHelper.GetString ("Setting_Screenshots_Other"));
+						addPopupPathItems (btnRevFilePath, AirConfig.ShareInstance.ReceivedFilePath, ResourcesHelper.GetString ("Setting_FileRecv_Other"));
 					}
 				}
 

@@ -677,7 +677,6 @@ namespace GarroVik
                 stopTask();
 				var airNotify = notify as AirNotify;
 				var device = airNotify.Device;
-                _airNotify = notify;
 
                 // Cleared so the new notification is reported as read again once the mouse enters
                 // or the pop-up is closed by its button.
@@ -689,8 +688,8 @@ namespace GarroVik
                 if (IsBusy && !airNotify.ChatId.IsEmpty() && !airNotify.ApkID.Compare("org.telegram.messenger")) {
                     // 回复时有新消息
                     try{
-                        // _airNotify was reassigned above, so this is the incoming object: its
-                        // content is extended with itself and a carriage return.
+                        // _airNotify is still the notification being replied to: the new
+                        // message is added to its content after a carriage return.
                         var notify2 = _airNotify as AirNotify;
                         notify2.Content = notify2.Content + "\r" + airNotify.Content;
                         setlblMessageStringValue(notify2);
@@ -706,6 +705,7 @@ namespace GarroVik
                     // open until sent or cancelled.
                     return;
                 }
+                _airNotify = notify;
 
                 this._autoClose = !airNotify.IgnoreAutoClose;
 

@@ -124,9 +124,7 @@ namespace GarroVik
             if (tableView.SortDescriptors.Length > 0)
             {
                 var sortColumn = tableView.SortDescriptors[0];
-                // The descriptor's Ascending flag maps to Desc and vice versa, so the comparer's
-                // meaning of the mode is the reverse of the descriptor's.
-                SortMode_Enum mode = sortColumn.Ascending ? SortMode_Enum.Desc : SortMode_Enum.Asc;
+                SortMode_Enum mode = sortColumn.Ascending ? SortMode_Enum.Asc : SortMode_Enum.Desc;
                 var indexs = sortColumn.Key.Split("|");
                 var key = indexs.Length >= 2 ? indexs[1] : indexs[0];
                 Items.Sort(new MultiComparer<T>(key, mode));

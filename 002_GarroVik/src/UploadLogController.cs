@@ -42,9 +42,7 @@ namespace GarroVik
                 Window.ReleasedWhenClosed = true;          
 
                 txtDate.StringValue = DateTime.Now.ToString("yyyy/MM/dd");
-                // "hh" is the 12-hour clock with no AM/PM marker, so a morning and an evening run
-                // on the same day can produce the same zip name.
-                txtTime.StringValue = DateTime.Now.ToString("hh:mm");
+                txtTime.StringValue = DateTime.Now.ToString("HH:mm");
 
                 txtBugType.StringValue = AirConfig.Shares.BugType;
                 txtBugId.StringValue = AirConfig.Shares.BugID;
@@ -71,7 +69,7 @@ namespace GarroVik
         private void btnRefresh_Activated(object sender, EventArgs e)
         {
             txtDate.StringValue = DateTime.Now.ToString("yyyy/MM/dd");
-            txtTime.StringValue = DateTime.Now.ToString("hh:mm");
+            txtTime.StringValue = DateTime.Now.ToString("HH:mm");
         }
 
         private void btnClearLogs_Activated(object sender, EventArgs e)

@@ -638,9 +638,11 @@ namespace GarroVik
 			set { _imsi = value; }
 		}
 
-		bool _isNewDevice;
+		bool _isNewDevice = true;
 		/// <summary>
 		/// 是否新设备
+		/// A device object starts as new; AirSocket.refreshDevices clears the mark of the devices
+		/// that were already listed, so only the ones the refresh brings in get the added notice.
 		/// </summary>
 		/// <value><c>true</c> if is new device; otherwise, <c>false</c>.</value>
 		public bool IsNewDevice {

@@ -354,7 +354,7 @@ namespace GarroVik
 		public int SetPerformAction(PerformActionEnum action)
 		{
 			var result = 0;
-			var url = string.Format(AirPhoneInterface.Url_Perform_Action, (int) action);
+			var url = string.Format(AirPhoneInterface.Url_Perform_Action, Ld0V68s1dCj.Biz_DeviceID, (int) action);
 			var phoneResult = Ld0V68s1dCj.GetDataFromPhone(Device, url, 15, WaitVdsAuthTimeout, true, false, null,
 				"", "", true, "执行手势：");
 			if (phoneResult.Code == 1)

@@ -241,11 +241,11 @@ namespace GarroVik
 
 			if (zoGV6FM9KKa)
 			{
-				url = string.Format(AirPhoneInterface.URL_STREAMING_SWITCH_IME, state);
+				url = string.Format(AirPhoneInterface.URL_STREAMING_SWITCH_IME, Ld0V68s1dCj.Biz_DeviceID, state);
 			}
 			else
 			{
-				url = string.Format(AirPhoneInterface.URL_SWITCH_IME, state);
+				url = string.Format(AirPhoneInterface.URL_SWITCH_IME, Ld0V68s1dCj.Biz_DeviceID, state);
 			}
 
 			// Skipping the token check also turns off the socket setup flag, so such calls are

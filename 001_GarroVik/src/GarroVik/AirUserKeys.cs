@@ -120,7 +120,7 @@ namespace GarroVik
       AirUserKeys.PushWsSubUrl = "PushWsSubUrl";
       AirUserKeys.PushWsSubUrlBack = "PushWsSubUrlBack";
       AirUserKeys.PushTcpSubUrl = "PushTcpSubUrl";
-      AirUserKeys.PushTcpSubUrlBack = "PushPubUrlBack";
+      AirUserKeys.PushTcpSubUrlBack = "PushTcpSubUrlBack";
       AirUserKeys.Avatar = "Avatar";
       AirUserKeys.ServerTimestamp = "ServerTimestamp";
       AirUserKeys.FToken = "FToken";

@@ -67,11 +67,11 @@ namespace GarroVik
             // and Start would still go on to create a Qiniu client.
             switch (taskInfo.CloudType)
             {
-                case "aws":
+                case TaskAction.AMAZON_CLOUD:
                     useS3 = true;
                     BlockSize = (int)AirConfig.Shares.AWSBlockSize;
                     break;
-                case "qiniu":
+                case TaskAction.QINIU_CLOUD:
                     // Qiniu
                     BlockSize = (int)AirConfig.Shares.QiniuBlockSize;
                     break;

@@ -87,15 +87,15 @@ namespace GarroVik
         {
             string sizeString = "";
             if (lngsize >= 1000000000) {
-                sizeString = (lngsize / 1000000000.0).ToString("F") + "GB/s";
+                sizeString = (lngsize / 1000000000.0).ToString("F") + "GB";
             } else if (lngsize >= 1000000) {
-                sizeString = (lngsize / 1000000.0).ToString("F") + "MB/s";
+                sizeString = (lngsize / 1000000.0).ToString("F") + "MB";
             } else if (lngsize >= 1000) {
-                // Integer division drops the fraction for kB/s: 1999 bytes/s shows "1kB/s", while
-                // the MB and GB tiers keep two decimals.
-                sizeString = ((long)lngsize / 1000).ToString("D") + "kB/s";
+                // Integer division drops the fraction for kB: 1999 bytes/s shows "1kB", while
+                // the MB and GB tiers keep two decimals. Callers append "/s".
+                sizeString = ((long)lngsize / 1000).ToString("D") + "kB";
             } else {
-                sizeString = lngsize.ToString("D") + "B/s";
+                sizeString = lngsize.ToString("D") + "B";
             }
 
             return sizeString;

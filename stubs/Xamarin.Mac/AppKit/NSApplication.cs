@@ -199,6 +199,15 @@ namespace AppKit
             if (d != null && d.ApplicationShouldTerminateAfterLastWindowClosed(this)) MainQueue.Post(() => Terminate(this));
         }
 
+        /// <summary>After the key window went away: the frontmost visible window that can be key becomes key, as AppKit does.</summary>
+        internal void KeyNextWindow()
+        {
+            NSWindow[] all;
+            lock (windows) all = windows.ToArray();
+            if (all.Any(w => w.IsKeyWindow)) return;
+            all.FirstOrDefault(w => w.IsVisible && w.CanBecomeKeyWindow)?.MakeKeyWindow();
+        }
+
         internal void MakeKey(NSWindow w)
         {
             NSWindow[] all;

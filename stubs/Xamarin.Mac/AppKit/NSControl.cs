@@ -78,6 +78,9 @@ namespace AppKit
             if (theTarget != null) return theAction.Perform(theTarget, sender);
             for (NSResponder r = sender; r != null; r = r.NextResponder)
                 if (theAction.FindMethod(r) != null) return theAction.Perform(r, sender);
+            // After the window come its delegate and its controller, as NSApp routes actions.
+            foreach (var o in new NSObject[] { sender?.Window?.WeakDelegate, sender?.Window?.WindowController })
+                if (o != null && theAction.FindMethod(o) != null) return theAction.Perform(o, sender);
             var app = NSApplication.SharedApplication;
             if (app != null && theAction.FindMethod(app) != null) return theAction.Perform(app, sender);
             object appDelegate = app?.Delegate;

@@ -365,9 +365,11 @@ namespace AppKit
         {
             if (!visible) return;
             visible = false;
+            bool wasKey = key;
             ResignKeyState();
             if (main) { main = false; ResignMainWindow(); Post(d => d.DidResignMain, DidResignMain, "NSWindowDidResignMainNotification"); }
             HostScreen.WindowEvent(this, "hidden");
+            if (wasKey) NSApplication.SharedApplication.KeyNextWindow();
         }
 
         public virtual void OrderWindow(NSWindowOrderingMode place, nint relativeTo)
@@ -481,13 +483,14 @@ namespace AppKit
             if (sheetParent != null) DetachSheet();
             foreach (var child in ChildWindows) child.Close();
             parent?.RemoveChildWindow(this);
-            bool wasVisible = visible;
+            bool wasVisible = visible, wasKey = key;
             visible = false;
             ResignKeyState();
             main = false;
             open = false;
             NSApplication.SharedApplication.RemoveWindow(this);
             if (wasVisible || shownOnce) HostScreen.WindowEvent(this, "closed");
+            if (wasKey) NSApplication.SharedApplication.KeyNextWindow();
             NSApplication.SharedApplication.LastWindowClosed();
         }
 

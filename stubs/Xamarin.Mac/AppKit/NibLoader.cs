@@ -3,8 +3,9 @@
 // class registered under the nib's name ([Register("Name")]), else a plain NSWindow/NSView; each
 // [Outlet] property of the owner and of the objects made gets a new object of its declared type
 // (one object per outlet name, as one nib object may sit behind the same outlet of several
-// objects), or of the custom class the bundle's `NibName.outlets` file names for it; views go into
-// the root view; then AwakeFromNib is sent to every object, the owner last.
+// objects), or of the custom class the bundle's `NibName.outlets` file names for it (the line
+// `contentView ClassName` names a window's content view class); views go into the root view; then
+// AwakeFromNib is sent to every object, the owner last.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -133,6 +134,8 @@ namespace AppKit
             var window = (NSWindow)nib.Create(type) ?? new NSWindow();
             nib.Root = window;
             owner.SetWindow(window);
+            if (nib.CustomClass("contentView", typeof(NSView)) is Type contentType && nib.Create(contentType) is NSView content)
+                window.ContentView = content;
             nib.Load(window.ContentView);
         }
 
@@ -190,6 +193,10 @@ namespace AppKit
                 Root.AwakeFromNib();
                 owner.AwakeFromNib();
             }
+
+            /// <summary>The registered class the `.outlets` file names for name, if it fits baseType.</summary>
+            public Type CustomClass(string name, Type baseType)
+                => customClasses.TryGetValue(name, out var custom) ? FindRegistered(owner.GetType().Assembly, custom, baseType) : null;
 
             /// <summary>Gives each empty [Outlet] property of obj the nib's object of that name,
             /// making a new one of the declared type the first time the name is seen.</summary>

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using AppKit;
+using GarroVik;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+    /// <summary>
+    /// Sending files to a device: TransferManager queues each file per device as a TaskAction and
+    /// its timer starts the uploads; cloud uploads go out in blocks through BlkputClient; the send
+    /// screen's task tables sort by their column descriptors. The servers, the device and the
+    /// history store's hidden SQL templates are absent, so the send is followed up to the start of
+    /// its upload.
+    /// </summary>
+    public class SendFilesTests
+    {
+        static AirDevice Device(string prefix) => new AirDevice(prefix + "-" + Guid.NewGuid().ToString("N")) { Name = "Pixel" };
+
+        [Fact]
+        public void QueuedFileIsHandedOnceToTheTransferTimerWhichStartsItsUpload()
+        {
+            var device = Device("send");
+            var updates = new List<TaskStatusEnum>();
+            var started = new ManualResetEventSlim();
+            TaskActionDelegate onUpdate = (t, e) =>
+            {
+                if (!ReferenceEquals(t.Device, device)) return;
+                lock (updates) updates.Add(t.Status);
+                if (t.Status == TaskStatusEnum.Connecting) started.Set();
+            };
+            TransferManager.ShareInstance.TaskUpdate += onUpdate;
+            try
+            {
+                var task = new TaskInfo(false, device) { FileName = "report.pdf", FilePath = "/tmp/report.pdf", FileSize = 2048, IsCloud = true, TransferFrom = AirTransferFrom.BizSendFile };
+                TransferManager.ShareInstance.Add(task);
+                TransferManager.ShareInstance.Add(task);
+                Assert.Same(task, TransferManager.ShareInstance.FindTask(device.DeviceID, task.Identify));
+                Assert.Equal(1, TransferManager.ShareInstance.TaskCount(device.DeviceID));
+                Assert.Equal(1, TransferManager.ShareInstance.TaskList(device.DeviceID).TotalCount);
+
+                // The timer takes one waiting upload per device and pass, holds a device slot for
+                // it and starts its TaskAction, which connects first.
+                Assert.True(started.Wait(TimeSpan.FromSeconds(10)));
+                Assert.True(task.IsBusy);
+                Assert.Equal(1, device.TaskCount);
+                lock (updates) Assert.Equal(new[] { TaskStatusEnum.Wait, TaskStatusEnum.Connecting }, updates.Take(2).ToArray());
+            }
+            finally
+            {
+                TransferManager.ShareInstance.TaskUpdate -= onUpdate;
+            }
+        }
+
+        [Fact]
+        public void DeviceQueueCountsUploadsUntilNothingRuns()
+        {
+            var device = Device("count");
+            var first = new TaskInfo(false, device) { FileName = "a.txt" };
+            var second = new TaskInfo(false, device) { FileName = "b.txt" };
+            var received = new TaskInfo(true, device) { FileName = "c.txt" };
+            var queue = new TaskActionCollection();
+            queue.Add(new TaskAction(first));
+            queue.Add(new TaskAction(second));
+            queue.Add(new TaskAction(received));
+            Assert.Equal(2, queue.TotalCount);
+            Assert.True(queue.ContainsKey(second.Identify));
+
+            // A finished upload leaves the total; one cancelled while running takes its count back.
+            first.Status = TaskStatusEnum.Completed;
+            queue.CompletedTaskCount = 1;
+            Assert.True(queue.RemoveWithKey(first.Identify));
+            Assert.Equal(2, queue.TotalCount);
+            second.Status = TaskStatusEnum.Start;
+            second.IsCancelRunning = true;
+            Assert.True(queue.RemoveWithKey(second.Identify));
+            Assert.Equal(1, queue.TotalCount);
+            Assert.Equal(0, queue.CompletedTaskCount);
+            Assert.False(queue.RemoveWithKey("missing"));
+
+            // With nothing waiting or running the counters start again from zero.
+            received.Status = TaskStatusEnum.Completed;
+            queue.Refresh();
+            Assert.Equal(0, queue.TotalCount);
+            Assert.Single(queue);
+        }
+
+        [Theory]
+        [InlineData("q")]
+        [InlineData("a")]
+        public void BlockUploadTakesTheCloudsBlockSizeAndCoversTheFile(string cloud)
+        {
+            long blockSize = cloud == "a" ? AirConfig.ShareInstance.AWSBlockSize : AirConfig.ShareInstance.QiniuBlockSize;
+            // A cancelled task sends nothing, so only the block table is made.
+            var task = new TaskInfo(false) { CloudType = cloud, FilePath = "/nonexistent", FileSize = 2 * blockSize + 100, Status = TaskStatusEnum.Cancel };
+            var client = new BlkputClient(task);
+            Assert.Equal(blockSize, client.BlockSize);
+            Assert.Equal(TaskStatusEnum.Cancel, task.Status);
+
+            client.Start();
+
+            Assert.Equal(new[] { 0, blockSize, 2 * blockSize }, task.BlockExtra.Blocks.Select(b => b.Offset));
+            Assert.Equal(new[] { blockSize, blockSize, 100L }, task.BlockExtra.Blocks.Select(b => b.Length));
+        }
+
+        [Fact]
+        public void AnUnknownCloudFailsTheBlockUpload()
+        {
+            var task = new TaskInfo(false) { CloudType = "f", FileSize = 10, Status = TaskStatusEnum.Start };
+            new BlkputClient(task);
+            Assert.Equal(TaskStatusEnum.Failed, task.Status);
+        }
+
+        [Fact]
+        public void TaskDetailRowsKeepTheColumnOrderWhenANewPageIsSorted()
+        {
+            var table = new NSTableView();
+            var rows = new TBTableViewDataSourceForSendTaskDetail(new[] { "b", "c", "a" }.Select(n => new SendFileTaskDetailInfo { device_name = n }).ToList());
+            table.DataSource = rows;
+            var detail = new tbTableViewDelegateForTaskDetail(table);
+
+            detail.DidClickTableColumn(table, new NSTableColumn("name"));
+            Assert.Equal(new[] { "a", "b", "c" }, rows.Items.Select(r => r.device_name));
+            Assert.True(Assert.Single(table.SortDescriptors).Ascending);
+
+            // The next page of the task detail is sorted by the same column descriptor.
+            rows.SortByDescriptor(table, new[] { "e", "d", "f" }.Select(n => new SendFileTaskDetailInfo { device_name = n }).ToList());
+            Assert.Equal(new[] { "d", "e", "f" }, rows.Items.Select(r => r.device_name));
+        }
+    }
+}
