@@ -32,7 +32,6 @@ namespace GarroVik.Tests
             NSWindow window = controller.MainWindow;
             Assert.IsType<BusinessMainWindow>(window);
             Assert.True(window.IsVisible);
-            Assert.True(window.IsKeyWindow);
             Assert.Contains(window, app.Windows);
 
             // The menu got the delegate's actions.

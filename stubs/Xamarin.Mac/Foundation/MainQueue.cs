@@ -25,7 +25,10 @@ namespace Foundation
 
         public static void SetMainThread(Thread t) { lock (gate) mainThread = t; }
 
-        public static bool IsMainThread => Thread.CurrentThread == MainThread;
+        // Set while Send runs an action on the calling thread for the main thread (no loop running).
+        [ThreadStatic] static bool standingIn;
+
+        public static bool IsMainThread => standingIn || Thread.CurrentThread == MainThread;
 
         /// <summary>True while some thread runs the loop (NSApplication.Main, NSRunLoop.Run*).</summary>
         public static bool IsPumping => Volatile.Read(ref pumping) > 0;
@@ -34,11 +37,18 @@ namespace Foundation
         public static void Post(Action action) => Core.Post(action);
 
         /// <summary>Runs an action on the main thread and waits (InvokeOnMainThread). When nothing runs
-        /// the loop (no host started, as in a test) the action runs on the calling thread.</summary>
+        /// the loop (no host started, as in a test) the action runs on the calling thread, which
+        /// counts as the main thread while it does.</summary>
         public static void Send(Action action)
         {
             if (action == null) return;
-            if (IsMainThread || !IsPumping) { action(); return; }
+            if (IsMainThread) { action(); return; }
+            if (!IsPumping)
+            {
+                standingIn = true;
+                try { action(); } finally { standingIn = false; }
+                return;
+            }
             Exception error = null;
             using (var done = new ManualResetEventSlim(false))
             {
