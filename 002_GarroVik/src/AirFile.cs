@@ -554,9 +554,8 @@ namespace GarroVik
 		{
 			get
 			{
-				// Recomputes at most about once a second; note Seconds is the seconds component of
-				// the interval, not its total.
-				if (_speed.IsEmpty() || DateTime.Now.Subtract(_speedTime).Seconds >= 1)
+				// Recomputes at most about once a second.
+				if (_speed.IsEmpty() || DateTime.Now.Subtract(_speedTime).TotalSeconds >= 1)
 				{
 					_speedTime = DateTime.Now;
 					_speed = getSpeed();

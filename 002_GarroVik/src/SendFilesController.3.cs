@@ -155,9 +155,8 @@ namespace GarroVik {
 
 			switch (taskDetailDisplayType) {
 			case LoadTaskDetailTypeEnum.Failure:
-				// Failure also counts a download_status of 0 or below, not just negative values;
-				// only 1 counts as success.
-				ds.Items = items.Where(aa => aa.download_status <= 0).ToList();
+				// Negative statuses are failures; 0 is still being distributed and 1 counts as success.
+				ds.Items = items.Where(aa => aa.download_status < 0).ToList();
 				break;
 			case LoadTaskDetailTypeEnum.Success:
 				ds.Items = items.Where(aa => aa.download_status == 1).ToList();

@@ -54,6 +54,10 @@ namespace GarroVik.Tests
             Assert.True(download.IsCompleted);
             Assert.Equal(100, download.ProgressValue);
             Assert.Equal("2.00MB/s", first.Speed.Replace(',', '.'));
+            // Sixty and a half seconds later (a stall) the speed is worked out again.
+            second.TransSize = 8000000;
+            typeof(AirFileTransItem).GetField("_speedTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(first, DateTime.Now.AddSeconds(-60.5));
+            Assert.NotEqual("2.00MB/s", first.Speed.Replace(',', '.'));
 
             // A stopped folder shows no progress and offers a retry to its files.
             download.TaskState = AirFileTaskStateEnum.Stop;
