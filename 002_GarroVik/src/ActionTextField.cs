@@ -46,6 +46,33 @@ namespace GarroVik
         public bool IsPaste { get; set; } = false;
 
         public string Remark { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The box drawn around the field (a WhiteView); OuterViewStyle colours its border.
+        /// </summary>
+        public NSView OuterView { get; set; }
+
+        private OuterViewStyleEnum _outerViewStyle = OuterViewStyleEnum.None;
+        /// <summary>
+        /// Focus draws the outer view's border blue, Error red, None in the normal line colour.
+        /// </summary>
+        public OuterViewStyleEnum OuterViewStyle
+        {
+            get
+            {
+                return _outerViewStyle;
+            }
+            set
+            {
+                _outerViewStyle = value;
+                var view = this.OuterView as WhiteView;
+                if (view != null)
+                {
+                    view.OuterBorderColor = value == OuterViewStyleEnum.Focus ? ThemeColor.LineBlueColor : value == OuterViewStyleEnum.Error ? ThemeColor.LineRedColor : ThemeColor.LineColor;
+                    view.NeedsDisplay = true;
+                }
+            }
+        }
         #endregion
 
         #region Overrides

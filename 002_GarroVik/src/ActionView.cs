@@ -36,6 +36,14 @@ namespace GarroVik
         public bool DrawBottomLine { get; set; } = false;
 
         /// <summary>
+        /// The selected line's colour and thickness; DrawLineRect, when set, is where the line is
+        /// drawn instead of across the whole width.
+        /// </summary>
+        public NSColor LineColor { get; set; } = ThemeColor.LightBlueColor;
+        public float LineWidth { get; set; } = 3;
+        public CoreGraphics.CGRect DrawLineRect { get; set; } = CoreGraphics.CGRect.Empty;
+
+        /// <summary>
         /// 设置是否开启拖拽功能
         /// </summary>
         public bool CanDragItem
@@ -267,11 +275,15 @@ namespace GarroVik
                     {
                         if (this.DrawBottomLine)
                         {
-                            var bottomlineheight = 3;
+                            var bottomlineheight = this.LineWidth;
                             var ltrtmargin = 1;
                             CoreGraphics.CGRect toDraw = CoreGraphics.CGRect.Empty;
-                            ThemeColor.LightBlueColor.Set();
-                            if (this.DrawLine == DrawLineBorder_Enum.Top)
+                            this.LineColor.Set();
+                            if (!this.DrawLineRect.IsEmpty)
+                            {
+                                toDraw = this.DrawLineRect;
+                            }
+                            else if (this.DrawLine == DrawLineBorder_Enum.Top)
                             {
                                 toDraw = new CoreGraphics.CGRect(ltrtmargin, frame.Height - bottomlineheight, frame.Width - ltrtmargin * 2, bottomlineheight);
                             }

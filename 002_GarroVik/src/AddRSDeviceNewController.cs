@@ -5,8 +5,6 @@ using System.Linq;
 using AppKit;
 using Foundation;
 using Newtonsoft.Json;
-using tble;
-using TBUI;
 
 namespace GarroVik
 {
@@ -616,7 +614,7 @@ namespace GarroVik
                     _businessDelegate.GetTableRowView += (businessItem) => {
                         return new TBTableRowView(_businessDelegate.OnMouseOperate, _businessDelegate.OnLayout) {
                             Identifier = businessItem.Id,
-                            IsGroupRow = businessItem.ItemType == BusinessItemTypeEnum.Group,
+                            IsGroupRow = businessItem.ItemType == BusinessItemTypeEnum.Groups,
                             AllowsDrawBackground = false,
                             AllowsDrawSelectedRowView = false,
                             AllowDrawHoverRowView = true,
@@ -696,8 +694,8 @@ namespace GarroVik
                 width = 80;
             }
             nfloat btnWidth = 536;
-            var lblTitle3Rect = lblTitle3.TextBounds(btnWidth, 100);
-            var lblFrequentRect = lblFrequentcustomersDescription.TextBounds(btnWidth, 100);
+            var lblTitle3Rect = lblTitle3.TextBounds(100, (float)btnWidth);
+            var lblFrequentRect = lblFrequentcustomersDescription.TextBounds(100, (float)btnWidth);
             nfloat height = lblTitle3Rect.Height + 10 + lblFrequentRect.Height + 20 + viewContent3Sub1.Frame.Height + 30 + btnBind.Frame.Height + 20;
             viewContent3.Frame = new CoreGraphics.CGRect(0, 0, viewMainNewSub.Frame.Width, height).ToInt();
 
@@ -1110,7 +1108,7 @@ namespace GarroVik
             var txtSuperView1 = txtGuid1.Superview.Superview as NSScrollView;
             var txtSuperView2 = txtGuid1_1.Superview.Superview as NSScrollView;
             var txtSuperView3 = txtHowtoAdd.Superview.Superview as NSScrollView;
-            var textSize2 = lblTitle2.TextBounds(width, 100);
+            var textSize2 = lblTitle2.TextBounds(100, (float)width);
 
             nfloat height = txtSuperView1.Frame.Height + 10 + txtSuperView2.Frame.Height + 20 + textSize2.Height + 10 + txtSuperView3.Frame.Height + 20 + viewContent2Sub1.Frame.Height;
             var mainViewContent2NewSub = viewMainNewSub.Frame;

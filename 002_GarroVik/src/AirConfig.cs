@@ -200,6 +200,15 @@ namespace GarroVik
                         this.RemoteSupportMaxDevices = data.GetInt("remotesupport_devices");
                     }
 
+                    if (data.GetString("RSAppDlUrl").IsNotEmpty())
+                    {
+                        ShareInstance.RS_App_Download_Url = data.GetString("RSAppDlUrl");
+                    }
+                    if (data.GetString("appstoreIdentifier").IsNotEmpty())
+                    {
+                        ShareInstance.RS_App_Download_Name = data.GetString("appstoreIdentifier");
+                    }
+
                     if (data.ContainsKey("icon_update_date"))
                     {
                         var serverdate = ShareInstance.ServerIconUpdateDate;
@@ -2855,6 +2864,22 @@ namespace GarroVik
         {
             get { return Read(AirConfigKey.BugIDKey); }
             set { Write(AirConfigKey.BugIDKey, value ?? ""); }
+        }
+
+        /// <summary>
+        /// Where the remote-support app is downloaded and the name shown for it, as the server's
+        /// config gives them (Parse).
+        /// </summary>
+        public string RS_App_Download_Url
+        {
+            get { return Read(AirConfigKey.RS_App_Download_UrlKey); }
+            set { Write(AirConfigKey.RS_App_Download_UrlKey, value ?? ""); }
+        }
+
+        public string RS_App_Download_Name
+        {
+            get { return Read(AirConfigKey.RS_App_Download_NameKey); }
+            set { Write(AirConfigKey.RS_App_Download_NameKey, value ?? ""); }
         }
 
         /// <summary>

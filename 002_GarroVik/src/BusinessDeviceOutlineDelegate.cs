@@ -22,6 +22,20 @@ namespace GarroVik
 		public event EventHandler<SelectionShouldChangeEventArg> SelectedChanged;
 		public event EventHandler Activated;
 
+		/// <summary>
+		/// Makes the row view of an item the outline has none for; without a handler it is a
+		/// TBTableRowView styled by the item's type.
+		/// </summary>
+		public event GetTableRowViewDelegate GetTableRowView;
+
+		/// <summary>
+		/// With it, the tbILabel subviews of the hovered row are drawn selected (their
+		/// SelectedTextColor).
+		/// </summary>
+		public bool AllowsHoverSubViews { get; set; }
+
+		private TBTableRowView _hoverRowView;
+
 		//保存NSOutlineView实例不会造成引用计数问题
 		public NSOutlineView OutlineView { get; set; }
 		public BusinessItem RootNode
@@ -208,6 +222,108 @@ namespace GarroVik
 			_reloadData = false;
 		}
 
+		/// <summary>
+		/// As ReloadData(dataSource) when expandGroups is true; false leaves every group collapsed.
+		/// </summary>
+		public void ReloadData(BusinessOutlineViewDataSource dataSource, bool expandGroups)
+		{
+			if (expandGroups)
+			{
+				ReloadData(dataSource);
+				return;
+			}
+			if (_reloadData || OutlineView == null)
+				return;
+
+			_reloadData = true;
+			OutlineView.DataSource = dataSource;
+			this.OutlineView.ReloadData();
+			_reloadData = false;
+		}
+
+		/// <summary>
+		/// Selects the row and scrolls to it; a row outside the outline clears the selection.
+		/// </summary>
+		public void SelectRow(int row)
+		{
+			if (OutlineView == null)
+				return;
+
+			if (row >= 0 && row < OutlineView.RowCount)
+			{
+				OutlineView.SelectRow(row, false);
+				OutlineView.ScrollRowToVisible(row);
+			}
+			else
+				OutlineView.DeselectAll(null);
+		}
+
+		/// <summary>
+		/// A row view made with this as its mouse handler reports the pointer entering or leaving
+		/// it: the row entered becomes the hovered one, and the row hovered before is cleared.
+		/// </summary>
+		public void OnMouseOperate(object sender, MouseOperateEnum e)
+		{
+			var rowView = sender as TBTableRowView;
+			if (rowView == null)
+				return;
+
+			if (e == MouseOperateEnum.Enter)
+			{
+				if (_hoverRowView != null && _hoverRowView != rowView)
+					setHovered(_hoverRowView, false);
+				_hoverRowView = rowView;
+				setHovered(rowView, true);
+			}
+			else
+			{
+				setHovered(rowView, false);
+				if (_hoverRowView == rowView)
+					_hoverRowView = null;
+			}
+		}
+
+		/// <summary>
+		/// A row view has laid out its subviews (its cells may be new): they take the row's hover
+		/// state again.
+		/// </summary>
+		public void OnLayout(object sender, EventArgs e)
+		{
+			var rowView = sender as TBTableRowView;
+			if (rowView != null && AllowsHoverSubViews)
+				setHoverSubViews(rowView, rowView.IsHovered);
+		}
+
+		/// <summary>
+		/// Clears the hovered row, before the outline is shown again.
+		/// </summary>
+		public void Reset()
+		{
+			if (_hoverRowView != null)
+			{
+				setHovered(_hoverRowView, false);
+				_hoverRowView = null;
+			}
+		}
+
+		private void setHovered(TBTableRowView rowView, bool hovered)
+		{
+			rowView.IsHovered = hovered;
+			if (AllowsHoverSubViews)
+				setHoverSubViews(rowView, hovered);
+		}
+
+		private static void setHoverSubViews(NSView view, bool hovered)
+		{
+			foreach (var subView in view.Subviews)
+			{
+				var label = subView as tbILabel;
+				if (label != null)
+					label.IsSelected = hovered;
+				setHoverSubViews(subView, hovered);
+			}
+		}
+
 		public override nfloat GetRowHeight(NSOutlineView outlineView, NSObject item)
 		{
 			// The special mode uses one fixed height for every row; otherwise Classify and Groups
@@ -267,7 +383,11 @@ namespace GarroVik
 			
 			var identifier = objItemObject.Identifier;
 			var rowView = outlineView.MakeView(identifier, outlineView);
-			if (rowView == null)
+			if (rowView == null && GetTableRowView != null)
+			{
+				rowView = GetTableRowView(objItemObject);
+			}
+			else if (rowView == null)
 			{
 				// Classify items become group rows; Groups rows do not draw a selected background.
 				rowView = new TBTableRowView

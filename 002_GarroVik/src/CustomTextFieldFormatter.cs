@@ -5,10 +5,15 @@ namespace GarroVik
 {
     public class CustomTextFieldFormatter : NSFormatter
     {
-        public delegate bool IsPartialStringValidHander(string partialString, out string newString);
+        public delegate bool IsPartialStringValidHander(CustomTextFieldFormatter formatter, string partialString, out string newString);
 
         public event IsPartialStringValidHander IsPartialStringValidEvent;
         private readonly int _maxLength;
+
+        public int MaxLength
+        {
+            get { return _maxLength; }
+        }
 
         public CustomTextFieldFormatter(int maxLength)
         {
@@ -48,7 +53,7 @@ namespace GarroVik
 
             if (IsPartialStringValidEvent != null)
             {
-                return IsPartialStringValidEvent(partialString, out newString);
+                return IsPartialStringValidEvent(this, partialString, out newString);
             }
             // Too long input is rejected, with newString holding the first _maxLength characters.
             if (partialString.Length > _maxLength)

@@ -144,6 +144,16 @@ namespace GarroVik
             }
             btn.SetFrameOrigin(new CGPoint(left, (rect.Height - btn.Frame.Height) / 2).ToInt());
         }
+        /// <summary>
+        /// A left of zero centres the view across its superview, any other value is its X; top is
+        /// its Y.
+        /// </summary>
+        public static void ToCenter(this NSView view, float left, float top)
+        {
+            var rect = view.Superview.Frame;
+            nfloat x = left == 0f ? (rect.Width - view.Frame.Width) / 2 : (nfloat)left;
+            view.SetFrameOrigin(new CGPoint(x, top).ToInt());
+        }
         public static void FitSize(this NSButton btn, CGSize minSize, NSTextAlignment alignment = NSTextAlignment.Center, float splitWidth = 8f)
         {
             // The original Y is captured before resizing so the button keeps its vertical position
@@ -219,6 +229,31 @@ namespace GarroVik
             var linkAttributes = (NSMutableDictionary)textView.LinkTextAttributes.MutableCopy();
             linkAttributes.SetValueForKey(foreColor, NSStringAttributeKey.ForegroundColor);
             textView.LinkTextAttributes = linkAttributes;
+        }
+        /// <summary>
+        /// Sets the font and the paragraph style of the text to come (CreateAttributes): size is
+        /// the line spacing, lineHeight (when above 0) the height of every line.
+        /// </summary>
+        public static void SetParagraphStyle(this NSTextView textView, float size, NSFont font, bool isBold = false, float lineHeight = 0)
+        {
+            var style = new NSMutableParagraphStyle
+            {
+                LineSpacing = size
+            };
+            if (lineHeight > 0)
+            {
+                style.MinimumLineHeight = lineHeight;
+                style.MaximumLineHeight = lineHeight;
+            }
+            if (font != null)
+            {
+                textView.Font = isBold ? ThemeFont.BoldFontOfSize(font.FamilyName, font.PointSize) : font;
+            }
+            textView.DefaultParagraphStyle = style;
+            var typing = new NSMutableDictionary();
+            typing.SetValueForKey(style, NSStringAttributeKey.ParagraphStyle);
+            typing.SetValueForKey(textView.Font, NSStringAttributeKey.Font);
+            textView.TypingAttributes = typing;
         }
         public static int AttributedStringValueWidth(this NSTextField textField, int splitWidth = 0)
         {
@@ -372,6 +407,22 @@ namespace GarroVik
             };
             attributedText.AddAttribute(NSStringAttributeKey.ParagraphStyle, paragraphStyle, fullRange);
             textField.AttributedStringValue = attributedText;
+        }
+        /// <summary>
+        /// Sets marked-up text (CreateAttributes) in the given colour and font; size is the line
+        /// spacing and hwr the indent of the wrapped lines (the head indent).
+        /// </summary>
+        public static void SetAttribute(this NSTextField textField, string text, NSColor color, NSFont font, float size, float hwr = 0)
+        {
+            if (textField == null)
+            {
+                return;
+            }
+            if (font != null)
+            {
+                textField.Font = font;
+            }
+            textField.CreateAttributes(text, textColor: color, textFont: font, lineSpacing: size, headIndent: hwr);
         }
         /// <summary>
         /// The text's "#{0}" is replaced by markText, which gets its own colour and font; the rest

@@ -1364,6 +1364,21 @@ namespace GarroVik
 			return string.Format("<{0}>{1}</{0}>", key, text);
 		}
 		/// <summary>
+		/// A cursor span (link colour, pointing hand) whose key value is the given name:
+		/// "&lt;cursor=name&gt;text&lt;/cursor&gt;".
+		/// </summary>
+		public static string ToCursorStyle(this string text, string name)
+		{
+			return string.Format("<{0}={1}>{2}</{0}>", AttributeNode.Cursor_Key, name, text);
+		}
+		/// <summary>
+		/// Puts the text on the general pasteboard.
+		/// </summary>
+		public static void ToPasteboard(this string text)
+		{
+			PasteboardWatcher.ShareWatcher.SetTextToClipboard(text);
+		}
+		/// <summary>
 		/// True when the text holds a character outside the Basic Multilingual Plane (where nearly
 		/// all emoji are), a symbol or dingbat of U+2600..U+27BF or U+2B00..U+2BFF, or an emoji
 		/// variation selector (U+FE0F).

@@ -25,6 +25,12 @@ namespace GarroVik
 			set {
 				_isHovered = value;
 				NeedsDisplay = true;
+				if (AllowsHoverDisclosureButton) {
+					foreach (var subView in Subviews) {
+						if (subView.Identifier.Compare ("NSOutlineViewDisclosureButtonKey"))
+							subView.ToObject<NSButton> ().ContentTintColor = value ? ThemeColor.White : null;
+					}
+				}
 			}
 		}
 
@@ -88,6 +94,39 @@ namespace GarroVik
 			set;
 		}
 
+		/// <summary>
+		/// A hovered row is filled with HoverBackgroundColor, group rows too.
+		/// </summary>
+		public bool AllowDrawHoverRowView {
+			get;
+			set;
+		}
+
+		public NSColor HoverBackgroundColor {
+			get;
+			set;
+		}
+
+		/// <summary>
+		/// The hovered row's disclosure button is tinted white, to show on HoverBackgroundColor.
+		/// </summary>
+		public bool AllowsHoverDisclosureButton {
+			get;
+			set;
+		}
+
+		/// <summary>
+		/// The outline whose selection the row reads; without it, its superview.
+		/// </summary>
+		public NSOutlineView OutlineView {
+			get;
+			set;
+		}
+
+		EventHandler<MouseOperateEnum> _mouseOperate;
+		EventHandler _layout;
+		NSTrackingArea _trackingArea;
+
 		NSDictionary _dictBackground = new NSDictionary();
 		CGRect _oldFrame = CGRect.Empty;
 
@@ -101,7 +140,46 @@ namespace GarroVik
 			// Selected and hovered rows use a light grey fill unless this colour is replaced.
 			SelectedBackgroundColor = ImageHelper.NSColorFromRgb (225, 225, 225, 1.0f);
 		}
+
+		/// <summary>
+		/// A row that tells mouseOperate when the pointer enters or leaves it, and layout when it
+		/// has laid out its subviews.
+		/// </summary>
+		public TBTableRowView (EventHandler<MouseOperateEnum> mouseOperate, EventHandler layout) : this ()
+		{
+			_mouseOperate = mouseOperate;
+			_layout = layout;
+		}
 		#endregion
+
+		public override void UpdateTrackingAreas ()
+		{
+			base.UpdateTrackingAreas ();
+			if (_mouseOperate == null)
+				return;
+			if (_trackingArea != null)
+				RemoveTrackingArea (_trackingArea);
+			_trackingArea = new NSTrackingArea (Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.InVisibleRect, this, null);
+			AddTrackingArea (_trackingArea);
+		}
+
+		public override void MouseEntered (NSEvent theEvent)
+		{
+			base.MouseEntered (theEvent);
+			_mouseOperate?.Invoke (this, MouseOperateEnum.Enter);
+		}
+
+		public override void MouseExited (NSEvent theEvent)
+		{
+			base.MouseExited (theEvent);
+			_mouseOperate?.Invoke (this, MouseOperateEnum.Exist);
+		}
+
+		public override void Layout ()
+		{
+			base.Layout ();
+			_layout?.Invoke (this, EventArgs.Empty);
+		}
 
 		/// <summary>
 		/// Non-opaque, so the table's own background shows wherever this row draws nothing.
@@ -190,14 +268,22 @@ namespace GarroVik
 		{
 			try {
 				using (new NSAutoreleasePool()) {
-					if (!IsGroupRow) {
+					if (IsHovered && AllowDrawHoverRowView && HoverBackgroundColor != null) {
+						HoverBackgroundColor.Set ();
+						NSBezierPath.FillRect (dirtyRect);
+					} else if (!IsGroupRow) {
 						NSIndexSet selectedIndexes = new NSIndexSet ();
 						bool viewAllowsDrawBackground = false;
 						nint rowIndex = -1;
+						if (OutlineView != null) {
+							selectedIndexes = OutlineView.SelectedRows;
+							rowIndex = OutlineView.RowForView (this);
+							viewAllowsDrawBackground = AllowsDrawBackground;
+						}
 						// TBTableView is tested first because it is likely also an NSTableView.
 						// Only for that class does the table's AllowsDrawBackground flag win over
 						// the row's own.
-						if (Superview.GetType ().IsEqualOrSubclassOf<TBTableView> ()) {
+						else if (Superview.GetType ().IsEqualOrSubclassOf<TBTableView> ()) {
 							TBTableView super = Superview as TBTableView;
 							selectedIndexes = super.SelectedRows;
 							rowIndex = super.RowForView (this);

@@ -800,6 +800,14 @@ namespace GarroVik
 			}
 			return wd;
 		}
+
+		/// <summary>
+		/// The width the title and image need (MinWidth).
+		/// </summary>
+		public nfloat MinimumWidth
+		{
+			get { return MinWidth(); }
+		}
 		#endregion
 
 		/// <summary>

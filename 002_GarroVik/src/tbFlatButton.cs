@@ -60,6 +60,11 @@ namespace GarroVik
         public bool AutoSize { get; set; }
         public event EventHandler Resize;
         public event EventHandler<bool> DidMouseHover;
+        public void SetStyle(AppKit.NSColor hoverTextcolor, AppKit.NSColor textColor)
+        {
+            this.HoverTextColor = hoverTextcolor;
+            this.TextColor = textColor;
+        }
         public void SetStyle(AppKit.NSColor hoverTextcolor, AppKit.NSColor textColor, bool isFontUnderline, bool hasHoverUnderline)
         {
             this.HoverTextColor = hoverTextcolor;

@@ -140,7 +140,8 @@ namespace AppKit
         /// <summary>characterIndexForPoint: (NSTextInputClient), from the layout manager's glyph estimate.</summary>
         public virtual nuint CharacterIndex(CGPoint point) => LayoutManager.CharacterIndexForGlyphAtIndex(LayoutManager.GlyphIndexForPoint(point, TextContainer));
         public virtual CGSize TextContainerInset { get; set; }
-        public virtual NSDictionary LinkTextAttributes { get; set; }
+        /// <summary>Never null, as on macOS (which starts it with the link colour and underline).</summary>
+        public virtual NSDictionary LinkTextAttributes { get; set; } = new NSDictionary();
         public virtual NSDictionary TypingAttributes { get; set; }
         public virtual bool AutomaticDataDetectionEnabled { get; set; }
         public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
