@@ -3,10 +3,16 @@
 // and each notification shown, and reads plain commands from stdin (one per line), run on the
 // main thread:
 //   windows                 list the open windows
-//   show <window>           a window's outlets: name, type, text or title, state, hidden
+//   show <window>           a window's outlets: name, type, text or title, state, hidden; under a
+//                           table or outline its rows, numbered, with their cells' text
 //   click <outlet|title>    click a button (or choose a menu item) in the open windows
+//   click statusitem        click the status bar item (its view gets mouseDown and mouseUp)
+//   choose <popup> <title>  pick an item of a popup button's menu
+//   select <table> <row>    click a row of a table or outline; open <table> <row> double-clicks it
 //   type <outlet> <text>    type text into a field (then Return), as a person would
 //   menu [<title>]          choose an item of the main menu (without a title: list them)
+//   dock                    click the Dock icon (the delegate's ApplicationShouldHandleReopen)
+//   url <link>              open a link to the app (a GetURL Apple event, the link its direct parameter)
 //   quit                    NSApplication.Terminate
 // <window> is a window's number (#2 or 2), its controller's or class name, or its title.
 // While an alert or panel waits, a line that answers it goes to it (the last one asked first):
@@ -15,6 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -151,7 +158,7 @@ namespace AppKit
 
         // ---- Commands ----
 
-        const string Usage = "commands: windows | show <window> | click <outlet|title> | type <outlet> <text> | menu [<title>] | quit";
+        const string Usage = "commands: windows | show <window> | click <outlet|title|statusitem> | choose <popup> <title> | select <table> <row> | open <table> <row> | type <outlet> <text> | menu [<title>] | dock | url <link> | quit";
 
         internal static void Run(string line)
         {
@@ -167,8 +174,16 @@ namespace AppKit
                     case "windows": ListWindows(); break;
                     case "show": Show(rest); break;
                     case "click": Click(rest); break;
+                    case "choose": ChoosePopupItem(rest); break;
+                    case "select": ClickRow(rest, false); break;
+                    case "open": ClickRow(rest, true); break;
                     case "type": TypeText(rest); break;
                     case "menu": ChooseMenu(rest); break;
+                    case "dock":
+                        Write("dock: click");
+                        (NSApplication.SharedApplication.Delegate as NSApplicationDelegate)?.ApplicationShouldHandleReopen(NSApplication.SharedApplication, OpenWindows().Any());
+                        break;
+                    case "url": OpenUrl(rest); break;
                     case "quit": NSApplication.SharedApplication.Terminate(null); break;
                     default: Write(Usage); break;
                 }
@@ -251,7 +266,47 @@ namespace AppKit
             var w = FindWindow(name);
             if (w == null) { Write($"show: no window '{name}'"); return; }
             Write("window " + Describe(w) + (w.IsVisible ? "" : " (not shown)"));
-            foreach (var o in OutletsOf(w)) Write("  " + DescribeOutlet(o.Key, o.Value));
+            foreach (var o in OutletsOf(w))
+            {
+                Write("  " + DescribeOutlet(o.Key, o.Value));
+                if (o.Value is NSTableView table) ShowRows(table);
+            }
+        }
+
+        /// <summary>A table's rows, as the delegate's views or the data source's values show them;
+        /// an outline's children indented under their parent.</summary>
+        static void ShowRows(NSTableView table)
+        {
+            for (nint row = 0; row < table.RowCount; row++)
+            {
+                var rowView = table.GetRowView(row, false);
+                var cells = rowView != null ? rowView.Subviews.Select(CellText)
+                    : table.TableColumns().Where(c => !c.Hidden).Select(c => CellText(table, c, row)).ToList();
+                int level = (int)Math.Max(0L, (long)((table as NSOutlineView)?.LevelForRow(row) ?? 0));
+                string text = string.Join(" | ", cells.Select(c => "\"" + c.Replace("\n", "\\n") + "\""));
+                Write($"    {new string(' ', 2 * level)}{row}: {(text.Length == 0 ? "(no cells)" : text)}" + (table.IsRowSelected(row) ? "  (selected)" : ""));
+            }
+        }
+
+        /// <summary>The text a view-based cell shows: its visible labels, fields and button titles.</summary>
+        static string CellText(NSView cell)
+        {
+            bool shown(NSView v) { for (; v != null && v != cell.Superview; v = v.Superview) if (v.Hidden) return false; return true; }
+            var texts = new[] { cell }.Concat(Descendants(cell)).Where(shown)
+                .Select(v => v is NSButton b ? b.Title : v is NSTextField f ? f.StringValue : null).Where(t => !string.IsNullOrEmpty(t)).ToList();
+            if (texts.Count == 0 && cell is NSTableCellView cv && cv.ObjectValue != null) texts.Add(cv.ObjectValue.ToString());
+            return string.Join(" ", texts);
+        }
+
+        /// <summary>A cell-based table's cell: the data source's value, as the delegate sets it up for display.</summary>
+        static string CellText(NSTableView table, NSTableColumn column, nint row)
+        {
+            var value = table.AskValue(column, row);
+            var cell = column.DataCell;
+            if (cell == null) return value?.ToString() ?? "";
+            cell.ObjectValue = value;
+            table.TellWillDisplayCell(cell, column, row);
+            return (cell is NSButtonCell bc ? bc.Title : cell.StringValue) ?? "";
         }
 
         static string DescribeOutlet(string name, NSObject o)
@@ -289,6 +344,7 @@ namespace AppKit
         static void Click(string what)
         {
             if (what.Length == 0) { Write(Usage); return; }
+            if (Same(what, "statusitem")) { ClickStatusItem(); return; }
             var target = FindControl(what) ?? FindMenuItem(what);
             switch (target)
             {
@@ -305,6 +361,71 @@ namespace AppKit
                     Write(target == null ? $"click: nothing named '{what}' in the open windows or the menu" : $"click: {what} is a {target.GetType().Name}, not a button");
                     break;
             }
+        }
+
+        static NSEvent Mouse(NSEventType type, NSView view, CGPoint point, nint clicks = 1)
+            => NSEvent.MouseEvent(type, view.ConvertPointToView(point, null), 0, 0, view.Window?.WindowNumber ?? 0, null, 0, clicks, 1);
+
+        static void ClickStatusItem()
+        {
+            var item = NSStatusBar.SystemStatusBar.Items.LastOrDefault(i => i.Visible);
+            if (item == null) { Write("click: there is no status item"); return; }
+            Write("click: statusitem");
+            if (item.View is NSView view)
+            {
+                var center = new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
+                view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, center));
+                view.MouseUp(Mouse(NSEventType.LeftMouseUp, view, center));
+            }
+            else if (item.Menu != null) item.PopUpStatusItemMenu(item.Menu);
+            else NSApplication.SharedApplication.SendAction(item.Action, item.Target, item);
+        }
+
+        /// <summary>`choose <popup> <title>`: picks the item of that title from the popup's menu.</summary>
+        static void ChoosePopupItem(string rest)
+        {
+            int sp = rest.IndexOf(' ');
+            string name = sp < 0 ? rest : rest.Substring(0, sp);
+            string title = sp < 0 ? "" : rest.Substring(sp + 1).Trim();
+            if (!(FindControl(name) is NSPopUpButton popup)) { Write($"choose: no popup button '{name}' in the open windows"); return; }
+            if (popup.IsHiddenOrHasHiddenAncestor || !popup.Enabled) { Write($"choose: {name} is {(popup.Enabled ? "hidden" : "disabled")}"); return; }
+            var items = popup.Items();
+            int index = Array.FindIndex(items, i => i.Title == title);
+            if (index < 0) index = Array.FindIndex(items, i => Same(i.Title, title));
+            if (index < 0 || !items[index].Enabled || items[index].Hidden)
+            {
+                Write($"choose: {name} has no item '{title}'; items: " + string.Join(", ", items.Where(i => !i.IsSeparatorItem).Select(i => "\"" + i.Title + "\"")));
+                return;
+            }
+            Write($"choose: {name} {items[index].Title}");
+            popup.ChooseItem(index);
+        }
+
+        /// <summary>`select <table> <row>` clicks the row (the mouse is moved onto it first);
+        /// `open` double-clicks it: the first click's action, then the double action.</summary>
+        static void ClickRow(string rest, bool open)
+        {
+            string verb = open ? "open" : "select";
+            var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 2 || !long.TryParse(parts[1], out long row)) { Write(Usage); return; }
+            if (!(FindControl(parts[0]) is NSTableView table)) { Write($"{verb}: no table '{parts[0]}' in the open windows"); return; }
+            if (table.IsHiddenOrHasHiddenAncestor) { Write($"{verb}: {parts[0]} is hidden"); return; }
+            if (row < 0 || row >= (long)table.RowCount) { Write($"{verb}: {parts[0]} has rows 0 to {(long)table.RowCount - 1}"); return; }
+            Write($"{verb}: {parts[0]} row {row}");
+            var r = table.RectOfRow((nint)row);
+            table.MouseMoved(Mouse(NSEventType.MouseMoved, table, new CGPoint(r.MidX, r.MidY)));
+            table.ClickRow((nint)row, false);
+            if (open) table.ClickRow((nint)row, true);
+        }
+
+        static void OpenUrl(string link)
+        {
+            if (link.Length == 0) { Write(Usage); return; }
+            var theEvent = new NSAppleEventDescriptor();
+            theEvent.SetParamDescriptorforKeyword(NSAppleEventDescriptor.DescriptorWithString(link), 0x2d2d2d2d);   // '----', the direct parameter
+            Write($"url: {link}");
+            if (!NSAppleEventManager.SharedAppleEventManager.Dispatch(AEEventClass.Internet, AEEventID.GetURL, theEvent))
+                Write("url: no handler for the GetURL event");
         }
 
         static void TypeText(string rest)

@@ -1,6 +1,6 @@
 // Stand-in for macOS (AppKit.NSCell, NSActionCell, NSButtonCell, NSTextFieldCell, NSImageCell,
 // NSSecureTextFieldCell, NSSearchFieldCell): a cell keeps the value, state, title, image, font and
-// layout settings of its control. Nothing is drawn.
+// layout settings of its control; its font is the system font until one is set. Nothing is drawn.
 using System;
 using System.Globalization;
 using CoreGraphics;
@@ -68,7 +68,7 @@ namespace AppKit
         public virtual nint NextState => State == NSCellStateValue.On ? 0 : 1;
         public virtual void SetNextState() => State = (NSCellStateValue)(long)NextState;
 
-        public virtual NSFont Font { get; set; }
+        public virtual NSFont Font { get; set; } = NSFont.SystemFontOfSize(NSFont.SystemFontSize);
         public virtual NSTextAlignment Alignment { get; set; }
         public virtual NSLineBreakMode LineBreakMode { get; set; }
         public virtual bool TruncatesLastVisibleLine { get; set; }

@@ -250,6 +250,9 @@ namespace AppKit
         {
             lock (items) items.Remove(item);
         }
+
+        /// <summary>The items in the bar (for the host's `click statusitem`).</summary>
+        internal NSStatusItem[] Items { get { lock (items) return items.ToArray(); } }
     }
 
     [Register("NSStatusBarButton", true)]
@@ -275,7 +278,22 @@ namespace AppKit
         public virtual NSImage Image { get; set; }
         public virtual NSImage AlternateImage { get; set; }
         public virtual bool HighlightMode { get; set; }
-        public virtual NSView View { get; set; }
+        /// <summary>The custom view; it sits in the status bar's window at the top of the screen.</summary>
+        public virtual NSView View
+        {
+            get => view;
+            set
+            {
+                view = value;
+                if (value == null) return;
+                nfloat width = Length > 0 ? Length : StatusBar?.Thickness ?? 22, height = StatusBar?.Thickness ?? 22;
+                barWindow = barWindow ?? new NSWindow(new CGRect(NSScreen.MainScreen.Frame.Width - 200 - width, NSScreen.MainScreen.Frame.Height - height, width, height),
+                    NSWindowStyle.Borderless, NSBackingStore.Buffered, false);
+                barWindow.ContentView = value;
+            }
+        }
+        NSView view;
+        NSWindow barWindow;
         public virtual string ToolTip { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public virtual bool Visible { get; set; } = true;

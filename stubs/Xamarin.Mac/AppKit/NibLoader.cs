@@ -4,8 +4,9 @@
 // [Outlet] property of the owner and of the objects made gets a new object of its declared type
 // (one object per outlet name, as one nib object may sit behind the same outlet of several
 // objects), or of the custom class the bundle's `NibName.outlets` file names for it (the line
-// `contentView ClassName` names a window's content view class); views go into the root view; then
-// AwakeFromNib is sent to every object, the owner last.
+// `contentView ClassName` names a window's content view class; a third column `checkbox`, `radio`
+// or `toggle` gives a button its type); views go into the root view; then AwakeFromNib is sent to
+// every object, the owner last.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,19 +85,22 @@ namespace AppKit
             return null;
         }
 
-        /// <summary>The class registered under name ([Register("name")]), else the class of that name.</summary>
+        /// <summary>The class registered under name ([Register("name")]), else the class of that name
+        /// (the program's classes first, then AppKit's).</summary>
         static Type FindRegistered(Assembly first, string name, Type baseType)
         {
             if (string.IsNullOrEmpty(name)) return null;
-            var types = ProgramAssemblies(first).SelectMany(TypesOf).Where(x => !x.IsAbstract && baseType.IsAssignableFrom(x)).ToList();
+            var types = ProgramAssemblies(first).Append(typeof(NibLoader).Assembly).SelectMany(TypesOf)
+                .Where(x => !x.IsAbstract && baseType.IsAssignableFrom(x)).ToList();
             return types.FirstOrDefault(x => x.GetCustomAttributes(typeof(RegisterAttribute), false).Cast<RegisterAttribute>().Any(r => r.Name == name))
                 ?? types.FirstOrDefault(x => x.Name == name);
         }
 
         /// <summary>The custom classes a nib gives its outlets, as Interface Builder's "Custom Class"
         /// field does: read from the bundle's resource `NibName.outlets` when there is one, a text
-        /// file of lines `outletName ClassName` (ClassName as registered; # starts a comment).</summary>
-        static Dictionary<string, string> CustomClasses(string nibName)
+        /// file of lines `outletName ClassName [buttonType]` (ClassName as registered; # starts a
+        /// comment); the button types go into buttonTypes.</summary>
+        static Dictionary<string, string> CustomClasses(string nibName, Dictionary<string, string> buttonTypes)
         {
             var map = new Dictionary<string, string>();
             string path = null;
@@ -107,9 +111,16 @@ namespace AppKit
                 var line = raw.Split('#')[0].Trim();
                 var parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length >= 2) map[parts[0]] = parts[1];
+                if (parts.Length >= 3) buttonTypes[parts[0]] = parts[2];
             }
             return map;
         }
+
+        /// <summary>The button types of an `.outlets` file's third column, as Interface Builder names them.</summary>
+        static readonly Dictionary<string, NSButtonType> ButtonTypes = new Dictionary<string, NSButtonType>
+        {
+            ["checkbox"] = NSButtonType.Switch, ["radio"] = NSButtonType.Radio, ["toggle"] = NSButtonType.PushOnPushOff,
+        };
 
         // ---- Loading ----
 
@@ -154,6 +165,7 @@ namespace AppKit
             readonly NSObject owner;
             readonly LoadedNib record;
             readonly Dictionary<string, string> customClasses;
+            readonly Dictionary<string, string> buttonTypes = new Dictionary<string, string>();
             readonly Dictionary<string, NSObject> byName = new Dictionary<string, NSObject>();
             readonly List<NSObject> made = new List<NSObject>();
             public NSObject Root;
@@ -162,7 +174,7 @@ namespace AppKit
             {
                 this.owner = owner;
                 record = new LoadedNib { Name = name, Owner = owner };
-                customClasses = CustomClasses(name);
+                customClasses = CustomClasses(name, buttonTypes);
             }
 
             public void Load(NSView rootView)
@@ -226,6 +238,11 @@ namespace AppKit
                                 value = Create(type ?? p.PropertyType);
                                 if (value == null) continue;
                                 isNew = true;
+                                if (buttonTypes.TryGetValue(name, out var kind))
+                                {
+                                    if (value is NSButton button && ButtonTypes.TryGetValue(kind, out var buttonType)) button.SetButtonType(buttonType);
+                                    else HostScreen.Write($"nib {record.Name}: no button type {kind} for outlet {name} ({value.GetType().Name})");
+                                }
                             }
                             byName[name] = value;
                         }

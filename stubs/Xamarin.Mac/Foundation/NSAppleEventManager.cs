@@ -1,6 +1,7 @@
 // Stand-in for macOS (Foundation): NSAppleEventManager and NSAppleEventDescriptor. Handlers are
-// registered as on macOS; this host has no other application to send Apple events (such as a
-// browser opening the app's URL scheme), so none arrive.
+// registered as on macOS; this host has no other application to send Apple events, so the only
+// ones that arrive are the host's `url <link>` (HostScreen): a GetURL event with the link as its
+// direct parameter, as when a browser opens the app's URL scheme.
 using System.Collections.Generic;
 using ObjCRuntime;
 
@@ -33,14 +34,29 @@ namespace Foundation
         {
             lock (handlers) handlers[(eventClass, eventID)] = (handler, handleEventSelector);
         }
+
+        /// <summary>Sends the event to the handler registered for it (with an empty reply event), as
+        /// macOS does; false when none is registered.</summary>
+        internal bool Dispatch(AEEventClass eventClass, AEEventID eventID, NSAppleEventDescriptor theEvent)
+        {
+            (NSObject handler, Selector selector) h;
+            lock (handlers) if (!handlers.TryGetValue((eventClass, eventID), out h)) return false;
+            return h.selector.Perform(h.handler, theEvent, new NSAppleEventDescriptor());
+        }
     }
 
     [Register("NSAppleEventDescriptor", true)]
     public class NSAppleEventDescriptor : NSObject
     {
-        public string StringValue { get; }
+        readonly Dictionary<uint, NSAppleEventDescriptor> parameters = new Dictionary<uint, NSAppleEventDescriptor>();
 
-        /// <summary>The parameter for the keyword (none here: no event carries parameters).</summary>
-        public NSAppleEventDescriptor ParamDescriptorForKeyword(uint keyword) => null;
+        public string StringValue { get; private set; }
+
+        public static NSAppleEventDescriptor DescriptorWithString(string str) => new NSAppleEventDescriptor { StringValue = str };
+
+        public void SetParamDescriptorforKeyword(NSAppleEventDescriptor descriptor, uint keyword) => parameters[keyword] = descriptor;
+
+        /// <summary>The parameter for the keyword ('----' is the direct one), or null.</summary>
+        public NSAppleEventDescriptor ParamDescriptorForKeyword(uint keyword) => parameters.TryGetValue(keyword, out var d) ? d : null;
     }
 }
