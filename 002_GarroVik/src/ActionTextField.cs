@@ -222,6 +222,12 @@ namespace GarroVik
             }
         }
 
+        public override void DidEndEditing(NSNotification notification)
+        {
+            base.DidEndEditing(notification);
+            onActivated(null, EventTypeEnum.EndEditing);
+        }
+
         private void onActivated(NSEvent theEvent, EventTypeEnum eventType)
         {
             this.Activated?.Invoke(this, new tbNSEventArgs(theEvent, eventType));

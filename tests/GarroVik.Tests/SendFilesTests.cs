@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AppKit;
 using GarroVik;
@@ -111,6 +112,34 @@ namespace GarroVik.Tests
             var task = new TaskInfo(false) { CloudType = "f", FileSize = 10, Status = TaskStatusEnum.Start };
             new BlkputClient(task);
             Assert.Equal(TaskStatusEnum.Failed, task.Status);
+        }
+
+        [Fact]
+        public void TypingInTheSendPagesSearchListsTheAccountsMatchingDevices()
+        {
+            NSApplication.Init();
+            var socket = AirSocket.ShareInstance;
+            var devices = (JsonArray)JsonParser.ParseJson("[{\"account_id\":\"acc-1\",\"device_id\":\"dev-a\",\"device_name\":\"Front desk\"},"
+                + "{\"account_id\":\"acc-1\",\"device_id\":\"dev-b\",\"device_name\":\"Stockroom\"}]");
+            socket.User = new AirUser { AccountId = "acc-1", Devices = AirDevice.Convert("acc-1", null, devices) };
+            var page = new SendFilesController();
+            try
+            {
+                T outlet<T>(string name) => (T)typeof(SendFilesController).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+                Assert.NotNull(page.View);
+                // Without the account's groups (the server's reply) the device tree is empty;
+                // the search finds the devices by name.
+                outlet<NSTextField>("txtSearch").EnterText("stock");
+                var outline = outlet<NSOutlineView>("outlineDevices");
+                Assert.Equal(1, (int)outline.RowCount);
+                Assert.Equal("dev-b", ((BusinessItem)outline.ItemAtRow(0)).Identifier);
+            }
+            finally
+            {
+                page.Dispose();
+                socket.User.Devices = null;
+                socket.User = null;
+            }
         }
 
         [Fact]

@@ -5,7 +5,8 @@
 //   windows                 list the open windows
 //   show <window>           a window's outlets: name, type, text or title, state, hidden; under a
 //                           table or outline its rows, numbered, with their cells' text
-//   click <outlet|title>    click a button (or choose a menu item) in the open windows
+//   click <outlet|title>    click a button (or choose a menu item) in the open windows; another
+//                           view gets the mouse-down and mouse-up
 //   click statusitem        click the status bar item (its view gets mouseDown and mouseUp)
 //   choose <popup> <title>  pick an item of a popup button's menu
 //   select <table> <row>    click a row of a table or outline; open <table> <row> double-clicks it
@@ -14,7 +15,9 @@
 //   dock                    click the Dock icon (the delegate's ApplicationShouldHandleReopen)
 //   url <link>              open a link to the app (a GetURL Apple event, the link its direct parameter)
 //   quit                    NSApplication.Terminate
-// <window> is a window's number (#2 or 2), its controller's or class name, or its title.
+// <window> is a window's number (#2 or 2), its controller's or class name, or its title. An outlet
+// may be given as <controller>.<outlet> (the nib's owner class), for a page's outlet whose name
+// its window's nib also has.
 // While an alert or panel waits, a line that answers it goes to it (the last one asked first):
 // for an alert a button number or title (empty line = the first button), for a panel a path.
 using System;
@@ -329,6 +332,13 @@ namespace AppKit
         static NSObject FindControl(string what)
         {
             var windows = OpenWindows().ToList();
+            // <controller>.<outlet>: the outlet of that owner's nib, where two nibs in one window
+            // have outlets of one name (a page's txtSearch under its window's txtSearch).
+            int dot = what.IndexOf('.');
+            foreach (var nib in NibLoader.Loaded)
+                if (dot > 0 && nib.Owner?.GetType().Name == what.Substring(0, dot) && windows.Any(w => nib.Root == w || (nib.Root as NSView)?.Window == w))
+                    foreach (var o in nib.Outlets)
+                        if (o.Key == what.Substring(dot + 1)) return o.Value;
             foreach (var w in windows)
                 foreach (var o in OutletsOf(w))
                     if (o.Key == what) return o.Value;
@@ -356,6 +366,14 @@ namespace AppKit
                     break;
                 case NSMenuItem item:
                     Choose(item, what);
+                    break;
+                case NSView view:
+                    // A clickable view of the program's (not a control): the mouse goes down and up on it.
+                    if (view.IsHiddenOrHasHiddenAncestor) { Write($"click: {what} is hidden"); return; }
+                    Write($"click: {what}");
+                    var center = new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
+                    view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, center));
+                    view.MouseUp(Mouse(NSEventType.LeftMouseUp, view, center));
                     break;
                 default:
                     Write(target == null ? $"click: nothing named '{what}' in the open windows or the menu" : $"click: {what} is a {target.GetType().Name}, not a button");
