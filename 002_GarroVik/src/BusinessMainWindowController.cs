@@ -2234,6 +2234,7 @@ namespace GarroVik
                     }
 					
                     AppDelegate.ShareDelegate.MenubarPanelController = null;                    
+                    AppDelegate.ShareDelegate.MenubarController.RemoveStatus();
                     AppDelegate.ShareDelegate.Feedback = null;
                     VersionPromptController.ShareGuid.Dispose();
                     AirMirrorGuidController.ShareGuid.Dispose();

@@ -125,22 +125,29 @@ namespace AppKit
 
         public virtual void PerformActionForItem(nint index) => ItemAt(index)?.Perform();
 
-        /// <summary>A shown menu is open until an item is chosen; here it opens and closes at once.</summary>
-        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view)
-        {
-            OpenAndClose();
-            return false;
-        }
+        /// <summary>A shown menu is open until an item is chosen or it is dismissed: here a question
+        /// on stdin (the item's number or title; an empty line dismisses it). Returns whether an item was chosen.</summary>
+        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view) => Track();
 
-        public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view) => menu?.OpenAndClose();
-        public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view, NSFont font) => menu?.OpenAndClose();
+        public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view) => menu?.Track();
+        public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view, NSFont font) => menu?.Track();
 
-        void OpenAndClose()
+        bool Track()
         {
             var d = Delegate as NSMenuDelegate;
             d?.NeedsUpdate(this);
             d?.MenuWillOpen(this);
+            var shown = Items.Where(i => !i.IsSeparatorItem && !i.Hidden).ToArray();
+            string answer = HostScreen.Ask("menu shown: " + string.Join(" ", shown.Select((i, n) => $"[{n + 1}] {i.Title}" + (i.Enabled ? "" : " (disabled)")))
+                + " (answer with a number or a title; empty line = none)", line =>
+                {
+                    var s = (line ?? "").Trim();
+                    if (s.Length == 0) return "0";
+                    int k = int.TryParse(s, out int n) ? n : Array.FindIndex(shown, i => string.Equals(i.Title, s, StringComparison.OrdinalIgnoreCase)) + 1;
+                    return k >= 1 && k <= shown.Length ? k.ToString() : null;
+                });
             d?.MenuDidClose(this);
+            return int.TryParse(answer, out int chosen) && chosen > 0 && shown[chosen - 1].Perform();
         }
 
         /// <summary>The items that can be chosen (not separators, not submenu holders), in this
