@@ -1,8 +1,8 @@
 // Stand-in for macOS (AppKit.NSCollectionView, NSCollectionViewItem and the collection view
 // protocols): setting Content makes one item per object (NewItemForRepresentedObject: a new item
-// and view of the prototype's classes) and adds the items' views; ReloadData asks the data source
-// for sections, counts and items. Items are laid out in a grid of MinItemSize cells; the selection
-// is kept.
+// and view of the prototype's classes, the view as the nib makes it) and adds the items' views;
+// ReloadData asks the data source for sections, counts and items. Items are laid out in a grid of
+// MinItemSize cells; the selection is kept.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,6 +35,8 @@ namespace AppKit
         public virtual INSCollectionViewDataSource DataSource { get => weakDataSource as INSCollectionViewDataSource; set => weakDataSource = value as NSObject; }
 
         public virtual NSCollectionViewItem ItemPrototype { get; set; }
+        /// <summary>Makes the item view of the nib's prototype (NibLoader), with its subviews.</summary>
+        internal Func<NSView> ItemViewMaker;
         public virtual CGSize MinItemSize { get; set; }
         public virtual CGSize MaxItemSize { get; set; }
         public virtual nuint MaxNumberOfColumns { get; set; }
@@ -79,7 +81,7 @@ namespace AppKit
             var view = proto.View;
             if (view != null)
             {
-                var copy = (NSView)Activator.CreateInstance(view.GetType());
+                var copy = ItemViewMaker?.Invoke() ?? (NSView)Activator.CreateInstance(view.GetType());
                 copy.Frame = view.Frame;
                 item.View = copy;
             }

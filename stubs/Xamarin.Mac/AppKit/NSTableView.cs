@@ -3,7 +3,8 @@
 // each row and column, the delegate for the cell view and row view (view-based) or the data source
 // for the value (cell-based); the views become row views and their subviews, laid out in rows.
 // The table keeps its selection and tells the delegate, the SelectionDidChange observers and the
-// notification center when it changes. ClickRow does what a click on a row does.
+// notification center when it changes. ClickRow does what a click on a row does. MakeView makes a
+// new view of the kind the table's nib registered under the identifier.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +21,7 @@ namespace AppKit
         readonly SortedSet<long> selection = new SortedSet<long>();
         readonly Dictionary<nint, NSTableRowView> rowViews = new Dictionary<nint, NSTableRowView>();
         readonly List<nfloat> rowHeights = new List<nfloat>();
+        readonly Dictionary<string, Func<NSView>> prototypes = new Dictionary<string, Func<NSView>>();
         NSObject weakDelegate, weakDataSource;
         nint rowCount;
 
@@ -180,8 +182,12 @@ namespace AppKit
             return -1;
         }
 
-        /// <summary>A view made from a registered nib in AppKit; none are registered here, so null (callers then make their own).</summary>
-        public virtual NSView MakeView(string identifier, NSObject owner) => null;
+        /// <summary>A new view of the kind the table's nib holds under the identifier (its cell or row
+        /// views, registered by NibLoader), else null (callers then make their own).</summary>
+        public virtual NSView MakeView(string identifier, NSObject owner)
+            => identifier != null && prototypes.TryGetValue(identifier, out var make) ? make() : null;
+
+        internal void RegisterPrototype(string identifier, Func<NSView> make) => prototypes[identifier] = make;
 
         // ---- geometry ----
         public virtual CGRect RectOfRow(nint row)

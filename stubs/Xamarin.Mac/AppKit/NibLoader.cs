@@ -5,8 +5,20 @@
 // (one object per outlet name, as one nib object may sit behind the same outlet of several
 // objects), or of the custom class the bundle's `NibName.outlets` file names for it (the line
 // `contentView ClassName` names a window's content view class; a third column `checkbox`, `radio`
-// or `toggle` gives a button its type); views go into the root view; then AwakeFromNib is sent to
-// every object, the owner last.
+// or `toggle` gives a button its type); views go into the root view. Lines `outlet.part value`
+// give what the nib puts inside an outlet:
+//   table.columns id id ...        a table's or outline's columns, by identifier, in order
+//   table.identifier id            the table view's own identifier
+//   table.id ClassName             the cell (or row) view registered under id: MakeView(id) makes a
+//                                  new one each call (each column has one, NSTableCellView if unnamed)
+//   table.id.sub ClassName [kind]  a subview of it with identifier sub; kind is a button type, or
+//                                  textField/imageView to make it the cell view's TextField/ImageView
+//   collection.itemView ClassName  a collection view's item view (its subviews as above)
+//   scroll.documentView outlet     the outlet the scroll view shows; every text view, table and
+//                                  collection view sits in a clip view in a scroll view (a new one
+//                                  when no line names it), as Interface Builder nests them
+//   scroll.verticalScroller ClassName, scroll.horizontalScroller ClassName   its scrollers' classes
+// Then AwakeFromNib is sent to every object, the owner last.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,8 +111,8 @@ namespace AppKit
         /// <summary>The custom classes a nib gives its outlets, as Interface Builder's "Custom Class"
         /// field does: read from the bundle's resource `NibName.outlets` when there is one, a text
         /// file of lines `outletName ClassName [buttonType]` (ClassName as registered; # starts a
-        /// comment); the button types go into buttonTypes.</summary>
-        static Dictionary<string, string> CustomClasses(string nibName, Dictionary<string, string> buttonTypes)
+        /// comment); the button types go into buttonTypes, the lines `outlet.part value ...` into content.</summary>
+        static Dictionary<string, string> CustomClasses(string nibName, Dictionary<string, string> buttonTypes, List<string[]> content)
         {
             var map = new Dictionary<string, string>();
             string path = null;
@@ -110,6 +122,7 @@ namespace AppKit
             {
                 var line = raw.Split('#')[0].Trim();
                 var parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= 2 && parts[0].Contains(".")) { content.Add(parts); continue; }
                 if (parts.Length >= 2) map[parts[0]] = parts[1];
                 if (parts.Length >= 3) buttonTypes[parts[0]] = parts[2];
             }
@@ -166,6 +179,7 @@ namespace AppKit
             readonly LoadedNib record;
             readonly Dictionary<string, string> customClasses;
             readonly Dictionary<string, string> buttonTypes = new Dictionary<string, string>();
+            readonly List<string[]> content = new List<string[]>();
             readonly Dictionary<string, NSObject> byName = new Dictionary<string, NSObject>();
             readonly List<NSObject> made = new List<NSObject>();
             public NSObject Root;
@@ -174,7 +188,7 @@ namespace AppKit
             {
                 this.owner = owner;
                 record = new LoadedNib { Name = name, Owner = owner };
-                customClasses = CustomClasses(name, buttonTypes);
+                customClasses = CustomClasses(name, buttonTypes, content);
             }
 
             public void Load(NSView rootView)
@@ -201,6 +215,7 @@ namespace AppKit
                     }
                 }
 
+                AddContent();
                 foreach (var o in made) if (o != Root) o.AwakeFromNib();
                 Root.AwakeFromNib();
                 owner.AwakeFromNib();
@@ -238,11 +253,7 @@ namespace AppKit
                                 value = Create(type ?? p.PropertyType);
                                 if (value == null) continue;
                                 isNew = true;
-                                if (buttonTypes.TryGetValue(name, out var kind))
-                                {
-                                    if (value is NSButton button && ButtonTypes.TryGetValue(kind, out var buttonType)) button.SetButtonType(buttonType);
-                                    else HostScreen.Write($"nib {record.Name}: no button type {kind} for outlet {name} ({value.GetType().Name})");
-                                }
+                                if (buttonTypes.TryGetValue(name, out var kind)) SetKind(name, value, kind, null);
                             }
                             byName[name] = value;
                         }
@@ -253,32 +264,124 @@ namespace AppKit
                 return result;
             }
 
-            /// <summary>Makes an object as a nib does: the program's own classes through their
-            /// initWithCoder: constructor (or the handle one), AppKit's through the plain one.</summary>
             public NSObject Create(Type type)
             {
-                if (type.IsAbstract || type.IsInterface) return null;
-                object o = null;
-                var ctors = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                bool program = type.Assembly != typeof(NibLoader).Assembly;
-                ConstructorInfo pick(params Type[] ps) => ctors.FirstOrDefault(c => c.GetParameters().Select(x => x.ParameterType).SequenceEqual(ps));
-                try
-                {
-                    ConstructorInfo c;
-                    if (program && (c = pick(typeof(NSCoder))) != null) o = c.Invoke(new object[] { null });
-                    else if (program && (c = pick(typeof(IntPtr))) != null) o = c.Invoke(new object[] { IntPtr.Zero });
-                    else if ((c = pick()) != null) o = c.Invoke(new object[0]);
-                    else if ((c = pick(typeof(CGRect))) != null) o = c.Invoke(new object[] { CGRect.Empty });
-                }
-                catch (TargetInvocationException e)
-                {
-                    HostScreen.Write($"nib {record.Name}: {type.Name} could not be made: {e.InnerException?.Message}");
-                    return null;
-                }
-                var made1 = o as NSObject;
-                if (made1 != null) made.Add(made1);
-                return made1;
+                var o = Make(type, record.Name);
+                if (o != null) made.Add(o);
+                return o;
             }
+
+            void SetKind(string name, NSObject value, string kind, NSTableCellView cell)
+            {
+                if (value is NSButton button && ButtonTypes.TryGetValue(kind, out var buttonType)) button.SetButtonType(buttonType);
+                else if (cell != null && kind == "textField" && value is NSTextField field) cell.TextField = field;
+                else if (cell != null && kind == "imageView" && value is NSImageView image) cell.ImageView = image;
+                else HostScreen.Write($"nib {record.Name}: no {kind} for outlet {name} ({value.GetType().Name})");
+            }
+
+            /// <summary>The registered class a line names for name, if it fits baseType (else a warning).</summary>
+            Type ClassOf(string name, string custom, Type baseType)
+            {
+                var type = FindRegistered(owner.GetType().Assembly, custom, baseType);
+                if (type == null) HostScreen.Write($"nib {record.Name}: no class {custom} fits {name} ({baseType.Name})");
+                return type;
+            }
+
+            string[] Line(string key) => content.FirstOrDefault(p => p[0] == key);
+
+            /// <summary>Puts into the outlets made what the `.outlets` file's dotted lines say the nib
+            /// holds inside them (columns, cell views, scrollers), and each text view, table and
+            /// collection view into a clip view in a scroll view.</summary>
+            void AddContent()
+            {
+                foreach (var kv in byName.ToList())
+                {
+                    string name = kv.Key;
+                    switch (kv.Value)
+                    {
+                        case NSTableView table:
+                            var columns = Line(name + ".columns")?.Skip(1).ToList() ?? new List<string>();
+                            foreach (var id in columns) table.AddColumn(new NSTableColumn(id));
+                            if (Line(name + ".identifier") is string[] tableId) table.Identifier = tableId[1];
+                            var ids = columns.Concat(content.Where(p => p[0].StartsWith(name + ".")).Select(p => p[0].Split('.')[1]));
+                            foreach (var id in ids.Except(new[] { "columns", "identifier" }).Distinct().ToList())
+                                if (Prototype(name + "." + id, id) is Func<NSView> make) table.RegisterPrototype(id, make);
+                            break;
+                        case NSCollectionView collection when Line(name + ".itemView") != null:
+                            collection.ItemViewMaker = Prototype(name + ".itemView", null);
+                            collection.ItemPrototype = new NSCollectionViewItem { View = collection.ItemViewMaker?.Invoke() };
+                            break;
+                        case NSScrollView scroll:
+                            if (Line(name + ".verticalScroller") is string[] v && ClassOf(v[0], v[1], typeof(NSScroller)) is Type vt)
+                                scroll.VerticalScroller = (NSScroller)Make(vt, record.Name);
+                            if (Line(name + ".horizontalScroller") is string[] h && ClassOf(h[0], h[1], typeof(NSScroller)) is Type ht)
+                                scroll.HorizontalScroller = (NSScroller)Make(ht, record.Name);
+                            break;
+                    }
+                }
+                foreach (var kv in byName.ToList())
+                {
+                    if (!(kv.Value is NSTextView || kv.Value is NSTableView || kv.Value is NSCollectionView) || ((NSView)kv.Value).Superview is NSClipView) continue;
+                    var doc = (NSView)kv.Value;
+                    var line = content.FirstOrDefault(p => p[0].EndsWith(".documentView") && p[1] == kv.Key);
+                    NSObject found = null;
+                    var scroll = line != null && byName.TryGetValue(line[0].Substring(0, line[0].Length - ".documentView".Length), out found) ? found as NSScrollView : null;
+                    scroll = scroll ?? new NSScrollView();
+                    if (scroll.Superview == null) doc.Superview?.AddSubview(scroll);
+                    scroll.DocumentView = doc;
+                }
+            }
+
+            /// <summary>How MakeView(identifier) makes the view of the lines `key ClassName` and
+            /// `key.sub ClassName [kind]`: a new view with its identified subviews, each awoken from
+            /// the nib.</summary>
+            Func<NSView> Prototype(string key, string identifier)
+            {
+                var type = ClassOf(key, Line(key)?[1] ?? "NSTableCellView", typeof(NSView));
+                if (type == null) return null;
+                var subviews = content.Where(p => p[0].StartsWith(key + "."))
+                    .Select(p => (p, type: ClassOf(p[0], p[1], typeof(NSView)))).Where(s => s.type != null).ToList();
+                return () =>
+                {
+                    if (!(Make(type, record.Name) is NSView view)) return null;
+                    view.Identifier = identifier;
+                    foreach (var (p, subType) in subviews)
+                    {
+                        if (!(Make(subType, record.Name) is NSView sub)) continue;
+                        sub.Identifier = p[0].Substring(key.Length + 1);
+                        if (p.Length > 2) SetKind(p[0], sub, p[2], view as NSTableCellView);
+                        view.AddSubview(sub);
+                        sub.AwakeFromNib();
+                    }
+                    view.AwakeFromNib();
+                    return view;
+                };
+            }
+        }
+
+        /// <summary>Makes an object as a nib does: the program's own classes through their
+        /// initWithCoder: constructor (or the handle one), AppKit's through the plain one.</summary>
+        static NSObject Make(Type type, string nibName)
+        {
+            if (type.IsAbstract || type.IsInterface) return null;
+            object o = null;
+            var ctors = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            bool program = type.Assembly != typeof(NibLoader).Assembly;
+            ConstructorInfo pick(params Type[] ps) => ctors.FirstOrDefault(c => c.GetParameters().Select(x => x.ParameterType).SequenceEqual(ps));
+            try
+            {
+                ConstructorInfo c;
+                if (program && (c = pick(typeof(NSCoder))) != null) o = c.Invoke(new object[] { null });
+                else if (program && (c = pick(typeof(IntPtr))) != null) o = c.Invoke(new object[] { IntPtr.Zero });
+                else if ((c = pick()) != null) o = c.Invoke(new object[0]);
+                else if ((c = pick(typeof(CGRect))) != null) o = c.Invoke(new object[] { CGRect.Empty });
+            }
+            catch (TargetInvocationException e)
+            {
+                HostScreen.Write($"nib {nibName}: {type.Name} could not be made: {e.InnerException?.Message}");
+                return null;
+            }
+            return o as NSObject;
         }
 
         /// <summary>The nib a window or view came from (its owner and outlets), if any.</summary>
