@@ -473,7 +473,7 @@ namespace GarroVik
 			// The request runs on a worker thread. setButtonState marshals back to the main thread
 			// itself.
 			_thdItem = ThreadManager.ShareInstance.Add ("installApk", () => {
-				var url = string.Format (AirPhoneInterface.URL_INSTALL_APK, WebHelper.ShareInstance.UrlEncode (apkFile));
+				var url = string.Format (AirPhoneInterface.URL_INSTALL_APK, WebHelper.ShareInstance.UrlEncode (apkFile), 0, AirSocket.ShareInstance.Biz_DeviceID);
 				var result = AirSocket.ShareInstance.GetDataFromPhone (_device, url, 15, 30, true, false, null, "", "", true,"doInstallApkThread");
 				Log.Debug ("doInstallApkThread->{0}", result.ToString ());
 				if (result.Code == 1) {

@@ -804,7 +804,7 @@ namespace GarroVik
 						int secondes = (int)_useWatch.TotalSeconds;
 						if (secondes > 0)
 						{
-							fps = (int)(_device.AirMirror.Stream?.TotalFrames / (long)secondes);
+							fps = (int)(_device.AirMirror.Stream?.TotalFrames / (long)secondes ?? 0);
 							avgUseRecvBuf = (_device.AirMirror.Stream?.BytesRecv / secondes).ToString();
 						}
 						avgRecvUsed = _device.AirMirror.Stream?.BytesRecv.ToString();
@@ -830,9 +830,7 @@ namespace GarroVik
 				json.Add("node_device_id", _socket?.DeviceID ?? "");
 				json.Add("node_device_type", AirHelper.Biz_Device_Type.ToInt32());
 				json.Add("source_device_id", _device?.DeviceID ?? "");
-				// With no device this cast of a null nullable int throws, and the whole log is
-				// dropped by the catch below.
-				json.Add("source_device_type", (int)_device?.DeviceType);
+				json.Add("source_device_type", (int)(_device?.DeviceType ?? 0));
 				json.Add("endpoint", 1);
 				json.Add("device_type", AirHelper.Biz_Device_Type.ToInt32());
 				json.Add("start_ts", turnserver_Duration);
