@@ -16,11 +16,7 @@ namespace GarroVik.Tests
         public void SignOutFromTheAppMenuRemovesTheStatusItem()
         {
             // The socket's handlers run on the main thread: the test's thread is made the main one.
-            NSApplication.Init();
-            var queue = typeof(NSApplication).Assembly.GetType("Foundation.MainQueue");
-            object before = queue.GetProperty("MainThread").GetValue(null);
-            queue.GetMethod("SetMainThread").Invoke(null, new object[] { Thread.CurrentThread });
-            try
+            using (new RemoteControlTests.MainThread())
             {
                 var app = NSApplication.SharedApplication;
                 app.FinishLaunching();
@@ -40,10 +36,6 @@ namespace GarroVik.Tests
                 Assert.Null(signOut.Action);
                 Assert.Null(socket.User);
                 Assert.True(appDelegate.MWController.MainWindow.IsVisible);
-            }
-            finally
-            {
-                queue.GetMethod("SetMainThread").Invoke(null, new[] { before });
             }
         }
     }

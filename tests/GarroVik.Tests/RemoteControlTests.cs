@@ -97,7 +97,7 @@ namespace GarroVik.Tests
         /// that first called NSApplication.Init, and xunit may run a later test on another thread,
         /// so the test's thread is made the main one for its run (what Init does for its caller).
         /// </summary>
-        sealed class MainThread : IDisposable
+        internal sealed class MainThread : IDisposable
         {
             static readonly Type queue = typeof(NSApplication).Assembly.GetType("Foundation.MainQueue");
             readonly object before;

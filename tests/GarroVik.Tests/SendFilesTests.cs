@@ -117,7 +117,8 @@ namespace GarroVik.Tests
         [Fact]
         public void TypingInTheSendPagesSearchListsTheAccountsMatchingDevices()
         {
-            NSApplication.Init();
+            // The page loads its device tree on the main thread: the test's thread is made the main one.
+            using var mainThread = new RemoteControlTests.MainThread();
             var socket = AirSocket.ShareInstance;
             var devices = (JsonArray)JsonParser.ParseJson("[{\"account_id\":\"acc-1\",\"device_id\":\"dev-a\",\"device_name\":\"Front desk\"},"
                 + "{\"account_id\":\"acc-1\",\"device_id\":\"dev-b\",\"device_name\":\"Stockroom\"}]");
