@@ -371,9 +371,7 @@ namespace AppKit
                     // A clickable view of the program's (not a control): the mouse goes down and up on it.
                     if (view.IsHiddenOrHasHiddenAncestor) { Write($"click: {what} is hidden"); return; }
                     Write($"click: {what}");
-                    var center = new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
-                    view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, center));
-                    view.MouseUp(Mouse(NSEventType.LeftMouseUp, view, center));
+                    MouseClick(view);
                     break;
                 default:
                     Write(target == null ? $"click: nothing named '{what}' in the open windows or the menu" : $"click: {what} is a {target.GetType().Name}, not a button");
@@ -384,17 +382,20 @@ namespace AppKit
         static NSEvent Mouse(NSEventType type, NSView view, CGPoint point, nint clicks = 1)
             => NSEvent.MouseEvent(type, view.ConvertPointToView(point, null), 0, 0, view.Window?.WindowNumber ?? 0, null, 0, clicks, 1);
 
+        /// <summary>The mouse goes down and up in the middle of the view, as a click does.</summary>
+        static void MouseClick(NSView view)
+        {
+            var center = new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
+            view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, center));
+            view.MouseUp(Mouse(NSEventType.LeftMouseUp, view, center));
+        }
+
         static void ClickStatusItem()
         {
             var item = NSStatusBar.SystemStatusBar.Items.LastOrDefault(i => i.Visible);
             if (item == null) { Write("click: there is no status item"); return; }
             Write("click: statusitem");
-            if (item.View is NSView view)
-            {
-                var center = new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
-                view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, center));
-                view.MouseUp(Mouse(NSEventType.LeftMouseUp, view, center));
-            }
+            if (item.View is NSView view) MouseClick(view);
             else if (item.Menu != null) item.PopUpStatusItemMenu(item.Menu);
             else NSApplication.SharedApplication.SendAction(item.Action, item.Target, item);
         }
