@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using AppKit;
 using GarroVik;
 using Xunit;
 
@@ -95,6 +97,43 @@ namespace GarroVik.Tests
             Assert.Equal("biz-7", user.Biz_ID);
             Assert.Equal("rs-9", user.AccountId);
             Assert.Equal("Ops", user.NickName);
+        }
+
+        [Fact]
+        public void ADeviceFoundInTheSidebarsSearchOpensWhenClicked()
+        {
+            using var mainThread = new RemoteControlTests.MainThread();
+            var socket = AirSocket.ShareInstance;
+            socket.User = new AirUser { AccountId = "acc-1", Devices = AirDevice.Convert("acc-1", null, Reply(FrontDesk, Stockroom)) };
+            var window = new MCBusinessController(socket);
+            T get<T>(string name) => (T)typeof(MCBusinessController).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+            BusinessItem opened = null;
+            try
+            {
+                var outline = get<NSOutlineView>("outlineDevices");
+                var home = (BusinessItem)outline.ItemAtRow(outline.SelectedRow);
+                Assert.Equal("mc.home", home.Identifier);
+
+                get<NSSearchField>("txtSearch").EnterText("Stock");
+                Assert.Equal(1, (int)outline.RowCount);
+                // The result's row 0 is where home was: the click still selects it anew.
+                outline.ClickRow(0, false);
+
+                opened = get<BusinessItem>("currentItem");
+                Assert.Equal("dev-b", opened.Identifier);
+                Assert.IsType<AirMirrorHeadControllerController>(opened.ViewController);
+                Assert.Same(opened.ViewController.View, Assert.Single(get<NSView>("viewRight").Subviews));
+                Assert.False(outline.IsRowSelected(outline.RowForItem(home)));
+            }
+            finally
+            {
+                window.WhenClose(ICWindowEventArgs.Empty);
+                window.Window.Close();
+                window.Dispose();
+                opened?.ViewController?.Dispose();
+                socket.User.Devices = null;
+                socket.User = null;
+            }
         }
     }
 }

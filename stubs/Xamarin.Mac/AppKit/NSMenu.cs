@@ -92,7 +92,11 @@ namespace AppKit
             }
             newItem.Menu = this;
             if (newItem.Submenu != null) newItem.Submenu.Supermenu = this;
+            ItemAdded?.Invoke();
         }
+
+        /// <summary>Told to the pop-up button that shows this menu.</summary>
+        internal event Action ItemAdded;
 
         public virtual void RemoveItem(NSMenuItem item)
         {

@@ -1,6 +1,7 @@
 // Stand-in for macOS (AppKit.NSOutlineView): a table whose rows are the data source's items,
 // walked from the root: the children of every expanded item follow it, one level deeper.
-// Expanding and collapsing ask the delegate, tell it and its observers, and reload the rows.
+// Expanding and collapsing ask the delegate, tell it and its observers, and reload the rows; they,
+// and reloading an item, keep the selected rows.
 using System;
 using System.Collections.Generic;
 using CoreGraphics;
@@ -98,7 +99,7 @@ namespace AppKit
                 if (!DelegateCall.Get(WeakDelegate, "outlineView:shouldExpandItem:", true, this, item)) return;
                 Tell("outlineViewItemWillExpand:", ItemWillExpandNotification, item);
                 expanded.Add(item);
-                ReloadData();
+                Reload(false);
                 Tell("outlineViewItemDidExpand:", ItemDidExpandNotification, item);
             }
             if (expandChildren)
@@ -127,11 +128,11 @@ namespace AppKit
                 nint n = GetNumberOfChildren(item);
                 for (nint i = 0; i < n; i++) { var c = GetChild(i, item); if (c != null) expanded.Remove(c); }
             }
-            ReloadData();
+            Reload(false);
             Tell("outlineViewItemDidCollapse:", ItemDidCollapseNotification, item);
         }
 
-        public virtual void ReloadItem(NSObject item) => ReloadData();
-        public virtual void ReloadItem(NSObject item, bool reloadChildren) => ReloadData();
+        public virtual void ReloadItem(NSObject item) => Reload(false);
+        public virtual void ReloadItem(NSObject item, bool reloadChildren) => Reload(false);
     }
 }

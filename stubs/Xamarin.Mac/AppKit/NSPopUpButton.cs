@@ -1,6 +1,6 @@
 // Stand-in for macOS (AppKit.NSPopUpButton): the items are the menu items of its menu; the button
-// keeps the selected index and shows the selected item's title. ChooseItem does what picking an
-// item from the open menu does.
+// keeps the selected index and shows the selected item's title; items added while none is selected
+// select the first. ChooseItem does what picking an item from the open menu does.
 using System;
 using System.Linq;
 using CoreGraphics;
@@ -23,9 +23,17 @@ namespace AppKit
 
         public override NSMenu Menu
         {
-            get => base.Menu ?? (base.Menu = new NSMenu());
-            set => base.Menu = value;
+            get => base.Menu ?? (Menu = new NSMenu());
+            set
+            {
+                if (base.Menu != null) base.Menu.ItemAdded -= ItemAdded;
+                base.Menu = value;
+                if (value != null) value.ItemAdded += ItemAdded;
+            }
         }
+
+        // A pop-up (not pull-down) whose menu gets items while none is selected selects its first.
+        void ItemAdded() { if (!PullsDown && IndexOfSelectedItem < 0) SelectItem(0); }
 
         public virtual bool PullsDown { get; set; }
 

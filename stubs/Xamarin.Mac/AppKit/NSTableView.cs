@@ -2,9 +2,10 @@
 // NSTableHeaderView, NSTableHeaderCell): ReloadData asks the data source for the row count and, for
 // each row and column, the delegate for the cell view and row view (view-based) or the data source
 // for the value (cell-based); the views become row views and their subviews, laid out in rows.
-// The table keeps its selection and tells the delegate, the SelectionDidChange observers and the
-// notification center when it changes. ClickRow does what a click on a row does. MakeView makes a
-// new view of the kind the table's nib registered under the identifier.
+// The table keeps its selection (a view-based one drops it when ReloadData makes its rows anew) and
+// tells the delegate, the SelectionDidChange observers and the notification center when it changes.
+// ClickRow does what a click on a row does. MakeView makes a new view of the kind the table's nib
+// registered under the identifier.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,9 +92,16 @@ namespace AppKit
             NSNotificationCenter.DefaultCenter?.PostNotificationName(SelectionDidChangeNotification, this);
         }
 
-        /// <summary>Asks the data source and delegate again for every row.</summary>
-        public virtual void ReloadData()
+        /// <summary>Asks the data source and delegate again for every row. A view-based table makes
+        /// its rows anew and so drops its selection, telling the delegate once.</summary>
+        public virtual void ReloadData() => Reload(AsksViews);
+
+        /// <summary>Makes the rows anew; with dropSelection the selection is cleared and, if a row
+        /// was selected, the change is told once the rows stand.</summary>
+        internal void Reload(bool dropSelection)
         {
+            dropSelection = dropSelection && selection.Count > 0;
+            if (dropSelection) selection.Clear();
             foreach (var rv in rowViews.Values) rv.RemoveFromSuperview();
             rowViews.Clear();
             rowHeights.Clear();
@@ -103,11 +111,8 @@ namespace AppKit
             if (Superview is NSClipView)
                 SetFrameSize(new CGSize(Math.Max((double)Frame.Width, (double)ColumnsWidth()), (double)RowsHeight(rowCount)));
             var stale = selection.Where(r => r >= (long)rowCount).ToList();
-            if (stale.Count > 0)
-            {
-                foreach (var r in stale) selection.Remove(r);
-                TellSelectionDidChange();
-            }
+            foreach (var r in stale) selection.Remove(r);
+            if (dropSelection || stale.Count > 0) TellSelectionDidChange();
             NeedsDisplay = true;
         }
 
@@ -161,7 +166,7 @@ namespace AppKit
             return h;
         }
 
-        public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => ReloadData();
+        public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => Reload(false);
 
         public virtual NSTableRowView GetRowView(nint row, bool makeIfNecessary) => rowViews.TryGetValue(row, out var rv) ? rv : null;
 
