@@ -382,12 +382,18 @@ namespace AppKit
         static NSEvent Mouse(NSEventType type, NSView view, CGPoint point, nint clicks = 1)
             => NSEvent.MouseEvent(type, view.ConvertPointToView(point, null), 0, 0, view.Window?.WindowNumber ?? 0, null, 0, clicks, 1);
 
-        /// <summary>The mouse goes down and up in the middle of the view, as a click does.</summary>
+        /// <summary>The mouse goes down and up in the middle of the view, as a click does. The
+        /// mouse-up waits in the event queue: a view that tracks the mouse in its MouseDown takes
+        /// it there (NextEventMatchingMask); where none did, it is sent as MouseUp.</summary>
         static void MouseClick(NSView view)
         {
             var center = new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
-            view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, center));
-            view.MouseUp(Mouse(NSEventType.LeftMouseUp, view, center));
+            var up = Mouse(NSEventType.LeftMouseUp, view, center);
+            var app = NSApplication.SharedApplication;
+            app.PostEvent(up, false);
+            try { view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, center)); }
+            finally { if (!app.Unpost(up)) up = null; }
+            if (up != null) view.MouseUp(up);
         }
 
         static void ClickStatusItem()

@@ -522,11 +522,43 @@ namespace AppKit
 
         // ---- Events ----
 
+        // The queue holds only what the host posts: a click's mouse-up waits here for the clicked
+        // view's own event loop. NextEventMatchingMask gives null when nothing queued matches.
+        readonly List<NSEvent> pendingEvents = new List<NSEvent>();
+
         public virtual void SendEvent(NSEvent theEvent) { }
-        public void PostEvent(NSEvent theEvent, bool atStart) { }
-        public NSEvent NextEventMatchingMask(NSEventMask mask, NSDate expiration, NSString mode, bool deqFlag) => null;
-        public NSEvent NextEventMatchingMask(NSEventMask mask, NSDate expiration, string mode, bool deqFlag) => null;
-        public void DiscardEventsMatchingMask(NSEventMask mask, NSEvent lastEvent) { }
+
+        public void PostEvent(NSEvent theEvent, bool atStart)
+        {
+            lock (pendingEvents) pendingEvents.Insert(atStart ? 0 : pendingEvents.Count, theEvent);
+        }
+
+        /// <summary>Takes the event out of the queue; false when something has dequeued it.</summary>
+        internal bool Unpost(NSEvent theEvent)
+        {
+            lock (pendingEvents) return pendingEvents.Remove(theEvent);
+        }
+
+        static bool Matches(NSEventMask mask, NSEvent e) => ((ulong)mask & (1UL << (int)(ulong)e.Type)) != 0;
+
+        public NSEvent NextEventMatchingMask(NSEventMask mask, NSDate expiration, NSString mode, bool deqFlag)
+            => NextEventMatchingMask(mask, expiration, (string)mode, deqFlag);
+
+        public NSEvent NextEventMatchingMask(NSEventMask mask, NSDate expiration, string mode, bool deqFlag)
+        {
+            lock (pendingEvents)
+            {
+                var e = pendingEvents.FirstOrDefault(p => Matches(mask, p));
+                if (e != null && deqFlag) pendingEvents.Remove(e);
+                if (e != null) CurrentEvent = e;
+                return e;
+            }
+        }
+
+        public void DiscardEventsMatchingMask(NSEventMask mask, NSEvent lastEvent)
+        {
+            lock (pendingEvents) pendingEvents.RemoveAll(p => Matches(mask, p));
+        }
     }
 
     /// <summary>The main-thread synchronization context (await continues on the main thread).</summary>

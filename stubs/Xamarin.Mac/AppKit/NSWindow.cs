@@ -554,8 +554,9 @@ namespace AppKit
         // ---- Events and display ----
 
         public virtual void SendEvent(NSEvent theEvent) { }
-        public virtual NSEvent NextEventMatchingMask(NSEventMask mask) => null;
-        public virtual NSEvent NextEventMatchingMask(NSEventMask mask, NSDate expiration, string mode, bool deqFlag) => null;
+        public virtual NSEvent NextEventMatchingMask(NSEventMask mask) => NextEventMatchingMask(mask, NSDate.DistantFuture, "kCFRunLoopDefaultMode", true);
+        public virtual NSEvent NextEventMatchingMask(NSEventMask mask, NSDate expiration, string mode, bool deqFlag)
+            => NSApplication.SharedApplication.NextEventMatchingMask(mask, expiration, mode, deqFlag);
         public virtual NSEvent CurrentEvent() => NSApplication.SharedApplication.CurrentEvent;
         public virtual NSText FieldEditor(bool createFlag, NSObject forObject) => null;
         public virtual void Display() { }
