@@ -6,7 +6,8 @@
 //   show <window>           a window's outlets: name, type, text or title, state, hidden; under a
 //                           table or outline its rows, numbered, with their cells' text
 //   click <outlet|title>    click a button (or choose a menu item) in the open windows; another
-//                           view gets the mouse-down and mouse-up
+//                           view gets the mouse-down and mouse-up in its middle
+//   click <view> at <x>,<y> click that view at that point of its own coordinates (its bounds)
 //   click statusitem        click the status bar item (its view gets mouseDown and mouseUp)
 //   choose <popup> <title>  pick an item of a popup button's menu
 //   select <table> <row>    click a row of a table or outline; open <table> <row> double-clicks it
@@ -22,7 +23,9 @@
 // for an alert a button number or title (empty line = the first button), for a panel a path.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using CoreGraphics;
 using Foundation;
@@ -161,7 +164,7 @@ namespace AppKit
 
         // ---- Commands ----
 
-        const string Usage = "commands: windows | show <window> | click <outlet|title|statusitem> | choose <popup> <title> | select <table> <row> | open <table> <row> | type <outlet> <text> | menu [<title>] | dock | url <link> | quit";
+        const string Usage = "commands: windows | show <window> | click <outlet|title|statusitem> | click <view> at <x>,<y> | choose <popup> <title> | select <table> <row> | open <table> <row> | type <outlet> <text> | menu [<title>] | dock | url <link> | quit";
 
         internal static void Run(string line)
         {
@@ -355,9 +358,16 @@ namespace AppKit
         {
             if (what.Length == 0) { Write(Usage); return; }
             if (Same(what, "statusitem")) { ClickStatusItem(); return; }
+            var at = Regex.Match(what, @"^(\S+)\s+at\s+(-?\d+(?:\.\d+)?),\s*(-?\d+(?:\.\d+)?)$");
+            CGPoint? point = null;
+            if (at.Success) (what, point) = (at.Groups[1].Value, new CGPoint(double.Parse(at.Groups[2].Value, CultureInfo.InvariantCulture), double.Parse(at.Groups[3].Value, CultureInfo.InvariantCulture)));
             var target = FindControl(what) ?? FindMenuItem(what);
             switch (target)
             {
+                case NSControl _ when point != null:
+                case NSMenuItem _ when point != null:
+                    Write($"click: {what} is a {target.GetType().Name}; click it without `at`");
+                    break;
                 case NSControl control:
                     if (control.IsHiddenOrHasHiddenAncestor) { Write($"click: {what} is hidden"); return; }
                     if (!control.Enabled) { Write($"click: {what} is disabled"); return; }
@@ -370,8 +380,10 @@ namespace AppKit
                 case NSView view:
                     // A clickable view of the program's (not a control): the mouse goes down and up on it.
                     if (view.IsHiddenOrHasHiddenAncestor) { Write($"click: {what} is hidden"); return; }
-                    Write($"click: {what}");
-                    MouseClick(view);
+                    var b = view.Bounds;
+                    if (point is CGPoint p && !b.Contains(p)) { Write($"click: {p.X},{p.Y} is outside {what}'s bounds {b.X},{b.Y} {b.Width}x{b.Height}"); return; }
+                    Write($"click: {what}" + (point is CGPoint q ? $" at {q.X},{q.Y}" : ""));
+                    MouseClick(view, point);
                     break;
                 default:
                     Write(target == null ? $"click: nothing named '{what}' in the open windows or the menu" : $"click: {what} is a {target.GetType().Name}, not a button");
@@ -382,16 +394,17 @@ namespace AppKit
         static NSEvent Mouse(NSEventType type, NSView view, CGPoint point, nint clicks = 1)
             => NSEvent.MouseEvent(type, view.ConvertPointToView(point, null), 0, 0, view.Window?.WindowNumber ?? 0, null, 0, clicks, 1);
 
-        /// <summary>The mouse goes down and up in the middle of the view, as a click does. The
-        /// mouse-up waits in the event queue: a view that tracks the mouse in its MouseDown takes
-        /// it there (NextEventMatchingMask); where none did, it is sent as MouseUp.</summary>
-        static void MouseClick(NSView view)
+        /// <summary>The mouse goes down and up at the point of the view (its own coordinates; by
+        /// default its middle), as a click does. The mouse-up waits in the event queue: a view that
+        /// tracks the mouse in its MouseDown takes it there (NextEventMatchingMask); where none
+        /// did, it is sent as MouseUp.</summary>
+        static void MouseClick(NSView view, CGPoint? point = null)
         {
-            var center = new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
-            var up = Mouse(NSEventType.LeftMouseUp, view, center);
+            var where = point ?? new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
+            var up = Mouse(NSEventType.LeftMouseUp, view, where);
             var app = NSApplication.SharedApplication;
             app.PostEvent(up, false);
-            try { view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, center)); }
+            try { view.MouseDown(Mouse(NSEventType.LeftMouseDown, view, where)); }
             finally { if (!app.Unpost(up)) up = null; }
             if (up != null) view.MouseUp(up);
         }

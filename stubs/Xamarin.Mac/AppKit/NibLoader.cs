@@ -6,7 +6,7 @@
 // objects), or of the custom class the bundle's `NibName.outlets` file names for it (the line
 // `contentView ClassName` names a window's content view class; a third column `checkbox`, `radio`
 // or `toggle` gives a button its type); views go into the root view. Lines `outlet.part value`
-// give what the nib puts inside an outlet:
+// give what the nib sets on or puts inside an outlet:
 //   table.columns id id ...        a table's or outline's columns, by identifier, in order
 //   table.identifier id            the table view's own identifier
 //   table.id ClassName             the cell (or row) view registered under id: MakeView(id) makes a
@@ -18,6 +18,7 @@
 //                                  collection view sits in a clip view in a scroll view (a new one
 //                                  when no line names it), as Interface Builder nests them
 //   scroll.verticalScroller ClassName, scroll.horizontalScroller ClassName   its scrollers' classes
+//   outlet.frame x y width height  the view's frame in its superview (a view without one starts empty)
 // Then AwakeFromNib is sent to every object, the owner last.
 using System;
 using System.Collections.Generic;
@@ -289,14 +290,18 @@ namespace AppKit
 
             string[] Line(string key) => content.FirstOrDefault(p => p[0] == key);
 
+            static double Number(string s) => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
+
             /// <summary>Puts into the outlets made what the `.outlets` file's dotted lines say the nib
-            /// holds inside them (columns, cell views, scrollers), and each text view, table and
+            /// holds inside them (frames, columns, cell views, scrollers), and each text view, table and
             /// collection view into a clip view in a scroll view.</summary>
             void AddContent()
             {
                 foreach (var kv in byName.ToList())
                 {
                     string name = kv.Key;
+                    if (kv.Value is NSView view && Line(name + ".frame") is string[] f && f.Length == 5)
+                        view.Frame = new CGRect(Number(f[1]), Number(f[2]), Number(f[3]), Number(f[4]));
                     switch (kv.Value)
                     {
                         case NSTableView table:
@@ -304,7 +309,7 @@ namespace AppKit
                             foreach (var id in columns) table.AddColumn(new NSTableColumn(id));
                             if (Line(name + ".identifier") is string[] tableId) table.Identifier = tableId[1];
                             var ids = columns.Concat(content.Where(p => p[0].StartsWith(name + ".")).Select(p => p[0].Split('.')[1]));
-                            foreach (var id in ids.Except(new[] { "columns", "identifier" }).Distinct().ToList())
+                            foreach (var id in ids.Except(new[] { "columns", "identifier", "frame" }).Distinct().ToList())
                                 if (Prototype(name + "." + id, id) is Func<NSView> make) table.RegisterPrototype(id, make);
                             break;
                         case NSCollectionView collection when Line(name + ".itemView") != null:
