@@ -8,6 +8,9 @@
 //   click <outlet|title>    click a button (or choose a menu item) in the open windows; another
 //                           view gets the mouse-down and mouse-up
 //   click statusitem        click the status bar item (its view gets mouseDown and mouseUp)
+//   click <table> <row> <identifier>   click the view of that identifier in a row of a table: the
+//                           row is hovered (as select does), the pointer enters the view, then
+//                           the mouse goes down and up on it
 //   choose <popup> <title>  pick an item of a popup button's menu
 //   select <table> <row>    click a row of a table or outline; open <table> <row> double-clicks it
 //   type <outlet> <text>    type text into a field (then Return), as a person would
@@ -161,7 +164,7 @@ namespace AppKit
 
         // ---- Commands ----
 
-        const string Usage = "commands: windows | show <window> | click <outlet|title|statusitem> | choose <popup> <title> | select <table> <row> | open <table> <row> | type <outlet> <text> | menu [<title>] | dock | url <link> | quit";
+        const string Usage = "commands: windows | show <window> | click <outlet|title|statusitem> | click <table> <row> <identifier> | choose <popup> <title> | select <table> <row> | open <table> <row> | type <outlet> <text> | menu [<title>] | dock | url <link> | quit";
 
         internal static void Run(string line)
         {
@@ -356,6 +359,8 @@ namespace AppKit
             if (what.Length == 0) { Write(Usage); return; }
             if (Same(what, "statusitem")) { ClickStatusItem(); return; }
             var target = FindControl(what) ?? FindMenuItem(what);
+            var words = what.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (target == null && words.Length == 3 && long.TryParse(words[1], out _)) { ClickInRow(words[0], words[1], words[2]); return; }
             switch (target)
             {
                 case NSControl control:
@@ -396,6 +401,41 @@ namespace AppKit
             if (up != null) view.MouseUp(up);
         }
 
+        /// <summary>`click <table> <row> <identifier>`: the row is hovered, then its view of that
+        /// identifier (at any depth) is clicked as a person would: the pointer enters it, then the
+        /// mouse goes down and up on it (a control is clicked as `click` clicks it).</summary>
+        static void ClickInRow(string name, string rowText, string identifier)
+        {
+            var table = FindRow("click", name, rowText, out nint row);
+            if (table == null) return;
+            HoverRow(table, row);
+            var rowView = table.GetRowView(row, false);
+            var view = rowView == null ? null : Descendants(rowView).FirstOrDefault(v => v.Identifier == identifier);
+            if (view == null) { Write($"click: {name} row {row} has no view '{identifier}'"); return; }
+            if (view.IsHiddenOrHasHiddenAncestor) { Write($"click: {identifier} of {name} row {row} is hidden"); return; }
+            if (view is NSControl c && !c.Enabled) { Write($"click: {identifier} of {name} row {row} is disabled"); return; }
+            Write($"click: {name} row {row} {identifier}");
+            MouseEnter(view);
+            if (view is NSControl control) control.PerformClick(null);
+            else MouseClick(view);
+        }
+
+        /// <summary>The pointer comes onto the middle of the view: its tracking areas, brought up to
+        /// date as AppKit does once a view is shown in a window (UpdateTrackingAreas), send
+        /// MouseEntered to their owners.</summary>
+        static void MouseEnter(NSView view)
+        {
+            view.UpdateTrackingAreas();
+            var center = new CGPoint(view.Bounds.MidX, view.Bounds.MidY);
+            foreach (var area in view.TrackingAreas())
+                if ((area.Options & NSTrackingAreaOptions.MouseEnteredAndExited) != 0 && area.Owner is NSResponder owner)
+                {
+                    var entered = Mouse(NSEventType.MouseEntered, view, center, 0);
+                    entered.TrackingArea = area;
+                    owner.MouseEntered(entered);
+                }
+        }
+
         static void ClickStatusItem()
         {
             var item = NSStatusBar.SystemStatusBar.Items.LastOrDefault(i => i.Visible);
@@ -432,15 +472,32 @@ namespace AppKit
         {
             string verb = open ? "open" : "select";
             var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length != 2 || !long.TryParse(parts[1], out long row)) { Write(Usage); return; }
-            if (!(FindControl(parts[0]) is NSTableView table)) { Write($"{verb}: no table '{parts[0]}' in the open windows"); return; }
-            if (table.IsHiddenOrHasHiddenAncestor) { Write($"{verb}: {parts[0]} is hidden"); return; }
-            if (row < 0 || row >= (long)table.RowCount) { Write($"{verb}: {parts[0]} has rows 0 to {(long)table.RowCount - 1}"); return; }
+            if (parts.Length != 2) { Write(Usage); return; }
+            var table = FindRow(verb, parts[0], parts[1], out nint row);
+            if (table == null) return;
             Write($"{verb}: {parts[0]} row {row}");
-            var r = table.RectOfRow((nint)row);
+            HoverRow(table, row);
+            table.ClickRow(row, false);
+            if (open) table.ClickRow(row, true);
+        }
+
+        /// <summary>The shown table of that name and its row; null (the reason written) where there is none.</summary>
+        static NSTableView FindRow(string verb, string name, string rowText, out nint row)
+        {
+            row = -1;
+            if (!long.TryParse(rowText, out long r)) { Write(Usage); return null; }
+            if (!(FindControl(name) is NSTableView table)) { Write($"{verb}: no table '{name}' in the open windows"); return null; }
+            if (table.IsHiddenOrHasHiddenAncestor) { Write($"{verb}: {name} is hidden"); return null; }
+            if (r < 0 || r >= (long)table.RowCount) { Write($"{verb}: {name} has rows 0 to {(long)table.RowCount - 1}"); return null; }
+            row = (nint)r;
+            return table;
+        }
+
+        /// <summary>The mouse moves onto the middle of the row.</summary>
+        static void HoverRow(NSTableView table, nint row)
+        {
+            var r = table.RectOfRow(row);
             table.MouseMoved(Mouse(NSEventType.MouseMoved, table, new CGPoint(r.MidX, r.MidY)));
-            table.ClickRow((nint)row, false);
-            if (open) table.ClickRow((nint)row, true);
         }
 
         static void OpenUrl(string link)
