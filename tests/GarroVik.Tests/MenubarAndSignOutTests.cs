@@ -1,6 +1,9 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AppKit;
+using CoreGraphics;
 using Xunit;
 
 namespace GarroVik.Tests
@@ -8,7 +11,8 @@ namespace GarroVik.Tests
     /// <summary>
     /// Signing out from the app menu: the sign-in window's socket handler logs out, and the
     /// status bar icon that the sign-in put up goes with the session, so a click on it can no
-    /// longer open the panel of a user who is gone; the menu's Sign Out is disabled again.
+    /// longer open the panel of a user who is gone; the menu's Sign Out is disabled again. The
+    /// panel the status item opens lists the pushed notifications under its Notification tab.
     /// </summary>
     public class MenubarAndSignOutTests
     {
@@ -36,6 +40,55 @@ namespace GarroVik.Tests
                 Assert.Null(signOut.Action);
                 Assert.Null(socket.User);
                 Assert.True(appDelegate.MWController.MainWindow.IsVisible);
+            }
+        }
+
+        [Fact]
+        public void ANotificationInThePanelsTabIsDeletedFromItsRow()
+        {
+            using (new RemoteControlTests.MainThread())
+            {
+                var app = NSApplication.SharedApplication;
+                app.FinishLaunching();
+                var appDelegate = AppDelegate.ShareDelegate;
+                var socket = AirSocket.ShareInstance;
+                socket.User = AirUser.Convert(JsonParser.ParseString("{\"id\":\"acc-1\",\"mail\":\"ops@example.com\"}"));
+                appDelegate.MenubarController.ShowStatus(socket, false);
+                var panel = appDelegate.MenubarPanelController;
+                T outlet<T>(string name) => (T)typeof(MenubarPanelController).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+                try
+                {
+                    socket.OnCallBack(AirMsgType.SocketNotify, new AirNotify { Title = "Maintenance tonight", NotifyType = AirNotifyType.Server });
+
+                    // A click on the Notification tab (the right one of two; the tab view sized as a
+                    // nib would): the tab view's own loop takes the click's mouse-up from the queue.
+                    var tabs = outlet<tbTabView>("tabView");
+                    tabs.Frame = new CGRect(0, 380, 300, 40);
+                    var point = tabs.ConvertPointToView(new CGPoint(225, 20), null);
+                    app.PostEvent(NSEvent.MouseEvent(NSEventType.LeftMouseUp, point, 0, 0, panel.Window.WindowNumber, null, 0, 1, 1), false);
+                    tabs.MouseDown(NSEvent.MouseEvent(NSEventType.LeftMouseDown, point, 0, 0, panel.Window.WindowNumber, null, 0, 1, 1));
+                    Assert.False(outlet<NSScrollView>("scrvNotifys").Hidden);
+                    Assert.True(outlet<NSScrollView>("scrvDevices").Hidden);
+
+                    // Row 0 hovered shows its delete button; pointer in, press, release.
+                    var list = outlet<TBTableView>("tbvNotifys");
+                    list.HoverRow = 0;
+                    var delete = (tbIView)list.GetView(0, 0, false).Subviews.Single(v => v.Identifier == "action_delete");
+                    Assert.False(delete.Hidden);
+                    delete.MouseEntered(null);
+                    delete.MouseDown(null);
+                    delete.MouseUp(null);
+
+                    Assert.Equal(0, (int)list.RowCount);
+                    Assert.True(outlet<NSScrollView>("scrvNotifys").Hidden);
+                    Assert.False(outlet<NSView>("viewGeneral").Hidden);
+                }
+                finally
+                {
+                    appDelegate.MenubarPanelController = null;
+                    appDelegate.MenubarController.RemoveStatus();
+                    socket.User = null;
+                }
             }
         }
     }
