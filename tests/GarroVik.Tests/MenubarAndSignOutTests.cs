@@ -60,10 +60,9 @@ namespace GarroVik.Tests
                 {
                     socket.OnCallBack(AirMsgType.SocketNotify, new AirNotify { Title = "Maintenance tonight", NotifyType = AirNotifyType.Server });
 
-                    // A click on the Notification tab (the right one of two; the tab view sized as a
-                    // nib would): the tab view's own loop takes the click's mouse-up from the queue.
+                    // A click on the Notification tab (the right one of two, in the nib's frame):
+                    // the tab view's own loop takes the click's mouse-up from the queue.
                     var tabs = outlet<tbTabView>("tabView");
-                    tabs.Frame = new CGRect(0, 380, 300, 40);
                     var point = tabs.ConvertPointToView(new CGPoint(225, 20), null);
                     app.PostEvent(NSEvent.MouseEvent(NSEventType.LeftMouseUp, point, 0, 0, panel.Window.WindowNumber, null, 0, 1, 1), false);
                     tabs.MouseDown(NSEvent.MouseEvent(NSEventType.LeftMouseDown, point, 0, 0, panel.Window.WindowNumber, null, 0, 1, 1));
