@@ -23,11 +23,9 @@ namespace GarroVik.Tests
             using (new RemoteControlTests.MainThread())
             {
                 var app = NSApplication.SharedApplication;
-                app.FinishLaunching();
-                var appDelegate = AppDelegate.ShareDelegate;
                 // What a sign-in leaves: the user on the socket, the status item, Sign Out enabled.
-                var socket = AirSocket.ShareInstance;
-                socket.User = AirUser.Convert(JsonParser.ParseString("{\"id\":\"acc-1\",\"mail\":\"ops@example.com\"}"));
+                var socket = SignedInSocket(app);
+                var appDelegate = AppDelegate.ShareDelegate;
                 appDelegate.AirSocket = socket;
                 appDelegate.MenubarController.ShowStatus(socket, false);
                 appDelegate.DisableSwitchAccount = false;
@@ -43,16 +41,23 @@ namespace GarroVik.Tests
             }
         }
 
+        /// <summary>The started app's socket with the signed-in user on it.</summary>
+        static AirSocket SignedInSocket(NSApplication app)
+        {
+            app.FinishLaunching();
+            var socket = AirSocket.ShareInstance;
+            socket.User = AirUser.Convert(JsonParser.ParseString("{\"id\":\"acc-1\",\"mail\":\"ops@example.com\"}"));
+            return socket;
+        }
+
         [Fact]
         public void ANotificationInThePanelsTabIsDeletedFromItsRow()
         {
             using (new RemoteControlTests.MainThread())
             {
                 var app = NSApplication.SharedApplication;
-                app.FinishLaunching();
+                var socket = SignedInSocket(app);
                 var appDelegate = AppDelegate.ShareDelegate;
-                var socket = AirSocket.ShareInstance;
-                socket.User = AirUser.Convert(JsonParser.ParseString("{\"id\":\"acc-1\",\"mail\":\"ops@example.com\"}"));
                 appDelegate.MenubarController.ShowStatus(socket, false);
                 var panel = appDelegate.MenubarPanelController;
                 T outlet<T>(string name) => (T)typeof(MenubarPanelController).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
