@@ -539,8 +539,6 @@ namespace AppKit
             lock (pendingEvents) return pendingEvents.Remove(theEvent);
         }
 
-        static bool Matches(NSEventMask mask, NSEvent e) => ((ulong)mask & (1UL << (int)(ulong)e.Type)) != 0;
-
         public NSEvent NextEventMatchingMask(NSEventMask mask, NSDate expiration, NSString mode, bool deqFlag)
             => NextEventMatchingMask(mask, expiration, (string)mode, deqFlag);
 
@@ -548,7 +546,7 @@ namespace AppKit
         {
             lock (pendingEvents)
             {
-                var e = pendingEvents.FirstOrDefault(p => Matches(mask, p));
+                var e = pendingEvents.FirstOrDefault(p => p.Matches(mask));
                 if (e != null && deqFlag) pendingEvents.Remove(e);
                 if (e != null) CurrentEvent = e;
                 return e;
@@ -557,7 +555,7 @@ namespace AppKit
 
         public void DiscardEventsMatchingMask(NSEventMask mask, NSEvent lastEvent)
         {
-            lock (pendingEvents) pendingEvents.RemoveAll(p => Matches(mask, p));
+            lock (pendingEvents) pendingEvents.RemoveAll(p => p.Matches(mask));
         }
     }
 

@@ -84,8 +84,11 @@ namespace AppKit
             Tuple<NSObject, NSEventMask, GlobalEventHandler>[] all;
             lock (monitors) all = monitors.ToArray();
             foreach (var m in all)
-                if (((ulong)m.Item2 & (1UL << (int)(ulong)theEvent.Type)) != 0) m.Item3(theEvent);
+                if (theEvent.Matches(m.Item2)) m.Item3(theEvent);
         }
+
+        /// <summary>Whether the mask has this event's type.</summary>
+        internal bool Matches(NSEventMask mask) => ((ulong)mask & (1UL << (int)(ulong)Type)) != 0;
     }
 
     public enum NSTouchType : long { Direct = 0, Indirect = 1 }

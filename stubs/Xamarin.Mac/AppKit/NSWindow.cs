@@ -554,7 +554,7 @@ namespace AppKit
         // ---- Events and display ----
 
         public virtual void SendEvent(NSEvent theEvent) { }
-        public virtual NSEvent NextEventMatchingMask(NSEventMask mask) => NextEventMatchingMask(mask, NSDate.DistantFuture, "kCFRunLoopDefaultMode", true);
+        public virtual NSEvent NextEventMatchingMask(NSEventMask mask) => NextEventMatchingMask(mask, NSDate.DistantFuture, NSRunLoop.NSDefaultRunLoopMode, true);
         public virtual NSEvent NextEventMatchingMask(NSEventMask mask, NSDate expiration, string mode, bool deqFlag)
             => NSApplication.SharedApplication.NextEventMatchingMask(mask, expiration, mode, deqFlag);
         public virtual NSEvent CurrentEvent() => NSApplication.SharedApplication.CurrentEvent;
