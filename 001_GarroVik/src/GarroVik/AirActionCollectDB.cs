@@ -89,14 +89,17 @@ namespace GarroVik
 		// 获取所有行
 		public DataRow[] GetAllRow()
 		{
-			int rowCount = _dataTable.Rows.Count;
-			var rows = new DataRow[rowCount];
-			for (int i = 0; i < rowCount; i++)
+			lock (lockitem)
 			{
-				rows[i] = _dataTable.Rows[i];
-			}
+				int rowCount = _dataTable.Rows.Count;
+				var rows = new DataRow[rowCount];
+				for (int i = 0; i < rowCount; i++)
+				{
+					rows[i] = _dataTable.Rows[i];
+				}
 
-			return rows;
+				return rows;
+			}
 		}
 
 		// 根据数量获取行数
@@ -105,14 +108,17 @@ namespace GarroVik
 			// Returns the oldest rows first, at most rowCount of them. For example, 10 rows with
 			// rowCount 3 gives rows 0–2, and 2 rows with rowCount 5 gives both. A negative
 			// rowCount makes the array allocation throw.
-			int tempRowCount = _dataTable.Rows.Count > rowCount ? rowCount : _dataTable.Rows.Count;
-			var rows = new DataRow[tempRowCount];
-			for (int i = 0; i < tempRowCount; i++)
+			lock (lockitem)
 			{
-				rows[i] = _dataTable.Rows[i];
-			}
+				int tempRowCount = _dataTable.Rows.Count > rowCount ? rowCount : _dataTable.Rows.Count;
+				var rows = new DataRow[tempRowCount];
+				for (int i = 0; i < tempRowCount; i++)
+				{
+					rows[i] = _dataTable.Rows[i];
+				}
 
-			return rows;
+				return rows;
+			}
 		}
 
 		// 添加
