@@ -78,6 +78,8 @@ namespace GarroVik
         {
             try
             {
+                lock (qTask)
+                {
                 qTask.Enqueue(new AirTaskItemPara(handler, objData));
 
                 if (!this.trdTask.IsALiveExt())
@@ -92,6 +94,7 @@ namespace GarroVik
                     };
 
                     trdTask.Start();
+                }
                 }
             }
             catch(Exception ex)
@@ -109,15 +112,27 @@ namespace GarroVik
         {
             try
             {
-                while (qTask.Count > 0)
+                while (true)
                 {
+                    lock (qTask)
+                    {
+                        if (qTask.Count == 0)
+                        {
+                            trdTask = null;
+                            break;
+                        }
+                    }
                     // While offline nothing is dequeued. The loop only waits, so queued items are
                     // kept until the network returns.
                     if (SCNetworkReachability.Shares.IsNetworkConnected)
                     {
                         try
                         {
-                            var itemTask = qTask.Dequeue();
+                            AirTaskItemPara itemTask;
+                            lock (qTask)
+                            {
+                                itemTask = qTask.Dequeue();
+                            }
                             if (itemTask != null)
                             {
                                 // Only retried items are delayed. SpinUntil with a predicate that
@@ -138,7 +153,10 @@ namespace GarroVik
                                 {
                                     //重试次数控制，防止死循环
                                     itemTask.iRetryCount++;
-                                    qTask.Enqueue(itemTask);
+                                    lock (qTask)
+                                    {
+                                        qTask.Enqueue(itemTask);
+                                    }
                                 }
                             }
                         }
