@@ -415,6 +415,7 @@ namespace GarroVik
                             device.Status = AirDeviceStatus.OffLine;
                             device.SetToken7bbEmpty("auth_failed");
                             Log.Information("收到无效认证", device.Info, msg);
+                            Close("设备端认证失败", true);
                             CreateDevicePipe("设备端认证失败后create", AirDeviceStatus.Default);
                         }
                     }
@@ -772,6 +773,7 @@ namespace GarroVik
                     }
                     else if (status == AirDeviceStatus.Lan)
                     {
+                        Close("ImeHeartbeatRecreate", true);
                         CreateDevicePipe("ImeHeartbeatRecreate", status);
                     }
                     else
