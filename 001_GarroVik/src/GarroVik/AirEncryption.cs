@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Security.Cryptography;
 using Serilog;
 
 namespace GarroVik
@@ -71,7 +72,12 @@ namespace GarroVik
             string strEncryption = "";
             try
             {
-                string randomKey = Common.GetHashString(String.Format(Common.Public_Key, DateTime.Now.ToString("yyyy-MM-dd"))).Substring(0, 16);
+                byte[] randomKeyBytes = new byte[8];
+                using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+                {
+                    rng.GetBytes(randomKeyBytes);
+                }
+                string randomKey = BitConverter.ToString(randomKeyBytes).Replace("-", "").ToLowerInvariant();
                 AESHelper aes = new AESHelper(randomKey, Common.AES_KEY);
                 string strToRSA = aes.EncryptoToBase64(content);
 
