@@ -135,7 +135,22 @@ namespace GarroVik
                                         [task_cloudkey] TEXT, 
                                         [task_token] TEXT, 
                                         [task_expiretime] INTEGER, 
-                                        [task_cloudid] INTEGER
+                                        [task_cloudid] INTEGER, 
+                                        [task_iscloud] INTEGER, 
+                                        [task_deviceid] TEXT, 
+                                        [task_isdownload] INTEGER, 
+                                        [task_isupload] INTEGER, 
+                                        [task_isforword] INTEGER, 
+                                        [task_isforword_type] INTEGER, 
+                                        [task_transferfrom] INTEGER, 
+                                        [task_ownerid] TEXT, 
+                                        [task_devicetype] INTEGER, 
+                                        [task_download_url] TEXT, 
+                                        [task_thumb_url] TEXT, 
+                                        [task_filetype] INTEGER, 
+                                        [task_duration] INTEGER, 
+                                        [task_authcosttime] INTEGER, 
+                                        [task_isread] INTEGER
                                         )";
 			try
 			{
@@ -317,10 +332,10 @@ namespace GarroVik
 				ss.Append(",'" + (int)task.Type + "'");
 
 				sb.Append(",task_filename");
-				ss.Append(",'" + SqlClass.ReplaceSqlStr(task.FileName) + "'");
+				ss.Append(",'" + SecureFilePath(task.FileName) + "'");
 
 				sb.Append(",task_body");
-				ss.Append(",'" + SqlClass.ReplaceSqlStr(task.Body) + "'");
+				ss.Append(",'" + SecureFilePath(task.Body) + "'");
 
 				sb.Append(",task_state");
 				ss.Append(",'" + task.GetState() + "'");
