@@ -68,12 +68,12 @@ namespace GarroVik
                             LBSData.WssUrl = dict.GetString("wss");
                         if (dict.ContainsKey("ws"))
                             LBSData.WsUrl = dict.GetString("ws");
-                        // The "wss_back" key is stored in Ws_Back_Url and "ws_back" in
-                        // Wss_Back_Url, so each backup field holds the other scheme's value.
+                        // The "wss_back" key is stored in Wss_Back_Url and "ws_back" in
+                        // Ws_Back_Url, so each backup field holds its own scheme's value.
                         if (dict.ContainsKey("wss_back"))
-                            LBSData.Ws_Back_Url = dict.GetString("wss_back");
+                            LBSData.Wss_Back_Url = dict.GetString("wss_back");
                         if (dict.ContainsKey("ws_back"))
-                            LBSData.Wss_Back_Url = dict.GetString("ws_back");
+                            LBSData.Ws_Back_Url = dict.GetString("ws_back");
                     }
 
                     // Each empty backup URL takes the primary URL of its own field's name. This
