@@ -96,6 +96,7 @@ namespace GarroVik
                             break;
                         }
                     }
+                    port8080Listener.Close();
                 }
             }
             catch (Exception ex)
