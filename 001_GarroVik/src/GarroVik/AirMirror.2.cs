@@ -21,9 +21,6 @@ namespace GarroVik
 			// Time since the previous touch, in units of 10 ms. Example: 37 ms since the last
 			// event gives 3.7, which rounds up to a speed of 4.
 			var timeLength = (now.Subtract(zf1V6KEuIUi).TotalMilliseconds / 10);
-			// Stamp this event's time now, before any early return below, so a dropped update
-			// still counts as the start of the next interval.
-			zf1V6KEuIUi = now;
 			var previousTouchType = J3oV67XAQH9;
 			J3oV67XAQH9 = theEvent.TouchType;
 			// A CrossTime of -1 means the caller supplied no duration, so the speed is derived
@@ -53,6 +50,9 @@ namespace GarroVik
 				speed = theEvent.CrossTime;
 			}
 
+			// Stamp this event's time only once it is known to be sent, so a dropped update
+			// does not restart the interval.
+			zf1V6KEuIUi = now;
 			var message = new List<byte>();
 			// Each field below is written as tag byte, length byte, then value. Window and Mac
 			// targets use tags 97 to 101, and other devices use tags 1 to 5 with a different
@@ -85,9 +85,9 @@ namespace GarroVik
 			}
 			else
 			{
-				// Payload size is a 6-byte header part plus 11 bytes per touch point. One point
-				// gives 17, and two points give 28.
-				var size = 6 + 11 * (theEvent.HasOtherPoint ? 2 : 1);
+				// Payload size is 17 bytes per touch point. One point gives 17, and two points
+				// give 34.
+				var size = 17 * (theEvent.HasOtherPoint ? 2 : 1);
 				// The 8-byte header (257 and the payload size) is written only when zoGV6FM9KKa is
 				// false. Otherwise the payload is sent without it.
 				if (!zoGV6FM9KKa)
