@@ -466,7 +466,7 @@ namespace GarroVik
                     var sn = v.Trim();
                     if (sn.IsNotEmpty() && Regex.IsMatch(sn, "^[A-Za-z0-9._:-]+$"))
                     {
-                        var arg = $"-s {adbFolder}adb -s {sn} forward --list";
+                        var arg = $"'{adbFolder}' -s {sn} forward --list";
                         var adbPorts = AirHelper.DoTaskAndReturn("/bin/sh", new string[] { "-c", arg });
                         Log.Information("MatchUSBDevice.GetLocalPort({0})", adbPorts);
                         if (adbPorts.ContainsEx(SerialNumber))
