@@ -350,8 +350,9 @@ namespace GarroVik
 						}
 					}
 				}
-				// A request that fails or returns no object also lands here with no callback; only
+				// A request that fails or returns no object lands here and reports a connect failure;
 				// a failed server config reaches the callback below.
+				Ld0V68s1dCj.OnCallBack(AirMsgType.RtcConnectFail, Device, "", jo);
 				return;
 			}
 			//无正确返回
