@@ -775,7 +775,7 @@ namespace GarroVik
 		DTCreateNewTask,
 		DTSelectFiles,
 		DTSelectAllDevices,
-		DTCancelSelectedDevices = 25000004,
+		DTCancelSelectedDevices = 26000004,
 		DTRefreshTask = 26000005,
 		DTDeleteHistoryTask,
 		DTCancelTask = 26000008,
