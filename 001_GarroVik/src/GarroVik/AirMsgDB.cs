@@ -324,13 +324,14 @@ namespace GarroVik
                 strColums.Append(SQL_MsgStore.Field_Date);
                 strValues.Append($"'{DateTimeToTimestamp(info.Date)}',");
                 strColums.Append(SQL_MsgStore.Field_PID);
-                strValues.Append(SQL_MsgStore.Field_PID);
+                strValues.Append("null");
                 key = key + string.Format(strSql, strColums.ToString().TrimStart(','), strValues.ToString().TrimStart(','));
                 SqlClass.ExecuteNoneQuery(key, sqlCon, null, null, ref conError);
             }
             catch (Exception ex)
             {
                 Log.Warning(ex, "");
+                conError = ex.ToString();
             }
             strColums = null;
             strValues = null;
