@@ -748,7 +748,7 @@ namespace GarroVik
 
 
                         string urlFormat = "{0}/?aid={1}";
-                        if (url.Contains("#"))
+                        if (url.Contains("#") || url.Contains("?"))
                         {
                             urlFormat = "{0}&aid={1}";
                         }
