@@ -345,7 +345,7 @@ namespace GarroVik
         {
             string errorInfo = string.Empty;
 
-            string strSql = @"INSERT INTO T_NOTIFY ";
+            string strSql = @"INSERT INTO T_NOTIFY ({0}) VALUES ({1}";
             StringBuilder sbField = new StringBuilder(100);
             StringBuilder sbValue = new StringBuilder(100);
             string sql = string.Empty;
@@ -399,7 +399,7 @@ namespace GarroVik
         string GetNotify(string title,string content)
         {
             string ret = "";
-            var sqlquery = string.Format(@"select ID from T_NOTIFY where Title='{0}' and CONTENT='{1}'", Common.EncryptDES(title,DES_KEY,DES_KEY),Common.EncryptDES(content,DES_KEY,DES_KEY));
+            var sqlquery = string.Format(@"select ID from T_NOTIFY where Title='{0}' and CONTENT='{1}' order by ID desc", Common.EncryptDES(title,DES_KEY,DES_KEY),Common.EncryptDES(content,DES_KEY,DES_KEY));
             DataTable dt = SqlClass.ExecuteSQL(sqlquery,Connection);
             if (dt != null && dt.Rows.Count > 0)
             {
@@ -445,7 +445,7 @@ namespace GarroVik
         {
             List<AirNotify> lstAirNotify = new List<AirNotify>();
 
-            string sql = @"SELECT * FROM T_NOTIFY WHERE 1=1 ";
+            string sql = @"SELECT * FROM T_NOTIFY WHERE 1=1 {0}";
 
             StringBuilder strWhere = new StringBuilder(@"");
             if (deviceid.Length > 0)
@@ -654,7 +654,7 @@ namespace GarroVik
         {
             string errorInfo = string.Empty;
 
-            string strSql = @"INSERT INTO T_BLACKLIST ";
+            string strSql = @"INSERT INTO T_BLACKLIST ({0}) VALUES ({1}";
             StringBuilder sbField = new StringBuilder(100);
             StringBuilder sbValue = new StringBuilder(100);
             string sql = string.Empty;
@@ -694,7 +694,7 @@ namespace GarroVik
 		{
 		    List<AirNotify> lstAirNotify = new List<AirNotify>();
 
-		    string sql = @"SELECT * FROM T_NOTIFY WHERE 1=1 ";
+		    string sql = @"SELECT * FROM T_NOTIFY WHERE 1=1 {0}";
 
 		    StringBuilder strWhere = new StringBuilder(@"");
 		    if (device.DeviceID.Length > 0)
