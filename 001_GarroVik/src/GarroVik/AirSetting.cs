@@ -161,7 +161,10 @@ namespace GarroVik
                             HadLoadDomain = null;
                         }
                     }
-                    HadLoadDomain = true;
+                    if (HadLoadDomain != null)
+                    {
+                        HadLoadDomain = true;
+                    }
                 }
             }
         }
