@@ -353,9 +353,8 @@ namespace GarroVik
                 {
                     List<AirDevice> poDeps = new List<AirDevice>();
                     JsonObject jrtJson = poRt.JsonObject ?? JsonParser.ParseString(poRt.ToString());
-                    // If the transport succeeds but the reply code is not 1, the result is still
-                    // Code 1 with an empty list. The caller then replaces its list with an empty
-                    // one.
+                    // If the transport succeeds but the reply code is not 1, the result stays
+                    // empty and the caller keeps its current list.
                     if (jrtJson != null && jrtJson.GetInt(CommonKeys.code) == 1)
                     {
                         JsonArray arr = jrtJson.GetArray(CommonKeys.data);
@@ -366,9 +365,9 @@ namespace GarroVik
                             List<AirDevice> tmpDevices = currentDevices ?? (isBiz ? BizDevices.ToList() : RSDevices.ToList());
                             poDeps = AirUser.Convert(accountid, tmpDevices, arr, isBiz);
                         }
+                        jrt.Value = poDeps;
+                        jrt.Code = 1;
                     }
-                    jrt.Value = poDeps;
-                    jrt.Code = 1;
                 }
             }
             catch (ThreadAbortException)
@@ -398,8 +397,10 @@ namespace GarroVik
                 List<AirDevice> newDevices = new List<AirDevice>();
                 String url = "";
                 int i = 0;
+                bool pageRead = false;
                 // The loop stops on any transport or parse failure, or when the offset reaches
-                // total_count. Pages already read are still returned with Code 1.
+                // total_count. Pages already read are still returned with Code 1; if no page was
+                // read, the empty result is returned.
                 while (i != -1)
                 {
                     // Each request asks for at most 2000 devices, starting at offset i. The next
@@ -420,6 +421,7 @@ namespace GarroVik
                     {
                         break;
                     }
+                    pageRead = true;
                     JsonArray devicesJson = dataJson.GetArray("devices");
                     if (devicesJson != null)
                     {
@@ -442,6 +444,10 @@ namespace GarroVik
                     // If the server returned an offset that does not advance, the loop would
                     // repeat the same page. Termination depends on the offset growing.
                     i = offset;
+                }
+                if (!pageRead)
+                {
+                    return result;
                 }
                 result.Value = newDevices;
                 result.Code = 1;
