@@ -88,9 +88,9 @@ namespace GarroVik
             ThreadManager.Shares.Add("[AirSocket][SaveGarroVikTeamMsg()][" + task.Pid, () =>
             {
                 var token = task.MainToken.Token;
-                // Seconds since the token was created, plus its lifetime. For example, created at
-                // 1000 with a lifetime of 3600, checked at 1600, gives 600 + 3600 = 4200.
-                var expireSeconds = (int)(DateTimeHelper.CurrentUnixSeconds - task.MainToken.TokenCreateTime + task.MainToken.TokenExpire);
+                // Seconds the token has left: its creation time plus its lifetime, minus now. For example,
+                // created at 1000 with a lifetime of 3600, checked at 1600, gives 1000 + 3600 - 1600 = 3000.
+                var expireSeconds = (int)(task.MainToken.TokenCreateTime + task.MainToken.TokenExpire - DateTimeHelper.CurrentUnixSeconds);
                 var body = new JObject(){
                     {CommonKeys.accountid, task.Device.AccountId},
                     {CommonKeys.pid, AirCommon.CreatePid()},
@@ -214,7 +214,7 @@ namespace GarroVik
                 int ret_code = 0;
                 // IsApiReturnSucc sets ret_code to -10000 for an empty or unparseable reply, to
                 // -30000 when the reply has no errcode key, and otherwise to the server's errcode.
-                ret = IsApiReturnSucc(ret_content, out ret_code, string.Format("MsgPushToDevice(DEV:{0})", dev.Name));
+                ret = IsApiReturnSucc(ret_content, out ret_code, string.Format("MsgPushToDevice(DEV:{0})", devBrand));
                 if (!ret) {
                     // After the first post fails, it is retried at most twice, so there are at
                     // most three posts in all. A failed stat is recorded before each retry.
@@ -235,7 +235,7 @@ namespace GarroVik
                         // errcode.
                         if (result.NoError) {
                             ret_content = result.ToString();
-                            ret = IsApiReturnSucc(ret_content, out ret_code, string.Format("MsgPushToDevice(DEV:{0})", dev.Name));
+                            ret = IsApiReturnSucc(ret_content, out ret_code, string.Format("MsgPushToDevice(DEV:{0})", devBrand));
                             if (ret)
                                 break;
                         }
