@@ -581,7 +581,7 @@ namespace GarroVik
                 var uri = new UriBuilder($"https://test?{url}");
                 var query = uri.Query.TrimStart('?');
                 uri.Query = $"b={AirHelper.Biz_Device_Type}&data={AirHelper.EncryptCheckLoginString(query, dev)}";
-                url = $"{uri.Path}?{uri.Query}";
+                url = $"{uri.Path}?{uri.Query.TrimStart('?')}";
             }
 
             SendCommand(dev, url, out strPid);   //记录是第几个Pid
