@@ -27,6 +27,7 @@ namespace GarroVik
         private SocketAsyncEventArgs receiveArgs;
         private readonly object queueLock = new object();
         private readonly Queue<string> sendQueue = new Queue<string>();
+        private bool sending;
         private System.IO.MemoryStream receiveBuffer;
 
         public event EventHandler Opened;
@@ -136,9 +137,9 @@ namespace GarroVik
                     IPAddress[] addresses = Dns.GetHostAddresses(target.Host);
                     if (addresses != null && addresses.Length != 0)
                     {
-                        // Only the first DNS result is tried. Open creates an InterNetwork socket,
-                        // so an IPv6 first result would not match it.
-                        ip = addresses[0];
+                        // Only one DNS result is tried. Open creates an InterNetwork socket, so the
+                        // first IPv4 result is preferred over an IPv6 one.
+                        ip = Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0];
                     }
                 }
             }
@@ -365,7 +366,12 @@ namespace GarroVik
 
                 // An empty result means nothing is queued, and the send loop stops until Send is
                 // called again.
-                string message = EnqueueOrDequeue(string.Empty);
+                string message;
+                lock (queueLock)
+                {
+                    message = EnqueueOrDequeue(string.Empty);
+                    sending = !string.IsNullOrEmpty(message);
+                }
                 if (string.IsNullOrEmpty(message))
                 {
                     return;
@@ -377,9 +383,14 @@ namespace GarroVik
                 {
                     pending = client.SendAsync(sendArgs);
                 }
+                else
+                {
+                    lock (queueLock) { sending = false; }
+                }
             }
             catch (Exception ex)
             {
+                lock (queueLock) { sending = false; }
                 Log.Warning(ex, StringTable.Get(492136));
             }
 
@@ -412,11 +423,13 @@ namespace GarroVik
                 Log.Warning(ex, StringTable.Get(492186));
             }
 
-            // Same synchronous-completion rule as in SendNext. receiveArgs is reused for every
+            // Same synchronous-completion rule as in SendNext, but the handler runs on a pool
+            // thread so chained receives do not deepen the stack. receiveArgs is reused for every
             // receive, so its buffer is overwritten each time.
             if (!pending)
             {
-                OnReceiveCompleted(client, receiveArgs);
+                SocketAsyncEventArgs args = receiveArgs;
+                System.Threading.ThreadPool.QueueUserWorkItem(_ => OnReceiveCompleted(client, args));
             }
         }
 
@@ -454,7 +467,7 @@ namespace GarroVik
         {
             try
             {
-                if (client != null && client.Connected)
+                if (client != null)
                 {
                     client.Close();
                     client = null;
@@ -476,6 +489,14 @@ namespace GarroVik
             try
             {
                 EnqueueOrDequeue(msg);
+                lock (queueLock)
+                {
+                    if (sending)
+                    {
+                        return;
+                    }
+                    sending = true;
+                }
                 SendNext();
             }
             catch (Exception ex)
