@@ -30,11 +30,12 @@ namespace GarroVik
                         // isTest must be set before LoadUrl runs, because LoadUrl picks every
                         // domain from it.
                         isTest = Common.IsDebug;
-                        singleton = new AirUrl();
+                        AirUrl instance = new AirUrl();
                         // Domains are filled here, before the instance is returned. Until then
                         // every domain field is an empty string and every Url property would
                         // return only its path part.
-                        singleton.LoadUrl();
+                        instance.LoadUrl();
+                        singleton = instance;
                     }
                 }
                 return singleton;
