@@ -91,24 +91,33 @@ namespace GarroVik
         /// it on first use.
         /// </summary>
         private static Dictionary<string, ManualResetEvent> _dicManualResetEvents = null;
+        private static readonly object _waitListLock = new object();
+        private readonly object _eventLock = new object();
 
         public static void StartWait(int timer, string key)
         {
             // A new event replaces any earlier one under the same key, so a StopWait that ran
             // before this call finds nothing to release; timer is in seconds, e.g. 5 waits up to
             // 5000 ms.
-            ManualResetEventsList[key] = new ManualResetEvent(false);
-            ManualResetEventsList[key].WaitOne(timer * 1000);
+            ManualResetEvent waitEvent = new ManualResetEvent(false);
+            lock (_waitListLock)
+            {
+                ManualResetEventsList[key] = waitEvent;
+            }
+            waitEvent.WaitOne(timer * 1000);
         }
 
         public static void StopWait(string key)
         {
-            if(ManualResetEventsList.ContainsKey(key))
+            lock (_waitListLock)
             {
-                // Set wakes the waiter before the entry is dropped; removing first would leave it
-                // blocked until its timeout.
-                ManualResetEventsList[key].Set();
-                ManualResetEventsList.Remove(key);
+                if(ManualResetEventsList.ContainsKey(key))
+                {
+                    // Set wakes the waiter before the entry is dropped; removing first would leave it
+                    // blocked until its timeout.
+                    ManualResetEventsList[key].Set();
+                    ManualResetEventsList.Remove(key);
+                }
             }
         }
 
@@ -160,14 +169,17 @@ namespace GarroVik
             IsStarted = true;
             _startDate = DateTime.UtcNow;
             _endDate = DateTime.UtcNow;
-            if (_manualResetEvent != null)
+            lock (_eventLock)
             {
-                _manualResetEvent.Set();
-                _manualResetEvent.Reset();
-            }
-            else
-            {
-                _manualResetEvent = new ManualResetEvent(false);
+                if (_manualResetEvent != null)
+                {
+                    _manualResetEvent.Set();
+                    _manualResetEvent.Reset();
+                }
+                else
+                {
+                    _manualResetEvent = new ManualResetEvent(false);
+                }
             }
             return true;
         }
@@ -272,30 +284,40 @@ namespace GarroVik
         /// </summary>
         public void Wait()
         {
-            if(_manualResetEvent == null)
+            ManualResetEvent waitEvent;
+            lock (_eventLock)
             {
-                _manualResetEvent = new ManualResetEvent(false);
+                if(_manualResetEvent == null)
+                {
+                    _manualResetEvent = new ManualResetEvent(false);
+                }
+                else
+                {
+                    _manualResetEvent.Reset();
+                }
+                waitEvent = _manualResetEvent;
             }
-            else
-            {
-                _manualResetEvent.Reset();
-            }
-            _manualResetEvent.WaitOne();
+            waitEvent.WaitOne();
         }
 
         public void Wait(int seconds)
         {
             // Stores the timeout, so a later Continues with no seconds uses this value too.
             _timer = seconds * 1000;
-            if (_manualResetEvent == null)
+            ManualResetEvent waitEvent;
+            lock (_eventLock)
             {
-                _manualResetEvent = new ManualResetEvent(false);
+                if (_manualResetEvent == null)
+                {
+                    _manualResetEvent = new ManualResetEvent(false);
+                }
+                else
+                {
+                    _manualResetEvent.Reset();
+                }
+                waitEvent = _manualResetEvent;
             }
-            else
-            {
-                _manualResetEvent.Reset();
-            }
-            _manualResetEvent.WaitOne(_timer);
+            waitEvent.WaitOne(_timer);
         }
 
         public void Cancel()
@@ -318,21 +340,26 @@ namespace GarroVik
         public void Continues(int seconds = 0)
         {
             _waitCount = _waitCount + 1;
-            if(_manualResetEvent == null)
+            ManualResetEvent waitEvent;
+            lock (_eventLock)
             {
-                _manualResetEvent = new ManualResetEvent(false);
-            }
-            else
-            {
-                _manualResetEvent.Reset();
+                if(_manualResetEvent == null)
+                {
+                    _manualResetEvent = new ManualResetEvent(false);
+                }
+                else
+                {
+                    _manualResetEvent.Reset();
+                }
+                waitEvent = _manualResetEvent;
             }
             if (seconds > 0)
             {
-                _manualResetEvent.WaitOne(seconds * 1000);
+                waitEvent.WaitOne(seconds * 1000);
             }
             else
             {
-                _manualResetEvent.WaitOne(_timer);
+                waitEvent.WaitOne(_timer);
             }
         }
 
@@ -342,11 +369,14 @@ namespace GarroVik
         /// </summary>
         private void cancelWaitSignal()
         {
-            if (_manualResetEvent != null)
+            lock (_eventLock)
             {
-                _manualResetEvent.Set();
+                if (_manualResetEvent != null)
+                {
+                    _manualResetEvent.Set();
+                }
+                _manualResetEvent = null;
             }
-            _manualResetEvent = null;
         }
 
         public int WaitCount
