@@ -198,10 +198,10 @@ namespace GarroVik
                     seconds = 0;
                 }
 
-                // The length of the double's default string picks the unit: 13 or more characters
+                // The length of the whole part's string picks the unit: 13 or more characters
                 // is read as milliseconds, anything shorter as seconds. A millisecond stamp such
                 // as 1414739785000 has 13 digits, a second stamp such as 1414739785 has 10.
-                if (seconds.ToString().Length >= 13) {
+                if (((long)seconds).ToString().Length >= 13) {
                     result = startTime.AddMilliseconds(seconds).ToLocalTime();
                 } else {
                     result = startTime.AddSeconds(seconds).ToLocalTime();
