@@ -63,7 +63,11 @@ namespace GarroVik
         {
             // Copies the list first so a handler can register or unregister during delivery
             // without changing the collection being walked.
-            var array = EventBus.Shares.subscribers.ToArray();
+            Subscriber[] array;
+            lock (EventBus.Shares.subscribers)
+            {
+                array = EventBus.Shares.subscribers.ToArray();
+            }
             if (array.Length != 0)
             {
                 Subscriber[] array2 = array;
