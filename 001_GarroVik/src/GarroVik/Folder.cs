@@ -59,7 +59,7 @@ namespace GarroVik
         {
             get
             {
-                return DocumentFolder + "ScreenShot" + Path.DirectorySeparatorChar;
+                return DocumentFolder + Path.DirectorySeparatorChar + "ScreenShot" + Path.DirectorySeparatorChar;
             }
         }
 
