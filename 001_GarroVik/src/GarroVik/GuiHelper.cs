@@ -77,10 +77,10 @@ namespace GarroVik {
 			dictAttribute.SetValueForKey(font, NSStringAttributeKey.Font);
 			dictAttribute.SetValueForKey(color, NSStringAttributeKey.ForegroundColor);
 			dictAttribute.SetValueForKey(dictStyle, NSStringAttributeKey.ParagraphStyle);
-			// Bold is simulated with a stroke width of 1 rather than by switching to a bold font
-			// face.
+			// Bold is simulated with a stroke width of -1 (stroke and fill) rather than by switching
+			// to a bold font face.
 			if (isFontBold) {
-				dictAttribute.SetValueForKey(new NSNumber(1), NSStringAttributeKey.StrokeWidth);
+				dictAttribute.SetValueForKey(new NSNumber(-1), NSStringAttributeKey.StrokeWidth);
 			}
 			if (isFontUnderLine) {
 				dictAttribute.SetValueForKey(new NSNumber(1), NSStringAttributeKey.UnderlineStyle);
