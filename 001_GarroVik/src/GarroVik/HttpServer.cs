@@ -102,7 +102,7 @@ namespace GarroVik
 
             // RawUrl keeps the query string, so "/?x=1" falls to not-found; the prefix path is
             // stripped by length only, assuming RawUrl starts with it in the same case.
-            var suffixUri = request.RawUrl.Substring(this.uriPath_.Length).ToLowerInvariant();
+            var suffixUri = request.RawUrl.Substring(this.uriPath_.Length - 1).ToLowerInvariant();
 
             switch (suffixUri)
             {
