@@ -198,7 +198,7 @@ namespace GarroVik {
 					roundedCornerPath.AddClip();
 
 					// 将当前矩形内绘制image
-					srcImage.DrawInRect(rect, rect, NSCompositingOperation.PlusDarker, 1);
+					srcImage.DrawInRect(new CGRect(0, 0, outSize.Width, outSize.Height), rect, NSCompositingOperation.SourceOver, 1);
 					
 					radiusColor.Set();
 
