@@ -274,12 +274,11 @@ namespace GarroVik
                         //左
                         if (splitHelper.Left > 0)
                         {
-                            // Edge pieces are placed using Bottom as the y offset, while the
-                            // centre uses Top; with unequal Top and Bottom the pieces shift
-                            // against each other.
-                            drawRect = new CGRect(0, splitHelper.Bottom, splitHelper.Left,
+                            // Edge pieces use Top as the y offset, the same as the corners and
+                            // the centre, so the pieces line up even when Top and Bottom differ.
+                            drawRect = new CGRect(0, splitHelper.Top, splitHelper.Left,
                                 drawBound2.Height - splitHelper.Top - splitHelper.Bottom);
-                            imageRect = new CGRect(0, splitHelper.Bottom, splitHelper.Left,
+                            imageRect = new CGRect(0, splitHelper.Top, splitHelper.Left,
                                 drawSize.Height - splitHelper.Top - splitHelper.Bottom);
 
                             sourceImage.DrawInRect(drawRect, imageRect, NSCompositingOperation.SourceOver, 1);
@@ -323,9 +322,9 @@ namespace GarroVik
                         //右
                         if (splitHelper.Right > 0)
                         {
-                            drawRect = new CGRect(drawBound2.Width - splitHelper.Right, splitHelper.Bottom,
+                            drawRect = new CGRect(drawBound2.Width - splitHelper.Right, splitHelper.Top,
                                 splitHelper.Right, drawBound2.Height - splitHelper.Bottom - splitHelper.Top);
-                            imageRect = new CGRect(drawSize.Width - splitHelper.Right, splitHelper.Bottom,
+                            imageRect = new CGRect(drawSize.Width - splitHelper.Right, splitHelper.Top,
                                 splitHelper.Right, drawSize.Height - splitHelper.Top - splitHelper.Bottom);
 
                             sourceImage.DrawInRect(drawRect, imageRect, NSCompositingOperation.SourceOver, 1);
@@ -404,9 +403,9 @@ namespace GarroVik
                         //左
                         if (edgeInsets.Left > 0)
                         {
-                            drawRect = new CGRect(0, edgeInsets.Bottom, edgeInsets.Left,
+                            drawRect = new CGRect(0, edgeInsets.Top, edgeInsets.Left,
                                 drawBound2.Height - edgeInsets.Top - edgeInsets.Bottom);
-                            imageRect = new CGRect(0, edgeInsets.Bottom, edgeInsets.Left,
+                            imageRect = new CGRect(0, edgeInsets.Top, edgeInsets.Left,
                                 drawSize.Height - edgeInsets.Top - edgeInsets.Bottom);
 
                             sourceImage.DrawInRect(drawRect, imageRect, NSCompositingOperation.SourceOver, 1);
@@ -450,9 +449,9 @@ namespace GarroVik
                         //右
                         if (edgeInsets.Right > 0)
                         {
-                            drawRect = new CGRect(drawBound2.Width - edgeInsets.Right, edgeInsets.Bottom,
+                            drawRect = new CGRect(drawBound2.Width - edgeInsets.Right, edgeInsets.Top,
                                 edgeInsets.Right, drawBound2.Height - edgeInsets.Bottom - edgeInsets.Top);
-                            imageRect = new CGRect(drawSize.Width - edgeInsets.Right, edgeInsets.Bottom,
+                            imageRect = new CGRect(drawSize.Width - edgeInsets.Right, edgeInsets.Top,
                                 edgeInsets.Right, drawSize.Height - edgeInsets.Top - edgeInsets.Bottom);
 
                             sourceImage.DrawInRect(drawRect, imageRect, NSCompositingOperation.SourceOver, 1);
@@ -792,6 +791,8 @@ namespace GarroVik
                     degree = 90;
                     break;
                 case RotateFlipType.RotateNoneFlipNone:
+                    degree = 0;
+                    break;
                 case RotateFlipType.Rotate180FlipNone:
                     degree = 180;
                     break;
@@ -822,7 +823,7 @@ namespace GarroVik
                 // input stays negative and falls into the first branch.
                 degree %= 360;
 
-                if (degree <= 90)
+                if (degree != 0 && degree <= 90)
                 {
                     // For 90 and 270 the width and height swap, and the rectangle is centred about
                     // the same midpoint; for example a 200x100 image gives (50, -50, 100, 200).
