@@ -13,9 +13,9 @@ namespace GarroVik
         /// </summary>
         /// <param name="timer"></param>
         /// <param name="runLoopMode"></param>
-        public static void Run(this NSTimer timer, NSRunLoopMode runLoopMode = NSRunLoopMode.ModalPanel)
+        public static void Run(this NSTimer timer, NSRunLoopMode runLoopMode = NSRunLoopMode.Common)
         {
-            // The timer is added to the current thread's run loop in ModalPanel mode by default.
+            // The timer is added to the current thread's run loop in the common modes by default.
             NSRunLoop.Current.AddTimer(timer, runLoopMode);
         }
 
