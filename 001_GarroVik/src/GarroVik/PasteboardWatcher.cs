@@ -23,6 +23,7 @@ namespace GarroVik
         NSTimer timerMonitor;
         Action<int, int, object> listenAction;
         nint currentChangeCount = 0;
+        nint monitorChangeCount = 0;
         Dictionary<string, string> currentPasteboardString;
         bool bDisposed = false;
 
@@ -130,7 +131,7 @@ namespace GarroVik
             }
 
             //reset count
-            this.currentChangeCount = this.generalPasteboard.ChangeCount;
+            this.monitorChangeCount = this.generalPasteboard.ChangeCount;
             this.timerMonitor = NSTimer.CreateRepeatingScheduledTimer(2, this.CheckPasteboardCount);
             // Also running in ModalPanel mode keeps polling going while a modal panel is open.
             this.timerMonitor.Run(NSRunLoopMode.ModalPanel);
@@ -305,6 +306,7 @@ namespace GarroVik
                     this.generalPasteboard.DeclareTypes(new string[] { NSPasteboard.NSStringType.ToString() }, null);
                     this.generalPasteboard.SetStringForType(strContent, NSPasteboard.NSStringType);
                     this.currentChangeCount = this.generalPasteboard.ChangeCount;
+                    this.monitorChangeCount = this.generalPasteboard.ChangeCount;
                 }
 
                 // The per-device entry is stored even when the pasteboard is null, so
@@ -342,6 +344,7 @@ namespace GarroVik
                             this.generalPasteboard.DeclareTypes(new string[] { NSPasteboard.NSStringType.ToString() }, null);
                             this.generalPasteboard.SetStringForType(content, NSPasteboard.NSStringType);
                             this.currentChangeCount = this.generalPasteboard.ChangeCount;
+                            this.monitorChangeCount = this.generalPasteboard.ChangeCount;
 
                             this.currentPasteboardString[dev.DeviceID] = content;
                         }
@@ -419,9 +422,9 @@ namespace GarroVik
                 return;
             }
 
-            if (this.currentChangeCount != this.generalPasteboard.ChangeCount)
+            if (this.monitorChangeCount != this.generalPasteboard.ChangeCount)
             {
-                this.currentChangeCount = this.generalPasteboard.ChangeCount;
+                this.monitorChangeCount = this.generalPasteboard.ChangeCount;
 
                 //pasteboard content has been changed
                 try
