@@ -126,7 +126,7 @@ namespace GarroVik
                 }
                 else
                 {
-                    return index;
+                    return index + 1;
                 }
             }
         }
