@@ -183,9 +183,8 @@ namespace GarroVik
 		{
 			try
 			{
-				// Only 404 is treated as a failure here; other non-success codes reach completion
-				// with no data saved.
-				if (_StatusCode == 404)
+				// Any 4xx or 5xx status is treated as a failure here.
+				if (_StatusCode >= 400)
 				{
 					_HandleFail(TaskStatusEnum.Failed);
 				}
@@ -193,6 +192,7 @@ namespace GarroVik
 				{
 					if (_task.IsDownload)
 					{
+						bool saved = false;
 						try
 						{
 							Folder.CreateFolder(Path.GetDirectoryName(_task.FilePath));
@@ -203,11 +203,17 @@ namespace GarroVik
 							NSError error;
 							// The whole body is written in one call from memory after loading
 							// ends.
-							_recvData.Save(_task.FilePath, false, out error);
+							saved = _recvData.Save(_task.FilePath, false, out error);
 						}
 						catch (Exception ex)
 						{
 							Log.Warning(ex, "TBUrlConnectionDelegate.FinishedLoading 下载保存文件时出错");
+						}
+
+						if (!saved)
+						{
+							_HandleFail(TaskStatusEnum.Failed);
+							return;
 						}
 
 						if (GatherData)
