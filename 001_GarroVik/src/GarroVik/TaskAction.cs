@@ -1145,6 +1145,7 @@ namespace GarroVik
 
             data = WebHelper.Shares.GetPostDataFromFile(task.FilePath,dic, boundary);
 			}catch(Exception e) {
+				data = null;
 				Log.Warning (e, "FillTaskData");
 			}
 		}
@@ -1225,6 +1226,7 @@ namespace GarroVik
 
 				data = WebHelper.Shares.GetPostDataFromFile (task.FilePath, dic, boundary);
 			} catch (Exception e) {
+				data = null;
 				Log.Warning (e, "sosTaskData");
 			}
 		}
