@@ -35,8 +35,8 @@ namespace GarroVik
         {
             get
             {
-                // The lock covers only creation, so two callers never build two instances; the
-                // queue itself is used without this lock.
+                // The lock covers creation, so two callers never build two instances; the
+                // queue is also guarded by this lock.
                 lock (lockObject)
                 {
                     if (instance == null)
@@ -58,10 +58,13 @@ namespace GarroVik
             {
                 // The same TaskInfo is not queued twice while it waits; once dequeued it can be
                 // queued again.
-                if (this.taskQueue.Contains(item) == false)
+                lock (lockObject)
                 {
-                    this.taskQueue.Enqueue(item);
-                    StartCommitThread();
+                    if (this.taskQueue.Contains(item) == false)
+                    {
+                        this.taskQueue.Enqueue(item);
+                        StartCommitThread();
+                    }
                 }
             }
             catch (Exception ex)
@@ -108,10 +111,13 @@ namespace GarroVik
             // cleared and dropped.
             this.isStopped = true;
 
-            if (this.taskQueue != null)
+            lock (lockObject)
             {
-                this.taskQueue.Clear();
-                this.taskQueue = null;
+                if (this.taskQueue != null)
+                {
+                    this.taskQueue.Clear();
+                    this.taskQueue = null;
+                }
             }
 
             // The next call to Shares builds a fresh instance with a new empty queue.
@@ -143,7 +149,11 @@ namespace GarroVik
                 }
                 try
                 {
-                    TaskInfo info = this.taskQueue.Dequeue();
+                    TaskInfo info;
+                    lock (lockObject)
+                    {
+                        info = this.taskQueue.Dequeue();
+                    }
                     if (info == null)
                     {
                         continue;
@@ -219,10 +229,11 @@ namespace GarroVik
                         url = AirSetting.UrlUploadStat;
                     }
 
-                    // file_size is set here for uploads only; a download has already added it, and
-                    // JObject.Add throws on a duplicate key, which the catch below logs before the
-                    // item is dropped.
-                    json.Add("file_size", JToken.FromObject(info.FileSize));
+                    // file_size is set here for uploads only; a download has already added it.
+                    if (!info.IsDownload)
+                    {
+                        json.Add("file_size", JToken.FromObject(info.FileSize));
+                    }
                     json.Add("token", JToken.FromObject(info.CloudToken));
                     json.Add("status", JToken.FromObject(status));
                     json.Add("transmit_time", JToken.FromObject(time));
