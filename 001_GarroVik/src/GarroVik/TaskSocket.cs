@@ -289,7 +289,7 @@ namespace GarroVik
 									IsDownload = true,
 									IsFromMainForm = true,
 									Device = device,
-									TransferFrom = (AirTransferFrom)(device.TransferFrom == AirTransferFrom.Nearby ? 1 : device.TransferFrom == AirTransferFrom.Friend ? 2 : -1)
+									TransferFrom = device == null ? AirTransferFrom.Unknow : (AirTransferFrom)(device.TransferFrom == AirTransferFrom.Nearby ? 1 : device.TransferFrom == AirTransferFrom.Friend ? 2 : -1)
 								};
 								TransferManager.Shares.AddReceiveTask(taskInfo);
 							}
