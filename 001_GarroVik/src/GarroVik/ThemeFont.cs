@@ -62,9 +62,8 @@ namespace GarroVik
         {
             using (var fontManager = NSFontManager.SharedFontManager ?? new NSFontManager())
             {
-                // The weight argument takes the Thin constant cast to an integer, alongside the
-                // condensed trait.
-                return fontManager.FontWithFamily(familyName, NSFontTraitMask.Condensed, (nint)NSFontWeight.Thin, fontSize);
+                // The weight argument uses the 0 to 15 scale, on which 2 is the thin weight.
+                return fontManager.FontWithFamily(familyName, (NSFontTraitMask)0, 2, fontSize);
             }
         }
 
@@ -88,8 +87,8 @@ namespace GarroVik
         {
             using (var fontManager = NSFontManager.SharedFontManager ?? new NSFontManager())
             {
-                // Despite the plain name, this asks for the fixed-pitch trait of the family.
-                return fontManager.FontWithFamily(familyName, NSFontTraitMask.FixedPitch, 0, fontSize);
+                // No traits are requested; 5 is the regular weight on the 0 to 15 scale.
+                return fontManager.FontWithFamily(familyName, (NSFontTraitMask)0, 5, fontSize);
             }
         }
 
