@@ -221,11 +221,14 @@ namespace GarroVik
 		private TaskActionCollection GetTaskActions(string a)
 		{
 			TaskActionCollection actionCollection;
-			this.deviceTaskActions.TryGetValue(a, out actionCollection);
-			if (actionCollection == null)
+			lock (this.deviceTaskActions)
 			{
-				actionCollection = new TaskActionCollection();
-				this.deviceTaskActions.Add(a, actionCollection);
+				this.deviceTaskActions.TryGetValue(a, out actionCollection);
+				if (actionCollection == null)
+				{
+					actionCollection = new TaskActionCollection();
+					this.deviceTaskActions.Add(a, actionCollection);
+				}
 			}
 			return actionCollection;
 		}
@@ -636,7 +639,10 @@ namespace GarroVik
 			this.scheduleTimer.Stop();
 			try
 			{
-				foreach (KeyValuePair<string, TaskActionCollection> keyValuePair in this.deviceTaskActions)
+				KeyValuePair<string, TaskActionCollection>[] devicePairs;
+				lock (this.deviceTaskActions)
+					devicePairs = this.deviceTaskActions.ToArray();
+				foreach (KeyValuePair<string, TaskActionCollection> keyValuePair in devicePairs)
 				{
 					// Picks uploads not yet running on a device with fewer than three running
 					// transfers; TaskCount is per device, so the limit of three applies per phone,
@@ -724,14 +730,19 @@ namespace GarroVik
 					case TaskStatusEnum.CancelledByOther:
 					case TaskStatusEnum.NotPermissions:
 						// SocketFailed and LengthLimit keep the action in the collection so it can
-						// be retried; for Nearby transfers without a space problem they are
-						// reported as Failed instead.
+						// be retried, and keep their slot until Continue or SetFail releases it;
+						// for Nearby transfers without a space problem they are reported as
+						// Failed instead, which releases the slot here as Failed does.
 						switch (a.Status)
 						{
 							case TaskStatusEnum.SocketFailed:
 							case TaskStatusEnum.LengthLimit:
 								if (a.TransferFrom == AirTransferFrom.Nearby && !a.NotEnoughSpace)
+								{
 									a.Status = TaskStatusEnum.Failed;
+									if (a.IsBusy)
+										a.Device.TaskCount--;
+								}
 								break;
 							default:
 								// Failed and NotPermissions also stay in the collection for retry;
