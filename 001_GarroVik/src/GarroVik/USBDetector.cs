@@ -92,9 +92,9 @@ namespace GarroVik
         {
             string adbFilePath = ResourcesHelper.GetFile("resources", "Other/Android/adb");
             string adbArg = "";
-            // The adb path is placed on the command line without quotes, so a path containing
-            // spaces would be split by bash. GetDeviceInfo puts the same path in double quotes.
-            adbArg = $"{adbFilePath} devices -l";
+            // The adb path is placed on the command line in double quotes, so a path containing
+            // spaces is not split by bash. GetDeviceInfo puts the same path in double quotes.
+            adbArg = $"\"{adbFilePath}\" devices -l";
             return Common.DoTaskAndReturn("/bin/bash", "-c", adbArg);
         }
 
@@ -104,7 +104,7 @@ namespace GarroVik
             string adbArg = "";
             // The serial comes from USB descriptor data, so it is quoted before it is placed on
             // the bash command line.
-            adbArg = $"{adbFilePath} -s {quoteShellArg(serialNumber)} shell settings get global device_name";
+            adbArg = $"\"{adbFilePath}\" -s {quoteShellArg(serialNumber)} shell settings get global device_name";
             return Common.DoTaskAndReturn("/bin/bash", "-c", adbArg).Trim();
         }
 
@@ -122,12 +122,12 @@ namespace GarroVik
                 // leave a dangling comma before the closing brace.
                 result = result.TrimEnd('\n');
                 result = result.Replace("\n", ",");
-                result = result.Replace("[", "");
-                // Each getprop line has the form [key]: [value]. Removing the brackets, joining
+                result = result.Replace("[", "\"");
+                // Each getprop line has the form [key]: [value]. Turning the brackets into quotes, joining
                 // the lines with commas and wrapping the result in braces gives JSON-like text for
                 // the parser, so a line such as [ro.product.model]: [Pixel] becomes the member
                 // "ro.product.model":"Pixel".
-                result = result.Replace("]", "").Replace(": ", ":").Replace("\": \"", "\":\"");
+                result = result.Replace("]", "\"").Replace(": ", ":").Replace("\": \"", "\":\"");
                 result = "{" + result + "}";
                 var jsonRet = JsonParser.ParseString(result);
 
