@@ -221,12 +221,12 @@ namespace GarroVik
 				{
 					@default = Encoding.UTF8;
 				}
-				bool flag2 = text == "25486";
+				bool flag2 = text == "254255";
 				if (flag2)
 				{
 					@default = Encoding.BigEndianUnicode;
 				}
-				bool flag3 = text == "25390";
+				bool flag3 = text == "255254";
 				if (flag3)
 				{
 					@default = Encoding.Unicode;
