@@ -42,7 +42,7 @@ namespace GarroVik
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.ToString());
-				num = Convert.ToInt64(strVersion);
+				long.TryParse(strVersion, out num);
 			}
 			bool flag6 = num == 0L;
 			if (flag6)
