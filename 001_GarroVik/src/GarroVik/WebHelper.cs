@@ -914,7 +914,7 @@ namespace GarroVik
 		public ExecuteResult PostData (string url, byte[] arrPost, int timeout = WebHelper.LanTimeout, int tryCount = 1, bool addJtoken = true, bool allowShowErrorTip = true, string mode_Type = "", bool allowCertificateTrust = false, string content_type = "")
 		{
 			var tempContentType = string.IsNullOrEmpty (content_type) ? WebHelperKeys._contentTypeOfUrlEncoded : content_type;
-			return PostData (url, NSData.FromArray (arrPost), tempContentType, timeout, true, true, allowShowErrorTip, mode_Type, tryCount, allowCertificateTrust);
+			return PostData (url, NSData.FromArray (arrPost), tempContentType, timeout, addJtoken, true, allowShowErrorTip, mode_Type, tryCount, allowCertificateTrust);
 		}
 
 		/// <summary>
@@ -946,7 +946,7 @@ namespace GarroVik
 		{
 			// Both flags here refer to the byte[] overload: tryCount is 1 and addJtoken is false,
 			// so no token is appended.
-			return PostData (url, arrPost, timeout, 1, true, false, "", allowCertificateTrust);
+			return PostData (url, arrPost, timeout, 1, false, true, "", allowCertificateTrust);
 		}
 
 		private ExecuteResult PostData (string url, NSData arrPost, string strContentType, int timeout, bool addJtoken = true, bool addBasicUrl = true, bool allowShowErrorTip = true, string mode_Type = "", int tryCount = 0, bool allowCertificateTrust = false)
