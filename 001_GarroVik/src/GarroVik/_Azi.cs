@@ -405,7 +405,8 @@ public class VncSocketMember
 			{
 				return;
 			}
-			string[] array = _url.TrimStart('r', 'f', 'b', 'h', 't', 'p', ':', '/', '/').TrimStart('s').Split(':');
+			int schemeEnd = _url.IndexOf("://", StringComparison.Ordinal);
+			string[] array = ((schemeEnd >= 0) ? _url.Substring(schemeEnd + 3) : _url).Split(':');
 			// The prefix is set before the split is checked, so it changes even when host and port
 			// cannot be parsed.
 			UrlPerfix = (_url.StartsWithEx("rfb") ? "rfb" : "vnc");
