@@ -25,6 +25,8 @@ namespace GarroVik
 				{
 					var _player = AVAudioPlayer.FromUrl(NSUrl.FromFilename(soundFile));
 					_player.Volume = 1;
+					if (finishedPlaying != null)
+						_player.FinishedPlaying += finishedPlaying;
 					_player.Play();
 				}
 			}
