@@ -96,10 +96,11 @@ namespace System.Windows.Forms {
 				}
 
 
-				// Items are disposed after their values are copied out, so only the copied paths,
-				// images or bytes are returned.
+				// Items are disposed after their values are copied out, so only the copied paths
+				// or bytes are returned; images are returned as read and are not disposed.
 				foreach (var item in items) {
-					item.Dispose();
+					if (format != typeof(NSImage))
+						item.Dispose();
 				}
 			} catch (Exception e) {
 				Console.WriteLine(e.ToString());
