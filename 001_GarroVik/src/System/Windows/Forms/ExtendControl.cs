@@ -133,13 +133,13 @@ namespace System.Windows.Forms
                     break;
                 case DockStyle.Top:
                     item.Frame = new CGRect(CGPoint.Empty, new CGSize(item.Superview.Frame.Width, item.Frame.Height));
-                    SetAnchor(item, AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+                    SetAnchor(item, (IsWindowAnchor ? AnchorStyles.Bottom : AnchorStyles.Top) | AnchorStyles.Left | AnchorStyles.Right);
                     break;
                 case DockStyle.Bottom:
                     // Places the view flush with the far Y edge, e.g. superview height 300 and
                     // view height 40 gives Y = 260.
                     item.Frame = new CGRect(new CGPoint(0, item.Superview.Frame.Height - item.Frame.Height), new CGSize(item.Superview.Frame.Width, item.Frame.Height));
-                    SetAnchor(item, AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+                    SetAnchor(item, (IsWindowAnchor ? AnchorStyles.Top : AnchorStyles.Bottom) | AnchorStyles.Left | AnchorStyles.Right);
                     break;
                 case DockStyle.Fill:
                     item.Frame = new CGRect(CGPoint.Empty, item.Superview.Frame.Size);
