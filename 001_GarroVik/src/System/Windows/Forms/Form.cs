@@ -156,7 +156,7 @@ namespace System.Windows.Forms
                 if (this.Window != null) {
                     // The current level is saved only when turning on, so turning off restores the
                     // level from before.
-                    if (value) {
+                    if (value && this.Window.Level != NSWindowLevel.Status) {
                         mLastWindowLevel = this.Window.Level;
                     }                    
 
