@@ -215,7 +215,7 @@ namespace quameVik.Android
         {
             Dictionary<object, object> MyJson = new Dictionary<object, object>();
             MyJson.Add(JsonKey.Request, JsonKey.Offer);
-            MyJson.Add(JsonKey.TokenId, DefaultTokenId);
+            MyJson.Add(JsonKey.TokenId, TokenId);
             MyJson.Add(JsonKey.OfferStreamId, WebLiveStreamID);
             MyJson.Add(JsonKey.PeerConnection, mLocalSdp);
             SendMessage(MyJson);
@@ -225,7 +225,7 @@ namespace quameVik.Android
         {
             Dictionary<object, object> MyJson = new Dictionary<object, object>();
             MyJson.Add(JsonKey.Request, JsonKey.JoinRoom);
-            MyJson.Add(JsonKey.TokenId, DefaultTokenId);
+            MyJson.Add(JsonKey.TokenId, TokenId);
             MyJson.Add(JsonKey.RoomId, RoomID);
             MyJson.Add(JsonKey.RoomPwd, RoomPwd);
             MyJson.Add(JsonKey.PeerConnection, mLocalSdp);
