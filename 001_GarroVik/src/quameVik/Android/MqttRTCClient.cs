@@ -51,6 +51,7 @@ namespace quameVik.Android
         private Thread mThreadSignal;
         private Timer mTimerRegister;
         private bool mHasImage;
+        private Task mCloseTask = Task.CompletedTask;
 
         public event EventHandler<RTCEventArgs> MqttError;
 
@@ -217,6 +218,12 @@ namespace quameVik.Android
 
         public async void CloseMqttAsync()
         {
+            mCloseTask = CloseMqttInternalAsync();
+            await mCloseTask;
+        }
+
+        private async Task CloseMqttInternalAsync()
+        {
             Log("", true, false);
             try
             {
@@ -259,7 +266,8 @@ namespace quameVik.Android
                 }
                 else
                 {
-                    CloseMqttAsync();
+                    await mCloseTask;
+                    await CloseMqttInternalAsync();
                     MyLog.LogAddByKey(DeviceKey, "", DateTimeOffset.Now.Subtract(mMqttStartTime).TotalSeconds);
                     if (mMqttClient == null)
                     {
@@ -784,8 +792,11 @@ namespace quameVik.Android
 
                 if (IsUseMqtt)
                 {
-                    if (!OpenMqttAsync(mMqttUrl, false).Result)
-                        OnHandleError(RTCStep.Mqtt, RTCErrorType.StartError, "", "");
+                    OpenMqttAsync(mMqttUrl, false).ContinueWith(t =>
+                    {
+                        if (t.IsFaulted || !t.Result)
+                            OnHandleError(RTCStep.Mqtt, RTCErrorType.StartError, "", "");
+                    });
                 }
                 else
                 {
