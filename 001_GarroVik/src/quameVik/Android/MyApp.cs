@@ -141,10 +141,10 @@ namespace quameVik.Android
             }
             string lang = strPCLanguageName;
 
-            // "zh-Hans" maps to the same value as "zh-tw".
+            // "zh-Hans" maps to the same value as "zh-cn".
             if (strPCLanguageName.Equals("zh-Hans", StringComparison.InvariantCultureIgnoreCase))
             {
-                lang = "zh_TW";
+                lang = "zh_CN";
             }
             else if (strPCLanguageName.Equals("zh-hk", StringComparison.InvariantCultureIgnoreCase))
             {
