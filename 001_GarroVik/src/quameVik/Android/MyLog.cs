@@ -424,7 +424,7 @@ namespace quameVik.Android
 				}
 				else
 				{
-					string fileName = string.Format("exception_{0}.log", strPreview, dateTime.ToString("yyyyMMdd"));
+					string fileName = string.Format("{0}_{1}.log", strPreview, dateTime.ToString("yyyyMMdd"));
 					text = EncryptString(text);
 					text = JsonParser.SaveString(new JsonObject
 					{
