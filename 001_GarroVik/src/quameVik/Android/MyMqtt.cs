@@ -81,6 +81,7 @@ namespace quameVik.Android
             }
             // The loop has to stop right after the removal, because going on with a modified
             // Dictionary throws. Only the first matching entry is removed.
+            lock (dictMqttClient)
             foreach (var item in dictMqttClient) {
                 if (item.Value == mqtt) {
                     dictMqttClient.Remove(item.Key);
