@@ -79,11 +79,11 @@ namespace quameVik.Android
                         }
                         else if (type == ResetType.Get)
                         {
-                            // A first Get stores a new handle created with initialState true, so
-                            // it is already signaled.
+                            // A first Get stores a new unsignaled handle marked as waiting, so
+                            // Dispose signals it before closing it.
                             if (!mDictReset.ContainsKey(key))
                             {
-                                item = new ManualEventWaitHandle(true);
+                                item = new ManualEventWaitHandle(false) { IsWaiting = true };
                                 mDictReset[key] = item;
                             }
                             else
@@ -184,7 +184,15 @@ namespace quameVik.Android
                 //set if already set!!!! 
                 return true;
             }
-            return resetEvent.WaitOne((int)(timeoutAsSecond * 1000));
+            try
+            {
+                return resetEvent.WaitOne((int)(timeoutAsSecond * 1000));
+            }
+            catch (ObjectDisposedException)
+            {
+                // A waiting handle is signaled before it is closed, so a closed one was already set.
+                return true;
+            }
         }
 
         public static void Set(string groupKey, string itemKey = "")
