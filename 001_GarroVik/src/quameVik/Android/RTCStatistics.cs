@@ -149,8 +149,11 @@ namespace quameVik.Android
         public static void Remove(AirDevice dev)
         {
             string strKey = GetKey(dev, "", false);
-            if (_dictRtcStatistics.ContainsKey(strKey))
-                _dictRtcStatistics.Remove(strKey);
+            lock (lockListRtcStatistics)
+            {
+                if (_dictRtcStatistics.ContainsKey(strKey))
+                    _dictRtcStatistics.Remove(strKey);
+            }
         }
 
         /// <summary>
@@ -419,7 +422,7 @@ namespace quameVik.Android
             // 20) and lands in key 21 (up to 25).
             foreach (KeyValuePair<int, int> dic in FpsCollection)
             {
-                if (e.Fps <= dic.Key + 4)
+                if (dic.Key > 0 && e.Fps <= dic.Key + 4)
                 {
                     FpsCollection[dic.Key] += 1;
                     return;
@@ -655,7 +658,7 @@ namespace quameVik.Android
                     // Bits per elapsed unit: 2,000,000 bytes over a span of 10 gives 2,000,000 * 8
                     // / 10 = 1,600,000. A span of zero or less reports 0 instead of dividing.
                     dictValues.Add("bandwidth", (spaceTime > 0 ? (Client.IsSource ? transport.bytesSent : transport.bytesReceived) * 8 / spaceTime : 0).ToString());
-                    dictValues.Add("decode_time", (video.framesDecoded > 0 ? ((long)video.totalDecodeTime * 1000) / video.framesDecoded : 0).ToString());
+                    dictValues.Add("decode_time", (video.framesDecoded > 0 ? (long)((double)video.totalDecodeTime * 1000) / video.framesDecoded : 0).ToString());
 
 
 
