@@ -182,7 +182,7 @@ namespace quameVik.Android
         {
             string pushHost = GetPushHostUrl(FromDeviceType,MyApp.Current.device_id);
             string baseUrl = string.Format("{0}/push/msg",pushHost);
-            string pushKey = ServerPush.GetPushKey(dev.device_type,dev.device_id);
+            string pushKey = dev != null ? ServerPush.GetPushKey(dev.device_type,dev.device_id) : GetPushKey(FromDeviceType, ServerAPI.UID);
             string token = ServerPush.GetPushToken(pushKey);
             string pushKeyMe = GetPushKey(FromDeviceType, ServerAPI.UID);
             Dictionary<object, object> queryString = MyApp.GetAppUserData(ServerAPI.RunType);
@@ -203,7 +203,7 @@ namespace quameVik.Android
                 if (!string.IsNullOrEmpty(apnMsg) && dev.device_type.ToString().ToLower().Contains("ios")) {
                     queryString.Add("apns_device_token", dev.apns_device_token);
                     queryString.Add("apns_msg", apnMsg);
-                    queryString.Add("ptype", "iPhonePushInfo");
+                    queryString["ptype"] = "iPhonePushInfo";
                 }
             }
             Uri uri = ServerTool.CreateUrl(baseUrl, queryString);
@@ -406,7 +406,7 @@ namespace quameVik.Android
 
 
         protected static bool CheckIsWakeup(string mType) {
-            bool ret = false;
+            bool ret = true;
             if (mType.ToLower().Contains("login")) {
                 ret = false;
             }
