@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -256,10 +257,9 @@ namespace quameVik.CoreFoundation
             string result = "";
             try
             {
-                // The key is turned into its "F" text and then parsed as an integer. That only
-                // succeeds when the text is numeric. Otherwise the exception is swallowed and ""
-                // is returned, which callers treat as "not set".
-                string sqlString = string.Format("SELECT v_info from t_db_info where v_key={0}", Convert.ToInt32(key.ToString("F")));
+                // The key's numeric value is used as v_key. On any failure the exception is
+                // swallowed and "" is returned, which callers treat as "not set".
+                string sqlString = string.Format("SELECT v_info from t_db_info where v_key={0}", Convert.ToInt32(key));
                 DataTable dataTable = SQLiteClass.ExecuteSQL(sqlString, this.m_sqliteConn);
                 if (dataTable != null && dataTable.Rows.Count > 0)
                 {
@@ -292,7 +292,7 @@ namespace quameVik.CoreFoundation
             try
             {
                 string msgStr = string.Empty;
-                SQLiteClass.ExecuteNoneQuery(string.Format("insert into t_db_info(v_key,v_info) values({0},'{1}')", Convert.ToInt32(key.ToString("F")), SQLiteClass.ReplaceSqlStr(value ?? string.Empty)), conn, null, null, out msgStr);
+                SQLiteClass.ExecuteNoneQuery(string.Format("insert into t_db_info(v_key,v_info) values({0},'{1}')", Convert.ToInt32(key), SQLiteClass.ReplaceSqlStr(value ?? string.Empty)), conn, null, null, out msgStr);
                 result2 = (msgStr.Length == 0);
             }
             catch
@@ -312,7 +312,7 @@ namespace quameVik.CoreFoundation
             try
             {
                 string msgStr = string.Empty;
-                SQLiteClass.ExecuteNoneQuery(string.Format("update t_db_info set v_info='{0}' where v_key={1}", SQLiteClass.ReplaceSqlStr(value ?? string.Empty), Convert.ToInt32(key.ToString("F"))), this.m_sqliteConn, null, null, out msgStr);
+                SQLiteClass.ExecuteNoneQuery(string.Format("update t_db_info set v_info='{0}' where v_key={1}", SQLiteClass.ReplaceSqlStr(value ?? string.Empty), Convert.ToInt32(key)), this.m_sqliteConn, null, null, out msgStr);
                 result = (msgStr.Length == 0);
             }
             catch
@@ -370,7 +370,7 @@ namespace quameVik.CoreFoundation
                         SQLiteClass.ReplaceSqlStr(info.ItemId),
                         SQLiteClass.ReplaceSqlStr(info.VersionId.ToString()),
                         SQLiteClass.ReplaceSqlStr(info.AppleId),
-                        SQLiteClass.ReplaceSqlStr(info.LastModifyDate.ToString("F"))
+                        SQLiteClass.ReplaceSqlStr(info.LastModifyDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture))
                     }));
                     // Statements are sent in batches of 100, each in its own transaction. A batch
                     // committed earlier stays in the table even if a later batch throws.
@@ -396,6 +396,7 @@ namespace quameVik.CoreFoundation
             }
             catch
             {
+                result = false;
             }
             // Only the most recent transaction object is still referenced here, so only it is
             // disposed.
@@ -557,6 +558,7 @@ namespace quameVik.CoreFoundation
             }
             catch
             {
+                result = false;
             }
             if (tran != null)
             {
