@@ -663,7 +663,7 @@ namespace quameVik.CoreFoundation
 
             if (item.Window != null)
             {
-                item.Window.ResignFirstResponder();
+                item.Window.MakeFirstResponder(null);
             }
             else
             {
@@ -942,14 +942,12 @@ namespace quameVik.CoreFoundation
                         NSData imgData = imagerep.RepresentationUsingTypeProperties(imgType);
                         // The true flag writes through a temporary file, so a failed write leaves
                         // the old file in place.
-                        imgData.Save(imgFile, true);
+                        blnResult = imgData.Save(imgFile, true);
 
                         imgData.Dispose();
                         imagerep.Dispose();
                     }
-                    // true is set once the write has been attempted. The result of imgData.Save is
-                    // not checked.
-                    blnResult = true;
+                    // blnResult holds the result of imgData.Save.
                 }
             }
             catch (Exception ex)
@@ -1149,13 +1147,13 @@ namespace quameVik.CoreFoundation
         {
             nfloat degree = 0;
             // The mapping passes the enum member names through as they stand. Any flip value, and
-            // Rotate180FlipNone, lands in the default case and yields an unrotated clone.
+            // RotateNoneFlipNone, lands in the default case and yields an unrotated clone.
             switch (rotateFlipType)
             {
                 case System.Drawing.RotateFlipType.Rotate270FlipNone:
                     degree = 90;//旋转90度
                     break;
-                case System.Drawing.RotateFlipType.RotateNoneFlipNone:
+                case System.Drawing.RotateFlipType.Rotate180FlipNone:
                     degree = 180;//旋转180度
                     break;
                 case System.Drawing.RotateFlipType.Rotate90FlipNone:
