@@ -1956,7 +1956,7 @@ namespace quameVik.CoreFoundation
                 {
                     string name = m.Groups["name"].Value;
                     i = m.Index + name.Length;
-                    unicodestrings[name] = ((char)int.Parse(name, System.Globalization.NumberStyles.HexNumber)).ToString();
+                    unicodestrings[name] = ((char)int.Parse(name, System.Globalization.NumberStyles.Integer)).ToString();
                 }
                 else
                 {
@@ -3126,8 +3126,8 @@ namespace quameVik.CoreFoundation
         {
             bool blnRes = false;
 
-            byte[] arrSign = new byte[4];
-            fileStream.Seek(-4, SeekOrigin.End);
+            byte[] arrSign = new byte[7];
+            fileStream.Seek(-7, SeekOrigin.End);
             fileStream.Read(arrSign, 0, arrSign.Length);
 
             if (Encoding.ASCII.GetString(arrSign) == "ENCRYPT")
@@ -3954,7 +3954,7 @@ namespace quameVik.CoreFoundation
                 }
 
                 int dataSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(T)) * 2;
-                if (indexStart + dataSize >= strValue.Length)
+                if (indexStart + dataSize > strValue.Length)
                 {
                     return t;
                 }
@@ -4824,7 +4824,7 @@ namespace quameVik.CoreFoundation
         {
             StringBuilder objRes = new StringBuilder();
 
-            if (arrData != null && index > 0 && count > 0 && (index + count) < arrData.Length)
+            if (arrData != null && index >= 0 && count > 0 && (index + count) <= arrData.Length)
             {
                 for (int i = 0; i < count; i++)
                 {
