@@ -113,11 +113,11 @@ namespace quameVik.CoreFoundation
                             case 'X':
                             case 'x':
 
-                                // "0x" counts only right after a leading 0 and when the character
-                                // after the next one is a hex digit. The 0 is already in builder,
+                                // "0x" counts only right after a leading 0 and when the next
+                                // character is a hex digit. The 0 is already in builder,
                                 // so builder becomes "0x..." and Substring(2) later strips that
                                 // prefix.
-                                if (((i - 1) == startIdx) && ((((i - 1) >= 0) && ((i + 2) < InputStr.Length)) && ((InputStr[i - 1] == '0') && ((((InputStr[i + 2] >= '0') && (InputStr[i + 2] <= '9')) || ((InputStr[i + 2] >= 'a') && (InputStr[i + 2] <= 'f'))) || ((InputStr[i + 2] >= 'A') && (InputStr[i + 2] <= 'F'))))))
+                                if (((i - 1) == startIdx) && ((((i - 1) >= 0) && ((i + 1) < InputStr.Length)) && ((InputStr[i - 1] == '0') && ((((InputStr[i + 1] >= '0') && (InputStr[i + 1] <= '9')) || ((InputStr[i + 1] >= 'a') && (InputStr[i + 1] <= 'f'))) || ((InputStr[i + 1] >= 'A') && (InputStr[i + 1] <= 'F'))))))
                                 {
                                     ishex = true;
                                     builder.Append((ch.ToString()).ToLower());
@@ -205,8 +205,8 @@ namespace quameVik.CoreFoundation
                 }
                 else
                 {
-                    // On failure TryParse sets Val to 0. It parses with the current culture.
-                    double.TryParse(str, out Val);
+                    // On failure TryParse sets Val to 0. It parses with the invariant culture.
+                    double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out Val);
                 }
                 if (isper)
                 {
