@@ -131,10 +131,6 @@ namespace quameVik.CoreFoundation
         /// <param name="dtExpires">Dt expires.</param>
         public static bool SetCookie(string strUrl, string strName, string strValue, DateTime dtExpires)
         {
-            // The expiry is packed into the cookie value text rather than set as a separate
-            // property. The format string prints the time as given and labels it GMT without
-            // converting, so a local DateTime is written with the wrong offset.
-            string format = string.Format("{0}; expires={1}", strValue, dtExpires.ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
             bool resule = false;
 
             if (!strUrl.StartsWith("http"))
@@ -147,8 +143,8 @@ namespace quameVik.CoreFoundation
             };
 
             // Only the host of the URL is used as the cookie domain, with path "/"; any path in
-            // strUrl is dropped.
-            NSHttpCookieStorage.SharedStorage.SetCookie(new NSHttpCookie(strName, format, "/", new Uri(strUrl).Host));
+            // strUrl is dropped. The expiry is set as the cookie's own property, in universal time.
+            NSHttpCookieStorage.SharedStorage.SetCookie(new NSHttpCookie(new System.Net.Cookie(strName, strValue, "/", new Uri(strUrl).Host) { Expires = dtExpires.ToUniversalTime() }));
             return true;
         }
     }
