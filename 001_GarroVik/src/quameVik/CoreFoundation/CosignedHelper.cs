@@ -109,6 +109,7 @@ namespace quameVik.CoreFoundation
                 Common.LogException(e.ToString(), "GetCosigneds");
             }
 
+            _localCosigneds = ParseFromJson(libJsonContent);
             isLowerCase = true;
             return _localCosigneds;
         }
