@@ -49,7 +49,7 @@ namespace quameVik.CoreFoundation
 
         public static NSMenuItem AddItem(this NSMenu menu, string strName, string strTitle, EventHandler click, bool blnCheck)
         {
-            NSMenuItem NSButton = new NSMenuItem(strTitle, strName, click);
+            NSMenuItem NSButton = new NSMenuItem(strTitle, click);
             NSButton.State = blnCheck ? NSCellStateValue.On : NSCellStateValue.Off;
             menu.AddItem(NSButton);
             return NSButton;
