@@ -146,7 +146,7 @@ namespace quameVik.CoreFoundation
         private bool createConsolTable(SqliteConnection conn)
         {
             string strSQL = @" CREATE TABLE [FlashFirmwareVersion](
-	                        [ID] [int] IDENTITY(1,1) NOT NULL,
+	                        [ID] INTEGER NOT NULL,
 	                        [Version] [nvarchar](50) NULL,
 	                        [Name] [nvarchar](100) NULL,
 	                        [Size] [bigint] NULL,
@@ -154,7 +154,17 @@ namespace quameVik.CoreFoundation
 	                        [FirmwarePath] [nvarchar](255) NULL,
 	                        [ProductVersion] [nvarchar](50) NULL,
 	                        [Status] [int] NULL,
-	                        [CreateDate] [datetime] NOT NULL CONSTRAINT [DF_Table1_CreateDateTime]  DEFAULT (getdate()),
+	                        [DowmloadUrl] [nvarchar](255) NULL,
+	                        [ProductType] [nvarchar](50) NULL,
+	                        [IsBeta] [blob] NULL,
+	                        [Md5] [nvarchar](50) NULL,
+	                        [Product] [nvarchar](50) NULL,
+	                        [DeviceName] [nvarchar](100) NULL,
+	                        [CanRestore] [blob] NULL,
+	                        [CanJailbreak] [blob] NULL,
+	                        [BuildVersion] [nvarchar](50) NULL,
+	                        [Sha1] [nvarchar](50) NULL,
+	                        [CreateDate] [datetime] NOT NULL CONSTRAINT [DF_Table1_CreateDateTime]  DEFAULT (CURRENT_TIMESTAMP),
                             CONSTRAINT [PK_Table1] PRIMARY KEY(ID)
                         );";
             try
@@ -258,7 +268,7 @@ namespace quameVik.CoreFoundation
             try
             {
                 string strErr = string.Empty;
-                SQLiteClass.ExecuteNoneQuery($"UPDATE AppInfo SET Version = '{SQLiteClass.ReplaceSqlStr(value)}' where ID = {Convert.ToInt32(key.ToString("d"))}", conn, null, null, out strErr);
+                SQLiteClass.ExecuteNoneQuery($"INSERT OR REPLACE INTO AppInfo(ID, Version) VALUES({Convert.ToInt32(key.ToString("d"))}, '{SQLiteClass.ReplaceSqlStr(value)}')", conn, null, null, out strErr);
                 result = strErr.Length == 0;
             }
             catch { }
@@ -276,7 +286,7 @@ namespace quameVik.CoreFoundation
             try
             {
                 string strErr = string.Empty;
-                SQLiteClass.ExecuteNoneQuery($"UPDATE AppInfo SET Version = '{SQLiteClass.ReplaceSqlStr(value)}' where ID = {Convert.ToInt32(key.ToString("d"))}", _Connection, null, null, out strErr);
+                SQLiteClass.ExecuteNoneQuery($"INSERT OR REPLACE INTO AppInfo(ID, Version) VALUES({Convert.ToInt32(key.ToString("d"))}, '{SQLiteClass.ReplaceSqlStr(value)}')", _Connection, null, null, out strErr);
                 result = strErr.Length == 0;
             }
             catch { }
@@ -434,7 +444,10 @@ namespace quameVik.CoreFoundation
                     {
                         trans = conn.BeginTransaction();
                         SQLiteClass.ExecuteNoneQuery(SQLValues.ToString(), conn, null, trans, out strErr);
-                        trans.Commit();
+                        if (strErr.Length == 0)
+                        {
+                            trans.Commit();
+                        }
                         if (strErr.Length > 0)
                         {
                             trans.Rollback();
@@ -449,7 +462,10 @@ namespace quameVik.CoreFoundation
                 {
                     trans = conn.BeginTransaction();
                     SQLiteClass.ExecuteNoneQuery(SQLValues.ToString(), conn, null, trans, out strErr);
-                    trans.Commit();
+                    if (strErr.Length == 0)
+                    {
+                        trans.Commit();
+                    }
                     if (strErr.Length > 0)
                     {
 
@@ -462,7 +478,9 @@ namespace quameVik.CoreFoundation
                 result = strErr.Length == 0;
             }
             catch
-            { }
+            {
+                result = false;
+            }
             if (trans != null)
             {
                 trans.Dispose();
@@ -516,7 +534,10 @@ namespace quameVik.CoreFoundation
                     {
                         trans = conn.BeginTransaction();
                         SQLiteClass.ExecuteNoneQuery(SQLValues.ToString(), conn, null, trans, out strErr);
-                        trans.Commit();
+                        if (strErr.Length == 0)
+                        {
+                            trans.Commit();
+                        }
                         if (strErr.Length > 0)
                         {
                             trans.Rollback();
@@ -530,7 +551,10 @@ namespace quameVik.CoreFoundation
                 {
                     trans = conn.BeginTransaction();
                     SQLiteClass.ExecuteNoneQuery(SQLValues.ToString(), conn, null, trans, out strErr);
-                    trans.Commit();
+                    if (strErr.Length == 0)
+                    {
+                        trans.Commit();
+                    }
                     if (strErr.Length > 0)
                     {
                         trans.Rollback();
@@ -541,7 +565,9 @@ namespace quameVik.CoreFoundation
                 result = strErr.Length == 0;
             }
             catch
-            { }
+            {
+                result = false;
+            }
             if (trans != null)
             {
                 trans.Dispose();
@@ -566,7 +592,10 @@ namespace quameVik.CoreFoundation
                 string sql = $"Delete from FlashFirmwareVersion ";
                 trans = conn.BeginTransaction();
                 SQLiteClass.ExecuteNoneQuery(sql, conn, null, trans, out strErr);
-                trans.Commit();
+                if (strErr.Length == 0)
+                {
+                    trans.Commit();
+                }
                 if (strErr.Length > 0)
                 {
                     trans.Rollback();
@@ -610,7 +639,10 @@ namespace quameVik.CoreFoundation
                     {
                         trans = conn.BeginTransaction();
                         SQLiteClass.ExecuteNoneQuery(sql.ToString(), conn, null, trans, out strErr);
-                        trans.Commit();
+                        if (strErr.Length == 0)
+                        {
+                            trans.Commit();
+                        }
                         if (strErr.Length > 0)
                         {
                             trans.Rollback();
@@ -624,7 +656,10 @@ namespace quameVik.CoreFoundation
                 {
                     trans = conn.BeginTransaction();
                     SQLiteClass.ExecuteNoneQuery(sql.ToString(), conn, null, trans, out strErr);
-                    trans.Commit();
+                    if (strErr.Length == 0)
+                    {
+                        trans.Commit();
+                    }
                     if (strErr.Length > 0)
                     {
                         trans.Rollback();
