@@ -99,7 +99,7 @@ public class HttpUpload
 		try
 		{
 			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(_postUrl));
-			FileStream fileStream = new FileStream(_pcPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+			using FileStream fileStream = new FileStream(_pcPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			// The boundary comes from the current tick count in hex, so it changes per upload.
 			string text = "---------------------------" + DateTime.Now.Ticks.ToString("x", NumberFormatInfo.InvariantInfo);
 			string s = BuildFormHeader(_pcPath, text);
