@@ -90,8 +90,12 @@ namespace quameVik.CoreFoundation
                     for (int i = 0; i < readText.Length; i++)
                     {
                         string line = readText[i].Trim();
-                        if (IsSetcionLine(line) && !sectionNames.Contains(line))
-                            sectionNames.Add(line);
+                        if (IsSetcionLine(line))
+                        {
+                            string name = line.Substring(1, line.Length - 2);
+                            if (!sectionNames.Contains(name))
+                                sectionNames.Add(name);
+                        }
                     }
 
                 }
