@@ -220,7 +220,7 @@ namespace quameVik.CoreFoundation
             string strValue = "";
             try
             {
-                DataTable dt = SQLiteClass.ExecuteSQL(string.Format(SqlClass.GetValueFromDBInfo, Convert.ToInt32(key.ToString("G"))), _myConnection);
+                DataTable dt = SQLiteClass.ExecuteSQL(string.Format(SqlClass.GetValueFromDBInfo, Convert.ToInt32(key)), _myConnection);
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     strValue = dt.Rows[0][0].ToString();
@@ -261,7 +261,7 @@ namespace quameVik.CoreFoundation
             {
                 string strErr = string.Empty;
 
-                SQLiteClass.ExecuteNoneQuery(string.Format(SqlClass.AddToTblDBInfo, Convert.ToInt32(key.ToString("G")), ToSqlValue(value))
+                SQLiteClass.ExecuteNoneQuery(string.Format(SqlClass.AddToTblDBInfo, Convert.ToInt32(key), ToSqlValue(value))
                     , connection, null, null, out strErr);
                 isOK = strErr.Length == 0;
             }
@@ -288,7 +288,7 @@ namespace quameVik.CoreFoundation
             try
             {
                 string strErr = string.Empty;
-                SQLiteClass.ExecuteNoneQuery(string.Format(SqlClass.UPdateValueFromDBInfo, ToSqlValue(value), Convert.ToInt32(key.ToString("G")))
+                SQLiteClass.ExecuteNoneQuery(string.Format(SqlClass.UPdateValueFromDBInfo, ToSqlValue(value), Convert.ToInt32(key))
                     , _myConnection, null, null, out strErr);
 
                 isOK = strErr.Length == 0;
@@ -651,7 +651,7 @@ namespace quameVik.CoreFoundation
 
                         transaction = cnn.BeginTransaction();
                         SQLiteClass.ExecuteNoneQuery(sbSql.ToString(), cnn, null, transaction, out strErr);
-                        transaction.Commit();
+                        if (strErr.Length == 0) transaction.Commit();
 
                         if (strErr.Length > 0)
                         {
@@ -671,7 +671,7 @@ namespace quameVik.CoreFoundation
                 {
                     transaction = cnn.BeginTransaction();
                     SQLiteClass.ExecuteNoneQuery(sbSql.ToString(), cnn, null, transaction, out strErr);
-                    transaction.Commit();
+                    if (strErr.Length == 0) transaction.Commit();
 
                     if (strErr.Length > 0)
                     {
@@ -774,7 +774,7 @@ namespace quameVik.CoreFoundation
                         transaction = cnn.BeginTransaction();
                         SQLiteClass.ExecuteNoneQuery(sbSql.ToString(), cnn, null, transaction, out strErr);
 
-                        transaction.Commit();
+                        if (strErr.Length == 0) transaction.Commit();
 
                         // strErr is not cleared here, so it is overwritten by each later batch.
                         // The return value reflects only the last batch run.
@@ -792,7 +792,7 @@ namespace quameVik.CoreFoundation
                 {
                     transaction = cnn.BeginTransaction();
                     SQLiteClass.ExecuteNoneQuery(sbSql.ToString(), cnn, null, transaction, out strErr);
-                    transaction.Commit();
+                    if (strErr.Length == 0) transaction.Commit();
 
                     if (strErr.Length > 0)
                     {
@@ -854,7 +854,7 @@ namespace quameVik.CoreFoundation
                     {
                         transaction = cnn.BeginTransaction();
                         SQLiteClass.ExecuteNoneQuery(sbSql.ToString(), cnn, null, transaction, out strErr);
-                        transaction.Commit();
+                        if (strErr.Length == 0) transaction.Commit();
                         if (strErr.Length > 0)
                         {
                             transaction.Rollback();
@@ -869,7 +869,7 @@ namespace quameVik.CoreFoundation
                 {
                     transaction = cnn.BeginTransaction();
                     SQLiteClass.ExecuteNoneQuery(sbSql.ToString(), cnn, null, transaction, out strErr);
-                    transaction.Commit();
+                    if (strErr.Length == 0) transaction.Commit();
                     if (strErr.Length > 0)
                     {
                         transaction.Rollback();
@@ -1014,7 +1014,7 @@ namespace quameVik.CoreFoundation
                     {
                         transaction = cnn.BeginTransaction();
                         SQLiteClass.ExecuteNoneQuery(sbSql.ToString(), cnn, null, transaction, out strErr);
-                        transaction.Commit();
+                        if (strErr.Length == 0) transaction.Commit();
                         if (strErr.Length > 0)
                         {
                             transaction.Rollback();
@@ -1029,7 +1029,7 @@ namespace quameVik.CoreFoundation
                 {
                     transaction = cnn.BeginTransaction();
                     SQLiteClass.ExecuteNoneQuery(sbSql.ToString(), cnn, null, transaction, out strErr);
-                    transaction.Commit();
+                    if (strErr.Length == 0) transaction.Commit();
                     if (strErr.Length > 0)
                     {
                         transaction.Rollback();
