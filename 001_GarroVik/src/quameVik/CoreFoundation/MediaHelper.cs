@@ -247,14 +247,14 @@ namespace quameVik.CoreFoundation
 							}
 						}
 					}
-					// The bit depth is clamped to 8..16, so the divisor below is never zero.
+					// The bit depth is clamped to 8..32, so the divisor below is never zero.
 					if (num6 < 8)
 					{
 						num6 = 8;
 					}
-					else if (num6 > 16)
+					else if (num6 > 32)
 					{
-						num6 = 16;
+						num6 = 32;
 					}
 					// Frames per channel is data size / bytes per sample / channels. For example,
 					// 88,200 bytes of 16-bit stereo gives 22,050.
@@ -266,6 +266,10 @@ namespace quameVik.CoreFoundation
 					else if (num6 == 16)
 					{
 						maxValuePerSample = 32767;
+					}
+					else if (num6 == 24)
+					{
+						maxValuePerSample = 8388607;
 					}
 					else
 					{
@@ -289,6 +293,14 @@ namespace quameVik.CoreFoundation
 							else if (num6 == 16)
 							{
 								result[k][j] = (int)binaryReader.ReadInt16();
+							}
+							else if (num6 == 24)
+							{
+								result[k][j] = binaryReader.ReadByte() | binaryReader.ReadByte() << 8 | (sbyte)binaryReader.ReadByte() << 16;
+							}
+							else if (num6 == 32)
+							{
+								result[k][j] = binaryReader.ReadInt32();
 							}
 						}
 					}
