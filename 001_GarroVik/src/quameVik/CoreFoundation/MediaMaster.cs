@@ -145,15 +145,16 @@ namespace quameVik.CoreFoundation
 		/// </summary>
 		private void TmrCheckReadyMedia_Elapsed(object sender, ElapsedEventArgs e)
 		{
-			lock (this.MaxConvertCountLock)
+			lock (this.MediaTasksLocker)
 			{
 				if (this.lstConvertingMediaTask.Count < this._MaxConvertCount && this.lstReadyMediaTask.Count != 0)
 				{
+					MediaTask mediaTask = null;
 					try
 					{
 						for (int i = this.lstReadyMediaTask.Count - 1; i >= 0; i--)
 						{
-							MediaTask mediaTask = this.lstReadyMediaTask[0];
+							mediaTask = this.lstReadyMediaTask[0];
 							this.lstReadyMediaTask.Remove(mediaTask);
 							this.lstConvertingMediaTask.Add(mediaTask);
 							mediaTask.CreateVideo(true);
@@ -163,8 +164,13 @@ namespace quameVik.CoreFoundation
 							}
 						}
 					}
-					catch
+					catch (Exception ex)
 					{
+						if (mediaTask != null)
+						{
+							this.lstConvertingMediaTask.Remove(mediaTask);
+						}
+						Common.LogException(ex.ToString(), "TmrCheckReadyMedia_Elapsed");
 					}
 				}
 			}
@@ -205,8 +211,11 @@ namespace quameVik.CoreFoundation
 				this.ConvertEnd(sender, e);
 			}
 			MediaTask mediaTask = (MediaTask)sender;
-			this.lstReadyMediaTask.Remove(mediaTask);
-			this.lstConvertingMediaTask.Remove(mediaTask);
+			lock (this.MediaTasksLocker)
+			{
+				this.lstReadyMediaTask.Remove(mediaTask);
+				this.lstConvertingMediaTask.Remove(mediaTask);
+			}
 		}
 
 		private void MediaTask_OnConvertProgress(object sender, ConvertProgressArgs e)
@@ -296,7 +305,10 @@ namespace quameVik.CoreFoundation
 			}
 			else
 			{
-				_Ringtones.Enqueue(mediaTask);
+				lock (this.MaxConvertCountLock)
+				{
+					_Ringtones.Enqueue(mediaTask);
+				}
 			}
 			return mediaTask;
 		}
