@@ -311,6 +311,7 @@ namespace quameVik.CoreFoundation {
                                 return;
                             }
                             MultiThreadDownload_TaskCombine(sender, item);
+                            return;
                         } else {
                             if (File.Exists(args.FilePath)) {
                                 File.Delete(args.FilePath);
@@ -1141,9 +1142,11 @@ namespace quameVik.CoreFoundation {
                         nItem.DownloadInfo.ReceiveSize = 1;
                         MultiThreadDownload_TaskCombine(null, nItem);
                     } else {
+                        nItem.ItemInfo.Status = TaskState.Failed;
                         if (DownloadItemCompleted != null) {
                             DownloadItemCompleted(nItem, (MultiThreadDownloadCompletedEventArgs)nItem.DownloadInfo);
                         }
+                        TaskChangeStatus(nItem, false);
                     }
                 }
                 catch (Exception ex) {
@@ -1235,8 +1238,10 @@ namespace quameVik.CoreFoundation {
                 catch (Exception ex) {
                     Common.LogException(ex.ToString(), "ConsumeTaskS2T");
                 }
-                if (nItem != null && analysingList.Contains(nItem)) {
-                    analysingList.Remove(nItem);
+                finally {
+                    if (nItem != null && analysingList.Contains(nItem)) {
+                        analysingList.Remove(nItem);
+                    }
                 }
 
             }
