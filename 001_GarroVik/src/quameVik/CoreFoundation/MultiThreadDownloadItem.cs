@@ -271,8 +271,8 @@ namespace quameVik.CoreFoundation
                 if (this.DownloadInfoCompleted != null && !blnSave)
                 {
                     blnSave = true;
-                    // This cast requires arg_downloadInfo to actually be a
-                    // MultiThreadDownloadCompletedEventArgs instance.
+                    // e is a MultiThreadDownloadEventArgs, which derives from
+                    // MultiThreadDownloadCompletedEventArgs, so this cast always succeeds.
                     this.DownloadInfoCompleted(this, (MultiThreadDownloadCompletedEventArgs)e);
                 }
                 Common.Log("Thread is manual cancel. DownloadFilePath:" + DownloadInfo.FilePath);
@@ -891,6 +891,18 @@ namespace quameVik.CoreFoundation
                         {
                             continue;
                         }
+                    }
+                    // A server that ignores the Range header sends the whole body with 200. A part
+                    // that starts at 0 then takes it from the start; any other part fails.
+                    if (args.To > 0 && args.From + args.ReceiveLength > 0 && httpWebResponse.StatusCode != HttpStatusCode.PartialContent)
+                    {
+                        if (args.From > 0)
+                        {
+                            Common.Log("Range request not honoured by server----");
+                            args.Error = DownloadError.WebExceptError;
+                            break;
+                        }
+                        args.ReceiveLength = 0;
                     }
                     stream = httpWebResponse.GetResponseStream();
                     // If the size was unknown, it is taken from the first part's response. As
