@@ -1069,13 +1069,13 @@ namespace quameVik.CoreFoundation
         }
 
         /// <summary>
-        /// Each cookie becomes "name=value;" followed by a U+00A0 character, in the dictionary's
-        /// key order. An empty dictionary gives an empty string.
+        /// Each cookie becomes "name=value;" followed by a space, in the dictionary's key order.
+        /// The trailing space is trimmed. An empty dictionary gives an empty string.
         /// </summary>
         private string GetHttpHead(Dictionary<string, string> cooke)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            char c = '\u00a0';
+            char c = ' ';
             foreach (string current in cooke.Keys)
             {
                 stringBuilder.AppendFormat("{0}={1};{2}", current, cooke[current], c);
@@ -1365,7 +1365,7 @@ namespace quameVik.CoreFoundation
 
         public int CompareTo(MultiThreadDownloadItemInfo other)
         {
-            bool flag = this.Sort >= other.Sort;
+            bool flag = this.Sort == other.Sort;
             int result;
             if (flag)
             {
@@ -1373,7 +1373,7 @@ namespace quameVik.CoreFoundation
             }
             else
             {
-                result = 1;
+                result = this.Sort < other.Sort ? 1 : -1;
             }
             return result;
         }
@@ -1494,6 +1494,10 @@ namespace quameVik.CoreFoundation
 
         public override int GetHashCode()
         {
+            if (this.Source == TaskSource.AppleDownload)
+            {
+                return (this.ItemId ?? string.Empty).GetHashCode();
+            }
             return base.GetHashCode();
         }
 
