@@ -234,6 +234,7 @@ namespace quameVik.CoreFoundation
 		{
 			if ((this._AppIconOriginal == null) && (this._AppIconUrl.Length > 0) && File.Exists(_AppIconUrl))
 			{
+				this._AppIconOriginal = new NSImage(_AppIconUrl);
 				this._AppIcon = new NSImage(_AppIconUrl);
 			}
 		}
