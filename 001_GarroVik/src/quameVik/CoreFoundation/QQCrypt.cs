@@ -236,7 +236,7 @@ namespace quameVik.CoreFoundation
             _dwPos = 0;
             while (_dwPos <= 7)
             {
-                if (_dwContextStart + _dwPos > arrayIn.Length - 1)
+                if (offset + _dwContextStart + _dwPos > arrayIn.Length - 1)
                 {
                     return true;
                 }
@@ -272,13 +272,13 @@ namespace quameVik.CoreFoundation
             _bHeader = true;
 
             // 计算需要填充的字节数
-            _dwPos = (arrayIn.Length + 10) % 8;
+            _dwPos = (arrayIn.Length - offset + 10) % 8;
             if (_dwPos != 0)
             {
                 _dwPos = 8 - _dwPos;
             }
 
-            _arrayOut = new byte[arrayIn.Length + _dwPos + 10];
+            _arrayOut = new byte[arrayIn.Length - offset + _dwPos + 10];
             _arrayPlain[0] = (byte)((Rand() & 0xF8) | _dwPos);
             for (int i = 1; i <= _dwPos; i++)
             {
@@ -304,7 +304,7 @@ namespace quameVik.CoreFoundation
 
             // 明文数据
             int dwPlainPos = (int)offset;
-            long lRestLen = arrayIn.Length;
+            long lRestLen = arrayIn.Length - offset;
             while (lRestLen > 0)
             {
                 if (_dwPos < 8)
@@ -346,7 +346,7 @@ namespace quameVik.CoreFoundation
         public byte[] QQ_Decrypt(byte[] arrayIn, byte[] arrayKey, long offset)
         {
             byte[] buf = new byte[0];
-            if ((arrayIn.Length < 16) || (arrayIn.Length % 8) != 0)
+            if ((arrayIn.Length - offset < 16) || ((arrayIn.Length - offset) % 8) != 0)
             {
                 return buf;
             }
@@ -364,7 +364,7 @@ namespace quameVik.CoreFoundation
             _dwPos = _arrayPrevPlain[0] & 0x7;
 
             // 真实的数据大小
-            long dwCount = arrayIn.Length - _dwPos - 10;
+            long dwCount = arrayIn.Length - offset - _dwPos - 10;
             if (dwCount <= 0)
             {
                 return buf;
