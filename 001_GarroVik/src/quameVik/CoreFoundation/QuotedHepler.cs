@@ -23,8 +23,23 @@ namespace quameVik.CoreFoundation
 			{
 				if (array[i] == '=')
 				{
-					array2[num++] = Convert.ToByte(int.Parse(array[i + 1].ToString() + array[i + 2].ToString(), System.Globalization.NumberStyles.HexNumber));
-					i += 2;
+					if (i + 2 < array.Length && Uri.IsHexDigit(array[i + 1]) && Uri.IsHexDigit(array[i + 2]))
+					{
+						array2[num++] = Convert.ToByte(int.Parse(array[i + 1].ToString() + array[i + 2].ToString(), System.Globalization.NumberStyles.HexNumber));
+						i += 2;
+					}
+					else if (i + 1 < array.Length && array[i + 1] == '\r')
+					{
+						i += (i + 2 < array.Length && array[i + 2] == '\n') ? 2 : 1;
+					}
+					else if (i + 1 < array.Length && array[i + 1] == '\n')
+					{
+						i += 1;
+					}
+					else if (i + 1 < array.Length)
+					{
+						array2[num++] = Convert.ToByte(array[i]);
+					}
 				}
 				else
 				{
