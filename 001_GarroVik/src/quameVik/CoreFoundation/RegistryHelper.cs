@@ -14,15 +14,20 @@ namespace quameVik.CoreFoundation
     public class RegistryHelper
     {
         /// <summary>
-        /// Returns null when the key is missing, the value is absent or an exception occurs. hReg
-        /// is not used; the read always goes to LocalMachine with OpenKey's default view.
+        /// Returns null when the key is missing, the value is absent or an exception occurs. The
+        /// read uses hReg and the same view as the writers.
         /// </summary>
         public static object GetRegister(RegistryHive hReg, string pathName, string keyName)
         {
             Object text = null;
             try
             {
-                RegistryKey64 registryKey64 = RegistryKey64.OpenKey(RegistryHive.LocalMachine, pathName);
+                RegistryKey64.RegWow64Options options = RegistryKey64.RegWow64Options.None;
+                if (RegistryKey64.Is64BitOperatingSystem())
+                {
+                    options = RegistryKey64.RegWow64Options.KEY_WOW64_64KEY;
+                }
+                RegistryKey64 registryKey64 = RegistryKey64.OpenKey(hReg, pathName, false, options);
                 if (registryKey64 != null)
                 {
                     text = registryKey64.GetValue(keyName);
