@@ -54,12 +54,18 @@ namespace quameVik.CoreFoundation
         public string Summary;
 
         /// <summary>
-        /// Casting throws on null or a non-SMSGroup argument. GetHashCode is not overridden, so
-        /// hashed collections will not treat equal groups as the same.
+        /// Returns false on null or a non-SMSGroup argument. GetHashCode follows GroupID, so
+        /// hashed collections treat equal groups as the same.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return ((SMSGroup)obj).GroupID == this.GroupID;
+            SMSGroup other = obj as SMSGroup;
+            return other != null && other.GroupID == this.GroupID;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.GroupID == null ? 0 : this.GroupID.GetHashCode();
         }
 
         public SMSGroup()
