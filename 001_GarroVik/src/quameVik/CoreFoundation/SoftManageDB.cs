@@ -773,14 +773,17 @@ namespace quameVik.CoreFoundation
                         }
 
                         
-                        // Split always returns at least one element. An empty column gives a list
+                        // Split always returns at least one element. An empty column gives an array
                         // holding one empty string. A stored "b,a," gives "b", "a" and a trailing
                         // "".
                         string[] strDevices = Common.GetValue<string>(item["ProvisionedDevices"], SoftManageDB.NOVALUE).Split(',');
                         List<string> provisionedDevices = new List<string>();
+                        // The text is stored in reverse list order, so each part goes to the front;
+                        // empty parts are skipped.
                         foreach (string strDevice in strDevices)
                         {
-                            provisionedDevices.Add(strDevice);
+                            if (strDevice.Length > 0)
+                                provisionedDevices.Insert(0, strDevice);
                         }
                         newPackageInfo.ProvisionedDevices = provisionedDevices;
 
@@ -1071,13 +1074,15 @@ namespace quameVik.CoreFoundation
 
                         SQLiteClass.ExecuteNoneQuery(strBuilder.ToString(), conn, null, dbTrans, ref errMsg);
 
-                        dbTrans.Commit();
+                        if (errMsg.Length == 0)
+                            dbTrans.Commit();
 
                         if (errMsg.Length > 0)
                         {
                             dbTrans.Rollback();
                             Common.LogException("Insert Error:" + errMsg + "\r\n" + strBuilder.ToString());
                             errMsg = String.Empty;
+                            bResult = false;
                         }
 
                         nCount = 0;
@@ -1093,17 +1098,19 @@ namespace quameVik.CoreFoundation
 
                     SQLiteClass.ExecuteNoneQuery(strBuilder.ToString(), conn, null, dbTrans, ref errMsg);
 
-                    dbTrans.Commit();
+                    if (errMsg.Length == 0)
+                        dbTrans.Commit();
 
                     if (errMsg.Length > 0)
                     {
                         dbTrans.Rollback();
                         Common.LogException("Insert Error:" + errMsg + "\r\n" + strBuilder.ToString());
                         errMsg = String.Empty;
+                        bResult = false;
                     }
                 }
 
-                bResult = errMsg.Length == 0;
+                bResult = bResult && errMsg.Length == 0;
             }
             catch { }
 
@@ -1247,12 +1254,15 @@ namespace quameVik.CoreFoundation
 
                         SQLiteClass.ExecuteNoneQuery(strBuilder.ToString(), conn, null, dbTrans, ref errMsg);
 
-                        dbTrans.Commit();
+                        if (errMsg.Length == 0)
+                            dbTrans.Commit();
 
                         if (errMsg.Length > 0)
                         {
                             dbTrans.Rollback();
                             Common.LogException("Insert Error:" + errMsg + "\r\n" + strBuilder.ToString());
+                            errMsg = String.Empty;
+                            bResult = false;
                         }
 
                         nCount = 0;
@@ -1266,16 +1276,19 @@ namespace quameVik.CoreFoundation
 
                     SQLiteClass.ExecuteNoneQuery(strBuilder.ToString(), conn, null, dbTrans, ref errMsg);
 
-                    dbTrans.Commit();
+                    if (errMsg.Length == 0)
+                        dbTrans.Commit();
 
                     if (errMsg.Length > 0)
                     {
                         dbTrans.Rollback();
                         Common.LogException("Insert Error:" + errMsg + "\r\n" + strBuilder.ToString());
+                        errMsg = String.Empty;
+                        bResult = false;
                     }
                 }
 
-                bResult = errMsg.Length == 0;
+                bResult = bResult && errMsg.Length == 0;
 
             }
             catch
