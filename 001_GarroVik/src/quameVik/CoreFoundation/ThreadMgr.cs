@@ -249,14 +249,16 @@ namespace quameVik.CoreFoundation
             try
             {
                 List<Thread> listThreadNeedAbort = new List<Thread>();
-                foreach (Thread thdTmp in _dictThread.Values)
+                lock (mLockObj)
                 {
-                    listThreadNeedAbort.Add(thdTmp);
+                    foreach (Thread thdTmp in _dictThread.Values)
+                    {
+                        listThreadNeedAbort.Add(thdTmp);
+                    }
+                    // The registry is copied and cleared under mLockObj. Each abort runs inline on
+                    // the caller's thread, unlike the single-thread Abort overloads.
+                    _dictThread.Clear();
                 }
-                // The registry is copied and cleared without taking mLockObj, so this can race
-                // with Add or Remove from other threads. Each abort runs inline on the caller's
-                // thread, unlike the single-thread Abort overloads.
-                _dictThread.Clear();
                 foreach (Thread thdTmp in listThreadNeedAbort)
                 {
                     ThreadAbort(thdTmp, false);
