@@ -32,10 +32,12 @@ namespace quameVik.CoreFoundation
 		{
 			// Builds a new list on every read, so callers get copies of the row values, not live
 			// rows. Missing or null cells fall back to "" for strings, 0 for softId and
-			// DateTime.MinValue for startTime. This getter does not take SyncRoot.
+			// DateTime.MinValue for startTime. This getter takes SyncRoot while it reads the rows.
 			get
 			{
 				List<tbDeviceInfo> list = new List<tbDeviceInfo>();
+				lock (tbAndroidDeviceInfoCache.SyncRoot)
+				{
 				foreach (object obj in this.dt_DeviceCache.Rows)
 				{
 					DataRow dataRow = (DataRow)obj;
@@ -69,9 +71,11 @@ namespace quameVik.CoreFoundation
 						BasebandSerialNumber = Common.GetValue<string>(dataRow[CrGpTlJlartlwwB39SD.hjZBvPduTcf(203744)], ""),
 						JailbreakStatus = Common.GetValue<string>(dataRow[CrGpTlJlartlwwB39SD.hjZBvPduTcf(203788)], ""),
 						PhoneNumber = Common.GetValue<string>(dataRow[CrGpTlJlartlwwB39SD.hjZBvPduTcf(203822)], ""),
-						AppleID = Common.GetValue<string>(dataRow[CrGpTlJlartlwwB39SD.hjZBvPduTcf(138446)], "")
+						AppleID = Common.GetValue<string>(dataRow[CrGpTlJlartlwwB39SD.hjZBvPduTcf(138446)], ""),
+						ECID = Common.GetValue<string>(dataRow[CrGpTlJlartlwwB39SD.hjZBvPduTcf(204354)], "")
 					};
 					list.Add(item);
+				}
 				}
 				return list;
 			}
@@ -210,6 +214,8 @@ namespace quameVik.CoreFoundation
 		public DateTime GetUploadTime()
 		{
 			DateTime result = DateTime.MinValue;
+			lock (tbAndroidDeviceInfoCache.SyncRoot)
+			{
 			foreach (object obj in this.dt_DeviceCache.Rows)
 			{
 				DataRow dataRow = (DataRow)obj;
@@ -219,6 +225,7 @@ namespace quameVik.CoreFoundation
 				{
 					result = Common.GetValue<DateTime>(dataRow[CrGpTlJlartlwwB39SD.hjZBvPduTcf(203038)], DateTime.MinValue);
 				}
+			}
 			}
 			return result;
 		}
