@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 namespace quameVik.CoreFoundation
 {
     /// <summary>
@@ -31,13 +32,9 @@ namespace quameVik.CoreFoundation
         }
         private void ResolveValue(string value)
         {
-            // The limit of 8 keeps any further semicolons inside the last part. Because Split cuts
-            // at every ';', including escaped "\;", the Replace below finds no escape sequence
-            // left inside a part.
-            string[] array = this.mValue.Split(new char[]
-            {
-                ';'
-            }, 8);
+            // The limit of 8 keeps any further semicolons inside the last part. Split cuts only
+            // at unescaped ';', so the Replace below turns an escaped "\;" back into ';'.
+            string[] array = new Regex(@"(?<!\\);").Split(this.mValue, 8);
             string[] array2 = new string[8];
             for (int i = 0; i < 8; i++)
             {
@@ -74,25 +71,29 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                // Rebuilt from the parts on every read and always ends with ';'. Parts are not
-                // re-escaped, so a ';' inside a part shifts the fields that follow.
+                // Rebuilt from the parts on every read and always ends with ';'. A ';' inside a
+                // part is escaped again as "\;", as ResolveValue unescapes it.
                 StringBuilder stringBuilder = new StringBuilder();
-                stringBuilder.Append(this.mHouseNumber + ";");
-                stringBuilder.Append(this.mFloor + ";");
-                stringBuilder.Append(this.mStreet + ";");
-                stringBuilder.Append(this.mCity + ";");
-                stringBuilder.Append(this.mProvince + ";");
-                stringBuilder.Append(this.mPostalCode + ";");
-                stringBuilder.Append(this.mCountry + ";");
-                stringBuilder.Append(this.CountryCode + ";");
+                stringBuilder.Append(Escape(this.mHouseNumber) + ";");
+                stringBuilder.Append(Escape(this.mFloor) + ";");
+                stringBuilder.Append(Escape(this.mStreet) + ";");
+                stringBuilder.Append(Escape(this.mCity) + ";");
+                stringBuilder.Append(Escape(this.mProvince) + ";");
+                stringBuilder.Append(Escape(this.mPostalCode) + ";");
+                stringBuilder.Append(Escape(this.mCountry) + ";");
+                stringBuilder.Append(Escape(this.CountryCode) + ";");
                 return stringBuilder.ToString();
             }
             set
             {
-                // Writing the text does not re-parse it; the part properties, and so this getter,
-                // keep their old values.
+                // Writing the text re-parses it into the part properties.
                 base.Value = value;
+                this.ResolveValue(value);
             }
+        }
+        private static string Escape(string part)
+        {
+            return (part ?? string.Empty).Replace(";", "\\;");
         }
         public string HouseNumber
         {
