@@ -66,9 +66,10 @@ namespace quameVik.CoreFoundation
 
 		internal void ParseDetail ()
 		{
-			// Splits into at most two parts on the first ';', so a value without ';' leaves
-			// Department empty and any further ';' stays in Department; null entries never occur.
-			var ary = mValue.Split(new char[] { ';' }, 2);
+			// Drops one trailing unescaped ';' and splits into at most two parts on the first
+			// unescaped ';', so a value without ';' leaves Department empty and any further ';'
+			// stays in Department; null entries never occur.
+			var ary = SplitUnescaped(mValue);
 			var ary2 = new string[5];
 			for (int i = 0; i < 5; ++i)
 			{
@@ -84,6 +85,22 @@ namespace quameVik.CoreFoundation
 			}
 			m_Company = ary2[0];
 			m_Department = ary2[1];			
+		}
+
+		private string[] SplitUnescaped(string value)
+		{
+			if (value.EndsWith(s_strSeperator, StringComparison.Ordinal) && !value.EndsWith(s_strEscapedSeperator, StringComparison.Ordinal))
+				value = value.Substring(0, value.Length - s_strSeperator.Length);
+			for (int i = 0; i < value.Length; )
+			{
+				if (string.CompareOrdinal(value, i, s_strEscapedSeperator, 0, s_strEscapedSeperator.Length) == 0)
+					i += s_strEscapedSeperator.Length;
+				else if (string.CompareOrdinal(value, i, s_strSeperator, 0, s_strSeperator.Length) == 0)
+					return new string[] { value.Substring(0, i), value.Substring(i + s_strSeperator.Length) };
+				else
+					++i;
+			}
+			return new string[] { value };
 		}
 
 		internal string GetDetail()
