@@ -124,9 +124,19 @@ namespace quameVik.CoreFoundation
 							mType |= GetLabelTypeByString( keyvalue[1] );
 							break;
 						case vItemKeyEnum.CharSet:
-							// Encoding.GetEncoding throws on a charset name it does not know, so
-							// one bad CHARSET parameter makes the whole item fail to build.
-							mEncoding = Encoding.GetEncoding( keyvalue[1] );
+							// Encoding.GetEncoding throws on a charset name it does not know, and
+							// Mono on a known one whose code page it cannot load; such a name
+							// leaves the current encoding in place.
+							try
+							{
+								mEncoding = Encoding.GetEncoding( keyvalue[1] );
+							}
+							catch ( ArgumentException )
+							{
+							}
+							catch ( NotSupportedException )
+							{
+							}
 							break;
 						case vItemKeyEnum.ServiceType:
 							mDictExtend[k] = keyvalue[1];
@@ -414,7 +424,7 @@ namespace quameVik.CoreFoundation
 		}
 
 		/// <summary>
-		/// Keeps only key=value parameters other than the label key, then appends TYPE parameters
+		/// Keeps only key=value parameters other than the label key and TYPE, then appends TYPE parameters
 		/// derived from mType. Bare type tokens are dropped here and rebuilt from mType.
 		/// </summary>
 		private void ProcessLabelString()
@@ -424,7 +434,7 @@ namespace quameVik.CoreFoundation
 			foreach ( String param in params_ )
 			{
 				String[] keyvalue = param.Split( new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries );
-				if ( keyvalue.Length == 2 && keyvalue[0].ToUpper() != vItemKey.ABLabel )
+				if ( keyvalue.Length == 2 && keyvalue[0].ToUpper() != vItemKey.ABLabel && vItemKey.ConvertToEnum( keyvalue[0].ToUpper() ) != vItemKeyEnum.Type )
 				{
 					sbNew.Append( param + ";" );
 				}
@@ -535,7 +545,7 @@ namespace quameVik.CoreFoundation
 				{
 					mType = vLabelType.Custom;
 				}
-				ProcessXAbLabel( value );
+				ProcessXAbLabel( value ?? String.Empty );
 			}
 		}
 	}
