@@ -75,9 +75,9 @@ namespace quameVik.CoreFoundation
                     break;
                 default:
                     // Names outside the known set can still be instant-messaging handles.
-                    // CheckIsIM compares against upper-cased enum names, so a lower-case name
-                    // never matches here.
-                    if (vIM.CheckIsIM(name))
+                    // CheckIsIM compares against upper-cased enum names, so the name is
+                    // upper-cased before the check.
+                    if (vIM.CheckIsIM(name.ToUpper()))
                     {
                         returnItem = new vIM(name, parametes, value, isCustom, dictExtend);
                         this.mVCard.IMs.Add((vIM)returnItem);
