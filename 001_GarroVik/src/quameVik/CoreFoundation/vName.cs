@@ -21,10 +21,9 @@ namespace quameVik.CoreFoundation
             }
             set
             {
-                // Re-parses the stored value, so the value just set here is overwritten by the
-                // part it came from. The part properties cannot change the name on their own.
+                // Rebuilds the stored value from the parts, so the value just set here is kept.
                 this.mFirstName = value;
-                this.ResolveValue();
+                this.UpdateValue();
             }
         }
         public string HonorificPerfix
@@ -36,7 +35,7 @@ namespace quameVik.CoreFoundation
             set
             {
                 this.mHonorificPerfix = value;
-                this.ResolveValue();
+                this.UpdateValue();
             }
         }
         public string HonorificSuffix
@@ -48,7 +47,7 @@ namespace quameVik.CoreFoundation
             set
             {
                 this.mHonorificSuffix = value;
-                this.ResolveValue();
+                this.UpdateValue();
             }
         }
         public string LastName
@@ -60,7 +59,7 @@ namespace quameVik.CoreFoundation
             set
             {
                 this.mLastName = value;
-                this.ResolveValue();
+                this.UpdateValue();
             }
         }
         public string MiddleName
@@ -72,7 +71,7 @@ namespace quameVik.CoreFoundation
             set
             {
                 this.mMiddleName = value;
-                this.ResolveValue();
+                this.UpdateValue();
             }
         }
         public override string Value
@@ -180,6 +179,17 @@ namespace quameVik.CoreFoundation
             catch (Exception)
             {
             }
+        }
+        private void UpdateValue()
+        {
+            this.mValue = string.Format("{0};{1};{2};{3};{4}", new object[]
+            {
+                this.mLastName,
+                this.mFirstName,
+                this.mMiddleName,
+                this.mHonorificPerfix,
+                this.mHonorificSuffix
+            });
         }
         /// <summary>
         /// The escaped form, with "\;" inside parts and no trailing separator.
