@@ -489,7 +489,7 @@ namespace quameVik.CoreModule
                         {
                             foreach (JsonObject item in ja)
                             {
-                                string udid = item["UDID"].ToString();
+                                string udid = item["UDID"].ToString().Replace("-", "");
 
                                 // Entries whose UDID is shorter than 24 characters, or that
                                 // contain a dot, are skipped and are never added to the
@@ -2079,7 +2079,7 @@ namespace quameVik.CoreModule
                         {
                             // Set on success so that the next StopAndroid call actually stops the
                             // device.
-                            isChangingDims = true;
+                            isChangingDims = false;
                         }
                     }
                     break;
