@@ -117,6 +117,7 @@ namespace quameVik.CoreModule
 
                     // A second Start for the same device replaces its script in the map.
                     mDicDevScript[dev] = info;
+                    dev.Record -= Dev_Record;
                     dev.Record += Dev_Record;
                     info.ScreenSizeOnDevice = dev.DeviceScreenSize;
                     // Time marks the recording start, so the first Delay measures from this
