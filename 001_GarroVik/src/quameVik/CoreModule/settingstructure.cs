@@ -626,7 +626,7 @@ namespace quameVik.CoreModule
             }
             else if (result < -1.0)
             {
-                return 1;
+                return -1;
             }
             return 0;
         }
