@@ -101,9 +101,9 @@ namespace quameVik.Device
             }
             set
             {
-                // The setter ignores the assigned value: any assignment, even false, sets the flag
-                // to true, so once set it cannot be cleared.
-                isRetry = true;
+                // The setter stores the assigned value, so a handler can request or decline
+                // a retry.
+                isRetry = value;
             }
         }
         /// <summary>
@@ -118,7 +118,7 @@ namespace quameVik.Device
             }
             set
             {
-                // Unlike the retry flag, the error code can be replaced by a handler after
+                // Like the retry flag, the error code can be replaced by a handler after
                 // construction.
                 errorCode = value;
             }
