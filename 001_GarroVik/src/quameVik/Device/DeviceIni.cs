@@ -245,17 +245,19 @@ namespace quameVik.Device
 		}
 
 		/// <summary>
-		/// The cached value is only ever set to "1", and only when it is empty and the key is
-		/// absent or empty; a configured value is never stored, so once any value is configured
-		/// this returns false.
+		/// The value is read once while the cache is empty and then cached; an absent or empty
+		/// key is cached as "1".
 		/// </summary>
 		public static bool GetCheckDeviceCpuArchitecture()
 		{
-			// When the key is present, the cache stays empty and the comparison below sees an
-			// empty string.
-			if (string.IsNullOrEmpty(DeviceIni.GetCheckDeviceCpuArchitectureValue) && string.IsNullOrEmpty(IniClass.GetIniSectionKey("Pref", "CheckDeviceCpuArchitecture", Folder.ConfigServerIniFile, 0)))
+			// When the key is present, its configured value is cached and compared below.
+			if (string.IsNullOrEmpty(DeviceIni.GetCheckDeviceCpuArchitectureValue))
 			{
-				DeviceIni.GetCheckDeviceCpuArchitectureValue = "1";
+				DeviceIni.GetCheckDeviceCpuArchitectureValue = IniClass.GetIniSectionKey("Pref", "CheckDeviceCpuArchitecture", Folder.ConfigServerIniFile, 0);
+				if (string.IsNullOrEmpty(DeviceIni.GetCheckDeviceCpuArchitectureValue))
+				{
+					DeviceIni.GetCheckDeviceCpuArchitectureValue = "1";
+				}
 			}
 			return string.Compare(DeviceIni.GetCheckDeviceCpuArchitectureValue, "1", true) == 0;
 		}
