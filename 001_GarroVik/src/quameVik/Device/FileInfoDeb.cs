@@ -102,14 +102,14 @@ namespace quameVik.Device
 			string strControl = "";
 			string strDataGzFile = System.IO.Path.Combine(PathFolder, "data.tar.gz");
 			string strControlTarGzFile = System.IO.Path.Combine(PathFolder, "control.tar.gz");
+			string strControlTarFile = System.IO.Path.Combine(PathFolder, "control.tar");
 			string strControlFile = System.IO.Path.Combine(PathFolder, "control");
 			try
 			{
 				if (System.IO.File.Exists(FilePath))
 				{
-					// Only data.tar.gz is pulled out of the outer archive here; control.tar.gz is
-					// used only if it already sits in the work folder.
-					if (!quameVik.CoreFoundation.Common.SevenZipExtract(FilePath, PathFolder, null, quameVik.CoreFoundation.SevenZip.InArchiveFormat.Deb, new string[] { "data.tar.gz" }))
+					// data.tar.gz and control.tar.gz are pulled out of the outer archive here.
+					if (!quameVik.CoreFoundation.Common.SevenZipExtract(FilePath, PathFolder, null, quameVik.CoreFoundation.SevenZip.InArchiveFormat.Deb, new string[] { "data.tar.gz", "control.tar.gz" }))
 					{
 						return strControl;
 					}
@@ -125,7 +125,14 @@ namespace quameVik.Device
 				}
 				if (System.IO.File.Exists(strControlTarGzFile))
 				{
-					if (!quameVik.CoreFoundation.Common.SevenZipExtract(strControlTarGzFile, PathFolder, null, quameVik.CoreFoundation.SevenZip.InArchiveFormat.Tar, new string[] { "control" }))
+					if (!quameVik.CoreFoundation.Common.SevenZipExtract(strControlTarGzFile, PathFolder, quameVik.CoreFoundation.SevenZip.InArchiveFormat.GZip))
+					{
+						return strControl;
+					}
+				}
+				if (System.IO.File.Exists(strControlTarFile))
+				{
+					if (!quameVik.CoreFoundation.Common.SevenZipExtract(strControlTarFile, PathFolder, null, quameVik.CoreFoundation.SevenZip.InArchiveFormat.Tar, new string[] { "control" }))
 					{
 						return strControl;
 					}
@@ -222,7 +229,7 @@ namespace quameVik.Device
 				}
 				if (System.IO.File.Exists(strDataGzFile))
 				{
-					quameVik.CoreFoundation.Common.SevenZipExtract(strDataGzFile, PathFolder, quameVik.CoreFoundation.SevenZip.InArchiveFormat.Lzma);
+					quameVik.CoreFoundation.Common.SevenZipExtract(strDataGzFile, PathFolder, quameVik.CoreFoundation.SevenZip.InArchiveFormat.GZip);
 				}
 				if (System.IO.File.Exists(strDataTarFile))
 				{
