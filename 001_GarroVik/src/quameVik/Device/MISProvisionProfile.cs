@@ -38,10 +38,18 @@ namespace quameVik.Device
 			{
 				if (arrProvisioningProfile != null)
 				{
-					// This takes the address without pinning the array first, so the runtime is
-					// free to move the buffer while CFDataCreate reads from it.
-					IntPtr ptrData = Marshal.UnsafeAddrOfPinnedArrayElement(arrProvisioningProfile, 0);
-					intPtr1 = CoreFoundation.CFDataCreate(IntPtr.Zero, ptrData, arrProvisioningProfile.Length);
+					// The array is pinned so the runtime cannot move the buffer while
+					// CFDataCreate reads from it.
+					GCHandle hData = GCHandle.Alloc(arrProvisioningProfile, GCHandleType.Pinned);
+					try
+					{
+						IntPtr ptrData = Marshal.UnsafeAddrOfPinnedArrayElement(arrProvisioningProfile, 0);
+						intPtr1 = CoreFoundation.CFDataCreate(IntPtr.Zero, ptrData, arrProvisioningProfile.Length);
+					}
+					finally
+					{
+						hData.Free();
+					}
 					// The decoded content of the CMS envelope is used as the profile dictionary.
 					// Both handles are released after the try block, so they are freed even when a
 					// step throws.
