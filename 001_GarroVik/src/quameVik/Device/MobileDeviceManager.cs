@@ -180,6 +180,7 @@ namespace quameVik.Device
 		public iPhoneDevice DeviceWithIdentifier(string identifier)
 		{
 			iPhoneDevice result = null;
+			lock (connectedDevices)
 			foreach (iPhoneDevice connectedDevice in ConnectedDevices)
 			{
 				// Matching ignores case by lowering both sides.
@@ -195,6 +196,7 @@ namespace quameVik.Device
 		public iPhoneDevice DeviceWithDeviceRef(IntPtr deviceRef)
 		{
 			iPhoneDevice result = null;
+			lock (connectedDevices)
 			foreach (iPhoneDevice connectedDevice in ConnectedDevices)
 			{
 				if (connectedDevice.DeviceRef == deviceRef)
@@ -213,7 +215,7 @@ namespace quameVik.Device
 			if (iPhoneDevice != null)
 			{
 				result = iPhoneDevice.Disconnect();
-				ConnectedDevices.Remove(iPhoneDevice);
+				lock (connectedDevices) ConnectedDevices.Remove(iPhoneDevice);
 			}
 			return result;
 		}
@@ -225,7 +227,7 @@ namespace quameVik.Device
 			if (iPhoneDevice != null)
 			{
 				result = iPhoneDevice.Disconnect();
-				ConnectedDevices.Remove(iPhoneDevice);
+				lock (connectedDevices) ConnectedDevices.Remove(iPhoneDevice);
 			}
 			return result;
 		}
@@ -237,6 +239,7 @@ namespace quameVik.Device
 			{
 				result = deviceInstance.Disconnect();
 				// Disconnect is called even for an instance that is not in the list.
+				lock (connectedDevices)
 				if (ConnectedDevices.Contains(deviceInstance))
 				{
 					ConnectedDevices.Remove(deviceInstance);
@@ -347,7 +350,7 @@ namespace quameVik.Device
 					{
 						// Only a successful connection adds the device to the list; a device that
 						// failed is still passed on in e.Result.
-						ConnectedDevices.Add(iPhoneDevice);
+						lock (connectedDevices) ConnectedDevices.Add(iPhoneDevice);
 						break;
 					}
 					if (iPhoneDevice.ConnectError == kAMDError.kAMDiTunesVersionTooLow)
@@ -403,7 +406,7 @@ namespace quameVik.Device
 		{
 			if (device != null)
 			{
-				ConnectedDevices.Remove(device);
+				lock (connectedDevices) ConnectedDevices.Remove(device);
 				if (this.ConnectionChanged != null)
 				{
 					this.ConnectionChanged(this, new ConnectionChangedEventArgs(device, notificationID, DeviceAction.kDisConnected));
@@ -514,6 +517,7 @@ namespace quameVik.Device
 		public iPhoneDevice DeviceWithDeviceID(string udid)
 		{
 			iPhoneDevice result = null;
+			lock (connectedDevices)
 			foreach (iPhoneDevice connectedDevice in ConnectedDevices)
 			{
 				// Unlike DeviceWithIdentifier, this match is exact and case-sensitive.
@@ -594,15 +598,15 @@ namespace quameVik.Device
 				ConnectFailedEventArgs connectFailedEventArgs;
 				do
 				{
-					if (iPhoneDevice == null)
+					if (iPhoneDevice == null || iPhoneDevice.ConnectError != kAMDError.kAMDSuccess)
 					{
-						// In this path the device is created only once. A retry re-reads
-						// ConnectError from the same instance without reconnecting it.
+						// In this path a new instance is created for each attempt, so a retry
+						// connects again instead of re-reading the previous error.
 						iPhoneDevice = new iPhoneDevice("", udid, deviceName);
 					}
 					if (iPhoneDevice.ConnectError == kAMDError.kAMDSuccess)
 					{
-						ConnectedDevices.Add(iPhoneDevice);
+						lock (connectedDevices) ConnectedDevices.Add(iPhoneDevice);
 						break;
 					}
 					if (iPhoneDevice.ConnectError == kAMDError.kAMDiTunesVersionTooLow)
