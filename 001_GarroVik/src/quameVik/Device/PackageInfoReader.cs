@@ -590,7 +590,7 @@ namespace quameVik.Device
                     {
                         info.Name = dict["bundleDisplayName"].ToString();
                     }
-                    else if (dict.ContainsKey("softwareVersionExternalIdentifiers"))
+                    else if (dict.ContainsKey("softwareVersionExternalIdentifiers") && !(dict["softwareVersionExternalIdentifiers"] is Array))
                     {
                         info.Name = dict["softwareVersionExternalIdentifiers"].ToString();
                     }
@@ -770,7 +770,9 @@ namespace quameVik.Device
 
                 if (dict.ContainsKey("bundleVersion"))
                 {
-                    info.VersionId = System.Convert.ToInt64(dict["bundleVersion"]);
+                    long versionId;
+                    if (long.TryParse(dict["bundleVersion"].ToString(), out versionId))
+                        info.VersionId = versionId;
                 }
             }
 
@@ -1253,8 +1255,8 @@ namespace quameVik.Device
                 foreach (var iconUnzip in unzipStrings)
                 {
                     // outPackageInfoPath has no trailing separator here, so the file name is
-                    // appended directly to the folder path text.
-                    string icon = outPackageInfoPath + iconUnzip;
+                    // joined to the folder path with a separator.
+                    string icon = Path.Combine(outPackageInfoPath, iconUnzip);
                     if (File.Exists(icon))
                     {
                         pkgInfo.AppIconUrl = icon;
@@ -1270,7 +1272,7 @@ namespace quameVik.Device
                     Utility.unzip(fileOnPC, outPackageInfoPath, unzipDirs.ToArray());
                     foreach (var iconUnzip in unzipStrings)
                     {
-                        string icon = outPackageInfoPath + iconUnzip;
+                        string icon = Path.Combine(outPackageInfoPath, iconUnzip);
                         if (File.Exists(icon))
                         {
                             pkgInfo.AppIconUrl = icon;
