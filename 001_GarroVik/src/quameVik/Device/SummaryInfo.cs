@@ -750,11 +750,12 @@ namespace quameVik.Device
         public static string GetDeviceType(string strCode)
         {
             var strTypeName = string.Empty;
-            for (; strCode.Length < 8; strCode = $"0{strCode}")
+            var strPaddedCode = strCode;
+            for (; strPaddedCode.Length < 8; strPaddedCode = $"0{strPaddedCode}")
             {
             }
 
-            strTypeName = GetDeviceTypeByPlist(strCode);
+            strTypeName = GetDeviceTypeByPlist(strPaddedCode);
             if (string.IsNullOrEmpty(strTypeName))
             {
                 strTypeName = GetDeviceTypeByCode(strCode);
