@@ -123,9 +123,8 @@ namespace quameVik.Device
 
             set
             {
-                // Any assignment, including false, turns cancel on; once requested it cannot be
-                // withdrawn through this property.
-                cancel = true;
+                // The assigned value is stored as given, so false lets the operation continue.
+                cancel = value;
             }
         }
 
