@@ -725,6 +725,11 @@ namespace quameVik.Device
                                 try
                                 {
                                     MemoryStream memStream = new MemoryStream();
+                                    using (var rep = new NSBitmapImageRep(contact.Photo.AsTiff()))
+                                    {
+                                        byte[] imageBytes = rep.RepresentationUsingTypeProperties(NSBitmapImageFileType.Png, new NSDictionary()).ToArray();
+                                        memStream.Write(imageBytes, 0, imageBytes.Length);
+                                    }
                                     g_contact_Value.Add(CrGpTlJlartlwwB39SD.hjZBvPduTcf(105196), memStream.ToArray());
                                 }
                                 catch { }
@@ -1391,6 +1396,10 @@ namespace quameVik.Device
                         if (Folder.AppFolder.Contains(CrGpTlJlartlwwB39SD.hjZBvPduTcf(105926)))
                         {
                             Console.WriteLine(CoreFoundation.CreatePlistString(dic));
+                        }
+                        if (listContact.Count == 0)
+                        {
+                            return;
                         }
                         int index1 = 0;
                         Contact contact1 = listContact[index1];
