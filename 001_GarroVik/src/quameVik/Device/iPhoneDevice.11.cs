@@ -162,6 +162,7 @@ namespace quameVik.Device
                     if (AFC.AFCFileInfoOpenForOperator(afcHandle, qPath, ref qInfo) == 0)
                     {
                         ret = true;
+                        AFC.AFCKeyValueClose(qInfo);
                     }
                 }
                 else
@@ -566,11 +567,11 @@ namespace quameVik.Device
             // nVVsGYZcLy; otherwise it goes through wlWsHPDw7I as given.
             if (kA2s84qK5y)
             {
-                DeleteDirectory(nVVsGYZcLy, "/" + strPath, true, callback);
+                DeleteDirectory(nVVsGYZcLy, "/" + strPath, recursive, callback);
             }
             else
             {
-                DeleteDirectory(wlWsHPDw7I, strPath, true, callback);
+                DeleteDirectory(wlWsHPDw7I, strPath, recursive, callback);
             }
         }
 
@@ -682,7 +683,7 @@ namespace quameVik.Device
 
         public string FormatToMobilePath(string strPath)
         {
-            return strPath.Replace("//", "").Replace("/", "");
+            return strPath.Replace("\\", "/").Replace("//", "/");
         }
 
         public string GetDirectoryName(string strPath)
@@ -823,7 +824,7 @@ namespace quameVik.Device
         public bool CopyToPhoneByAFC(string strPathOnPC, string strPathOnPhone, DataTransferEventHandler progressCallback, ref List<string> succeedListFile, ref bool blnCancel, ref ErrorType errType)
         {
             bool result = false;
-            if (this.CopyToPhone(this.wlWsHPDw7I, strPathOnPC, strPathOnPhone, progressCallback, ref succeedListFile))
+            if (this.CopyToPhone(this.wlWsHPDw7I, strPathOnPC, strPathOnPhone, progressCallback, ref succeedListFile, ref blnCancel))
             {
                 result = true;
             }
