@@ -890,6 +890,10 @@ namespace quameVik.Device
                     }
                     CoreFoundation.CoreFoundation.CFWriteStreamClose(stream);
                 }
+                if (stream != IntPtr.Zero)
+                {
+                    CoreFoundation.CoreFoundation.CFRelease(stream);
+                }
             }
             if (hMessage != IntPtr.Zero)
             {
