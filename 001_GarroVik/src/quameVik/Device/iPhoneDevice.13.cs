@@ -698,18 +698,26 @@ namespace quameVik.Device
                             // The device's final Complete status is read only after every chunk
                             // has been written. A short write returns false at once, without
                             // reading that reply.
-                            IntPtr bytes = Marshal.UnsafeAddrOfPinnedArrayElement(fileBuff, 0);
+                            GCHandle pinBuff = GCHandle.Alloc(fileBuff, GCHandleType.Pinned);
+                            IntPtr bytes = pinBuff.AddrOfPinnedObject();
                             int n = 0;
-                            // Uses a plain socket send when the connection has no SSL context, and
-                            // SSLWrite when it does. The bytes must go through the same channel
-                            // the service session uses.
-                            if (mobileImageMounterInterface == null || !mobileImageMounterInterface.IsSSLEnabled())
+                            try
                             {
-                                n = MobileDevice.send(JQSsTSrTuX, bytes, r, 0);
+                                // Uses a plain socket send when the connection has no SSL context, and
+                                // SSLWrite when it does. The bytes must go through the same channel
+                                // the service session uses.
+                                if (mobileImageMounterInterface == null || !mobileImageMounterInterface.IsSSLEnabled())
+                                {
+                                    n = MobileDevice.send(JQSsTSrTuX, bytes, r, 0);
+                                }
+                                else
+                                {
+                                    n = MobileDevice.SSLWrite(mobileImageMounterInterface.SslContext, bytes, r);
+                                }
                             }
-                            else
+                            finally
                             {
-                                n = MobileDevice.SSLWrite(mobileImageMounterInterface.SslContext, bytes, r);
+                                pinBuff.Free();
                             }
 
                             if (r != n)
