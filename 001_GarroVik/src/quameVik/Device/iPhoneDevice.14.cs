@@ -778,9 +778,8 @@ namespace quameVik.Device
                     if (nLength > 0)
                     {
                         Marshal.Copy(ptrBuffer, arrBytes, 0, nLength);
-                        // The whole 5 KB buffer is decoded, not just the received length, so bytes
-                        // left after the data come out as trailing characters in the string.
-                        strRet = Encoding.UTF8.GetString(arrBytes);
+                        // Only the received length of the buffer is decoded.
+                        strRet = Encoding.UTF8.GetString(arrBytes, 0, nLength);
                     }
                     // The unmanaged buffer is freed only on this path; an exception thrown before
                     // it leaves the buffer allocated.
