@@ -52,17 +52,16 @@ namespace quameVik.Device
                         var dicSyncDataTypeSizeBytes = arrayProgress[StringTable.Get(167942)] as Dictionary<object, object>;
                         if (dicSyncDataTypeSizeBytes != null)
                         {
-                            // Convert.ToInt32 throws OverflowException for sizes above
-                            // int.MaxValue (2,147,483,647 bytes). That exception ends the reader
-                            // through the outer catch.
+                            // Sizes above int.MaxValue (2,147,483,647 bytes) are capped at that
+                            // value.
                             if (dicSyncDataTypeSizeBytes.ContainsKey("Media"))
-                                AxAsjWl2GI.Media = Convert.ToInt32(dicSyncDataTypeSizeBytes["Media"]);
+                                AxAsjWl2GI.Media = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Media"]), int.MaxValue);
                             if (dicSyncDataTypeSizeBytes.ContainsKey("Ringtone"))
-                                AxAsjWl2GI.Ringtone = Convert.ToInt32(dicSyncDataTypeSizeBytes["Ringtone"]);
+                                AxAsjWl2GI.Ringtone = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Ringtone"]), int.MaxValue);
                             if (dicSyncDataTypeSizeBytes.ContainsKey("VoiceMemo"))
-                                AxAsjWl2GI.VoiceMemo = Convert.ToInt32(dicSyncDataTypeSizeBytes["VoiceMemo"]);
+                                AxAsjWl2GI.VoiceMemo = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["VoiceMemo"]), int.MaxValue);
                             if (dicSyncDataTypeSizeBytes.ContainsKey("Photo"))
-                                AxAsjWl2GI.Photo = Convert.ToInt32(dicSyncDataTypeSizeBytes["Photo"]);
+                                AxAsjWl2GI.Photo = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Photo"]), int.MaxValue);
                         }
                     }
                     else if (command == StringTable.Get(167482))
