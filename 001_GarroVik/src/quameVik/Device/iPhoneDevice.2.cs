@@ -176,11 +176,11 @@ namespace quameVik.Device
                         if (v.ContainsKey((Welmero._t("UIDeviceFamily"))))
                         {
                             object temp = v[Welmero._t("UIDeviceFamily")];
-                            // The check is for the exact runtime type Array, not a derived array
-                            // type. Two families give iPhoneAndiPad. A single family of 2 gives
+                            // The check accepts any array type, since the runtime type is always
+                            // a derived one. Two families give iPhoneAndiPad. A single family of 2 gives
                             // iPad, and any other array gives iPhone. For example, [1, 2] gives
                             // iPhoneAndiPad, [2] gives iPad and [1] gives iPhone.
-                            if (temp.GetType() == typeof(Array))
+                            if (temp is Array)
                             {
                                 Array families = temp as Array;
                                 if (families.Length == 2)
