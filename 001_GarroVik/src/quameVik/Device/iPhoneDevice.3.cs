@@ -386,7 +386,8 @@ namespace quameVik.Device
 
                                     if (iTranEvent.Cancel)
                                     {
-                                        DeleteFile(afc, pathOnPhone);
+                                        iphoneFile.Close();
+                                        DeleteFile(afc, strPathOnPhone);
                                         resultCode = -2;
                                         break;
                                     }
@@ -434,7 +435,7 @@ namespace quameVik.Device
                             if ((iphoneFile is iPhoneFile))
                             {
                                 iphoneFile.Close();
-                                DeleteFile(afc, pathOnPhone);
+                                DeleteFile(afc, strPathOnPhone);
                             }
                             if (resultCode > -1)
                             {
@@ -497,7 +498,7 @@ namespace quameVik.Device
 
             resultCode = PushFile(wlWsHPDw7I, packagePath, pathOnPhone, eventDataTrans, isSync);
 
-            if (resultCode != 1 && this.kA2s84qK5y == true)
+            if (resultCode != 1 && resultCode != -2 && this.kA2s84qK5y == true)
             {
                 resultCode = PushFile(nVVsGYZcLy, packagePath, "/Documents" + pathOnPhone, eventDataTrans, isSync);
             }
@@ -639,7 +640,8 @@ namespace quameVik.Device
 
                                         if (iTranEvent.Cancel)
                                         {
-                                            this.DeleteFile(afc, pathOnPhone);
+                                            iphoneFile.Close();
+                                            this.DeleteFile(afc, strPathOnPhone);
                                             resultCode = -2;
                                             break;
                                         }
@@ -684,7 +686,7 @@ namespace quameVik.Device
                             if ((iphoneFile is iPhoneFile))
                             {
                                 iphoneFile.Close();
-                                this.DeleteFile(afc, pathOnPhone);
+                                this.DeleteFile(afc, strPathOnPhone);
                             }
                         }
 
@@ -848,7 +850,7 @@ namespace quameVik.Device
 
                         if (dictOnPhone.ToLower().Contains(str3) && ((Dictionary<object, object>)dict)["relativePath"].ToString().ToLower() != str3)
                         {
-                            var dirOnPhone = tmpFolder + dictOnPhone.Substring(dictOnPhone.IndexOf(str3) + 1 + str3.Length - 1).Replace("/", Path.DirectorySeparatorChar.ToString());
+                            var dirOnPhone = tmpFolder + dictOnPhone.Substring(dictOnPhone.ToLower().IndexOf(str3) + 1 + str3.Length - 1).Replace("/", Path.DirectorySeparatorChar.ToString());
                             var path = iPhoneTmpFolder + Path.DirectorySeparatorChar + ((Dictionary<object, object>)dict)["relativePath"].ToString();
 
                             if (Directory.Exists(path))
@@ -912,9 +914,9 @@ namespace quameVik.Device
                 return;
             }
 
-            var dictionary = (Dictionary<object, object>)CoreFoundation.ReadPlist_managed(s);
+            var dictionary = CoreFoundation.ReadPlist_managed(s) as Dictionary<object, object>;
 
-            if (!dictionary.ContainsKey("softwareVersionBundleId"))
+            if (dictionary == null || !dictionary.ContainsKey("softwareVersionBundleId"))
             {
                 return;
             }
