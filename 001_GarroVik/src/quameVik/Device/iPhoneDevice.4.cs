@@ -539,12 +539,12 @@ namespace quameVik.Device
                 {
                     TalkingStatusEventHandler handler = Marshal.GetDelegateForFunctionPointer(pUserInfo, typeof(TalkingStatusEventHandler)) as TalkingStatusEventHandler;
                     Dictionary<object, object> dictionary = CoreFoundation.ManagedTypeFromCFType(record) as Dictionary<object, object>;
-                    if ((dictionary != null) && dictionary.ContainsKey(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x222FC)))
+                    if (dictionary != null)
                     {
                         if (dictionary.ContainsKey(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x135D0)))
                         {
                             TalkingStatusEventArgs e;
-                            int percent = Convert.ToInt32(dictionary[E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x222FC)]);
+                            int percent = dictionary.ContainsKey(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x222FC)) ? Convert.ToInt32(dictionary[E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x222FC)]) : 0;
                             string str = dictionary[E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x135D0)].ToString();
                             kApplicationStatus status = kApplicationStatus.None;
                             try
