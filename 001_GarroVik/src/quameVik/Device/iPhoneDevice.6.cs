@@ -225,7 +225,7 @@ namespace quameVik.Device
                 // Ssq1nNeqmB holds the byte count from the last report, so the speed covers only
                 // the span since then. For example, 5 MB more after 2 s shows 2.5 MB/s.
                 long movedSizeBytes = dataSize - Ssq1nNeqmB;
-                W4u1Zo0p2V.Speed = Utility.FormatFileSize(Convert.ToInt64(movedSizeBytes / itv.TotalSeconds)) + "/s";
+                W4u1Zo0p2V.Speed = Utility.FormatFileSize(Convert.ToInt64(itv.TotalSeconds > 0 ? movedSizeBytes / itv.TotalSeconds : 0)) + "/s";
                 Ssq1nNeqmB = dataSize;
 
                 AgS1AIseQU = DateTime.Now;
@@ -824,15 +824,16 @@ namespace quameVik.Device
             string strManifestMBDB = Path.Combine(strBackupFolderTo, "Manifest.mbdb");
             try
             {
-                // Files are copied only when present, without overwrite. Any exception makes the
-                // result false, even if some copies already went through.
+                // Files are copied only when present, without overwrite except Manifest.plist,
+                // which step 1 already copied. Any exception makes the result false, even if some
+                // copies already went through.
                 if (File.Exists(strInfoPlist))
                 {
                     File.Copy(strInfoPlist, Path.Combine(strBackupFolderWeixin, "Info.plist"));
                 }
                 if (File.Exists(strManifestPlist))
                 {
-                    File.Copy(strManifestPlist, Path.Combine(strBackupFolderWeixin, "Manifest.plist"));
+                    File.Copy(strManifestPlist, Path.Combine(strBackupFolderWeixin, "Manifest.plist"), true);
                 }
                 if (File.Exists(strManifestMBDB))
                 {
