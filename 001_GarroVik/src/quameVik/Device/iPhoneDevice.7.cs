@@ -442,9 +442,14 @@ namespace quameVik.Device
             }
             List<MBFileRecord> list = new List<MBFileRecord>();
             List<MBFileRecord> list2 = mbdb.Reload(strDesPath);
+            if (list2 == null)
+            {
+                Common.LogException("BackItUp.mbdb.Reload file return null", "ChangeWeixinBackupIdentify");
+                return false;
+            }
             SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider();
             // An empty manifest writes no database, but the plists below are still carried over
-            // and true is returned. Reload returning null would throw here, outside the try.
+            // and true is returned. Reload returning null returns false above.
             if (list2.Count > 0)
             {
                 foreach (MBFileRecord current in list2)
