@@ -408,8 +408,8 @@ namespace quameVik.Device
 
                     // The host is marked as trusted on Wi-Fi connections, and on cable only when
                     // the lockdown object uses pair-file trust.
-                    if (DP6sluOpgr == ConnectMode.WIFI
-                        || (lockdown != null && lockdown.UsePairFileTrust())
+                    if (lockdown != null
+                        && (DP6sluOpgr == ConnectMode.WIFI || lockdown.UsePairFileTrust())
                         )
                     {
                         MobileDeviceMethod.lockdownSetTrusted(ioHandle, lockdown.PairRecordplistTrustHost());
@@ -570,6 +570,8 @@ namespace quameVik.Device
                     if (blnIOS12AbovevOS())
                     {
                         this.JT9UFRBVgl = kAMDError.kAMDiTunesVersionTooLow;
+                        T1BsDtWc1x = false;
+                        this.Disconnect();
                         return success;
                     }
 
