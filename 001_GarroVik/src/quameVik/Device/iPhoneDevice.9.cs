@@ -943,6 +943,10 @@ namespace quameVik.Device
 		{
 			if(t5vU3oMZZI == null || reload)
 			{
+				if(reload)
+				{
+					t5vU3oMZZI = null;
+				}
 				LoadTuiInfo();
 			}
 			return t5vU3oMZZI;
@@ -952,6 +956,10 @@ namespace quameVik.Device
 		{
 			if(t5vU3oMZZI == null || reload)
 			{
+				if(reload)
+				{
+					t5vU3oMZZI = null;
+				}
 				LoadTuiInfo();
 			}
 			return lJRURaUF1f;
@@ -961,6 +969,10 @@ namespace quameVik.Device
 		{
 			if(tmgUu8BhIZ == DateTime.MinValue || reload)
 			{
+				if(reload)
+				{
+					t5vU3oMZZI = null;
+				}
 				LoadTuiInfo();
 			}
 			return tmgUu8BhIZ;
