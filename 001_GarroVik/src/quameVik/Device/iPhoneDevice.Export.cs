@@ -314,9 +314,13 @@ namespace quameVik.Device
         public bool DownFromPhone(IntPtr afcHandle, string fileOnPhone, string fileOnPC, quameVik.CoreFoundation.DataTransferEventHandler progressCallback, ref List<string> succeedListFile, ref bool blnCancel)
         {
             bool ret;
-            // An existing local file is deleted before anything is checked on the phone. If the
-            // phone path then turns out to be missing, the local file is already gone. If the
-            // local file cannot be deleted, the method returns false.
+            // The phone path is checked first, so a missing phone path leaves the local file
+            // untouched. An existing local file is then deleted. If the local file cannot be
+            // deleted, the method returns false.
+            if (!this.Exists(afcHandle, fileOnPhone))
+            {//检查文件夹
+                return false;
+            }
             if (System.IO.File.Exists(fileOnPC))
             { //如果电脑上的文件已存在，先删除
                 try
@@ -329,10 +333,6 @@ namespace quameVik.Device
                 }
             }
 
-            if (!this.Exists(afcHandle, fileOnPhone))
-            {//检查文件夹
-                return false;
-            }
             ret = true;
             byte[] buffer = null;
             string strErrMsg = string.Empty;
@@ -553,8 +553,8 @@ namespace quameVik.Device
         public System.IO.MemoryStream ReadFileFromPhone(IntPtr afcHandle, string fileOnPhone, quameVik.CoreFoundation.DataTransferEventHandler progressCallback)
         {
             // The method returns null when the path is missing, when the path is a folder, or when
-            // the phone file cannot be opened or read. After a cancel or a read error inside the
-            // loop, it returns the stream with whatever bytes arrived.
+            // the phone file cannot be opened or read, including a read error inside the loop.
+            // After a cancel, it returns the stream with whatever bytes arrived.
             if (!this.Exists(afcHandle, fileOnPhone))
             {//检查文件夹
                 return null;
@@ -633,6 +633,7 @@ namespace quameVik.Device
                     catch (Exception)
                     {
                         if (phoneFile != null) phoneFile.Close();
+                        msMemory = null;
                     }
                 }
                 catch (Exception exp)
@@ -749,6 +750,7 @@ namespace quameVik.Device
                     if (MobileDevice.AFC2GetFileInfo(afcHandle, ptrPath, ref objInfo) == 0)
                     {
                         ret = true;
+                        MobileDevice.AFCKeyValueClose(objInfo);
                     }
                 }
                 else if (MobileDevice.AFCFileInfoOpen(afcHandle, ptrPath, ref objInfo, ref iFileHandle) == 0)
@@ -807,8 +809,8 @@ namespace quameVik.Device
             string sKey = string.Empty;
             string sValue = string.Empty;
 
-            // Attributes are read only when sTps366MAn is set. Otherwise the result stays false
-            // and objInfo is built from an empty attribute text.
+            // Attributes are read only when sTps366MAn is set. Otherwise the path counts as a
+            // folder if it can be opened as one, and objInfo is built from an empty attribute text.
             if (this.sTps366MAn)
             {
                 if (MobileDevice.AFC2GetFileInfo(afcHandle, pPath, ref objHandle) != 0)
@@ -860,6 +862,15 @@ namespace quameVik.Device
                 }
 
                 MobileDevice.AFCKeyValueClose(objHandle);
+            }
+            else
+            {
+                IntPtr iDirHandle = IntPtr.Zero;
+                if (MobileDevice.AFCDirectoryOpen(afcHandle, pPath, ref iDirHandle) == 0)
+                {
+                    ret = true;
+                    MobileDevice.AFCDirectoryClose(afcHandle, iDirHandle);
+                }
             }
 
             objInfo = new iPhoneFileInfo(sInField, ret, this.cpwsziPWOm, strPath);
