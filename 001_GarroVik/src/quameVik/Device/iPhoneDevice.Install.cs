@@ -115,12 +115,13 @@ namespace quameVik.Device
                         nowTime = DateTime.Now;
                         result = win32.SecureTransferPath(wlWsHPDw7I, G12s016flK, zUrl, zDic, c, dataTransferEventCallBackPtr);
                         Console.WriteLine("CopyPackgeTimeToValut:" + DateTime.Now.Subtract(nowTime).TotalSeconds.ToString());
-                        // A zero result is the only exit from this loop on this route. Each
-                        // non-zero result raises an upload failure event before the next attempt.
+                        // A zero result exits this loop on this route. A non-zero result raises an
+                        // upload failure event and ends the install.
                         if (result == 0) break;
                         eventHandle?.Invoke(this,
                             new InstallApplicationEventArgs(InstallapplicationProgress.InstallFailed,
                                 InstallFailureType.InstallFailureUpload, "文件上传失败。"));
+                        return false;
                     }
 
                     /// 安装应用程序
@@ -372,9 +373,17 @@ namespace quameVik.Device
             {
                 // UTF-16 bytes are used because CFStringCreateWithCharacters takes UniChar data.
                 var bytes = Encoding.Unicode.GetBytes(path);
-                var floatpin =
-                    Marshal.UnsafeAddrOfPinnedArrayElement(bytes, 0);
-                var cfString = CoreFoundation.CFStringCreateWithCharacters(IntPtr.Zero, floatpin, bytes.Length);
+                var pinHandle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+                IntPtr cfString;
+                try
+                {
+                    var floatpin = pinHandle.AddrOfPinnedObject();
+                    cfString = CoreFoundation.CFStringCreateWithCharacters(IntPtr.Zero, floatpin, path.Length);
+                }
+                finally
+                {
+                    pinHandle.Free();
+                }
                 if (cfString != IntPtr.Zero)
                 {
                     var temp = CoreFoundation.CFURLCreateWithFileSystemPath(IntPtr.Zero, cfString,
@@ -764,7 +773,8 @@ namespace quameVik.Device
                 zdic.Add("ShadowParentKey", false);
                 var optDict = CoreFoundation.CFTypeFromManagedType(zdic);
 
-                var callBack = Marshal.GetFunctionPointerForDelegate(new TransferCallbackDelegate(TransferCallback));
+                var transferDelegate = new TransferCallbackDelegate(TransferCallback);
+                var callBack = Marshal.GetFunctionPointerForDelegate(transferDelegate);
 
                 try
                 {
@@ -776,6 +786,7 @@ namespace quameVik.Device
                 {
                     Debug.Print(ex.ToString());
                 }
+                GC.KeepAlive(transferDelegate);
 
                 ATHostConnectionSendFileProgress(pkgInfo.Identifier, AssetType.Application, 0, 1);
             }
