@@ -133,7 +133,7 @@ namespace quameVik.Device
                             if (passwd == BackupType.Backup_Weixin)
                             {
                                 // The hashed name is built from the chat-app domain, a '-' and the
-                                // device path starting one character after "Documents". It is
+                                // device path starting at "Documents". It is
                                 // compared with the local file name to decide whether the file is
                                 // kept.
                                 int iPos = devicePath.IndexOf(@"Documents", StringComparison.OrdinalIgnoreCase);
@@ -141,7 +141,7 @@ namespace quameVik.Device
                                 // "Documents" goes to the else branch.
                                 if (iPos > 0)//微信，包括掌上微信，docs开头的路径
                                 {
-                                    string sPath = devicePath.Substring(iPos + 1);
+                                    string sPath = devicePath.Substring(iPos);
                                     string sFullPath = string.Format(@"{0}-{1}", mWeixinDomain, sPath);
                                     string shaFilePath = Common.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(sFullPath)));
                                     if (Path.GetFileName(localPath) == shaFilePath)
@@ -221,7 +221,7 @@ namespace quameVik.Device
                                     int ipos = devicePath.IndexOf(@"Documents", StringComparison.OrdinalIgnoreCase);
                                     if (ipos > 0)
                                     {
-                                        string sPath = devicePath.Substring(ipos + 1);
+                                        string sPath = devicePath.Substring(ipos);
                                         string sFullPath = string.Format(@"{0}-{1}", mWeixinDomain, sPath);
                                         string shaFilePath = Common.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(sFullPath)));
                                         if (Path.GetFileName(localPath) == shaFilePath)
