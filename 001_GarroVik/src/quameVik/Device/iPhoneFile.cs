@@ -143,12 +143,20 @@ namespace quameVik.Device
 			// slice copied into a fresh array first.
 			if (offset == 0)
 			{
-				uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.lj4OxEc97i(this.v_AfcHandle, this.v_Handle, buffer, (uint)count);
+				int status = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.lj4OxEc97i(this.v_AfcHandle, this.v_Handle, buffer, (uint)count);
+				if (status != 0)
+				{
+					throw new IOException("AFCFileRefWrite failed: " + status);
+				}
 				return;
 			}
 			byte[] array = new byte[count];
 			Buffer.BlockCopy(buffer, offset, array, 0, count);
-			uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.lj4OxEc97i(this.v_AfcHandle, this.v_Handle, array, (uint)count);
+			int num = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.lj4OxEc97i(this.v_AfcHandle, this.v_Handle, array, (uint)count);
+			if (num != 0)
+			{
+				throw new IOException("AFCFileRefWrite failed: " + num);
+			}
 		}
 
 		public override long Seek(long offset, SeekOrigin origin)
@@ -288,7 +296,7 @@ namespace quameVik.Device
 
 		public static iPhoneFile OpenRead(iPhoneDevice phone, IntPtr afcHandle, string path)
 		{
-			return iPhoneFile.Open(phone, afcHandle, path, FileAccess.ReadWrite);
+			return iPhoneFile.Open(phone, afcHandle, path, FileAccess.Read);
 		}
 
 		public static iPhoneFile OpenWrite(iPhoneDevice phone, string path)
