@@ -69,8 +69,8 @@ namespace quameVik.Device
 			this._ifmt = "";
 			this._linkTarget = "";
 			this._attributes = "";
-			this._filePath = string.Empty;
-			this._isDirectory = false;
+			this._filePath = info.FullName;
+			this._isDirectory = true;
 			// _timeZone is still 0 here, so nothing is subtracted. The seconds are truncated
 			// before being scaled. For example, 1.7 s becomes 1 s, which becomes 1000000000 ns.
 			this._birthtime = (long)info.CreationTime.Subtract(DateTime.Parse("1970-01-01 00:00:00")).TotalSeconds * 1000000000L - this._timeZone;
@@ -85,7 +85,7 @@ namespace quameVik.Device
 			this._ifmt = "";
 			this._linkTarget = "";
 			this._attributes = "";
-			this._filePath = string.Empty;
+			this._filePath = info.FullName;
 			this._size = info.Length.ToString();
 			this._isDirectory = false;
 			this._birthtime = (long)info.CreationTime.Subtract(DateTime.Parse("1970-01-01 00:00:00")).TotalSeconds * 1000000000L - this._timeZone;
