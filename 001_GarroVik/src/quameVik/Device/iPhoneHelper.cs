@@ -24,19 +24,18 @@ namespace quameVik.Device
 		public static DateTime ConvertTimeToPhone(
 			DateTime dtPc)
 		{
-			// Subtracts the whole hours of the local offset: with an offset of +8:00, 14:00 on the
+			// Subtracts the local offset, minutes included: with an offset of +8:00, 14:00 on the
 			// computer becomes 06:00 on the phone. The DateTime kind is not changed.
-			return dtPc.AddHours(
-				Convert.ToDouble(-timeZoneOffset.Hours));
+			return dtPc.Subtract(timeZoneOffset);
 		}
 		// Convert phone time to local time.
 		public static DateTime ConvertTimeToPc(
 			DateTime dtPhone)
 		{
-			// Only the whole-hour part of the offset is applied, so a zone such as UTC+5:30 shifts
-			// by 5 hours and the 30 minutes are lost. The same holds for the reverse conversion,
-			// so the two calls undo each other.
-			return dtPhone.AddHours(timeZoneOffset.Hours);
+			// The full offset is applied, so a zone such as UTC+5:30 shifts by 5 hours and
+			// 30 minutes. The same holds for the reverse conversion, so the two calls undo each
+			// other.
+			return dtPhone.Add(timeZoneOffset);
 		}
 
 		// Convert string to ContentType
