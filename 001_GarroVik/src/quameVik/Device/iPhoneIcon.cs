@@ -891,7 +891,8 @@ namespace quameVik.Device
 			if(page==null)
 			{
 				page=new IconPage();
-				page.Index=mListIconPages.Count;
+				page.Index=list.Count;
+				list.Add(page);
 			}
 			return page;
 		}
