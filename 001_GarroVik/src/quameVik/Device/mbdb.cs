@@ -900,10 +900,9 @@ where fileid like '%{0}/%'";
                     {
                         foreach (string strDel in listDelItem)
                         {
-                            // Matching is by prefix on the phone path; the length check keeps a
-                            // removal path ending in "/" from dropping only part of a shorter
-                            // path.
-                            if (mbfile.PathOnPhone.StartsWith(strDel) && mbfile.PathOnPhone.TrimEnd('/').Length >= strDel.TrimEnd('/').Length)
+                            // Matching is by prefix on the phone path; the prefix must end at a
+                            // "/" or at the end of the path, so sibling entries are kept.
+                            if (mbfile.PathOnPhone.StartsWith(strDel) && (strDel.EndsWith("/") || mbfile.PathOnPhone.Length == strDel.Length || mbfile.PathOnPhone[strDel.Length] == '/'))
                             {
                                 Console.WriteLine(mbfile.PathOnPhone);
                                 isIgnore = true;
