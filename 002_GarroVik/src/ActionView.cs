@@ -239,11 +239,12 @@ namespace GarroVik
             if (this.CanClick && this.Activated != null)
             {
                 ActionViewEventArgs args = new ActionViewEventArgs();
-                if (theEvent.LocationInWindow.X <= this.Frame.Width / 3)
+                var location = this.ConvertPointFromView(theEvent.LocationInWindow, null);
+                if (location.X <= this.Frame.Width / 3)
                 {
                     args.Orietation = RotationOrietation.Left;
                 }
-                else if (theEvent.LocationInWindow.X >= this.Frame.Width - (this.Frame.Width / 3))
+                else if (location.X >= this.Frame.Width - (this.Frame.Width / 3))
                 {
                     args.Orietation = RotationOrietation.Right;
                 }
