@@ -270,7 +270,7 @@ namespace GarroVik
 					rc = rc + thisRecvDataLen;
 					// Stops once the requested count is reached. A zero-byte receive adds nothing,
 					// so the loop then ends only through the timeout.
-					if (rc >= needRecvDataLen) { break; }
+					if (rc >= dataLen) { break; }
 					needRecvDataOffset = needRecvDataOffset + thisRecvDataLen;
 					needRecvDataLen = needRecvDataLen - thisRecvDataLen;
 					var ts = DateTime.Now.Subtract(date);
@@ -391,7 +391,7 @@ namespace GarroVik
 			}
 			// The next port is one above the highest forwarded port. Example: with forwards 49191
 			// and 49192 it returns 49193 and stores that as PortPC.
-			if (port != PortPC) { PortPC = port + 1; }
+			if (mDictPort.ContainsValue(port)) { PortPC = port + 1; }
 			return PortPC;
 		}
 
