@@ -71,8 +71,8 @@ namespace GarroVik
                     initControls();
                     initControlImages();
                     // Titles run last, after initControls has set up txtPrompt1. The code shown
-                    // here comes from DeployCode as it is at that moment, so a value fetched later
-                    // in the background does not appear until this method runs again.
+                    // here comes from DeployCode as it is at that moment. A value fetched later
+                    // in the background is shown once that fetch succeeds.
                     initControlTitles();
                 }
             } catch (Exception ex) {
@@ -165,10 +165,12 @@ namespace GarroVik
                 return;
             }
 
-            // Only a failed request is reported. A success that still leaves the account
-            // undeployed shows nothing here.
+            // Only a failed request is reported; a success refreshes the step text with the
+            // fetched code while the window is open.
             if (result == (int)BDActionResult.Fail) {
                 guidTip.ShowTip("afterGetUserPackapk",this.viewMain, "load_fail_description".LocalString(), (int)PopoverType.Succeed);
+            } else if (result == (int)BDActionResult.Succeed && !IsClosedWindow) {
+                initControlTitles();
             }
         }
 
