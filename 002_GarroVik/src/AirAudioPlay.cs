@@ -65,6 +65,10 @@ namespace GarroVik
 			// 播放
 			var url = NSUrl.FromFilename (task.FilePath);
 			_player = AVAudioPlayer.FromUrl (url);
+			if (_player == null) {
+				playNext (task, autoPlay);
+				return;
+			}
 			_player.Play ();
 			// The handler is attached after Play starts; each new player gets its own handler.
 			_player.FinishedPlaying += (sender, e) => {
