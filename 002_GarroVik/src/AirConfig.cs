@@ -285,6 +285,7 @@ namespace GarroVik
         public void Reset()
         {
             _airConfigFile.DeleteFile();
+            _airConfigDict = null;
             this.Default();
         }
 
