@@ -1498,6 +1498,8 @@ namespace GarroVik
 		{
 			try
 			{
+				lock (mTasks)
+				{
 				mTasks.Enqueue(new AirDataCollectorCommonTask(handler, objData));
 				if (!_dataCollectorThd.IsALiveExt())
 				{
@@ -1510,6 +1512,7 @@ namespace GarroVik
 						IsBackground = true
 					};
 					_dataCollectorThd.Start();
+				}
 				}
 			}
 			catch (Exception ex)
@@ -1539,12 +1542,22 @@ namespace GarroVik
 		{
 			try
 			{
-				while (mTasks.Count > 0)
+				while (true)
 				{
 					try
 					{
 						AirDataCollectorCommonTask task = null;
-						mTasks.TryDequeue(out task);
+						lock (mTasks)
+						{
+							// The worker gives up its place under the lock, so an AddTask that
+							// finds the queue empty here starts a new one.
+							if (mTasks.Count == 0)
+							{
+								_dataCollectorThd = null;
+								break;
+							}
+							mTasks.TryDequeue(out task);
+						}
 						if (task != null)
 						{
 							// A retried task waits about one second before running again. The wait
@@ -1560,7 +1573,7 @@ namespace GarroVik
 							if (!success && task.CurrentRetry < MAX_RETYR)
 							{
 								task.CurrentRetry++;
-								mTasks.Enqueue(task);
+								lock (mTasks) mTasks.Enqueue(task);
 							}
 						}
 					}
