@@ -1214,15 +1214,15 @@ namespace GarroVik
 		}
 
 		public void RemovePid(string pid) {
-			mPids.Removes((aa) => {
+			mPids?.Removes((aa) => {
 				return aa.Compare(pid);
 			});
 		}
 
 		public bool ExistsPid(string pid) {
-			return mPids.Exists((aa) => {
+			return mPids?.Exists((aa) => {
 				return aa.Compare(pid);
-			});
+			}) == true;
 		}
 
 		public void Wakeup(string fromWhere = "") {
