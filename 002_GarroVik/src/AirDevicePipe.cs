@@ -116,6 +116,16 @@ namespace GarroVik
 
             Log.Debug("AirDevicePipe.openSocket -> name: {0}, status: {1}, url = {2}, from: {3}, RunTimestamp: {4}", _device.Info, _wsStatus, url, fromModule, _runTimestamp);
 
+            if (_ws != null)
+            {
+                _ws.Opened -= ws_Opened;
+                _ws.Closed -= ws_Closed;
+                _ws.Error -= ws_Error;
+                _ws.MessageReceived -= ws_MessageReceived;
+                _ws.DataReceived -= ws_DataReceived;
+                if (_ws.IsAlive()) { _ws.Close(); }
+            }
+
             _ws = new WebSocket(url, "",
                 (List<KeyValuePair<string, string>>)null,
                 (List<KeyValuePair<string, string>>)null,
@@ -1432,6 +1442,7 @@ namespace GarroVik
                 do
                 {
                     if (_tmrRSHeartBeat == null) { return; }
+                    rsheartBeartSuccess = false;
                     sendRSHeartbeat();
                     rsheartBeatWaitDone.WaitOne(3 * 1000);
                     if (rsheartBeartSuccess) { break; }
