@@ -26,12 +26,14 @@ namespace GarroVik
         private AirFileTransItem _currDownload;
         private AirFileTransItem _currUpload;
         /// <summary>
-        /// Queues are touched by the worker loops, the callback chain and the UI without a lock, so
-        /// callers should not run the polling loops and the chained tasks for the same direction at
-        /// once.
+        /// Queues are touched by the worker loops, the callback chain and the UI; only the download
+        /// chain and the UI share a lock, so callers should not run the polling loops and the
+        /// chained tasks for the same direction at once.
         /// </summary>
         private Queue<AirFileTransItem> _queueDownload = new Queue<AirFileTransItem>();
         private Queue<AirFileTransItem> _queueUpload = new Queue<AirFileTransItem>();
+        private readonly object _downloadQueueLock = new object();
+        private bool _downloadRunning = false;
         private int _uploadCurrentIndex = 0;
         private int _uploadTotalCount = 0;
         private int _uploadCompletedCount = 0;
@@ -1125,22 +1127,38 @@ namespace GarroVik
             }
             List<AirFileTransItem> downloadfiles = new List<AirFileTransItem>();
             AirFileBatchAttrible transInfo = new AirFileBatchAttrible();
-            nodes.ForEach(obj =>
+            bool startNew;
+            lock (_downloadQueueLock)
             {
-                AirFileTransItem transItem = new AirFileTransItem(obj, destPath)
+                nodes.ForEach(obj =>
                 {
-                    DestNode = obj,
-                    SourceFile = obj.FullName,
-                    IsDirectory = obj.IsDirectory,
-                    FileSize = obj.Size,
-                    TransType = FileTransTypeEnum.Download,
-                    TransInfo = transInfo
-                };
-                downloadfiles.Add(transItem);
-                _queueDownload.Enqueue(transItem);
-            });
+                    AirFileTransItem transItem = new AirFileTransItem(obj, destPath)
+                    {
+                        DestNode = obj,
+                        SourceFile = obj.FullName,
+                        IsDirectory = obj.IsDirectory,
+                        FileSize = obj.Size,
+                        TransType = FileTransTypeEnum.Download,
+                        TransInfo = transInfo
+                    };
+                    downloadfiles.Add(transItem);
+                    _queueDownload.Enqueue(transItem);
+                });
+                startNew = !_downloadRunning;
+                if (startNew)
+                {
+                    _downloadRunning = true;
+                }
+                else
+                {
+                    _downloadTotalCount += downloadfiles.Count;
+                }
+            }
             OnCallback(new AirFileOperateArgs() { Tag = downloadfiles, Operate = AirFileOperateEnum.Download, State = AirCloudStateEnum.AddNew });
-            startDonlowad();
+            if (startNew)
+            {
+                startDonlowad();
+            }
         }
 
         private void startDonlowad()
@@ -1985,16 +2003,29 @@ namespace GarroVik
 
         private void doDownloadTask()
         {
-            if (_queueDownload.Count > 0)
+            AirFileTransItem next = null;
+            lock (_downloadQueueLock)
             {
-                _currDownload = _queueDownload.Dequeue();
-                if (_currDownload.Parent == null)
+                if (_queueDownload.Count > 0)
                 {
-                    _downloadCurrentIndex++;
+                    next = _queueDownload.Dequeue();
+                    _currDownload = next;
+                    if (next.Parent == null)
+                    {
+                        _downloadCurrentIndex++;
+                    }
                 }
+                else
+                {
+                    _currDownload = null;
+                    _downloadRunning = false;
+                }
+            }
+            if (next != null)
+            {
                 // This path chains items through callbacks: each Completed or WillSkip event in
                 // OnCallback dequeues the next item. An empty queue finishes the batch.
-                doDownloadTaskThread(_currDownload);
+                doDownloadTaskThread(next);
             }
             else
             {
@@ -2117,14 +2148,17 @@ namespace GarroVik
                                 // Children are placed before the items already waiting, so the
                                 // folder's files are processed right after the folder itself. The
                                 // queue is cleared and refilled in that order.
-                                tmpQueues.AddRange(_queueDownload.ToArray());
-                                task.TotalFileSize = 0;
-                                task.MaxFileSize = 0;
-                                _queueDownload.Clear();
-                                tmpQueues.ForEach(obj =>
+                                lock (_downloadQueueLock)
                                 {
-                                    _queueDownload.Enqueue(obj);
-                                });
+                                    tmpQueues.AddRange(_queueDownload.ToArray());
+                                    task.TotalFileSize = 0;
+                                    task.MaxFileSize = 0;
+                                    _queueDownload.Clear();
+                                    tmpQueues.ForEach(obj =>
+                                    {
+                                        _queueDownload.Enqueue(obj);
+                                    });
+                                }
                             }
                             task.TransState = AirCloudStateEnum.Completed;
                             // Reporting Completed here triggers the next dequeue through
@@ -2234,11 +2268,19 @@ namespace GarroVik
         /// </summary>
         private void doFinishDownload()
         {
-            _currDownload = null;
-            var refreshDownloads = _refreshDownloads != null ? _refreshDownloads.ToList() : new List<string>();
-            if (_queueDownload != null)
+            List<string> refreshDownloads;
+            lock (_downloadQueueLock)
             {
-                _queueDownload.Clear();
+                if (_downloadRunning)
+                {
+                    _currDownload = null;
+                    if (_queueDownload != null)
+                    {
+                        _queueDownload.Clear();
+                    }
+                    _downloadRunning = false;
+                }
+                refreshDownloads = _refreshDownloads != null ? _refreshDownloads.ToList() : new List<string>();
             }
             OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.Finish)
             {
@@ -2264,6 +2306,10 @@ namespace GarroVik
                 _refreshDownloads = new List<string>();
             }
 
+            lock (_downloadQueueLock)
+            {
+                _downloadRunning = true;
+            }
             _downloadCurrentIndex = 0;
             _downloadCompletedCount = 0;
             // Only top-level items are counted, so the displayed total ignores files found inside
@@ -3737,7 +3783,7 @@ namespace GarroVik
             var sortlist = new List<AirFileNode>();
             if (nodes.Any(a => a.IsDirectory))
             {
-                var array = nodes.Where(a => a.IsDirectory);
+                var array = nodes.Where(a => a.IsDirectory).OrderBy(a => a.FullName, StringComparer.OrdinalIgnoreCase).ToList();
                 var temp = array.First();
                 sortlist.Add(temp);
                 foreach (var n in array)
