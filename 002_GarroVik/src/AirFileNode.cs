@@ -1152,7 +1152,7 @@ namespace GarroVik
                         }
                         if (includeSubPath && x.Children != null && x.Children.Count > 0)
                         {
-                            temp = searchNode(x, fullName, true);
+                            temp = searchNode(x, fullName, true, searchCallback);
                         }
                         if (temp != null)
                         {
