@@ -464,6 +464,7 @@ namespace GarroVik
                             if (length < _args.FileSize && length < 100 && _args.Operate != AirFileOperateEnum.DownloadThumbnail)
                             {
                                 close(AirCloudStateEnum.NetWorkError, "", "AirFileTransConnectionDataDelegate.ReceivedResponse");
+                                return;
                             }
                             else
                             {
@@ -475,7 +476,7 @@ namespace GarroVik
                     }
 
                     // The state is never changed from Begin above, so the temp file is always
-                    // recreated here, even after a network error close.
+                    // recreated here once the response has been accepted.
                     if (state == AirCloudStateEnum.Begin)
                     {
                         _args.TempFile.DeleteFile();
