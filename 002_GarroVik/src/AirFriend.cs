@@ -23,8 +23,8 @@ namespace GarroVik
             NickName = string.Empty;
             IsVerifying = false;
             IsDeleting = false;
-            // New friends count as refused until Convert reads a status saying otherwise.
-            IsRefuse = true;
+            // New friends count as not refused until Convert reads a status saying otherwise.
+            IsRefuse = false;
             IsValid = false;
             TransferFrom = AirTransferFrom.Friend;
             // Null when no user is signed in.
