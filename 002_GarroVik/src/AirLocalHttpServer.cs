@@ -85,6 +85,7 @@ namespace GarroVik
 							}
 							else
 							{
+								listener.Close();
 								break;
 							}
 							
