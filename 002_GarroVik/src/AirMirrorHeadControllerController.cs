@@ -869,9 +869,9 @@ namespace GarroVik
                 airmirror.IsInline = true;
                 if (oldWindow != null)
                 {
-                    // The separate window is released when closed and disposed, so it does not
-                    // outlive the move back.
-                    oldWindow.ReleasedWhenClosed = true;
+                    // The separate window is closed and disposed, so it does not outlive the move
+                    // back.
+                    oldWindow.ReleasedWhenClosed = false;
                     oldWindow.Close();
                     oldWindow.Dispose();
                 }
