@@ -35,15 +35,15 @@ namespace GarroVik
 			}
 
 			try {
+				// isProgressing is raised for the duration of the layout and lowered in finally,
+				// so it returns to its prior value even when layout throws; other code can read a
+				// nonzero value as "layout in progress".
+				isProgressing++;
 				if(_guidTip != null)
 				{
 					_guidTip?.Resize ();
 				}
 				resizelblOperateTip ();
-				// isProgressing is raised for the duration of the layout and lowered in finally,
-				// so it returns to its prior value even when layout throws; other code can read a
-				// nonzero value as "layout in progress".
-				isProgressing++;
 
 				// In screenshot view the layout uses the stored display rectangle, falling back to
 				// the device's display resolution when that rectangle is empty.
@@ -649,9 +649,8 @@ namespace GarroVik
 			NSImage exitImage;
 			var viewButton = button.ToObject<tbHanderButton>();
 			viewButton.IsSpecial = screenIsReady;
-			// The frame gets the raw width argument, so a width of 0 makes the button zero-wide
-			// even though buttonWidth fell back to the frame width.
-			viewButton.SetFrameSize (new CGSize (width, viewButton.Frame.Height));
+			// The frame gets buttonWidth, so a width of 0 keeps the button's current width.
+			viewButton.SetFrameSize (new CGSize (buttonWidth, viewButton.Frame.Height));
 			// In the screen-ready style the background image is sliced 15 on each edge and the
 			// method returns early, so the round-image styling below is not applied.
 			if (screenIsReady) {
