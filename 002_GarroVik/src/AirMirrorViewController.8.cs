@@ -47,7 +47,7 @@ namespace GarroVik
             // window, focus returns to this controller so key events reach the mirror view again.
             if (state && View.Window != null)
             {
-                scrvContent.BecomeFirstResponder();             // 使 txtContent 成为主响应者
+                View.Window.MakeFirstResponder(txtContent);             // 使 txtContent 成为主响应者
                 // Cleared on each show so text left from the last session is not sent again.
                 txtContent.Value = string.Empty;
             }
