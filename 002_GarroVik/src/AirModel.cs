@@ -740,27 +740,27 @@ namespace GarroVik
 		SFDeleteHistoryTask=25000018,
 
 		/// <summary>
-		/// DeleteFileTask is 26000000, but the DT entries below it are numbered in the 25000000
+		/// DeleteFileTask is 26000000, and the DT entries below it are numbered in the 26000000
 		/// range.
 		/// </summary>
 		DeleteFileTask = 26000000,
-		DTCreateNewTask = 25000001,
-		DTSelectFiles = 25000002,
-		DTSelectAllDevices = 25000003,
-		DTCancelSelectedDevices = 25000004,
-		DTRefreshTask=25000005,
-		DTDeleteHistoryTask = 25000006,
-		DTCancelTask = 25000008,
-		DTViewDetail = 25000009,
-		DTCompleteTask = 25000010,
-		DTGoBackHistory = 25000011,
-		DTRefreshDetail = 25000012,
-		DTRetryDetail = 25000013,
-		DTCancelNewTask = 25000014,
-		DTContinueNewTask = 25000015,
-		DTTaskDetailFail = 25000016,
-		DTTaskDetailSucc = 25000017,
-		DTTaskDetailWarn = 25000018,
+		DTCreateNewTask = 26000001,
+		DTSelectFiles = 26000002,
+		DTSelectAllDevices = 26000003,
+		DTCancelSelectedDevices = 26000004,
+		DTRefreshTask=26000005,
+		DTDeleteHistoryTask = 26000006,
+		DTCancelTask = 26000008,
+		DTViewDetail = 26000009,
+		DTCompleteTask = 26000010,
+		DTGoBackHistory = 26000011,
+		DTRefreshDetail = 26000012,
+		DTRetryDetail = 26000013,
+		DTCancelNewTask = 26000014,
+		DTContinueNewTask = 26000015,
+		DTTaskDetailFail = 26000016,
+		DTTaskDetailSucc = 26000017,
+		DTTaskDetailWarn = 26000018,
 		
 		/// <summary>
 		/// Other sits in section 99, so it ends up numerically above System.
