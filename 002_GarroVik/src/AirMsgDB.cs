@@ -299,6 +299,7 @@ WHERE
 
 			} catch (Exception ex) {
 				Log.Warning (ex, "AirMsgDB.InsertMsg");
+				err = ex.ToString ();
 			}
 			if (tempCon != null && tempCon.State == ConnectionState.Open) {
 				tempCon.Close ();
