@@ -105,12 +105,12 @@ namespace GarroVik
 		}
 
 		/// <summary>
-		/// Returns true when the request succeeds but the response has an error flag, because
-		/// result starts true and is only changed on a clean reply or an exception.
+		/// Returns true only when the request succeeds and the reply confirms success; an error
+		/// flag or an exception gives false.
 		/// </summary>
 		public bool SendAppMsgStat(string strReq)
 		{
-			bool result = true;
+			bool result = false;
 			try {
 				string sendData = AirHelper.GetEncryptString (strReq, null);
 				var res = WebHelper.ShareInstance.PostDataForTextHtml (AirSetting.UrlAppMsgStat, sendData, 20, false);
