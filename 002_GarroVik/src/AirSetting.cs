@@ -252,8 +252,8 @@ namespace GarroVik
 		/// <summary>
 		/// Copies addresses out of a load balancer reply, and a null reply changes nothing. In TCP
 		/// mode an absent or empty key keeps the cached value. In the WebSocket branch a present
-		/// key is always taken, even when empty. This reply can also set the post base, and it does
-		/// so without updating mUrlPost.
+		/// key is always taken, even when empty. This reply can also set the post base, and it
+		/// updates mUrlPost along with it.
 		/// </summary>
 		public static void ParsePushUrl(JsonObject dict)
 		{
@@ -268,6 +268,7 @@ namespace GarroVik
 					key = "push_pub_url";
 					if (dict.ContainsKey (key) && !dict.GetString (key,false).IsEmpty ()) {
 						mUrlPostBase = dict.GetString (key,false);
+						mUrlPost = string.Format ("{0}/push", mUrlPostBase);
 					}
 
 					key = "push_tcp_sub_url_bak";
