@@ -662,6 +662,7 @@ namespace GarroVik
 					dev.NetOption.SocketPort = jsonObject.GetInt("socket_port");
 					dev.EnKey = jsonObject.GetString("dk");
 					dev.ASKey = jsonObject.GetString("ak");
+					string previousAppVersion = dev.AppVersion;
 					if (jsonObject.ContainsKey("appver"))
 					{
 						dev.AppVersion = jsonObject.GetString("appver");
@@ -679,7 +680,7 @@ namespace GarroVik
 					{
 						dev.IsBeta = jsonObject.GetBool("beta");
 						int appVersion = jsonObject.GetInt("appver");
-						if (dev.AppVersion.ToInt32() != appVersion)
+						if (previousAppVersion.ToInt32() != appVersion)
 						{
 							dev.AppVersion = appVersion.ToString();
 							dev.GetBetaRelation();
