@@ -377,8 +377,13 @@ namespace quameVik.Android
                     return true;
                 }
                 // The timeout is in seconds and converted to milliseconds. For example, 1.5
-                // becomes 1500. Exceptions are logged and reported as not signalled.
+                // becomes 1500. Other exceptions are logged and reported as not signalled.
                 blnRet = reset.WaitOne((int)(timeoutAsSecond * 1000), false);
+            }
+            catch (ObjectDisposedException)
+            {
+                // A waiting handle is signaled before it is closed, so a closed one was already set.
+                blnRet = true;
             }
             catch (Exception ex)
             {
