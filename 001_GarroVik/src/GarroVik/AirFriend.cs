@@ -46,9 +46,9 @@ namespace GarroVik
             NickName = string.Empty;
             IsVerifying = false;
             IsDeleting = false;
-            // A new friend starts as refused and invalid until Convert reads a "match" value and a
-            // non-zero id with a mail.
-            IsRefuse = true;
+            // A new friend starts as not refused and invalid until Convert reads a "match" value
+            // and a non-zero id with a mail.
+            IsRefuse = false;
             IsValid = false;
             TransferFrom = AirTransferFrom.Friend;
             // AccountId is null when no business user is signed in.
