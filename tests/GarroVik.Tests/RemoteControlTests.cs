@@ -162,6 +162,15 @@ namespace GarroVik.Tests
         }
 
         [Fact]
+        public void AStepIsWaitedForUntilItIsSet()
+        {
+            string peer = "peer-" + Guid.NewGuid().ToString("N");
+            Assert.False(quameVik.Android.MyReset.WaitOne(peer, "Offer", 0.2));
+            new Thread(() => { Thread.Sleep(300); quameVik.Android.MyReset.Set(peer, "Answer"); }).Start();
+            Assert.True(quameVik.Android.MyReset.WaitOne(peer, "Answer", 10));
+        }
+
+        [Fact]
         public void AFramesHeaderGivesItsRectsRotationQualityAndImage()
         {
             var image = new byte[] { 1, 2, 3, 4, 5 };
