@@ -105,6 +105,20 @@ namespace GarroVik.Tests
         }
 
         [Fact]
+        public void SearchLoadsEachFolderOnThePathDownToTheFile()
+        {
+            var root = new FileOutlineViewDataSource("/", null, null, null).RootNode;
+            var sdcard = Node("sdcard", AndroidFileTypes.Directory);
+            var dcim = Node("DCIM", AndroidFileTypes.Directory);
+            root.AddChild(sdcard);
+            sdcard.AddChild(dcim);
+            // DCIM is not listed yet: the search's callback lists it, as the file manager does.
+            var found = root.SearchNode("/sdcard/DCIM/a.jpg", true, n => { if (n == dcim && n.Children.Count == 0) n.AddChild(Node("a.jpg", AndroidFileTypes.File, 10)); });
+            Assert.NotNull(found);
+            Assert.Equal("/sdcard/DCIM/a.jpg", found.FullName);
+        }
+
+        [Fact]
         public void ClickingTheSizeColumnSortsEveryLoadedFolderBySize()
         {
             var outline = new NSOutlineView();
