@@ -79,14 +79,17 @@ namespace GarroVik
 
         public DataRow[] GetAllRow()
         {
-            int count = _dataTable.Rows.Count;
-            DataRow[] rows = new DataRow[count];
-            for (int i = 0; i < count; i++)
+            lock (lockerDataTable)
             {
-                rows[i] = _dataTable.Rows[i];
-            }
+                int count = _dataTable.Rows.Count;
+                DataRow[] rows = new DataRow[count];
+                for (int i = 0; i < count; i++)
+                {
+                    rows[i] = _dataTable.Rows[i];
+                }
 
-            return rows;
+                return rows;
+            }
         }
 
         /// <summary>
@@ -96,13 +99,16 @@ namespace GarroVik
         /// </summary>
         public DataRow[] GetRows(int rowCount)
         {
-            int count = _dataTable.Rows.Count > rowCount ? rowCount : _dataTable.Rows.Count;
-            DataRow[] rows = new DataRow[count];
-            for (int i = 0; i < count; i++)
+            lock (lockerDataTable)
             {
-                rows[i] = _dataTable.Rows[i];
+                int count = _dataTable.Rows.Count > rowCount ? rowCount : _dataTable.Rows.Count;
+                DataRow[] rows = new DataRow[count];
+                for (int i = 0; i < count; i++)
+                {
+                    rows[i] = _dataTable.Rows[i];
+                }
+                return rows;
             }
-            return rows;
         }
 
         public void AddRow(string strJson)
