@@ -134,9 +134,9 @@ namespace GarroVik
 
         public bool SendAppMsgStat(string strReq)
         {
-            // Starts true, so a post that reports an error still counts as success and the batch
-            // is deleted; only an exception or an explicit failure reply keeps it.
-            bool blnSucceed = true;
+            // Only a reply that confirms success counts; a post that reports an error keeps the
+            // batch.
+            bool blnSucceed = false;
             try
             {
                 string sendString = AirHelper.GetEncryptString(strReq);
