@@ -115,6 +115,20 @@ namespace GarroVik.Tests
             Assert.Null(AirNotify.Convert(socket, Json("{'apkid': 'com.example.mail', 'nid': 3}")));
         }
 
+        [Fact]
+        public void ANotificationsStatisticsStayQueuedWhenTheirUploadFails()
+        {
+            // The upload's address is hidden here, so the post fails as it does offline.
+            var collector = AirNotifyCollector.ShareInstance;
+            var data = (System.Data.DataSet)typeof(AirNotifyCollector).GetField("mDataSet", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(collector);
+            int queued() => data.Tables.Cast<System.Data.DataTable>().Sum(t => t.Rows.Count);
+            collector.AddNotify(PhoneNotify(new AirDevice { DeviceID = "dev-stat", SDKApiLevel = "30" }, "Hi", false), 1);
+            int before = queued();
+            Assert.True(before > 0);
+            collector.Send();
+            Assert.Equal(before, queued());
+        }
+
         [Theory]
         [InlineData("'link_url': ''", true)]
         [InlineData("'device_type': '21,24'", true)]
