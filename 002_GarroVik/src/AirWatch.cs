@@ -126,10 +126,11 @@ namespace GarroVik
 
 		public void Wait()
 		{
-			if (_waitOne == null)
-				_waitOne = new ManualResetEvent(false);
+			var waitOne = _waitOne;
+			if (waitOne == null)
+				_waitOne = waitOne = new ManualResetEvent(false);
 			
-			_waitOne.WaitOne();
+			waitOne.WaitOne();
 		}
 
 		public void Wait(int seconds)
@@ -137,10 +138,11 @@ namespace GarroVik
 			// The timeout set here is also the default for later calls to Continues with no
 			// seconds.
 			_millisecondsTimeout = seconds * 1000;
-			if (_waitOne == null)
-				_waitOne = new ManualResetEvent(false);
+			var waitOne = _waitOne;
+			if (waitOne == null)
+				_waitOne = waitOne = new ManualResetEvent(false);
 			
-			_waitOne.WaitOne(_millisecondsTimeout);
+			waitOne.WaitOne(_millisecondsTimeout);
 		}
 
 		public void Cancel()
@@ -156,17 +158,18 @@ namespace GarroVik
 		public void Continues(int seconds = 0)
 		{
 			_waitCount++;
-			if (_waitOne == null)
-				_waitOne = new ManualResetEvent(false);
+			var waitOne = _waitOne;
+			if (waitOne == null)
+				_waitOne = waitOne = new ManualResetEvent(false);
 			// Reset makes this call block again even if the event was set before.
-			_waitOne.Reset();
+			waitOne.Reset();
 			if (seconds > 0)
 			{
-				_waitOne.WaitOne(seconds * 1000);
+				waitOne.WaitOne(seconds * 1000);
 				return;
 			}
 			
-			_waitOne.WaitOne(_millisecondsTimeout);
+			waitOne.WaitOne(_millisecondsTimeout);
 		}
 
 		void stopWait()
@@ -201,6 +204,7 @@ namespace GarroVik
 		/// The _dict wait.
 		/// </summary>
 		static Dictionary<string, ManualResetEvent> _dictWait;
+		static readonly object _dictWaitLock = new object();
 
 		/// <summary>
 		/// Starts the wait.
@@ -209,13 +213,16 @@ namespace GarroVik
 		/// <param name="key">Key.</param>
 		public static void StartWait(int timer, string key)
 		{
-			if (_dictWait == null)
-				_dictWait = new Dictionary<string, ManualResetEvent>();
-			// A new event replaces any earlier one under the same key, so StopWait then releases
-			// only the newest waiter.
-			_dictWait[key] = new ManualResetEvent(false);
-			_dictWait[key].Reset();
-			var wait = _dictWait[key].WaitOne(timer * 1000);
+			var waitOne = new ManualResetEvent(false);
+			lock (_dictWaitLock)
+			{
+				if (_dictWait == null)
+					_dictWait = new Dictionary<string, ManualResetEvent>();
+				// A new event replaces any earlier one under the same key, so StopWait then releases
+				// only the newest waiter.
+				_dictWait[key] = waitOne;
+			}
+			var wait = waitOne.WaitOne(timer * 1000);
 		}
 
 		/// <summary>
@@ -224,12 +231,15 @@ namespace GarroVik
 		/// <param name="key">Key.</param>
 		public static void StopWait(string key)
 		{
-			if (_dictWait == null)
-				_dictWait = new Dictionary<string, ManualResetEvent>();
-			if (_dictWait.ContainsKey(key))
+			lock (_dictWaitLock)
 			{
-				_dictWait[key].Set();
-				_dictWait.Remove(key);
+				if (_dictWait == null)
+					_dictWait = new Dictionary<string, ManualResetEvent>();
+				if (_dictWait.ContainsKey(key))
+				{
+					_dictWait[key].Set();
+					_dictWait.Remove(key);
+				}
 			}
 		}
 	}
