@@ -114,5 +114,29 @@ namespace GarroVik.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ResetAtSignOutLeavesNoEarlierSettingInThePlist()
+        {
+            string file = ConfigFile;
+            byte[] before = File.Exists(file) ? File.ReadAllBytes(file) : null;
+            try
+            {
+                var config = new AirConfig { HideDock = true };
+                config.SaveSetting();
+
+                config.Reset();
+                config.SaveSetting();
+
+                Assert.False(new AirConfig().HideDock);
+            }
+            finally
+            {
+                if (before != null)
+                {
+                    File.WriteAllBytes(file, before);
+                }
+            }
+        }
     }
 }
