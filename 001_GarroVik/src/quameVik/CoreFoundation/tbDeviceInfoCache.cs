@@ -31,6 +31,8 @@ namespace quameVik.CoreFoundation
 			get
 			{
 				List<tbDeviceInfo> list = new List<tbDeviceInfo>();
+				lock (syncRoot)
+				{
 				foreach (DataRow item in dataTable.Rows)
 				{
 					tbDeviceInfo info = new tbDeviceInfo();
@@ -76,7 +78,9 @@ namespace quameVik.CoreFoundation
 					info.ActivationStateAcknowledged = Common.GetValue(item[GetText(204182)], "");
 					info.BrickState = Common.GetValue(item[GetText(204240)], "");
 					info.kCTPostponementInfoServiceProvisioningState = Common.GetValue(item[GetText(204264)], "");
+					info.ECID = Common.GetValue(item[GetText(204354)], "");
 					list.Add(info);
+				}
 				}
 				return list;
 			}
@@ -289,12 +293,15 @@ namespace quameVik.CoreFoundation
 		public DateTime GetUploadTime()
 		{
 			DateTime uploadTime = DateTime.MinValue;
+			lock (syncRoot)
+			{
 			foreach (DataRow item in dataTable.Rows)
 			{
 				if (Common.GetValue(item[GetText(70140)], "") == UPLOADTIMEKEY)
 				{
 					uploadTime = Common.GetValue(item[GetText(203038)], DateTime.MinValue);
 				}
+			}
 			}
 			return uploadTime;
 		}
