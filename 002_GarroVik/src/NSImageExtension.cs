@@ -867,7 +867,7 @@ namespace GarroVik
                 case RotateFlipType.Rotate270FlipNone:
                     degree = 90;
                     break;
-                case RotateFlipType.RotateNoneFlipNone:
+                case RotateFlipType.Rotate180FlipNone:
                     degree = 180;
                     break;
                 case RotateFlipType.Rotate90FlipNone:
