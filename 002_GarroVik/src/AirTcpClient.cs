@@ -45,6 +45,7 @@ namespace GarroVik
         private SocketAsyncEventArgs mRecvArgs;
 
         private Queue<string> mQueueMsg = new Queue<string>();
+        private bool mSending;
 
         private MemoryStream mMemoryStream;
 
@@ -115,10 +116,11 @@ namespace GarroVik
                     port = defaultPort;
                 if (!IPAddress.TryParse(uri.Host, out address))
                 {
-                    // Only the first DNS address is used, and the socket is IPv4 only.
+                    // Only one DNS address is used, and the socket is IPv4 only, so the first
+                    // IPv4 address is preferred over an IPv6 one.
                     IPAddress[] ads = Dns.GetHostAddresses(uri.Host);
                     if (ads != null && ads.Length > 0)
-                        address = ads[0];
+                        address = Array.Find(ads, a => a.AddressFamily == AddressFamily.InterNetwork) ?? ads[0];
                 }
             }
             catch (Exception e)
@@ -330,7 +332,12 @@ namespace GarroVik
                 mSendArgs = CreateAsyncSend();
 
                 //do send
-                string msg = QueueMsg(string.Empty);
+                string msg;
+                lock (mLocker)
+                {
+                    msg = QueueMsg(string.Empty);
+                    mSending = !string.IsNullOrEmpty(msg);
+                }
 
                 if (string.IsNullOrEmpty(msg))
                     return;
@@ -339,9 +346,12 @@ namespace GarroVik
                 mSendArgs.SetBuffer(bytes, 0, bytes.Length);
                 if (Client != null)
                     result = Client.SendAsync(mSendArgs);
+                else
+                    lock (mLocker) { mSending = false; }
             }
             catch (Exception e)
             {
+                lock (mLocker) { mSending = false; }
                 Log.Warning(e, "AirTcpClient.ThreadSend");
             }
 
@@ -373,10 +383,12 @@ namespace GarroVik
                 Log.Warning(e, "AirTcpClient.StartReceive");
             }
 
-            // A synchronous completion is handled inline; this can recurse for each buffered read.
+            // A synchronous completion is handled on a pool thread, so chained reads do not
+            // deepen the stack.
             if(!result)
             {
-                ProcessRecv(Client, mRecvArgs);
+                SocketAsyncEventArgs args = mRecvArgs;
+                System.Threading.ThreadPool.QueueUserWorkItem(_ => ProcessRecv(Client, args));
             }
         }
 
@@ -417,7 +429,7 @@ namespace GarroVik
         {
             try
             {
-                if (mClient != null && mClient.Connected)
+                if (mClient != null)
                 {
                     mClient.Close();
                     mClient = null;
@@ -433,14 +445,20 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Every call triggers StartSend, so sends may overlap while an earlier send is still in
-        /// flight.
+        /// A call while an earlier send is still in flight only queues the message; the finished
+        /// send starts the next one.
         /// </summary>
         public void Send(string msg)
         {
             try
             {
                 QueueMsg(msg);
+                lock (mLocker)
+                {
+                    if (mSending)
+                        return;
+                    mSending = true;
+                }
                 StartSend();
             }
             catch (Exception e)
