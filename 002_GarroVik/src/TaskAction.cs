@@ -1396,13 +1396,14 @@ namespace GarroVik
                     request.Url = NSUrl.FromString(formAct);
                 }
 
-                // If anything above throws, data keeps the caller's value. A null result here
-                // makes the caller fail the task.
+                // If anything above throws, data is set to null. A null result makes the caller
+                // fail the task.
                 data = WebHelper.ShareInstance.GetPostDataFromFile(_task.FilePath, paramters, boundary);
 
             }
             catch (Exception ex)
             {
+                data = null;
                 Log.Warning(ex, "getSingleUploadData");
             }
         }
@@ -1484,6 +1485,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
+                data = null;
                 Log.Warning(ex, "getSingleUploadData");
             }
         }
