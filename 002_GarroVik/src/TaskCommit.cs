@@ -44,10 +44,13 @@ namespace GarroVik
         {
             try
             {
-                if (!_queue.Contains(item))
+                lock (_locker)
                 {
-                    _queue.Enqueue(item);
-                    Start();
+                    if (!_queue.Contains(item))
+                    {
+                        _queue.Enqueue(item);
+                        Start();
+                    }
                 }
             }
             catch(Exception ex)
@@ -79,10 +82,13 @@ namespace GarroVik
         {
             _cancelCommit = true;
 
-            if (_queue != null)
+            lock (_locker)
             {
-                _queue.Clear();
-                _queue = null;
+                if (_queue != null)
+                {
+                    _queue.Clear();
+                    _queue = null;
+                }
             }
 
             _instance = null;
@@ -107,7 +113,10 @@ namespace GarroVik
                 try
                 {
                     TaskInfo task;
-                    _queue.TryDequeue(out task);
+                    lock (_locker)
+                    {
+                        _queue.TryDequeue(out task);
+                    }
 
                     if (task == null)
                     {
