@@ -270,7 +270,7 @@ namespace GarroVik
                                 IsFromMainForm = true,
                                 Device = device
                             };
-                            currTaskInfo.TransferFrom = device.TransferFrom == AirTransferFrom.Nearby ? AirTransferFrom.Nearby : device.TransferFrom == AirTransferFrom.Friend ? AirTransferFrom.Friend : AirTransferFrom.Unknow;
+                            currTaskInfo.TransferFrom = device == null ? AirTransferFrom.Unknow : device.TransferFrom == AirTransferFrom.Nearby ? AirTransferFrom.Nearby : device.TransferFrom == AirTransferFrom.Friend ? AirTransferFrom.Friend : AirTransferFrom.Unknow;
                             TransferManager.ShareInstance.AddReceiveTask(currTaskInfo);
                         }
 
