@@ -351,7 +351,7 @@ catch(Exception ex) {
 		#region Port
 
 		/// <summary>
-		/// Returns LocalPort unchanged while no forward uses a higher port. Otherwise it moves
+		/// Returns LocalPort unchanged while no forward uses it or a higher port. Otherwise it moves
 		/// LocalPort to one above the highest forwarded port. Example: with forwards on 49191 and
 		/// 49195, the result is 49196.
 		/// </summary>
@@ -363,7 +363,7 @@ catch(Exception ex) {
 					port = value;
 				}
 			}
-			if (port != LocalPort)
+			if (dicPorts.ContainsValue(port))
 				LocalPort = port + 1;
 			return LocalPort;
 		}
