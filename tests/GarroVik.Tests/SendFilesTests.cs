@@ -107,6 +107,17 @@ namespace GarroVik.Tests
         }
 
         [Fact]
+        public void AnUploadAuthWithoutItsCloudFieldsLeavesNoFormBody()
+        {
+            // The reply names the cloud but holds no data object, so the form cannot be built and
+            // the upload must fail instead of posting an empty body.
+            var action = new TaskAction(new TaskInfo(false, Device("auth")) { FileName = "a.txt", FilePath = "/tmp/a.txt" });
+            var args = new object[] { JsonParser.ParseString("{\"cloudtype\":\"q\"}"), new Foundation.NSMutableData(), new Foundation.NSMutableUrlRequest() };
+            typeof(TaskAction).GetMethod("FillTaskData", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(action, args);
+            Assert.Null(args[1]);
+        }
+
+        [Fact]
         public void AnUnknownCloudFailsTheBlockUpload()
         {
             var task = new TaskInfo(false) { CloudType = "f", FileSize = 10, Status = TaskStatusEnum.Start };
