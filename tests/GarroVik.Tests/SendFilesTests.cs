@@ -118,6 +118,42 @@ namespace GarroVik.Tests
         }
 
         [Fact]
+        public void AFileFromANearbyDeviceBecomesAReceiveTask()
+        {
+            // A file header that did not come through the server names no known device. The
+            // receive stops where the history store's hidden connection string is needed, before
+            // anything is written.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var phone = new System.Net.Sockets.TcpClient())
+                {
+                    phone.Connect((System.Net.IPEndPoint)listener.LocalEndpoint);
+                    long id = new Random().Next(1, int.MaxValue);
+                    byte[] header = System.Text.Encoding.UTF8.GetBytes("{\"type\":0,\"transfer_from\":1,\"unique_device_id\":\"dev-near\",\"file_name\":\"near.txt\",\"file_length\":0,\"unique_id\":" + id + "}");
+                    byte[] length = BitConverter.GetBytes(header.Length);
+                    Array.Reverse(length);
+                    phone.Client.Send(length);
+                    phone.Client.Send(header);
+                    phone.Client.Shutdown(System.Net.Sockets.SocketShutdown.Send);
+
+                    new TaskSocket(listener.AcceptSocket()) { Socket = AirSocket.ShareInstance }.Start();
+                    TaskInfo task = TransferManager.ShareInstance.GetReceiveTask(id.ToString());
+                    TransferManager.ShareInstance.RemoveReceiveTask(id.ToString());
+
+                    Assert.NotNull(task);
+                    Assert.True(task.IsDownload);
+                    Assert.Equal(AirTransferFrom.Unknow, task.TransferFrom);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void AnUnknownCloudFailsTheBlockUpload()
         {
             var task = new TaskInfo(false) { CloudType = "f", FileSize = 10, Status = TaskStatusEnum.Start };
