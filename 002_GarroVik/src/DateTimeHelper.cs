@@ -128,10 +128,10 @@ namespace GarroVik
 				if (seconds < 0) {
 					seconds = 0;
 				}
-				// The unit is guessed from the digit count. A value of 13 or more characters is
-				// read as milliseconds; for example, 1700000000000 is a date in 2023 in
-				// milliseconds, while 1700000000 is read as seconds.
-				if (seconds.ToString ().Length >= 13) {
+				// The unit is guessed from the whole part's digit count. A value of 13 or more
+				// characters is read as milliseconds; for example, 1700000000000 is a date in 2023
+				// in milliseconds, while 1700000000 is read as seconds.
+				if (((long)seconds).ToString ().Length >= 13) {
 					dtReturn = epoch.AddMilliseconds (seconds);
 					dtReturn = dtReturn.ToLocalTime ();
 				} else {
