@@ -106,9 +106,9 @@ namespace GarroVik
             // 是否加粗
             if (isFontBold)
             {
-                // A positive stroke width draws only an outline of the glyphs and does not fill
-                // them; a negative value is needed to stroke and fill.
-                dictAttribute.SetValueForKey(new NSNumber(1), NSStringAttributeKey.StrokeWidth);
+                // A negative stroke width strokes and fills the glyphs; a positive one would draw
+                // only an outline.
+                dictAttribute.SetValueForKey(new NSNumber(-1), NSStringAttributeKey.StrokeWidth);
             }
 
             // 是否加下划线
