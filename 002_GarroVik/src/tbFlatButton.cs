@@ -276,9 +276,9 @@ namespace GarroVik
                 _dictText.SetValueForKey(paragraph, AppKit.NSStringAttributeKey.ParagraphStyle);
                 if (isFontBold)
                 {
-                    // A positive stroke width draws an outline only, with no fill. This is what
-                    // "bold" does here.
-                    _dictText.SetValueForKey(new Foundation.NSNumber(1), AppKit.NSStringAttributeKey.StrokeWidth);
+                    // A negative stroke width strokes and fills the glyphs, which stands in for
+                    // bold here.
+                    _dictText.SetValueForKey(new Foundation.NSNumber(-1), AppKit.NSStringAttributeKey.StrokeWidth);
                 }
                 if (isFontUnderLine)
                 {
