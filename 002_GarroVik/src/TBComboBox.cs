@@ -97,9 +97,8 @@ namespace GarroVik
                 attributes.SetValueForKey(paraStyle, NSStringAttributeKey.ParagraphStyle);
                 if (isFontBold)
                 {
-                    // A positive stroke width draws only the outline of the glyphs, not a heavier
-                    // fill.
-                    attributes.SetValueForKey(NSNumber.FromInt32(1), NSStringAttributeKey.StrokeWidth);
+                    // A negative stroke width strokes and fills the glyphs, so they draw heavier.
+                    attributes.SetValueForKey(NSNumber.FromInt32(-1), NSStringAttributeKey.StrokeWidth);
                 }
                 if (isFontUnderLine)
                 {
