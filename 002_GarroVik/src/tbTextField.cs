@@ -130,9 +130,9 @@ namespace GarroVik
                 attribs.SetValueForKey (textColor, NSStringAttributeKey.ForegroundColor);
                 attribs.SetValueForKey (paragraph, NSStringAttributeKey.ParagraphStyle);
                 if (IsFontBold) {
-                    // A positive stroke width draws outlined glyphs, which stands in for bold
-                    // here.
-                    attribs.SetValueForKey (new NSNumber (1), NSStringAttributeKey.StrokeWidth);
+                    // A negative stroke width strokes and fills the glyphs, which stands in for
+                    // bold here.
+                    attribs.SetValueForKey (new NSNumber (-1), NSStringAttributeKey.StrokeWidth);
                 }
                 if (IsFontUnderline) {
                     attribs.SetValueForKey (new NSNumber (1), NSStringAttributeKey.UnderlineStyle);
