@@ -175,9 +175,9 @@ namespace GarroVik
 					NSBezierPath bezier = NSBezierPath.FromRoundedRect (new CGRect (0, 0, pixels.Width, pixels.Height), radius, radius);
 					bezier.WindingRule = NSWindingRule.EvenOdd;
 					bezier.AddClip ();
-					// The source is drawn at its point size into a canvas that may be larger in
-					// pixels, so it can fill only part of the clip.
-					srcImage.DrawInRect (rectSrc, rectSrc, NSCompositingOperation.PlusDarker, 1.0f);
+					// The source is drawn over the whole canvas, which may be larger in pixels
+					// than its point size, so it fills the clip.
+					srcImage.DrawInRect (new CGRect (0, 0, pixels.Width, pixels.Height), rectSrc, NSCompositingOperation.SourceOver, 1.0f);
 					radiusColor.Set ();
 					bezier.Stroke ();
 					imgDestination.UnlockFocus ();
