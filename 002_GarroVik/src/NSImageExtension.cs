@@ -334,11 +334,11 @@ namespace GarroVik
                             // source, a 100-high bound and insets of 10, a 10-high strip becomes
                             // 80 high.
                             drawRect = new CGRect(0
-                                                  , splitHelper.Bottom
+                                                  , splitHelper.Top
                                                   , splitHelper.Left
                                                   , destBound.Height - splitHelper.Top - splitHelper.Bottom);
                             imageRect = new CGRect(0
-                                                    , splitHelper.Bottom
+                                                    , splitHelper.Top
                                                     , splitHelper.Left
                                                     , sourceSize.Height - splitHelper.Top - splitHelper.Bottom);
                             sourceImage.DrawInRect(drawRect
@@ -403,11 +403,11 @@ namespace GarroVik
                         {
 
                             drawRect = new CGRect(destBound.Width - splitHelper.Right
-                                                  , splitHelper.Bottom
+                                                  , splitHelper.Top
                                                   , splitHelper.Right
                                                   , destBound.Height - splitHelper.Bottom - splitHelper.Top);
                             imageRect = new CGRect(sourceSize.Width - splitHelper.Right
-                                                   , splitHelper.Bottom
+                                                   , splitHelper.Top
                                                    , splitHelper.Right
                                                     , sourceSize.Height - splitHelper.Top - splitHelper.Bottom);
 
@@ -519,11 +519,11 @@ namespace GarroVik
                     {
 
                         drawRect = new CGRect(0
-                                              , edgeInsets.Bottom
+                                              , edgeInsets.Top
                                               , edgeInsets.Left
                                               , destBound.Height - edgeInsets.Top - edgeInsets.Bottom);
                         imageRect = new CGRect(0
-                                                , edgeInsets.Bottom
+                                                , edgeInsets.Top
                                                 , edgeInsets.Left
                                                 , sourceSize.Height - edgeInsets.Top - edgeInsets.Bottom);
                         sourceImage.DrawInRect(drawRect
@@ -588,11 +588,11 @@ namespace GarroVik
                     {
 
                         drawRect = new CGRect(destBound.Width - edgeInsets.Right
-                                              , edgeInsets.Bottom
+                                              , edgeInsets.Top
                                               , edgeInsets.Right
                                               , destBound.Height - edgeInsets.Bottom - edgeInsets.Top);
                         imageRect = new CGRect(sourceSize.Width - edgeInsets.Right
-                                               , edgeInsets.Bottom
+                                               , edgeInsets.Top
                                                , edgeInsets.Right
                                                 , sourceSize.Height - edgeInsets.Top - edgeInsets.Bottom);
 
@@ -893,7 +893,7 @@ namespace GarroVik
                 nfloat height = size.Height;
                 var rect = CGRect.Empty;
                 //通过角度转换
-                if (degree <= 90)
+                if (degree != 0 && degree <= 90)
                 {
                     rect = new CGRect(0.5f * (width - height), 0.5f * (height - width), height, width);
                 }
