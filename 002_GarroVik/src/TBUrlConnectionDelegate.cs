@@ -161,7 +161,7 @@ namespace GarroVik
 		{
 			try
 			{
-                if (_statusCode == (nint)(int)HttpStatusCode.NotFound)
+                if (_statusCode >= 400)
                 {
                     onTaskUpdate(TaskStatusEnum.Failed);
                     return;
@@ -169,17 +169,24 @@ namespace GarroVik
 
                 if (_task.IsDownload)
                 {
+					bool saved = false;
 					try
 					{
 						Folder.CreateFolder(Path.GetDirectoryName(_task.FilePath));
 						_task.FilePath.DeleteFile();
 						NSError fileErr;
 
-                        _recvData.Save(_task.FilePath, false, out fileErr);
+                        saved = _recvData.Save(_task.FilePath, false, out fileErr);
 					}
 					catch (Exception ex)
 					{
 						Log.Warning(ex, "TBUrlConnectionDelegate.FinishedLoading.Save");
+					}
+
+					if (!saved)
+					{
+						onTaskUpdate(TaskStatusEnum.Failed);
+						return;
 					}
 
                     if (GatherData)
