@@ -175,12 +175,15 @@ namespace GarroVik
         private TaskActionCollection getTaskActionCollection(string strDeviceId)
         {
             TaskActionCollection tac;
-            _dicDevTask.TryGetValue(strDeviceId, out tac);
-
-            if (tac == null)
+            lock (_dicDevTask)
             {
-                tac = new TaskActionCollection();
-                _dicDevTask.Add(strDeviceId, tac);
+                _dicDevTask.TryGetValue(strDeviceId, out tac);
+
+                if (tac == null)
+                {
+                    tac = new TaskActionCollection();
+                    _dicDevTask.Add(strDeviceId, tac);
+                }
             }
 
             return tac;
@@ -729,7 +732,10 @@ namespace GarroVik
 
             try
             {
-                foreach (var dev in _dicDevTask)
+                KeyValuePair<string, TaskActionCollection>[] devs;
+                lock (_dicDevTask)
+                    devs = _dicDevTask.ToArray();
+                foreach (var dev in devs)
                 {
                     var tasks = dev.Value.Where((aa) => { return aa.Task.IsUpload && !aa.Task.IsBusy && aa.Task.Device.TaskCount < _deviceMaxTaskCount; });
                     if (tasks.Any())
@@ -818,10 +824,15 @@ namespace GarroVik
                     case TaskStatusEnum.LengthLimit:
                     case TaskStatusEnum.SocketFailed:
                         // For Nearby transfers, length-limit and socket errors become a plain
-                        // failure unless the cause was a lack of space.
+                        // failure unless the cause was a lack of space; that failure releases the
+                        // slot here as Failed does. Otherwise Continue or SetFail releases it.
                         if (task.TransferFrom == AirTransferFrom.Nearby && !task.NotEnoughSpace)
                         {
                             task.Status = TaskStatusEnum.Failed;
+                            if (task.IsBusy)
+                            {
+                                task.Device.TaskCount--;
+                            }
                         }
                         break;
                     default:
