@@ -924,7 +924,7 @@ namespace GarroVik
 
 		public ExecuteResult PostData(string url, byte[] arrPost, int timeout = 20, int tryCount = 1, bool addJtoken = true, bool allowShowErrorTip = true, string mode_Type = "")
 		{
-			return this.postData(url, NSData.FromArray(arrPost), "application/x-www-form-urlencoded", timeout, true, true, allowShowErrorTip, mode_Type, tryCount);
+			return this.postData(url, NSData.FromArray(arrPost), "application/x-www-form-urlencoded", timeout, addJtoken, true, allowShowErrorTip, mode_Type, tryCount);
 		}
 
 		public ExecuteResult PostDataForTextHtml(string url, string json, int timeout = 20, bool allowShowErrorTip = false, string mode_Type = "")
@@ -939,8 +939,8 @@ namespace GarroVik
 
 		public ExecuteResult PostDataWithoutJToken(string url, byte[] arrPost, int timeout = 20)
 		{
-			// This passes addJtoken false, but the PostData overload above always sends addJtoken
-			// true to postData, so the token is still attached.
+			// This passes addJtoken false, which the PostData overload above hands on to postData,
+			// so no token is attached.
 			return this.PostData(url, arrPost, timeout, 1, false, true, "");
 		}
 
