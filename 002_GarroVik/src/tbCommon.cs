@@ -14,11 +14,13 @@ namespace GarroVik
 			}
 			
 			try {
-				// The player is neither kept nor disposed, and finishedPlaying is never attached.
+				// The player is neither kept nor disposed; finishedPlaying is attached before play.
 				using (var pool = new NSAutoreleasePool())
 				{
 					var audioPlayer = AVAudioPlayer.FromUrl(NSUrl.FromFilename(soundFile));
 					audioPlayer.Volume = 1.0f;
+					if (finishedPlaying != null)
+						audioPlayer.FinishedPlaying += finishedPlaying;
                     audioPlayer.Play();
 				}
 			}
