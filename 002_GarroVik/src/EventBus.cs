@@ -62,7 +62,11 @@ namespace GarroVik
 		{
 			// A copy is taken so listeners can register or unregister while an event is being
 			// delivered.
-			var listenerArray = EventBus.ShareInstance.listeners.ToArray();
+			EventListener[] listenerArray;
+			lock (EventBus.ShareInstance.listeners)
+			{
+				listenerArray = EventBus.ShareInstance.listeners.ToArray();
+			}
 			if (listenerArray.Length != 0)
 			{
 				foreach (EventListener listener in listenerArray)
