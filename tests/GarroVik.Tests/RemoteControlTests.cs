@@ -246,5 +246,21 @@ namespace GarroVik.Tests
                 Assert.Equal(new CGPoint(deviceX, deviceY), click.Location);
             }
         }
+
+        /// <summary>
+        /// The server hands the screen relay's address as a URL; host and port come from it
+        /// whatever the host's first letters and the scheme (rfb or vnc).
+        /// </summary>
+        [Fact]
+        public void TheRelayAddressGivesItsHostAndPort()
+        {
+            var vnc = new VncSocketMember();
+            vnc.Url = "rfb://relay.example.com:5900";
+            Assert.Equal("relay.example.com", vnc.IP);
+            Assert.Equal(5900, vnc.Port);
+            vnc.Url = "vnc://10.0.0.2:5901";
+            Assert.Equal("10.0.0.2", vnc.IP);
+            Assert.Equal(5901, vnc.Port);
+        }
     }
 }
