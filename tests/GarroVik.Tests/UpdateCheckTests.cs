@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using AppKit;
+using Foundation;
 using Xunit;
 
 namespace GarroVik.Tests
@@ -123,6 +125,34 @@ namespace GarroVik.Tests
             {
                 config.CheckSoftUpdateWhenExitFullScreenAppSpace = false;
                 config.IsOnFullScreenAppSpace = false;
+            }
+        }
+
+        /// <summary>
+        /// The update's download: a server error fails it and leaves the file already there, and
+        /// a body that cannot be saved fails it too, so the window offers the retry.
+        /// </summary>
+        [Fact]
+        public void ADownloadAnsweredWithAServerErrorOrNotSavedFails()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "garrovik-update-" + Guid.NewGuid().ToString("N") + ".dmg");
+            File.WriteAllText(file, "earlier download");
+            try
+            {
+                foreach (var (status, path) in new[] { (500, file), (200, Path.Combine(file, "GarroVik.dmg")) })
+                {
+                    var task = new TaskInfo { IsDownload = true, FilePath = path, Url = "https://dl.example.com/mac/GarroVik_99.0.1.dmg", Status = TaskStatusEnum.Start };
+                    var download = new TBUrlConnectionDelegate(task, null, false);
+                    download.ReceivedResponse(null, new NSHttpUrlResponse(NSUrl.FromString(task.Url), status, "HTTP/1.1", null));
+                    download.ReceivedData(null, NSData.FromString("body"));
+                    download.FinishedLoading(null);
+                    Assert.Equal(TaskStatusEnum.Failed, task.Status);
+                    Assert.Equal("earlier download", File.ReadAllText(file));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }
