@@ -58,5 +58,23 @@ namespace GarroVik.Tests
             Assert.Equal("x.zip", Utility.GetParamValueFromQuery("filename", "attachment;filename=x.zip", "=", true));
             Assert.Equal("", Utility.GetParamValueFromQuery("filename", "attachment", "=", true));
         }
+
+        [Fact]
+        public void AUtf16FileIsKnownByItsByteOrderMark()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "garrovik-utf16-" + Guid.NewGuid().ToString("N") + ".txt");
+            try
+            {
+                foreach (var encoding in new Encoding[] { Encoding.Unicode, Encoding.BigEndianUnicode })
+                {
+                    File.WriteAllText(file, "名称=GarroVik", encoding);
+                    Assert.Equal(encoding, Utility.CheckFileEncoding(file));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
