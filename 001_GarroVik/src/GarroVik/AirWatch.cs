@@ -284,40 +284,14 @@ namespace GarroVik
         /// </summary>
         public void Wait()
         {
-            ManualResetEvent waitEvent;
-            lock (_eventLock)
-            {
-                if(_manualResetEvent == null)
-                {
-                    _manualResetEvent = new ManualResetEvent(false);
-                }
-                else
-                {
-                    _manualResetEvent.Reset();
-                }
-                waitEvent = _manualResetEvent;
-            }
-            waitEvent.WaitOne();
+            resetWaitEvent().WaitOne();
         }
 
         public void Wait(int seconds)
         {
             // Stores the timeout, so a later Continues with no seconds uses this value too.
             _timer = seconds * 1000;
-            ManualResetEvent waitEvent;
-            lock (_eventLock)
-            {
-                if (_manualResetEvent == null)
-                {
-                    _manualResetEvent = new ManualResetEvent(false);
-                }
-                else
-                {
-                    _manualResetEvent.Reset();
-                }
-                waitEvent = _manualResetEvent;
-            }
-            waitEvent.WaitOne(_timer);
+            resetWaitEvent().WaitOne(_timer);
         }
 
         public void Cancel()
@@ -340,19 +314,7 @@ namespace GarroVik
         public void Continues(int seconds = 0)
         {
             _waitCount = _waitCount + 1;
-            ManualResetEvent waitEvent;
-            lock (_eventLock)
-            {
-                if(_manualResetEvent == null)
-                {
-                    _manualResetEvent = new ManualResetEvent(false);
-                }
-                else
-                {
-                    _manualResetEvent.Reset();
-                }
-                waitEvent = _manualResetEvent;
-            }
+            ManualResetEvent waitEvent = resetWaitEvent();
             if (seconds > 0)
             {
                 waitEvent.WaitOne(seconds * 1000);
@@ -360,6 +322,26 @@ namespace GarroVik
             else
             {
                 waitEvent.WaitOne(_timer);
+            }
+        }
+
+        /// <summary>
+        /// Makes the wait event, or resets the one there is, under the lock and returns it, so a
+        /// Cancel that clears the field meanwhile cannot leave the caller without one.
+        /// </summary>
+        private ManualResetEvent resetWaitEvent()
+        {
+            lock (_eventLock)
+            {
+                if (_manualResetEvent == null)
+                {
+                    _manualResetEvent = new ManualResetEvent(false);
+                }
+                else
+                {
+                    _manualResetEvent.Reset();
+                }
+                return _manualResetEvent;
             }
         }
 
