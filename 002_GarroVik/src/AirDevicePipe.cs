@@ -116,15 +116,7 @@ namespace GarroVik
 
             Log.Debug("AirDevicePipe.openSocket -> name: {0}, status: {1}, url = {2}, from: {3}, RunTimestamp: {4}", _device.Info, _wsStatus, url, fromModule, _runTimestamp);
 
-            if (_ws != null)
-            {
-                _ws.Opened -= ws_Opened;
-                _ws.Closed -= ws_Closed;
-                _ws.Error -= ws_Error;
-                _ws.MessageReceived -= ws_MessageReceived;
-                _ws.DataReceived -= ws_DataReceived;
-                if (_ws.IsAlive()) { _ws.Close(); }
-            }
+            releaseSocket();
 
             _ws = new WebSocket(url, "",
                 (List<KeyValuePair<string, string>>)null,
@@ -149,6 +141,29 @@ namespace GarroVik
 
         public WebSocket WebSocket { get => _ws; }
 
+        /// <summary>
+        /// Unhooks the socket's events and closes it, so its later close event cannot tear down the
+        /// socket that replaces it.
+        /// </summary>
+        private void releaseSocket()
+        {
+            if (_ws != null)
+            {
+                _ws.Opened -= ws_Opened;
+                _ws.Closed -= ws_Closed;
+                _ws.Error -= ws_Error;
+                _ws.MessageReceived -= ws_MessageReceived;
+
+                _ws.DataReceived -= ws_DataReceived;
+
+                if (_ws.IsAlive())
+                {
+                    _ws.Close();
+                }
+                _ws = null;
+            }
+        }
+
         // The 001 callers' forms: this pipe keeps no opened flag to reset, and the third Send
         // argument only names the caller for the log.
         public void Close(string fromModule, bool resetPipeIsOpened) => Close(fromModule);
@@ -160,21 +175,7 @@ namespace GarroVik
             Log.Information("AirDevicePipe.Close -> name: {0}, from={1},RunTimestamp={2}", _device.Info, fromModule, _runTimestamp);
             try
             {
-                if (_ws != null)
-                {
-                    _ws.Opened -= ws_Opened;
-                    _ws.Closed -= ws_Closed;
-                    _ws.Error -= ws_Error;
-                    _ws.MessageReceived -= ws_MessageReceived;
-
-                    _ws.DataReceived -= ws_DataReceived;
-
-                    if (_ws.IsAlive())
-                    {
-                        _ws.Close();
-                    }
-                    _ws = null;
-                }
+                releaseSocket();
 
                 closeLBHeart();
                 if (_device.IsRemoteSupport)
