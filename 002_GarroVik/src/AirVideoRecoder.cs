@@ -24,7 +24,7 @@ namespace GarroVik
 
 		int _frameCount = 0;
 
-		int _frameRate = 0;
+		int _frameRate = 10;
 
 		DateTime _startTime;
 
@@ -282,19 +282,26 @@ namespace GarroVik
 					using (var pool = new NSAutoreleasePool())
 					{
 						CGImage image = null;
-						_queue.TryDequeue(out image);
+						lock (_queue)
+							_queue.TryDequeue(out image);
 						if (image != null)
 						{
-							var buffer = getPixelbufferFromImage(image);
-							if (buffer != null)
+							try
 							{
-								buffer.Lock(CVOptionFlags.None);
-								addImageToVideo(buffer);
-								buffer.Unlock(CVOptionFlags.None);
+								var buffer = getPixelbufferFromImage(image);
+								if (buffer != null)
+								{
+									buffer.Lock(CVOptionFlags.None);
+									addImageToVideo(buffer);
+									buffer.Unlock(CVOptionFlags.None);
 
-								buffer.Dispose();
+									buffer.Dispose();
+								}
 							}
-							image.Dispose();
+							finally
+							{
+								image.Dispose();
+							}
 						}
 					}
 				}
@@ -358,8 +365,6 @@ namespace GarroVik
 						}
 					}
 
-					buffer.Dispose();
-
 					if (!appendSucceeded)
 					{
 						Log.Verbose("error appending image {0}, times {1}", _frameCount, times);
@@ -381,7 +386,8 @@ namespace GarroVik
 		/// <param name="cgImage">Cg image.</param>
 		public void AddImage(CGImage cgImage)
 		{
-			this._queue.Enqueue(cgImage);
+			lock (this._queue)
+				this._queue.Enqueue(cgImage);
 
 			// 如果线程处于Suspend状态，进行恢复
 			if ((this._thd.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == System.Threading.ThreadState.WaitSleepJoin)
@@ -424,6 +430,8 @@ namespace GarroVik
 					{
 						bytesPerRow = (((bytesPerRow / 32) + 1) * 32);
 					}
+					// 以缓冲区实际的每行字节数为准
+					bytesPerRow = (int)buffer.BytesPerRow;
 					Log.Debug("AirVideoRecoder.drawImage => width: {0}, height: {1}, bitsPerComponent: {2}, bitsPerPixel: {3}, bytesPerPixel: {4}, old bytesPerRow: {5}, new bytesPerRow: {6}, device: {7}", 
 						Width, Height, cgImage.BitsPerComponent, cgImage.BitsPerPixel, bytesPerPixel, cgImage.BytesPerRow, bytesPerRow, _deviceId);
 					CGBitmapContext cgBitmapContext = new CGBitmapContext(pixelData, Width, Height, cgImage.BitsPerComponent,
