@@ -69,7 +69,7 @@ namespace GarroVik
                     {
                         yRadius = cornerRadius;
                     }
-                    NSBezierPath path = NSBezierPath.FromRoundedRect(this.Frame,xRadius,yRadius);
+                    NSBezierPath path = NSBezierPath.FromRoundedRect(this.Bounds,xRadius,yRadius);
                     if (BackgroundColor == null)
                     {
                         ThemeColor.LightGray.SetFill();
