@@ -242,10 +242,10 @@ namespace GarroVik
 				}
 			} catch (Exception ex) {
 				Log.Warning (ex, "SendVerify");
+				TransferManager.ShareInstance.FailBatchTask (this.Identity);
 			} finally{
-				// The socket is closed only if still connected; one that never connected is not
-				// closed here.
-				if (mSocket != null && mSocket.Connected) {
+				// The socket is closed whether or not it connected.
+				if (mSocket != null) {
 					mSocket.Close ();
 				}
 			}
