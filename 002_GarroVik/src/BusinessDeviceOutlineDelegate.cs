@@ -206,20 +206,26 @@ namespace GarroVik
 				return;
 
 			_reloadData = true;
-			OutlineView.DataSource = dataSource;
-			this.OutlineView.ReloadData();
-			// Only top-level group children are re-expanded; nested items keep whatever state the
-			// reload leaves them in.
-			var groups = dataSource.RootNode.Children.Where(aa => aa.ItemType == BusinessItemTypeEnum.Groups);
-			if (groups != null)
+			try
 			{
-				foreach (var obj in groups)
+				OutlineView.DataSource = dataSource;
+				this.OutlineView.ReloadData();
+				// Only top-level group children are re-expanded; nested items keep whatever state the
+				// reload leaves them in.
+				var groups = dataSource.RootNode.Children.Where(aa => aa.ItemType == BusinessItemTypeEnum.Groups);
+				if (groups != null)
 				{
-					if (obj.IsExpand)
-						OutlineView.ExpandItem(obj, true);
+					foreach (var obj in groups)
+					{
+						if (obj.IsExpand)
+							OutlineView.ExpandItem(obj, true);
+					}
 				}
 			}
-			_reloadData = false;
+			finally
+			{
+				_reloadData = false;
+			}
 		}
 
 		/// <summary>
