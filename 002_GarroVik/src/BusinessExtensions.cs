@@ -620,7 +620,7 @@ namespace GarroVik
 				var screen = Screen.VisibleFrame;
 				// Horizontal centring uses the full screen width. Vertical centring uses the
 				// visible frame, which leaves out the menu bar and Dock.
-				SetFrameOrigin((new CoreGraphics.CGPoint ((screenTotal.Width - Frame.Width) / 2, screen.Y+(screen.Height - Frame.Height) / 2)).ToInt ());
+				SetFrameOrigin((new CoreGraphics.CGPoint (screenTotal.X+(screenTotal.Width - Frame.Width) / 2, screen.Y+(screen.Height - Frame.Height) / 2)).ToInt ());
 			} catch(Exception e) {
 				Log.Warning (e, "MainWindowConter.Center");
 			}
