@@ -309,13 +309,14 @@ namespace GarroVik
 			try
 			{
 				bool isLinkDisconnected = e.Type == AirMsgType.NetworkDisconnected;
+				AirMsgType msgType = e.Type;
 				JsonObject dict = e.Value != null && e.Value.IsEqualOrSubclassOf<JsonObject>() ? e.Value.ToObject<JsonObject>() : null;
 				if (isLinkDisconnected)
 				{
 					// A lost socket link is rewritten as a self-initiated RTC disconnect, so the
 					// handling below (tip, failure log, voip teardown) follows the same path as
 					// RtcDisconnectedBySelf.
-					e.Type = AirMsgType.RtcDisconnectedBySelf;
+					msgType = AirMsgType.RtcDisconnectedBySelf;
 				}
 				// The sender filter binds as (device matches AND run timestamp matches) OR link
 				// lost, so a network drop is handled whatever device the event names, and events
@@ -324,7 +325,7 @@ namespace GarroVik
 				{
 					// This first switch only decides whether the mirror-area guide tip is cleared;
 					// the listed no-op cases are kept so every handled message type is named.
-					switch (e.Type)
+					switch (msgType)
 					{
 						case AirMsgType.DeviceAuthSuccess:
 						case AirMsgType.DeviceOffLine:
@@ -366,11 +367,11 @@ namespace GarroVik
 					}
 
 
-					if (e.Type == AirMsgType.RtcDisconnected)
+					if (msgType == AirMsgType.RtcDisconnected)
 					{
 						addCommonTimeTip("Common_disconnect_tip");
 					}
-					else if (e.Type == AirMsgType.RtcDisconnectedBySelf || isLinkDisconnected)
+					else if (msgType == AirMsgType.RtcDisconnectedBySelf || isLinkDisconnected)
 					{
 						addCommonTimeTip("SOS_Window_NetworkDisconnect_Text");
 					}
@@ -378,7 +379,7 @@ namespace GarroVik
 					// This second switch does the real per-message work; it runs after the
 					// disconnect tips above so those tips are added while the display state is
 					// still Display.
-					switch (e.Type)
+					switch (msgType)
 					{
 						case AirMsgType.DeviceAuthSuccess:
 						case AirMsgType.RtcCantRecvImage:
@@ -524,20 +525,20 @@ namespace GarroVik
 							// tears down voip and the mirror.
 							if (_displayState == AirMirrorStatusEnum.Connect)
 							{
-								setViewFail(AirSOSErrorEnum.Fail, e.Type);
+								setViewFail(AirSOSErrorEnum.Fail, msgType);
 							}
 							else
 							{
 								// A user-side disconnect is logged as a normal close (streaming
 								// status 2, use status 3); other causes are logged as errors with
 								// a mapped MCS code.
-								if (e.Type == AirMsgType.RtcUserDisconnected){
+								if (msgType == AirMsgType.RtcUserDisconnected){
 									sendStreamingLog(2, 0);
 									postRemoteSupportUseLog(3);
 								}
 								else {
 									MCSErrorEnum error = MCSErrorEnum.None;
-									switch (e.Type)
+									switch (msgType)
 									{
 										case AirMsgType.RtcIceConnectFail:
 											error = MCSErrorEnum.RtcIceConnectFail;
@@ -554,7 +555,7 @@ namespace GarroVik
 								}
 								_displayState = AirMirrorStatusEnum.Fail;
 								setControlsState(false);
-								if (e.Type == AirMsgType.RtcDisconnected || e.Type == AirMsgType.RtcDisconnectedBySelf)
+								if (msgType == AirMsgType.RtcDisconnected || msgType == AirMsgType.RtcDisconnectedBySelf)
 								{
 									guidChat.HideTip("asocket_CallBack", null, 0);
 								}
@@ -568,12 +569,12 @@ namespace GarroVik
 								{
 									setVoipStatus(VoipStateEnum.Cancel);
 								}
-								if (e.Type == AirMsgType.RtcUserDisconnected)
+								if (msgType == AirMsgType.RtcUserDisconnected)
 								{
 									showUserDisconnected();
 								}
 								else {
-									if (e.Type == AirMsgType.RtcDisconnected || e.Type == AirMsgType.RtcDisconnectedBySelf)
+									if (msgType == AirMsgType.RtcDisconnected || msgType == AirMsgType.RtcDisconnectedBySelf)
 									{
 										// The device is disconnected but kept in the socket's SOS
 										// device list (removeDevice false), and the mirror window
@@ -582,7 +583,7 @@ namespace GarroVik
 									}
 									if (_airMirrorWindow != null)
 									{
-										_airMirrorWindow.SetFailView(e.Type == AirMsgType.RtcDisconnectedBySelf ? AirMirrorError.RS_UserDisconnect: AirMirrorError.RS_ServerDisConnect);
+										_airMirrorWindow.SetFailView(msgType == AirMsgType.RtcDisconnectedBySelf ? AirMirrorError.RS_UserDisconnect: AirMirrorError.RS_ServerDisConnect);
 									}
 								}
 							}
@@ -2018,9 +2019,8 @@ namespace GarroVik
 						reConnect();
 					}
 					JsonObject obj = _device.PipeWebSocket.GetRemoteSupportDeviceInfo(loadpid);
-					// obj is used without a null check; a null reply throws on the worker thread
-					// before loadDeviceInfo can show the failure view.
-					if (obj.GetLong("load_pid") != loadpid)
+					// A null reply is passed on so loadDeviceInfo can show the failure view.
+					if (obj != null && obj.GetLong("load_pid") != loadpid)
 					{
 						return;
 					}
