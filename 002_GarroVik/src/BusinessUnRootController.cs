@@ -23,6 +23,7 @@ namespace GarroVik
         System.Timers.Timer _tmrRefresh = null;
         AirDevice _currDevice = null;
         List<string> _lstUnRootDevices = null;
+        readonly object _refreshLock = new object();
 
         const string _isFinishRootKey = "StartAirMirror";
         const string _startRootKey = "startAirMirrorWithoutRootThread";
@@ -344,7 +345,7 @@ namespace GarroVik
                 return;
 			try
 			{
-                refreshDevices(true);
+                lock (_refreshLock) refreshDevices(true);
 			}
             catch (Exception ex)
             {
@@ -973,8 +974,9 @@ namespace GarroVik
             // state, never while connecting or after a result.
             ThreadManager.ShareInstance.Start("Run", () =>
             {
-                refreshDevices(true);
-                if (unRootDevices.Contains(sn))
+                bool listed;
+                lock (_refreshLock) { refreshDevices(true); listed = unRootDevices.Contains(sn); }
+                if (listed)
                 {
                     if (_updateState == NonRootStatusEnum.Initital || _updateState == NonRootStatusEnum.None)
                     {
