@@ -177,7 +177,7 @@ namespace GarroVik
 
             set
             {
-                _statusItem = null;
+                _statusItem = value;
             }
         }
 
@@ -384,8 +384,8 @@ namespace GarroVik
                 if (_statusImage != value)
                 {
                     _statusImage = value;
-                    // Only a highlighted view is redrawn here.
-                    if (IsHighlighted)
+                    // Only a view that is not highlighted is redrawn here.
+                    if (!IsHighlighted)
                     {
                         NeedsDisplay = true;
                     }
