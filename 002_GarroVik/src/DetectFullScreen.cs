@@ -70,9 +70,9 @@ namespace GarroVik
 
         public override NSWindowCollectionBehavior CollectionBehavior {
             get {
-                // Allowing both full-screen behaviors lets the window take part in full-screen
-                // spaces, so IsOnActiveSpace can change as the user moves between spaces.
-                return NSWindowCollectionBehavior.FullScreenPrimary | NSWindowCollectionBehavior.FullScreenAuxiliary;
+                // Joining all ordinary spaces, but not full-screen ones, lets IsOnActiveSpace
+                // change only when a full-screen space becomes active.
+                return NSWindowCollectionBehavior.CanJoinAllSpaces;
             }
         }
 
