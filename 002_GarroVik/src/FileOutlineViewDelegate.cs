@@ -270,7 +270,10 @@ namespace GarroVik
 			}
 			var sortMode = GetSortMode(tableColumn, sortField);
             // Sorts the model first so the following reload shows the new order.
-            DataSource.RootNode.Sort(sortField, sortMode);
+            if (DataSource != null && DataSource.RootNode != null)
+            {
+                DataSource.RootNode.Sort(sortField, sortMode);
+            }
             this.OutlineView.ReloadData();
 			if (SortDescriptorChanged != null)
 			{
