@@ -93,16 +93,17 @@ namespace GarroVik
 				nfloat width = size.Width;
 				nfloat height = size.Height;
 				CGRect rectDraw = CGRect.Empty;
-				// For angles up to 90 and from 180 to 270 the draw rect swaps width and height and
-				// is centred on the same midpoint; for example a 200x100 image gets a 100x200 rect
-				// at (50, -50).
-				if (deg <= 90) {
+				// For 90 and for angles from 180 to 270 (a negative angle counts from 360, so -90
+				// is 270) the draw rect swaps width and height and is centred on the same midpoint;
+				// for example a 200x100 image gets a 100x200 rect at (50, -50).
+				float turn = (deg % 360 + 360) % 360;
+				if (turn == 90) {
 					rectDraw = new CGRect ((nfloat)0.5 * (width - height), (nfloat)0.5 * (height - width), height, width);
-				} else if (deg <= 180) {
+				} else if (turn <= 180) {
 					rectDraw = new CGRect ((nfloat)0, (nfloat)0, width, height);
-				} else if (deg <= 270) {
+				} else if (turn <= 270) {
 					rectDraw = new CGRect ((nfloat)0.5 * (width - height), (nfloat)0.5 * (height - width), height, width);
-				} else if (deg <= 360) {
+				} else if (turn <= 360) {
 					rectDraw = new CGRect ((nfloat)0, (nfloat)0, width, height);
 				}
 				if (!imgSource.Size.IsEmpty) {
@@ -220,11 +221,18 @@ namespace GarroVik
 						currentContext.ShouldAntialias = true;
 					}
 					NSBezierPath bezier = new NSBezierPath ();
+					bezier.AppendPathWithArc (new CGPoint (radius, radius), radius, 0f, 360f);
+					bezier.WindingRule = NSWindingRule.EvenOdd;
+					bezier.AddClip ();
 					CGRect rectDest = CGRect.Empty;
 					CGRect rectSrc = CGRect.Empty;
 					rectDest = new CGRect (0f, 0.0f, pixels.Width, pixels.Height);
 					rectSrc = new CGRect (0f, 0.0f, sourceSize.Width, sourceSize.Height);
 					srcImage.DrawInRect (rectDest, rectSrc, NSCompositingOperation.SourceOver, 1.0f);
+					if (radiusColor != null) {
+						radiusColor.Set ();
+						bezier.Stroke ();
+					}
 					imgDestination.UnlockFocus ();
 					bezier.Dispose ();
 
