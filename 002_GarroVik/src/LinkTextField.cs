@@ -171,7 +171,7 @@ namespace GarroVik
                     {
                         foreach (var info in AttributeItems)
                         {
-                            if ((int)idx >= info.Location && (int)idx <= info.Location + info.Value.Length)
+                            if ((int)idx >= info.Location && (int)idx < info.Location + info.Value.Length)
                             {
                                 onActivated(theEvent, EventTypeEnum.MouseClick, info);
                                 break;
