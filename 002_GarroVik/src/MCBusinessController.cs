@@ -1899,18 +1899,19 @@ namespace GarroVik
             {
                 if (_isDisposed) return;
                 BusinessItem parent = null;
-                // With grouping on, a group that is not in the tree yet is created here but never
-                // added to the root.
+                // With grouping on, a group that is not in the tree yet is created here and added
+                // to the root.
                 if (_businessDatasource.UseDeviceGroup)
                 {
                     string groupid = e.Device.GroupID;
                     BusinessItem group = _businessDatasource.FindItemByGroup(groupid);
                     if (group == null)
                     {
-                        // With no group name, the default-group label is used; otherwise the group
-                        // ID serves as the name.
-                        string groupName = e.Device.GroupName.IsEmpty() ? "Business_MC_NotGrounp_Text".LocalBString() : groupid;
-                        group = new BusinessItem() { Name = groupName, Identifier = groupid, ItemType = BusinessItemTypeEnum.Groups };
+                        // With no group name, the default-group label is used; otherwise the
+                        // device's group name serves as the name.
+                        string groupName = e.Device.GroupName.IsEmpty() ? "Business_MC_NotGrounp_Text".LocalBString() : e.Device.GroupName;
+                        group = new BusinessItem() { Name = groupName, GroupName = groupName, Identifier = groupid, ItemType = BusinessItemTypeEnum.Groups, Index = _businessDatasource.RootNode.Children.Count };
+                        _businessDatasource.RootNode.Children.Add(group);
                     }
                     parent = group;
                 }
