@@ -80,6 +80,13 @@ namespace GarroVik
 			}
 
 			TransferManager.ShareInstance.TaskUpdate -= taskUpdate_CallBack;
+			TransferManager.ShareInstance.TaskUpdateForDevice -= taskUpdateForDevice_CallBack;
+			TransferManager.ShareInstance.BatchTaskUpdate -= batchTaskUpdate_CallBack;
+			AirConfig.ShareInstance.PropertyChanged -= airConfig_PropertyChanged;
+			if (_tmrRefreshNearby != null) {
+				_tmrRefreshNearby.Invalidate ();
+				_tmrRefreshNearby = null;
+			}
 			Window.WindowController = null;
 			Window.ReleasedWhenClosed = true;
 		}
@@ -1031,7 +1038,7 @@ namespace GarroVik
 											Log.Warning (ex, "MenubarPanelController.tbvNotifys_GetTableCellViewForItem.getFriendAvatarThread");
 										}
 
-										_dictLoadNotifyIcon.Remove (aFrd.FriendID);
+										BeginInvokeOnMainThread (() => _dictLoadNotifyIcon.Remove (aFrd.FriendID));
 									}));
 									// The dictionary is keyed by friend id or app id, so one icon
 									// download at a time runs for each key. The key is removed
@@ -1077,7 +1084,7 @@ namespace GarroVik
 													});
 												}
 
-												_dictLoadNotifyIcon.Remove (strApkId);
+												BeginInvokeOnMainThread (() => _dictLoadNotifyIcon.Remove (strApkId));
 											}
 											catch(Exception ex) {
 												Log.Warning (ex, "MenubarPanelController.tbvNotifys_GetTableCellViewForItem.DownloadAppIcon");
