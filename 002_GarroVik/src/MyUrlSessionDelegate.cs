@@ -90,6 +90,10 @@ namespace GarroVik
           completionHandler(NSUrlSessionAuthChallengeDisposition.CancelAuthenticationChallenge, null);
         }
       }
+      else
+      {
+        completionHandler(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
+      }
     }
 
     bool validateServerTrust(SecTrust serverTrust)
