@@ -764,7 +764,11 @@ namespace GarroVik
                                             item.ThumbnailImage = e.DestFile.ToImage();
                                             if (item.ThumbnailImage.IsValid())
                                             {
-                                                if (item.Orientation != 0)
+                                                if (tableView.RowForView(rowView) != row)
+                                                {
+                                                    refreshtablePhoto(item);
+                                                }
+                                                else if (item.Orientation != 0)
                                                 {
                                                     // A negative angle is passed so the thumbnail
                                                     // matches the pending rotation. Orientation 90
