@@ -59,13 +59,14 @@ namespace GarroVik
 				this._config = config;
 				this._socket = socket;
 				// The interval leaves room for two ping timeouts; with PingInterval 300 and
-				// PingTimeout 30 the timer fires every 240 seconds.
-				if (_config.PingInterval - _config.PingTimeout * 2 < 0)
+				// PingTimeout 30 the timer fires every 240 seconds. A ping interval with no room
+				// left becomes 300, and where even 300 has none the timer fires every 300 seconds.
+				if (_config.PingInterval - _config.PingTimeout * 2 <= 0)
 				{
 					_config.PingInterval = 300;
 				}
 				_tmrHearbeat = new System.Timers.Timer();
-				_tmrHearbeat.Interval = (_config.PingInterval - _config.PingTimeout * 2) * 1000;
+				_tmrHearbeat.Interval = ((_config.PingInterval - _config.PingTimeout * 2 > 0) ? (_config.PingInterval - _config.PingTimeout * 2) : _config.PingInterval) * 1000;
 				_tmrHearbeat.Elapsed += onHeartBeat;
 				_tmrHearbeat.Start();
 				_hasStarted = true;
