@@ -118,8 +118,8 @@ namespace GarroVik
                 if (_bounds.IsEmpty)
                 {
                     var result = CGRect.Empty;
-                    var start = StartPoint;
-                    var end = EndPoint;
+                    var start = _StartPoint;
+                    var end = _EndPoint;
                     if (!start.IsEmpty && !end.IsEmpty)
                     {
                         float absX = (float)(start.X > end.X ? end.X : start.X);
@@ -171,8 +171,8 @@ namespace GarroVik
                     nfloat red, green, blue;
                     Color.GetRgb(out red, out green, out blue);
                     // GetRgb returns components from 0 to 1, so each inverse component lands
-                    // between 0 and 255 before being passed to FromRgb.
-                    _OppositeColor = NSColor.FromRgb((nfloat)255 - red * 255, (nfloat)255 - green * 255, (nfloat)255 - blue * 255);
+                    // between 0 and 1 before being passed to FromRgb.
+                    _OppositeColor = NSColor.FromRgb((nfloat)1 - red, (nfloat)1 - green, (nfloat)1 - blue);
                 }
                 return _OppositeColor;
             }
