@@ -317,6 +317,7 @@ namespace GarroVik
             // The hit point is kept as the anchor for the drag that follows.
             if (align != ScreenshotImageAlignEnum.None)
             {
+                item.HitOn = align;
                 item.HitPoint = point;
             }
             else
