@@ -506,7 +506,7 @@ namespace GarroVik
                 // RefreshCount is read before the title object is replaced below, so the count
                 // carries over to the new object.
                 var refreshCount = _taskDetailTitle != null ? _taskDetailTitle.RefreshCount : 0;
-                this._taskDetailTitle.IsLoading = true;
+                if (this._taskDetailTitle != null) this._taskDetailTitle.IsLoading = true;
                 _taskDetailCount = 0;
                 _pageDetailCount = 0;
                 tbvTaskDetailDataSource.Clear();
