@@ -421,7 +421,10 @@ namespace GarroVik
                     }
                     if (gpitem != null && aitem != null)
                     {
-                        gpitem.Children.Add(aitem);
+                        if (!gpitem.Children.Any(aa => aa.Identifier.Compare(aitem.Identifier)))
+                        {
+                            gpitem.Children.Add(aitem);
+                        }
                         // The group is added to the root only if it is not there yet. This keeps
                         // the same group from appearing twice when several devices are added to
                         // it.
