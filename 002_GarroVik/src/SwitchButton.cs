@@ -126,6 +126,10 @@ namespace GarroVik
                     {
                         _lastButtonKey = button.Key;
                     }
+                    else if (_lastButtonKey.Compare(button.Key))
+                    {
+                        _lastButtonKey = "";
+                    }
                 }
             }
 
