@@ -205,7 +205,7 @@ namespace GarroVik
 							if (wid + gap > x.Width) {
 								absX2 = x.Width - size.Width;
 							} else {
-								absX2 = AttributedStringValue.Size.Width + gap;
+								absX2 = absX + AttributedStringValue.Size.Width + gap;
 							}
 						}
 
