@@ -27,7 +27,7 @@ namespace GarroVik
             if (CustomLinkAction != null)
             {
                 NSRange totalRange = new NSRange(0, Value.Length);
-                var clickPoint = ConvertPointFromView(theEvent.LocationInWindow, null);
+                var clickPoint = Window.ConvertRectToScreen(new CGRect(theEvent.LocationInWindow, CGSize.Empty)).Location;
                 var hyperIndex = (int)CharacterIndex(clickPoint);
 
                 // A click past the end of the text maps to the text length, so it is moved back to

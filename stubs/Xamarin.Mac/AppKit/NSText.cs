@@ -137,8 +137,8 @@ namespace AppKit
         }
 
         public virtual NSLayoutManager LayoutManager => TextContainer.LayoutManager;
-        /// <summary>characterIndexForPoint: (NSTextInputClient), from the layout manager's glyph estimate.</summary>
-        public virtual nuint CharacterIndex(CGPoint point) => LayoutManager.CharacterIndexForGlyphAtIndex(LayoutManager.GlyphIndexForPoint(point, TextContainer));
+        /// <summary>characterIndexForPoint: (NSTextInputClient): the point is in screen coordinates, as on macOS; the index comes from the layout manager's glyph estimate.</summary>
+        public virtual nuint CharacterIndex(CGPoint point) => LayoutManager.CharacterIndexForGlyphAtIndex(LayoutManager.GlyphIndexForPoint(Window == null ? point : ConvertPointFromView(Window.ConvertRectFromScreen(new CGRect(point, CGSize.Empty)).Location, null), TextContainer));
         public virtual CGSize TextContainerInset { get; set; }
         /// <summary>Never null, as on macOS (which starts it with the link colour and underline).</summary>
         public virtual NSDictionary LinkTextAttributes { get; set; } = new NSDictionary();
