@@ -139,8 +139,9 @@ namespace GarroVik
 
                     if (CanDrawFrame)
                     {
-                        // The tracking area is added again on every qualifying frame change.
-                        AddTrackingArea(this);
+                        // The tracking area is added only when this view does not already own one.
+                        if (!TrackingAreas().Any(a => a.Owner == this))
+                            AddTrackingArea(this);
                         this.NeedsDisplay = true;
                     }
                 }
