@@ -216,9 +216,9 @@ namespace GarroVik
         public virtual void Reload(List<T> items)
         {
             InUpdating = true;
-            // Clearing the old list also empties it for any other holder of that list, and if the
-            // same list is passed in, the new items end up empty too.
-            if (Items != null) Items.Clear();
+            // Clearing the old list also empties it for any other holder of that list; the same
+            // list passed in again is kept as it is.
+            if (Items != null && !ReferenceEquals(Items, items)) Items.Clear();
             Items = items;
 
             OnIsEmpty(Count);
