@@ -283,6 +283,10 @@ namespace GarroVik
                             _blkClient = new BlkputClient(_task, conn_TaskUpdate);
                             _blkClient.Start();
                         }
+                        else if (uploadAuth == null)
+                        {
+                            onTaskUpdate(TaskStatusEnum.Failed);
+                        }
 
                         return;
                     }
