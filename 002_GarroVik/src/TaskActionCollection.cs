@@ -27,7 +27,7 @@ namespace GarroVik
 			} else {
 				// Completed tasks stay in TotalCount, so a finished batch still reports its full
 				// size.
-				if (task.Status != TaskStatusEnum.Completed) {
+				if (task.IsUpload && task.Status != TaskStatusEnum.Completed) {
 					TotalCount--;
 					if (task.IsCancelRunning) {
 						// A task that was cancelled while running was counted as completed, so
