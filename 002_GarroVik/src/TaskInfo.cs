@@ -413,8 +413,8 @@ namespace GarroVik
 
 		public override string ToString ()
 		{
-			// Throws if Device is null.
-			return string.Format ("Device:{3};FileName:{2};Status:{0};CompletedTime:{1},TransferFrom:{4}", Status, CompletedTime, this.FileName, Device.Name, this.TransferFrom);
+			// A null Device shows as an empty name.
+			return string.Format ("Device:{3};FileName:{2};Status:{0};CompletedTime:{1},TransferFrom:{4}", Status, CompletedTime, this.FileName, Device?.Name, this.TransferFrom);
 		}
 		#endregion
 
@@ -517,9 +517,9 @@ namespace GarroVik
 						if (!imgFile.IsEmpty ()) {
 
 						} else if (localImage == null) {
-							imgFile = ResourcesHelper.GetImageFile ("file_jpg.png", true);
+							imgFile = realPath ? ResourcesHelper.GetImageFile ("file_jpg.png", true) : "file_jpg";
 						} else {
-							imgFile = ResourcesHelper.GetImageFile (normalFileName, true);
+							imgFile = realPath ? ResourcesHelper.GetImageFile (normalFileName, true) : Path.GetFileNameWithoutExtension (normalFileName);
 						}
 					}
 					break;
