@@ -346,7 +346,7 @@ namespace GarroVik
                 {
                     if (thd.IsAlive)
                     {
-                        thd.Abort();
+                        thd.AbortWithJoin();
                     }
                     Remove(name);
                 }
