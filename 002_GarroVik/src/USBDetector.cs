@@ -128,6 +128,7 @@ namespace GarroVik
                     var _ADBIniPath = Path.Combine(Path.Combine(Foundation.NSString.FromHandle(NSHomeDirectory()), ".android"), "adb_usb.ini");
 
 					bool reStartAdb = false;
+					Folder.CreateFolder(Path.GetDirectoryName(_ADBIniPath));
 					using (FileStream streamWriter = new FileStream(_ADBIniPath, FileMode.Append))
 					{
 						for (uint i = 0; i < array.Length; i++)
