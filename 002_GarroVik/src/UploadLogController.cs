@@ -148,6 +148,7 @@ namespace GarroVik
         {
           
             lblError.StringValue = "";
+            lblStatus.StringValue = "";
             btnUpload.Enabled = false;
             try
             {
@@ -195,6 +196,7 @@ namespace GarroVik
             catch (Exception ex)
             {
                 Log.Warning(ex, "btnUpload_Activated");
+                lblError.StringValue = ex.Message;
             }
             finally
             {
