@@ -280,12 +280,15 @@ namespace GarroVik
         {
             try
             {
-                base.ScrollWheel(theEvent);
+                if (!AllowScrollNextResponder)
+                {
+                    base.ScrollWheel(theEvent);
+                }
                 if (AllowScrollNextResponder)
                 {
-                    // When AllowScrollNextResponder is set, the event also goes to the next
-                    // responder after this view's own handling. Any exception is logged rather
-                    // than thrown.
+                    // When AllowScrollNextResponder is set, the event goes to the next
+                    // responder directly, once, instead of through the base handling. Any
+                    // exception is logged rather than thrown.
                     this.NextResponder.ScrollWheel(theEvent);
                 }
             }
