@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Foundation;
 using AppKit;
@@ -86,10 +87,12 @@ namespace GarroVik
         {
             get
             {
-                return this.EnclosingScrollView.HasHorizontalScroller || this.EnclosingScrollView.HasVerticalScroller;
+                return this.EnclosingScrollView != null && (this.EnclosingScrollView.HasHorizontalScroller || this.EnclosingScrollView.HasVerticalScroller);
             }
             set
             {
+                if (this.EnclosingScrollView == null)
+                    return;
                 this.EnclosingScrollView.HasHorizontalScroller = value;
                 this.EnclosingScrollView.HasVerticalScroller = value;
             }
@@ -352,18 +355,19 @@ namespace GarroVik
                 {
                     if (!urlString.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                         urlString = string.Format("http://{0}", urlString.TrimStart('/'));
+                    this.UrlString = urlString;
                     url = new NSUrl(urlString);
 
-                    var request = new NSMutableUrlRequest(url, requestCachePolicy, requestTimeOut * 1000);
+                    if (requestTimeOut < 1) {
+                        requestTimeOut = mRequestTimeout;
+                    }
+                    var request = new NSMutableUrlRequest(url, requestCachePolicy, requestTimeOut);
 
                     if (!string.IsNullOrEmpty(CustomUserAgent))
                     {
                         request["UserAgent"] = CustomUserAgent;
                     }
 
-                    if (requestTimeOut < 1) {
-                        requestTimeOut = mRequestTimeout;
-                    }
                     LoadRequest(request);
 
                     //手动装载重新访问的地址
@@ -566,7 +570,7 @@ if(!window.external)
 if(!window.external)
     window.external = {{ }};
 
-window.external[""{propertyName}""] = '{propertyValue.ToString()}';
+window.external[""{propertyName}""] = {JsonConvert.ToString(propertyValue.ToString())};
 ";
                     mDictJavaScript[propertyName] = cstrWindowExternal;
                     AddJavaScript(cstrWindowExternal);
@@ -666,7 +670,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
 
         internal void OnNavigated()
         {
-            OnNavigated(this, new WebBrowserNavigatedEventArgs(new Uri(this.UrlString)));
+            OnNavigated(this, new WebBrowserNavigatedEventArgs(new Uri(this.Url?.AbsoluteString ?? this.UrlString)));
         }
         internal void OnNavigated(object sender, WebBrowserNavigatedEventArgs e)
         {
@@ -736,7 +740,7 @@ window.external[""{propertyName}""] = '{propertyValue.ToString()}';
         }
         internal void OnDocumentCompleted()
         {
-            OnDocumentCompleted(this, new WebBrowserDocumentCompletedEventArgs(new Uri(this.UrlString)));
+            OnDocumentCompleted(this, new WebBrowserDocumentCompletedEventArgs(new Uri(this.Url?.AbsoluteString ?? this.UrlString)));
         }
         internal void OnDocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
