@@ -45,6 +45,7 @@ namespace GarroVik
 		{
 			var imageSources = new List<NSImage> ();
 			string[] files = Directory.GetFiles (Path.Combine (NSBundle.MainBundle.ResourcePath, subPath));
+			Array.Sort (files, StringComparer.Ordinal);
 			foreach (var file in files) {
 				var img = new NSImage (file);
 				if (img != null)
@@ -115,10 +116,14 @@ namespace GarroVik
 		{
 			try {
 				this.runGifAnimate ();
-				// The first frame is shown at once, then repeats every _interval seconds; Run
-				// blocks this thread until its run loop is stopped.
-				_tmrAnimate = NSTimer.CreateScheduledTimer (_interval, this, new Selector ("runGifAnimate"), null, true);
-				NSRunLoop.Current.Run ();
+				// The first frame is shown at once, then repeats every _interval seconds; the
+				// run loop serves this thread until the thread is cancelled.
+				var timer = NSTimer.CreateScheduledTimer (_interval, this, new Selector ("runGifAnimate"), null, true);
+				var thread = NSThread.Current;
+				while (!thread.IsCancelled)
+					NSRunLoop.Current.RunUntil (NSRunLoopMode.Default, NSDate.DistantFuture);
+				timer.Invalidate ();
+				timer.Dispose ();
 			} catch (Exception ex) {
 				Log.Warning (ex.ToString (), "animateStart");
 			}
@@ -127,6 +132,10 @@ namespace GarroVik
 		[Export ("runGifAnimate")]
 		private void runGifAnimate ()
 		{
+			if (NSThread.Current.IsCancelled) {
+				NSRunLoop.Current.Stop ();
+				return;
+			}
 			if (_animated == false)
 				return;
 

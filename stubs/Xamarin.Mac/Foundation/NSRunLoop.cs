@@ -53,6 +53,11 @@ namespace Foundation
             }
         }
 
+        /// <summary>runMode:beforeDate:: runs the loop until the date, a Stop or the first source
+        /// handled; false when it has nothing to run.</summary>
+        public bool RunUntil(NSRunLoopMode mode, NSDate limitDate) =>
+            Core.Run(limitDate?.ToUtcDateTime() ?? DateTime.UtcNow, true) != CoreFoundation.CFRunLoopExitReason.Finished;
+
         public void Stop() => Core.Stop();
         public void WakeUp() => Core.Wake();
     }
