@@ -81,13 +81,11 @@ namespace GarroVik
         void stopAnimate()
         {
             // NSRunLoop.Current is the run loop of the calling thread, so this does not stop the
-            // background thread's loop directly; invalidating the timer is what leaves that loop
-            // with no source.
+            // background thread's loop directly; cancelling the thread is what ends that loop,
+            // and that thread then invalidates its own timer.
             NSRunLoop.Current.Stop();
             if (_tmrAnimate != null)
             {
-                _tmrAnimate.Invalidate();
-                _tmrAnimate.Dispose();
                 _tmrAnimate = null;
             }
             if (_thdAnimate != null)
@@ -97,12 +95,11 @@ namespace GarroVik
             }
         }
         /// <summary>
-        /// The animation is stopped after base.Dispose, so a pending main-thread update may still
-        /// touch this button.
+        /// The animation is stopped before base.Dispose, so no later update touches this button.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            base.Dispose(disposing);
+            _animated = false;
             this.stopAnimate();
             if (ImageSources != null && ImageSources.Length > 0)
             {
@@ -114,6 +111,7 @@ namespace GarroVik
                 _imageSource.Dispose();
                 _imageSource = null;
             }
+            base.Dispose(disposing);
         }
         [Export("animateStart")]
         void animateStart()
@@ -121,10 +119,16 @@ namespace GarroVik
             try
             {
                 runGifAnimate();
-                // The timer is scheduled on the background thread's run loop, so Run blocks here
-                // until that loop has no timers left.
-                _tmrAnimate = NSTimer.CreateScheduledTimer(_interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
-                NSRunLoop.Current.Run();
+                // The timer is scheduled on the background thread's run loop, which runs here
+                // until this thread is cancelled; the thread then invalidates its own timer.
+                NSTimer timer = NSTimer.CreateScheduledTimer(_interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
+                _tmrAnimate = timer;
+                NSThread thread = NSThread.Current;
+                while (!thread.IsCancelled)
+                {
+                    NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(_interval));
+                }
+                timer.Invalidate();
             }
             catch (Exception ex)
             {
@@ -135,7 +139,7 @@ namespace GarroVik
         void runGifAnimate()
         {
             // Checked on the background thread; a later stop only takes effect on the next tick.
-            if (!_animated)
+            if (!_animated || NSThread.Current.IsCancelled)
             {
                 return;
             }
@@ -161,10 +165,10 @@ namespace GarroVik
                         }
                     }
                 }
-                else if (_animated && _imageSource != null)
+                else if (_animated && _imageSource != null && _imageSource.ImageCount > 0)
                 {
-                    // ImageCount cannot be zero here because SetImageWithFile returns before
-                    // starting the thread in that case.
+                    // ImageCount is checked above, as a source with zero frames may remain
+                    // from SetImageWithFile.
                     _imageIndex = (_imageIndex + 1) % _imageSource.ImageCount;
 
                     CoreGraphics.CGImage img = _imageSource.CreateImage((int)_imageIndex, (CGImageOptions)null);
