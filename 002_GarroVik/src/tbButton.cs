@@ -1155,6 +1155,7 @@ namespace GarroVik
 				_tmrAnimation = null;
 			}
 
+			_blnHasAnimation = true;
             _thdTimer = new NSThread(this, new Selector("timerStart"), null);
 			_thdTimer.Start();
 		}
@@ -1179,20 +1180,20 @@ namespace GarroVik
 		{
 			try
 			{
-				_blnHasAnimation = true;
 				// A zero Interval would make a timer fire continuously, so 0.02 seconds is used in
 				// its place.
 				if (Interval == 0)
 					Interval = .02;
                 Console.WriteLine("---------->timerStart.start");
                 // The timer is created on the background thread started by StartAnimation, so it
-                // joins that thread's current run loop; the Run call below blocks this thread
-                // until StopAnimation stops the run loop.
+                // joins that thread's current run loop; the loop below serves it until
+                // StopAnimation or a new StartAnimation cancels this thread.
                 _tmrAnimation = NSTimer.CreateScheduledTimer(Interval, this, new Selector("runAnimation"), null, true);
-				// _runLoop is captured once when the field is initialised, on the thread that
-				// constructs the button, not on this timer thread, so Run and Stop act on that
-				// construction-time loop.
-				_runLoop.Run();
+				// _runLoop is taken from this timer thread here, so StopAnimation's Stop acts on
+				// the loop that holds the timer.
+				_runLoop = NSRunLoop.Current.GetCFRunLoop();
+				while (!NSThread.Current.IsCancelled)
+					NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(Interval));
                 Console.WriteLine("---------->timerStart.end");
 			}
 			catch (Exception e)
