@@ -41,6 +41,9 @@ namespace GarroVik
             set
             {
                 _valueFont = value;
+                // Drops the cached value attributes so DrawRect rebuilds them with the new font.
+                _dictValue = null;
+                NeedsDisplay = true;
             }
         }
 
@@ -163,8 +166,8 @@ namespace GarroVik
             Values = values;
             ValueColor = valueColor;
             IsBoldValue = boldFont;
-            // Stored after IsBoldValue, but the value attributes are rebuilt only when ValueColor
-            // clears the cache, so the font change applies through that reset.
+            // Stored after IsBoldValue; the setter clears the cached value attributes, so the
+            // font change applies on the next draw.
             ValueFont = valueFont;
             if (values != null)
             {
