@@ -287,7 +287,7 @@ namespace GarroVik
                         inRect = new CGRect(0, 0, inWitdth, inHeight);
                         if (MenuItem.State == NSCellStateValue.On)
                         {
-                            rectImage.Draw(drawRect, inRect, NSCompositingOperation.SourceIn, 1.0f);//Source in
+                            rectImage.Draw(drawRect, inRect, NSCompositingOperation.SourceOver, 1.0f);//Source over
                         }
                     }
 
