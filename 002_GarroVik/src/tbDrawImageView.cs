@@ -763,6 +763,7 @@ namespace GarroVik
         /// </summary>
         private void DrawImage()
         {
+            mButtonRect = CGRect.Empty;
             if (IsLoadImage)
             {
                 drawProgress(this.ProgressValue);
@@ -812,8 +813,8 @@ namespace GarroVik
                     NSCursor.OpenHandCursor.Set();
                 }
             }
-            // Checked on release rather than press, and only after the retry link has been drawn
-            // once.
+            // Checked on release rather than press, and only while the retry link is currently
+            // drawn.
             if (!mButtonRect.IsEmpty && mButtonRect.Contains(pointF))
             {
                 if(ButtonClick!=null)
