@@ -165,8 +165,8 @@ namespace GarroVik
         /// </summary>
         public nfloat MarginTop { get; set; }
         /// <summary>
-        /// When true, a resize clears _totalHeight so the next draw recomputes the layout against
-        /// the new frame.
+        /// When true, a resize clears the cached layout, as Refresh does, so the next draw measures
+        /// every item again against the new frame.
         /// </summary>
         public bool AllowsResize { get; set; }
         /// <summary>
@@ -200,11 +200,11 @@ namespace GarroVik
         private nint _imageIndex = 0;
         private nfloat _totalHeight = 0;
         /// <summary>
-        /// Captured when the view is created, which is usually on the main thread. timerStart runs
-        /// this loop and StopAnimation stops it. Both refer to this loop, not to the timer thread's
-        /// own loop.
+        /// Captured when the view is created, which is usually on the main thread. timerStart
+        /// replaces it with the timer thread's own loop, runs that loop, and StopAnimation stops it.
         /// </summary>
         private CoreFoundation.CFRunLoop _runLoop = NSRunLoop.Current.GetCFRunLoop();
+        private CoreFoundation.CFRunLoop _gifRunLoop = null;
 
 
         public CGPoint CurrentMousePoint
@@ -380,9 +380,8 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Body of the timer thread. The timer is scheduled on this thread's current run loop and
-        /// then _runLoop is run. _runLoop is a different loop unless the view was created on this
-        /// same thread.
+        /// Body of the timer thread. The timer is scheduled on this thread's current run loop, and
+        /// that loop is stored in _runLoop and run.
         /// </summary>
         [Export("timerStart")]
         void timerStart()
@@ -405,6 +404,7 @@ namespace GarroVik
                
                 // Blocks this thread until StopAnimation stops _runLoop, so the "End" log line
                 // appears only after that.
+                _runLoop = NSRunLoop.Current.GetCFRunLoop();
                 _runLoop.Run();
 
                 Console.WriteLine("----->timerStart.End");
@@ -496,14 +496,15 @@ namespace GarroVik
                             _thdAnimate.Dispose();
                             _thdAnimate = null;
                         }
-                        // Invalidating the timer ends the GIF frame stepping. DrawRect only moves
+                        // Stopping the GIF thread's run loop ends the frame stepping, and that
+                        // thread then invalidates its timer. DrawRect only moves
                         // to the next frame while Animates is true.
-                        if (_tmrGifAnimate != null)
+                        if (_gifRunLoop != null)
                         {
-                            _tmrGifAnimate.Invalidate();
-                            _tmrGifAnimate.Dispose();
-                            _tmrGifAnimate = null;
+                            _gifRunLoop.Stop();
+                            _gifRunLoop = null;
                         }
+                        _tmrGifAnimate = null;
                     }
                 }
                 catch (Exception ex)
@@ -520,15 +521,20 @@ namespace GarroVik
 
         /// <summary>
         /// Schedules a 0.1 s repeating timer on the new thread's own run loop and runs that loop,
-        /// so this thread keeps running while the timer is alive.
+        /// so this thread keeps running until Animates is turned off and stops that loop.
         /// </summary>
         [Export("animateStart")]
         void animateStart()
         {
             try
             {
-                _tmrGifAnimate = NSTimer.CreateScheduledTimer(0.1, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
-                NSRunLoop.Current.Run();
+                var timer = NSTimer.CreateScheduledTimer(0.1, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
+                _tmrGifAnimate = timer;
+                var loop = NSRunLoop.Current.GetCFRunLoop();
+                _gifRunLoop = loop;
+                loop.Run();
+                timer.Invalidate();
+                timer.Dispose();
             }
             catch (Exception ex)
             {
@@ -917,13 +923,13 @@ namespace GarroVik
                                     angleStart = d.Angle - offsetAngle;
                                     angleEnd = angleStart + d.Radian;
 
-                                    // The arc is centered on Margin.Left itself, not offset by the
-                                    // radius.
-                                    centerPoint = new CGPoint(d.Margin.Left, offsetTop - radius);
+                                    // Margin.Left is the left edge of the diameter box, so the
+                                    // center is one radius to its right.
+                                    centerPoint = new CGPoint(d.Margin.Left + radius, offsetTop - radius);
 
                                     // Grows the arc's bounds by the line width on every side so
                                     // that redrawing this rect erases the whole stroke.
-                                    _rtOfProgress = new CGRect(d.Margin.Left - d.Radius - d.LineWidth, offsetTop - radius * 2 - d.LineWidth, radius * 2 + d.LineWidth * 2, radius * 2 + d.LineWidth * 2);
+                                    _rtOfProgress = new CGRect(d.Margin.Left - d.LineWidth, offsetTop - radius * 2 - d.LineWidth, radius * 2 + d.LineWidth * 2, radius * 2 + d.LineWidth * 2);
 
                                     using (var arc = new NSBezierPath())
                                     {
@@ -1218,14 +1224,14 @@ namespace GarroVik
         {
         }
         /// <summary>
-        /// Does not call base. It only clears the cached height so that layout runs again on the
+        /// Does not call base. It only clears the cached layout so that layout runs again on the
         /// next draw.
         /// </summary>
         public override void ResizeSubviewsWithOldSize(CGSize oldSize)
         {
             if (this.AllowsResize)
             {
-                _totalHeight = 0;
+                Refresh();
             }
         }
 
