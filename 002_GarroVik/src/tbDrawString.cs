@@ -164,6 +164,13 @@ namespace GarroVik
                             tmpLen += 2f * this.ValuePadding * this.Values.Length;
                         }
                     }
+                    else
+                    {
+                        using (Foundation.NSString fullStr = new Foundation.NSString(tmpStr))
+                        {
+                            tmpLen += fullStr.StringSize(this._dictStr).Width;
+                        }
+                    }
                     #endregion
                     #region 计算起始起始位置
                     // Any alignment other than Right, Center or Left leaves the start at 0. A text
