@@ -64,6 +64,7 @@ namespace GarroVik
             bool mouseInButton = true;
             CoreGraphics.CGPoint thePoint = new CoreGraphics.CGPoint();
             CoreGraphics.CGRect theBounds = this.Bounds;
+            this.isMouseEnter = true;
             this.isMouseDown = true;
             // Modal tracking loop: it takes mouse events directly from the window until the button
             // is released, so the press look follows the pointer as it drags in and out.
