@@ -203,11 +203,11 @@ namespace GarroVik
             if (_blnMouseDown)
             {
                 _blnMouseDown = false;
-                var frame = this.Frame;
+                var frame = this.Bounds;
                 var p = this.ConvertPointFromView(theEvent.LocationInWindow, null);
 
-                // The point is in view coordinates but is checked against Frame, which is in the
-                // superview's coordinates.
+                // The point is in view coordinates and is checked against Bounds, which is in the
+                // same coordinates.
                 if (IsMouseInRect(p, frame))
                 {
                     // Behaves like a radio group by tag: other tags are turned off, so items
