@@ -45,6 +45,8 @@ namespace GarroVik
 
 		public tbMouseDownButton ()
 		{
+			NSTrackingArea trackingArea = new NSTrackingArea (this.Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInActiveApp | NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.InVisibleRect, this, null);
+			this.AddTrackingArea (trackingArea);
 		}
 
 		public tbMouseDownButton (IntPtr handle) : base (handle)
