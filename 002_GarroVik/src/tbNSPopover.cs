@@ -106,6 +106,11 @@ namespace GarroVik
                 return;
             }
 
+            if (_bgView != null)
+            {
+                _bgView.RemoveFromSuperview();
+            }
+
             var contentView = Window.ContentView;
             var superView = contentView.Superview;
             
@@ -116,8 +121,8 @@ namespace GarroVik
                 AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable
             };
 
-            // Each move into a window adds another background view; the field keeps only the
-            // newest.
+            // Each move into a window replaces the previous background view; the field keeps only
+            // the newest.
             superView.AddSubview(_bgView, NSWindowOrderingMode.Below, superView);
 
             _bgView.ToObject<tbPopoverBackgroundView>().MLayerBackgroundImage = _MLayerBackgroundImage;
