@@ -52,7 +52,7 @@ namespace GarroVik
                 // The knob is drawn only while the document is larger than the visible area; when
                 // everything fits, only the slot is painted.
                 var knobRect = RectForPart(NSScrollerPart.Knob);
-                if (scrollView.HasVerticalScroller)
+                if (scrollView.HasVerticalScroller && scrollView.VerticalScroller == this)
                 {
                     if (scrollView.DocumentVisibleRect.Size.Height < scrollView.ContentView.DocumentRect.Height)
                     {
