@@ -1639,6 +1639,8 @@ namespace GarroVik
                 val.Y += locationPoint.Y;
 
                 onMouseEvent(val, MouseEventTypeEnum.MouseUp);
+                _initialTouches[0] = null;
+                _initialTouches[1] = null;
             }
             catch (Exception ex)
             {
