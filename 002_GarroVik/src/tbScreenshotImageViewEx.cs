@@ -1653,8 +1653,8 @@ namespace GarroVik
                     {
                         int sign = 0, xSign = 0;
                         // In scroll mode the step becomes one wheel notch of ±120 on a single
-                        // axis, chosen by comparing the signed X and Y, not their sizes.
-                        if (ptMouse.Y > 0)
+                        // axis, chosen by comparing the sizes of the X and Y displacement.
+                        if (ptDist.Y > 0)
                         {
                             sign = 120;
                         }
@@ -1662,7 +1662,7 @@ namespace GarroVik
                         {
                             sign = -120;
                         }
-                        if (ptMouse.X > 0)
+                        if (ptDist.X > 0)
                         {
                             xSign = 120;
                         }
@@ -1670,7 +1670,7 @@ namespace GarroVik
                         {
                             xSign = -120;
                         }
-                        if (ptMouse.X > ptMouse.Y)
+                        if (Math.Abs(ptDist.X) > Math.Abs(ptDist.Y))
                         {
                             ptMouse = new CGPoint(xSign, 0);
                         }
@@ -1701,7 +1701,7 @@ namespace GarroVik
                 var touch = theEvent.TouchesMatchingPhase(NSTouchPhase.Ended, this).ToArray<NSTouch>()[0];
                 CGPoint ptDist = CGPoint.Empty;
                 // Without a prior two-finger begin there is no start touch, so no mouse-up is
-                // sent. The finally block still resets _initialPoint.
+                // sent. The finally block still resets _initialPoint and the start touches.
                 if (_initialTouches.Length == 0 || _initialTouches[0] == null) return;
                 var start = _initialTouches[0].NormalizedPosition;
                 ptDist.X = (touch.NormalizedPosition.X - _initialTouches[0].NormalizedPosition.X) * touch.DeviceSize.Width;
@@ -1724,6 +1724,8 @@ namespace GarroVik
             finally
             {
                 _initialPoint = CGPoint.Empty;
+                _initialTouches[0] = null;
+                _initialTouches[1] = null;
             }
         }
 
