@@ -136,6 +136,9 @@ namespace GarroVik
 				buttonImage = _nonActivateImage;
 			}
 
+			if (buttonImage == null)
+				return;
+
 			CGRect bounds = Bounds;
 			CGSize imageSize = buttonImage.Size;
 			CGRect fromRect = new CGRect (CGPoint.Empty, imageSize);
