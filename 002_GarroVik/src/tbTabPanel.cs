@@ -400,6 +400,10 @@ namespace GarroVik
 				if (needRemoveItem.View != null)
 				{
 					needRemoveItem.View.RemoveFromSuperview();
+					if (this.CurrentSubView == needRemoveItem.View)
+					{
+						this.CurrentSubView = null;
+					}
 				}
 				this.TabItems.Removes(aa => aa.Key.Compare(key));
 				this.calculateTabItemsRect();
