@@ -71,8 +71,8 @@ namespace GarroVik
 		{
 			bool isGroup = false;
 			nint oldRow = _tableView.SelectedRow;
-			// A row equal to RowCount passes this check, one past the last row.
-			if (row > _tableView.RowCount) {
+			// A row equal to RowCount is one past the last row and is rejected.
+			if (row >= _tableView.RowCount) {
 				return;
 			}
 			if (IsGroupItem != null) {
