@@ -132,9 +132,11 @@ namespace GarroVik
 
 		public void Refresh(AirDevice device)
 		{
-			// If the device is not in the list, FindIndex returns -1, and that index is passed on
-			// as is.
+			// A device that is no longer in the list (FindIndex gives -1) has no row to refresh.
 			var index = (nint)(_tableView.DataSource as TBTableViewDataSourceForDevices).Items.FindIndex (a => a.DeviceID.Compare (device.DeviceID));
+			if (index < 0) {
+				return;
+			}
 			var rowView = _tableView.MakeRowView (index, true);
 			if (rowView != null) {
 				foreach (NSView subV in rowView.Subviews) {
@@ -143,6 +145,8 @@ namespace GarroVik
 							if (subSubV.Identifier.Compare ("index")) {
 								subSubV.ToObject<NSTextField> ().StringValue = device.Name;
 								subSubV.ToObject<NSTextField> ().SizeToFit ();
+							} else if (subSubV.Identifier.Compare ("name")) {
+								subSubV.ToObject<tbILabel> ().StringValue = device.DisplayName;
 							}
 						}
 					}
