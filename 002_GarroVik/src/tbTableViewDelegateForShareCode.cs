@@ -201,7 +201,7 @@ namespace GarroVik
                                             subView.Hidden = false;
                                             tbILabel nameText = ((tbILabel)subView);
                                             nameText.NormalTextColor = mountainMayHazeColor;
-                                            nameText.StringValue = remark.IsNotEmpty() ? remark : formatShareCode(sharecode);
+                                            nameText.StringValue = remark.IsNotEmpty() ? remark : (sharecode.IsNotEmpty() ? formatShareCode(sharecode) : "");
                                             ((tbILabel)subView).TagObject = sharecode;
                                             // The formatter is attached once; reused cells keep
                                             // the one set the first time.
@@ -219,7 +219,7 @@ namespace GarroVik
                                         // label already shows the code.
                                         subView.Hidden = remark.IsEmpty();
                                         ((tbILabel)subView).NormalTextColor = ThemeColor.GrayTextColor;
-                                        ((tbILabel)subView).StringValue = formatShareCode(sharecode);
+                                        ((tbILabel)subView).StringValue = sharecode.IsNotEmpty() ? formatShareCode(sharecode) : "";
                                         break;
 
                                         case "action_delete":
