@@ -93,6 +93,13 @@ namespace GarroVik
 				drawShadowImage(ShadowSplit, ShadowImage);
 			}
 
+			//Draw mouse image
+			NSImage mouseImage = IsMouseEntered ? MouseHoverImage : MouseExistedImage;
+			if (mouseImage != null)
+			{
+				drawMouseImage(ImageSplit, ShadowSplit, mouseImage);
+			}
+
 			//Draw outline
 			if (DrawOutLine)
 			{
