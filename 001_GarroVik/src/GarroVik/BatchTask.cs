@@ -292,8 +292,8 @@ namespace GarroVik
                 }
                 else
                 {
-                    // A connect that does not finish within 5 seconds fails the batch. An
-                    // exception thrown later is only logged and leaves the batch state as it was.
+                    // A connect that does not finish within 5 seconds fails the batch, as does an
+                    // exception thrown later.
                     Log.Information("Remote device is not connected");
                     TransferManager.Shares.FailBatchTask(Identity);
                 }
@@ -301,10 +301,11 @@ namespace GarroVik
             catch (Exception ex)
             {
                 Log.Warning(ex, "Send verify failed");
+                TransferManager.Shares.FailBatchTask(Identity);
             }
             finally
             {
-                if (socket != null && socket.Connected)
+                if (socket != null)
                 {
                     socket.Close();
                 }
