@@ -202,13 +202,16 @@ namespace GarroVik
 						}
 
 						// Block uploads hand off entirely to BlkputClient; when credentials could
-						// not be set up the method returns with no upload started.
+						// not be set up the method returns with no upload started, and a reply
+						// with no items fails the task.
 						if (task.IsValid) {
 
 							this.bClient = new BlkputClient (task, TaskChanged);
 							this.bClient.Start ();
 
 
+						} else if (blockItems == null) {
+							ChangeStatus (TaskStatusEnum.Failed);
 						}
 						return;
 					}
