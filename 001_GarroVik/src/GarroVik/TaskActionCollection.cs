@@ -77,7 +77,7 @@ namespace GarroVik
             {
                 // Removing a completed task leaves TotalCount alone, so finished work stays in the
                 // total while other tasks still run.
-                if (info.Status != TaskStatusEnum.Completed)
+                if (info.IsUpload && info.Status != TaskStatusEnum.Completed)
                 {
                     this.TotalCount--;
                     // A task cancelled while running is assumed to have been counted as completed,
