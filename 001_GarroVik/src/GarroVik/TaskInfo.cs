@@ -178,8 +178,8 @@ namespace GarroVik
 
 		public override string ToString()
 		{
-			// Device must be set before calling this, since its Name is read directly.
-			return string.Format(@"[{0}]{1}:{2}({3}) {4}", Status, CompletedTime, FileName, Device.Name, TransferFrom);
+			// A null Device shows as an empty name.
+			return string.Format(@"[{0}]{1}:{2}({3}) {4}", Status, CompletedTime, FileName, Device?.Name, TransferFrom);
 		}
 
 		public bool CanDelete
