@@ -418,8 +418,8 @@ namespace GarroVik
 
         /// <summary>
         /// A first-time Nearby transfer that was never approved in a batch is not restarted
-        /// directly. It is wrapped in a new one-item batch, keyed by the current Unix milliseconds,
-        /// and sent for verification again.
+        /// directly. It is wrapped in a new one-item batch, keyed by the current Unix milliseconds
+        /// (the next free value when a batch already has it), and sent for verification again.
         /// </summary>
         public void ReSet(TaskInfo task)
         {
@@ -434,7 +434,12 @@ namespace GarroVik
                     task.IsRetry = true;
 
                     var batchTask = new BatchTask();
-                    batchTask.Identity = DateTimeHelper.CurrentUnixMilliseconds.ToString();
+                    var batchId = DateTimeHelper.CurrentUnixMilliseconds;
+                    while (_dicBatchTask.ContainsKey(batchId.ToString()))
+                    {
+                        batchId++;
+                    }
+                    batchTask.Identity = batchId.ToString();
                     batchTask.Socket = Socket;
                     batchTask.Device = task.Device;
                     batchTask.TransferFrom = AirTransferFrom.Nearby;
