@@ -420,8 +420,8 @@ namespace GarroVik
 
 		/// <summary>
 		/// An unverified Nearby task is retried by wrapping it in a new single-item batch that must
-		/// be approved again, identified by the current Unix milliseconds; other tasks are cleared
-		/// and requeued directly.
+		/// be approved again, identified by the current Unix milliseconds (the next free value when
+		/// a batch already has it); other tasks are cleared and requeued directly.
 		/// </summary>
 		public void ReSet(TaskInfo task)
 		{
@@ -431,7 +431,10 @@ namespace GarroVik
 				{
 					task.IsRetry = true;
 					BatchTask batchTask = new BatchTask();
-					batchTask.Identity = DateTimeHelper.CurrentUnixMilliseconds.ToString();
+					long batchId = DateTimeHelper.CurrentUnixMilliseconds;
+					while (this.batchTasks.ContainsKey(batchId.ToString()))
+						batchId++;
+					batchTask.Identity = batchId.ToString();
 					batchTask.Socket = this.Socket;
 					batchTask.Device = task.Device;
 					batchTask.TransferFrom = AirTransferFrom.Nearby;
