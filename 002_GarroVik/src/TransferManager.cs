@@ -795,8 +795,9 @@ namespace GarroVik
 
             Log.Debug("TransferManager.taskUpdate->{0}", task.ToString());
 
-            var tac = getTaskActionCollection(task.Device.DeviceID);
-            if (tac.ContainsKey(task.Identify))
+            // A task received from no known device has no queue.
+            var tac = task.Device == null ? null : getTaskActionCollection(task.Device.DeviceID);
+            if (tac != null && tac.ContainsKey(task.Identify))
             {
                 bool commit = true;
 
@@ -871,7 +872,7 @@ namespace GarroVik
 
             // When a device has no waiting tasks left after a cancel, its slot count is reset to 0
             // so it cannot drift.
-            if (task.Status == TaskStatusEnum.Cancel)
+            if (task.Status == TaskStatusEnum.Cancel && task.Device != null)
             {
                 if (!HasWaitTask(task.Device.DeviceID))
                 {
