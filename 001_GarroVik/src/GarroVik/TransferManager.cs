@@ -720,8 +720,9 @@ namespace GarroVik
 			{
 				a.ToString()
 			});
-			TaskActionCollection actionCollection = this.GetTaskActions(a.Device.DeviceID);
-			if (actionCollection.ContainsKey(a.Identify))
+			// A task received from no known device has no queue.
+			TaskActionCollection actionCollection = a.Device == null ? null : this.GetTaskActions(a.Device.DeviceID);
+			if (actionCollection != null && actionCollection.ContainsKey(a.Identify))
 			{
 				switch (a.Status)
 				{
@@ -796,7 +797,7 @@ namespace GarroVik
 			}
 			// When a cancel leaves no waiting tasks for the device, the running count is forced to
 			// zero to absorb any drift from missed decrements.
-			if (a.Status == TaskStatusEnum.Cancel && !this.HasWaitTask(a.Device.DeviceID))
+			if (a.Status == TaskStatusEnum.Cancel && a.Device != null && !this.HasWaitTask(a.Device.DeviceID))
 				a.Device.TaskCount = 0;
 			// A cancelled cloud download is reset and saved again, overwriting the history row
 			// written above with the cleared state.
