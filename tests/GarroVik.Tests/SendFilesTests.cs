@@ -206,5 +206,47 @@ namespace GarroVik.Tests
             rows.SortByDescriptor(table, new[] { "e", "d", "f" }.Select(n => new SendFileTaskDetailInfo { device_name = n }).ToList());
             Assert.Equal(new[] { "d", "e", "f" }, rows.Items.Select(r => r.device_name));
         }
+
+        [Fact]
+        public void ANearbyBatchFailsWhenThePeerDropsTheVerify()
+        {
+            // The receiving phone reads the verify request and resets the connection without
+            // answering: the batch fails instead of waiting for ever.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var device = Device("near");
+                device.NetOption = new AirNetOption { IPAddress = "127.0.0.1", FilePort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port };
+                var task = new TaskInfo(false, device) { FileName = "near.txt", FileSize = 10, Status = TaskStatusEnum.Wait };
+                var batch = new BatchTask { Device = device, Socket = AirSocket.ShareInstance };
+                batch.Add(task);
+                TransferManager.ShareInstance.Add(batch);
+                var phone = new Thread(() =>
+                {
+                    using (var peer = listener.AcceptSocket())
+                    {
+                        var length = new byte[4];
+                        peer.Receive(length);
+                        Array.Reverse(length);
+                        var header = new byte[BitConverter.ToInt32(length, 0)];
+                        for (int read = 0; read < header.Length;)
+                            read += peer.Receive(header, read, header.Length - read, System.Net.Sockets.SocketFlags.None);
+                        peer.LingerState = new System.Net.Sockets.LingerOption(true, 0);
+                    }
+                });
+                phone.Start();
+
+                batch.SendVerify(true, false);
+                phone.Join();
+
+                Assert.Equal(TaskStatusEnum.Failed, task.Status);
+                Assert.False(TransferManager.ShareInstance.CheckBatchTask(batch.Identity));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
