@@ -116,8 +116,8 @@ namespace GarroVik
                     port = defaultPort;
                 if (!IPAddress.TryParse(uri.Host, out address))
                 {
-                    // Only one DNS address is used, and the socket is IPv4 only, so the first
-                    // IPv4 address is preferred over an IPv6 one.
+                    // Only one DNS address is used, so the first IPv4 address is preferred over an
+                    // IPv6 one; Open makes the socket for the family of the address chosen.
                     IPAddress[] ads = Dns.GetHostAddresses(uri.Host);
                     if (ads != null && ads.Length > 0)
                         address = Array.Find(ads, a => a.AddressFamily == AddressFamily.InterNetwork) ?? ads[0];
@@ -232,6 +232,14 @@ namespace GarroVik
                 {
                     if (IsIgnorableSocketError((int)e.SocketError))
                     {
+                        // A reset or abort ends the connection as a peer close does. After a local
+                        // Close mClient is already null, so nothing is raised then.
+                        if (mClient != null)
+                        {
+                            mClient.Close();
+                            mClient = null;
+                            OnClosed();
+                        }
                         return;
                     }
 
@@ -253,15 +261,16 @@ namespace GarroVik
                 if (mMemoryStream == null)
                     mMemoryStream = new MemoryStream();
                 mMemoryStream.Write(e.Buffer, e.Offset, e.BytesTransferred);
-                // A message counts as complete only if this read ends in CRLF. A read that ends
-                // mid-line keeps buffering until one does.
-                if (e.BytesTransferred >= 2
-                    && e.Buffer[e.BytesTransferred - 1] == '\n'
-                    && e.Buffer[e.BytesTransferred - 2] == '\r')
+                // Every line up to the last CRLF received so far is complete and delivered; the
+                // bytes after it stay buffered until a later read ends their line.
+                byte[] bytes = mMemoryStream.ToArray();
+                int end = bytes.Length;
+                while (end >= 2 && !(bytes[end - 1] == '\n' && bytes[end - 2] == '\r'))
+                    end--;
+                if (end >= 2)
                 {
                     // 是完整的消息
-                    byte[] bytes = mMemoryStream.ToArray();
-                    string[] sArray = Encoding.UTF8.GetString(bytes).Split(new []{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+                    string[] sArray = Encoding.UTF8.GetString(bytes, 0, end).Split(new []{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string sItem in sArray)
                     {
                         // Lines starting with "$" are dropped and never raised to listeners.
@@ -272,6 +281,11 @@ namespace GarroVik
                     mMemoryStream.Close();
                     mMemoryStream.Dispose();
                     mMemoryStream = null;
+                    if (end < bytes.Length)
+                    {
+                        mMemoryStream = new MemoryStream();
+                        mMemoryStream.Write(bytes, end, bytes.Length - end);
+                    }
                 }
                 StartReceive();
             }
@@ -406,7 +420,7 @@ namespace GarroVik
 
                 mState = AirTcpState.Connecting;
                 // The socket is created even when resolution failed, so Close can release it.
-                mClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                mClient = new Socket(remote != null ? remote.AddressFamily : AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 if (remote == null)
                 {
                     OnError("无法解析域名.\t" + mUri);
@@ -415,7 +429,10 @@ namespace GarroVik
                 {
                     //Connect
                     SocketAsyncEventArgs connArgs = CreateAsyncConnect(remote);
-                    mClient.ConnectAsync(connArgs);
+                    // A false result means the connect finished synchronously and Completed is not
+                    // raised, so it is handled here.
+                    if (!mClient.ConnectAsync(connArgs))
+                        ProcessConnect(mClient, connArgs);
                 }
             }
             catch (Exception e)
