@@ -137,8 +137,8 @@ namespace GarroVik
                     IPAddress[] addresses = Dns.GetHostAddresses(target.Host);
                     if (addresses != null && addresses.Length != 0)
                     {
-                        // Only one DNS result is tried. Open creates an InterNetwork socket, so the
-                        // first IPv4 result is preferred over an IPv6 one.
+                        // Only one DNS result is tried, the first IPv4 one before an IPv6 one. Open
+                        // creates the socket for the family of the result chosen.
                         ip = Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0];
                     }
                 }
@@ -257,6 +257,14 @@ namespace GarroVik
                         CloseSocket();
                         OnError(StringTable.Get(491998));
                     }
+                    else if (client != null)
+                    {
+                        // A reset or abort ends the connection as a zero-byte receive does. After
+                        // a local Close the client is already null, so nothing is raised then.
+                        client.Close();
+                        client = null;
+                        OnClosed();
+                    }
                     return;
                 }
 
@@ -269,22 +277,25 @@ namespace GarroVik
                     return;
                 }
 
-                // Received bytes build up across calls until a chunk ends with CR LF. Only then is
-                // the whole buffer decoded. This keeps a multibyte UTF-8 character split across
-                // chunks from being decoded in halves.
+                // Received bytes build up across calls. Everything up to the last CR LF so far is
+                // decoded and delivered, and the bytes after it stay buffered for a later chunk.
+                // Cutting only at a CR LF keeps a multibyte UTF-8 character split across chunks
+                // from being decoded in halves.
                 if (receiveBuffer == null)
                 {
                     receiveBuffer = new System.IO.MemoryStream();
                 }
                 receiveBuffer.Write(args.Buffer, args.Offset, args.BytesTransferred);
 
-                int last = args.Offset + args.BytesTransferred - 1;
-                // The check looks only at the end of this chunk. A CR LF in the middle leaves the
-                // data buffered until a later chunk ends with one. Example: 10 bytes at offset 0
-                // gives last = 9, and bytes 8 and 9 must be '\r' and '\n'.
-                if (args.BytesTransferred >= 2 && args.Buffer[last] == (byte)'\n' && args.Buffer[last - 1] == (byte)'\r')
+                byte[] received = receiveBuffer.ToArray();
+                int end = received.Length;
+                while (end >= 2 && !(received[end - 1] == (byte)'\n' && received[end - 2] == (byte)'\r'))
                 {
-                    string text = Encoding.UTF8.GetString(receiveBuffer.ToArray());
+                    end--;
+                }
+                if (end >= 2)
+                {
+                    string text = Encoding.UTF8.GetString(received, 0, end);
                     // RemoveEmptyEntries drops the empty piece after the final separator and any
                     // blank lines.
                     string[] lines = text.Split(new[] { StringTable.Get(55500) }, StringSplitOptions.RemoveEmptyEntries);
@@ -299,6 +310,11 @@ namespace GarroVik
 
                     receiveBuffer.Dispose();
                     receiveBuffer = null;
+                    if (end < received.Length)
+                    {
+                        receiveBuffer = new System.IO.MemoryStream();
+                        receiveBuffer.Write(received, end, received.Length - end);
+                    }
                 }
 
                 // Another receive is posted after every chunk. The loop ends only through the
@@ -446,14 +462,20 @@ namespace GarroVik
 
                 EndPoint endPoint = ResolveEndPoint(uri, DefaultPort);
                 state = AirTcpState.Connecting;
-                client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                client = new Socket(endPoint != null ? endPoint.AddressFamily : AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 if (endPoint == null)
                 {
                     OnError(StringTable.Get(492240) + uri);
                 }
                 else
                 {
-                    client.ConnectAsync(CreateConnectArgs(endPoint));
+                    SocketAsyncEventArgs connectArgs = CreateConnectArgs(endPoint);
+                    // ConnectAsync returns false when it finished synchronously. Completed is then
+                    // not raised, so the handler is called directly.
+                    if (!client.ConnectAsync(connectArgs))
+                    {
+                        OnConnectCompleted(client, connectArgs);
+                    }
                 }
             }
             catch (Exception ex)
