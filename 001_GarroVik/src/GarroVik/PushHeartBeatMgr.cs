@@ -45,12 +45,14 @@ namespace GarroVik
             if (heartBeatTimer == null)
             {
                 mAirPushConfig = config;
-                // The period is PingInterval minus twice PingTimeout; a negative result resets
-                // PingInterval to 300, e.g. interval 60 with timeout 40 gives 300 - 80 = 220 s.
-                if (mAirPushConfig.PingInterval - mAirPushConfig.PingTimeout * 2 < 0)
+                // The period is PingInterval minus twice PingTimeout; a result of zero or less resets
+                // PingInterval to 300, e.g. interval 60 with timeout 40 gives 300 - 80 = 220 s. Where
+                // even 300 leaves no room (timeout above 150), the period is the whole 300 s.
+                if (mAirPushConfig.PingInterval - mAirPushConfig.PingTimeout * 2 <= 0)
                     mAirPushConfig.PingInterval = 300;
+                int period = mAirPushConfig.PingInterval - mAirPushConfig.PingTimeout * 2;
                 heartBeatTimer = new Timer();
-                heartBeatTimer.Interval = (mAirPushConfig.PingInterval - mAirPushConfig.PingTimeout * 2) * 1000;
+                heartBeatTimer.Interval = (period > 0 ? period : mAirPushConfig.PingInterval) * 1000;
                 heartBeatTimer.Elapsed += DoSendPacket;
                 heartBeatTimer.Start();
                 mHasStarted = true;
