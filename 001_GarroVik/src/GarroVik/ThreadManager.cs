@@ -323,7 +323,7 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// No Join is performed; behaves the same as Abort apart from the missing log line.
+        /// As Abort, but waits until the thread has ended before returning; no log line.
         /// </summary>
         public void AbortWithJoin(string name)
         {
@@ -338,7 +338,7 @@ namespace GarroVik
                 });
                 if (thd != null)
                 {
-                    if (thd.IsAlive) thd.Abort();
+                    if (thd.IsAlive) thd.AbortWithJoin();
 
                     Remove(name);
                 }
