@@ -144,5 +144,23 @@ namespace GarroVik.Tests
             Assert.Equal("push-b.example.net:9000", AirSetting.GetPushUrl("acc-1", max + 1, false, out result, out error));
             Assert.Equal("push-b.example.net:9000", AirSetting.GetPushUrl("acc-1", 0, true, out result, out error));
         }
+
+        [Fact]
+        public void TheHeartBeatStartsWhenThePingIntervalIsTwiceTheTimeout()
+        {
+            string frame = "{\"ptype\":\"pushclient_config\",\"from\":\"server\",\"body\":{\"heartbeat_timeout\":30,\"heartbeat_interval\":60}}";
+            AirPushConfig config = AirPushConfig.Convert(JsonParser.ParseString(frame));
+            PushHeartBeatMgr heartBeat = PushHeartBeatMgr.ShareInstance;
+            try
+            {
+                // As AirSocket.recvConfig hands the frame's settings over.
+                heartBeat.StartHeartBeat(config, AirSocket.ShareInstance);
+                Assert.True(heartBeat.HasStarted);
+            }
+            finally
+            {
+                heartBeat.StopHeartBeat();
+            }
+        }
     }
 }
