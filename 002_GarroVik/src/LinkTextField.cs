@@ -118,9 +118,7 @@ namespace GarroVik
                     {
                         foreach (var info in AttributeItems)
                         {
-                            // The end bound is inclusive, so the character just after a range also
-                            // counts as part of it.
-                            if ((int)idx >= info.Location && (int)idx <= (info.Location + info.Value.Length))
+                            if ((int)idx >= info.Location && (int)idx < (info.Location + info.Value.Length))
                             {
                                 if (!info.Cursor)
                                 {
