@@ -159,9 +159,12 @@ namespace GarroVik
 			}
 
 			var sortMode = GetSortMode(tableColumn, sortField);
-			// Sorts the children of RootNode in place, which assumes DataSource and RootNode are
-			// set.
-			DataSource.RootNode.Sort(sortField, sortMode);
+			// Sorts the children of RootNode in place; before DataSource and RootNode are set there
+			// is nothing to sort.
+			if (DataSource != null && DataSource.RootNode != null)
+			{
+				DataSource.RootNode.Sort(sortField, sortMode);
+			}
 			_tableView.ReloadData();
 			SortDescriptorChanged?.Invoke(this, EventArgs.Empty);
 		}
