@@ -95,9 +95,10 @@ namespace GarroVik {
 		}
 		
 		/// <summary>
-		/// Rotates about the image centre. For angles up to 90 and from 180 to 270, the drawing
-		/// rect swaps width and height and is offset by half their difference, so the swapped rect
-		/// stays centred. Example: 200x100 gives origin (50,-50), size 100x200.
+		/// Rotates about the image centre. For 90 and for angles from 180 to 270 (a negative angle
+		/// counts from 360, so -90 is 270), the drawing rect swaps width and height and is offset by
+		/// half their difference, so the swapped rect stays centred. Example: 200x100 gives origin
+		/// (50,-50), size 100x200.
 		/// </summary>
 		public static NSImage GetRotateImage(NSImage image, float deg) {
 			NSImage outImage = null;
@@ -108,14 +109,14 @@ namespace GarroVik {
 				nfloat srcHeight = orignSize.Height;
 
 				CGRect srcDrawRect = CGRect.Empty;
-				// Angles above 360 or below the ranges leave the drawing rect empty.
-				if (deg <= 90) {
+				float turn = (deg % 360 + 360) % 360;
+				if (turn == 90) {
 					srcDrawRect = new CGRect(0.5f * (srcWidth - srcHeight), 0.5f * (srcHeight - srcWidth), srcHeight, srcWidth);
-				} else if (deg <= 180) {
+				} else if (turn <= 180) {
 					srcDrawRect = new CGRect(0, 0, srcWidth, srcHeight);
-				} else if (deg <= 270) {
+				} else if (turn <= 270) {
 					srcDrawRect = new CGRect(0.5f * (srcWidth - srcHeight), 0.5f * (srcHeight - srcWidth), srcHeight, srcWidth);
-				} else if (deg <= 360) {
+				} else if (turn <= 360) {
 					srcDrawRect = new CGRect(0, 0, srcWidth, srcHeight);
 				}
 
@@ -220,8 +221,8 @@ namespace GarroVik {
 
 
 		/// <summary>
-		/// The output is a square of side radius*2 with the source scaled into it; no circular clip
-		/// is applied in this overload.
+		/// The output is a square of side radius*2 with the source scaled into it and clipped to a
+		/// circle, outlined in radiusColor when one is given.
 		/// </summary>
 		public static NSImage GetRoundImage(NSImage srcImage, float radius, NSColor radiusColor, NSImage bgImage) {
 			NSImage outImage = null;
@@ -249,6 +250,9 @@ namespace GarroVik {
 						context.ShouldAntialias = true;
 					}
 					var roundedCornerPath = new NSBezierPath();
+					roundedCornerPath.AppendPathWithArc(new CGPoint(radius, radius), radius, 0, 360);
+					roundedCornerPath.WindingRule = NSWindingRule.EvenOdd;
+					roundedCornerPath.AddClip();
 
 					// 将当前矩形内绘制image
 					CGRect outRect = CGRect.Empty;
@@ -257,6 +261,10 @@ namespace GarroVik {
 					outRect = new CGRect(0, 0, outSize.Width , outSize.Height);
 					srcRect = new CGRect(0, 0, srcSize.Width, srcSize.Height);
 					srcImage.DrawInRect(outRect, srcRect, NSCompositingOperation.SourceOver, 1);
+					if(radiusColor != null){
+						radiusColor.Set();
+						roundedCornerPath.Stroke();
+					}
 					outImage.UnlockFocus();
 					roundedCornerPath.Dispose();
 
