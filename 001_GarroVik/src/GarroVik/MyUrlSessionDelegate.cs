@@ -88,8 +88,7 @@ namespace GarroVik
         {
             try
             {
-                // Only server-trust challenges are answered here; other kinds get no call to the
-                // completion handler.
+                // Server-trust challenges are checked here; other kinds get the default handling.
                 if (challenge.ProtectionSpace.AuthenticationMethod.Equals(NSUrlProtectionSpace.AuthenticationMethodServerTrust))
                 {
                     Security.SecTrust trust = challenge.ProtectionSpace.ServerSecTrust;
@@ -103,6 +102,10 @@ namespace GarroVik
                     {
                         completionHandler(NSUrlSessionAuthChallengeDisposition.CancelAuthenticationChallenge, null);
                     }
+                }
+                else
+                {
+                    completionHandler(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
                 }
             }
             catch (Exception e)
