@@ -11,9 +11,11 @@ namespace GarroVik
 {
 	public static class tbCommon
 	{
+		static readonly System.Collections.Generic.List<AVAudioPlayer> _playingPlayers = new System.Collections.Generic.List<AVAudioPlayer>();
+
 		/// <summary>
-		/// Missing files are skipped silently; the player is not kept, and playback errors are only
-		/// logged.
+		/// Missing files are skipped silently; the player is kept until it finishes playing, and
+		/// playback errors are only logged.
 		/// </summary>
 		public static void PlaySound(string soundFile, EventHandler<AVStatusEventArgs> finishedPlaying = null)
 		{
@@ -27,6 +29,8 @@ namespace GarroVik
 					_player.Volume = 1;
 					if (finishedPlaying != null)
 						_player.FinishedPlaying += finishedPlaying;
+					lock (_playingPlayers) { _playingPlayers.Add(_player); }
+					_player.FinishedPlaying += (s, e) => { lock (_playingPlayers) { _playingPlayers.Remove(_player); } };
 					_player.Play();
 				}
 			}
