@@ -7,6 +7,8 @@ namespace GarroVik
 {
 	public static class tbCommon
 	{
+		private static readonly System.Collections.Generic.List<AVAudioPlayer> playingSounds = new System.Collections.Generic.List<AVAudioPlayer>();
+
 		public static void PlaySound(string soundFile,EventHandler<AVStatusEventArgs> finishedPlaying = null)
 		{
 			if (!System.IO.File.Exists (soundFile)) {
@@ -14,13 +16,15 @@ namespace GarroVik
 			}
 			
 			try {
-				// The player is neither kept nor disposed; finishedPlaying is attached before play.
+				// The player is kept until it finishes playing; finishedPlaying is attached before play.
 				using (var pool = new NSAutoreleasePool())
 				{
 					var audioPlayer = AVAudioPlayer.FromUrl(NSUrl.FromFilename(soundFile));
 					audioPlayer.Volume = 1.0f;
 					if (finishedPlaying != null)
 						audioPlayer.FinishedPlaying += finishedPlaying;
+					lock (playingSounds) { playingSounds.Add(audioPlayer); }
+					audioPlayer.FinishedPlaying += (s, e) => { lock (playingSounds) { playingSounds.Remove(audioPlayer); } };
                     audioPlayer.Play();
 				}
 			}
