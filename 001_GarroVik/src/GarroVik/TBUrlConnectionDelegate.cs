@@ -183,8 +183,9 @@ namespace GarroVik
 		{
 			try
 			{
-				// Any 4xx or 5xx status is treated as a failure here.
-				if (_StatusCode >= 400)
+				// Any 4xx or 5xx status is treated as a failure here, and so is a download answered
+				// with anything but 200 or 206, whose body ReceivedData does not keep.
+				if (_StatusCode >= 400 || (_task.IsDownload && _StatusCode != 200 && _StatusCode != 206))
 				{
 					_HandleFail(TaskStatusEnum.Failed);
 				}
