@@ -161,7 +161,8 @@ namespace GarroVik
 		{
 			try
 			{
-                if (_statusCode >= 400)
+                if (_statusCode >= 400 ||
+                    (_task.IsDownload && _statusCode != (nint)(int)HttpStatusCode.OK && _statusCode != (nint)206))
                 {
                     onTaskUpdate(TaskStatusEnum.Failed);
                     return;
