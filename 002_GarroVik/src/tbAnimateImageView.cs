@@ -18,7 +18,6 @@ namespace GarroVik
 		int _imageIndex = 0;
 		double _interval = 0.1;
 		NSThread _thdAnimate = null;
-		NSTimer _tmrAnimate = null;
 		bool _animated = false;
 
 		public event EventHandler Activated;
@@ -83,11 +82,6 @@ namespace GarroVik
 			// NSRunLoop.Current is the run loop of the calling thread, not necessarily the
 			// animation thread's.
 			NSRunLoop.Current.Stop ();//退出线程，避免占用内存
-			if (_tmrAnimate != null) {
-				_tmrAnimate.Invalidate ();
-				_tmrAnimate.Dispose ();
-				_tmrAnimate = null;
-			}
 			if (_thdAnimate != null) {
 				_thdAnimate.Cancel ();
 				_thdAnimate = null;

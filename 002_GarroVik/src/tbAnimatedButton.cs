@@ -16,7 +16,6 @@ namespace GarroVik
         CGImageSource _imageSource = null;
         string _imagePath = string.Empty;
         NSThread _thdAnimate = null;
-        NSTimer _tmrAnimate = null;
         bool _animated = false;
         nint _imageIndex = 0;
         double _interval = 0.1;
@@ -84,10 +83,6 @@ namespace GarroVik
             // background thread's loop directly; cancelling the thread is what ends that loop,
             // and that thread then invalidates its own timer.
             NSRunLoop.Current.Stop();
-            if (_tmrAnimate != null)
-            {
-                _tmrAnimate = null;
-            }
             if (_thdAnimate != null)
             {
                 _thdAnimate.Cancel();
@@ -122,7 +117,6 @@ namespace GarroVik
                 // The timer is scheduled on the background thread's run loop, which runs here
                 // until this thread is cancelled; the thread then invalidates its own timer.
                 NSTimer timer = NSTimer.CreateScheduledTimer(_interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
-                _tmrAnimate = timer;
                 NSThread thread = NSThread.Current;
                 while (!thread.IsCancelled)
                 {

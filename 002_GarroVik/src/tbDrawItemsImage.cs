@@ -21,7 +21,6 @@ namespace GarroVik
         bool _blnHasAnimation = false;
 
         NSTimer _tmrAnimation = null;
-        NSTimer _tmrGifAnimate = null;
         NSThread _thdTimer = null;
         NSThread _thdAnimate = null;
 
@@ -504,7 +503,6 @@ namespace GarroVik
                             _gifRunLoop.Stop();
                             _gifRunLoop = null;
                         }
-                        _tmrGifAnimate = null;
                     }
                 }
                 catch (Exception ex)
@@ -529,7 +527,6 @@ namespace GarroVik
             try
             {
                 var timer = NSTimer.CreateScheduledTimer(0.1, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
-                _tmrGifAnimate = timer;
                 var loop = NSRunLoop.Current.GetCFRunLoop();
                 _gifRunLoop = loop;
                 loop.Run();
