@@ -65,8 +65,9 @@ namespace GarroVik
 				{
 					_config.PingInterval = 300;
 				}
+				int period = _config.PingInterval - _config.PingTimeout * 2;
 				_tmrHearbeat = new System.Timers.Timer();
-				_tmrHearbeat.Interval = ((_config.PingInterval - _config.PingTimeout * 2 > 0) ? (_config.PingInterval - _config.PingTimeout * 2) : _config.PingInterval) * 1000;
+				_tmrHearbeat.Interval = (period > 0 ? period : _config.PingInterval) * 1000;
 				_tmrHearbeat.Elapsed += onHeartBeat;
 				_tmrHearbeat.Start();
 				_hasStarted = true;
