@@ -423,15 +423,8 @@ namespace GarroVik
 					
 					// 获得每个像素点占用的bytes 数量
 					int bytesPerPixel = ((int)cgImage.BitsPerPixel / 8);
-					// 这张图的位图占用的bytes数量
-					int bytesPerRow = Width * bytesPerPixel;
-					// 每行字节数按32字节对齐
-					if (bytesPerRow % 32 != 0)
-					{
-						bytesPerRow = (((bytesPerRow / 32) + 1) * 32);
-					}
 					// 以缓冲区实际的每行字节数为准
-					bytesPerRow = (int)buffer.BytesPerRow;
+					int bytesPerRow = (int)buffer.BytesPerRow;
 					Log.Debug("AirVideoRecoder.drawImage => width: {0}, height: {1}, bitsPerComponent: {2}, bitsPerPixel: {3}, bytesPerPixel: {4}, old bytesPerRow: {5}, new bytesPerRow: {6}, device: {7}", 
 						Width, Height, cgImage.BitsPerComponent, cgImage.BitsPerPixel, bytesPerPixel, cgImage.BytesPerRow, bytesPerRow, _deviceId);
 					CGBitmapContext cgBitmapContext = new CGBitmapContext(pixelData, Width, Height, cgImage.BitsPerComponent,
