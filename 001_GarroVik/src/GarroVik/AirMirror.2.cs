@@ -256,7 +256,7 @@ namespace GarroVik
 				var url = string.Format(AirPhoneInterface.Url_Set_Safe_Mode, (int) mode, proto,
 					AirHelper.Biz_Device_Type, Device.DeviceID, AirHelper.GetPCPushKey(AirSocket.Shares.BizUser?.AccountId ?? ""),
 					showTips);
-				var phoneResult = Ld0V68s1dCj.GetDataFromPhone(Device, url, canRetry, ignoreVerify7bb, "设置安全模式：");
+				var phoneResult = _airSocket.GetDataFromPhone(Device, url, canRetry, ignoreVerify7bb, "设置安全模式：");
 				Log.Debug("SetSafeMode, result = {0}, code = {1}, {2}", phoneResult.ToString(), phoneResult.Code, fromModule);
 				if (phoneResult.Code == 1)
 				{
@@ -296,7 +296,7 @@ namespace GarroVik
 
 				var url = string.Format(AirPhoneInterface.Url_Exit_Kiosk_Mode, proto, AirHelper.Biz_Device_Type,
 					Device.DeviceID);
-				var phoneResult = Ld0V68s1dCj.GetDataFromPhone(Device, url, canRetry, ignoreVerify7bb, "退出Kiosk模式");
+				var phoneResult = _airSocket.GetDataFromPhone(Device, url, canRetry, ignoreVerify7bb, "退出Kiosk模式");
 				Log.Debug("SetExitKioskMode, result = {0}, code = {1}, {2}", phoneResult.ToString(), phoneResult.Code,
 					fromModule);
 				if (phoneResult.Code == 1)
@@ -330,7 +330,7 @@ namespace GarroVik
 			var url = string.Format(AirPhoneInterface.Url_Perform_Gesture, type, startx, starty, endx,
 				endy, duration);
 			Log.Debug("执行手势：", url);
-			var phoneResult = Ld0V68s1dCj.GetDataFromPhone(Device, url, 15, WaitVdsAuthTimeout, true, false, null,
+			var phoneResult = _airSocket.GetDataFromPhone(Device, url, 15, WaitVdsAuthTimeout, true, false, null,
 				"", "", true, "执行手势：");
 			if (phoneResult.Code == 1)
 			{
@@ -354,8 +354,8 @@ namespace GarroVik
 		public int SetPerformAction(PerformActionEnum action)
 		{
 			var result = 0;
-			var url = string.Format(AirPhoneInterface.Url_Perform_Action, Ld0V68s1dCj.Biz_DeviceID, (int) action);
-			var phoneResult = Ld0V68s1dCj.GetDataFromPhone(Device, url, 15, WaitVdsAuthTimeout, true, false, null,
+			var url = string.Format(AirPhoneInterface.Url_Perform_Action, _airSocket.Biz_DeviceID, (int) action);
+			var phoneResult = _airSocket.GetDataFromPhone(Device, url, 15, WaitVdsAuthTimeout, true, false, null,
 				"", "", true, "执行手势：");
 			if (phoneResult.Code == 1)
 			{

@@ -46,7 +46,7 @@ namespace GarroVik
                         {
                             if (n3sV64h9UQV == false)
                             {
-                                nnRVOM1VXaT("CheckRefreshRate");
+                                SendVncSessionPacket("CheckRefreshRate");
                             }
                             else if (XJYV6di2AbE == false)
                             {
@@ -68,9 +68,9 @@ namespace GarroVik
 
                         var content = mGfVMupfLah() ? new byte[] { 2 } : c4UVM3Fhnka() ? new byte[] { 1 } : new byte[] { 0, 0, 0, 49 };
                         WnUVMQ3JwjW(false);
-                        if (gOiV6Qe33bn.IsAlive())
+                        if (_vncWebSocket.IsAlive())
                         {
-                            gOiV6Qe33bn.Send(content, 0, content.Length);
+                            _vncWebSocket.Send(content, 0, content.Length);
                             Log.Debug("CheckRefreshRate()2 {0}", Device?.Info);
                             YvUVMDB1HuX().WaitOne(3000);
                         }
@@ -86,7 +86,7 @@ namespace GarroVik
 
                     if (LBcV6bxXuKp == false || J2HV6jEXaOt >= 15)
                     {
-                        Log.Information("CheckRefreshRate.mVDSWebSocket.MaxErrorRequestQuality refreshCount :{0}, J2HV6jEXaOt :{1}, IsAlive(){2}, {3}", Device.Info, J2HV6jEXaOt, gOiV6Qe33bn?.IsAlive(), Device?.Status);
+                        Log.Information("CheckRefreshRate.mVDSWebSocket.MaxErrorRequestQuality refreshCount :{0}, J2HV6jEXaOt :{1}, IsAlive(){2}, {3}", Device.Info, J2HV6jEXaOt, _vncWebSocket?.IsAlive(), Device?.Status);
                         CloseWaitVdsRecvImage("CheckRefreshRate");
                         OnCloseVncSocketCallBack(true, (int)AirCallbackError.RequestQualityError);
                     }
@@ -117,10 +117,10 @@ namespace GarroVik
             HaveClickSafeMode = false;
             if (Device.IsRemoteSupport)
             {
-                var sosDevice = Ld0V68s1dCj.SOSDevices.Find(new Predicate<AirDevice>(r9uVM97aw1r));
+                var sosDevice = _airSocket.SOSDevices.Find(new Predicate<AirDevice>(r9uVM97aw1r));
                 if (sosDevice == null)
                 {
-                    Ld0V68s1dCj.SOSDevices.Add(Device);
+                    _airSocket.SOSDevices.Add(Device);
                     return;
                 }
                 sosDevice.RunTimestamp = Device.RunTimestamp;
@@ -218,17 +218,17 @@ namespace GarroVik
             var request = 1;
             if (Device.Status == AirDeviceStatus.Wan)
             {
-                if (L3HVOod6aME() == false)
+                if (InitWanSocketUrl() == false)
                 {
                     Log.Information("StartWebAirMirror.utfUrlFailed : {0}", Device.Info);
                     result = AirMirrorState.GetUrlFailed;
                     return result;
                 }
-                url = string.Format("{0}&ip={1}&port={2}&shareid={3}&url={4}&reqid={5}", url, VncSocket.IP, VncSocket.Port, Common.CHECK_VALID_STRING, VncSocket.UrlPerfix, Ld0V68s1dCj.Biz_DeviceID);
+                url = string.Format("{0}&ip={1}&port={2}&shareid={3}&url={4}&reqid={5}", url, VncSocket.IP, VncSocket.Port, Common.CHECK_VALID_STRING, VncSocket.UrlPerfix, _airSocket.Biz_DeviceID);
             }
             else
             {
-                url = string.Format("{0}?reqid={1}", url, Ld0V68s1dCj.Biz_DeviceID);
+                url = string.Format("{0}?reqid={1}", url, _airSocket.Biz_DeviceID);
             }
             url = string.Format("{0}&device_type={1}&request={2}", url, AirHelper.Biz_Device_Type, request);
             var ret = R2cVO7D2l1s(url, 60, 90, false, true, false, false);
@@ -302,8 +302,8 @@ namespace GarroVik
             }
             else
             {
-                TA0VOY6pPgm();
-                url = string.Format(AirPhoneInterface.URL_STOP_WEB_AIRMIRROR, Ld0V68s1dCj?.Biz_DeviceID);
+                StopVncWebsocket();
+                url = string.Format(AirPhoneInterface.URL_STOP_WEB_AIRMIRROR, _airSocket?.Biz_DeviceID);
             }
             var ret = R2cVO7D2l1s(url, 15, WaitVdsRecvImageTimeout, false, false, false, true);
             Log.Debug("StopWebAirMirror {0}, {1}", Device?.Info, ret);
@@ -524,11 +524,11 @@ namespace GarroVik
             try
             {
                 Log.Debug("CreateVncSocket {0}, {1}", url, UjGV6EYqTDn);
-                if (gOiV6Qe33bn != null)
+                if (_vncWebSocket != null)
                 {
                     var requestCount = 0;
                     var requestMaxCount = 10;
-                    while (gOiV6Qe33bn.State == WebSocketState.Closing && requestCount < requestMaxCount)
+                    while (_vncWebSocket.State == WebSocketState.Closing && requestCount < requestMaxCount)
                     {
                         requestCount++;
                         SpinWait.SpinUntil(() => false, 200);
@@ -536,23 +536,23 @@ namespace GarroVik
                     Log.Information("CreateVncSocket.WaitUtilSocketConnected : {0}", requestCount);
                 }
                 string origin = string.Format(AirSetting.UrlGarroVik, AirConfig.Shares.FilterLanguageName);
-                gOiV6Qe33bn = new WebSocket4Net.WebSocket(url, "", null, null, origin);
+                _vncWebSocket = new WebSocket4Net.WebSocket(url, "", null, null, origin);
                 if (Device.UseTls12())
                 {
-                    gOiV6Qe33bn.Security.AllowCertificateChainErrors = Device.Status == AirDeviceStatus.Lan;
-                    gOiV6Qe33bn.Security.AllowNameMismatchCertificate = Device.Status == AirDeviceStatus.Lan;
+                    _vncWebSocket.Security.AllowCertificateChainErrors = Device.Status == AirDeviceStatus.Lan;
+                    _vncWebSocket.Security.AllowNameMismatchCertificate = Device.Status == AirDeviceStatus.Lan;
                 }
                 if (Device.Status == AirDeviceStatus.Wan)
                 {
-                    gOiV6Qe33bn.Security.EnabledSslProtocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
+                    _vncWebSocket.Security.EnabledSslProtocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
                 }
-                gOiV6Qe33bn.Opened += XBJVOWkSnm2;
-                gOiV6Qe33bn.Closed += uJLVOpeGGiA;
-                gOiV6Qe33bn.Error += BqKVOixnn4i;
-                gOiV6Qe33bn.DataReceived += OnVdsSocectReceiveBufferCallBack;
-                gOiV6Qe33bn.MessageReceived += OnVdsSocectReceiveStringCallBack;
-                gOiV6Qe33bn.Open();
-                LXvV6CQGDOs = true;
+                _vncWebSocket.Opened += HandleVncSocketOpened;
+                _vncWebSocket.Closed += HandleVncSocketClosed;
+                _vncWebSocket.Error += HandleVncSocketError;
+                _vncWebSocket.DataReceived += OnVdsSocectReceiveBufferCallBack;
+                _vncWebSocket.MessageReceived += OnVdsSocectReceiveStringCallBack;
+                _vncWebSocket.Open();
+                _isVncWebSocketOpened = true;
                 return true;
             }
             catch (TypeInitializationException)
@@ -567,7 +567,7 @@ namespace GarroVik
 
         void OnVdsSocectReceiveStringCallBack(object a, MessageReceivedEventArgs b)
         {
-            if (a.Equals(gOiV6Qe33bn) == false)
+            if (a.Equals(_vncWebSocket) == false)
             {
                 return;
             }
@@ -592,13 +592,13 @@ namespace GarroVik
         /// </summary>
         private void OnVdsSocectReceiveBufferCallBack(object a, DataReceivedEventArgs b)
         {
-            if (a.Equals(gOiV6Qe33bn) == false)
+            if (a.Equals(_vncWebSocket) == false)
             {
                 return;
             }
             if (IsStopped)
             {
-                CYWVOmIgu4Y("IsStopped", 0);
+                CloseVncSocket("IsStopped", 0);
                 return;
             }
 
@@ -762,7 +762,7 @@ namespace GarroVik
                     if ((int)args.Quality != 0 && args.Quality != CurrentQuality && amode == jqqV6ffUmZ5)
                     {
                         CurrentQuality = args.Quality;
-                        Ld0V68s1dCj.OnCallBack(AirMsgType.ChangedQuality, Device, "", GetCallbackValue("OnVdsSocectReceiveBufferCallBack"));
+                        _airSocket.OnCallBack(AirMsgType.ChangedQuality, Device, "", GetCallbackValue("OnVdsSocectReceiveBufferCallBack"));
                     }
                     OnScreenshotCallback(args);
                 }

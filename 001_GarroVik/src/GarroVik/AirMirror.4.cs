@@ -15,10 +15,10 @@ namespace GarroVik
         {
             // The heartbeat is a single 0x02 byte, sent only over a live socket while the device
             // is on WAN.
-            if (this.gOiV6Qe33bn.IsAlive() && this.Device.Status == AirDeviceStatus.Wan)
+            if (this._vncWebSocket.IsAlive() && this.Device.Status == AirDeviceStatus.Wan)
             {
                 var data = new Byte[] { 0x02 };
-                this.gOiV6Qe33bn.Send(data, 0, data.Length);
+                this._vncWebSocket.Send(data, 0, data.Length);
             }
         }
 
@@ -136,7 +136,7 @@ namespace GarroVik
         {
             // Events from any socket other than the current one are ignored, so callbacks from a
             // replaced socket cannot affect this session.
-            if (!a.Equals(this.gOiV6Qe33bn))
+            if (!a.Equals(this._vncWebSocket))
             {
                 return;
             }
@@ -161,7 +161,7 @@ namespace GarroVik
 
         void OnVncSocketClosed(Object a, EventArgs b)
         {
-            if (!a.Equals(this.gOiV6Qe33bn))
+            if (!a.Equals(this._vncWebSocket))
             {
                 return;
             }
@@ -179,7 +179,7 @@ namespace GarroVik
 
         void OnVncSocketOpened(Object a, EventArgs b)
         {
-            if (!a.Equals(this.gOiV6Qe33bn))
+            if (!a.Equals(this._vncWebSocket))
             {
                 return;
             }
@@ -251,9 +251,9 @@ namespace GarroVik
 
             Byte[] command = { 0x00, 0x00, 0x00, 0x30, 0x00, 0x00, 0x00, 0x08, 0x00, 0x00, 0x00, (Byte)ostype, 0x00, 0x00, 0x00, (Byte)type };
 
-            if (this.gOiV6Qe33bn.IsAlive())
+            if (this._vncWebSocket.IsAlive())
             {
-                this.gOiV6Qe33bn.Send(command, 0, command.Length);
+                this._vncWebSocket.Send(command, 0, command.Length);
             }
 
             // The flag is cleared and the quality is recorded even if the socket is not alive, so
@@ -267,11 +267,11 @@ namespace GarroVik
         {
             if (this.c4UVM3Fhnka())
             {
-                if (this.gOiV6Qe33bn.IsAlive())
+                if (this._vncWebSocket.IsAlive())
                 {
                     // This branch returns after sending the text refresh. If the socket is dead
                     // nothing is sent, and the session packet is not tried.
-                    this.gOiV6Qe33bn.Send("session refresh\n");
+                    this._vncWebSocket.Send("session refresh\n");
                     return;
                 }
             }
@@ -304,9 +304,9 @@ namespace GarroVik
             packet.AddRange(Encoding.UTF8.GetBytes(clientToken));
             packet.AddRange(Encoding.UTF8.GetBytes(sessionToken));
 
-            if (this.gOiV6Qe33bn.IsAlive())
+            if (this._vncWebSocket.IsAlive())
             {
-                this.gOiV6Qe33bn.Send(packet.ToArray(), 0, packet.Count);
+                this._vncWebSocket.Send(packet.ToArray(), 0, packet.Count);
             }
 
         }
@@ -323,11 +323,11 @@ namespace GarroVik
             var isRemote = this.Device != null && this.Device.IsRemoteSupport && TokenManager.RS.IsValid;
 
             var content = new Newtonsoft.Json.Linq.JArray { new Newtonsoft.Json.Linq.JObject {
-                {  AirCommonDefination.UI_ACCOUNT_ID, !ObjectExtension.Invalid(this.Ld0V68s1dCj) ? (this.Ld0V68s1dCj.AccountID ?? "") : "" },
+                {  AirCommonDefination.UI_ACCOUNT_ID, !ObjectExtension.Invalid(this._airSocket) ? (this._airSocket.AccountID ?? "") : "" },
                 {  AirCommonDefination.UI_DEVICE_TYPE, isRemote ? AirHelper.RS_Device_Type : AirHelper.Biz_Device_Type },
-                {  AirCommonDefination.UI_UNIQUE_ID, this.Ld0V68s1dCj.UniqueID },
+                {  AirCommonDefination.UI_UNIQUE_ID, this._airSocket.UniqueID },
                 {  AirCommonDefination.UI_INNER_DEVICE_ID, this.Device.DeviceID },
-                {  AirCommonDefination.UI_API_CONNECT_DEVICE_ID, isRemote ? this.Ld0V68s1dCj.RS_Device_ID : this.Ld0V68s1dCj.Biz_DeviceID },
+                {  AirCommonDefination.UI_API_CONNECT_DEVICE_ID, isRemote ? this._airSocket.RS_Device_ID : this._airSocket.Biz_DeviceID },
                 {  AirCommonDefination.UI_START_TIME_STAMP, current.ToString() },
                 {  AirCommonDefination.UI_END_TIME_STAMP, timestamp.ToString() },
                 {  AirCommonDefination.UI_MAX_FRAME_SPEED, ((Int32)this.yh9V6aec69T).ToString() },
@@ -336,7 +336,7 @@ namespace GarroVik
                 {  AirCommonDefination.UI_TOTAL_IMAGE_DATA_SIZE, this.Mr9V6GK068L.ToString() },
                 {  AirCommonDefination.UI_TOTAL_IMAGE_SENT, this.LIsV6mOlJmL.ToString() },
                 {  "max_speed", this.GHeV6lXHQPO.ToString() },
-                {  AirCommonDefination.UI_REGION, isRemote ? this.Ld0V68s1dCj.RSUser.Country : this.Ld0V68s1dCj.BizUser.Country },
+                {  AirCommonDefination.UI_REGION, isRemote ? this._airSocket.RSUser.Country : this._airSocket.BizUser.Country },
                 {  AirCommonDefination.UI_BIZ_DEVICE_FEATURE, ((Int32)category).ToString() },
                 {  AirCommonDefination.UI_SUCCESS, ObjectExtension.Compare(fromModule, "SUCCESS") ? 1 : 2 },
                 {  AirCommonDefination.UI_APP_VERSION, this.Device.AppVersion },
@@ -396,8 +396,8 @@ namespace GarroVik
                 }
                 var dict = new Newtonsoft.Json.Linq.JObject
                 {
-                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_ACCOUNT, this.Ld0V68s1dCj.BizUser?.Account ?? ""),
-                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_ACCOUNT_ID, this.Ld0V68s1dCj.AccountID ?? ""),
+                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_ACCOUNT, this._airSocket.BizUser?.Account ?? ""),
+                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_ACCOUNT_ID, this._airSocket.AccountID ?? ""),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_INTERFACE_TYPE, "0"),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_USE_STATUS, status.ToString()),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_LOCAL_IP, Common.GetIPAddress()),
@@ -462,7 +462,7 @@ namespace GarroVik
                 }
                 var dict = new Newtonsoft.Json.Linq.JObject
                 {
-                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_ACCOUNT_ID, this.Ld0V68s1dCj.AccountID ?? ""),
+                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_ACCOUNT_ID, this._airSocket.AccountID ?? ""),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_LOCAL_IP, Common.GetIPAddress()),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_DEVICE_TYPE, AirHelper.Biz_Device_Type),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_ERROR_CODE, errorCode),
@@ -470,7 +470,7 @@ namespace GarroVik
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_OS_VERSION, Common.GetOSVersion()),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_LOG_VERSION, Common.GetSoftVersion(true)),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_LAN_STATUS, this.Device.Status == AirDeviceStatus.Wan ?"0":"1"),
-                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_UNIQUE_ID, this.Ld0V68s1dCj.UniqueID),
+                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_UNIQUE_ID, this._airSocket.UniqueID),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_DEVICE_MODEL, this.Device.Model),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_DEVICE_ID, this.Device.DeviceID),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_API_LEVEL, this.Device.SDKApiLevel),

@@ -48,7 +48,7 @@ namespace GarroVik
 				}
 
 				var data = new JObject();
-				data.Add("useid", Ld0V68s1dCj.AccountID ?? "");
+				data.Add("useid", _airSocket.AccountID ?? "");
 				data.Add("ip", Common.GetIPAddress());
 				data.Add("devicetype", AirHelper.Biz_Device_Type);
 				data.Add("errorcode", errorCode);
@@ -56,7 +56,7 @@ namespace GarroVik
 				data.Add("osversion", Common.GetOSVersion());
 				data.Add("version", Common.GetSoftVersion(true));
 				data.Add("nettype", Device.Status == AirDeviceStatus.Wan ? "wan" : "lan");
-				data.Add("deviceAndroidId", Ld0V68s1dCj.UniqueID);
+				data.Add("deviceAndroidId", _airSocket.UniqueID);
 				data.Add("model", Device.Model);
 				data.Add("deviceid", Device.DeviceID);
 				data.Add("apiLevel", Device.SDKApiLevel);
@@ -151,8 +151,8 @@ namespace GarroVik
 				var json = new JObject();
 				json.Add("session_id", Session);
 				json.Add("featuretype", (int)Featuretype);
-				json.Add("useid", ObjectExtension.IsValid(Ld0V68s1dCj) ? Ld0V68s1dCj.AccountID : "");
-				json.Add("bindid", isRemoteSupport ? Ld0V68s1dCj.RS_Device_ID : Ld0V68s1dCj.Biz_DeviceID);
+				json.Add("useid", ObjectExtension.IsValid(_airSocket) ? _airSocket.AccountID : "");
+				json.Add("bindid", isRemoteSupport ? _airSocket.RS_Device_ID : _airSocket.Biz_DeviceID);
 				json.Add("bindtype", isRemoteSupport ? AirHelper.RS_Device_Type.ToInt32() : AirHelper.Biz_Device_Type.ToInt32());
 				json.Add("deviceid", Device.DeviceID);
 				json.Add("devicetype", (int)Device.DeviceType);
@@ -283,7 +283,7 @@ namespace GarroVik
 							{
 								//被其他客户端使用
 								Device.LinkState = LinkDeviceStateEnum.UseByOther;
-								Ld0V68s1dCj.OnCallBack(AirMsgType.RtcUseByOtherClient, Device, "", jo);
+								_airSocket.OnCallBack(AirMsgType.RtcUseByOtherClient, Device, "", jo);
 								return;
 							}
 							// Accessibility mode without root cannot be mirrored, so this returns
@@ -319,31 +319,31 @@ namespace GarroVik
 							switch (errorcode)
 							{
 								case 0:
-									Ld0V68s1dCj.OnCallBack(AirMsgType.RtcRootFail, Device, errormsg, jo);
+									_airSocket.OnCallBack(AirMsgType.RtcRootFail, Device, errormsg, jo);
 									break;
 								case 1:
 									// Only the not-root callback carries vncalive, added to the
 									// same callback object.
 									jo.Add(CommonKeys.vncalive, vncalive);
-									Ld0V68s1dCj.OnCallBack(AirMsgType.RtcNotRoot, Device, errormsg, jo);
+									_airSocket.OnCallBack(AirMsgType.RtcNotRoot, Device, errormsg, jo);
 									break;
 								case 2:
-									Ld0V68s1dCj.OnCallBack(AirMsgType.RtcInvalidMqtt, Device, errormsg, jo);
+									_airSocket.OnCallBack(AirMsgType.RtcInvalidMqtt, Device, errormsg, jo);
 									break;
 								case 3:
 								// Codes 3 and 4 both map to RtcRootNotAllow; any code without a
 								// case, including 6 and 7, becomes RtcConnectFail.
 								case 4:
-									Ld0V68s1dCj.OnCallBack(AirMsgType.RtcRootNotAllow, Device, errormsg, jo);
+									_airSocket.OnCallBack(AirMsgType.RtcRootNotAllow, Device, errormsg, jo);
 									break;
 								case 5:
-									Ld0V68s1dCj.OnCallBack(AirMsgType.RtcRootBreak, Device, errormsg, jo);
+									_airSocket.OnCallBack(AirMsgType.RtcRootBreak, Device, errormsg, jo);
 									break;
 								case 8:
-									Ld0V68s1dCj.OnCallBack(AirMsgType.AELimitScreenshot, Device, errormsg, jo);
+									_airSocket.OnCallBack(AirMsgType.AELimitScreenshot, Device, errormsg, jo);
 									break;
 								default:
-									Ld0V68s1dCj.OnCallBack(AirMsgType.RtcConnectFail, Device, errormsg, jo);
+									_airSocket.OnCallBack(AirMsgType.RtcConnectFail, Device, errormsg, jo);
 									break;
 							}
 							return;
@@ -352,11 +352,11 @@ namespace GarroVik
 				}
 				// A request that fails or returns no object lands here and reports a connect failure;
 				// a failed server config reaches the callback below.
-				Ld0V68s1dCj.OnCallBack(AirMsgType.RtcConnectFail, Device, "", jo);
+				_airSocket.OnCallBack(AirMsgType.RtcConnectFail, Device, "", jo);
 				return;
 			}
 			//无正确返回
-			Ld0V68s1dCj.OnCallBack(AirMsgType.RtcGetConfigFail, Device, "", jo);
+			_airSocket.OnCallBack(AirMsgType.RtcGetConfigFail, Device, "", jo);
 		}
 
 		#region StreamClient

@@ -26,13 +26,13 @@ namespace GarroVik
 		public bool IsExtend { get; private set; }
 
 		/// <summary>The account's socket, through which every request to the phone goes.</summary>
-		AirSocket Ld0V68s1dCj;
+		AirSocket _airSocket;
 
 		/// <summary>The VNC/VDS websocket of this run.</summary>
-		WebSocket gOiV6Qe33bn;
+		WebSocket _vncWebSocket;
 
-		/// <summary>Whether gOiV6Qe33bn was opened.</summary>
-		bool LXvV6CQGDOs;
+		/// <summary>Whether _vncWebSocket was opened.</summary>
+		bool _isVncWebSocketOpened;
 
 		AirStreamClient RklV6xM916c;
 
@@ -321,14 +321,14 @@ namespace GarroVik
 
 		#region 套接字
 
-		void XBJVOWkSnm2(object sender, EventArgs e) => OnVncSocketOpened(sender, e);
-		void uJLVOpeGGiA(object sender, EventArgs e) => OnVncSocketClosed(sender, e);
-		void BqKVOixnn4i(object sender, SuperSocket.ClientEngine.ErrorEventArgs e) => OnVncSocketError(sender, e);
+		void HandleVncSocketOpened(object sender, EventArgs e) => OnVncSocketOpened(sender, e);
+		void HandleVncSocketClosed(object sender, EventArgs e) => OnVncSocketClosed(sender, e);
+		void HandleVncSocketError(object sender, SuperSocket.ClientEngine.ErrorEventArgs e) => OnVncSocketError(sender, e);
 
 		/// <summary>
 		/// Closes the VNC websocket of the run that runTimestamp names (0: of whatever run).
 		/// </summary>
-		void CYWVOmIgu4Y(string fromModule, long runTimestamp)
+		void CloseVncSocket(string fromModule, long runTimestamp)
 		{
 			try
 			{
@@ -337,11 +337,11 @@ namespace GarroVik
 					return;
 				}
 				StopHeartBeat();
-				var socket = gOiV6Qe33bn;
-				if (socket != null && LXvV6CQGDOs)
+				var socket = _vncWebSocket;
+				if (socket != null && _isVncWebSocketOpened)
 				{
 					Log.Information("CloseVncSocket {0}, {1}", fromModule, Device?.Info);
-					LXvV6CQGDOs = false;
+					_isVncWebSocketOpened = false;
 					if (socket.State == WebSocketState.Open || socket.State == WebSocketState.Connecting)
 					{
 						socket.Close();
@@ -356,22 +356,22 @@ namespace GarroVik
 
 		void StopVDSWebsocket(long runTimestamp)
 		{
-			CYWVOmIgu4Y("StopVDSWebsocket", runTimestamp);
+			CloseVncSocket("StopVDSWebsocket", runTimestamp);
 		}
 
 		/// <summary>The socket address for a WAN run (and for the VDS to listen on).</summary>
-		bool L3HVOod6aME() => InitVncSocketUrl();
+		bool InitWanSocketUrl() => InitVncSocketUrl();
 
 		bool CreateWebsocketToWss(string fromModule) => InitVncSocketUrl();
 
 		bool CreateForwardSocket(string fromModule) => CreateVncSocket();
 
-		void TA0VOY6pPgm()
+		void StopVncWebsocket()
 		{
-			CYWVOmIgu4Y("StopWebAirMirror", UjGV6EYqTDn);
+			CloseVncSocket("StopWebAirMirror", UjGV6EYqTDn);
 		}
 
-		void nnRVOM1VXaT(string fromModule) => SendSessionPacket(fromModule);
+		void SendVncSessionPacket(string fromModule) => SendSessionPacket(fromModule);
 
 		void SendData(byte[] buffer) => SendVncData(buffer);
 
@@ -477,14 +477,14 @@ namespace GarroVik
 		/// <summary>The current camera frame from the phone.</summary>
 		public NSData GetCameraImage()
 		{
-			return GetImageFromPhone(string.Format(AirPhoneInterface.URL_Camera_Frame2, Ld0V68s1dCj.Biz_DeviceID));
+			return GetImageFromPhone(string.Format(AirPhoneInterface.URL_Camera_Frame2, _airSocket.Biz_DeviceID));
 		}
 
 		/// <summary>A photo taken by the phone's current camera, turned by rotation degrees.</summary>
 		public NSData SaveCameraImage(int rotation)
 		{
 			var format = zoGV6FM9KKa ? AirPhoneInterface.URL_CAMERA_STREAMING_TAKE_PIC : AirPhoneInterface.URL_CAMERA_TAKE_PIC;
-			return GetImageFromPhone(string.Format(format, Ld0V68s1dCj.Biz_DeviceID, CameraCurrentID, rotation));
+			return GetImageFromPhone(string.Format(format, _airSocket.Biz_DeviceID, CameraCurrentID, rotation));
 		}
 
 		/// <summary>A full-resolution screenshot of the virtual display.</summary>
@@ -503,7 +503,7 @@ namespace GarroVik
 			}
 			else
 			{
-				var ret = GetDataFromPhoneWithRetry(string.Format(AirPhoneInterface.URL_Camera_Stop, Ld0V68s1dCj.Biz_DeviceID), 15, 45, false, false, false, ignoreVerify7bb);
+				var ret = GetDataFromPhoneWithRetry(string.Format(AirPhoneInterface.URL_Camera_Stop, _airSocket.Biz_DeviceID), 15, 45, false, false, false, ignoreVerify7bb);
 				Log.Debug("StopCamera {0}, {1}", Device?.Info, ret);
 			}
 			Dispose("StopCamera", runTimestamp == 0 ? UjGV6EYqTDn : runTimestamp);

@@ -42,7 +42,7 @@ namespace GarroVik
 			IsExtend = isExtend;
 			VncSocket.SetEmpty();
 			CurrentQuality = AirMirrorQualityEnum.SD;
-			Ld0V68s1dCj = AirSocket.Shares;
+			_airSocket = AirSocket.Shares;
 		}
 		AudioPlayoutputStatusEnum EnableVoip(bool enable)
 		{
@@ -128,7 +128,7 @@ namespace GarroVik
 					IsRunning = false;
 					// Called with the same run timestamp before IsDisposed is set, so the retry
 					// helper still runs for socket calls made during this step.
-					CYWVOmIgu4Y(fromModule + E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433130), runTimestamp);
+					CloseVncSocket(fromModule + E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433130), runTimestamp);
 					IsDisposed = true;
 					nJZVMwQpSKd().RemoveAll();
 					if (RklV6xM916c != null)
@@ -158,7 +158,7 @@ namespace GarroVik
 				}
 
 				var url = string.Format(AirSetting.UrlVNCForward, Device.DeviceID, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433208));
-				var ret = WebHelper.Shares.GetString(url, Ld0V68s1dCj.SessionToken);
+				var ret = WebHelper.Shares.GetString(url, _airSocket.SessionToken);
 				// A failed request is only logged; the body is still inspected below because it
 				// may still carry a usable JSON answer.
 				if (!ret.IsOk)
@@ -241,11 +241,11 @@ namespace GarroVik
 
 			if (zoGV6FM9KKa)
 			{
-				url = string.Format(AirPhoneInterface.URL_STREAMING_SWITCH_IME, Ld0V68s1dCj.Biz_DeviceID, state);
+				url = string.Format(AirPhoneInterface.URL_STREAMING_SWITCH_IME, _airSocket.Biz_DeviceID, state);
 			}
 			else
 			{
-				url = string.Format(AirPhoneInterface.URL_SWITCH_IME, Ld0V68s1dCj.Biz_DeviceID, state);
+				url = string.Format(AirPhoneInterface.URL_SWITCH_IME, _airSocket.Biz_DeviceID, state);
 			}
 
 			// Skipping the token check also turns off the socket setup flag, so such calls are
@@ -383,7 +383,7 @@ namespace GarroVik
 			NSData result = null;
 			try
 			{
-				if (!Ld0V68s1dCj.LinkDevice(Device, false, AirLinkDeviceType.Interface, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433930)))
+				if (!_airSocket.LinkDevice(Device, false, AirLinkDeviceType.Interface, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433930)))
                 {
                     return null;
                 }
@@ -510,12 +510,12 @@ namespace GarroVik
 
 				if (zoGV6FM9KKa)
 				{
-					ret = Ld0V68s1dCj.GetDataFromPhone(Device, AirPhoneInterface.URL_STREAM_RESTART_DEVICE, 15, AirMirror.WaitVdsAuthTimeout, true, false, null,
+					ret = _airSocket.GetDataFromPhone(Device, AirPhoneInterface.URL_STREAM_RESTART_DEVICE, 15, AirMirror.WaitVdsAuthTimeout, true, false, null,
 						"", "", true, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435156));
 				}
 				else
 				{
-					ret = Ld0V68s1dCj.GetDataFromPhone(Device, AirPhoneInterface.URL_RESTART_DEVICE, 15, AirMirror.WaitVdsAuthTimeout, true, false, null,
+					ret = _airSocket.GetDataFromPhone(Device, AirPhoneInterface.URL_RESTART_DEVICE, 15, AirMirror.WaitVdsAuthTimeout, true, false, null,
 						"", "", true, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435156));
 				}
 				if (ret.Code == 1)
@@ -588,7 +588,7 @@ namespace GarroVik
 
 				try
 				{
-					var ret = Ld0V68s1dCj.GetDataFromPhone(Device, url, timeSec, timeOut, inIniSocket, ignoreVerify7bb, null,
+					var ret = _airSocket.GetDataFromPhone(Device, url, timeSec, timeOut, inIniSocket, ignoreVerify7bb, null,
 						"", "", useE2ee, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435230));
 					if (ret.Code == 1)
 					{
@@ -643,9 +643,9 @@ namespace GarroVik
 			// Four-byte control command; it is sent only over the direct socket and only while
 			// that socket is alive.
 			byte[] cpData = new byte[]{0, 0, 0, 0x21}; //0x0 00000033
-			if (gOiV6Qe33bn.IsAlive())
+			if (_vncWebSocket.IsAlive())
 			{
-				gOiV6Qe33bn.Send(cpData, 0, cpData.Length);
+				_vncWebSocket.Send(cpData, 0, cpData.Length);
 				Log.Information(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435538), Device.Info);
 			}
 		}
@@ -660,9 +660,9 @@ namespace GarroVik
 				{
 					Stream?.SendData(buffer);
 				}
-				else if (gOiV6Qe33bn?.IsAlive() == true)
+				else if (_vncWebSocket?.IsAlive() == true)
 				{
-					gOiV6Qe33bn?.Send(buffer, 0, buffer.Length);
+					_vncWebSocket?.Send(buffer, 0, buffer.Length);
 				}
 			}
 			catch (Exception e936)
@@ -681,7 +681,7 @@ namespace GarroVik
 			else if (Device.PipeWebSocket.Status == AirDeviceStatus.Wan)
 			{
 				string strResult;
-				Ld0V68s1dCj.SendCommand(Device, msg, out strResult, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(170222));
+				_airSocket.SendCommand(Device, msg, out strResult, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(170222));
 			}
 		}
 		#endregion
