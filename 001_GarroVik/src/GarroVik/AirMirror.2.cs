@@ -88,9 +88,9 @@ namespace GarroVik
 				// Payload size is 17 bytes per touch point. One point gives 17, and two points
 				// give 34.
 				var size = 17 * (theEvent.HasOtherPoint ? 2 : 1);
-				// The 8-byte header (257 and the payload size) is written only when zoGV6FM9KKa is
+				// The 8-byte header (257 and the payload size) is written only when _useStream is
 				// false. Otherwise the payload is sent without it.
-				if (!zoGV6FM9KKa)
+				if (!_useStream)
 				{
 					message.AddRange(257.ToBytes(4));
 					message.AddRange(size.ToBytes(4));
@@ -157,9 +157,9 @@ namespace GarroVik
 			try
 			{
 				var buf = new List<byte>();
-				// zoGV6FM9KKa selects the key message layout: four 4-byte ints, either (17, 2, 0,
+				// _useStream selects the key message layout: four 4-byte ints, either (17, 2, 0,
 				// key) or (3, 16, 3, key).
-				if (zoGV6FM9KKa)
+				if (_useStream)
 				{
 					var aint = 17.ToBytes(4);
 					buf.AddRange(aint);
@@ -250,8 +250,8 @@ namespace GarroVik
 			try
 			{
 				// Protocol number: 1 or 2 when stream mirroring is used, otherwise 3 or 4. The
-				// higher value of each pair is chosen when zoGV6FM9KKa is set.
-				var proto = IsUseStreamMirror() ? zoGV6FM9KKa ? 2 : 1 : zoGV6FM9KKa ? 4 : 3;
+				// higher value of each pair is chosen when _useStream is set.
+				var proto = IsUseStreamMirror() ? _useStream ? 2 : 1 : _useStream ? 4 : 3;
 
 				var url = string.Format(AirPhoneInterface.Url_Set_Safe_Mode, (int) mode, proto,
 					AirHelper.Biz_Device_Type, Device.DeviceID, AirHelper.GetPCPushKey(AirSocket.Shares.BizUser?.AccountId ?? ""),
@@ -292,7 +292,7 @@ namespace GarroVik
 			var result = new PhoneInterfaceResult();
 			try
 			{
-				var proto = IsUseStreamMirror() ? zoGV6FM9KKa ? 2 : 1 : zoGV6FM9KKa ? 4 : 3;
+				var proto = IsUseStreamMirror() ? _useStream ? 2 : 1 : _useStream ? 4 : 3;
 
 				var url = string.Format(AirPhoneInterface.Url_Exit_Kiosk_Mode, proto, AirHelper.Biz_Device_Type,
 					Device.DeviceID);
@@ -546,7 +546,7 @@ namespace GarroVik
 
 				// In this mode, local keys are remapped to stream key codes. Esc maps to FK_BACK,
 				// both Home and Homepage map to FK_Home, and unlisted keys fall back to FK_Left.
-				if (zoGV6FM9KKa)
+				if (_useStream)
 				{
 					var keyInt = StreamMouseFunctionKey.FK_Left;
 					switch (fkKey)
@@ -601,7 +601,7 @@ namespace GarroVik
 					fkInt = Convert.ToInt32(keyInt);
 				}
 
-				if (zoGV6FM9KKa)
+				if (_useStream)
 				{
 					var dataLength = 17;
 

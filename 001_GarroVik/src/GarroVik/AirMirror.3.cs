@@ -35,14 +35,14 @@ namespace GarroVik
                             return;
                         }
                         Log.Verbose("CheckRefreshRate({0}, {1})", Device.Info, requestCount);
-                        if (c4UVM3Fhnka())
+                        if (IsVirtualDisplayMode())
                         {
                             if (XJYV6di2AbE == false)
                             {
                                 GetVdsFullImage();
                             }
                         }
-                        else if (mGfVMupfLah() == false)
+                        else if (IsCameraMode() == false)
                         {
                             if (n3sV64h9UQV == false)
                             {
@@ -66,7 +66,7 @@ namespace GarroVik
                             J2HV6jEXaOt = 0;
                         }
 
-                        var content = mGfVMupfLah() ? new byte[] { 2 } : c4UVM3Fhnka() ? new byte[] { 1 } : new byte[] { 0, 0, 0, 49 };
+                        var content = IsCameraMode() ? new byte[] { 2 } : IsVirtualDisplayMode() ? new byte[] { 1 } : new byte[] { 0, 0, 0, 49 };
                         WnUVMQ3JwjW(false);
                         if (_vncWebSocket.IsAlive())
                         {
@@ -117,7 +117,7 @@ namespace GarroVik
             HaveClickSafeMode = false;
             if (Device.IsRemoteSupport)
             {
-                var sosDevice = _airSocket.SOSDevices.Find(new Predicate<AirDevice>(r9uVM97aw1r));
+                var sosDevice = _airSocket.SOSDevices.Find(new Predicate<AirDevice>(IsSameDevice));
                 if (sosDevice == null)
                 {
                     _airSocket.SOSDevices.Add(Device);
@@ -146,12 +146,12 @@ namespace GarroVik
             {
                 ConnectWatch.Start(false);
             }
-            zoGV6FM9KKa = useStream;
+            _useStream = useStream;
             EjfV6Sf1Pr7 = null;
             RgQV6VMFy4W = 0;
-            UjGV6EYqTDn = DateTimeHelper.CurrentUnixMilliseconds;
+            _runTimestamp = DateTimeHelper.CurrentUnixMilliseconds;
             olPVMYj9gdN = 0;
-            aXrVMyhvf0R = AirMirrorStatusEnum.None;
+            _runStatus = AirMirrorStatusEnum.None;
             AncV62E2LMj = false;
             J2HV6jEXaOt = 0;
             Mr9V6GK068L = 0d;
@@ -172,7 +172,7 @@ namespace GarroVik
             IsDisposed = false;
             IsStopped = false;
             VoipDuration = 0;
-            if (zoGV6FM9KKa)
+            if (_useStream)
             {
                 if (Device.IsRemoteSupport)
                 {
@@ -296,7 +296,7 @@ namespace GarroVik
         public void StopWebAirMirror(bool forcedStop = false, long runTimestamp = 0)
         {
             var url = AirPhoneInterface.URL_STOP_WEBRTC;
-            if (zoGV6FM9KKa)
+            if (_useStream)
             {
                 StopStreaming(forcedStop);
             }
@@ -338,8 +338,8 @@ namespace GarroVik
         public void Close(string closeReason, bool stopConnect = true, bool isError = false, int errorCode = 0, bool forcedStop = false, bool checkLogout = true, bool inThread = false, bool closeSafeMode = false, Action closeAction = null)
         {
             var isrunning = IsRunning;
-            var isstoped = isrunning || (RklV6xM916c?.HasStartStream ?? false);
-            var runtimestamp = UjGV6EYqTDn;
+            var isstoped = isrunning || (_stream?.HasStartStream ?? false);
+            var runtimestamp = _runTimestamp;
             var isRemoteSupport = Device?.IsRemoteSupport ?? false;
             var ischecklogout = Device?.FileManagerController == null && isRemoteSupport == false && checkLogout;
             var displayMode = DisplayMode;
@@ -366,7 +366,7 @@ namespace GarroVik
                 {
                     ThreadManager.Shares.Start("1002", new ThreadStart(() =>
                     {
-                        if (zoGV6FM9KKa)
+                        if (_useStream)
                         {
                             StopWebAirMirror(forcedStop, runtimestamp);
                         }
@@ -393,7 +393,7 @@ namespace GarroVik
                 else
                 {
                     //在线程中直接调用，避免Dispose中的WaitOne()；
-                    if (zoGV6FM9KKa)
+                    if (_useStream)
                     {
                         StopWebAirMirror(forcedStop, runtimestamp);
                     }
@@ -422,7 +422,7 @@ namespace GarroVik
 
         string GetDeviceSerialNumber()
         {
-            if (cxUVMA50lA8.IsEmpty())
+            if (_deviceSerialNumber.IsEmpty())
             {
                 var result = R2cVO7D2l1s(AirPhoneInterface.URL_GET_SERIAL_NUMBER, 15, WaitVdsRecvImageTimeout, true, true, true, false);
                 if (result != null)
@@ -430,12 +430,12 @@ namespace GarroVik
                     var  jo = result.Value as JsonObject;
                     if (jo != null)
                     {
-                        cxUVMA50lA8 = jo.GetString("device_id").Trim();
-                        Log.Information("MatchUSBDevice.GetSerialNumber() : {0}", cxUVMA50lA8);
+                        _deviceSerialNumber = jo.GetString("device_id").Trim();
+                        Log.Information("MatchUSBDevice.GetSerialNumber() : {0}", _deviceSerialNumber);
                     }
                 }
             }
-            return cxUVMA50lA8;
+            return _deviceSerialNumber;
         }
 
         /// <summary>
@@ -523,7 +523,7 @@ namespace GarroVik
         {
             try
             {
-                Log.Debug("CreateVncSocket {0}, {1}", url, UjGV6EYqTDn);
+                Log.Debug("CreateVncSocket {0}, {1}", url, _runTimestamp);
                 if (_vncWebSocket != null)
                 {
                     var requestCount = 0;
@@ -608,7 +608,7 @@ namespace GarroVik
                 yh9V6aec69T = (long)DateTimeHelper.GetCostSeconds(F5yV6HDp1nJ);
             }
             var content = b.Data;
-            if (c4UVM3Fhnka() || mGfVMupfLah())
+            if (IsVirtualDisplayMode() || IsCameraMode())
             {
                 if (content.Length == 1)
                 {
@@ -630,7 +630,7 @@ namespace GarroVik
                 QL3VOqRD5EH(false);
                 n3sV64h9UQV = true;
                 var args = new AirMirrorScreenshotArgs(this, content) { CurrentConnect = CurrentConnect, DeviceID = Device.DeviceID };
-                if (c4UVM3Fhnka())
+                if (IsVirtualDisplayMode())
                 {
                     args.Rotation = ScreenRotationEnum.Normal;
                 }
@@ -646,14 +646,14 @@ namespace GarroVik
                                 {
                                     if (args.MsgId == 1)
                                     {
-                                        Log.Information("OnVdsSocectReceiveBufferCallBack.ScreenData {0}, {1}, {2}, {3}", ctmVM0A4Nfe(), args.MsgId, args.DisplayRect.IsEmpty ? "size empty" : args.DisplayRect.ToString(), args.ImageData == null ? "image empty" : "image not empty");
+                                        Log.Information("OnVdsSocectReceiveBufferCallBack.ScreenData {0}, {1}, {2}, {3}", IsAirMirrorMode(), args.MsgId, args.DisplayRect.IsEmpty ? "size empty" : args.DisplayRect.ToString(), args.ImageData == null ? "image empty" : "image not empty");
                                         args.MsgId = 2;
                                     }
                                 }
                             }
                             if (XJYV6di2AbE == false)
                             {
-                                if (ctmVM0A4Nfe())
+                                if (IsAirMirrorMode())
                                 {
                                     SetVncQuality(tYpVMUwnlA0, string.Format("OnVdsSocectReceiveBufferCallBack {0}, {1}", CurrentQuality, XJYV6di2AbE));
                                 }
@@ -680,16 +680,16 @@ namespace GarroVik
                     }
                     if (XJYV6di2AbE == false && args.MsgId == 11)
                     {
-                        if (ctmVM0A4Nfe())
+                        if (IsAirMirrorMode())
                         {
                             SetVncQuality(tYpVMUwnlA0, string.Format("OnVdsSocectReceiveBufferCallBack {0}, {1}", tYpVMUwnlA0, XJYV6di2AbE));
                         }
-                        else if (c4UVM3Fhnka())
+                        else if (IsVirtualDisplayMode())
                         {
                             GetVdsFullImage();
                         }
                     }
-                    if (c4UVM3Fhnka() && args.ImageData != null)
+                    if (IsVirtualDisplayMode() && args.ImageData != null)
                     {
                         if (VDSStatus != VDSResultEnum.StopVDS && VDSStatus != VDSResultEnum.RecvImage)
                         {
@@ -759,7 +759,7 @@ namespace GarroVik
                 }
                 if (args.MsgId != 99 && args.ImageData != null && args.ImageData.Length > 0)
                 {
-                    if ((int)args.Quality != 0 && args.Quality != CurrentQuality && amode == jqqV6ffUmZ5)
+                    if ((int)args.Quality != 0 && args.Quality != CurrentQuality && amode == _displayMode)
                     {
                         CurrentQuality = args.Quality;
                         _airSocket.OnCallBack(AirMsgType.ChangedQuality, Device, "", GetCallbackValue("OnVdsSocectReceiveBufferCallBack"));

@@ -107,7 +107,7 @@ namespace GarroVik
         {
             get
             {
-                return this.zoGV6FM9KKa;
+                return this._useStream;
             }
         }
 
@@ -187,7 +187,7 @@ namespace GarroVik
             Log.Information("VncSocket-Opend", new object[]
             {
                 this.Device?.Info,
-                this.UjGV6EYqTDn,
+                this._runTimestamp,
             });
 
             // The open time is recorded here and later sent as the start stamp in
@@ -198,7 +198,7 @@ namespace GarroVik
             // from the previous connection carries over.
             this.ResetParams();
 
-            if (this.ctmVM0A4Nfe())
+            if (this.IsAirMirrorMode())
             {
                 this.SendSessionPacket("vncConnect");
             }
@@ -219,8 +219,8 @@ namespace GarroVik
         {
             var result = new JsonObject()
             {
-                { "Port", this.UjGV6EYqTDn },
-                { "Feature", (Int32)this.jqqV6ffUmZ5 },
+                { "Port", this._runTimestamp },
+                { "Feature", (Int32)this._displayMode },
                 { "FromModule", fromModule },
                 { "StreamConnected",  this.Stream.IceConnected == true ? 1 : (this.Stream.IceConnected == false ? 0 : -1) },
                 { AirCommonKey.HASH_CODE, this.GetHashCode() },
@@ -265,7 +265,7 @@ namespace GarroVik
 
         public void GetVdsFullImage()
         {
-            if (this.c4UVM3Fhnka())
+            if (this.IsVirtualDisplayMode())
             {
                 if (this._vncWebSocket.IsAlive())
                 {
@@ -275,7 +275,7 @@ namespace GarroVik
                     return;
                 }
             }
-            else if (this.ctmVM0A4Nfe())
+            else if (this.IsAirMirrorMode())
             {
                 this.SendSessionPacket("vdsFullScreenOperation");
             }
@@ -317,7 +317,7 @@ namespace GarroVik
             var timestamp = DateTimeHelper.CurrentUnixMilliseconds;
             var costSeconds = DateTimeHelper.GetCostSeconds(this.PC4V6TWADFl);
             // Capture types are checked in order: non-root first, then camera, then root.
-            var category = this.ctmVM0A4Nfe() ? AirFeatureTypeEnum.AirMirror : this.mGfVMupfLah() ? AirFeatureTypeEnum.Camera : AirFeatureTypeEnum.VirtualDisplay;
+            var category = this.IsAirMirrorMode() ? AirFeatureTypeEnum.AirMirror : this.IsCameraMode() ? AirFeatureTypeEnum.Camera : AirFeatureTypeEnum.VirtualDisplay;
             // The remote identifiers and region are used only when the device supports remote use
             // and the RS token is valid. Otherwise the Biz fields are used.
             var isRemote = this.Device != null && this.Device.IsRemoteSupport && TokenManager.RS.IsValid;
@@ -362,8 +362,8 @@ namespace GarroVik
             // Stream mode is checked first, so it wins over every capture type. The method falls
             // back to h5aVOsq5Cwr when no other case matches.
             if (this.UseStream) this.OenVOUyB1JY(status, errorCode, errorText);
-            else if (ctmVM0A4Nfe()) { this.SendWindowsUseLog(status, errorCode, errorText); }
-            else if (this.mGfVMupfLah()) { this.SendTVUseLog(status, errorCode, errorText); }
+            else if (IsAirMirrorMode()) { this.SendWindowsUseLog(status, errorCode, errorText); }
+            else if (this.IsCameraMode()) { this.SendTVUseLog(status, errorCode, errorText); }
             else this.h5aVOsq5Cwr(status, errorCode, errorText);
         }
 

@@ -208,17 +208,17 @@ namespace GarroVik
 			set
 			{
 				if (value == null)
-					RklV6xM916c?.Dispose();
-				RklV6xM916c = value;
+					_stream?.Dispose();
+				_stream = value;
 			}
 			get
 			{
 				// Reading the property builds a client lazily, so Stream is never null when read.
-				if (RklV6xM916c == null)
+				if (_stream == null)
 				{
-					RklV6xM916c = new AirStreamClient(Device);
+					_stream = new AirStreamClient(Device);
 				}
-				return RklV6xM916c;
+				return _stream;
 			}
 		}
 
@@ -366,8 +366,8 @@ namespace GarroVik
 		/// </summary>
 		public void StopStreaming(bool forcedStop = false)
 		{
-			if (RklV6xM916c != null)
-				RklV6xM916c.Stop(forcedStop);
+			if (_stream != null)
+				_stream.Stop(forcedStop);
 		}
 
 		#endregion
@@ -526,7 +526,7 @@ namespace GarroVik
 					WaitVdsRecvImage();
 					// Checks for a stop first, so a stop or a switch to another feature during the
 					// wait reads as StopVDS and not as a missing frame.
-					if (VDSStatus == VDSResultEnum.StopVDS || IsStopped || jqqV6ffUmZ5 != AirFeatureTypeEnum.VirtualDisplay)
+					if (VDSStatus == VDSResultEnum.StopVDS || IsStopped || _displayMode != AirFeatureTypeEnum.VirtualDisplay)
 					{
 						//已经调用停止VDS 或已经转为远程截图
 						result = VDSResultEnum.StopVDS;
@@ -570,7 +570,7 @@ namespace GarroVik
 			NWrV6IUybw2 = false;
 			cChVMeEoXJg = false;
 			CloseWaitVdsRecvImage("Stop VDS");
-			if (zoGV6FM9KKa)
+			if (_useStream)
 			{
 				StopStreaming(forcedStop);
 			}
@@ -593,9 +593,9 @@ namespace GarroVik
 		public VDSResultEnum Pause(int state = 0)
 		{
 			string method = "";
-			if (zoGV6FM9KKa)
+			if (_useStream)
 			{
-				method = string.Format(AirPhoneInterface.URL_PAUSE_STREAM_VDS, state, (int)jqqV6ffUmZ5);
+				method = string.Format(AirPhoneInterface.URL_PAUSE_STREAM_VDS, state, (int)_displayMode);
 			}
 			else
 			{
@@ -622,7 +622,7 @@ namespace GarroVik
 			VDSResultEnum vDSResultEnum = Pause(1);
 			// After resuming, only a non-stream virtual display asks for a full image, since the
 			// screen may have changed while paused.
-			if (jqqV6ffUmZ5 == AirFeatureTypeEnum.VirtualDisplay && !zoGV6FM9KKa)
+			if (_displayMode == AirFeatureTypeEnum.VirtualDisplay && !_useStream)
 			{
 				GetVdsFullImage();
 			}

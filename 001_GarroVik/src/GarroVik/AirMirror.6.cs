@@ -34,7 +34,7 @@ namespace GarroVik
 		/// <summary>Whether _vncWebSocket was opened.</summary>
 		bool _isVncWebSocketOpened;
 
-		AirStreamClient RklV6xM916c;
+		AirStreamClient _stream;
 
 		public VncSocketMember VncSocket { get; } = new VncSocketMember();
 
@@ -42,7 +42,7 @@ namespace GarroVik
 
 		AirWatchs _watchs;
 
-		AirWatchs nJZVMwQpSKd()
+		AirWatchs GetWatchs()
 		{
 			if (_watchs == null)
 			{
@@ -51,39 +51,39 @@ namespace GarroVik
 			return _watchs;
 		}
 
-		public AirWatch ConnectWatch => nJZVMwQpSKd()[AirWatchKeys.ConnectKey];
-		public AirWatch UseWatch => nJZVMwQpSKd()[AirWatchKeys.UseKey];
-		public AirWatch RunApiWatch => nJZVMwQpSKd()[AirWatchKeys.RunApiKey];
-		public AirWatch SafeModeWatch => nJZVMwQpSKd()[AirWatchKeys.SafeModeKey];
-		public AirWatch GetTurnServerWatch => nJZVMwQpSKd()[AirWatchKeys.GetTurnServerKey];
+		public AirWatch ConnectWatch => GetWatchs()[AirWatchKeys.ConnectKey];
+		public AirWatch UseWatch => GetWatchs()[AirWatchKeys.UseKey];
+		public AirWatch RunApiWatch => GetWatchs()[AirWatchKeys.RunApiKey];
+		public AirWatch SafeModeWatch => GetWatchs()[AirWatchKeys.SafeModeKey];
+		public AirWatch GetTurnServerWatch => GetWatchs()[AirWatchKeys.GetTurnServerKey];
 
 		#endregion
 
 		#region 运行状态
 
 		/// <summary>The feature of this run (mirror, camera, virtual display).</summary>
-		AirFeatureTypeEnum jqqV6ffUmZ5;
+		AirFeatureTypeEnum _displayMode;
 
 		public AirFeatureTypeEnum DisplayMode
 		{
-			get { return jqqV6ffUmZ5; }
-			set { jqqV6ffUmZ5 = value; }
+			get { return _displayMode; }
+			set { _displayMode = value; }
 		}
 
 		public AirFeatureTypeEnum Featuretype => DisplayMode;
 
 		/// <summary>Start time of this run (Unix ms), which tells its teardown from an older run's.</summary>
-		long UjGV6EYqTDn;
+		long _runTimestamp;
 
-		public long RunTimestamp => UjGV6EYqTDn;
+		public long RunTimestamp => _runTimestamp;
 
 		/// <summary>Count of the window's connections to the phone; frames and tasks of an older one are told apart by it.</summary>
 		public int CurrentConnect { get; set; }
 
 		/// <summary>Whether this run goes through the media stream rather than the VNC socket.</summary>
-		bool zoGV6FM9KKa;
+		bool _useStream;
 
-		AirMirrorStatusEnum aXrVMyhvf0R;
+		AirMirrorStatusEnum _runStatus;
 
 		public AirMirrorStatusEnum Status { get; set; }
 		public bool IsRunning { get; set; }
@@ -127,12 +127,12 @@ namespace GarroVik
 		public string SerialNumber { get; set; }
 
 		/// <summary>Serial number the phone reported, cached.</summary>
-		string cxUVMA50lA8;
+		string _deviceSerialNumber;
 
 		/// <summary>Whether the device's mirror object is being closed (Close sets it, Dispose clears it).</summary>
 		public bool IsClosing => Device?.IsClosingMirrorObject == true;
 
-		void nB0VOOLqyQZ()
+		void ClearMirrorObjectClosing()
 		{
 			Device.SetMirrorObjectCloseState(false);
 		}
@@ -149,12 +149,12 @@ namespace GarroVik
 
 		// The kind of capture of the current run: the non-root mirror, the camera, or the
 		// virtual display (root).
-		bool ctmVM0A4Nfe() => DisplayMode == AirFeatureTypeEnum.AirMirror;
-		bool mGfVMupfLah() => DisplayMode == AirFeatureTypeEnum.Camera;
-		bool c4UVM3Fhnka() => DisplayMode == AirFeatureTypeEnum.VirtualDisplay;
+		bool IsAirMirrorMode() => DisplayMode == AirFeatureTypeEnum.AirMirror;
+		bool IsCameraMode() => DisplayMode == AirFeatureTypeEnum.Camera;
+		bool IsVirtualDisplayMode() => DisplayMode == AirFeatureTypeEnum.VirtualDisplay;
 
 		/// <summary>Finds the device of this mirror in a list.</summary>
-		bool r9uVM97aw1r(AirDevice dev)
+		bool IsSameDevice(AirDevice dev)
 		{
 			return dev != null && dev.DeviceID.Compare(Device.DeviceID);
 		}
@@ -332,7 +332,7 @@ namespace GarroVik
 		{
 			try
 			{
-				if (runTimestamp != 0 && runTimestamp != UjGV6EYqTDn)
+				if (runTimestamp != 0 && runTimestamp != _runTimestamp)
 				{
 					return;
 				}
@@ -368,7 +368,7 @@ namespace GarroVik
 
 		void StopVncWebsocket()
 		{
-			CloseVncSocket("StopWebAirMirror", UjGV6EYqTDn);
+			CloseVncSocket("StopWebAirMirror", _runTimestamp);
 		}
 
 		void SendVncSessionPacket(string fromModule) => SendSessionPacket(fromModule);
@@ -442,7 +442,7 @@ namespace GarroVik
 		/// <summary>Stops the VDS of an old phone on LAN and ends the run.</summary>
 		void UsbStopVDS()
 		{
-			var runTimestamp = UjGV6EYqTDn;
+			var runTimestamp = _runTimestamp;
 			StopVDS(false, runTimestamp);
 			Dispose("UsbStopVDS", runTimestamp);
 		}
@@ -483,7 +483,7 @@ namespace GarroVik
 		/// <summary>A photo taken by the phone's current camera, turned by rotation degrees.</summary>
 		public NSData SaveCameraImage(int rotation)
 		{
-			var format = zoGV6FM9KKa ? AirPhoneInterface.URL_CAMERA_STREAMING_TAKE_PIC : AirPhoneInterface.URL_CAMERA_TAKE_PIC;
+			var format = _useStream ? AirPhoneInterface.URL_CAMERA_STREAMING_TAKE_PIC : AirPhoneInterface.URL_CAMERA_TAKE_PIC;
 			return GetImageFromPhone(string.Format(format, _airSocket.Biz_DeviceID, CameraCurrentID, rotation));
 		}
 
@@ -497,7 +497,7 @@ namespace GarroVik
 		public void StopCamera(bool forcedStop, bool ignoreVerify7bb, long runTimestamp)
 		{
 			CameraStatus = CameraResultEnum.StopCamera;
-			if (zoGV6FM9KKa)
+			if (_useStream)
 			{
 				StopStreaming(forcedStop);
 			}
@@ -506,7 +506,7 @@ namespace GarroVik
 				var ret = GetDataFromPhoneWithRetry(string.Format(AirPhoneInterface.URL_Camera_Stop, _airSocket.Biz_DeviceID), 15, 45, false, false, false, ignoreVerify7bb);
 				Log.Debug("StopCamera {0}, {1}", Device?.Info, ret);
 			}
-			Dispose("StopCamera", runTimestamp == 0 ? UjGV6EYqTDn : runTimestamp);
+			Dispose("StopCamera", runTimestamp == 0 ? _runTimestamp : runTimestamp);
 		}
 
 		#endregion

@@ -48,9 +48,9 @@ namespace GarroVik
 		{
             AudioPlayoutputStatusEnum status = AudioPlayoutputStatusEnum.Failure;
 
-			// The second placeholder is the numeric value of jqqV6ffUmZ5 and the third reflects
+			// The second placeholder is the numeric value of _displayMode and the third reflects
 			// the ring setting; the phone reads 1 and 0 as on and off.
-			string url = string.Format(AirPhoneInterface.URL_VOIP_ENABLE, enable ? 1 : 0, (int)jqqV6ffUmZ5, AirConfig.Shares.EnableVoipRing ? 1 : 0);
+			string url = string.Format(AirPhoneInterface.URL_VOIP_ENABLE, enable ? 1 : 0, (int)_displayMode, AirConfig.Shares.EnableVoipRing ? 1 : 0);
 
 			// Uses inIniSocket=true, so once the mirror is disposed the request is not sent and
 			// the status stays Failure.
@@ -117,23 +117,23 @@ namespace GarroVik
 			try
 			{
 				Log.Debug(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(432956),
-				fromModule, UjGV6EYqTDn, runTimestamp, Device?.Info, jqqV6ffUmZ5);
+				fromModule, _runTimestamp, runTimestamp, Device?.Info, _displayMode);
 				
 				// Only the run whose timestamp matches the current one is torn down, so a late
 				// dispose from an older run cannot stop a newer session.
-				if (UjGV6EYqTDn == runTimestamp)
+				if (_runTimestamp == runTimestamp)
 				{
-					nB0VOOLqyQZ();
+					ClearMirrorObjectClosing();
 					StopHeartBeat();
 					IsRunning = false;
 					// Called with the same run timestamp before IsDisposed is set, so the retry
 					// helper still runs for socket calls made during this step.
 					CloseVncSocket(fromModule + E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433130), runTimestamp);
 					IsDisposed = true;
-					nJZVMwQpSKd().RemoveAll();
-					if (RklV6xM916c != null)
+					GetWatchs().RemoveAll();
+					if (_stream != null)
 					{
-						RklV6xM916c.Dispose();
+						_stream.Dispose();
 					}
 				}
 			}
@@ -196,7 +196,7 @@ namespace GarroVik
 		{
 			// Passes the current run timestamp, so the dispose always matches and tears down the
 			// live run before the close event is raised.
-			Dispose(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433446), UjGV6EYqTDn);
+			Dispose(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433446), _runTimestamp);
 			if (SNMVMaaTbjL != null)
 			{
 				SNMVMaaTbjL(this, new CloseVncSocketArgs(isTimeout, errorCode));
@@ -239,7 +239,7 @@ namespace GarroVik
 				}
 			}
 
-			if (zoGV6FM9KKa)
+			if (_useStream)
 			{
 				url = string.Format(AirPhoneInterface.URL_STREAMING_SWITCH_IME, _airSocket.Biz_DeviceID, state);
 			}
@@ -472,7 +472,7 @@ namespace GarroVik
 			NSData result = null;
 			try
 			{
-				if (zoGV6FM9KKa)
+				if (_useStream)
 				{
 					result = GetImageFromPhone(AirPhoneInterface.URL_GET_STREAM_SCREENSHOT);
 				}
@@ -508,7 +508,7 @@ namespace GarroVik
 			{
 				var ret = new ExecuteResult();
 
-				if (zoGV6FM9KKa)
+				if (_useStream)
 				{
 					ret = _airSocket.GetDataFromPhone(Device, AirPhoneInterface.URL_STREAM_RESTART_DEVICE, 15, AirMirror.WaitVdsAuthTimeout, true, false, null,
 						"", "", true, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435156));
@@ -656,7 +656,7 @@ namespace GarroVik
 			{
 				// In streaming mode input goes through Stream, otherwise through the VNC socket;
 				// data is dropped silently when neither is available.
-				if (zoGV6FM9KKa)
+				if (_useStream)
 				{
 					Stream?.SendData(buffer);
 				}
