@@ -635,27 +635,27 @@ namespace GarroVik
 			{
 				// The event is created on first use. Every later read resets it to unsignalled, so
 				// each read starts a fresh wait.
-				if (z6fV6X5ULBT == null)
+				if (_eventWaiting == null)
 				{
-					z6fV6X5ULBT = new ManualResetEvent(false);
+					_eventWaiting = new ManualResetEvent(false);
 				}
 				else
 				{
-					z6fV6X5ULBT.Reset();
+					_eventWaiting.Reset();
 				}
 
-				return z6fV6X5ULBT;
+				return _eventWaiting;
 			}
 		}
 
 		public void StartHeartBeat()
 		{
 			// The null check keeps repeated calls from starting a second timer.
-			if (vy2V6ve5At3 == null)
+			if (_heartBeatTimer == null)
 			{
 				Log.Verbose("VncHeartBeat", Device.Info);
 				//心跳
-				vy2V6ve5At3 = new System.Threading.Timer(OnHeartBeat, null, 0, 5000);
+				_heartBeatTimer = new System.Threading.Timer(OnHeartBeat, null, 0, 5000);
 			}
 		}
 
@@ -663,10 +663,10 @@ namespace GarroVik
 		{
 			try
 			{
-				if (vy2V6ve5At3 != null)
+				if (_heartBeatTimer != null)
 				{
-					vy2V6ve5At3.Dispose();
-					vy2V6ve5At3 = null;
+					_heartBeatTimer.Dispose();
+					_heartBeatTimer = null;
 				}
 			}
 			catch (Exception e)

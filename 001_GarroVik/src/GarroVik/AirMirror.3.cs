@@ -25,56 +25,56 @@ namespace GarroVik
                 if (dm == AirFeatureTypeEnum.AirMirror || dm == AirFeatureTypeEnum.VirtualDisplay || dm == AirFeatureTypeEnum.Camera)
                 {
                     //屏蔽屏幕重复刷新的定时器
-                    vy2V6ve5At3?.Change(Timeout.Infinite, Timeout.Infinite);
+                    _heartBeatTimer?.Change(Timeout.Infinite, Timeout.Infinite);
                     int requestCount = 0;
                     int requestMaxCount = 10;
                     do
                     {
-                        if (IsStopped || vy2V6ve5At3 == null)
+                        if (IsStopped || _heartBeatTimer == null)
                         {
                             return;
                         }
                         Log.Verbose("CheckRefreshRate({0}, {1})", Device.Info, requestCount);
                         if (IsVirtualDisplayMode())
                         {
-                            if (XJYV6di2AbE == false)
+                            if (_hasFirstImage == false)
                             {
                                 GetVdsFullImage();
                             }
                         }
                         else if (IsCameraMode() == false)
                         {
-                            if (n3sV64h9UQV == false)
+                            if (_hasReceivedData == false)
                             {
                                 SendVncSessionPacket("CheckRefreshRate");
                             }
-                            else if (XJYV6di2AbE == false)
+                            else if (_hasFirstImage == false)
                             {
-                                SetVncQuality(tYpVMUwnlA0, "CheckRefreshRate");
+                                SetVncQuality(_requestedQuality, "CheckRefreshRate");
                             }
                         }
 
-                        if (XJYV6di2AbE == false)
+                        if (_hasFirstImage == false)
                         {
-                            if (J2HV6jEXaOt < 15)
+                            if (_noImageRefreshCount < 15)
                             {
-                                J2HV6jEXaOt++;
+                                _noImageRefreshCount++;
                             }
                         }
                         else
                         {
-                            J2HV6jEXaOt = 0;
+                            _noImageRefreshCount = 0;
                         }
 
                         var content = IsCameraMode() ? new byte[] { 2 } : IsVirtualDisplayMode() ? new byte[] { 1 } : new byte[] { 0, 0, 0, 49 };
-                        WnUVMQ3JwjW(false);
+                        SetVncReady(false);
                         if (_vncWebSocket.IsAlive())
                         {
                             _vncWebSocket.Send(content, 0, content.Length);
                             Log.Debug("CheckRefreshRate()2 {0}", Device?.Info);
-                            YvUVMDB1HuX().WaitOne(3000);
+                            GetEventWaiting().WaitOne(3000);
                         }
-                        if (LBcV6bxXuKp == true)
+                        if (_isVncReady == true)
                         {
                             break;
                         }
@@ -84,15 +84,15 @@ namespace GarroVik
                     while (requestCount < requestMaxCount);
 
 
-                    if (LBcV6bxXuKp == false || J2HV6jEXaOt >= 15)
+                    if (_isVncReady == false || _noImageRefreshCount >= 15)
                     {
-                        Log.Information("CheckRefreshRate.mVDSWebSocket.MaxErrorRequestQuality refreshCount :{0}, J2HV6jEXaOt :{1}, IsAlive(){2}, {3}", Device.Info, J2HV6jEXaOt, _vncWebSocket?.IsAlive(), Device?.Status);
+                        Log.Information("CheckRefreshRate.mVDSWebSocket.MaxErrorRequestQuality refreshCount :{0}, _noImageRefreshCount :{1}, IsAlive(){2}, {3}", Device.Info, _noImageRefreshCount, _vncWebSocket?.IsAlive(), Device?.Status);
                         CloseWaitVdsRecvImage("CheckRefreshRate");
                         OnCloseVncSocketCallBack(true, (int)AirCallbackError.RequestQualityError);
                     }
                     else
                     {
-                        vy2V6ve5At3?.Change(5000, 5000);
+                        _heartBeatTimer?.Change(5000, 5000);
                     }
                 }
                 else
@@ -153,10 +153,10 @@ namespace GarroVik
             olPVMYj9gdN = 0;
             _runStatus = AirMirrorStatusEnum.None;
             AncV62E2LMj = false;
-            J2HV6jEXaOt = 0;
+            _noImageRefreshCount = 0;
             Mr9V6GK068L = 0d;
             DgGV6q2dFWw = 0;
-            cChVMeEoXJg = true;
+            _acceptsImages = true;
             GHeV6lXHQPO = 0;
             LIsV6mOlJmL = 0;
             sLUV6Lb570p = 0;
@@ -573,16 +573,16 @@ namespace GarroVik
             }
             if (b.Message.Compare("OK") || b.Message.Compare("Closed"))
             {
-                WnUVMQ3JwjW(true);
+                SetVncReady(true);
             }
         }
 
         public void CloseWaitVdsRecvImage(string fromModule)
         {
-            if (JFLV6hbyniF != null)
+            if (_vdsRecvImageEvent != null)
             {
-                JFLV6hbyniF?.Set();
-                JFLV6hbyniF = null;
+                _vdsRecvImageEvent?.Set();
+                _vdsRecvImageEvent = null;
                 Console.WriteLine("CloseWaitVdsRecvImage {0}, {1}", fromModule, VDSStatus);
             }
         }
@@ -615,20 +615,20 @@ namespace GarroVik
                     if (content[0] == 16 || content[0] == 32)
                     {
                         Log.Debug("[TimerResult].Length == 1 : {0}, {1}", (int)content[0], DisplayMode);
-                        WnUVMQ3JwjW(true);
+                        SetVncReady(true);
                         return;
                     }
                 }
             }
             try
             {
-                WnUVMQ3JwjW(true);
-                if (cChVMeEoXJg == false)
+                SetVncReady(true);
+                if (_acceptsImages == false)
                 {
                     return;
                 }
-                QL3VOqRD5EH(false);
-                n3sV64h9UQV = true;
+                SetDroppingFrames(false);
+                _hasReceivedData = true;
                 var args = new AirMirrorScreenshotArgs(this, content) { CurrentConnect = CurrentConnect, DeviceID = Device.DeviceID };
                 if (IsVirtualDisplayMode())
                 {
@@ -640,7 +640,7 @@ namespace GarroVik
                     switch (args.MsgId)
                     {
                         case 1:
-                            if (XJYV6di2AbE == false)
+                            if (_hasFirstImage == false)
                             {
                                 if (args.DisplayRect.IsEmpty || (args.ImageData == null))
                                 {
@@ -651,13 +651,13 @@ namespace GarroVik
                                     }
                                 }
                             }
-                            if (XJYV6di2AbE == false)
+                            if (_hasFirstImage == false)
                             {
                                 if (IsAirMirrorMode())
                                 {
-                                    SetVncQuality(tYpVMUwnlA0, string.Format("OnVdsSocectReceiveBufferCallBack {0}, {1}", CurrentQuality, XJYV6di2AbE));
+                                    SetVncQuality(_requestedQuality, string.Format("OnVdsSocectReceiveBufferCallBack {0}, {1}", CurrentQuality, _hasFirstImage));
                                 }
-                                XJYV6di2AbE = true;
+                                _hasFirstImage = true;
                             }
                             else if (args.DisplayRect.Equals(DisplayResolution))
                             {
@@ -678,11 +678,11 @@ namespace GarroVik
                             Console.WriteLine("OnVdsSocectReceiveBufferCallBack.Message102");
                             return;
                     }
-                    if (XJYV6di2AbE == false && args.MsgId == 11)
+                    if (_hasFirstImage == false && args.MsgId == 11)
                     {
                         if (IsAirMirrorMode())
                         {
-                            SetVncQuality(tYpVMUwnlA0, string.Format("OnVdsSocectReceiveBufferCallBack {0}, {1}", tYpVMUwnlA0, XJYV6di2AbE));
+                            SetVncQuality(_requestedQuality, string.Format("OnVdsSocectReceiveBufferCallBack {0}, {1}", _requestedQuality, _hasFirstImage));
                         }
                         else if (IsVirtualDisplayMode())
                         {
@@ -733,23 +733,23 @@ namespace GarroVik
                             args.Rotation = ScreenRotationEnum.Bottom;
                             break;
                     }
-                    if (XJYV6di2AbE == false && args.ImageData != null)
+                    if (_hasFirstImage == false && args.ImageData != null)
                     {
                         var image = args.ImageData.ToImage();
                         if (image.IsValid())
                         {
-                            XJYV6di2AbE = true;
+                            _hasFirstImage = true;
                             args.DisplayRect = new CGRect(CGPoint.Empty, image.Size);
                             args.RealScreenRect = new CGRect(CGPoint.Empty, image.Size);
                             args.IsFirst = true;
-                            g6FV6og9x4i = args.DisplayRect;
+                            _firstImageRect = args.DisplayRect;
                             DisplayResolution = args.DisplayRect;
                         }
                         image.DisposeEx();
                     }
                     else
                     {
-                        args.DisplayRect = g6FV6og9x4i;
+                        args.DisplayRect = _firstImageRect;
                     }
                     args.MsgId = 1;
                     if (CameraStatus != CameraResultEnum.StopCamera && CameraStatus != CameraResultEnum.RecvImage)

@@ -26,7 +26,7 @@ namespace GarroVik
         {
             // While this flag is set, frames are dropped without being counted, and the timers are
             // not touched.
-            if (this.DFDVMcVVLkd)
+            if (this._isDroppingFrames)
                 return;
 
             // The first frame starts the use timer and ends the connect timer. Later frames leave
@@ -45,7 +45,7 @@ namespace GarroVik
             {
                 if (this.TotalFrames == 0)
                 {
-                    this.g6FV6og9x4i = args.DisplayRect;
+                    this._firstImageRect = args.DisplayRect;
                     this.Dg2V6eOAabI = DateTime.Now;
                 }
                 // In stream mode the byte total is copied from the stream counter rather than
@@ -115,7 +115,7 @@ namespace GarroVik
         {
             get
             {
-                return this.LBcV6bxXuKp;
+                return this._isVncReady;
             }
             set
             {
@@ -123,12 +123,12 @@ namespace GarroVik
                 // does not reset it.
                 if (value)
                 {
-                    if (this.z6fV6X5ULBT != null)
+                    if (this._eventWaiting != null)
                     {
-                        this.z6fV6X5ULBT.Set();
+                        this._eventWaiting.Set();
                     }
                 }
-                this.LBcV6bxXuKp = value;
+                this._isVncReady = value;
             }
         }
 
@@ -209,10 +209,10 @@ namespace GarroVik
 
         private void ResetParams()
         {
-            this.J2HV6jEXaOt = 0;
-            this.n3sV64h9UQV = false;
-            this.XJYV6di2AbE = false;
-            this.LBcV6bxXuKp = false;
+            this._noImageRefreshCount = 0;
+            this._hasReceivedData = false;
+            this._hasFirstImage = false;
+            this._isVncReady = false;
         }
 
         public JsonObject GetCallbackValue(String fromModule)
@@ -258,9 +258,9 @@ namespace GarroVik
 
             // The flag is cleared and the quality is recorded even if the socket is not alive, so
             // the stored quality can differ from what the device last received.
-            this.XJYV6di2AbE = false;
+            this._hasFirstImage = false;
 
-            this.tYpVMUwnlA0 = quality;
+            this._requestedQuality = quality;
         }
 
         public void GetVdsFullImage()

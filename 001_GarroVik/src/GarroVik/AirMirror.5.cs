@@ -146,7 +146,7 @@ namespace GarroVik
 				// frame rate to 0. For example, 600 frames over 120 s gives 5.
 				var fps = useSeconds == 0 ? "5" : (Mr9V6GK068L / useSeconds).ToString();
 				var framerate = useSeconds == 0 ? 0 : (int)(TotalFrames / useSeconds);
-				var imagesize = $"{g6FV6og9x4i.Width}x{g6FV6og9x4i.Height}";
+				var imagesize = $"{_firstImageRect.Width}x{_firstImageRect.Height}";
 				var isRemoteSupport = Device != null && Device.IsRemoteSupport && TokenManager.RS.IsValid;
 				var json = new JObject();
 				json.Add("session_id", Session);
@@ -405,14 +405,14 @@ namespace GarroVik
 		{
 			get
 			{
-				return p06V6NoXZAP;
+				return _vdsStatus;
 			}
 			set
 			{
-				if (p06V6NoXZAP != value)
+				if (_vdsStatus != value)
 				{
-					Log.Information("[iOS]DATA_AirMirror_VDSStatus", value, Device.Info, p06V6NoXZAP);
-					p06V6NoXZAP = value;
+					Log.Information("[iOS]DATA_AirMirror_VDSStatus", value, Device.Info, _vdsStatus);
+					_vdsStatus = value;
 				}
 			}
 		}
@@ -424,8 +424,8 @@ namespace GarroVik
 		public VDSResultEnum Init_VDS()
 		{
 			ResetToken();
-			NWrV6IUybw2 = false;
-			cChVMeEoXJg = true;
+			_isVdsAuthorized = false;
+			_acceptsImages = true;
 			VDSStatus = VDSResultEnum.Unknow;
 			string url = AirPhoneInterface.URL_INIT_VDS;
 			//如果是LAN 地址不用传
@@ -522,7 +522,7 @@ namespace GarroVik
 			{
 				if (CreateForwardSocket("websocket_listen"))
 				{
-					SetVdsQuality(tYpVMUwnlA0);
+					SetVdsQuality(_requestedQuality);
 					WaitVdsRecvImage();
 					// Checks for a stop first, so a stop or a switch to another feature during the
 					// wait reads as StopVDS and not as a missing frame.
@@ -556,10 +556,10 @@ namespace GarroVik
 		{
 			// Each wait makes a new event; CloseWaitVdsRecvImage is expected to signal it so a
 			// stop ends the wait before the 45 s timeout.
-			JFLV6hbyniF = new ManualResetEvent(false);
-			if (JFLV6hbyniF != null)
+			_vdsRecvImageEvent = new ManualResetEvent(false);
+			if (_vdsRecvImageEvent != null)
 			{
-				JFLV6hbyniF.WaitOne(45000);
+				_vdsRecvImageEvent.WaitOne(45000);
 			}
 		}
 
@@ -567,8 +567,8 @@ namespace GarroVik
 		{
 			// Flags are cleared and the waiter released first, so a StartVDS still waiting returns
 			// at once.
-			NWrV6IUybw2 = false;
-			cChVMeEoXJg = false;
+			_isVdsAuthorized = false;
+			_acceptsImages = false;
 			CloseWaitVdsRecvImage("Stop VDS");
 			if (_useStream)
 			{

@@ -164,49 +164,49 @@ namespace GarroVik
 		#region 画面与统计
 
 		/// <summary>The quality last asked of the phone.</summary>
-		AirMirrorQualityEnum tYpVMUwnlA0;
+		AirMirrorQualityEnum _requestedQuality;
 
 		/// <summary>Whether the first image of the socket came (and the quality was set after it).</summary>
-		bool XJYV6di2AbE;
+		bool _hasFirstImage;
 
 		/// <summary>Whether any data came over the socket.</summary>
-		bool n3sV64h9UQV;
+		bool _hasReceivedData;
 
 		/// <summary>Whether images are taken in; cleared when the VDS stops.</summary>
-		bool cChVMeEoXJg;
+		bool _acceptsImages;
 
 		/// <summary>Whether received frames are dropped without being counted.</summary>
-		bool DFDVMcVVLkd;
+		bool _isDroppingFrames;
 
-		void QL3VOqRD5EH(bool dropFrames)
+		void SetDroppingFrames(bool dropFrames)
 		{
-			DFDVMcVVLkd = dropFrames;
+			_isDroppingFrames = dropFrames;
 		}
 
 		/// <summary>Whether the VDS was authorised on the phone.</summary>
-		bool NWrV6IUybw2;
+		bool _isVdsAuthorized;
 
 		/// <summary>Whether the phone answered the last refresh (IsVncReady).</summary>
-		bool LBcV6bxXuKp;
+		bool _isVncReady;
 
 		/// <summary>Refresh requests in a row that brought no image.</summary>
-		int J2HV6jEXaOt;
+		int _noImageRefreshCount;
 
-		ManualResetEvent z6fV6X5ULBT;
-		ManualResetEvent JFLV6hbyniF;
+		ManualResetEvent _eventWaiting;
+		ManualResetEvent _vdsRecvImageEvent;
 
-		void WnUVMQ3JwjW(bool ready)
+		void SetVncReady(bool ready)
 		{
 			IsVncReady = ready;
 		}
 
-		ManualResetEvent YvUVMDB1HuX()
+		ManualResetEvent GetEventWaiting()
 		{
 			return EventWaiting;
 		}
 
 		/// <summary>The heartbeat and refresh timer.</summary>
-		System.Threading.Timer vy2V6ve5At3;
+		System.Threading.Timer _heartBeatTimer;
 
 		void OnHeartBeat(object state)
 		{
@@ -241,13 +241,13 @@ namespace GarroVik
 		long sLUV6Lb570p;
 
 		/// <summary>The display rect of the first image (camera and stream).</summary>
-		CGRect g6FV6og9x4i;
+		CGRect _firstImageRect;
 
 		bool? EjfV6Sf1Pr7;
 		int RgQV6VMFy4W;
 		bool AncV62E2LMj;
 
-		VDSResultEnum p06V6NoXZAP;
+		VDSResultEnum _vdsStatus;
 
 		public CameraResultEnum CameraStatus { get; set; }
 		public bool IsSwitchCamera { get; set; }
