@@ -20,9 +20,9 @@ namespace GarroVik
 			var now = DateTime.Now;
 			// Time since the previous touch, in units of 10 ms. Example: 37 ms since the last
 			// event gives 3.7, which rounds up to a speed of 4.
-			var timeLength = (now.Subtract(zf1V6KEuIUi).TotalMilliseconds / 10);
-			var previousTouchType = J3oV67XAQH9;
-			J3oV67XAQH9 = theEvent.TouchType;
+			var timeLength = (now.Subtract(_lastTouchTime).TotalMilliseconds / 10);
+			var previousTouchType = _lastTouchType;
+			_lastTouchType = theEvent.TouchType;
 			// A CrossTime of -1 means the caller supplied no duration, so the speed is derived
 			// from the measured gap instead.
 			if (theEvent.CrossTime == -1)
@@ -52,7 +52,7 @@ namespace GarroVik
 
 			// Stamp this event's time only once it is known to be sent, so a dropped update
 			// does not restart the interval.
-			zf1V6KEuIUi = now;
+			_lastTouchTime = now;
 			var message = new List<byte>();
 			// Each field below is written as tag byte, length byte, then value. Window and Mac
 			// targets use tags 97 to 101, and other devices use tags 1 to 5 with a different
@@ -399,27 +399,27 @@ namespace GarroVik
 		/// </summary>
 		private void KeyReset()
 		{
-			if (olPVMYj9gdN.HasFlag(KeyFlags.Control))
+			if (_heldKeys.HasFlag(KeyFlags.Control))
 			{
 				Stream.SendKeyboard(Keys.ControlKey, EventKeyboard.KeyUp);
 			}
 
-			if (olPVMYj9gdN.HasFlag(KeyFlags.Alt))
+			if (_heldKeys.HasFlag(KeyFlags.Alt))
 			{
 				Stream.SendKeyboard(Keys.Alt, EventKeyboard.KeyUp);
 			}
 
-			if (olPVMYj9gdN.HasFlag(KeyFlags.Command))
+			if (_heldKeys.HasFlag(KeyFlags.Command))
 			{
 				Stream.SendKeyboard(Keys.LWin, EventKeyboard.KeyUp);
 			}
 
-			if (olPVMYj9gdN.HasFlag(KeyFlags.Shift))
+			if (_heldKeys.HasFlag(KeyFlags.Shift))
 			{
 				Stream.SendKeyboard(Keys.ShiftKey, EventKeyboard.KeyUp);
 			}
 
-			olPVMYj9gdN = KeyFlags.None;
+			_heldKeys = KeyFlags.None;
 		}
 
 		public void SendWindowKeyCode(NSEvent theEvent,
@@ -453,71 +453,71 @@ namespace GarroVik
 				}
 
 				// Modifier changes arrive as FlagsChanged. Each modifier is sent once on the
-				// transition into or out of the held state, with olPVMYj9gdN tracking what the
+				// transition into or out of the held state, with _heldKeys tracking what the
 				// remote holds.
 				if (theEvent.Type == NSEventType.FlagsChanged)
 				{
 					if (isControl)
 					{
-						if (olPVMYj9gdN.HasFlag(KeyFlags.Control) == false)
+						if (_heldKeys.HasFlag(KeyFlags.Control) == false)
 						{
-							olPVMYj9gdN |= KeyFlags.Control;
-							Log.Debug("按下ctrl {}", olPVMYj9gdN);
+							_heldKeys |= KeyFlags.Control;
+							Log.Debug("按下ctrl {}", _heldKeys);
 							Stream.SendKeyboard(Keys.ControlKey, EventKeyboard.KeyDown);
 						}
 					}
-					else if (olPVMYj9gdN.HasFlag(KeyFlags.Control))
+					else if (_heldKeys.HasFlag(KeyFlags.Control))
 					{
-						olPVMYj9gdN &= ~KeyFlags.Control;
-						Log.Debug("抬起ctrl {}", olPVMYj9gdN);
+						_heldKeys &= ~KeyFlags.Control;
+						Log.Debug("抬起ctrl {}", _heldKeys);
 						Stream.SendKeyboard(Keys.ControlKey, EventKeyboard.KeyUp);
 					}
 
 					if (isAlt)
 					{
-						if (olPVMYj9gdN.HasFlag(KeyFlags.Alt) == false)
+						if (_heldKeys.HasFlag(KeyFlags.Alt) == false)
 						{
-							olPVMYj9gdN |= KeyFlags.Alt;
-							Log.Debug("按下alt {}", olPVMYj9gdN);
+							_heldKeys |= KeyFlags.Alt;
+							Log.Debug("按下alt {}", _heldKeys);
 							Stream.SendKeyboard(Keys.Alt, EventKeyboard.KeyDown);
 						}
 					}
-					else if (olPVMYj9gdN.HasFlag(KeyFlags.Alt))
+					else if (_heldKeys.HasFlag(KeyFlags.Alt))
 					{
-						olPVMYj9gdN &= ~KeyFlags.Alt;
-						Log.Debug("抬起alt {}", olPVMYj9gdN);
+						_heldKeys &= ~KeyFlags.Alt;
+						Log.Debug("抬起alt {}", _heldKeys);
 						Stream.SendKeyboard(Keys.Alt, EventKeyboard.KeyUp);
 					}
 
 					if (isCommand)
 					{
-						if (olPVMYj9gdN.HasFlag(KeyFlags.Command) == false)
+						if (_heldKeys.HasFlag(KeyFlags.Command) == false)
 						{
-							olPVMYj9gdN |= KeyFlags.Command;
-							Log.Debug("按下command {}", olPVMYj9gdN);
+							_heldKeys |= KeyFlags.Command;
+							Log.Debug("按下command {}", _heldKeys);
 							Stream.SendKeyboard(Keys.LWin, EventKeyboard.KeyDown);
 						}
 					}
-					else if (olPVMYj9gdN.HasFlag(KeyFlags.Command))
+					else if (_heldKeys.HasFlag(KeyFlags.Command))
 					{
-						olPVMYj9gdN &= ~KeyFlags.Command;
-						Log.Debug("抬起command {}", olPVMYj9gdN);
+						_heldKeys &= ~KeyFlags.Command;
+						Log.Debug("抬起command {}", _heldKeys);
 						Stream.SendKeyboard(Keys.LWin, EventKeyboard.KeyUp);
 					}
 
 					if (isShift)
 					{
-						if (olPVMYj9gdN.HasFlag(KeyFlags.Shift) == false)
+						if (_heldKeys.HasFlag(KeyFlags.Shift) == false)
 						{
-							olPVMYj9gdN |= KeyFlags.Shift;
-							Log.Debug("按下shift {}", olPVMYj9gdN);
+							_heldKeys |= KeyFlags.Shift;
+							Log.Debug("按下shift {}", _heldKeys);
 							Stream.SendKeyboard(Keys.ShiftKey, EventKeyboard.KeyDown);
 						}
 					}
-					else if (olPVMYj9gdN.HasFlag(KeyFlags.Shift))
+					else if (_heldKeys.HasFlag(KeyFlags.Shift))
 					{
-						olPVMYj9gdN &= ~KeyFlags.Shift;
-						Log.Debug("抬起shift {}", olPVMYj9gdN);
+						_heldKeys &= ~KeyFlags.Shift;
+						Log.Debug("抬起shift {}", _heldKeys);
 						Stream.SendKeyboard(Keys.ShiftKey, EventKeyboard.KeyUp);
 					}
 
@@ -525,12 +525,12 @@ namespace GarroVik
 					// was recorded as down.
 					if (theEvent.KeyCode == 57)
 					{
-						olPVMYj9gdN |= KeyFlags.Capital;
+						_heldKeys |= KeyFlags.Capital;
 						Stream.SendKeyboard(Keys.Capital, EventKeyboard.KeyDown);
 					}
-					else if (olPVMYj9gdN.HasFlag(KeyFlags.Capital) && theEvent.KeyCode == 255)
+					else if (_heldKeys.HasFlag(KeyFlags.Capital) && theEvent.KeyCode == 255)
 					{
-						olPVMYj9gdN &= ~KeyFlags.Capital;
+						_heldKeys &= ~KeyFlags.Capital;
 						Stream.SendKeyboard(Keys.Capital, EventKeyboard.KeyUp);
 					}
 				}

@@ -150,7 +150,7 @@ namespace GarroVik
             EjfV6Sf1Pr7 = null;
             RgQV6VMFy4W = 0;
             _runTimestamp = DateTimeHelper.CurrentUnixMilliseconds;
-            olPVMYj9gdN = 0;
+            _heldKeys = 0;
             _runStatus = AirMirrorStatusEnum.None;
             AncV62E2LMj = false;
             _noImageRefreshCount = 0;

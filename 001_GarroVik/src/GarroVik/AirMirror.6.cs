@@ -215,10 +215,10 @@ namespace GarroVik
 		}
 
 		/// <summary>The modifier keys held down on the remote.</summary>
-		KeyFlags olPVMYj9gdN;
+		KeyFlags _heldKeys;
 
-		DateTime zf1V6KEuIUi;
-		TouchEventTypeEnum J3oV67XAQH9;
+		DateTime _lastTouchTime;
+		TouchEventTypeEnum _lastTouchType;
 
 		/// <summary>When the socket opened; the first image's delay and the lock report count from it.</summary>
 		DateTime F5yV6HDp1nJ;
