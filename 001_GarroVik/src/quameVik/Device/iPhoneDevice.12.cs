@@ -498,7 +498,7 @@ namespace quameVik.Device
             {
                 if (!this.qfhsfPDSkD)
                 {
-                    error = (kAMDError)uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.opgW7Hi7nC(this.G12s016flK);
+                    error = (kAMDError)MobileDeviceNative.AMDeviceConnect(this.G12s016flK);
                     if (error == kAMDError.kAMDSuccess)
                     {
                         this.qfhsfPDSkD = true;
@@ -521,7 +521,7 @@ namespace quameVik.Device
             this.qfhsfPDSkD = false;
             try
             {
-                error = (kAMDError)uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.Ub3WYa0mH4(this.G12s016flK);
+                error = (kAMDError)MobileDeviceNative.AMDeviceDisconnect(this.G12s016flK);
             }
             catch (Exception ex)
             {
@@ -546,7 +546,7 @@ namespace quameVik.Device
             {
                 if (!this.T1BsDtWc1x)
                 {
-                    error = (kAMDError)uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.KGmWO9SOZs(this.G12s016flK);
+                    error = (kAMDError)MobileDeviceNative.AMDeviceStartSession(this.G12s016flK);
                     // On an invalid host ID error, two further device calls are made, and only if
                     // both return 0 is the session start retried once. The retry does not set
                     // T1BsDtWc1x, so a later call will try again.
@@ -559,9 +559,9 @@ namespace quameVik.Device
                     }
                     else
                     {
-                        if (uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.kp3WmUfLBv(this.G12s016flK) == 0 && uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.kJLWqSHODR(this.G12s016flK) == 0)
+                        if (MobileDeviceNative.AMDeviceUnpair(this.G12s016flK) == 0 && MobileDeviceNative.AMDevicePair(this.G12s016flK) == 0)
                         {
-                            error = (kAMDError)uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.KGmWO9SOZs(this.G12s016flK);
+                            error = (kAMDError)MobileDeviceNative.AMDeviceStartSession(this.G12s016flK);
                         }
                     }
                 }
@@ -582,7 +582,7 @@ namespace quameVik.Device
             this.T1BsDtWc1x = false;
             try
             {
-                error = (kAMDError)uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.iXFWMjn0Sn(this.G12s016flK);
+                error = (kAMDError)MobileDeviceNative.AMDeviceStopSession(this.G12s016flK);
             }
             catch (Exception ex)
             {
@@ -625,7 +625,7 @@ namespace quameVik.Device
                     }
                     sessionStarted = true;
                 }
-                if (uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.tWcO9wME4G(this.G12s016flK) == 0)
+                if (MobileDeviceNative.AMDeviceEnterRecovery(this.G12s016flK) == 0)
                 {
                     result = true;
                 }
@@ -660,7 +660,7 @@ namespace quameVik.Device
 
         /// <summary>
         /// Reads one length-prefixed property-list message. The header is 4 bytes holding the body
-        /// length and is converted by YFJMdAjKvg. Null is returned on any short read, zero length,
+        /// length and is converted by ntohl. Null is returned on any short read, zero length,
         /// parse failure or exception.
         /// </summary>
         public object receive_message(int sock)
@@ -681,13 +681,13 @@ namespace quameVik.Device
                     // that path assumes the context is not null.
                     if (DP6sluOpgr == ConnectMode.USB && (socketContext == null || !socketContext.cX35oNG7Os()))
                     {
-                        count = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.yCwMQmf5WP(sock, ref header, 4, 0);
+                        count = MobileDeviceNative.recv(sock, ref header, 4, 0);
                         if (count != 4)
                         {
                             Common.LogException(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(160896));
                             return obj;
                         }
-                        length = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.YFJMdAjKvg(header);
+                        length = MobileDeviceNative.ntohl(header);
                         // A zero length ends the read without logging and returns null.
                         if (length == 0U)
                         {
@@ -704,7 +704,7 @@ namespace quameVik.Device
                         // return fewer bytes than asked for.
                         while (received < length)
                         {
-                            count = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.IDEMXg6tqI(sock, cursor, Convert.ToInt32(length - received), 0);
+                            count = MobileDeviceNative.recv(sock, cursor, Convert.ToInt32(length - received), 0);
                             if (count <= -1)
                             {
                                 Common.LogException(string.Format(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161102), count));
@@ -726,13 +726,13 @@ namespace quameVik.Device
                     }
                     else
                     {
-                        count = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.KyCWCc0YTI(socketContext.ulw5yi4Lq3, ref header, 4);
+                        count = MobileDeviceNative.AMDServiceConnectionReceive(socketContext.ulw5yi4Lq3, ref header, 4);
                         if (count != 4)
                         {
                             Common.LogException(string.Format(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161180), count, header));
                             return obj;
                         }
-                        length = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.YFJMdAjKvg(header);
+                        length = MobileDeviceNative.ntohl(header);
                         if (length <= 0U)
                         {
                             Common.LogException(string.Concat(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161320), length));
@@ -747,7 +747,7 @@ namespace quameVik.Device
                         IntPtr cursor = buffer;
                         while (received < length)
                         {
-                            count = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.M0QWNPTBve(socketContext.ulw5yi4Lq3, cursor, Convert.ToInt32(length - received));
+                            count = MobileDeviceNative.AMDServiceConnectionReceive(socketContext.ulw5yi4Lq3, cursor, Convert.ToInt32(length - received));
                             if (count <= -1)
                             {
                                 Common.LogException(string.Format(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161458), count));
@@ -827,7 +827,7 @@ namespace quameVik.Device
 
         /// <summary>
         /// Sends a CF property list as binary plist data, preceded by a 4-byte length header
-        /// converted by s24MbYnl8k. The transport is chosen by the same rule as receive_message.
+        /// converted by htonl. The transport is chosen by the same rule as receive_message.
         /// </summary>
         public bool send_message(int sock, nint hMessage)
         {
@@ -846,20 +846,20 @@ namespace quameVik.Device
                         IntPtr written = CoreFoundation.CoreFoundation.CFWriteStreamCopyProperty(stream, key);
                         IntPtr buffer = CoreFoundation.CoreFoundation.CFDataGetBytePtr(written);
                         int length = CoreFoundation.CoreFoundation.CFDataGetLength(written);
-                        uint header = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.s24MbYnl8k((uint)length);
+                        uint header = MobileDeviceNative.htonl((uint)length);
                         int headerSize = Marshal.SizeOf(header);
                         LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV socketContext = this.GetSocketContext(sock);
                         if (DP6sluOpgr == ConnectMode.USB && (socketContext == null || !socketContext.cX35oNG7Os()))
                         {
                             // The header and the body are sent separately, and each must be sent
                             // in full. A partial send is logged and the result is false.
-                            if (uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.lGRMvLLW3o(sock, ref header, headerSize, 0) != headerSize)
+                            if (MobileDeviceNative.send(sock, ref header, headerSize, 0) != headerSize)
                             {
                                 Common.LogException(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161810));
                             }
                             else
                             {
-                                if (uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.SaAM80Lgwp(sock, buffer, length, 0) != length)
+                                if (MobileDeviceNative.send(sock, buffer, length, 0) != length)
                                 {
                                     Common.LogException(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161868));
                                 }
@@ -869,13 +869,13 @@ namespace quameVik.Device
                                 }
                             }
                         }
-                        else if (uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.hMuWhVvwYr(socketContext.ulw5yi4Lq3, ref header, headerSize) != headerSize)
+                        else if (MobileDeviceNative.AMDServiceConnectionSend(socketContext.ulw5yi4Lq3, ref header, headerSize) != headerSize)
                         {
                             Common.LogException(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161918));
                         }
                         else
                         {
-                            if (uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.eFEW5nE1yS(socketContext.ulw5yi4Lq3, buffer, length) != length)
+                            if (MobileDeviceNative.AMDServiceConnectionSend(socketContext.ulw5yi4Lq3, buffer, length) != length)
                             {
                                 Common.LogException(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161986));
                             }

@@ -622,8 +622,8 @@ namespace quameVik.Device
                             ptr5 = CoreFoundation.CFDictionaryCreateMutable(IntPtr.Zero, 2, CoreFoundation.kCFTypeDictionaryKeyCallBacks, CoreFoundation.kCFTypeDictionaryValueCallBacks);
                             CoreFoundation.k78nSADNrc(ptr5, CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22518)), CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22564)));
                             CoreFoundation.k78nSADNrc(ptr5, CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22B72)), ptr4);
-                            wk4su1CrwyGX0dsbDCm.GvcapVC1dKvSpGNvKiD pUserInfo = new wk4su1CrwyGX0dsbDCm.GvcapVC1dKvSpGNvKiD(this.OnTransferProgress);
-                            flag = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.Gt2ODi4tvH(this.G12s016flK, source, ptr5, pUserInfo, IntPtr.Zero) == 0;
+                            AMDeviceProgressCallback pUserInfo = new AMDeviceProgressCallback(this.OnTransferProgress);
+                            flag = MobileDeviceNative.AMDeviceSecureInstallApplicationBundle(this.G12s016flK, source, ptr5, pUserInfo, IntPtr.Zero) == 0;
                         }
                     }
                 }

@@ -267,7 +267,7 @@ namespace quameVik.Device
 						// below.
 						if (this.G12s016flK != global::System.IntPtr.Zero && !this.qsCsgijrAA)
 						{
-							global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.vw9Wjmxnu8(this.G12s016flK);
+							MobileDeviceNative.AMDeviceRelease(this.G12s016flK);
 						}
 					}
 					catch (Exception e)
@@ -392,9 +392,9 @@ namespace quameVik.Device
 					// This path runs only when UjgsRSFxdj is set and the call returns 0. Otherwise
 					// the else branch tries the second native call, which fills socket directly
 					// and does not record the service.
-					if (this.UjgsRSFxdj && global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.FxAWkGAc3r(this.G12s016flK, CoreFoundation.StringToCFString(serviceName), cfOptions, ref serviceConnection) == 0)
+					if (this.UjgsRSFxdj && MobileDeviceNative.AMDeviceSecureStartService(this.G12s016flK, CoreFoundation.StringToCFString(serviceName), cfOptions, ref serviceConnection) == 0)
 					{
-						socket = global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.CgoWIDdhu8(serviceConnection);
+						socket = MobileDeviceNative.AMDServiceConnectionGetSocket(serviceConnection);
 						if (socket > 0)
 						{
 							// Temporary services are not added to PAasoiBlOi, so ReleaseDevice
@@ -404,7 +404,7 @@ namespace quameVik.Device
 							{
 								global::LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV serviceInfo = new global::LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV();
 								serviceInfo.ulw5yi4Lq3 = serviceConnection;
-								serviceInfo.Juy5a4dTIA(global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.urKWc07IJZ(serviceConnection));
+								serviceInfo.Juy5a4dTIA(MobileDeviceNative.AMDServiceConnectionGetSecureIOContext(serviceConnection));
 								serviceInfo.BE95Lgijaj = socket;
 								quameVik.CoreFoundation.Common.LogException(string.Format(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157514), serviceName, serviceInfo.cX35oNG7Os()));
 								// Entries are keyed by socket, so a reused socket number
@@ -416,7 +416,7 @@ namespace quameVik.Device
 					}
 					else
 					{
-						error = (kAMDError)global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.BpFWLcTQEh(this.G12s016flK, CoreFoundation.StringToCFString(serviceName), ref socket, global::System.IntPtr.Zero);
+						error = (kAMDError)MobileDeviceNative.AMDeviceStartService(this.G12s016flK, CoreFoundation.StringToCFString(serviceName), ref socket, global::System.IntPtr.Zero);
 						if ((int)error == 0)
 						{
 							flag = true;
@@ -447,7 +447,7 @@ namespace quameVik.Device
 			{
 				try
 				{
-                    result = (kAMDError)global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.f4XMDNNVRe(socket);
+                    result = (kAMDError)MobileDeviceNative.ShutdownSocket(socket);
 					if (this.PAasoiBlOi.ContainsKey(socket))
 					{
 						this.PAasoiBlOi.Remove(socket);
@@ -622,7 +622,7 @@ namespace quameVik.Device
 						nint zero = global::System.IntPtr.Zero;
 						try
 						{
-						zero = global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.QshWZ3A7Av(this.G12s016flK);
+						zero = MobileDeviceNative.AMDeviceCopyDeviceIdentifier(this.G12s016flK);
 						}
 						catch (Exception ex)
 						{
@@ -1130,7 +1130,7 @@ namespace quameVik.Device
             // Walks the native key/value pairs until the requested key matches case-insensitively.
             // An empty key ends the walk with result left empty. The handle is always freed after
             // a successful open.
-            if (global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.OFvOG7ed2U(nVVsGYZcLy, ref dictIdx) == 0 && dictIdx != global::System.IntPtr.Zero)
+            if (MobileDeviceNative.AFCDeviceInfoOpen(nVVsGYZcLy, ref dictIdx) == 0 && dictIdx != global::System.IntPtr.Zero)
 			{
 				while (true)
 				{
@@ -1138,7 +1138,7 @@ namespace quameVik.Device
 					var objValue = string.Empty;
 					nint keyPtr = global::System.IntPtr.Zero;
 					nint valuePtr = global::System.IntPtr.Zero;
-					if (global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.juVOpfMId3(dictIdx, ref keyPtr, ref valuePtr) != 0)
+					if (MobileDeviceNative.AFCKeyValueRead(dictIdx, ref keyPtr, ref valuePtr) != 0)
 					{
 						break;
 					}
@@ -1154,7 +1154,7 @@ namespace quameVik.Device
 					}
 					break;
 				}
-                global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.g2KOWxyWM4(dictIdx);
+                MobileDeviceNative.AFCKeyValueClose(dictIdx);
 			}
 			return result;
 		}
@@ -1198,7 +1198,7 @@ namespace quameVik.Device
 					// flag2 is true only when this call started the session, so a session owned by
 					// someone else is left running.
 					flag2 = !this.T1BsDtWc1x;
-					result = global::uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.tG9CXIQlUR(this.G12s016flK, domain, key);
+					result = MobileDeviceNative.AMDeviceCopyValue(this.G12s016flK, domain, key);
 					if (flag2)
 					{
 						this.StopSession();

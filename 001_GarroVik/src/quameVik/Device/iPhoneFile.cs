@@ -78,7 +78,7 @@ namespace quameVik.Device
 			{
 				long result = 0L;
 				// The position comes from the device. result stays 0 if the call does not fill it.
-				uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.i5lOhbUHF9(this.v_AfcHandle, this.v_Handle, ref result);
+				MobileDeviceNative.AFCFileRefTell(this.v_AfcHandle, this.v_Handle, ref result);
 				return result;
 			}
 			set
@@ -91,7 +91,7 @@ namespace quameVik.Device
 		{
 			// The length is cast to uint, so in an unchecked context 4294967296 (2^32) is sent as
 			// 0 and negative values wrap to large sizes.
-			uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.bDrONJBW0g(this.v_AfcHandle, this.v_Handle, (uint)value);
+			MobileDeviceNative.AFCFileRefSetFileSize(this.v_AfcHandle, this.v_Handle, (uint)value);
 		}
 
 		public iPhoneFileInfo GetFileInfo()
@@ -124,7 +124,7 @@ namespace quameVik.Device
 			uint num = (uint)count;
 			// num goes in as the byte count wanted and comes back as the count actually read,
 			// which may be smaller.
-			int num2 = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.mtYOkK7m0b(this.v_AfcHandle, this.v_Handle, array, ref num);
+			int num2 = MobileDeviceNative.AFCFileRefRead(this.v_AfcHandle, this.v_Handle, array, ref num);
 			if (num2 != 0)
 			{
 				// Any non-zero status is thrown with its code, and nothing is copied in that case.
@@ -143,7 +143,7 @@ namespace quameVik.Device
 			// slice copied into a fresh array first.
 			if (offset == 0)
 			{
-				int status = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.lj4OxEc97i(this.v_AfcHandle, this.v_Handle, buffer, (uint)count);
+				int status = MobileDeviceNative.AFCFileRefWrite(this.v_AfcHandle, this.v_Handle, buffer, (uint)count);
 				if (status != 0)
 				{
 					throw new IOException("AFCFileRefWrite failed: " + status);
@@ -152,7 +152,7 @@ namespace quameVik.Device
 			}
 			byte[] array = new byte[count];
 			Buffer.BlockCopy(buffer, offset, array, 0, count);
-			int num = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.lj4OxEc97i(this.v_AfcHandle, this.v_Handle, array, (uint)count);
+			int num = MobileDeviceNative.AFCFileRefWrite(this.v_AfcHandle, this.v_Handle, array, (uint)count);
 			if (num != 0)
 			{
 				throw new IOException("AFCFileRefWrite failed: " + num);
@@ -163,13 +163,13 @@ namespace quameVik.Device
 		{
 			// SeekOrigin converts to 0 for Begin, 1 for Current and 2 for End. The returned
 			// position is read back from the device rather than computed.
-			uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.CWqOC7Yhxl(this.v_AfcHandle, this.v_Handle, offset, Convert.ToUInt32(origin));
+			MobileDeviceNative.AFCFileRefSeek(this.v_AfcHandle, this.v_Handle, offset, Convert.ToUInt32(origin));
 			return this.Position;
 		}
 
 		public override void Flush()
 		{
-			uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.Hk2O5T7I7D(this.v_AfcHandle, this.v_Handle);
+			MobileDeviceNative.AFCFlushData(this.v_AfcHandle, this.v_Handle);
 		}
 
 		public void Lock(int tries)
@@ -178,7 +178,7 @@ namespace quameVik.Device
 			// error whether or not the lock was taken.
 			for (int i = 0; i <= tries - 1; i++)
 			{
-				int num = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.rcgOIFDQ1W(this.v_AfcHandle, this.v_Handle);
+				int num = MobileDeviceNative.AFCFileRefLock(this.v_AfcHandle, this.v_Handle);
 				if (num == 0)
 				{
 					break;
@@ -191,7 +191,7 @@ namespace quameVik.Device
 
 		public void Unlock()
 		{
-			uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.cHIOcsghS9(this.v_AfcHandle, this.v_Handle);
+			MobileDeviceNative.AFCFileRefUnlock(this.v_AfcHandle, this.v_Handle);
 		}
 
 		public override void Close()
@@ -200,7 +200,7 @@ namespace quameVik.Device
 			// override does not call base.Close, so Dispose calling Close does not loop.
 			if (this.v_Handle != 0L)
 			{
-				uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.aDeOLGeE1v(this.v_AfcHandle, this.v_Handle);
+				MobileDeviceNative.AFCFileRefClose(this.v_AfcHandle, this.v_Handle);
 				this.v_Handle = 0L;
 			}
 		}
@@ -232,7 +232,7 @@ namespace quameVik.Device
 			IntPtr ptr = CoreFoundation.StringToHeap(path, Encoding.UTF8);
 			// The path is passed as a UTF-8 string. A non-zero status throws with the code and the
 			// path.
-			int num = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.F3VOy6qFoO(afcHandle, ptr, (int)mode, ref result);
+			int num = MobileDeviceNative.AFCFileRefOpen(afcHandle, ptr, (int)mode, ref result);
 			if (num != 0)
 			{
 				throw new IOException("AFCFileRefOpen failed: " + num + " - " + path);
@@ -264,7 +264,7 @@ namespace quameVik.Device
 			{
 				ptr = phone.MobileAfcHandle;
 				ptr2 = CoreFoundation.StringToHeap(path, Encoding.UTF8);
-				num = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.F3VOy6qFoO(ptr, ptr2, (int)mode, ref result);
+				num = MobileDeviceNative.AFCFileRefOpen(ptr, ptr2, (int)mode, ref result);
 				// Only on a jailbroken device does a failed open retry through the default handle,
 				// with the path placed under /var/mobile/Media/. The file then keeps that handle
 				// and the longer path.
@@ -273,7 +273,7 @@ namespace quameVik.Device
 					ptr = phone.DefaultAfcHandle;
 					path = "/var/mobile/Media/" + path;
 					ptr2 = CoreFoundation.StringToHeap(path, Encoding.UTF8);
-					num = uCOBH5CuxS2v7vJJttY.iyeAtTCPm5I3xUNrBmh.F3VOy6qFoO(ptr, ptr2, (int)mode, ref result);
+					num = MobileDeviceNative.AFCFileRefOpen(ptr, ptr2, (int)mode, ref result);
 				}
 			}
 			catch (Exception value)
