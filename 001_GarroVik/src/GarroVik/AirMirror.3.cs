@@ -147,19 +147,19 @@ namespace GarroVik
                 ConnectWatch.Start(false);
             }
             _useStream = useStream;
-            EjfV6Sf1Pr7 = null;
-            RgQV6VMFy4W = 0;
+            _useLogFlag = null;
+            _useLogValue = 0;
             _runTimestamp = DateTimeHelper.CurrentUnixMilliseconds;
             _heldKeys = 0;
             _runStatus = AirMirrorStatusEnum.None;
-            AncV62E2LMj = false;
+            _bwe = false;
             _noImageRefreshCount = 0;
-            Mr9V6GK068L = 0d;
-            DgGV6q2dFWw = 0;
+            _totalImageBytes = 0d;
+            _windowBytes = 0;
             _acceptsImages = true;
-            GHeV6lXHQPO = 0;
-            LIsV6mOlJmL = 0;
-            sLUV6Lb570p = 0;
+            _maxWindowBytes = 0;
+            _totalFrames = 0;
+            _dropFrameCount = 0;
             OpenAudioPlayState = OpenAudioPlayStatusEnum.None;
             OpenVoipPlayState = OpenAudioPlayStatusEnum.None;
             DisplayMode = mode;
@@ -602,10 +602,10 @@ namespace GarroVik
                 return;
             }
 
-            if (yh9V6aec69T == 0)
+            if (_firstImageSeconds == 0)
             {
-                yh9V6aec69T = -1;
-                yh9V6aec69T = (long)DateTimeHelper.GetCostSeconds(F5yV6HDp1nJ);
+                _firstImageSeconds = -1;
+                _firstImageSeconds = (long)DateTimeHelper.GetCostSeconds(_socketOpenTime);
             }
             var content = b.Data;
             if (IsVirtualDisplayMode() || IsCameraMode())

@@ -46,44 +46,44 @@ namespace GarroVik
                 if (this.TotalFrames == 0)
                 {
                     this._firstImageRect = args.DisplayRect;
-                    this.Dg2V6eOAabI = DateTime.Now;
+                    this._speedWindowStart = DateTime.Now;
                 }
                 // In stream mode the byte total is copied from the stream counter rather than
                 // summed per frame. The display rect and window start are taken only on the first
                 // frame.
-                this.Mr9V6GK068L = this.Stream.BytesRecv;
+                this._totalImageBytes = this.Stream.BytesRecv;
             }
             else if (args.ImageData != null)
             {
-                this.DgGV6q2dFWw += args.DataLength;
+                this._windowBytes += args.DataLength;
                 // A zero byte total marks the first frame, so the one-second window and the use
                 // start time begin here. The total is only increased below, after this check.
-                if (this.Mr9V6GK068L == 0)
+                if (this._totalImageBytes == 0)
                 {
-                    this.Dg2V6eOAabI = DateTime.Now;
-                    this.PC4V6TWADFl = DateTime.Now;
+                    this._speedWindowStart = DateTime.Now;
+                    this._useStartTime = DateTime.Now;
                 }
                 else
                 {
                     // This keeps the peak bytes per window of about one second. For example,
                     // frames of 40000, 50000 and 30000 bytes in one window give 120000. If that
                     // beats the stored peak it replaces it, and the window restarts at zero.
-                    if (DateTimeHelper.GetCostSeconds(this.Dg2V6eOAabI) >= 1)
+                    if (DateTimeHelper.GetCostSeconds(this._speedWindowStart) >= 1)
                     {
-                        if (this.DgGV6q2dFWw > this.GHeV6lXHQPO)
-                            this.GHeV6lXHQPO = this.DgGV6q2dFWw;
-                        this.Dg2V6eOAabI = DateTime.Now;
-                        this.DgGV6q2dFWw = 0;
+                        if (this._windowBytes > this._maxWindowBytes)
+                            this._maxWindowBytes = this._windowBytes;
+                        this._speedWindowStart = DateTime.Now;
+                        this._windowBytes = 0;
                     }
                 }
-                this.Mr9V6GK068L += args.DataLength;
+                this._totalImageBytes += args.DataLength;
             }
 
             // The counter is raised before the handler runs, so handlers see 1-based frame
             // numbers. CurrentFrame and Frames always carry the same value.
-            this.LIsV6mOlJmL++;
-            args.CurrentFrame = this.LIsV6mOlJmL;
-            args.Frames = this.LIsV6mOlJmL;
+            this._totalFrames++;
+            args.CurrentFrame = this._totalFrames;
+            args.Frames = this._totalFrames;
             this.StrVMjFXThW?.Invoke(this, args);
         }
 
@@ -92,11 +92,11 @@ namespace GarroVik
             this.QbGVMo9BVLO?.Invoke(this, orientation);
         }
 
-        public Int64 TotalFrames { get { return this.LIsV6mOlJmL; } set { this.LIsV6mOlJmL = value; } }
+        public Int64 TotalFrames { get { return this._totalFrames; } set { this._totalFrames = value; } }
 
-        public Int64 DropFrames { get { return this.sLUV6Lb570p; } set { this.sLUV6Lb570p = value; } }
+        public Int64 DropFrames { get { return this._dropFrameCount; } set { this._dropFrameCount = value; } }
 
-        public DateTime LasterCloseTime { get { return this.ebFV6kAo1Kt; } set { this.ebFV6kAo1Kt = value; } }
+        public DateTime LasterCloseTime { get { return this._lastCloseTime; } set { this._lastCloseTime = value; } }
 
         public void OnStreamStateChanged(AirStreamClient sender)
         {
@@ -192,7 +192,7 @@ namespace GarroVik
 
             // The open time is recorded here and later sent as the start stamp in
             // SendVncLockOperation.
-            this.F5yV6HDp1nJ = DateTime.Now;
+            this._socketOpenTime = DateTime.Now;
 
             // Per-connection state is cleared before the session packet and heartbeat, so nothing
             // from the previous connection carries over.
@@ -313,9 +313,9 @@ namespace GarroVik
 
         private void SendVncLockOperation(Boolean status, String fromModule)
         {
-            var current = DateTimeHelper.ToUnixMilliseconds(this.F5yV6HDp1nJ);
+            var current = DateTimeHelper.ToUnixMilliseconds(this._socketOpenTime);
             var timestamp = DateTimeHelper.CurrentUnixMilliseconds;
-            var costSeconds = DateTimeHelper.GetCostSeconds(this.PC4V6TWADFl);
+            var costSeconds = DateTimeHelper.GetCostSeconds(this._useStartTime);
             // Capture types are checked in order: non-root first, then camera, then root.
             var category = this.IsAirMirrorMode() ? AirFeatureTypeEnum.AirMirror : this.IsCameraMode() ? AirFeatureTypeEnum.Camera : AirFeatureTypeEnum.VirtualDisplay;
             // The remote identifiers and region are used only when the device supports remote use
@@ -330,12 +330,12 @@ namespace GarroVik
                 {  AirCommonDefination.UI_API_CONNECT_DEVICE_ID, isRemote ? this._airSocket.RS_Device_ID : this._airSocket.Biz_DeviceID },
                 {  AirCommonDefination.UI_START_TIME_STAMP, current.ToString() },
                 {  AirCommonDefination.UI_END_TIME_STAMP, timestamp.ToString() },
-                {  AirCommonDefination.UI_MAX_FRAME_SPEED, ((Int32)this.yh9V6aec69T).ToString() },
+                {  AirCommonDefination.UI_MAX_FRAME_SPEED, ((Int32)this._firstImageSeconds).ToString() },
                 {  AirCommonDefination.UI_API_USE_SECOND, ((Int32)costSeconds).ToString() },
                 {  AirCommonDefination.UI_FROM_MODULE, fromModule },
-                {  AirCommonDefination.UI_TOTAL_IMAGE_DATA_SIZE, this.Mr9V6GK068L.ToString() },
-                {  AirCommonDefination.UI_TOTAL_IMAGE_SENT, this.LIsV6mOlJmL.ToString() },
-                {  "max_speed", this.GHeV6lXHQPO.ToString() },
+                {  AirCommonDefination.UI_TOTAL_IMAGE_DATA_SIZE, this._totalImageBytes.ToString() },
+                {  AirCommonDefination.UI_TOTAL_IMAGE_SENT, this._totalFrames.ToString() },
+                {  "max_speed", this._maxWindowBytes.ToString() },
                 {  AirCommonDefination.UI_REGION, isRemote ? this._airSocket.RSUser.Country : this._airSocket.BizUser.Country },
                 {  AirCommonDefination.UI_BIZ_DEVICE_FEATURE, ((Int32)category).ToString() },
                 {  AirCommonDefination.UI_SUCCESS, ObjectExtension.Compare(fromModule, "SUCCESS") ? 1 : 2 },
@@ -419,8 +419,8 @@ namespace GarroVik
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_COMPANY, this.Device.Manufacturer),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_CONNECT_COST_SECOND, connectCostSeconds),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_LINK_TYPE, this.Device.LinkStatText),
-                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_IS_WEBRTC, this.EjfV6Sf1Pr7 == true ? 1 : 0),
-                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_WEBRTC_USECONDS, this.RgQV6VMFy4W),
+                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_IS_WEBRTC, this._useLogFlag == true ? 1 : 0),
+                    new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_WEBRTC_USECONDS, this._useLogValue),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_SESSION_ID, this.Session),
                     new Newtonsoft.Json.Linq.JProperty(AirCommonDefination.UI_API_USE_SECOND, useCostSeconds),
                 };

@@ -66,8 +66,8 @@ namespace GarroVik
 				data.Add("waitduration", waitduration);
 				data.Add("linkResolveType", Device.LinkStatText);
 				data.Add("accessibility", IsAccessibilityOn ? 1 : 0);
-				data.Add("accessibilityAuth", EjfV6Sf1Pr7 == true ? 1 : 0);
-				data.Add("rootmode", RgQV6VMFy4W);
+				data.Add("accessibilityAuth", _useLogFlag == true ? 1 : 0);
+				data.Add("rootmode", _useLogValue);
 				data.Add("session_id", Session);
 
 				data.Add("usesecond", usesecond);
@@ -144,7 +144,7 @@ namespace GarroVik
 
 				// Rates divide by use time; with zero use seconds fps falls back to "5" and the
 				// frame rate to 0. For example, 600 frames over 120 s gives 5.
-				var fps = useSeconds == 0 ? "5" : (Mr9V6GK068L / useSeconds).ToString();
+				var fps = useSeconds == 0 ? "5" : (_totalImageBytes / useSeconds).ToString();
 				var framerate = useSeconds == 0 ? 0 : (int)(TotalFrames / useSeconds);
 				var imagesize = $"{_firstImageRect.Width}x{_firstImageRect.Height}";
 				var isRemoteSupport = Device != null && Device.IsRemoteSupport && TokenManager.RS.IsValid;
@@ -162,7 +162,7 @@ namespace GarroVik
 				json.Add("endTime", endTime);
 				json.Add("imgLocalCandidate", !UseStream ? "" : Stream?.Local_CandidateType ?? "");
 				json.Add("imgRemoteCandidate", !UseStream ? "" : Stream?.Remote_CandidateType ?? "");
-				json.Add("lagspan", Mr9V6GK068L.ToString());
+				json.Add("lagspan", _totalImageBytes.ToString());
 				json.Add("buttons", "");
 				json.Add("fps", fps);
 				json.Add("remotewith", "");
@@ -174,7 +174,7 @@ namespace GarroVik
 				json.Add("errorcode", errorCode);
 				json.Add("errormsg", errorMsg);
 				json.Add("linktype", (int)(Device.Status == AirDeviceStatus.Lan ? 0 : 1));
-				json.Add("bwe", AncV62E2LMj ? 1 : 0);
+				json.Add("bwe", _bwe ? 1 : 0);
 				json.Add("version", Common.GetVersionNumber().ToString());
 				json.Add("phoneTime", waitSeconds.ToRound(2));
 				json.Add("phoneTime_Safe", safeModeSeconds.ToRound(2));
@@ -183,8 +183,8 @@ namespace GarroVik
 				json.Add("hasvocie", VoipDuration > 0 ? 1 : 0);
 				json.Add("vocietime", VoipDuration);
 				json.Add("rootstatus", rootStatus);
-				json.Add("supportadjustvolume", EjfV6Sf1Pr7 == true ? 1 : 0);
-				json.Add("supportadjustbrightness", RgQV6VMFy4W);
+				json.Add("supportadjustvolume", _useLogFlag == true ? 1 : 0);
+				json.Add("supportadjustbrightness", _useLogValue);
 				var vMethod = json.ToString(Formatting.None);
 				// The JSON is encrypted with the business key before it is sent; only the debug
 				// log keeps it in plain form.

@@ -221,31 +221,31 @@ namespace GarroVik
 		TouchEventTypeEnum _lastTouchType;
 
 		/// <summary>When the socket opened; the first image's delay and the lock report count from it.</summary>
-		DateTime F5yV6HDp1nJ;
+		DateTime _socketOpenTime;
 
 		/// <summary>Seconds from the socket's opening to the first image.</summary>
-		long yh9V6aec69T;
+		long _firstImageSeconds;
 
-		DateTime Dg2V6eOAabI;
-		DateTime PC4V6TWADFl;
-		DateTime ebFV6kAo1Kt;
+		DateTime _speedWindowStart;
+		DateTime _useStartTime;
+		DateTime _lastCloseTime;
 
 		/// <summary>Bytes of images received in this run.</summary>
-		double Mr9V6GK068L;
+		double _totalImageBytes;
 
 		/// <summary>Bytes in the current one-second window, and the largest window.</summary>
-		long DgGV6q2dFWw;
-		long GHeV6lXHQPO;
+		long _windowBytes;
+		long _maxWindowBytes;
 
-		long LIsV6mOlJmL;
-		long sLUV6Lb570p;
+		long _totalFrames;
+		long _dropFrameCount;
 
 		/// <summary>The display rect of the first image (camera and stream).</summary>
 		CGRect _firstImageRect;
 
-		bool? EjfV6Sf1Pr7;
-		int RgQV6VMFy4W;
-		bool AncV62E2LMj;
+		bool? _useLogFlag;
+		int _useLogValue;
+		bool _bwe;
 
 		VDSResultEnum _vdsStatus;
 
