@@ -704,8 +704,8 @@ namespace GarroVik
                         Console.WriteLine("OnVdsSocectReceiveBufferCallBack.IsSwitchCamera: {0}", IsSwitchCamera);
                         return;
                     }
-                    int iOrientation = SveVMbKqW8T;
-                    if (VdnVMd6WS3e == -3)
+                    int iOrientation = _cameraOrientation;
+                    if (_cameraOriginalOrientation == -3)
                     {
                         if (iOrientation == 0)
                         {

@@ -261,25 +261,25 @@ namespace GarroVik
 		/// <summary>Camera destroy events still to be ignored (a camera switch closes and reopens it).</summary>
 		public int IgnoreCameraDestroy { get; set; }
 
-		int SveVMbKqW8T;
-		int VdnVMd6WS3e;
+		int _cameraOrientation;
+		int _cameraOriginalOrientation;
 
 		public int CameraOrientation
 		{
-			get { return SveVMbKqW8T; }
-			set { SveVMbKqW8T = value; }
+			get { return _cameraOrientation; }
+			set { _cameraOrientation = value; }
 		}
 
 		public int CameraOriginalOrientation
 		{
-			get { return VdnVMd6WS3e; }
-			set { VdnVMd6WS3e = value; }
+			get { return _cameraOriginalOrientation; }
+			set { _cameraOriginalOrientation = value; }
 		}
 
-		bool PQXV6Yk4IAP;
-		bool YjUV6yJNht1;
+		bool _imeStatus;
+		bool _isOpenAutoSyncClip;
 
-		void pHxVMVi2wZM()
+		void OpenAutoSyncClip()
 		{
 			IsOpenAutoSyncClip = SwitchIme(1);
 		}

@@ -207,11 +207,11 @@ namespace GarroVik
 		{
 			get
 			{
-				return PQXV6Yk4IAP;
+				return _imeStatus;
 			}
 			set
 			{
-				PQXV6Yk4IAP = value;
+				_imeStatus = value;
 			}
 		}
 
@@ -304,18 +304,18 @@ namespace GarroVik
 		{
 			get
 			{
-				return YjUV6yJNht1;
+				return _isOpenAutoSyncClip;
 			}
 			
 			set
 			{
-				YjUV6yJNht1 = value;
+				_isOpenAutoSyncClip = value;
 			}
 		}
 
 		public void StartAutoSyncClip()
 		{
-			ThreadManager.Shares.Start(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433766), pHxVMVi2wZM);
+			ThreadManager.Shares.Start(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433766), OpenAutoSyncClip);
 		}
 
 		public void StopAutoSyncClip(bool useThread = true, bool ignoreVerify7bb = false)
