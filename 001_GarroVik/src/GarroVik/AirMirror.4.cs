@@ -84,12 +84,12 @@ namespace GarroVik
             this._totalFrames++;
             args.CurrentFrame = this._totalFrames;
             args.Frames = this._totalFrames;
-            this.StrVMjFXThW?.Invoke(this, args);
+            this._screenshotCallBack?.Invoke(this, args);
         }
 
         public void OnOrientationChanged(Int32 orientation)
         {
-            this.QbGVMo9BVLO?.Invoke(this, orientation);
+            this._orientationChanged?.Invoke(this, orientation);
         }
 
         public Int64 TotalFrames { get { return this._totalFrames; } set { this._totalFrames = value; } }
@@ -100,7 +100,7 @@ namespace GarroVik
 
         public void OnStreamStateChanged(AirStreamClient sender)
         {
-            this.bOQVM7lFtEN?.Invoke(sender, EventArgs.Empty);
+            this._streamStateChanged?.Invoke(sender, EventArgs.Empty);
         }
 
         public Boolean UseStream

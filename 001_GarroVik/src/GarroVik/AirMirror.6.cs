@@ -288,33 +288,33 @@ namespace GarroVik
 
 		#region 事件
 
-		EventHandler<AirMirrorScreenshotArgs> StrVMjFXThW;
-		EventHandler<CloseVncSocketArgs> SNMVMaaTbjL;
-		EventHandler bOQVM7lFtEN;
-		EventHandler<int> QbGVMo9BVLO;
+		EventHandler<AirMirrorScreenshotArgs> _screenshotCallBack;
+		EventHandler<CloseVncSocketArgs> _closeVncSocketCallBack;
+		EventHandler _streamStateChanged;
+		EventHandler<int> _orientationChanged;
 
 		public event EventHandler<AirMirrorScreenshotArgs> ScreenshotCallBack
 		{
-			add { StrVMjFXThW += value; }
-			remove { StrVMjFXThW -= value; }
+			add { _screenshotCallBack += value; }
+			remove { _screenshotCallBack -= value; }
 		}
 
 		public event EventHandler<CloseVncSocketArgs> CloseVncSocketCallBack
 		{
-			add { SNMVMaaTbjL += value; }
-			remove { SNMVMaaTbjL -= value; }
+			add { _closeVncSocketCallBack += value; }
+			remove { _closeVncSocketCallBack -= value; }
 		}
 
 		public event EventHandler StreamStateChanged
 		{
-			add { bOQVM7lFtEN += value; }
-			remove { bOQVM7lFtEN -= value; }
+			add { _streamStateChanged += value; }
+			remove { _streamStateChanged -= value; }
 		}
 
 		public event EventHandler<int> OrientationChanged
 		{
-			add { QbGVMo9BVLO += value; }
-			remove { QbGVMo9BVLO -= value; }
+			add { _orientationChanged += value; }
+			remove { _orientationChanged -= value; }
 		}
 
 		#endregion

@@ -197,9 +197,9 @@ namespace GarroVik
 			// Passes the current run timestamp, so the dispose always matches and tears down the
 			// live run before the close event is raised.
 			Dispose(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433446), _runTimestamp);
-			if (SNMVMaaTbjL != null)
+			if (_closeVncSocketCallBack != null)
 			{
-				SNMVMaaTbjL(this, new CloseVncSocketArgs(isTimeout, errorCode));
+				_closeVncSocketCallBack(this, new CloseVncSocketArgs(isTimeout, errorCode));
 			}
 		}
 
