@@ -191,7 +191,7 @@ namespace GarroVik
         /// <returns><c>true</c>, if nonroot parameter was gotten, <c>false</c> otherwise.</returns>
         public bool GetNonrootParameter(AirDevice dev)
         {
-            var ret = R2cVO7D2l1s(AirPhoneInterface.URL_GET_NONROOT_PARAMETER, 15, WaitVdsRecvImageTimeout, true, false, false, false);
+            var ret = GetPhoneData(AirPhoneInterface.URL_GET_NONROOT_PARAMETER, 15, WaitVdsRecvImageTimeout, true, false, false, false);
             if (ret.Code == 1)
             {
                 Log.Information("GetNonrootParameter.Ret : {0}, {1}", Device.Info, ret);
@@ -231,7 +231,7 @@ namespace GarroVik
                 url = string.Format("{0}?reqid={1}", url, _airSocket.Biz_DeviceID);
             }
             url = string.Format("{0}&device_type={1}&request={2}", url, AirHelper.Biz_Device_Type, request);
-            var ret = R2cVO7D2l1s(url, 60, 90, false, true, false, false);
+            var ret = GetPhoneData(url, 60, 90, false, true, false, false);
             Log.Information("StartWebAirMirror.Ret : {0}, {1}, {2}", Device.Info, result, ret.ToString());
             if (ret.Code == 1)
             {
@@ -305,7 +305,7 @@ namespace GarroVik
                 StopVncWebsocket();
                 url = string.Format(AirPhoneInterface.URL_STOP_WEB_AIRMIRROR, _airSocket?.Biz_DeviceID);
             }
-            var ret = R2cVO7D2l1s(url, 15, WaitVdsRecvImageTimeout, false, false, false, true);
+            var ret = GetPhoneData(url, 15, WaitVdsRecvImageTimeout, false, false, false, true);
             Log.Debug("StopWebAirMirror {0}, {1}", Device?.Info, ret);
             if (ImeStatus)
             {
@@ -351,7 +351,7 @@ namespace GarroVik
             }
             if (isrunning)
             {
-                CwVVO6dP4hl(isrunning, closeReason);
+                SendLockOperation(isrunning, closeReason);
             }
             if (stopConnect)
             {
@@ -424,7 +424,7 @@ namespace GarroVik
         {
             if (_deviceSerialNumber.IsEmpty())
             {
-                var result = R2cVO7D2l1s(AirPhoneInterface.URL_GET_SERIAL_NUMBER, 15, WaitVdsRecvImageTimeout, true, true, true, false);
+                var result = GetPhoneData(AirPhoneInterface.URL_GET_SERIAL_NUMBER, 15, WaitVdsRecvImageTimeout, true, true, true, false);
                 if (result != null)
                 {
                     var  jo = result.Value as JsonObject;

@@ -360,11 +360,11 @@ namespace GarroVik
         public void SendUseLog(Int32 status, Int32 errorCode, String errorText)
         {
             // Stream mode is checked first, so it wins over every capture type. The method falls
-            // back to h5aVOsq5Cwr when no other case matches.
-            if (this.UseStream) this.OenVOUyB1JY(status, errorCode, errorText);
+            // back to SendVirtualDisplayUseLog when no other case matches.
+            if (this.UseStream) this.SendStreamModeUseLog(status, errorCode, errorText);
             else if (IsAirMirrorMode()) { this.SendWindowsUseLog(status, errorCode, errorText); }
             else if (this.IsCameraMode()) { this.SendTVUseLog(status, errorCode, errorText); }
-            else this.h5aVOsq5Cwr(status, errorCode, errorText);
+            else this.SendVirtualDisplayUseLog(status, errorCode, errorText);
         }
 
         

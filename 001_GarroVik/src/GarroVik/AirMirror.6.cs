@@ -394,7 +394,7 @@ namespace GarroVik
 
 		#region 请求
 
-		ExecuteResult R2cVO7D2l1s(string url, int timeSec, int timeOut, bool inIniSocket, bool inRecvNow, bool useE2ee, bool ignoreVerify7bb)
+		ExecuteResult GetPhoneData(string url, int timeSec, int timeOut, bool inIniSocket, bool inRecvNow, bool useE2ee, bool ignoreVerify7bb)
 		{
 			return GetDataFromPhoneWithRetry(url, timeSec, timeOut, inIniSocket, inRecvNow, useE2ee, ignoreVerify7bb);
 		}
@@ -452,13 +452,13 @@ namespace GarroVik
 			SendUseLog(status, errorCode, "");
 		}
 
-		void OenVOUyB1JY(int status, int errorCode, string errorText) => SendStreamingUseLog(status, errorCode, errorText);
+		void SendStreamModeUseLog(int status, int errorCode, string errorText) => SendStreamingUseLog(status, errorCode, errorText);
 
-		void h5aVOsq5Cwr(int status, int errorCode, string errorText) => SendMirrorUseLog(status, errorCode, errorText);
+		void SendVirtualDisplayUseLog(int status, int errorCode, string errorText) => SendMirrorUseLog(status, errorCode, errorText);
 
 		public void SendStreamingLog(int status, int errorCode, string errorText) => SendStreamingUseLog(status, errorCode, errorText);
 
-		void CwVVO6dP4hl(bool status, string fromModule) => SendVncLockOperation(status, fromModule);
+		void SendLockOperation(bool status, string fromModule) => SendVncLockOperation(status, fromModule);
 
 		#endregion
 
