@@ -137,9 +137,9 @@ namespace GarroVik
 					}
 				}
 			}
-			catch (Exception e9a)
+			catch (Exception ex)
 			{
-				Log.Warning(e9a, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433170));
+				Log.Warning(ex, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433170));
 			}
 		}
 		#endregion
@@ -166,28 +166,27 @@ namespace GarroVik
 					Log.Information(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433230),
 						ret.ReturnCode, ret.Message, Device.Info);
 				}
-				var result64d5 = ret.ToString();
-				if (result64d5.IsNotEmpty())
+				var body = ret.ToString();
+				if (body.IsNotEmpty())
 				{
-					JsonObject vds = ret.JsonObject ?? JsonParser.ParseString(result64d5);
+					JsonObject vds = ret.JsonObject ?? JsonParser.ParseString(body);
 					if (vds != null)
 					{
-						var fsrs47 = "";
 						vds.GetString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433322), false);
-						fsrs47 = vds.GetString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433362), false);
+						var forwardUrl = vds.GetString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433362), false);
 						// result stays false unless a non-empty URL came back, so the caller can
 						// tell that VncSocket.Url was not filled.
-						if (fsrs47.IsNotEmpty())
+						if (forwardUrl.IsNotEmpty())
 						{
-							VncSocket.Url = fsrs47;
+							VncSocket.Url = forwardUrl;
 							result = true;
 						}
 					}
 				}
 			}
-			catch (Exception e8e4)
+			catch (Exception ex)
 			{
-				Log.Warning(e8e4, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433404));
+				Log.Warning(ex, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433404));
 			}
 			return result;
 		}
@@ -279,9 +278,9 @@ namespace GarroVik
 				// when the resume or pause request failed.
 				ScreenLock(0);
 			}
-			catch (Exception e5c4)
+			catch (Exception ex)
 			{
-				Log.Warning(e5c4, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433582));
+				Log.Warning(ex, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433582));
 			}
 		}
 
@@ -293,9 +292,9 @@ namespace GarroVik
 				Log.Information(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433638), Device.Info);
 				ScreenLock(1);
 			}
-			catch (Exception e3d8)
+			catch (Exception ex)
 			{
-				Log.Warning(e3d8, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433716));
+				Log.Warning(ex, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433716));
 			}
 		}
 		#region 剪贴板
@@ -358,12 +357,12 @@ namespace GarroVik
 		{
 			bool result = false;
 
-			var retec76 = GetDataFromPhoneWithRetry(AirPhoneInterface.URL_TURN_OFF_BRIGHTNESS, 15, 45, true, false, false, false);
+			var ret = GetDataFromPhoneWithRetry(AirPhoneInterface.URL_TURN_OFF_BRIGHTNESS, 15, 45, true, false, false, false);
 			Log.Information(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(433840),
-			retec76.ToString(), Device.Info);
-			if (retec76.Code == 1)
+			ret.ToString(), Device.Info);
+			if (ret.Code == 1)
 			{
-				result = (retec76.Value as JsonObject).GetInt(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(90228)) == 1 ? true : false;
+				result = (ret.Value as JsonObject).GetInt(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(90228)) == 1 ? true : false;
 			}
 
             return result;
@@ -455,9 +454,9 @@ namespace GarroVik
 						ret.ToString(), Device.Info);
 				}
 			}
-			catch (Exception e4c2)
+			catch (Exception ex)
 			{
-				Log.Warning(e4c2, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(434898));
+				Log.Warning(ex, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(434898));
 			}
 
 			return result;
@@ -481,9 +480,9 @@ namespace GarroVik
 					result = GetImageFromPhone(AirPhoneInterface.URL_GET_SCREENSHOT_NEW);
 				}
 			}
-			catch (Exception e54b)
+			catch (Exception ex)
 			{
-				Log.Warning(e54b, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(434956));
+				Log.Warning(ex, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(434956));
 			}
 
 			Log.Information(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435034),
@@ -626,9 +625,9 @@ namespace GarroVik
 						retResult.Message = ret.Message;
 					}
 				}
-				catch (Exception e124)
+				catch (Exception ex)
 				{
-					Log.Warning(e124, string.Format(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435458), url));
+					Log.Warning(ex, string.Format(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435458), url));
 				}
 			
 				break;
@@ -665,9 +664,9 @@ namespace GarroVik
 					_vncWebSocket?.Send(buffer, 0, buffer.Length);
 				}
 			}
-			catch (Exception e936)
+			catch (Exception ex)
 			{
-				Log.Warning(e936, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435628));
+				Log.Warning(ex, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435628));
 			}
 		}
 		void SendPipeMessage(string msg)
@@ -695,20 +694,20 @@ namespace GarroVik
 			{
 				// The key text is wrapped in an inner object and then in an envelope with a type
 				// field before being sent through the pipe as compact JSON.
-				JObject obPointerEvent = new JObject{{E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(46816), strKey}};
+				JObject keyEvent = new JObject{{E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(46816), strKey}};
 				JObject obMsg = new JObject
 				{
 					{E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(78), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435688)},
-					{E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(6598), obPointerEvent}
+					{E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(6598), keyEvent}
 				};
 				string msg = obMsg.ToString(Formatting.None);
 				SendPipeMessage(msg);
                 Log.Verbose(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435710), 
                             Device.Info,strKey);
 			}
-			catch (Exception e7ec)
+			catch (Exception ex)
 			{
-				Log.Warning(e7ec, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435788));
+				Log.Warning(ex, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(435788));
 			}
 		}
 	}
