@@ -24,7 +24,7 @@ namespace quameVik.Device {
 				bool ready = true;
 				// Connects only when not already connected, and remembers that it did so, so the
 				// caller's connection is left as found.
-				if (!qfhsfPDSkD) {
+				if (!isDeviceConnected) {
 					if (this.Connect() == 0) {
 						bln = true;
 					} else {
@@ -33,7 +33,7 @@ namespace quameVik.Device {
 						return result;
 					}
 				}
-				if (!T1BsDtWc1x) {
+				if (!isSessionStarted) {
 					if (this.StartSession(false) == 0) {
 						session = true;
 					} else {
@@ -43,7 +43,7 @@ namespace quameVik.Device {
 					}
 				}
 				if (ready) {
-					result = AMDSdk.AMDeviceSetValue(G12s016flK, strDomain, strKey, objValue);
+					result = AMDSdk.AMDeviceSetValue(deviceHandle, strDomain, strKey, objValue);
 					// Stops only a session this call started; a session the caller already had
 					// stays open.
 					if (session) {
@@ -70,14 +70,14 @@ namespace quameVik.Device {
 				bool ready = true;
 				// Same connect and session bookkeeping as SetDeviceValue: only what this call
 				// opened is closed.
-				if (!qfhsfPDSkD) {
+				if (!isDeviceConnected) {
 					if (this.Connect() == 0) {
 						bln = true;
 					} else {
 						return result;
 					}
 				}
-				if (!T1BsDtWc1x) {
+				if (!isSessionStarted) {
 					if (this.StartSession(false) == 0) {
 						session = true;
 					} else {
@@ -85,7 +85,7 @@ namespace quameVik.Device {
 					}
 				}
 				if (ready) {
-					result = AMDSdk.AMDeviceRemoveValue(G12s016flK, strDomain, strKey);
+					result = AMDSdk.AMDeviceRemoveValue(deviceHandle, strDomain, strKey);
 					if (session) {
 						this.StopSession();
 					}
@@ -109,36 +109,36 @@ namespace quameVik.Device {
 			// cleared.
 			if (null == obj || (obj is string && string.IsNullOrEmpty(obj.ToString()))) return;
 			// Clears before filling, so keys missing from this reply are absent rather than stale.
-			this.oEZsXIL44h.Clear();
+			this.capacitySizes.Clear();
 			// Each key is matched to at most one capacity type; unknown keys are ignored.
 			foreach (KeyValuePair<object, object> item in (IEnumerable)obj) {
 				// 存储总容量（单位：bytes）
 				if (item.Key.ToString() == St.TotalDiskCapacity)
-					this.oEZsXIL44h[DeviceCapacityType.TotalDiskCapacity] = Convert.ToInt64(item.Value);
+					this.capacitySizes[DeviceCapacityType.TotalDiskCapacity] = Convert.ToInt64(item.Value);
 				// 系统分区：用于安装操作系统（单位：bytes）
 				else if (item.Key.ToString() == St.TotalSystemCapacity)
-					this.oEZsXIL44h[DeviceCapacityType.TotalSystemCapacity] = Convert.ToInt64(item.Value);
+					this.capacitySizes[DeviceCapacityType.TotalSystemCapacity] = Convert.ToInt64(item.Value);
 				// 数据用户区：用于安装应用程序和保存游戏等APP制作数据（单位：bytes）
 				else if (item.Key.ToString() == St.TotalDataCapacity)
-					this.oEZsXIL44h[DeviceCapacityType.TotalDataCapacity] = Convert.ToInt64(item.Value);
+					this.capacitySizes[DeviceCapacityType.TotalDataCapacity] = Convert.ToInt64(item.Value);
 
 				// 系统分区：可用容量（单位：bytes）
 				else if (item.Key.ToString() == St.TotalSystemAvailable)
-					this.oEZsXIL44h[DeviceCapacityType.TotalSystemAvailable] = Convert.ToInt64(item.Value);
+					this.capacitySizes[DeviceCapacityType.TotalSystemAvailable] = Convert.ToInt64(item.Value);
 				// 数据用户区：可用容量（单位：bytes）
 				else if (item.Key.ToString() == St.TotalDataAvailable)
-					this.oEZsXIL44h[DeviceCapacityType.TotalDataAvailable] = Convert.ToInt64(item.Value);
+					this.capacitySizes[DeviceCapacityType.TotalDataAvailable] = Convert.ToInt64(item.Value);
 
 				// 数据用户区：APP已使用容量（单位：bytes）
 				else if (item.Key.ToString() == St.MobileApplicationUsage)
-					this.oEZsXIL44h[DeviceCapacityType.MobileApplicationUsage] = Convert.ToInt64(item.Value);
+					this.capacitySizes[DeviceCapacityType.MobileApplicationUsage] = Convert.ToInt64(item.Value);
 
 				// 数据用户区：保留区容量（单位：bytes）
 				else if (item.Key.ToString() == St.AmountDataReserved)
-					this.oEZsXIL44h[DeviceCapacityType.AmountDataReserved] = Convert.ToInt64(item.Value);
+					this.capacitySizes[DeviceCapacityType.AmountDataReserved] = Convert.ToInt64(item.Value);
 				// 数据用户区：可用区容量（单位：bytes）
 				else if (item.Key.ToString() == St.AmountDataAvailable)
-					this.oEZsXIL44h[DeviceCapacityType.AmountDataAvailable] = Convert.ToInt64(item.Value);
+					this.capacitySizes[DeviceCapacityType.AmountDataAvailable] = Convert.ToInt64(item.Value);
 			}
 		}
 		/// <summary>
@@ -149,8 +149,8 @@ namespace quameVik.Device {
 				// Without the disk usage key the previous capacities and counts are kept
 				// untouched.
 				if (null == source || !source.ContainsKey(St.DiskUsage)) return;
-				this.oEZsXIL44h.Clear();
-				this.J2dsbsQpUr.Clear();
+				this.capacitySizes.Clear();
+				this.capacityCounts.Clear();
 				// If the value is not a dictionary this is null; the helpers below return early on
 				// null.
 				Dictionary<object, object> diskUsage = source[St.DiskUsage] as Dictionary<object, object>;
@@ -204,10 +204,10 @@ namespace quameVik.Device {
 					this.unSerializeRoCapacity(group, St.PhotoData, DeviceCapacityType.PhotoCapacity);
 				}
 				//通知
-				if (CceUJ0q3Fb != null) {
+				if (capacityLoaded != null) {
 					// Listeners receive the shared dictionaries, not copies, so later parses
 					// change what they hold.
-					CceUJ0q3Fb(this, new DeviceCapacityArgs(Identifier, oEZsXIL44h, J2dsbsQpUr));
+					capacityLoaded(this, new DeviceCapacityArgs(Identifier, capacitySizes, capacityCounts));
 				}
 			}
 			catch (Exception ex) {
@@ -229,15 +229,15 @@ namespace quameVik.Device {
 				if (item.ContainsKey(fileSize)) {
 					// The size and count are read from the same item dictionary under separate
 					// keys; either may be absent, leaving the previous value in place.
-					this.oEZsXIL44h[type] = Convert.ToInt64(item[fileSize]);
+					this.capacitySizes[type] = Convert.ToInt64(item[fileSize]);
 				}
 				// 存储使用数量
 				if (item.ContainsKey(count)) {
-					this.J2dsbsQpUr[type] = Convert.ToInt32(item[count]);
+					this.capacityCounts[type] = Convert.ToInt32(item[count]);
 					// A zero item count forces the byte size to 0, overriding any size read just
 					// above, so an empty category never reports leftover bytes.
-					if (this.J2dsbsQpUr[type] == 0) {
-						this.oEZsXIL44h[type] = 0;
+					if (this.capacityCounts[type] == 0) {
+						this.capacitySizes[type] = 0;
 					}
 				}
 			}
@@ -248,7 +248,7 @@ namespace quameVik.Device {
 		private void unSerializeRoSingle(Dictionary<object, object> source, string find, DeviceCapacityType type) {
 			if (null == source) return;
 			if (source.ContainsKey(find)) {
-				this.oEZsXIL44h[type] = Convert.ToInt64(source[find]);
+				this.capacitySizes[type] = Convert.ToInt64(source[find]);
 			}
 		}
 		/// <summary>
@@ -258,7 +258,7 @@ namespace quameVik.Device {
 			Int64 result = 0;
 			try {
 				bool bln = false;
-				if (!T1BsDtWc1x) {
+				if (!isSessionStarted) {
 					this.Connect();
 					this.StartSession(false);
 					bln = true;
@@ -266,8 +266,8 @@ namespace quameVik.Device {
 				// Re-checked rather than relying on the branch above, because Connect and
 				// StartSession results are ignored; if the session did not start, no value is read
 				// and 0 is returned.
-				if (T1BsDtWc1x) {
-					var obj = AMDSdk.AMDeviceCopyValue(G12s016flK, St.CabinetSource, devKey.ToString());
+				if (isSessionStarted) {
+					var obj = AMDSdk.AMDeviceCopyValue(deviceHandle, St.CabinetSource, devKey.ToString());
 					if (obj != null) {
 						result = Convert.ToInt64(obj);
 					}
@@ -290,22 +290,22 @@ namespace quameVik.Device {
 			object result = null;
 			try {
 				bool bln = false;
-				if (!T1BsDtWc1x) {
+				if (!isSessionStarted) {
 					this.Connect();
 					this.StartSession(false);
 					bln = true;
 				}
-				if (T1BsDtWc1x) {
+				if (isSessionStarted) {
 					// 为了避免取数据引发USB质量问题，逻辑上默认显示的是缓存数据，要实时数据就调用弹窗刷新按钮，让质量问题发生的概率减少
 					if (blnRefresh) {
-						result = AMDSdk.AMDeviceCopyValue(G12s016flK, St.CabinetSource, St.DiskUsage);
+						result = AMDSdk.AMDeviceCopyValue(deviceHandle, St.CabinetSource, St.DiskUsage);
 						// Gives the device half a second to update its cached usage before the
 						// full read below.
 						Utility.WaitSeconds(0.5);
 					}
 					// The refresh read above is only a trigger; its result is overwritten here by
 					// the full domain read, which is what gets parsed and returned.
-					result = AMDSdk.AMDeviceCopyValue(G12s016flK, St.CabinetSource, null);
+					result = AMDSdk.AMDeviceCopyValue(deviceHandle, St.CabinetSource, null);
 
 					// 设备存储信息V1.0
 					this.UnSerializeNSDataDiskUsage(result);
@@ -359,25 +359,25 @@ namespace quameVik.Device {
 		#region Sync
 		public bool CheckIsSync() {
 			// A sync is in progress exactly while the lock file is held open.
-			return zZZs4b1QM8 != null;
+			return deviceFile != null;
 		}
 		public void StartSync() {
 			try {
                 // Repeated calls while a sync is held do nothing.
-                if (zZZs4b1QM8 == null) {
+                if (deviceFile == null) {
                     var pcname = CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159600));
 					AMDSdk.AMDeviceNotificationPostNotification(ypUsPJsiDj, pcname, 0);
 					CoreFoundation.CFRelease(pcname);
 					// The pauses let the device handle each notification before the next step.
 					System.Threading.Thread.Sleep(200);
-					zZZs4b1QM8 = iPhoneFile.OpenWrite(this, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159678));
+					deviceFile = iPhoneFile.OpenWrite(this, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159678));
 					System.Threading.Thread.Sleep(50);
 					pcname = CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159736));
 					AMDSdk.AMDeviceNotificationPostNotification(ypUsPJsiDj, pcname, 0);
 					CoreFoundation.CFRelease(pcname);
 					System.Threading.Thread.Sleep(200);
 					// The file is held locked until EndSync unlocks and closes it.
-					zZZs4b1QM8.Lock(40);
+					deviceFile.Lock(40);
 				}
 			} catch (Exception ex) {
 				Console.WriteLine(ex.Message);
@@ -385,12 +385,12 @@ namespace quameVik.Device {
 		}
 		public void EndSync() {
 			try {
-				if (zZZs4b1QM8 != null) {
-					zZZs4b1QM8.Unlock();
-					zZZs4b1QM8.Close();
+				if (deviceFile != null) {
+					deviceFile.Unlock();
+					deviceFile.Close();
 				}
 				// Cleared even when it was already null, and the end notification is still posted.
-				zZZs4b1QM8 = null;
+				deviceFile = null;
                 var pcname = CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159818));
 				AMDSdk.AMDeviceNotificationPostNotification(ypUsPJsiDj, pcname, 0);
 				CoreFoundation.CFRelease(pcname);
@@ -405,8 +405,8 @@ namespace quameVik.Device {
             // sync session.
             if (CoreFoundation.ReadCFStringFromIntPtr(name) == E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157028)) {
 				EndSync();
-				if (LEGU2siKXV != null) {
-                    LEGU2siKXV(this, EventArgs.Empty);
+				if (syncEnded != null) {
+                    syncEnded(this, EventArgs.Empty);
                 }
 			}
             else if( CoreFoundation.ReadCFStringFromIntPtr(name) == E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157114)) {
@@ -417,19 +417,19 @@ namespace quameVik.Device {
 
 		#region File
 		public string[] GetFiles(string strPath) {
-			return this.GetFiles(nVVsGYZcLy, strPath);
+			return this.GetFiles(defaultAfcHandle, strPath);
 		}
 		public String[] GetFilesByAFC(String strPath) {
-			return this.GetFiles(wlWsHPDw7I, strPath);
+			return this.GetFiles(mobileAfcHandle, strPath);
 		}
 		public String[] GetFiles(nint afcHandle, string strPath) {
 			return this.GetFiles(afcHandle, strPath, false);
 		}
 		public String[] GetFiles(String strPath, Boolean includeDirectory) {
-			return this.GetFiles(nVVsGYZcLy, strPath, includeDirectory);
+			return this.GetFiles(defaultAfcHandle, strPath, includeDirectory);
 		}
 		public String[] GetFilesByAFC(String strPath, Boolean includeDirectory) {
-			return this.GetFiles(wlWsHPDw7I, strPath, includeDirectory);
+			return this.GetFiles(mobileAfcHandle, strPath, includeDirectory);
 		}
 		/// <summary>
 		/// Throws when not connected; an unopenable folder yields an empty array instead.
@@ -487,7 +487,7 @@ namespace quameVik.Device {
 		/// </summary>
 		/// <param name="strPath">文件路径</param>
 		public Int64 FileSize(String strPath) {
-			return this.FileSize(nVVsGYZcLy, strPath);
+			return this.FileSize(defaultAfcHandle, strPath);
 		}
 		/// <summary>
 		/// 通过afc获取文件大小
@@ -496,10 +496,10 @@ namespace quameVik.Device {
 		public Int64 FileSizeByAFC(String strPath) {
 			// When this flag is set, the path is resolved under the root on the main handle
 			// instead of the AFC handle.
-			if (kA2s84qK5y) {
-				return this.FileSize(nVVsGYZcLy, St.PathRoot + strPath);
+			if (isJailbroken) {
+				return this.FileSize(defaultAfcHandle, St.PathRoot + strPath);
 			} else {
-				return this.FileSize(wlWsHPDw7I, strPath);
+				return this.FileSize(mobileAfcHandle, strPath);
 			}
 		}
 		public Int64 FileSize(nint afcHandle, string strPath) {
@@ -509,7 +509,7 @@ namespace quameVik.Device {
 			UInt32 infoLen = 0, i = 0;
 			string left = string.Empty;
 			string right = string.Empty;
-			if (sTps366MAn) {
+			if (isITunes82) {
 				nint items = CoreFoundation.StringToHeap(strPath, Encoding.UTF8);
 				int status = AFCSdk.AFC10FileInfoOpen(afcHandle, items, ref fileHandle);
 				if (status != 0) {
@@ -563,7 +563,7 @@ namespace quameVik.Device {
 
 		public bool CreateFileByAFC(string strPath) {
 			// Tries the AFC handle first, then falls back to the root path on the main handle.
-			return this.CreateFile(wlWsHPDw7I, strPath) || this.CreateFile(nVVsGYZcLy, St.PathRoot + strPath);
+			return this.CreateFile(mobileAfcHandle, strPath) || this.CreateFile(defaultAfcHandle, St.PathRoot + strPath);
 		}
 		public bool CreateFile(nint afcHandle, string strPath) {
 			iPhoneFile file = null;
@@ -632,10 +632,10 @@ namespace quameVik.Device {
 
 		public bool CreateDirectoryByAFC(string strPath) {
 			// Tries the AFC handle first, then the root path on the main handle.
-			return this.CreateDirectory(wlWsHPDw7I, strPath) || this.CreateDirectory(nVVsGYZcLy, St.PathRoot + strPath);
+			return this.CreateDirectory(mobileAfcHandle, strPath) || this.CreateDirectory(defaultAfcHandle, St.PathRoot + strPath);
 		}
 		public bool CreateDirectory(String strPath) {
-			return this.CreateDirectory(nVVsGYZcLy, strPath);
+			return this.CreateDirectory(defaultAfcHandle, strPath);
 		}
 		public bool CreateDirectory(nint afcHandle, String strPath) {
 			nint items = CoreFoundation.StringToHeap(strPath, Encoding.UTF8);
@@ -654,7 +654,7 @@ namespace quameVik.Device {
 
 		#region Directory
 		public String[] GetDirectories(String path) {
-			return this.GetDirectories(nVVsGYZcLy, path);
+			return this.GetDirectories(defaultAfcHandle, path);
 		}
 		public String[] GetDirectories(nint afcHandle, string strPath) {
 			if (!IsConnected) {
@@ -702,13 +702,13 @@ namespace quameVik.Device {
 		/// </summary>
 		/// <param name="args">校验值</param>
 		public bool HasDirectories(String strPath, params string[] args) {
-			return this.HasDirectories(nVVsGYZcLy, strPath, args);
+			return this.HasDirectories(defaultAfcHandle, strPath, args);
 		}
 		public bool HasDirectoriesByAFC(String strPath, params string[] args) {
-			if (kA2s84qK5y) {
-				return this.HasDirectories(nVVsGYZcLy, St.PathRoot + strPath, args);
+			if (isJailbroken) {
+				return this.HasDirectories(defaultAfcHandle, St.PathRoot + strPath, args);
 			} else {
-				return this.HasDirectories(wlWsHPDw7I, strPath, args);
+				return this.HasDirectories(mobileAfcHandle, strPath, args);
 			}
 		}
 		#endregion

@@ -97,18 +97,18 @@ namespace quameVik.Device
 
         public bool RenameByAFC(string sourceName, string destName)
         {
-            // Under kA2s84qK5y both names get a leading slash and the rename goes through
-            // nVVsGYZcLy.
-            if (kA2s84qK5y)
+            // Under isJailbroken both names get a leading slash and the rename goes through
+            // defaultAfcHandle.
+            if (isJailbroken)
             {
-                return Rename(nVVsGYZcLy, "/" + sourceName, "/" + destName);
+                return Rename(defaultAfcHandle, "/" + sourceName, "/" + destName);
             }
-            return Rename(wlWsHPDw7I, sourceName, destName);
+            return Rename(mobileAfcHandle, sourceName, destName);
         }
 
         public bool Rename(string sourceName, string destName)
         {
-            return Rename(nVVsGYZcLy, sourceName, destName);
+            return Rename(defaultAfcHandle, sourceName, destName);
         }
 
         public bool Rename(nint afcHandle, string sourceName, string destName)
@@ -130,12 +130,12 @@ namespace quameVik.Device
 
         public bool ExistsByAFC(string strPath)
         {
-            return Exists(wlWsHPDw7I, strPath);
+            return Exists(mobileAfcHandle, strPath);
         }
 
         public bool Exists(string strPath)
         {
-            return Exists(nVVsGYZcLy, strPath);
+            return Exists(defaultAfcHandle, strPath);
         }
         public bool Exists(nint afcHandle, string strPath)
         {
@@ -155,9 +155,9 @@ namespace quameVik.Device
                 uint counter = 0;
                 qPath = CoreFoundation.StringToHeap(strPath, Encoding.UTF8);
 
-                // sTps366MAn selects the operator variant of the info call, matching the choice
+                // isITunes82 selects the operator variant of the info call, matching the choice
                 // made in IsDirectory.
-                if (sTps366MAn)
+                if (isITunes82)
                 {
                     if (AFC.AFCFileInfoOpenForOperator(afcHandle, qPath, ref qInfo) == 0)
                     {
@@ -191,7 +191,7 @@ namespace quameVik.Device
 
         public iPhoneFileInfo GetFileInfo(string strPath)
         {
-            return GetFileInfo(nVVsGYZcLy, strPath);
+            return GetFileInfo(defaultAfcHandle, strPath);
         }
 
         public iPhoneFileInfo GetFileInfo(nint afcHandle, string strPath)
@@ -221,7 +221,7 @@ namespace quameVik.Device
         public bool IsDirectoryByAFC(string strPath)
         {
             iPhoneFileInfo d = null;
-            return IsDirectory(wlWsHPDw7I, strPath, ref d);
+            return IsDirectory(mobileAfcHandle, strPath, ref d);
         }
 
         public bool IsDirectory(nint afcHandle, string strPath)
@@ -233,17 +233,17 @@ namespace quameVik.Device
 
         public bool IsDirectory(string strPath, ref iPhoneFileInfo e)
         {
-            return IsDirectory(nVVsGYZcLy, strPath, ref e);
+            return IsDirectory(defaultAfcHandle, strPath, ref e);
         }
 
         public bool IsDirectoryByAFC(string strPath, ref iPhoneFileInfo e)
         {
-            return IsDirectory(wlWsHPDw7I, strPath, ref e);
+            return IsDirectory(mobileAfcHandle, strPath, ref e);
         }
 
         /// <summary>
         /// Returns true for real folders and for links that open as directories. Both info channels
-        /// run the same type check; sTps366MAn picks which one is used.
+        /// run the same type check; isITunes82 picks which one is used.
         /// </summary>
         public bool IsDirectory(nint afcHandle, string strPath, ref iPhoneFileInfo e)
         {
@@ -261,7 +261,7 @@ namespace quameVik.Device
             string name = string.Empty;
             string val = string.Empty;
 
-            if(sTps366MAn)
+            if(isITunes82)
             {
                 if (AFC.AFCFileInfoOpenForOperator(afcHandle, qPath, ref fileIfo) != 0)
                 {
@@ -371,7 +371,7 @@ namespace quameVik.Device
 
             // Reached only after the info was opened, so e stays as passed in when the device is
             // disconnected or the path cannot be read.
-            e = new iPhoneFileInfo(format, is_dir, cpwsziPWOm, strPath);
+            e = new iPhoneFileInfo(format, is_dir, timeZoneOffsetFromUTC, strPath);
 
             return is_dir;
         }
@@ -398,7 +398,7 @@ namespace quameVik.Device
 
         public void DeleteDirectory(string strPath)
         {
-            DeleteDirectory(nVVsGYZcLy, strPath);
+            DeleteDirectory(defaultAfcHandle, strPath);
         }
 
         public void DeleteDirectory(nint afcHandle, string strPath)
@@ -421,7 +421,7 @@ namespace quameVik.Device
 
         public void DeleteDirectory(string strPath, bool recursive)
         {
-            DeleteDirectory(nVVsGYZcLy, strPath, recursive, null);
+            DeleteDirectory(defaultAfcHandle, strPath, recursive, null);
         }
 
         public void DeleteDirectory(nint afcHandle, string strPath, bool recursive)
@@ -431,7 +431,7 @@ namespace quameVik.Device
 
         bool DeleteFolderByAFC(string qPath)
         {
-            return DeleteFolderByAFC(nVVsGYZcLy, qPath);
+            return DeleteFolderByAFC(defaultAfcHandle, qPath);
         }
 
         bool DeleteFolderByAFC(nint afcHandle, string qPath)
@@ -563,15 +563,15 @@ namespace quameVik.Device
 
         public void DeleteDirectoryByAFC(string strPath, bool recursive, FileDeleteHandler callback)
         {
-            // When kA2s84qK5y is set, the path is given a leading slash and sent through
-            // nVVsGYZcLy; otherwise it goes through wlWsHPDw7I as given.
-            if (kA2s84qK5y)
+            // When isJailbroken is set, the path is given a leading slash and sent through
+            // defaultAfcHandle; otherwise it goes through mobileAfcHandle as given.
+            if (isJailbroken)
             {
-                DeleteDirectory(nVVsGYZcLy, "/" + strPath, recursive, callback);
+                DeleteDirectory(defaultAfcHandle, "/" + strPath, recursive, callback);
             }
             else
             {
-                DeleteDirectory(wlWsHPDw7I, strPath, recursive, callback);
+                DeleteDirectory(mobileAfcHandle, strPath, recursive, callback);
             }
         }
 
@@ -603,19 +603,19 @@ namespace quameVik.Device
 
         public void DeleteFileByAFC(string strPath)
         {
-            if (kA2s84qK5y)
+            if (isJailbroken)
             {
-                DeleteFile(nVVsGYZcLy, "/" + strPath);
+                DeleteFile(defaultAfcHandle, "/" + strPath);
             }
             else
             {
-                DeleteFile(wlWsHPDw7I, strPath);
+                DeleteFile(mobileAfcHandle, strPath);
             }
         }
 
         public void DeleteFile(string strPath)
         {
-            DeleteFile(nVVsGYZcLy, strPath);
+            DeleteFile(defaultAfcHandle, strPath);
         }
 
         public void DeleteFile(nint afcHandle, string strPath)
@@ -648,12 +648,12 @@ namespace quameVik.Device
 
         public void CheckFolderByAFC(string strFolder)
         {
-            this.CheckFolder(strFolder, this.wlWsHPDw7I);
+            this.CheckFolder(strFolder, this.mobileAfcHandle);
         }
 
         public void CheckFolder(string strFolder)
         {
-            this.CheckFolder(strFolder, this.nVVsGYZcLy);
+            this.CheckFolder(strFolder, this.defaultAfcHandle);
         }
 
         /// <summary>
@@ -816,34 +816,34 @@ namespace quameVik.Device
         }
 
         /// <summary>
-        /// Tries wlWsHPDw7I first. On failure, and only when not cancelled, kA2s84qK5y is set and
-        /// errType is not DiskIsFull, it retries. If the "/"-prefixed target exists on nVVsGYZcLy,
-        /// that target is deleted and wlWsHPDw7I is tried again. If that retry also fails, or the
-        /// target did not exist, the upload goes through nVVsGYZcLy using the prefixed path.
+        /// Tries mobileAfcHandle first. On failure, and only when not cancelled, isJailbroken is set and
+        /// errType is not DiskIsFull, it retries. If the "/"-prefixed target exists on defaultAfcHandle,
+        /// that target is deleted and mobileAfcHandle is tried again. If that retry also fails, or the
+        /// target did not exist, the upload goes through defaultAfcHandle using the prefixed path.
         /// </summary>
         public bool CopyToPhoneByAFC(string strPathOnPC, string strPathOnPhone, DataTransferEventHandler progressCallback, ref List<string> succeedListFile, ref bool blnCancel, ref ErrorType errType)
         {
             bool result = false;
-            if (this.CopyToPhone(this.wlWsHPDw7I, strPathOnPC, strPathOnPhone, progressCallback, ref succeedListFile, ref blnCancel))
+            if (this.CopyToPhone(this.mobileAfcHandle, strPathOnPC, strPathOnPhone, progressCallback, ref succeedListFile, ref blnCancel))
             {
                 result = true;
             }
-            else if (!blnCancel && this.kA2s84qK5y && errType != ErrorType.DiskIsFull)
+            else if (!blnCancel && this.isJailbroken && errType != ErrorType.DiskIsFull)
             {
                 string text = "/" + strPathOnPhone;
                 bool flag = false;
-                if (this.Exists(this.nVVsGYZcLy, text))
+                if (this.Exists(this.defaultAfcHandle, text))
                 {
-                    // Clearing the existing file first lets the second try on wlWsHPDw7I write
+                    // Clearing the existing file first lets the second try on mobileAfcHandle write
                     // into a free target.
                     this.DeleteFile(text);
                     flag = true;
                 }
-                if (flag && this.CopyToPhone(this.wlWsHPDw7I, strPathOnPC, strPathOnPhone, progressCallback, ref succeedListFile, ref blnCancel))
+                if (flag && this.CopyToPhone(this.mobileAfcHandle, strPathOnPC, strPathOnPhone, progressCallback, ref succeedListFile, ref blnCancel))
                 {
                     result = true;
                 }
-                else if (this.CopyToPhone(this.nVVsGYZcLy, strPathOnPC, text, progressCallback, ref succeedListFile, ref blnCancel))
+                else if (this.CopyToPhone(this.defaultAfcHandle, strPathOnPC, text, progressCallback, ref succeedListFile, ref blnCancel))
                 {
                     result = true;
                 }
@@ -854,18 +854,18 @@ namespace quameVik.Device
         public bool CopyToPhone(string fileOnPC, string fileOnPhone)
         {
             List<string> list = null;
-            return this.CopyToPhone(this.nVVsGYZcLy, fileOnPC, fileOnPhone, null, ref list);
+            return this.CopyToPhone(this.defaultAfcHandle, fileOnPC, fileOnPhone, null, ref list);
         }
 
         public bool CopyToPhone(string fileOnPC, string fileOnPhone, DataTransferEventHandler progressCallback)
         {
             List<string> list = null;
-            return this.CopyToPhone(this.nVVsGYZcLy, fileOnPC, fileOnPhone, progressCallback, ref list);
+            return this.CopyToPhone(this.defaultAfcHandle, fileOnPC, fileOnPhone, progressCallback, ref list);
         }
 
         public bool CopyToPhone(string fileOnPC, string fileOnPhone, DataTransferEventHandler progressCallback, ref List<string> succeedListFile)
         {
-            return this.CopyToPhone(this.nVVsGYZcLy, fileOnPC, fileOnPhone, progressCallback, ref succeedListFile);
+            return this.CopyToPhone(this.defaultAfcHandle, fileOnPC, fileOnPhone, progressCallback, ref succeedListFile);
         }
 
         public bool CopyToPhone(nint afcHandle, string fileOnPC, string fileOnPhone)
@@ -881,8 +881,8 @@ namespace quameVik.Device
         }
 
         /// <summary>
-        /// The default handle for the shorter overloads is nVVsGYZcLy; the ByAFC forms start with
-        /// wlWsHPDw7I instead.
+        /// The default handle for the shorter overloads is defaultAfcHandle; the ByAFC forms start with
+        /// mobileAfcHandle instead.
         /// </summary>
         public bool CopyToPhone(nint afcHandle, string fileOnPC, string fileOnPhone, DataTransferEventHandler progressCallback, ref List<string> succeedListFile)
         {

@@ -31,9 +31,9 @@ namespace quameVik.Device
             long position = 0;
             if (System.IO.File.Exists(fileOnPC))
             {
-                // The buffer is one byte larger than P8rsd25FPj. Reads fill the whole array, so
-                // each chunk is P8rsd25FPj + 1 bytes.
-                buffer = new byte[P8rsd25FPj + 1];
+                // The buffer is one byte larger than transferBufferSize. Reads fill the whole array, so
+                // each chunk is transferBufferSize + 1 bytes.
+                buffer = new byte[transferBufferSize + 1];
                 DataTransferEventArgs args = new DataTransferEventArgs(fileOnPhone, fileOnPC);
                 using (FileStream source = File.OpenRead(fileOnPC))
                 {
@@ -296,7 +296,7 @@ namespace quameVik.Device
                 if (fileInfo != null)
                 {
                     DataTransferEventArgs args = new DataTransferEventArgs(fileOnPhone, fileOnPC);
-                    buffer = new byte[P8rsd25FPj + 1];
+                    buffer = new byte[transferBufferSize + 1];
                     try
                     {
                         // For a symbolic link the data is read from the target. An absolute target
@@ -471,24 +471,24 @@ namespace quameVik.Device
         /// </summary>
         public nint CreateMobileConnection(ref int inSocket)
         {
-            return KHIrIBaT3F(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(156764), ref inSocket, false) ? OpenAFCConnection(inSocket, true) : IntPtr.Zero;
+            return StartDeviceService(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(156764), ref inSocket, false) ? OpenAFCConnection(inSocket, true) : IntPtr.Zero;
         }
 
         public kAMDError CloseMobileConnection(ref int inSocket)
         {
             // Any AFC handle opened for this socket is closed and removed from the map before the
             // socket itself is released.
-            if (O6Cs7khYJe.ContainsKey(inSocket))
+            if (serviceHandles.ContainsKey(inSocket))
             {
-                nint handle = O6Cs7khYJe[inSocket];
+                nint handle = serviceHandles[inSocket];
                 CloseAFCConnection(ref handle, true);
-                O6Cs7khYJe.Remove(inSocket);
+                serviceHandles.Remove(inSocket);
             }
-            return FqVrhDoO7u(ref inSocket);
+            return StopDeviceService(ref inSocket);
         }
 
         /// <summary>
-        /// Connects only once. qfhsfPDSkD records success, so repeated calls do nothing and return
+        /// Connects only once. isDeviceConnected records success, so repeated calls do nothing and return
         /// success. Exceptions are logged, and the result then stays success.
         /// </summary>
         public kAMDError Connect()
@@ -496,12 +496,12 @@ namespace quameVik.Device
             kAMDError error = kAMDError.kAMDSuccess;
             try
             {
-                if (!this.qfhsfPDSkD)
+                if (!this.isDeviceConnected)
                 {
-                    error = (kAMDError)MobileDeviceNative.AMDeviceConnect(this.G12s016flK);
+                    error = (kAMDError)MobileDeviceNative.AMDeviceConnect(this.deviceHandle);
                     if (error == kAMDError.kAMDSuccess)
                     {
-                        this.qfhsfPDSkD = true;
+                        this.isDeviceConnected = true;
                     }
                 }
             }
@@ -518,10 +518,10 @@ namespace quameVik.Device
             kAMDError error = kAMDError.kAMDSuccess;
             // The connected flag is cleared before the native call, so a failed disconnect still
             // counts as disconnected here.
-            this.qfhsfPDSkD = false;
+            this.isDeviceConnected = false;
             try
             {
-                error = (kAMDError)MobileDeviceNative.AMDeviceDisconnect(this.G12s016flK);
+                error = (kAMDError)MobileDeviceNative.AMDeviceDisconnect(this.deviceHandle);
             }
             catch (Exception ex)
             {
@@ -544,24 +544,24 @@ namespace quameVik.Device
             kAMDError error = kAMDError.kAMDSuccess;
             try
             {
-                if (!this.T1BsDtWc1x)
+                if (!this.isSessionStarted)
                 {
-                    error = (kAMDError)MobileDeviceNative.AMDeviceStartSession(this.G12s016flK);
+                    error = (kAMDError)MobileDeviceNative.AMDeviceStartSession(this.deviceHandle);
                     // On an invalid host ID error, two further device calls are made, and only if
                     // both return 0 is the session start retried once. The retry does not set
-                    // T1BsDtWc1x, so a later call will try again.
+                    // isSessionStarted, so a later call will try again.
                     if (error != kAMDError.kAMDInvalidHostIDError)
                     {
                         if (error == kAMDError.kAMDSuccess)
                         {
-                            this.T1BsDtWc1x = true;
+                            this.isSessionStarted = true;
                         }
                     }
                     else
                     {
-                        if (MobileDeviceNative.AMDeviceUnpair(this.G12s016flK) == 0 && MobileDeviceNative.AMDevicePair(this.G12s016flK) == 0)
+                        if (MobileDeviceNative.AMDeviceUnpair(this.deviceHandle) == 0 && MobileDeviceNative.AMDevicePair(this.deviceHandle) == 0)
                         {
-                            error = (kAMDError)MobileDeviceNative.AMDeviceStartSession(this.G12s016flK);
+                            error = (kAMDError)MobileDeviceNative.AMDeviceStartSession(this.deviceHandle);
                         }
                     }
                 }
@@ -579,10 +579,10 @@ namespace quameVik.Device
             kAMDError error = kAMDError.kAMDSuccess;
             // As with Disconnect, the session flag is cleared before the native stop, whatever its
             // result.
-            this.T1BsDtWc1x = false;
+            this.isSessionStarted = false;
             try
             {
-                error = (kAMDError)MobileDeviceNative.AMDeviceStopSession(this.G12s016flK);
+                error = (kAMDError)MobileDeviceNative.AMDeviceStopSession(this.deviceHandle);
             }
             catch (Exception ex)
             {
@@ -604,14 +604,14 @@ namespace quameVik.Device
             {
                 bool connected = false;
                 bool sessionStarted = false;
-                if (!this.qfhsfPDSkD)
+                if (!this.isDeviceConnected)
                 {
                     if (Connect() == kAMDError.kAMDSuccess)
                         connected = true;
                     else
                         return result;
                 }
-                if (!this.T1BsDtWc1x)
+                if (!this.isSessionStarted)
                 {
                     if (this.StartSession(false) != kAMDError.kAMDSuccess)
                     {
@@ -625,7 +625,7 @@ namespace quameVik.Device
                     }
                     sessionStarted = true;
                 }
-                if (MobileDeviceNative.AMDeviceEnterRecovery(this.G12s016flK) == 0)
+                if (MobileDeviceNative.AMDeviceEnterRecovery(this.deviceHandle) == 0)
                 {
                     result = true;
                 }
@@ -648,12 +648,12 @@ namespace quameVik.Device
         /// <summary>
         /// Returns the context stored for a socket, or null when it has none.
         /// </summary>
-        private LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV GetSocketContext(int sock)
+        private ServiceConnection GetSocketContext(int sock)
         {
-            LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV result = null;
-            if (this.PAasoiBlOi.ContainsKey(sock))
+            ServiceConnection result = null;
+            if (this.serviceConnections.ContainsKey(sock))
             {
-                result = this.PAasoiBlOi[sock];
+                result = this.serviceConnections[sock];
             }
             return result;
         }
@@ -675,11 +675,11 @@ namespace quameVik.Device
                     uint header = 0U;
                     IntPtr buffer = IntPtr.Zero;
                     uint received = 0U;
-                    LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV socketContext = this.GetSocketContext(sock);
+                    ServiceConnection socketContext = this.GetSocketContext(sock);
                     // Plain socket calls are used only on USB, and only when no context exists or
-                    // cX35oNG7Os reports false. Every other case goes through the context, and
+                    // HasSecureIOContext reports false. Every other case goes through the context, and
                     // that path assumes the context is not null.
-                    if (DP6sluOpgr == ConnectMode.USB && (socketContext == null || !socketContext.cX35oNG7Os()))
+                    if (connectMode == ConnectMode.USB && (socketContext == null || !socketContext.HasSecureIOContext()))
                     {
                         count = MobileDeviceNative.recv(sock, ref header, 4, 0);
                         if (count != 4)
@@ -726,7 +726,7 @@ namespace quameVik.Device
                     }
                     else
                     {
-                        count = MobileDeviceNative.AMDServiceConnectionReceive(socketContext.ulw5yi4Lq3, ref header, 4);
+                        count = MobileDeviceNative.AMDServiceConnectionReceive(socketContext.Connection, ref header, 4);
                         if (count != 4)
                         {
                             Common.LogException(string.Format(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161180), count, header));
@@ -747,7 +747,7 @@ namespace quameVik.Device
                         IntPtr cursor = buffer;
                         while (received < length)
                         {
-                            count = MobileDeviceNative.AMDServiceConnectionReceive(socketContext.ulw5yi4Lq3, cursor, Convert.ToInt32(length - received));
+                            count = MobileDeviceNative.AMDServiceConnectionReceive(socketContext.Connection, cursor, Convert.ToInt32(length - received));
                             if (count <= -1)
                             {
                                 Common.LogException(string.Format(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161458), count));
@@ -848,8 +848,8 @@ namespace quameVik.Device
                         int length = CoreFoundation.CoreFoundation.CFDataGetLength(written);
                         uint header = MobileDeviceNative.htonl((uint)length);
                         int headerSize = Marshal.SizeOf(header);
-                        LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV socketContext = this.GetSocketContext(sock);
-                        if (DP6sluOpgr == ConnectMode.USB && (socketContext == null || !socketContext.cX35oNG7Os()))
+                        ServiceConnection socketContext = this.GetSocketContext(sock);
+                        if (connectMode == ConnectMode.USB && (socketContext == null || !socketContext.HasSecureIOContext()))
                         {
                             // The header and the body are sent separately, and each must be sent
                             // in full. A partial send is logged and the result is false.
@@ -869,13 +869,13 @@ namespace quameVik.Device
                                 }
                             }
                         }
-                        else if (MobileDeviceNative.AMDServiceConnectionSend(socketContext.ulw5yi4Lq3, ref header, headerSize) != headerSize)
+                        else if (MobileDeviceNative.AMDServiceConnectionSend(socketContext.Connection, ref header, headerSize) != headerSize)
                         {
                             Common.LogException(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161918));
                         }
                         else
                         {
-                            if (MobileDeviceNative.AMDServiceConnectionSend(socketContext.ulw5yi4Lq3, buffer, length) != length)
+                            if (MobileDeviceNative.AMDServiceConnectionSend(socketContext.Connection, buffer, length) != length)
                             {
                                 Common.LogException(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(161986));
                             }
@@ -904,16 +904,16 @@ namespace quameVik.Device
 
         /// <summary>
         /// Reuses an open service socket if there is one, and otherwise opens it and stores it in
-        /// physExQ8rq.
+        /// springBoardSocket.
         /// </summary>
         public bool StartSpringboardservices()
         {
-            return this.physExQ8rq > 0 || this.KHIrIBaT3F(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(162046), ref this.physExQ8rq, false);
+            return this.springBoardSocket > 0 || this.StartDeviceService(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(162046), ref this.springBoardSocket, false);
         }
 
         public void CloseSpringboardservices()
         {
-            FqVrhDoO7u(ref this.physExQ8rq);
+            StopDeviceService(ref this.springBoardSocket);
         }
 
         /// <summary>
@@ -929,10 +929,10 @@ namespace quameVik.Device
             }
             NSImage result = null;
             bool connected = false;
-            int socket = this.physExQ8rq;
+            int socket = this.springBoardSocket;
             if (socket <= 0)
             {
-                if (this.KHIrIBaT3F(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(162046), ref socket, false))
+                if (this.StartDeviceService(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(162046), ref socket, false))
                 {
                     connected = true;
                 }
@@ -961,13 +961,13 @@ namespace quameVik.Device
             }
             if (connected)
             {
-                this.FqVrhDoO7u(ref socket);
+                this.StopDeviceService(ref socket);
             }
             return result;
         }
 
         /// <summary>
-        /// Caches the serialized layout in dBPs51JRNs. If the fetch fails, the property returns
+        /// Caches the serialized layout in iconStatePlist. If the fetch fails, the property returns
         /// whatever value it held before.
         /// </summary>
         public string GetIconStatePlist()
@@ -977,7 +977,7 @@ namespace quameVik.Device
                 object obj = this.GetIconState();
                 if (obj != null)
                 {
-                    this.dBPs51JRNs = CoreFoundation.CoreFoundation.CreatePlistString(obj);
+                    this.iconStatePlist = CoreFoundation.CoreFoundation.CreatePlistString(obj);
                 }
             }
             catch (Exception ex)
@@ -995,10 +995,10 @@ namespace quameVik.Device
         {
             object obj = null;
             bool connected = false;
-            int socket = this.physExQ8rq;
+            int socket = this.springBoardSocket;
             if (socket <= 0)
             {
-                if (this.KHIrIBaT3F(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(162046), ref socket, false))
+                if (this.StartDeviceService(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(162046), ref socket, false))
                 {
                     connected = true;
                 }
@@ -1016,7 +1016,7 @@ namespace quameVik.Device
             }
             if (connected)
             {
-                this.FqVrhDoO7u(ref socket);
+                this.StopDeviceService(ref socket);
             }
             return obj;
         }
@@ -1029,7 +1029,7 @@ namespace quameVik.Device
             int socket = 0;
             if (socket <= 0)
             {
-                if (this.KHIrIBaT3F(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(162046), ref socket, false))
+                if (this.StartDeviceService(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(162046), ref socket, false))
                 {
                     connected = true;
                 }
@@ -1049,7 +1049,7 @@ namespace quameVik.Device
             }
             if (connected)
             {
-                this.FqVrhDoO7u(ref socket);
+                this.StopDeviceService(ref socket);
             }
             return true;
         }

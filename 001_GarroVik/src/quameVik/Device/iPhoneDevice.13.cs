@@ -22,7 +22,7 @@ namespace quameVik.Device
 
             // Reuses the existing handle when it is positive. Otherwise a temporary connection is
             // opened and closed again before returning.
-            int tempHandle = physExQ8rq;
+            int tempHandle = springBoardSocket;
             if (tempHandle <= 0)
             {
                 if (ConnectService(Const.Service_MobileScreenshot, ref tempHandle, false))
@@ -61,7 +61,7 @@ namespace quameVik.Device
 
             // Uses the same open-or-reuse pattern as GetInterfaceOrientation. Returns null when
             // there is no connection or no data.
-            int tempHandle = physExQ8rq;
+            int tempHandle = springBoardSocket;
             if (tempHandle <= 0)
             {
                 if (ConnectService(Const.Service_MobileScreenshot, ref tempHandle, false))
@@ -225,9 +225,9 @@ namespace quameVik.Device
                             }
                             else if (dctResult.ContainsKey(Const.MessageError))
                             {
-                                // The vend mode is switched only when wVOsnTigx9 is 1000 or higher
+                                // The vend mode is switched only when versionNumber is 1000 or higher
                                 // and the error is the lookup failure; any other error just fails.
-                                if (wVOsnTigx9 >= 1000 && dctResult[Const.MessageError].ToString() == Const.Error_InstallationLookupFailed)
+                                if (versionNumber >= 1000 && dctResult[Const.MessageError].ToString() == Const.Error_InstallationLookupFailed)
                                 {
                                     isDeveloper = !isDeveloper;
                                     blnSwitchMode = true;
@@ -260,12 +260,12 @@ namespace quameVik.Device
 
         public void CloseAfcByFileSharing(string bundleId, HouseArrestType type)
         {
-            if (!xQGsyS6eBw.ContainsKey(type))
+            if (!houseArrestServices.ContainsKey(type))
             {
                 return;
             }
 
-            FileSharingPackageAfcInfo fileSharingPackageAfcInfo = xQGsyS6eBw[type];
+            FileSharingPackageAfcInfo fileSharingPackageAfcInfo = houseArrestServices[type];
             if (fileSharingPackageAfcInfo.BundleId == bundleId
                 && fileSharingPackageAfcInfo.AfcHandle != IntPtr.Zero)
             {
@@ -273,9 +273,9 @@ namespace quameVik.Device
                 DisConnectHandle(ref fileSharingPackageAfcInfo.SocketHandle);
                 // Drops the bundle mapping as well, so the next request reconnects instead of
                 // returning the closed handle.
-                if (H31sL4arQL.ContainsKey(fileSharingPackageAfcInfo.BundleId))
+                if (houseArrestServicesByApp.ContainsKey(fileSharingPackageAfcInfo.BundleId))
                 {
-                    H31sL4arQL.Remove(fileSharingPackageAfcInfo.BundleId);
+                    houseArrestServicesByApp.Remove(fileSharingPackageAfcInfo.BundleId);
                 }
             }
         }
@@ -296,11 +296,11 @@ namespace quameVik.Device
             // Returns a zero handle without touching the cache while a sync is running.
             if (!CheckIsSync())
             {
-                lock (C3PskfS8Ft)
+                lock (houseArrestLock)
                 {
-                    if (H31sL4arQL.ContainsKey(bundleId))
+                    if (houseArrestServicesByApp.ContainsKey(bundleId))
                     {
-                        fileSharingPackageAfcInfo = H31sL4arQL[bundleId];
+                        fileSharingPackageAfcInfo = houseArrestServicesByApp[bundleId];
                         // A cached entry for this bundle that was opened under a different type is
                         // reused as it is, instead of opening a new container.
                         if (fileSharingPackageAfcInfo.HouseArrestType != type)
@@ -308,9 +308,9 @@ namespace quameVik.Device
                             return fileSharingPackageAfcInfo.AfcHandle;
                         }
                     }
-                    if (xQGsyS6eBw.ContainsKey(type))
+                    if (houseArrestServices.ContainsKey(type))
                     {
-                        fileSharingPackageAfcInfo = xQGsyS6eBw[type];
+                        fileSharingPackageAfcInfo = houseArrestServices[type];
                         // The per-type slot holds one container at a time. Asking for another
                         // bundle, a zero handle, or a refresh reconnects the slot to this bundle.
                         if (fileSharingPackageAfcInfo.BundleId != bundleId
@@ -327,7 +327,7 @@ namespace quameVik.Device
                         fileSharingPackageAfcInfo.BundleId = bundleId;
                         fileSharingPackageAfcInfo.HouseArrestType = type;
 
-                        xQGsyS6eBw[type] = fileSharingPackageAfcInfo;
+                        houseArrestServices[type] = fileSharingPackageAfcInfo;
 
                         ConnectVendContainer(bundleId, ref fileSharingPackageAfcInfo.SocketHandle, ref fileSharingPackageAfcInfo.AfcHandle);
                     }
@@ -337,7 +337,7 @@ namespace quameVik.Device
                     if (fileSharingPackageAfcInfo != null
                         && fileSharingPackageAfcInfo.AfcHandle != IntPtr.Zero)
                     {
-                        H31sL4arQL[bundleId] = fileSharingPackageAfcInfo;
+                        houseArrestServicesByApp[bundleId] = fileSharingPackageAfcInfo;
                     }
                 }
             }
@@ -376,7 +376,7 @@ namespace quameVik.Device
                 // Unknown bundles give false and leave isUIFileSharingEnabled unchanged.
                 if (allApp != null && allApp.ContainsKey(bundleId))
                 {
-                    FileSharingPackageInfo sharingPackageInfo = QNVsYHN4HU[bundleId];
+                    FileSharingPackageInfo sharingPackageInfo = installedApps[bundleId];
                     if (sharingPackageInfo.CrackedInfo == CrakedInfo.Personal
                         || sharingPackageInfo.CrackedInfo == CrakedInfo.Experience
                         || sharingPackageInfo.CrackedInfo == CrakedInfo.Extreme)
@@ -473,18 +473,18 @@ namespace quameVik.Device
         /// <returns></returns>
         public bool StartScreenshot()
         {
-            if (hLxsewDPfe > 0)
+            if (screenshotSocket > 0)
             {
                 return true;
             }
 
             // After connecting, the greeting message is read and discarded. Then the version
             // exchange is done, before any screenshot request is sent.
-            bool result = ConnectService(Const.Service_MobileScreenshot, ref hLxsewDPfe, false);
+            bool result = ConnectService(Const.Service_MobileScreenshot, ref screenshotSocket, false);
             if (result)
             {
-                receive_message(hLxsewDPfe);
-                SetMobileSyncVersion(hLxsewDPfe, 100);
+                receive_message(screenshotSocket);
+                SetMobileSyncVersion(screenshotSocket, 100);
             }
 
             return result;
@@ -496,14 +496,14 @@ namespace quameVik.Device
         /// <returns></returns>
         public bool CloseScreenshot()
         {
-            if (hLxsewDPfe > 0)
+            if (screenshotSocket > 0)
             {
                 // The service is stopped before its handle is closed. The field is reset to 0
                 // either way, so StartScreenshot will reconnect.
-                StopService(hLxsewDPfe, Const.Service_MobileScreenshot);
-                DisConnectHandle(ref hLxsewDPfe);
+                StopService(screenshotSocket, Const.Service_MobileScreenshot);
+                DisConnectHandle(ref screenshotSocket);
             }
-            hLxsewDPfe = 0;
+            screenshotSocket = 0;
             return true;
         }
 
@@ -516,7 +516,7 @@ namespace quameVik.Device
             NSImage tempWallpaperImage = null;
             // The lock serialises requests on the shared screenshot connection so replies cannot
             // interleave.
-            lock (X4SUGRVsFQ)
+            lock (screenshotLock)
             {
                 if (StartScreenshot())
                 {
@@ -525,9 +525,9 @@ namespace quameVik.Device
                     List<object> lstMessage = new List<object>();
                     lstMessage.Add(Const.Service_RequestScreenshot_Event);
                     lstMessage.Add(dctScreenshot);
-                    if (send_message_managed(hLxsewDPfe, lstMessage))
+                    if (send_message_managed(screenshotSocket, lstMessage))
                     {
-                        object tairObjResult = receive_message(hLxsewDPfe);
+                        object tairObjResult = receive_message(screenshotSocket);
                         try
                         {
                             if (tairObjResult != null && tairObjResult is Array)
@@ -619,11 +619,11 @@ namespace quameVik.Device
         internal bool StartMobileImageMounter()
         {
             // A positive handle means the mounter is already connected, so it is reused.
-            if (JQSsTSrTuX > 0)
+            if (imageMounterSocket > 0)
             {
                 return true;
             }
-            return ConnectService(Const.Service_MobileImageMounter, ref JQSsTSrTuX, false);
+            return ConnectService(Const.Service_MobileImageMounter, ref imageMounterSocket, false);
         }
 
         /// <summary>
@@ -632,14 +632,14 @@ namespace quameVik.Device
         /// <returns></returns>
         internal bool CloseMobileImageMounter()
         {
-            if (JQSsTSrTuX > 0)
+            if (imageMounterSocket > 0)
             {
                 Dictionary<object, object> dctHangup = new Dictionary<object, object>();
                 dctHangup.Add(Const.MessageName, Const.Command_Hangup);
-                send_message_managed(JQSsTSrTuX, dctHangup);
-                DisConnectHandle(ref JQSsTSrTuX);
+                send_message_managed(imageMounterSocket, dctHangup);
+                DisConnectHandle(ref imageMounterSocket);
             }
-            JQSsTSrTuX = 0;
+            imageMounterSocket = 0;
             return true;
         }
 
@@ -654,16 +654,16 @@ namespace quameVik.Device
                 dctReceiveImage.Add(Const.MessageName, "ReceiveImage");
                 dctReceiveImage.Add("ImageSize", fileInfo.Length);
                 dctReceiveImage.Add("ImageType", "Developer");
-                // The signature is included in ReceiveImage only when wVOsnTigx9 is 800 or higher.
+                // The signature is included in ReceiveImage only when versionNumber is 800 or higher.
                 // MountImage always sends it.
-                if (wVOsnTigx9 >= 800)
+                if (versionNumber >= 800)
                 {
                     dctReceiveImage.Add("ImageSignature", bytSignature);
                 }
 
-                if (send_message_managed(JQSsTSrTuX, dctReceiveImage))
+                if (send_message_managed(imageMounterSocket, dctReceiveImage))
                 {
-                    objResult = receive_message(JQSsTSrTuX);
+                    objResult = receive_message(imageMounterSocket);
                     try
                     {
                         Dictionary<object, object> dctResult = (Dictionary<object, object>)objResult;
@@ -684,7 +684,7 @@ namespace quameVik.Device
                     objResult = null;
                     long currentPostion = 0;
                     byte[] fileBuff = new byte[1024 * 32];
-                    mobile_image_mounter_service_connection_t mobileImageMounterInterface = GetService(JQSsTSrTuX);
+                    mobile_image_mounter_service_connection_t mobileImageMounterInterface = GetService(imageMounterSocket);
                     using (FileStream sr = new FileStream(strFilePath, FileMode.Open, FileAccess.Read))
                     {
                         // Streams the image in chunks of at most 32 KB. For example, a
@@ -708,7 +708,7 @@ namespace quameVik.Device
                                 // the service session uses.
                                 if (mobileImageMounterInterface == null || !mobileImageMounterInterface.IsSSLEnabled())
                                 {
-                                    n = MobileDevice.send(JQSsTSrTuX, bytes, r, 0);
+                                    n = MobileDevice.send(imageMounterSocket, bytes, r, 0);
                                 }
                                 else
                                 {
@@ -725,7 +725,7 @@ namespace quameVik.Device
                             currentPostion += r;
                         }
                     }
-                    objResult = receive_message(JQSsTSrTuX);
+                    objResult = receive_message(imageMounterSocket);
                     if (objResult != null)
                     {
                         try
@@ -797,9 +797,9 @@ namespace quameVik.Device
             dctMountImage.Add("ImagePath", remoteSignature);
             dctMountImage.Add("ImageSignature", bytSignature);
             dctMountImage.Add("ImageType", "Developer");
-            if (send_message_managed(JQSsTSrTuX, dctMountImage))
+            if (send_message_managed(imageMounterSocket, dctMountImage))
             {
-                object objMountImage = receive_message(JQSsTSrTuX);
+                object objMountImage = receive_message(imageMounterSocket);
                 try
                 {
                     Dictionary<object, object> dctResult = (Dictionary<object, object>)objMountImage;
@@ -880,15 +880,15 @@ namespace quameVik.Device
         {
             // Returns true if the sync connection is already open, without repeating the version
             // exchange. In that case verminor is ignored.
-            if (NeCs2bHUxS > 0)
+            if (syncSocket > 0)
             {
                 return true;
             }
-            bool result = ConnectService(Const.Service_ComAppleMobileSync, ref NeCs2bHUxS, false);
+            bool result = ConnectService(Const.Service_ComAppleMobileSync, ref syncSocket, false);
             if (result)
             {
-                receive_message(NeCs2bHUxS);
-                SetMobileSyncVersion(NeCs2bHUxS, verminor);
+                receive_message(syncSocket);
+                SetMobileSyncVersion(syncSocket, verminor);
             }
 
             return result;
@@ -900,12 +900,12 @@ namespace quameVik.Device
         /// <returns></returns>
         public bool CloseMobileSync()
         {
-            if (NeCs2bHUxS > 0)
+            if (syncSocket > 0)
             {
-                StopService(NeCs2bHUxS, Const.Service_ComAppleMobileSync);
-                DisConnectHandle(ref NeCs2bHUxS);
+                StopService(syncSocket, Const.Service_ComAppleMobileSync);
+                DisConnectHandle(ref syncSocket);
             }
-            NeCs2bHUxS = 0;
+            syncSocket = 0;
             return true;
         }
 

@@ -226,12 +226,12 @@ namespace quameVik.Device
         /// </summary>
         public bool StartMCInstall()
         {
-            if (yNsUq6vWLq > 0)
+            if (mcInstallSocket > 0)
             {
                 return true;
             }
 
-            return this.StartService(IPHONE_SERVICE_NAME_MCINSTALL, ref yNsUq6vWLq, false);
+            return this.StartService(IPHONE_SERVICE_NAME_MCINSTALL, ref mcInstallSocket, false);
         }
 
         /// <summary>
@@ -240,11 +240,11 @@ namespace quameVik.Device
         /// </summary>
         public bool CloseMCInstall()
         {
-            if (yNsUq6vWLq > 0)
+            if (mcInstallSocket > 0)
             {
-                this.StopService(ref yNsUq6vWLq);
+                this.StopService(ref mcInstallSocket);
             }
-            yNsUq6vWLq = 0;
+            mcInstallSocket = 0;
 
             return true;
         }
@@ -262,9 +262,9 @@ namespace quameVik.Device
                 {
                     Dictionary<object, object> dicOptions = new Dictionary<object, object>();
                     dicOptions[IPHONE_SERVICE_KEY_REQUEST] = IPHONE_SERVICE_VALUE_GETPROLIST;
-                    if (this.send_message_managed(this.yNsUq6vWLq, dicOptions))
+                    if (this.send_message_managed(this.mcInstallSocket, dicOptions))
                     {
-                        Dictionary<object, object> dicResult = this.receive_message(this.yNsUq6vWLq) as Dictionary<object, object>;
+                        Dictionary<object, object> dicResult = this.receive_message(this.mcInstallSocket) as Dictionary<object, object>;
                         if (dicResult != null && dicResult.ContainsKey(IPHONE_SERVICE_KEY_STATUS)
                             && dicResult[IPHONE_SERVICE_KEY_STATUS].ToString() == IPHONE_SERVICE_VALUE_ACKNOWLEDGED)
                         {
@@ -317,9 +317,9 @@ namespace quameVik.Device
                     Dictionary<object, object> dicOptions = new Dictionary<object, object>();
                     dicOptions[IPHONE_SERVICE_KEY_REQUEST] = IPHONE_SERVICE_VALUE_INSTALL;
                     dicOptions[IPHONE_SERVICE_KEY_PAYLOAD] = arrData;//NSData
-                    if (this.send_message_managed(this.yNsUq6vWLq, dicOptions))
+                    if (this.send_message_managed(this.mcInstallSocket, dicOptions))
                     {
-                        Dictionary<object, object> dicResult = receive_message(this.yNsUq6vWLq) as Dictionary<object, object>;
+                        Dictionary<object, object> dicResult = receive_message(this.mcInstallSocket) as Dictionary<object, object>;
                         if (dicResult != null && dicResult.ContainsKey(IPHONE_SERVICE_KEY_STATUS)
                             && dicResult[IPHONE_SERVICE_KEY_STATUS].ToString() == IPHONE_SERVICE_VALUE_ACKNOWLEDGED)
                         {
@@ -367,9 +367,9 @@ namespace quameVik.Device
                     Dictionary<object, object> dicOptions = new Dictionary<object, object>();
                     dicOptions[IPHONE_SERVICE_KEY_REQUEST] = IPHONE_SERVICE_VALUE_REMOVE;
                     dicOptions[IPHONE_SERVICE_KEY_PAYLOAD] = arrConfigurationProfile;
-                    if (this.send_message_managed(this.yNsUq6vWLq, dicOptions))
+                    if (this.send_message_managed(this.mcInstallSocket, dicOptions))
                     {
-                        Dictionary<object, object> dicResult = this.receive_message(this.yNsUq6vWLq) as Dictionary<object, object>;
+                        Dictionary<object, object> dicResult = this.receive_message(this.mcInstallSocket) as Dictionary<object, object>;
                         if (dicResult != null && dicResult.ContainsKey(IPHONE_SERVICE_KEY_STATUS)
                             && dicResult[IPHONE_SERVICE_KEY_STATUS].ToString() == IPHONE_SERVICE_VALUE_ACKNOWLEDGED)
                         {
@@ -397,21 +397,21 @@ namespace quameVik.Device
 
         public bool StartMisAgent()
         {
-            if (pjxUlWSUo5 > 0)
+            if (misAgentSocket > 0)
             {
                 return true;
             }
 
-            return this.StartService(IPHONE_SERVICE_NAME_MISAGENT, ref pjxUlWSUo5, false);
+            return this.StartService(IPHONE_SERVICE_NAME_MISAGENT, ref misAgentSocket, false);
         }
 
         public bool CloseMisAgent()
         {
-            if (pjxUlWSUo5 > 0)
+            if (misAgentSocket > 0)
             {
-                this.StopService(ref pjxUlWSUo5);
+                this.StopService(ref misAgentSocket);
             }
-            pjxUlWSUo5 = 0;
+            misAgentSocket = 0;
 
             return true;
         }
@@ -431,7 +431,7 @@ namespace quameVik.Device
                 while (true)
                 {
                     // 如果已经执行了QueryType，就认为当前设备已经建立链接了。否则，需要建立链接
-                    if (this.qfhsfPDSkD == false)
+                    if (this.isDeviceConnected == false)
                     {
                         error = this.Connect();
                         if (error == kAMDError.kAMDSuccess)
@@ -446,7 +446,7 @@ namespace quameVik.Device
                     }
                     // When a session is already active it is reused and left open, so neither
                     // StopSession nor Disconnect runs for it at the end.
-                    if (this.T1BsDtWc1x == true)
+                    if (this.isSessionStarted == true)
                     {
                         break;
                     }
@@ -483,7 +483,7 @@ namespace quameVik.Device
                 // The profile list is read from the device handle directly, so a lockdown
                 // connection and session must exist first; the loop ensures that and records which
                 // of them this call opened so only those are torn down.
-                IntPtr zArray = Unmanaged.CopyProvisioningProfiles(this.G12s016flK);
+                IntPtr zArray = Unmanaged.CopyProvisioningProfiles(this.deviceHandle);
                 if (zArray != IntPtr.Zero)
                 {
                     int ptrLen = CoreFoundation.CFArrayGetCount(zArray);
@@ -538,9 +538,9 @@ namespace quameVik.Device
                     dicOptions[IPHONE_SERVICE_KEY_MESSAGETYPE] = IPHONE_SERVICE_VALUE_GETPROFILES;
                     dicOptions[IPHONE_SERVICE_KEY_PROFILETYPE] = IPHONE_SERVICE_VALUE_PROVISIONING;
 
-                    if (this.send_message_managed(this.pjxUlWSUo5, dicOptions))
+                    if (this.send_message_managed(this.misAgentSocket, dicOptions))
                     {
-                        Dictionary<object, object> dicResult = this.receive_message(this.pjxUlWSUo5) as Dictionary<object, object>;
+                        Dictionary<object, object> dicResult = this.receive_message(this.misAgentSocket) as Dictionary<object, object>;
                         if (dicResult != null && dicResult.ContainsKey(IPHONE_SERVICE_KEY_STATUS)
                             && dicResult[IPHONE_SERVICE_KEY_STATUS].ToString() == IPHONE_SERVICE_VALUE_SUCCESS)
                         {
@@ -601,9 +601,9 @@ namespace quameVik.Device
                     dicOptions[IPHONE_SERVICE_KEY_MESSAGETYPE] = IPHONE_SERVICE_VALUE_INSTALL;
                     dicOptions[IPHONE_SERVICE_KEY_PROFILE] = arrProvisioningProfile;//NSData
                     dicOptions[IPHONE_SERVICE_KEY_PROFILETYPE] = IPHONE_SERVICE_VALUE_PROVISIONING;
-                    if (this.send_message_managed(this.pjxUlWSUo5, dicOptions))
+                    if (this.send_message_managed(this.misAgentSocket, dicOptions))
                     {
-                        Dictionary<object, object> dicResult = this.receive_message(this.pjxUlWSUo5) as Dictionary<object, object>;
+                        Dictionary<object, object> dicResult = this.receive_message(this.misAgentSocket) as Dictionary<object, object>;
                         if (dicResult != null && dicResult.ContainsKey(IPHONE_SERVICE_KEY_STATUS)
                             && dicResult[IPHONE_SERVICE_KEY_STATUS].ToString() == IPHONE_SERVICE_VALUE_SUCCESS)
                         {
@@ -641,9 +641,9 @@ namespace quameVik.Device
                     dicOptions[IPHONE_SERVICE_KEY_MESSAGETYPE] = IPHONE_SERVICE_VALUE_REMOVE;
                     dicOptions[IPHONE_SERVICE_KEY_PROFILEID] = profileUUID;
                     dicOptions[IPHONE_SERVICE_KEY_PROFILETYPE] = IPHONE_SERVICE_VALUE_PROVISIONING;
-                    if (this.send_message_managed(this.pjxUlWSUo5, dicOptions))
+                    if (this.send_message_managed(this.misAgentSocket, dicOptions))
                     {
-                        Dictionary<object, object> dicResult = this.receive_message(this.pjxUlWSUo5) as Dictionary<object, object>;
+                        Dictionary<object, object> dicResult = this.receive_message(this.misAgentSocket) as Dictionary<object, object>;
                         if (dicResult != null && dicResult.ContainsKey(IPHONE_SERVICE_KEY_STATUS)
                             && dicResult[IPHONE_SERVICE_KEY_STATUS].ToString() == IPHONE_SERVICE_VALUE_SUCCESS)
                         {
@@ -677,11 +677,11 @@ namespace quameVik.Device
         {
             get
             {
-                if (this.Mp4Ua53Chh == System.IntPtr.Zero)
+                if (this.crashReportAfcHandle == System.IntPtr.Zero)
                 {
                     StartCrashReportCopyMobile();
                 }
-                return this.Mp4Ua53Chh;
+                return this.crashReportAfcHandle;
             }
         }
 
@@ -691,14 +691,14 @@ namespace quameVik.Device
         /// </summary>
         public bool StartCrashReportCopyMobile()
         {
-            if (GdbUmYJcWE > 0)
+            if (crashReportSocket > 0)
             {
                 return true;
             }
 
-            if (this.StartService(IPHONE_SERVICE_NAME_CRASHREPORTCOPYMOBILE, ref GdbUmYJcWE, false))
+            if (this.StartService(IPHONE_SERVICE_NAME_CRASHREPORTCOPYMOBILE, ref crashReportSocket, false))
             {
-                this.Mp4Ua53Chh = this.OpenAFCConnection(this.GdbUmYJcWE, true);
+                this.crashReportAfcHandle = this.OpenAFCConnection(this.crashReportSocket, true);
             }
 
             return true;
@@ -708,12 +708,12 @@ namespace quameVik.Device
         {
             // The file connection is closed before its service is stopped, since it runs over that
             // service's socket.
-            if (GdbUmYJcWE > 0)
+            if (crashReportSocket > 0)
             {
-                this.CloseAFCConnection(ref this.Mp4Ua53Chh, true);
-                this.StopService(ref GdbUmYJcWE);
+                this.CloseAFCConnection(ref this.crashReportAfcHandle, true);
+                this.StopService(ref crashReportSocket);
             }
-            GdbUmYJcWE = 0;
+            crashReportSocket = 0;
 
             return true;
         }
@@ -766,7 +766,7 @@ namespace quameVik.Device
                     int nLength = 0;
                     // Over USB without a tunnel the socket is read directly; other cases read
                     // through the multiplexer port of the socket wrapper.
-                    if (this.DP6sluOpgr == ConnectMode.USB && (nlTemp == null || !nlTemp.IsTunnled()))
+                    if (this.connectMode == ConnectMode.USB && (nlTemp == null || !nlTemp.IsTunnled()))
                     {
                         nLength = Unmanaged.recv(this.mSocketSyslogRelay, ptrBuffer, arrBytes.Length, 0);
                     }
@@ -804,21 +804,21 @@ namespace quameVik.Device
         /// <returns></returns>
         private bool StartMobileDiagnostics()
         {
-            if (y8RUjF2Uqq > 0)
+            if (diagnosticsSocket > 0)
             {
                 return true;
             }
-            return this.StartService(IPHONE_SERVICE_NAME_DIAGNOSTICSRELAY, ref y8RUjF2Uqq, false);
+            return this.StartService(IPHONE_SERVICE_NAME_DIAGNOSTICSRELAY, ref diagnosticsSocket, false);
         }
 
 
         private bool EndMobileDiagnostics()
         {
-            if (y8RUjF2Uqq > 0)
+            if (diagnosticsSocket > 0)
             {
-                this.StopService(ref y8RUjF2Uqq);
+                this.StopService(ref diagnosticsSocket);
             }
-            y8RUjF2Uqq = 0;
+            diagnosticsSocket = 0;
 
             return true;
         }
@@ -836,11 +836,11 @@ namespace quameVik.Device
                 {
                     Dictionary<object, object> dicOptions = new Dictionary<object, object>();
                     dicOptions[IPHONE_SERVICE_KEY_REQUEST] = IPHONE_SERVICE_VALUE_RESTART;
-                    if (this.send_message_managed(this.y8RUjF2Uqq, dicOptions))
+                    if (this.send_message_managed(this.diagnosticsSocket, dicOptions))
                     {
                         // This is a direct cast, so a reply of another type throws; the exception
                         // is caught and false is returned, and the service is then left open.
-                        Dictionary<object, object> dicResult = (Dictionary<object, object>)this.receive_message(this.y8RUjF2Uqq);
+                        Dictionary<object, object> dicResult = (Dictionary<object, object>)this.receive_message(this.diagnosticsSocket);
                         if (dicResult != null && dicResult.ContainsKey(IPHONE_SERVICE_KEY_STATUS))
                         {
                             bRet = dicResult[IPHONE_SERVICE_KEY_STATUS].ToString() == IPHONE_SERVICE_VALUE_SUCCESS;
@@ -870,9 +870,9 @@ namespace quameVik.Device
                 {
                     Dictionary<object, object> dicOptions = new Dictionary<object, object>();
                     dicOptions[IPHONE_SERVICE_KEY_REQUEST] = IPHONE_SERVICE_VALUE_SHUTDOWN;
-                    if (this.send_message_managed(this.y8RUjF2Uqq, dicOptions))
+                    if (this.send_message_managed(this.diagnosticsSocket, dicOptions))
                     {
-                        Dictionary<object, object> dicResult = (Dictionary<object, object>)this.receive_message(this.y8RUjF2Uqq);
+                        Dictionary<object, object> dicResult = (Dictionary<object, object>)this.receive_message(this.diagnosticsSocket);
                         if (dicResult != null && dicResult.ContainsKey(IPHONE_SERVICE_KEY_STATUS))
                         {
                             bRet = dicResult[IPHONE_SERVICE_KEY_STATUS].ToString() == IPHONE_SERVICE_VALUE_SUCCESS;

@@ -16,14 +16,14 @@ namespace quameVik.Device
             {
                 // Waits in 10 ms steps until the connection handle is set, so the reader never
                 // calls ReadMessage with a zero handle.
-                while (xCxsqov05V == IntPtr.Zero)
+                while (atHostConnection == IntPtr.Zero)
                 {
                     Thread.Sleep(10);
                 }
                 while (true)
                 {
                     // A zero pointer means no more messages can be read, and it ends the loop.
-                    IntPtr dictPointer = ATHostClientAdditions.ReadMessage(xCxsqov05V);
+                    IntPtr dictPointer = ATHostClientAdditions.ReadMessage(atHostConnection);
                     if (dictPointer == IntPtr.Zero)
                         break;
                     var dictOut = CoreFoundation.ManagedTypeFromCFType(dictPointer) as Dictionary<object, object>;
@@ -36,18 +36,18 @@ namespace quameVik.Device
 
                     if (command == StringTable.Get(167428))
                     {
-                        AxAsjWl2GI.SyncAllowed = true;
+                        atHostMessage.SyncAllowed = true;
                     }
                     else if (command == StringTable.Get(167454))
                     {
                         // This flag is set before the progress dictionary is read. If reading it
                         // throws, the flag stays true and the outer catch ends the reader.
-                        AxAsjWl2GI.ReadyForSync = true;
+                        atHostMessage.ReadyForSync = true;
                         var arrayProgress = dictOut[StringTable.Get(158610)] as Dictionary<object, object>;
                         var syncStatus = arrayProgress["SyncStatus"] as Dictionary<object, object>;
                         if (syncStatus != null && syncStatus.ContainsKey(StringTable.Get(167926)))
                         {
-                            AxAsjWl2GI.GrappaData = (byte[])syncStatus[StringTable.Get(167926)];
+                            atHostMessage.GrappaData = (byte[])syncStatus[StringTable.Get(167926)];
                         }
                         var dicSyncDataTypeSizeBytes = arrayProgress[StringTable.Get(167942)] as Dictionary<object, object>;
                         if (dicSyncDataTypeSizeBytes != null)
@@ -55,13 +55,13 @@ namespace quameVik.Device
                             // Sizes above int.MaxValue (2,147,483,647 bytes) are capped at that
                             // value.
                             if (dicSyncDataTypeSizeBytes.ContainsKey("Media"))
-                                AxAsjWl2GI.Media = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Media"]), int.MaxValue);
+                                atHostMessage.Media = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Media"]), int.MaxValue);
                             if (dicSyncDataTypeSizeBytes.ContainsKey("Ringtone"))
-                                AxAsjWl2GI.Ringtone = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Ringtone"]), int.MaxValue);
+                                atHostMessage.Ringtone = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Ringtone"]), int.MaxValue);
                             if (dicSyncDataTypeSizeBytes.ContainsKey("VoiceMemo"))
-                                AxAsjWl2GI.VoiceMemo = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["VoiceMemo"]), int.MaxValue);
+                                atHostMessage.VoiceMemo = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["VoiceMemo"]), int.MaxValue);
                             if (dicSyncDataTypeSizeBytes.ContainsKey("Photo"))
-                                AxAsjWl2GI.Photo = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Photo"]), int.MaxValue);
+                                atHostMessage.Photo = (int)Math.Min(Convert.ToInt64(dicSyncDataTypeSizeBytes["Photo"]), int.MaxValue);
                         }
                     }
                     else if (command == StringTable.Get(167482))
@@ -82,7 +82,7 @@ namespace quameVik.Device
                                         {
                                             // When an AssetID appears more than once, the last key
                                             // read wins.
-                                            AxAsjWl2GI.DictAssetID[i1["AssetID"].ToString()] = kvp.Key.ToString();
+                                            atHostMessage.DictAssetID[i1["AssetID"].ToString()] = kvp.Key.ToString();
                                         }
                                     }
 
@@ -93,22 +93,22 @@ namespace quameVik.Device
                         {
                             Common.LogException(exception12.ToString(), StringTable.Get(167996));
                         }
-                        AxAsjWl2GI.AssetManifest = true;
+                        atHostMessage.AssetManifest = true;
                     }
                     else if (command == StringTable.Get(167512))
                     {
-                        AxAsjWl2GI.SyncFailed = true;
+                        atHostMessage.SyncFailed = true;
                         // Only this command stops reading. The other failure command below sets
                         // the flag and keeps listening.
                         break;
                     }
                     else if (command == StringTable.Get(167550))
                     {
-                        AxAsjWl2GI.SyncFailed = true;
+                        atHostMessage.SyncFailed = true;
                     }
                     else if (command == StringTable.Get(167574))
                     {
-                        AxAsjWl2GI.AssetMetrics = true;
+                        atHostMessage.AssetMetrics = true;
                         LmulitBackup_Metrics(dictOut);
                     }
 
@@ -131,12 +131,12 @@ namespace quameVik.Device
                 // Under the lock the handle is released and zeroed together, so a second call
                 // finds zero and does nothing. A later ATHostConnection call then sees zero and
                 // opens a new connection.
-                lock (ga2UY7atp9)
+                lock (atHostConnectionLock)
                 {
-                    if (xCxsqov05V != IntPtr.Zero)
+                    if (atHostConnection != IntPtr.Zero)
                     {
-                        ATHostClientAdditions.ReleaseConnection(xCxsqov05V);
-                        xCxsqov05V = IntPtr.Zero;
+                        ATHostClientAdditions.ReleaseConnection(atHostConnection);
+                        atHostConnection = IntPtr.Zero;
                     }
                 }
             }
@@ -146,19 +146,19 @@ namespace quameVik.Device
         {
             // An existing connection is reused and reported as allowed without waiting for a new
             // reply.
-            if (xCxsqov05V != IntPtr.Zero)
+            if (atHostConnection != IntPtr.Zero)
                 return true;
 
             bool bSyncAllowed = false;
             Common.Log(StringTable.Get(168176));
 
-            mdusm8kJ0F = GetHostName();
-            xCxsqov05V = ATHostClientAdditions.CreateConnection(mdusm8kJ0F, Identifier);
-            if (xCxsqov05V != IntPtr.Zero)
+            hostName = GetHostName();
+            atHostConnection = ATHostClientAdditions.CreateConnection(hostName, Identifier);
+            if (atHostConnection != IntPtr.Zero)
             {
                 // The flag is cleared before the reader starts, so a true value left from an
                 // earlier connection is not taken as this reply.
-                AxAsjWl2GI.SyncAllowed = false;
+                atHostMessage.SyncAllowed = false;
                 // The reader is started before host info is sent, so the phone's reply is consumed
                 // by the loop.
                 StartThreadLoop();
@@ -166,7 +166,7 @@ namespace quameVik.Device
                 {
                     IntPtr ptrSyncType = CoreFoundation.CFTypeFromManagedType(ATHostConnectionRequestHostInfo(null, syncType));
 
-                    ATHostClientAdditions.SendHostInfo(xCxsqov05V, ptrSyncType);
+                    ATHostClientAdditions.SendHostInfo(atHostConnection, ptrSyncType);
                     ATHostConnectionSendPowerAssertion(false);
 
                     var dtimeStartSync = DateTime.Now;
@@ -176,7 +176,7 @@ namespace quameVik.Device
                     do
                     {
                         Utility.WaitSeconds(0.05);
-                        if (AxAsjWl2GI.SyncAllowed)
+                        if (atHostMessage.SyncAllowed)
                             break;
                         dDiff2 = DateTime.Now.Subtract(dtimeStartSync);
                     }
@@ -186,7 +186,7 @@ namespace quameVik.Device
             }
 
             // The result is whatever the reader has set by now, including when the wait timed out.
-            bSyncAllowed = AxAsjWl2GI.SyncAllowed;
+            bSyncAllowed = atHostMessage.SyncAllowed;
 
             Common.Log(StringTable.Get(168252) + bSyncAllowed);
             return bSyncAllowed;
@@ -198,14 +198,14 @@ namespace quameVik.Device
             {
                 // Both collections are emptied before a new metrics request so that results from
                 // an earlier request do not mix in.
-                oEZsXIL44h.Clear();
-                J2dsbsQpUr.Clear();
+                capacitySizes.Clear();
+                capacityCounts.Clear();
                 // Metrics are requested only over a live connection and while no sync is marked in
                 // progress.
                 if (ATHostConnection(ATHostSyncType.None) && !IsSyncing(""))
                 {
-                    AxAsjWl2GI.SyncFailed = false;
-                    AxAsjWl2GI.AssetMetrics = false;
+                    atHostMessage.SyncFailed = false;
+                    atHostMessage.AssetMetrics = false;
                     if (ATHostConnectionSendPowerAssertion(true))
                     {
                         var lstParam = new List<object>();
@@ -218,7 +218,7 @@ namespace quameVik.Device
                         lstParam.Add("Photo");
 
                         IntPtr param = CoreFoundation.CFTypeFromManagedType(lstParam);
-                        ATHostClientAdditions.SendAssetMetricsRequest(xCxsqov05V, param);
+                        ATHostClientAdditions.SendAssetMetricsRequest(atHostConnection, param);
 
                         StartThreadLoop();
                         var dtimeStartSync = DateTime.Now;
@@ -228,12 +228,12 @@ namespace quameVik.Device
                             Utility.WaitSeconds(0.05);
                             // A failure message ends the wait early. Only AssetMetrics counts as
                             // success, so at most 30 s are spent here.
-                            if (AxAsjWl2GI.SyncFailed || AxAsjWl2GI.AssetMetrics)
+                            if (atHostMessage.SyncFailed || atHostMessage.AssetMetrics)
                                 break;
                             dDiff2 = DateTime.Now.Subtract(dtimeStartSync);
                         }
                         while (dDiff2.TotalSeconds < 30); //0.5 minute
-                        if (AxAsjWl2GI.AssetMetrics)
+                        if (atHostMessage.AssetMetrics)
                         {
                             bResult = true;
                         }
@@ -260,13 +260,13 @@ namespace quameVik.Device
         private bool IsSyncing(string bSyncing)
         {
             bool bResult = false;
-            lock (GnoULRCA60)
+            lock (syncingLock)
             {
                 if (!string.IsNullOrEmpty(bSyncing))
                 {
-                    bool.TryParse(bSyncing, out PjeUy3STdY);
+                    bool.TryParse(bSyncing, out isSyncing);
                 }
-                bResult = PjeUy3STdY;
+                bResult = isSyncing;
             }
             return bResult;
         }
@@ -310,8 +310,8 @@ namespace quameVik.Device
                 Common.Log(StringTable.Get(168458));
                 // Both flags are reset before the request so that only replies to this request end
                 // the wait below.
-                AxAsjWl2GI.ReadyForSync = false;
-                AxAsjWl2GI.SyncFailed = false;
+                atHostMessage.ReadyForSync = false;
+                atHostMessage.SyncFailed = false;
                 string tempPath = StringTable.Get(168516);
                 if (ExistsByAFC(tempPath))
                     DeleteFileByAFC(tempPath);
@@ -356,7 +356,7 @@ namespace quameVik.Device
                     IntPtr ptrProtocolVersion = CoreFoundation.CFTypeFromManagedType(lstSyncDataTypes);
 
                     IntPtr ptrSessionInfo = CoreFoundation.CFTypeFromManagedType(sessionInfo);
-                    int iRet = ATHostClientAdditions.SendSyncRequest(xCxsqov05V, ptrProtocolVersion, ptrClassAndHost, ptrSessionInfo);
+                    int iRet = ATHostClientAdditions.SendSyncRequest(atHostConnection, ptrProtocolVersion, ptrClassAndHost, ptrSessionInfo);
 
                     // The reader is started only after the request is sent. Replies it reads set
                     // ReadyForSync or SyncFailed.
@@ -368,17 +368,17 @@ namespace quameVik.Device
                         Utility.WaitSeconds(0.05);
                         // Polls every 0.05 s for up to 90 s. A failure message ends the wait early
                         // with a false result.
-                        if (AxAsjWl2GI.SyncFailed || AxAsjWl2GI.ReadyForSync)
+                        if (atHostMessage.SyncFailed || atHostMessage.ReadyForSync)
                             break;
                         dDiff2 = DateTime.Now.Subtract(dtimeStartSync);
                     }
                     while (dDiff2.TotalSeconds < 90);
-                    bResult = AxAsjWl2GI.ReadyForSync;
+                    bResult = atHostMessage.ReadyForSync;
                     if (bResult)
                     {
                         // The session id is read only after the phone has reported ready.
-                        AxAsjWl2GI.GrappaID = ATHostClientAdditions.GetGrappaSessionId(xCxsqov05V);
-                        Console.WriteLine(string.Format(StringTable.Get(168586), AxAsjWl2GI.GrappaID));
+                        atHostMessage.GrappaID = ATHostClientAdditions.GetGrappaSessionId(atHostConnection);
+                        Console.WriteLine(string.Format(StringTable.Get(168586), atHostMessage.GrappaID));
                     }
                     else
                     {

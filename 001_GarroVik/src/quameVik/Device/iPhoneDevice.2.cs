@@ -529,9 +529,9 @@ namespace quameVik.Device
                         // This call fills the cached map with metadata as a side effect; its
                         // return value is not needed here.
                         InstalledApplicationsDetail(ApplicationType.User, true);
-                        if (QNVsYHN4HU != null && QNVsYHN4HU.ContainsKey(info.Identifier))
+                        if (installedApps != null && installedApps.ContainsKey(info.Identifier))
                         {
-                            FileSharingPackageInfo v = QNVsYHN4HU[info.Identifier];
+                            FileSharingPackageInfo v = installedApps[info.Identifier];
                             if (!string.IsNullOrEmpty(v.ItemId))
                             {
                                 info.ItemId = v.ItemId;
@@ -698,20 +698,20 @@ namespace quameVik.Device
 
             try
             {
-                // This lock serialises the one-time browse flags and the reads of QNVsYHN4HU.
-                lock (X171NxgTbR)
+                // This lock serialises the one-time browse flags and the reads of installedApps.
+                lock (appsBrowseLock)
                 {
                     if (isLoadMetadata)
                     {
-                        // The metadata browse runs at most once. hdjsIRuWJS is set only when the
+                        // The metadata browse runs at most once. isAppsMetadataLoaded is set only when the
                         // browse returned data, so a failed browse is retried on the next call.
-                        if (hdjsIRuWJS == false)
+                        if (isAppsMetadataLoaded == false)
                         {
                             Dictionary<object, object> a = GetInstalledApps(false, false, false, true);
                             if (a != null)
                             {
-                                hdjsIRuWJS = true;
-                                ConvertMortInstallationProxyBrowseToFileSharingPackageInfo(a, QNVsYHN4HU);
+                                isAppsMetadataLoaded = true;
+                                ConvertMortInstallationProxyBrowseToFileSharingPackageInfo(a, installedApps);
                             }
                         }
                     }
@@ -719,14 +719,14 @@ namespace quameVik.Device
                     {
                         // The flag is set before the browse, so this refresh runs only once even
                         // if the browse returns null or throws.
-                        if (nMfsx3To69 == false)
+                        if (isAppsDetailLoaded == false)
                         {
-                            nMfsx3To69 = true;
+                            isAppsDetailLoaded = true;
                             // Disk usage is refreshed first, then the store metadata, into the
-                            // same QNVsYHN4HU map.
+                            // same installedApps map.
                             Dictionary<object, object> data = GetInstalledApps(true, false);
-                            UpdateInstallationProxyBrowseToPackageInfo(data, QNVsYHN4HU);
-                            ConvertMortInstallationProxyBrowseToFileSharingPackageInfo(data, QNVsYHN4HU);
+                            UpdateInstallationProxyBrowseToPackageInfo(data, installedApps);
+                            ConvertMortInstallationProxyBrowseToFileSharingPackageInfo(data, installedApps);
                         }
                     }
 
@@ -736,9 +736,9 @@ namespace quameVik.Device
                         case ApplicationType.User:
                         case ApplicationType.System:
                             {
-                                if (QNVsYHN4HU != null)
+                                if (installedApps != null)
                                 {
-                                    foreach (KeyValuePair<string, FileSharingPackageInfo> item in QNVsYHN4HU)
+                                    foreach (KeyValuePair<string, FileSharingPackageInfo> item in installedApps)
                                     {
                                         if (item.Value.ApplicationType == appType)
                                         {
@@ -749,11 +749,11 @@ namespace quameVik.Device
                             }
                             break;
                         case ApplicationType.Any:
-                            if (QNVsYHN4HU != null)
+                            if (installedApps != null)
                             {
                                 // For Any, the shared map itself is returned, not a copy. Changes
                                 // to it by the caller show up for every other caller.
-                                result = QNVsYHN4HU;
+                                result = installedApps;
                             }
                             break;
                     }

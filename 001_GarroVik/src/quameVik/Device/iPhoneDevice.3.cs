@@ -29,49 +29,49 @@ namespace quameVik.Device
             try
             {
                 
-                lock (FQJ1CHPgp4)
+                lock (installedAppsLock)
                 {
-                    if (((this.QNVsYHN4HU == null) || (this.QNVsYHN4HU.Count == 0)) || isRefresh)
+                    if (((this.installedApps == null) || (this.installedApps.Count == 0)) || isRefresh)
                     {
-                        if (this.QNVsYHN4HU != null)
+                        if (this.installedApps != null)
                         {
-                            this.QNVsYHN4HU.Clear();
+                            this.installedApps.Clear();
                         }
 
                         Dictionary<object, object> apps = GetInstalledApps(false, false);
 
-                        this.QNVsYHN4HU = FormatApps(apps);
+                        this.installedApps = FormatApps(apps);
 
-                        if (this.QNVsYHN4HU != null)
+                        if (this.installedApps != null)
                         {
-                            this.OZQ1pg6vaJ.Clear();
+                            this.containerPaths.Clear();
 
-                            foreach (FileSharingPackageInfo item in this.QNVsYHN4HU.Values)
+                            foreach (FileSharingPackageInfo item in this.installedApps.Values)
                             {
                                 if (!string.IsNullOrEmpty(item.ContainerPath))
                                 {
-                                    this.OZQ1pg6vaJ[item.Identifier] = item.ContainerPath;
+                                    this.containerPaths[item.Identifier] = item.ContainerPath;
                                 }
                             }
                         }
 
-                        this.nMfsx3To69 = false;
-                        this.hdjsIRuWJS = false;
+                        this.isAppsDetailLoaded = false;
+                        this.isAppsMetadataLoaded = false;
                      }
                     
 
-                    if (this.QNVsYHN4HU != null)
+                    if (this.installedApps != null)
                     {
                         if (appType == ApplicationType.Any)
                         {
-                            foreach (KeyValuePair<string, FileSharingPackageInfo> kv in this.QNVsYHN4HU)
+                            foreach (KeyValuePair<string, FileSharingPackageInfo> kv in this.installedApps)
                             {
                                 dictRet[kv.Key] = kv.Value;
                             }
                         }
                         else if ((appType == ApplicationType.System) || (appType == ApplicationType.User))
                         {
-                            foreach (KeyValuePair<string, FileSharingPackageInfo> kv in this.QNVsYHN4HU)
+                            foreach (KeyValuePair<string, FileSharingPackageInfo> kv in this.installedApps)
                             {
                                 if (kv.Value.ApplicationType == appType)
                                 {
@@ -96,14 +96,14 @@ namespace quameVik.Device
 
         private void CheckDeviceAppChange()
         {                       
-            if (!Utility.CheckThreadIsStop(this.z3kU83ad02))
+            if (!Utility.CheckThreadIsStop(this.appChangeThread))
             {
                 return;
             }
 
-            this.z3kU83ad02 = new Thread(new ThreadStart(CheckDeviceAppChangeThread));
-            this.z3kU83ad02.IsBackground = true;
-            this.z3kU83ad02.Start();
+            this.appChangeThread = new Thread(new ThreadStart(CheckDeviceAppChangeThread));
+            this.appChangeThread.IsBackground = true;
+            this.appChangeThread.Start();
             
         }
 
@@ -114,7 +114,7 @@ namespace quameVik.Device
             {
                 Utility.WaitSeconds(1);
 
-                if (this.QNVsYHN4HU == null)
+                if (this.installedApps == null)
                 {
                     return;
                 }
@@ -129,7 +129,7 @@ namespace quameVik.Device
                 Dictionary<string, FileSharingPackageInfo> finalApps = FormatApps(apps);
 
                 List<string> delAppUUID = new List<string>();
-                foreach (string uuid in this.QNVsYHN4HU.Keys)
+                foreach (string uuid in this.installedApps.Keys)
                 {
                     if (!finalApps.ContainsKey(uuid))
                     {
@@ -159,9 +159,9 @@ namespace quameVik.Device
         {
             get
             {
-                if (this.P4y1iUHMwh != DateTime.Today)
+                if (this.phoneTime != DateTime.Today)
                 {
-                    return this.P4y1iUHMwh;
+                    return this.phoneTime;
                 }
 
                 try
@@ -185,7 +185,7 @@ namespace quameVik.Device
                         iPhoneFileInfo fileInfo = null;
                         if (IsDirectoryByAFC(timeDirOnPhone, ref fileInfo))
                         {
-                            this.P4y1iUHMwh = fileInfo.st_birthtime;
+                            this.phoneTime = fileInfo.st_birthtime;
                         }
                     }
                 }
@@ -194,7 +194,7 @@ namespace quameVik.Device
                     Common.LogException(ex.ToString(), "PhoneTime");
                 }
 
-                return this.P4y1iUHMwh;
+                return this.phoneTime;
             }
         }
 
@@ -269,7 +269,7 @@ namespace quameVik.Device
 
                 var lastTime = DateTime.Now;
 
-                var byteArrayBuf = new byte[P8rsd25FPj + 1];
+                var byteArrayBuf = new byte[transferBufferSize + 1];
 
                 var arrayEof = new byte[4];
 
@@ -496,11 +496,11 @@ namespace quameVik.Device
         {
             var resultCode = 0;
 
-            resultCode = PushFile(wlWsHPDw7I, packagePath, pathOnPhone, eventDataTrans, isSync);
+            resultCode = PushFile(mobileAfcHandle, packagePath, pathOnPhone, eventDataTrans, isSync);
 
-            if (resultCode != 1 && resultCode != -2 && this.kA2s84qK5y == true)
+            if (resultCode != 1 && resultCode != -2 && this.isJailbroken == true)
             {
-                resultCode = PushFile(nVVsGYZcLy, packagePath, "/Documents" + pathOnPhone, eventDataTrans, isSync);
+                resultCode = PushFile(defaultAfcHandle, packagePath, "/Documents" + pathOnPhone, eventDataTrans, isSync);
             }
             return resultCode;
         }
@@ -522,7 +522,7 @@ namespace quameVik.Device
 
                 var lastTime = DateTime.Now;
 
-                var byteArrayBuf = new byte[P8rsd25FPj + 1];
+                var byteArrayBuf = new byte[transferBufferSize + 1];
 
                 var arrayEof = new byte[4];
 
@@ -745,7 +745,7 @@ namespace quameVik.Device
             try
             {
                 
-                var byteArrayBuf = new byte[1 + P8rsd25FPj];
+                var byteArrayBuf = new byte[1 + transferBufferSize];
 
                 var dataList = new List<byte>();
 
@@ -980,9 +980,9 @@ namespace quameVik.Device
         {
             var path = string.Empty;
 
-            if (this.OZQ1pg6vaJ.ContainsKey(bundleId))
+            if (this.containerPaths.ContainsKey(bundleId))
             {
-                path = this.OZQ1pg6vaJ[bundleId];
+                path = this.containerPaths[bundleId];
             }
             else
             {
@@ -994,7 +994,7 @@ namespace quameVik.Device
                     if (dictionary1.ContainsKey("Path"))
                     {
                         path = dictionary1["Path"].ToString();
-                        this.OZQ1pg6vaJ[bundleId] = path;
+                        this.containerPaths[bundleId] = path;
                     }
                 }
             }
@@ -1005,9 +1005,9 @@ namespace quameVik.Device
 
         public bool InstallApp(string inPackagePath, bool userInstall)
         {
-            if (this.J8d1Wy0dKJ != null)
+            if (this.installAppCallBack != null)
             {
-                this.J8d1Wy0dKJ(this, new InstallApplicationEventArgs(inPackagePath, userInstall));
+                this.installAppCallBack(this, new InstallApplicationEventArgs(inPackagePath, userInstall));
 
                 return true;
             }

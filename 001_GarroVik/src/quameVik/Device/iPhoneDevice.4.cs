@@ -197,7 +197,7 @@ namespace quameVik.Device
             int pStmt = 0;
             // Every installer command first opens a session. If that fails, false is returned with
             // LastErrMsg left unchanged. The session is closed before the result is handled.
-            if (!this.KHIrIBaT3F(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x215B2), ref pStmt, false))
+            if (!this.StartDeviceService(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x215B2), ref pStmt, false))
             {
                 return flag;
             }
@@ -205,12 +205,12 @@ namespace quameVik.Device
             Dictionary<object, object> dictionary = new Dictionary<object, object>();
             dictionary.Add(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x214F2), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x229E4));
             dictionary.Add(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x229FA), inBundleIdentifier);
-            flag = Convert.ToBoolean(this.fBj6grJihJ(pStmt, dictionary, null, ref num, ref str));
-            this.FqVrhDoO7u(ref pStmt);
+            flag = Convert.ToBoolean(this.SendInstallationProxyCommand(pStmt, dictionary, null, ref num, ref str));
+            this.StopDeviceService(ref pStmt);
             if (flag)
             {
                 // This runs only after a successful uninstall.
-                this.neEMUW7BUy(inBundleIdentifier);
+                this.OnAppUninstalled(inBundleIdentifier);
             }
             else
             {
@@ -229,7 +229,7 @@ namespace quameVik.Device
             // afterward is the one this request produces.
             this.RemoveArchive(bundleId);
             int pStmt = 0;
-            if (!this.KHIrIBaT3F(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x215B2), ref pStmt, false))
+            if (!this.StartDeviceService(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x215B2), ref pStmt, false))
             {
                 return flag;
             }
@@ -244,13 +244,13 @@ namespace quameVik.Device
                 dictionary.Add(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x229FA), bundleId);
                 dictionary.Add(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x219BA), dictionary2);
                 dictionary.Add(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x214F2), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22A60));
-                flag = Convert.ToBoolean(this.fBj6grJihJ(pStmt, dictionary, statusCallback, ref num, ref str));
+                flag = Convert.ToBoolean(this.SendInstallationProxyCommand(pStmt, dictionary, statusCallback, ref num, ref str));
             }
             catch (Exception)
             {
                 flag = false;
             }
-            this.FqVrhDoO7u(ref pStmt);
+            this.StopDeviceService(ref pStmt);
             return flag;
         }
 
@@ -423,7 +423,7 @@ namespace quameVik.Device
         {
             bool flag = false;
             int pStmt = 0;
-            if (!this.KHIrIBaT3F(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x215B2), ref pStmt, false))
+            if (!this.StartDeviceService(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x215B2), ref pStmt, false))
             {
                 return flag;
             }
@@ -434,12 +434,12 @@ namespace quameVik.Device
                 Dictionary<object, object> dictionary = new Dictionary<object, object>();
                 dictionary.Add(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x214F2), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22B16));
                 dictionary.Add(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x229FA), bundleId);
-                flag = Convert.ToBoolean(this.fBj6grJihJ(pStmt, dictionary, statusCallback, ref num, ref str));
+                flag = Convert.ToBoolean(this.SendInstallationProxyCommand(pStmt, dictionary, statusCallback, ref num, ref str));
             }
             catch (Exception)
             {
             }
-            this.FqVrhDoO7u(ref pStmt);
+            this.StopDeviceService(ref pStmt);
             return flag;
         }
 
@@ -504,9 +504,9 @@ namespace quameVik.Device
         {
             try
             {
-                if (((srcAddr != IntPtr.Zero) && (pUserInfo != IntPtr.Zero)) && this.nVr1O0u2F5.ContainsKey(pUserInfo))
+                if (((srcAddr != IntPtr.Zero) && (pUserInfo != IntPtr.Zero)) && this.transferProgress.ContainsKey(pUserInfo))
                 {
-                    DataTransferEventArgs e = this.nVr1O0u2F5[pUserInfo];
+                    DataTransferEventArgs e = this.transferProgress[pUserInfo];
                     DataTransferEventHandler handler = Marshal.GetDelegateForFunctionPointer(pUserInfo, typeof(DataTransferEventHandler)) as DataTransferEventHandler;
                     Dictionary<object, object> dictionary = CoreFoundation.ManagedTypeFromCFType(srcAddr) as Dictionary<object, object>;
                     if ((dictionary != null) && dictionary.ContainsKey(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x222FC)))
@@ -620,10 +620,10 @@ namespace quameVik.Device
                             ptr3 = CoreFoundation.StringToCFString(tempFilePath);
                             ptr4 = CoreFoundation.CFURLCreateWithString(IntPtr.Zero, ptr3, IntPtr.Zero);
                             ptr5 = CoreFoundation.CFDictionaryCreateMutable(IntPtr.Zero, 2, CoreFoundation.kCFTypeDictionaryKeyCallBacks, CoreFoundation.kCFTypeDictionaryValueCallBacks);
-                            CoreFoundation.k78nSADNrc(ptr5, CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22518)), CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22564)));
-                            CoreFoundation.k78nSADNrc(ptr5, CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22B72)), ptr4);
+                            CoreFoundation.CFDictionarySetValue(ptr5, CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22518)), CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22564)));
+                            CoreFoundation.CFDictionarySetValue(ptr5, CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(0x22B72)), ptr4);
                             AMDeviceProgressCallback pUserInfo = new AMDeviceProgressCallback(this.OnTransferProgress);
-                            flag = MobileDeviceNative.AMDeviceSecureInstallApplicationBundle(this.G12s016flK, source, ptr5, pUserInfo, IntPtr.Zero) == 0;
+                            flag = MobileDeviceNative.AMDeviceSecureInstallApplicationBundle(this.deviceHandle, source, ptr5, pUserInfo, IntPtr.Zero) == 0;
                         }
                     }
                 }

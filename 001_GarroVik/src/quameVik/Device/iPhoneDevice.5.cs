@@ -117,7 +117,7 @@ namespace quameVik.Device
 					// An empty identifier falls back to this device's own identifier.
 					identifier = Identifier;
 				}
-				if (StartService(StringTable.Get(146756), ref eio1rNOciA, false, new Dictionary<object, object>
+				if (StartService(StringTable.Get(146756), ref backupSocket, false, new Dictionary<object, object>
 				{
 					{
 						StringTable.Get(146722),
@@ -125,7 +125,7 @@ namespace quameVik.Device
 					}
 				}))
 				{
-					fromData = receive_message(eio1rNOciA);
+					fromData = receive_message(backupSocket);
 					if (fromData != null)
 					{
 						// 100 is the default passed to negotiation when the greeting carries no
@@ -144,12 +144,12 @@ namespace quameVik.Device
 								Common.GetInteger(list[2].ToString());
 							}
 						}
-						fromData = Mobilebackup2VersionNegotiate(eio1rNOciA, num);
+						fromData = Mobilebackup2VersionNegotiate(backupSocket, num);
 						if (fromData != null)
 						{
-							if (Mobilebackup2VersionExchange(eio1rNOciA))
+							if (Mobilebackup2VersionExchange(backupSocket))
 							{
-								result = Backup(eio1rNOciA, rootDir, processType, statusCallback, identifier, sourceIdentifier, options);
+								result = Backup(backupSocket, rootDir, processType, statusCallback, identifier, sourceIdentifier, options);
 							}
 							// For this backup type the app and package lists are written after the
 							// transfer, whether or not the transfer succeeded.
@@ -160,7 +160,7 @@ namespace quameVik.Device
 								ApplicationInformation(rootDir);
 								CheckDownloadingAssets(rootDir);
 							}
-							CloseSocket(ref eio1rNOciA);
+							CloseSocket(ref backupSocket);
 						}
 					}
 				}
@@ -168,12 +168,12 @@ namespace quameVik.Device
 				{
 					// When the service cannot start, the failure is reported through the callback
 					// instead of through the return value alone.
-					if (W4u1Zo0p2V == null)
+					if (backupRestoreArgs == null)
 					{
-						W4u1Zo0p2V = new BackupRestoreEventArgs();
+						backupRestoreArgs = new BackupRestoreEventArgs();
 					}
-					W4u1Zo0p2V.Command = processType.ToString();
-					W4u1Zo0p2V.ErrorMsg = StringTable.Get(146806);
+					backupRestoreArgs.Command = processType.ToString();
+					backupRestoreArgs.ErrorMsg = StringTable.Get(146806);
 					OnHandData(statusCallback);
 				}
 			}
@@ -291,16 +291,16 @@ namespace quameVik.Device
 		{
 			try
 			{
-				if (cpe1s1bfQN != null && cpe1s1bfQN.Count > 0)
+				if (backupFileSizes != null && backupFileSizes.Count > 0)
 				{
 					string path = Path.Combine(backupPath, StringTable.Get(147224));
 					StringBuilder stringBuilder = new StringBuilder();
-					foreach (string text in cpe1s1bfQN.Keys)
+					foreach (string text in backupFileSizes.Keys)
 					{
 						stringBuilder.AppendLine(string.Format(StringTable.Get(147268), text.Replace(backupPath, "").TrimStart(new char[]
 						{
 							Path.DirectorySeparatorChar
-						}), cpe1s1bfQN[text]));
+						}), backupFileSizes[text]));
 					}
 					try
 					{
@@ -344,7 +344,7 @@ namespace quameVik.Device
 							// The value goes through decimal first, so a number like "12.0"
 							// parses. The fraction is truncated by the cast to long.
 							value = (long)Convert.ToDecimal(array2[1]);
-							cpe1s1bfQN[key] = value;
+							backupFileSizes[key] = value;
 						}
 					}
 				}
@@ -393,8 +393,8 @@ namespace quameVik.Device
 				object deviceValue;
 				Dictionary<object, object> dictionary = new Dictionary<object, object>();
 				dictionary.Add(StringTable.Get(116010), GetDeviceValue(DeviceInfoKey.BuildVersion));
-				dictionary.Add(StringTable.Get(115864), NqOsNJmU5B);
-				dictionary.Add(StringTable.Get(115890), NqOsNJmU5B);
+				dictionary.Add(StringTable.Get(115864), deviceName);
+				dictionary.Add(StringTable.Get(115890), deviceName);
 				// Dictionary.Add throws on a duplicate key, so each key string used in this method
 				// must be distinct.
 				dictionary.Add(StringTable.Get(147558), Guid.NewGuid().ToString(StringTable.Get(53810)));
@@ -409,13 +409,13 @@ namespace quameVik.Device
 				{
 					dictionary.Add(StringTable.Get(147596), deviceValue.ToString());
 				}
-				dictionary.Add(StringTable.Get(116040), YcJsiYwQFj);
-				dictionary.Add(StringTable.Get(106674), FhOspJLLSc);
-				dictionary.Add(StringTable.Get(116068), oVCsMPyjgN);
+				dictionary.Add(StringTable.Get(116040), productType);
+				dictionary.Add(StringTable.Get(106674), productVersionText);
+				dictionary.Add(StringTable.Get(116068), serialNumber);
 				dictionary.Add(StringTable.Get(116098), Identifier);
 				dictionary.Add(StringTable.Get(147624), StringTable.Get(147650));
 				dictionary.Add(StringTable.Get(147666), GetDeviceValue(DeviceInfoKey.UniqueDeviceID));
-				MemoryStream memoryStream = ReadFileFromPhone(wlWsHPDw7I, StringTable.Get(147704), null);
+				MemoryStream memoryStream = ReadFileFromPhone(mobileAfcHandle, StringTable.Get(147704), null);
 				if (memoryStream != null)
 				{
 					dictionary.Add(StringTable.Get(147756), memoryStream.ToArray());
@@ -442,7 +442,7 @@ namespace quameVik.Device
 				for (int i = 0; i < array.Length; i++)
 				{
 					string text = StringTable.Get(148140) + array[i];
-					MemoryStream memoryStream2 = ReadFileFromPhone(wlWsHPDw7I, text, null);
+					MemoryStream memoryStream2 = ReadFileFromPhone(mobileAfcHandle, text, null);
 					if (memoryStream2 != null)
 					{
 						dictionary2.Add(array[i], memoryStream2.ToArray());
@@ -493,7 +493,7 @@ namespace quameVik.Device
 				// The delegate is held in a local only for the duration of the native call, which
 				// is synchronous here.
 				MobileBackup2.BackupNotify func = new MobileBackup2.BackupNotify(NotifyBackupProcess);
-				W4u1Zo0p2V = new BackupRestoreEventArgs();
+				backupRestoreArgs = new BackupRestoreEventArgs();
 				kAMDError kAMDError = (kAMDError)Native_MobileBackupV2.Back_Up(tStrPath, tStrSourceUUID, ptr, IntPtr.Zero, func, IntPtr.Zero);
 				result = Convert.ToBoolean((kAMDError == kAMDError.kAMDSuccess) ? 1 : 0);
 				if (kAMDError != kAMDError.kAMDSuccess)
@@ -505,15 +505,15 @@ namespace quameVik.Device
 			{
 				Common.LogException(e.ToString(), StringTable.Get(148410));
 			}
-			W4u1Zo0p2V.Completed = true;
-			OnHandData(WM511Uk13t);
+			backupRestoreArgs.Completed = true;
+			OnHandData(backupRestoreHandler);
 			return result;
 		}
 
 		private void NotifyBackupProcess(IntPtr client, int progress, IntPtr data)
 		{
-			W4u1Zo0p2V.Progress = progress;
-			OnHandData(WM511Uk13t);
+			backupRestoreArgs.Progress = progress;
+			OnHandData(backupRestoreHandler);
 		}
 
 		/// <summary>
@@ -522,18 +522,18 @@ namespace quameVik.Device
 		/// </summary>
 		public void mb2_SvrClose()
 		{
-			if (W4u1Zo0p2V != null)
+			if (backupRestoreArgs != null)
 			{
-				W4u1Zo0p2V.Cancel = true;
+				backupRestoreArgs.Cancel = true;
 			}
-			if (eio1rNOciA > 0)
+			if (backupSocket > 0)
 			{
-				CloseSocket(ref eio1rNOciA);
+				CloseSocket(ref backupSocket);
 			}
-			if (W4u1Zo0p2V != null && !W4u1Zo0p2V.Completed)
+			if (backupRestoreArgs != null && !backupRestoreArgs.Completed)
 			{
-				W4u1Zo0p2V.Completed = true;
-				OnHandData(WM511Uk13t);
+				backupRestoreArgs.Completed = true;
+				OnHandData(backupRestoreHandler);
 			}
 		}
 
@@ -563,10 +563,10 @@ namespace quameVik.Device
 				string text = Path.Combine(strBackupFolder, StringTable.Get(109256));
 				if (CreateInfoPlist(text))
 				{
-					WM511Uk13t = statusCallback;
+					backupRestoreHandler = statusCallback;
 					// Clears the recorded app map so the lists written after this backup reflect
 					// only this run.
-					cpe1s1bfQN.Clear();
+					backupFileSizes.Clear();
 					if (mb2_CheckUseSystemBackup())
 					{
 						result = backupIosBySystem(text);

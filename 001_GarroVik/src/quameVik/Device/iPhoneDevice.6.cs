@@ -45,13 +45,13 @@ namespace quameVik.Device
                         }
                     }
                     //删除上次备份时解密形成的文件
-                    jKG1UKCbUe = new Thread(mb2_Delete_Decrypted);
-                    jKG1UKCbUe.IsBackground = true;
-                    jKG1UKCbUe.Start(strBackupFolder);
+                    backupThread = new Thread(mb2_Delete_Decrypted);
+                    backupThread.IsBackground = true;
+                    backupThread.Start(strBackupFolder);
 
                     // This polls once a second, so the caller is blocked until the delete thread
                     // has finished.
-                    while (!Utility.CheckThreadIsStop(jKG1UKCbUe))
+                    while (!Utility.CheckThreadIsStop(backupThread))
                     {
                         Utility.WaitSeconds(1);
                     }
@@ -206,37 +206,37 @@ namespace quameVik.Device
         }
         private void HandleProgress(BackupRestoreHandler statusCallback)
         {
-            TimeSpan itv = DateTime.Now.Subtract(AgS1AIseQU);
+            TimeSpan itv = DateTime.Now.Subtract(lastProgressTime);
             // Progress is reported when at least 1 s has passed and the percent changed, or every
             // 60 s regardless, or whenever progress is 100.
-            if ((itv.TotalSeconds >= 1 && U421zgAP6M != W4u1Zo0p2V.Progress) ||
-               (itv.TotalSeconds >= 60) || (W4u1Zo0p2V.Progress == 100))
+            if ((itv.TotalSeconds >= 1 && lastProgress != backupRestoreArgs.Progress) ||
+               (itv.TotalSeconds >= 60) || (backupRestoreArgs.Progress == 100))
             {
                 long dataSize = 0;
-                if (W4u1Zo0p2V.ProgressType == ProgressType.DownloadFileToPC)
+                if (backupRestoreArgs.ProgressType == ProgressType.DownloadFileToPC)
                 {
-                    dataSize = W4u1Zo0p2V.GetChangedDataSize();
+                    dataSize = backupRestoreArgs.GetChangedDataSize();
                 }
-                else if (W4u1Zo0p2V.ProgressType == ProgressType.UploadFileToPhone)
+                else if (backupRestoreArgs.ProgressType == ProgressType.UploadFileToPhone)
                 {
-                    dataSize = W4u1Zo0p2V.GetTotalDataSize();
+                    dataSize = backupRestoreArgs.GetTotalDataSize();
                 }
 
-                // Ssq1nNeqmB holds the byte count from the last report, so the speed covers only
+                // lastProgressBytes holds the byte count from the last report, so the speed covers only
                 // the span since then. For example, 5 MB more after 2 s shows 2.5 MB/s.
-                long movedSizeBytes = dataSize - Ssq1nNeqmB;
-                W4u1Zo0p2V.Speed = Utility.FormatFileSize(Convert.ToInt64(itv.TotalSeconds > 0 ? movedSizeBytes / itv.TotalSeconds : 0)) + "/s";
-                Ssq1nNeqmB = dataSize;
+                long movedSizeBytes = dataSize - lastProgressBytes;
+                backupRestoreArgs.Speed = Utility.FormatFileSize(Convert.ToInt64(itv.TotalSeconds > 0 ? movedSizeBytes / itv.TotalSeconds : 0)) + "/s";
+                lastProgressBytes = dataSize;
 
-                AgS1AIseQU = DateTime.Now;
-                U421zgAP6M = W4u1Zo0p2V.Progress;
+                lastProgressTime = DateTime.Now;
+                lastProgress = backupRestoreArgs.Progress;
                 if (statusCallback != null)
                 {
-                    statusCallback(W4u1Zo0p2V);
+                    statusCallback(backupRestoreArgs);
                 }
                 else
                 {
-                    Console.WriteLine("HandleProgress::" + System.Convert.ToInt32(W4u1Zo0p2V.Progress));
+                    Console.WriteLine("HandleProgress::" + System.Convert.ToInt32(backupRestoreArgs.Progress));
                 }
             }
         }
@@ -269,7 +269,7 @@ namespace quameVik.Device
                 // returned without running the backup command.
                 if (RenameBackupFiles(infoPath))
                 {
-                    cpe1s1bfQN.Clear();
+                    backupFileSizes.Clear();
 
                     if (bType == BackupType.Backup_Weixin)
                     {
@@ -328,9 +328,9 @@ namespace quameVik.Device
         private static Dictionary<string, string> GetClassKeyHash()
         {
             // The map is built once and cached for the life of the process.
-            if (TnGsViglLP == null)
+            if (classKeyHash == null)
             {
-                TnGsViglLP = new Dictionary<string, string>();
+                classKeyHash = new Dictionary<string, string>();
                 List<string> domins = new List<string>();
                 List<string> pathLists = new List<string>();
                 domins.Add("HomeDomain");
@@ -348,11 +348,11 @@ namespace quameVik.Device
                         // hash names the file inside the backup folder.
                         string temp = string.Format("{0}-{1}", dom, path);
                         byte[] tempBuff = sha1.ComputeHash(Encoding.UTF8.GetBytes(temp));
-                        TnGsViglLP[Common.ToHexString(tempBuff)] = Path.GetFileName(path);
+                        classKeyHash[Common.ToHexString(tempBuff)] = Path.GetFileName(path);
                     }
                 }
             }
-            return TnGsViglLP;
+            return classKeyHash;
         }
         /// <summary>
         /// 迈布解密取消

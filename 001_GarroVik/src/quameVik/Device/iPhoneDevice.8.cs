@@ -11,13 +11,13 @@ namespace quameVik.Device
     {
         private void InternalAboutSetDeviceColor()
         {
-            mWCUVeBXcs = Convert.ToString(GetDeviceValue(DeviceInfoKey.DeviceColor));
-            gLYUBVl1To = Convert.ToString(GetDeviceValue(DeviceInfoKey.DeviceEnclosureColor));
+            deviceColor = Convert.ToString(GetDeviceValue(DeviceInfoKey.DeviceColor));
+            deviceEnclosureColor = Convert.ToString(GetDeviceValue(DeviceInfoKey.DeviceEnclosureColor));
 
             int iOSIntMajor = 0;
             // The product type is stripped of "iPhone", "s" and "Fool" and then split on the
             // comma. For example, "iPhone10,3" becomes "10" and "3", which gives a major of 10.
-            string[] arrValue = this.YcJsiYwQFj
+            string[] arrValue = this.productType
                 .Replace("iPhone", "")
                 .Replace("s", "")
                 .Replace("Fool", "")
@@ -33,27 +33,27 @@ namespace quameVik.Device
             // logged here.
             if (iOSIntMajor >= 10)
             {
-                var color = $"strProductType→{this.YcJsiYwQFj.PadRight(11,' ')}strDeviceColor→{this.mWCUVeBXcs}strDeviceEnclosureColor→{this.gLYUBVl1To}";
+                var color = $"strProductType→{this.productType.PadRight(11,' ')}strDeviceColor→{this.deviceColor}strDeviceEnclosureColor→{this.deviceEnclosureColor}";
                 Common.LogException(color);
             }
             // The enclosure colour is checked first. The device colour is used only inside some
             // cases and as the fallback further down.
-            if (!string.IsNullOrEmpty(gLYUBVl1To))
+            if (!string.IsNullOrEmpty(deviceEnclosureColor))
             {
-                var tmpDeviceEnclosureColor = gLYUBVl1To;
+                var tmpDeviceEnclosureColor = deviceEnclosureColor;
                 switch (tmpDeviceEnclosureColor)
                 {
                     case "1":
                         {
                             // For enclosure "1", Black is chosen only when the device colour is
                             // "2". Any other device colour, including an empty one, gives White.
-                            if (this.mWCUVeBXcs == "2")
+                            if (this.deviceColor == "2")
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Black;
+                                colorVariation = PHBDeviceColorVariation.Black;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.White;
+                                colorVariation = PHBDeviceColorVariation.White;
                             }
                             break;
                         }
@@ -61,13 +61,13 @@ namespace quameVik.Device
                         {
                             // This mirrors the case above: enclosure "2" gives White only when the
                             // device colour is "1", and Black otherwise.
-                            if (this.mWCUVeBXcs == "1")
+                            if (this.deviceColor == "1")
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.White;
+                                colorVariation = PHBDeviceColorVariation.White;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Black;
+                                colorVariation = PHBDeviceColorVariation.Black;
                             }
                             break;
                         }
@@ -78,15 +78,15 @@ namespace quameVik.Device
                             // failed, gives SpaceGray.
                             if (iOSIntMajor >= 14)
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Midnight;
+                                colorVariation = PHBDeviceColorVariation.Midnight;
                             }
                             else if (iOSIntMajor == 12 || iOSIntMajor == 13 || iOSIntMajor == 9)
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Black;
+                                colorVariation = PHBDeviceColorVariation.Black;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.SpaceGray;
+                                colorVariation = PHBDeviceColorVariation.SpaceGray;
                             }
                             break;
                         }
@@ -94,17 +94,17 @@ namespace quameVik.Device
                         {
                             // The prefix checks run in order and the first match wins. Product
                             // types that are neither "iPhone6..." nor "iPad..." get SpaceGray.
-                            if (this.YcJsiYwQFj.StartsWith("iPhone6", StringComparison.OrdinalIgnoreCase))
+                            if (this.productType.StartsWith("iPhone6", StringComparison.OrdinalIgnoreCase))
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Black;
+                                colorVariation = PHBDeviceColorVariation.Black;
                             }
-                            else if (this.YcJsiYwQFj.StartsWith("iPad", StringComparison.OrdinalIgnoreCase))
+                            else if (this.productType.StartsWith("iPad", StringComparison.OrdinalIgnoreCase))
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Blue;
+                                colorVariation = PHBDeviceColorVariation.Blue;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.SpaceGray;
+                                colorVariation = PHBDeviceColorVariation.SpaceGray;
                             }
 
                             break;
@@ -114,17 +114,17 @@ namespace quameVik.Device
                         {
                             // "iPhone4,1" is tested before the device colour, so that model always
                             // gets White whatever the device colour is.
-                            if (this.YcJsiYwQFj.StartsWith("iPhone4,1", StringComparison.OrdinalIgnoreCase))
+                            if (this.productType.StartsWith("iPhone4,1", StringComparison.OrdinalIgnoreCase))
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.White;
+                                colorVariation = PHBDeviceColorVariation.White;
                             }
-                            else if (this.mWCUVeBXcs == "2")
+                            else if (this.deviceColor == "2")
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Black;
+                                colorVariation = PHBDeviceColorVariation.Black;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Silver;
+                                colorVariation = PHBDeviceColorVariation.Silver;
                             }
                             break;
                         }
@@ -132,37 +132,37 @@ namespace quameVik.Device
                     case "EnclosureColor03":
                     case "EnclosureColor04":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Red;
+                            colorVariation = PHBDeviceColorVariation.Red;
                             break;
                         }
                     case "EnclosureColor05":
                     case "EnclosureColor06":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Yellow;
+                            colorVariation = PHBDeviceColorVariation.Yellow;
                             break;
                         }
                     case "EnclosureColor07":
                     case "EnclosureColor08":
                     case "EnclosureColor09":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Blue;
+                            colorVariation = PHBDeviceColorVariation.Blue;
                             break;
                         }
                     case "EnclosureColor10":
                     case "EnclosureColor11":
                     case "EnclosureColor12":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Pink;
+                            colorVariation = PHBDeviceColorVariation.Pink;
                             break;
                         }
                     case "3602527":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.White;
+                            colorVariation = PHBDeviceColorVariation.White;
                             break;
                         }
                     case "3797433":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Green;
+                            colorVariation = PHBDeviceColorVariation.Green;
                             break;
                         }
                     case "EnclosureColor13":
@@ -171,14 +171,14 @@ namespace quameVik.Device
                     case "EnclosureColor16":
                     case "EnclosureColor17":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.SpaceGray;
+                            colorVariation = PHBDeviceColorVariation.SpaceGray;
                             break;
                         }
                     case "EnclosureColor18":
                     case "EnclosureColor19":
                     case "EnclosureColor20":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Silver;
+                            colorVariation = PHBDeviceColorVariation.Silver;
                             break;
                         }
                     case "3861221":
@@ -190,17 +190,17 @@ namespace quameVik.Device
                         {
                             // For this group, "iPhone4,1" gets Yellow and "iPhone10..." gets
                             // Purple. Every other product type gets Gold.
-                            if (this.YcJsiYwQFj.StartsWith("iPhone4,1", StringComparison.OrdinalIgnoreCase))
+                            if (this.productType.StartsWith("iPhone4,1", StringComparison.OrdinalIgnoreCase))
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Yellow;
+                                colorVariation = PHBDeviceColorVariation.Yellow;
                             }
-                            else if (this.YcJsiYwQFj.StartsWith("iPhone10", StringComparison.OrdinalIgnoreCase))
+                            else if (this.productType.StartsWith("iPhone10", StringComparison.OrdinalIgnoreCase))
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Purple;
+                                colorVariation = PHBDeviceColorVariation.Purple;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Gold;
+                                colorVariation = PHBDeviceColorVariation.Gold;
                             }
                             break;
                         }
@@ -210,42 +210,42 @@ namespace quameVik.Device
                         {
                             // The "iPhone12" prefix wins over the device colour check. After that,
                             // the device colour "3947579" selects Gold over Rose.
-                            if (this.YcJsiYwQFj.StartsWith("iPhone12", StringComparison.OrdinalIgnoreCase))
+                            if (this.productType.StartsWith("iPhone12", StringComparison.OrdinalIgnoreCase))
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.StarLight;
+                                colorVariation = PHBDeviceColorVariation.StarLight;
                             }
-                            else if (mWCUVeBXcs == "3947579")
+                            else if (deviceColor == "3947579")
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Gold;
+                                colorVariation = PHBDeviceColorVariation.Gold;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Rose;
+                                colorVariation = PHBDeviceColorVariation.Rose;
                             }
                             break;
                         }
                     case "3್852254102":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.LightBlack;
+                            colorVariation = PHBDeviceColorVariation.LightBlack;
                             break;
                         }
                     case "3911274":
                         {
                             // The trailing comma limits the match to model major 5. For example,
                             // "iPhone50,1" would not match.
-                            if (this.YcJsiYwQFj.StartsWith("iPhone5,", StringComparison.OrdinalIgnoreCase))
+                            if (this.productType.StartsWith("iPhone5,", StringComparison.OrdinalIgnoreCase))
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Coral;
+                                colorVariation = PHBDeviceColorVariation.Coral;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.PacificBlue;
+                                colorVariation = PHBDeviceColorVariation.PacificBlue;
                             }
                             break;
                         }
                     case "4024277234":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Purple;
+                            colorVariation = PHBDeviceColorVariation.Purple;
                             break;
                         }
                     case "3546781765":
@@ -254,11 +254,11 @@ namespace quameVik.Device
                             // parse (major 0) always gets DarkGreen.
                             if (iOSIntMajor >= 12)
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.Green;
+                                colorVariation = PHBDeviceColorVariation.Green;
                             }
                             else
                             {
-                                RZVsF2RtBM = PHBDeviceColorVariation.DarkGreen;
+                                colorVariation = PHBDeviceColorVariation.DarkGreen;
                             }
                             break;
                         }
@@ -266,37 +266,37 @@ namespace quameVik.Device
                     // was, so the device-colour fallback below can still set it.
                     default:
                         {
-                            Common.LogException($"color→{mWCUVeBXcs}colorWirelss→{gLYUBVl1To}");
+                            Common.LogException($"color→{deviceColor}colorWirelss→{deviceEnclosureColor}");
                             break;
                         }
                 }
             }
             // This fallback runs only when no enclosure case changed the variation from Unknown
             // and a device colour was reported.
-            if (RZVsF2RtBM == PHBDeviceColorVariation.Unknown && !string.IsNullOrEmpty(mWCUVeBXcs))
+            if (colorVariation == PHBDeviceColorVariation.Unknown && !string.IsNullOrEmpty(deviceColor))
             {
-                var tmpDeviceColor = mWCUVeBXcs;
+                var tmpDeviceColor = deviceColor;
                 switch (tmpDeviceColor)
                 {
                     case "1":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.White;
+                            colorVariation = PHBDeviceColorVariation.White;
                             break;
                         }
                     case "4":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Silver;
+                            colorVariation = PHBDeviceColorVariation.Silver;
                             break;
                         }
                     case "2":
                         {
-                            RZVsF2RtBM = PHBDeviceColorVariation.Black;
+                            colorVariation = PHBDeviceColorVariation.Black;
                             break;
                         }
                     default:
                         {
                             // Any other device colour leaves the variation explicitly Unknown.
-                            RZVsF2RtBM = PHBDeviceColorVariation.Unknown;
+                            colorVariation = PHBDeviceColorVariation.Unknown;
                             break;
                         }
                 }
@@ -305,10 +305,10 @@ namespace quameVik.Device
             // above.
             string tmpColor = string.Format(
                 "Vendor(M.Data.Win.Device) Device 型号：{0}|Type：{1}|颜色：{2}|Color：{3}|WifiColor：",
-                 SummaryInfo.FormatProduct(this.YcJsiYwQFj),
-                this.mWCUVeBXcs,
-                this.gLYUBVl1To,
-                this.RZVsF2RtBM.ToString());
+                 SummaryInfo.FormatProduct(this.productType),
+                this.deviceColor,
+                this.deviceEnclosureColor,
+                this.colorVariation.ToString());
             Console.WriteLine(tmpColor);
             Common.LogException(tmpColor);
         }
@@ -346,7 +346,7 @@ namespace quameVik.Device
 
         public kAMDError ConnectError {
             get {
-                return JT9UFRBVgl;
+                return lastError;
             }
         }
         /// <summary>
@@ -369,7 +369,7 @@ namespace quameVik.Device
                     int intSocketNumber = 0;
                     // The table entry is found by its handle value, not its key. Only keys above 0
                     // are removed; if no entry matches, the table is unchanged.
-                    foreach (var item in O6Cs7khYJe)
+                    foreach (var item in serviceHandles)
                     {
                         if ((nint)item.Value == afcHandle)
                         {
@@ -379,7 +379,7 @@ namespace quameVik.Device
                     }
                     if (intSocketNumber > 0)
                     {
-                        O6Cs7khYJe.Remove(intSocketNumber);
+                        serviceHandles.Remove(intSocketNumber);
                     }
                 }
 
@@ -409,7 +409,7 @@ namespace quameVik.Device
                     // The host is marked as trusted on Wi-Fi connections, and on cable only when
                     // the lockdown object uses pair-file trust.
                     if (lockdown != null
-                        && (DP6sluOpgr == ConnectMode.WIFI || lockdown.UsePairFileTrust())
+                        && (connectMode == ConnectMode.WIFI || lockdown.UsePairFileTrust())
                         )
                     {
                         MobileDeviceMethod.lockdownSetTrusted(ioHandle, lockdown.PairRecordplistTrustHost());
@@ -417,7 +417,7 @@ namespace quameVik.Device
 
                     if (blnInclude)
                     {
-                        O6Cs7khYJe[inSocket] = ioHandle;
+                        serviceHandles[inSocket] = ioHandle;
                     }
                 }
             }
@@ -433,7 +433,7 @@ namespace quameVik.Device
         {
             // A socket that is already open means this ran before, so the services are not started
             // a second time.
-            if (this.ri9sJW2UQ1 > 0)
+            if (this.defaultAfcSocket > 0)
             {
                 return;
             }
@@ -447,29 +447,29 @@ namespace quameVik.Device
                 {
                     // The icon state is kept as plist text. The check for "ActiveBlacklistedApp"
                     // below reads this text.
-                    this.dBPs51JRNs = CoreFoundation.CreatePlistString(objIconState);
+                    this.iconStatePlist = CoreFoundation.CreatePlistString(objIconState);
                 }
             }
-            if (StartServiceSocket("com.apple.afc", ref ri9sJW2UQ1, false))
+            if (StartServiceSocket("com.apple.afc", ref defaultAfcSocket, false))
             {
                 // When the file service starts, the flag is set to 1 and the connection is
                 // registered in the socket table.
-                kA2s84qK5y = true;
-                MULsQ9F1es = 1;
-                nVVsGYZcLy = OpenAFCConnection(ri9sJW2UQ1, true);
+                isJailbroken = true;
+                installCydia = 1;
+                defaultAfcHandle = OpenAFCConnection(defaultAfcSocket, true);
             }
             else
             {
-                kA2s84qK5y = false;
+                isJailbroken = false;
                 // When the file service fails to start, the flag is still 1 if the icon state
                 // reports "ActiveBlacklistedApp", and 0 otherwise.
-                if (dBPs51JRNs.Contains("ActiveBlacklistedApp"))
+                if (iconStatePlist.Contains("ActiveBlacklistedApp"))
                 {
-                    MULsQ9F1es = 1;
+                    installCydia = 1;
                 }
                 else
                 {
-                    MULsQ9F1es = 0;
+                    installCydia = 0;
                 }
             }
         }
@@ -478,14 +478,14 @@ namespace quameVik.Device
         {
             // Returns early once the second file-service socket is open, so repeated connects
             // reuse it.
-            if (this.F9LsK53gEu > 0)
+            if (this.mobileAfcSocket > 0)
             {
                 return;
             }
 
-            if (StartServiceSocket("com.apple.afc", ref F9LsK53gEu, false))
+            if (StartServiceSocket("com.apple.afc", ref mobileAfcSocket, false))
             {
-                wlWsHPDw7I = OpenAFCConnection(F9LsK53gEu, true);
+                mobileAfcHandle = OpenAFCConnection(mobileAfcSocket, true);
             }
         }
 
@@ -512,11 +512,11 @@ namespace quameVik.Device
             {
                 currentVersion = new Version("12.2.0");
             }
-            else if (OSHelper.OverWin7 && YcJsiYwQFj.StartsWith("iPhone4,1", StringComparison.OrdinalIgnoreCase))
+            else if (OSHelper.OverWin7 && productType.StartsWith("iPhone4,1", StringComparison.OrdinalIgnoreCase))
             {
                 currentVersion = new Version("12.0.1");
             }
-            else if (OSHelper.OverWin7 && YcJsiYwQFj.StartsWith("iPhone5,", StringComparison.OrdinalIgnoreCase))
+            else if (OSHelper.OverWin7 && productType.StartsWith("iPhone5,", StringComparison.OrdinalIgnoreCase))
             {
                 currentVersion = new Version("12.2.1");
             }
@@ -555,13 +555,13 @@ namespace quameVik.Device
                 {
                     // The stored error is cleared on each pass, so a failure left over from the
                     // first attempt is not reported later.
-                    this.JT9UFRBVgl = kAMDError.kAMDSuccess;
+                    this.lastError = kAMDError.kAMDSuccess;
                     error = this.Connect();
                     if (error != kAMDError.kAMDSuccess)
                     {
                         return success;
                     }
-                    T1BsDtWc1x = true;
+                    isSessionStarted = true;
 
                     InternalAboutInitDeviceInfo();
 
@@ -569,8 +569,8 @@ namespace quameVik.Device
                     // kAMDiTunesVersionTooLow as the reported error.
                     if (blnIOS12AbovevOS())
                     {
-                        this.JT9UFRBVgl = kAMDError.kAMDiTunesVersionTooLow;
-                        T1BsDtWc1x = false;
+                        this.lastError = kAMDError.kAMDiTunesVersionTooLow;
+                        isSessionStarted = false;
                         this.Disconnect();
                         return success;
                     }
@@ -581,7 +581,7 @@ namespace quameVik.Device
                     // When the transaction cannot begin, one recovery step is tried: set
                     // ActivationState if fP1suh8Iii holds, otherwise stop the session. If that
                     // step also fails, the error is recorded and the session is treated as failed.
-                    error = (kAMDError)MobileDeviceMethod.TransactionBegin(G12s016flK);
+                    error = (kAMDError)MobileDeviceMethod.TransactionBegin(deviceHandle);
                     if (error != kAMDError.kAMDSuccess)
                     {
                         if (fP1suh8Iii)
@@ -591,16 +591,16 @@ namespace quameVik.Device
 
                             nint ptrHostAttachedInfo = CoreFoundation.CFTypeFromManagedType(hostTmp);
 
-                            error = (kAMDError)MobileDeviceMethod.lockdownSetValue(G12s016flK,
+                            error = (kAMDError)MobileDeviceMethod.lockdownSetValue(deviceHandle,
                                      ptrHostAttachedInfo);
                         }
                         else
                         {
-                            error = (kAMDError)MobileDeviceMethod.lockdownStopSession(G12s016flK);
+                            error = (kAMDError)MobileDeviceMethod.lockdownStopSession(deviceHandle);
                         }
                         if (error != kAMDError.kAMDSuccess)
                         {
-                            this.JT9UFRBVgl = error;
+                            this.lastError = error;
                             blnSessionFailed = true;
                             break;
                         }
@@ -609,7 +609,7 @@ namespace quameVik.Device
 
                     // The flag is cleared before the session starts. It is set again only at the
                     // top of a retry pass.
-                    T1BsDtWc1x = false;
+                    isSessionStarted = false;
                     error = this.StartSession(false);
                     if (error != kAMDError.kAMDSuccess)
                     {
@@ -618,13 +618,13 @@ namespace quameVik.Device
                     }
                     DetermineDeviceTypeEx();
 
-                    if (DP6sluOpgr == ConnectMode.WIFI)
+                    if (connectMode == ConnectMode.WIFI)
                     {
                         // The heartbeat runs only on Wi-Fi. It is a background thread, so it does
                         // not keep the process alive on exit.
-                        BGJUvQKc9Z = new Thread(new ThreadStart(this.heartbeatThreadProc));
-                        BGJUvQKc9Z.IsBackground = true;
-                        BGJUvQKc9Z.Start();
+                        heartbeatThread = new Thread(new ThreadStart(this.heartbeatThreadProc));
+                        heartbeatThread.IsBackground = true;
+                        heartbeatThread.Start();
                     }
 
 
@@ -633,10 +633,10 @@ namespace quameVik.Device
 
                     // The iPad check is case-insensitive because the product type is lower-cased
                     // first.
-                    ferUbslXsH = new iPhonePath(this, this.wVOsnTigx9, kA2s84qK5y,
-                        Convert.ToBoolean(YcJsiYwQFj.ToLower().Contains("ipad")));
+                    devicePath = new iPhonePath(this, this.versionNumber, isJailbroken,
+                        Convert.ToBoolean(productType.ToLower().Contains("ipad")));
 
-                    if (F9LsK53gEu > 0 || blnTmp == true)
+                    if (mobileAfcSocket > 0 || blnTmp == true)
                     {
                         break;
                     }
@@ -658,27 +658,27 @@ namespace quameVik.Device
                             CoreFoundation.StringToCFString("DiagnosticsRelay"));
                         MobileDeviceMethod.lockdown_goodbye(ypUsPJsiDj,
                             CoreFoundation.StringToCFString("Goodbye"));
-                        ttVUXI3xJK = new kAMDSubscriptionCallback(connectionCallback);
+                        subscriptionCallback = new kAMDSubscriptionCallback(connectionCallback);
                         MobileDeviceMethod.RemoveDeviceCallback(ypUsPJsiDj,
-                            ttVUXI3xJK, nint.Zero);
+                            subscriptionCallback, nint.Zero);
                     }
 
                     error = (kAMDError)MobileDeviceMethod.TransactionEnd(nint.Zero);
-                    this.fMIsvruteG = true;
+                    this.isConnected = true;
                     success = true;
                     //代码优雅的退出
                     this.StopSession();
                 }
 
                 //代码优雅的退出
-                T1BsDtWc1x = false;
+                isSessionStarted = false;
                 // Disconnect runs on both the success and the failure path.
                 this.Disconnect();
                 // If the first file connection was never opened, the handle from the second file
                 // service is used in its place.
-                if (this.nVVsGYZcLy == nint.Zero)
+                if (this.defaultAfcHandle == nint.Zero)
                 {
-                    this.nVVsGYZcLy = wlWsHPDw7I;
+                    this.defaultAfcHandle = mobileAfcHandle;
                 }
             }
             catch (Exception exp)

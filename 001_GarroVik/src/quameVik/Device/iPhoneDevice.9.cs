@@ -13,14 +13,14 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return G12s016flK;
+				return deviceHandle;
 			}
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
 		internal nint GetDefaultAfcHandle()
 		{
-			return nVVsGYZcLy;
+			return defaultAfcHandle;
 		}
 		//	当前设备对应的 OpenUDID（如果有）
 
@@ -29,11 +29,11 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return RicUejGPe1;
+				return zjOpenUdid;
 			}
 			set
 			{
-				RicUejGPe1 = value;
+				zjOpenUdid = value;
 			}
 		}	
 		
@@ -42,11 +42,11 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return TTbUTR626q;
+				return zjIdfv;
 			}
 			set
 			{
-				TTbUTR626q = value;
+				zjIdfv = value;
 			}
 		}
 		
@@ -55,11 +55,11 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return UNNUH5gX1Y;
+				return zjIdfa;
 			}
 			set
 			{
-				UNNUH5gX1Y = value;
+				zjIdfa = value;
 			}
 		}
 		
@@ -67,7 +67,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return gLYUBVl1To;
+				return deviceEnclosureColor;
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return dBPs51JRNs;
+				return iconStatePlist;
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return AK5sCGbJF1;
+				return originalDeviceName;
 			}
 		}
 		//	返回设备空间相关信息的集合
@@ -93,7 +93,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return oEZsXIL44h;
+				return capacitySizes;
 			}
 		}
 		//	返回设备空间数量相关信息的集合
@@ -101,7 +101,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return J2dsbsQpUr;
+				return capacityCounts;
 			}
 		}
 		/// <summary>
@@ -113,44 +113,44 @@ namespace quameVik.Device
 		{
 			get
 			{
-				if (jWlUScW0Kf == null)
+				if (imagePathEx == null)
 				{
-					jWlUScW0Kf = string.Empty;
+					imagePathEx = string.Empty;
 					string text = ProductType.ToLower();
 					if (text.StartsWith(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(114626)))
 					{
 						if (Convert.ToInt32(quameVik.CoreFoundation.Common.GetDigit(text.Replace(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(114626), "").Replace(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(24122), ""))) >= 31)
 						{
-							jWlUScW0Kf = global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157556);
+							imagePathEx = global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157556);
 						}
 					}
 					else if (text.StartsWith(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(62830)))
 					{
 						if (Convert.ToInt32(quameVik.CoreFoundation.Common.GetDigit(text.Replace(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(62830), "").Replace(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(24122), ""))) >= 31)
 						{
-							jWlUScW0Kf = global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157556);
+							imagePathEx = global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157556);
 						}
 					}
 					else if (text.StartsWith(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(113340)) && Convert.ToInt32(quameVik.CoreFoundation.Common.GetDigit(text.Replace(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(113340), "").Replace(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(24122), ""))) >= 41)
 					{
-						jWlUScW0Kf = global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157556);
+						imagePathEx = global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157556);
 					}
 				}
-				return jWlUScW0Kf;
+				return imagePathEx;
 			}
 		}
 		public quameVik.CoreFoundation.ConnectMode ConnectMode
 		{
 			get
 			{
-				return DP6sluOpgr;
+				return connectMode;
 			}
 		}
 		public bool iTunes82
 		{
 			get
 			{
-				return sTps366MAn;
+				return isITunes82;
 			}
 		}
 
@@ -158,7 +158,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return Convert.ToBoolean(MULsQ9F1es);				
+				return Convert.ToBoolean(installCydia);				
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return AxAsjWl2GI;
+				return atHostMessage;
 			}
 		}
 
@@ -176,7 +176,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return nVVsGYZcLy;
+				return defaultAfcHandle;
 			}
 		}
 		
@@ -185,7 +185,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return wlWsHPDw7I;
+				return mobileAfcHandle;
 			}
 		}
 
@@ -194,7 +194,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return  ferUbslXsH;
+				return  devicePath;
 			}
 		}
 
@@ -212,7 +212,7 @@ namespace quameVik.Device
 					// are closed.
 					AuthorizeHelper.GetInstance(this).CancelAuthorize();
 					this.hQF1Tu3Qir();
-					foreach (KeyValuePair<int, nint> keyValuePair in this.O6Cs7khYJe)
+					foreach (KeyValuePair<int, nint> keyValuePair in this.serviceHandles)
 					{
 						nint fFC = keyValuePair.Value;
 						int num = keyValuePair.Key;
@@ -221,37 +221,37 @@ namespace quameVik.Device
 						this.CloseAFCConnection(ref fFC, false);
 						this.StopDeviceService(ref num);
 					}
-					foreach (Fm7coeCbFZ4fDhAsFfb.IGxg6bCH0GXCr0kE1Dv current in this.xQGsyS6eBw.Values)
+					foreach (HouseArrestService current in this.houseArrestServices.Values)
 					{
-						this.CloseAFCConnection(ref current.LSA5IVbNyx, false);
-						this.StopDeviceService(ref current.LWs5cWpADM);
+						this.CloseAFCConnection(ref current.Connection, false);
+						this.StopDeviceService(ref current.Socket);
 					}
-					if (this.QNVsYHN4HU != null)
+					if (this.installedApps != null)
 					{
-						this.QNVsYHN4HU.Clear();
-						this.QNVsYHN4HU = null;
+						this.installedApps.Clear();
+						this.installedApps = null;
 					}
-					this.StopDeviceService(ref this.NeCs2bHUxS);
+					this.StopDeviceService(ref this.syncSocket);
 					this.StopDeviceService(ref this.ypUsPJsiDj);
-					this.StopDeviceService(ref this.physExQ8rq);
-					this.StopDeviceService(ref this.hLxsewDPfe);
-					this.CloseAFCConnection(ref this.Mp4Ua53Chh, true);
-					this.StopDeviceService(ref this.GdbUmYJcWE);
-					this.StopDeviceService(ref this.yNsUq6vWLq);
-					this.StopDeviceService(ref this.pjxUlWSUo5);
+					this.StopDeviceService(ref this.springBoardSocket);
+					this.StopDeviceService(ref this.screenshotSocket);
+					this.CloseAFCConnection(ref this.crashReportAfcHandle, true);
+					this.StopDeviceService(ref this.crashReportSocket);
+					this.StopDeviceService(ref this.mcInstallSocket);
+					this.StopDeviceService(ref this.misAgentSocket);
 					this.StopDeviceService(ref this.mSocketSyslogRelay);
 					// The session is stopped, then the connection closed. Every service stop above
 					// runs before both.
 					this.StopSession();
 					this.Disconnect();
 					quameVik.CoreFoundation.Utility.AbortThread(this.VjEsaMbwFX);
-					quameVik.CoreFoundation.Utility.AbortThread(this.BGJUvQKc9Z);
-					quameVik.CoreFoundation.Utility.AbortThread(this.BGJUvQKc9Z);
+					quameVik.CoreFoundation.Utility.AbortThread(this.heartbeatThread);
+					quameVik.CoreFoundation.Utility.AbortThread(this.heartbeatThread);
 					// The keys are copied first because StopDeviceService removes entries from
-					// PAasoiBlOi, and removing them during a foreach over the live key collection
+					// serviceConnections, and removing them during a foreach over the live key collection
 					// would throw.
 					List<int> list = new List<int>();
-					foreach (int item in this.PAasoiBlOi.Keys)
+					foreach (int item in this.serviceConnections.Keys)
 					{
 						list.Add(item);
 					}
@@ -263,18 +263,18 @@ namespace quameVik.Device
 					try
 					{
 						// The native release is skipped for a zero handle or when qsCsgijrAA is
-						// set. Its failure is logged and does not stop fMIsvruteG being cleared
+						// set. Its failure is logged and does not stop isConnected being cleared
 						// below.
-						if (this.G12s016flK != global::System.IntPtr.Zero && !this.qsCsgijrAA)
+						if (this.deviceHandle != global::System.IntPtr.Zero && !this.qsCsgijrAA)
 						{
-							MobileDeviceNative.AMDeviceRelease(this.G12s016flK);
+							MobileDeviceNative.AMDeviceRelease(this.deviceHandle);
 						}
 					}
 					catch (Exception e)
 					{
 						quameVik.CoreFoundation.Common.LogException(e.ToString(), global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157230));
 					}
-					this.fMIsvruteG = false;
+					this.isConnected = false;
 				}
 				return true;
 			}
@@ -313,7 +313,7 @@ namespace quameVik.Device
 		}
 
 		/// <summary>
-		/// Runs under the zpiUQyarrE lock, so service starts never interleave their connect and
+		/// Runs under the serviceStartLock lock, so service starts never interleave their connect and
 		/// session steps. A socket above zero counts as already started and is returned as success
 		/// without touching the device.
 		/// </summary>
@@ -321,7 +321,7 @@ namespace quameVik.Device
 		{
 			bool flag = false;
 			bool retried = false;
-			lock (this.zpiUQyarrE)
+			lock (this.serviceStartLock)
 			{
 				if (socket > 0)
 				{
@@ -339,7 +339,7 @@ namespace quameVik.Device
 				{
 					// It connects only when not already connected, and records that in connected
 					// so the matching Disconnect at the end undoes only its own connect.
-					if (!this.qfhsfPDSkD)
+					if (!this.isDeviceConnected)
 					{
 						error = this.Connect();
 						if ((int)error == 0)
@@ -354,7 +354,7 @@ namespace quameVik.Device
 					}
 					// An existing session is reused and is not stopped afterwards, because
 					// sessionStarted stays false.
-					if (this.T1BsDtWc1x)
+					if (this.isSessionStarted)
 					{
 						sessionReady = true;
 						break;
@@ -389,34 +389,34 @@ namespace quameVik.Device
 						options.Add(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157476), false);
 						cfOptions = CoreFoundation.CFTypeFromManagedType(options);
 					}
-					// This path runs only when UjgsRSFxdj is set and the call returns 0. Otherwise
+					// This path runs only when supportsSecureStartService is set and the call returns 0. Otherwise
 					// the else branch tries the second native call, which fills socket directly
 					// and does not record the service.
-					if (this.UjgsRSFxdj && MobileDeviceNative.AMDeviceSecureStartService(this.G12s016flK, CoreFoundation.StringToCFString(serviceName), cfOptions, ref serviceConnection) == 0)
+					if (this.supportsSecureStartService && MobileDeviceNative.AMDeviceSecureStartService(this.deviceHandle, CoreFoundation.StringToCFString(serviceName), cfOptions, ref serviceConnection) == 0)
 					{
 						socket = MobileDeviceNative.AMDServiceConnectionGetSocket(serviceConnection);
 						if (socket > 0)
 						{
-							// Temporary services are not added to PAasoiBlOi, so ReleaseDevice
+							// Temporary services are not added to serviceConnections, so ReleaseDevice
 							// will not stop them. The caller must stop them itself, as
 							// PollServiceLoop does.
 							if (!isTemporary)
 							{
-								global::LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV serviceInfo = new global::LbAYAXC9Mu3OK8f6QTs.sNkXiOCsRrHeT71g2RV();
-								serviceInfo.ulw5yi4Lq3 = serviceConnection;
-								serviceInfo.Juy5a4dTIA(MobileDeviceNative.AMDServiceConnectionGetSecureIOContext(serviceConnection));
-								serviceInfo.BE95Lgijaj = socket;
-								quameVik.CoreFoundation.Common.LogException(string.Format(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157514), serviceName, serviceInfo.cX35oNG7Os()));
+								ServiceConnection serviceInfo = new ServiceConnection();
+								serviceInfo.Connection = serviceConnection;
+								serviceInfo.SetSecureIOContext(MobileDeviceNative.AMDServiceConnectionGetSecureIOContext(serviceConnection));
+								serviceInfo.Socket = socket;
+								quameVik.CoreFoundation.Common.LogException(string.Format(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157514), serviceName, serviceInfo.HasSecureIOContext()));
 								// Entries are keyed by socket, so a reused socket number
 								// overwrites the earlier entry.
-								this.PAasoiBlOi[socket] = serviceInfo;
+								this.serviceConnections[socket] = serviceInfo;
 							}
 							flag = true;
 						}
 					}
 					else
 					{
-						error = (kAMDError)MobileDeviceNative.AMDeviceStartService(this.G12s016flK, CoreFoundation.StringToCFString(serviceName), ref socket, global::System.IntPtr.Zero);
+						error = (kAMDError)MobileDeviceNative.AMDeviceStartService(this.deviceHandle, CoreFoundation.StringToCFString(serviceName), ref socket, global::System.IntPtr.Zero);
 						if ((int)error == 0)
 						{
 							flag = true;
@@ -448,9 +448,9 @@ namespace quameVik.Device
 				try
 				{
                     result = (kAMDError)MobileDeviceNative.ShutdownSocket(socket);
-					if (this.PAasoiBlOi.ContainsKey(socket))
+					if (this.serviceConnections.ContainsKey(socket))
 					{
-						this.PAasoiBlOi.Remove(socket);
+						this.serviceConnections.Remove(socket);
 					}
 				}
 				catch
@@ -524,24 +524,24 @@ namespace quameVik.Device
 		{
             get 
             {
-				if (string.IsNullOrEmpty (NqOsNJmU5B)) 
+				if (string.IsNullOrEmpty (deviceName)) 
 				{
-					NqOsNJmU5B = string.Concat(GetDeviceValue(DeviceInfoKey.DeviceName));
+					deviceName = string.Concat(GetDeviceValue(DeviceInfoKey.DeviceName));
 				}
-				return NqOsNJmU5B; 
+				return deviceName; 
 			}
             // Empty or unchanged names are ignored. The cache and the change event update only
             // after the device accepts the write.
             set
             {
-				if (!string.IsNullOrEmpty (value) && value != NqOsNJmU5B) 
+				if (!string.IsNullOrEmpty (value) && value != deviceName) 
 				{
 					if (SetDeviceValue (DeviceInfoKey.DeviceName, value)) 
 					{
-						NqOsNJmU5B = value;
-						if (CNIUEWsIo1 != null) 
+						deviceName = value;
+						if (deviceNameChanged != null) 
 						{
-							CNIUEWsIo1 (this, EventArgs.Empty);	
+							deviceNameChanged (this, EventArgs.Empty);	
 						}
 					}
 				}		
@@ -571,11 +571,11 @@ namespace quameVik.Device
 		{
 			get 
 			{
-				if (string.IsNullOrEmpty (YcJsiYwQFj)) 
+				if (string.IsNullOrEmpty (productType)) 
 				{
-					YcJsiYwQFj = string.Concat(GetDeviceValue(DeviceInfoKey.ProductType));
+					productType = string.Concat(GetDeviceValue(DeviceInfoKey.ProductType));
 				}
-				return YcJsiYwQFj; 
+				return productType; 
 			}
 		}		
 
@@ -583,11 +583,11 @@ namespace quameVik.Device
 		{
 			get 
 			{
-				if (string.IsNullOrEmpty (FhOspJLLSc)) 
+				if (string.IsNullOrEmpty (productVersionText)) 
 				{
-					FhOspJLLSc = string.Concat(GetDeviceValue(DeviceInfoKey.ProductVersion));
+					productVersionText = string.Concat(GetDeviceValue(DeviceInfoKey.ProductVersion));
 				}
-				return FhOspJLLSc; 
+				return productVersionText; 
 			}
 		}
 
@@ -595,7 +595,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return wVOsnTigx9;
+				return versionNumber;
 			}
 		}
 
@@ -603,11 +603,11 @@ namespace quameVik.Device
 		{
 			get 
 			{
-				if (string.IsNullOrEmpty (ggrsW9jobT)) 
+				if (string.IsNullOrEmpty (partitionType)) 
 				{
-					ggrsW9jobT = string.Concat(GetDeviceValue(DeviceInfoKey.PartitionType));
+					partitionType = string.Concat(GetDeviceValue(DeviceInfoKey.PartitionType));
 				}
-				return ggrsW9jobT;  
+				return partitionType;  
 			}
 		}
 
@@ -617,12 +617,12 @@ namespace quameVik.Device
 			{
 				// The native value is released after it is converted. A failure leaves the cache
 				// empty, so the next read tries again.
-				if (string.IsNullOrEmpty (oPvsO9BsaP)) 
+				if (string.IsNullOrEmpty (identifier)) 
 				{
 						nint zero = global::System.IntPtr.Zero;
 						try
 						{
-						zero = MobileDeviceNative.AMDeviceCopyDeviceIdentifier(this.G12s016flK);
+						zero = MobileDeviceNative.AMDeviceCopyDeviceIdentifier(this.deviceHandle);
 						}
 						catch (Exception ex)
 						{
@@ -632,13 +632,13 @@ namespace quameVik.Device
 						{
 						if (zero != global::System.IntPtr.Zero)
 						{
-							oPvsO9BsaP = CoreFoundation.ManagedTypeFromCFType(zero).ToString();
+							identifier = CoreFoundation.ManagedTypeFromCFType(zero).ToString();
 							//	Release PLIST
 							CoreFoundation.CFRelease(zero);
 						}
 						}
 				}
-				return oPvsO9BsaP;
+				return identifier;
 			}
 		}
 
@@ -646,11 +646,11 @@ namespace quameVik.Device
 		{
 			get 
 			{
-				if (string.IsNullOrEmpty (oVCsMPyjgN)) 
+				if (string.IsNullOrEmpty (serialNumber)) 
 				{
-					oVCsMPyjgN = string.Concat(GetDeviceValue(DeviceInfoKey.SerialNumber));
+					serialNumber = string.Concat(GetDeviceValue(DeviceInfoKey.SerialNumber));
 				}
-				return oVCsMPyjgN;  
+				return serialNumber;  
 			}
 		}
 
@@ -658,11 +658,11 @@ namespace quameVik.Device
 		{
 			get 
 			{			
-				if (string.IsNullOrEmpty (EXZs6vZDIv)) 
+				if (string.IsNullOrEmpty (uniqueDeviceId)) 
 				{
-					mRBra9oQsj ();
+					LoadUniqueDeviceIds ();
 				}
-				return EXZs6vZDIv; 
+				return uniqueDeviceId; 
 			}
 		}
 
@@ -670,11 +670,11 @@ namespace quameVik.Device
 		{
 			get 
 			{			
-				if (string.IsNullOrEmpty (irwsr7ghUA)) 
+				if (string.IsNullOrEmpty (uniqueDeviceIdNew)) 
 				{
-					mRBra9oQsj ();
+					LoadUniqueDeviceIds ();
 				}
-				return irwsr7ghUA; 
+				return uniqueDeviceIdNew; 
 			}
 		}
 
@@ -682,7 +682,7 @@ namespace quameVik.Device
 		{
 			get 
 			{
-				return cpwsziPWOm;  
+				return timeZoneOffsetFromUTC;  
 			}
 		}
 
@@ -690,7 +690,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return fMIsvruteG;
+				return isConnected;
 			}
 		}
 		
@@ -698,7 +698,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-				return kA2s84qK5y;	
+				return isJailbroken;	
 			}
 		}
 		
@@ -706,11 +706,11 @@ namespace quameVik.Device
 		{
 			get
 			{
-				if(RZVsF2RtBM == PHBDeviceColorVariation.kPHBDeviceColorNONE)
+				if(colorVariation == PHBDeviceColorVariation.kPHBDeviceColorNONE)
 				{
-					TBLrjvd6tr();
+					InternalAboutSetDeviceColor();
 				}
-				return RZVsF2RtBM;
+				return colorVariation;
 			}
 		}
 		
@@ -729,11 +729,11 @@ namespace quameVik.Device
         {
             get 
             {
-				if(string.IsNullOrEmpty(uAks1sQuAd))
+				if(string.IsNullOrEmpty(wifiAddress))
 				{
-					uAks1sQuAd = string.Concat(GetDeviceValue(DeviceInfoKey.WiFiAddress));
+					wifiAddress = string.Concat(GetDeviceValue(DeviceInfoKey.WiFiAddress));
 				}
-				return uAks1sQuAd; 
+				return wifiAddress; 
 			}
         }
 
@@ -742,11 +742,11 @@ namespace quameVik.Device
         {
             get 
             {
-            	if(string.IsNullOrEmpty(KZgssLPljN))
+            	if(string.IsNullOrEmpty(bluetoothAddress))
 				{
-					KZgssLPljN = string.Concat(GetDeviceValue(DeviceInfoKey.BluetoothAddress));
+					bluetoothAddress = string.Concat(GetDeviceValue(DeviceInfoKey.BluetoothAddress));
 				}
-				return KZgssLPljN;
+				return bluetoothAddress;
 			}
         }
 
@@ -755,11 +755,11 @@ namespace quameVik.Device
         {
 			get
             {
-            	if(string.IsNullOrEmpty(FmLUwQ2AUD))
+            	if(string.IsNullOrEmpty(uniqueChipId))
 				{
-					FmLUwQ2AUD = string.Concat(GetDeviceValue(DeviceInfoKey.UniqueChipID));
+					uniqueChipId = string.Concat(GetDeviceValue(DeviceInfoKey.UniqueChipID));
 				}
-				return FmLUwQ2AUD;
+				return uniqueChipId;
 			}
         }
 		
@@ -768,11 +768,11 @@ namespace quameVik.Device
 		{
 			get
             {
-            	if(string.IsNullOrEmpty(r9LsZtaB63))
+            	if(string.IsNullOrEmpty(imei))
 				{
-					r9LsZtaB63 = string.Concat(GetDeviceValue(DeviceInfoKey.InternationalMobileEquipmentIdentity));
+					imei = string.Concat(GetDeviceValue(DeviceInfoKey.InternationalMobileEquipmentIdentity));
 				}
-				return r9LsZtaB63;
+				return imei;
 			}
 		}
 		
@@ -783,11 +783,11 @@ namespace quameVik.Device
             {
 	        	// Only a null check here, unlike the neighbouring properties, so an empty number
 	        	// is cached and not fetched again.
-	        	if(qcssAjLFmP == null)
+	        	if(phoneNumber == null)
 				{
-					qcssAjLFmP = string.Concat(GetDeviceValue(DeviceInfoKey.PhoneNumber));
+					phoneNumber = string.Concat(GetDeviceValue(DeviceInfoKey.PhoneNumber));
 				}
-				return qcssAjLFmP;
+				return phoneNumber;
 			}
         }
 		
@@ -795,11 +795,11 @@ namespace quameVik.Device
 		{
 			get
 			{				
-				if(string.IsNullOrEmpty(kPMsUjbicO))
+				if(string.IsNullOrEmpty(iccid))
 				{
-					kPMsUjbicO = string.Concat(GetDeviceValue(DeviceInfoKey.IntegratedCircuitCardIdentity));
+					iccid = string.Concat(GetDeviceValue(DeviceInfoKey.IntegratedCircuitCardIdentity));
 				}
-				return kPMsUjbicO;	
+				return iccid;	
 			}
 		}
 
@@ -811,12 +811,12 @@ namespace quameVik.Device
 				{
 					// Zero or negative means not loaded. A device that reports 0 is queried again
 					// on every read.
-					if(D4aUgC6oO1 <= 0)
+					if(fairPlayDeviceType <= 0)
 					{
                         object devValue = this.GetDeviceValue(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(155148), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(155198));
 						if(devValue != null)
 						{
-							D4aUgC6oO1 = Convert.ToInt64(devValue.ToString());
+							fairPlayDeviceType = Convert.ToInt64(devValue.ToString());
 						}
 					}
 				}
@@ -824,11 +824,11 @@ namespace quameVik.Device
 				{
 					quameVik.CoreFoundation.Common.LogException(ex.ToString(), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(132212));
 				}
-				return D4aUgC6oO1;			
+				return fairPlayDeviceType;			
 			}
 			internal set
 			{
-				D4aUgC6oO1 = value; 
+				fairPlayDeviceType = value; 
 			}
 		}
 		public byte[] FairPlayCertificate
@@ -837,12 +837,12 @@ namespace quameVik.Device
 			{
 				try
 				{
-					if(k7VU02OTT1 == null)
+					if(fairPlayCertificate == null)
 					{
                         object devValue = this.GetDeviceValue(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(155148), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(155238));
 						if(devValue != null)
 						{
-							k7VU02OTT1 = (byte[])devValue;
+							fairPlayCertificate = (byte[])devValue;
 						}
 					}
 				}
@@ -850,11 +850,11 @@ namespace quameVik.Device
 				{
 					quameVik.CoreFoundation.Common.LogException(ex.ToString(), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(132186));
 				}
-				return k7VU02OTT1;
+				return fairPlayCertificate;
 			}
 			internal set
 			{
-				k7VU02OTT1 = value;
+				fairPlayCertificate = value;
 			}
 		}
 		public string FairPlayGUID
@@ -863,12 +863,12 @@ namespace quameVik.Device
 			{
 				try
 				{
-					if(RAlUfNDdkE == null)
+					if(fairPlayGuid == null)
 					{
 						object devValue = this.GetDeviceValue(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(155148), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157566));
 						if(devValue != null)
 						{
-							RAlUfNDdkE = (string)devValue;
+							fairPlayGuid = (string)devValue;
 						}
 					}
 				}
@@ -876,11 +876,11 @@ namespace quameVik.Device
 				{
 					quameVik.CoreFoundation.Common.LogException(ex.ToString(), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(132186));
 				}
-				return RAlUfNDdkE;
+				return fairPlayGuid;
 			}
 			internal set
 			{			
-				RAlUfNDdkE = value;
+				fairPlayGuid = value;
 			}
 		}
 		public long KeyTypeSupportVersion
@@ -889,12 +889,12 @@ namespace quameVik.Device
 			{
 				try
 				{
-					if(KCKUDxjOGJ == 0)
+					if(keyTypeSupportVersion == 0)
 					{
                         object devValue = this.GetDeviceValue(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(155148), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157594));
 						if(devValue != null)
 						{
-							KCKUDxjOGJ = Convert.ToInt64(devValue.ToString());
+							keyTypeSupportVersion = Convert.ToInt64(devValue.ToString());
 						}
 					}
 				}
@@ -902,22 +902,22 @@ namespace quameVik.Device
 				{
 					quameVik.CoreFoundation.Common.LogException(ex.ToString(), E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(132236));
 				}
-				return KCKUDxjOGJ;
+				return keyTypeSupportVersion;
 			}			
 			internal set
 			{
-				KCKUDxjOGJ = value;
+				keyTypeSupportVersion = value;
 			}
 		}
 		public string CPUArchitecture
 		{
 			get
 			{
-				if(string.IsNullOrEmpty(lgWU9EJETF))
+				if(string.IsNullOrEmpty(cpuArchitecture))
 				{
-					lgWU9EJETF = string.Concat(GetDeviceValue(DeviceInfoKey.CPUArchitecture));
+					cpuArchitecture = string.Concat(GetDeviceValue(DeviceInfoKey.CPUArchitecture));
 				}
-				return lgWU9EJETF;
+				return cpuArchitecture;
 			}
 		}
 
@@ -925,12 +925,12 @@ namespace quameVik.Device
 		{
 			get
 			{
-				// HsbscpE43v is never set in this getter, so ProductType is tested on every read.
-				if(!HsbscpE43v)
+				// isIPadChecked is never set in this getter, so ProductType is tested on every read.
+				if(!isIPadChecked)
 				{
-					OibshBhBSg = ProductType.ToLower().StartsWith(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(62830));
+					isIPad = ProductType.ToLower().StartsWith(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(62830));
 				}
-				return OibshBhBSg;	
+				return isIPad;	
 			}	
 		}
 
@@ -941,54 +941,54 @@ namespace quameVik.Device
 
 		public string IDFA(bool reload)
 		{
-			if(t5vU3oMZZI == null || reload)
+			if(idfa == null || reload)
 			{
 				if(reload)
 				{
-					t5vU3oMZZI = null;
+					idfa = null;
 				}
 				LoadTuiInfo();
 			}
-			return t5vU3oMZZI;
+			return idfa;
 		}
 		
 		public string IDFV(bool reload)
 		{
-			if(t5vU3oMZZI == null || reload)
+			if(idfa == null || reload)
 			{
 				if(reload)
 				{
-					t5vU3oMZZI = null;
+					idfa = null;
 				}
 				LoadTuiInfo();
 			}
-			return lJRURaUF1f;
+			return idfv;
 		}
 		
 		public DateTime TuiEnterpriseShowDate(bool reload)
 		{
-			if(tmgUu8BhIZ == DateTime.MinValue || reload)
+			if(tuiEnterpriseShowDate == DateTime.MinValue || reload)
 			{
 				if(reload)
 				{
-					t5vU3oMZZI = null;
+					idfa = null;
 				}
 				LoadTuiInfo();
 			}
-			return tmgUu8BhIZ;
+			return tuiEnterpriseShowDate;
 		}
 		
 		/// <summary>
 		/// Loads the values from the companion app once. The check inside the lock makes later or
 		/// concurrent callers return early after the first load. A failed load still sets
-		/// t5vU3oMZZI to "" so it is not retried unless reload is asked for. An empty app list
+		/// idfa to "" so it is not retried unless reload is asked for. An empty app list
 		/// returns before that default is set, so the load is tried again next time.
 		/// </summary>
 		private void LoadTuiInfo()
 		{
-			lock(ub1UtLZweB)	//	因为这个函数可能被多个线程并发调用导致空指针异常
+			lock(tuiInfoLock)	//	因为这个函数可能被多个线程并发调用导致空指针异常
 			{
-				if(t5vU3oMZZI != null)
+				if(idfa != null)
 				{
 					return;
 				}
@@ -1055,11 +1055,11 @@ namespace quameVik.Device
 									{
 										if(dictPlist.ContainsKey(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157850)))
 										{
-											t5vU3oMZZI = dictPlist[global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157850)].ToString();
+											idfa = dictPlist[global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157850)].ToString();
 										}
 										if(dictPlist.ContainsKey(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157896)))
 										{
-											lJRURaUF1f = dictPlist[global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157896)].ToString();
+											idfv = dictPlist[global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157896)].ToString();
 										}
 										// The date is read only for enterprise builds. A bad date
 										// is logged and leaves the earlier value unchanged.
@@ -1067,23 +1067,23 @@ namespace quameVik.Device
 										{
 											try
 											{
-												tmgUu8BhIZ = Convert.ToDateTime(dictPlist[global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157938)].ToString());
+												tuiEnterpriseShowDate = Convert.ToDateTime(dictPlist[global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157938)].ToString());
 											}
 											catch (Exception e)
 											{
 												quameVik.CoreFoundation.Common.LogException(e.ToString(), global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157994));
 											}
 										}
-										quameVik.CoreFoundation.Common.Log(string.Format(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157784), t5vU3oMZZI));
+										quameVik.CoreFoundation.Common.Log(string.Format(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(157784), idfa));
 									}
 								}
 							}
 						}
 					}
 					dictApp.Clear();
-					if(t5vU3oMZZI == null)
+					if(idfa == null)
 					{
-						t5vU3oMZZI = "";	//	设置默认值
+						idfa = "";	//	设置默认值
 					}
 				}
 				catch(Exception e)
@@ -1097,20 +1097,20 @@ namespace quameVik.Device
 		{
 			get
 			{
-				if(!c8xUdEqpVc)
+				if(!isLivePhotoDeviceChecked)
 				{
 					// Assumes the matched product type has a digit at index 6. For a value like
 					// "iPhone8,1", index 6 is '8', which is above 7. A shorter or non-digit value
 					// throws from Substring or Convert.
 					if(ProductType.Contains(global::E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf (58162)) && 
 						Convert.ToInt32 (ProductType.Substring (6, 1)) > 7) {
-						gA4U4v9rMA = true;
+						isLivePhotoDevice = true;
 					} else if (VersionNumber >= 910) {
-						gA4U4v9rMA = true;
+						isLivePhotoDevice = true;
 					}
-					c8xUdEqpVc = true;
+					isLivePhotoDeviceChecked = true;
 				}
-				return gA4U4v9rMA;
+				return isLivePhotoDevice;
 			}
 		}
 
@@ -1118,8 +1118,8 @@ namespace quameVik.Device
 		{
 			// Returns true when the SHA-1 hex of serial, chip ID, WiFi address and Bluetooth
 			// address differs from the cached identifier. Both sides compare case-sensitively. If
-			// oPvsO9BsaP has not been loaded yet, it is null and never matches.
-			return string.Compare(quameVik.CoreFoundation.Common.GetSha1Hex(SerialNumber + UniqueChipID + WiFiAddress + BluetoothAddress), oPvsO9BsaP) != 0;
+			// identifier has not been loaded yet, it is null and never matches.
+			return string.Compare(quameVik.CoreFoundation.Common.GetSha1Hex(SerialNumber + UniqueChipID + WiFiAddress + BluetoothAddress), identifier) != 0;
 		}
 
 		//	Get a device key and corresponds to the value (online)
@@ -1130,7 +1130,7 @@ namespace quameVik.Device
             // Walks the native key/value pairs until the requested key matches case-insensitively.
             // An empty key ends the walk with result left empty. The handle is always freed after
             // a successful open.
-            if (MobileDeviceNative.AFCDeviceInfoOpen(nVVsGYZcLy, ref dictIdx) == 0 && dictIdx != global::System.IntPtr.Zero)
+            if (MobileDeviceNative.AFCDeviceInfoOpen(defaultAfcHandle, ref dictIdx) == 0 && dictIdx != global::System.IntPtr.Zero)
 			{
 				while (true)
 				{
@@ -1186,7 +1186,7 @@ namespace quameVik.Device
 			{
 				bool flag = false;
 				bool flag2 = false;
-				if (!this.qfhsfPDSkD)
+				if (!this.isDeviceConnected)
 				{
 					if (this.Connect () == kAMDError.kAMDSuccess) {
 						flag = true;
@@ -1194,11 +1194,11 @@ namespace quameVik.Device
 						return result;
 					}
 				}
-				if (this.T1BsDtWc1x || this.StartSession(false) == kAMDError.kAMDSuccess) {
+				if (this.isSessionStarted || this.StartSession(false) == kAMDError.kAMDSuccess) {
 					// flag2 is true only when this call started the session, so a session owned by
 					// someone else is left running.
-					flag2 = !this.T1BsDtWc1x;
-					result = MobileDeviceNative.AMDeviceCopyValue(this.G12s016flK, domain, key);
+					flag2 = !this.isSessionStarted;
+					result = MobileDeviceNative.AMDeviceCopyValue(this.deviceHandle, domain, key);
 					if (flag2)
 					{
 						this.StopSession();

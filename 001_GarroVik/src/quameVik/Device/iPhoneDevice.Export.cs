@@ -36,8 +36,8 @@ namespace quameVik.Device
             if (System.IO.File.Exists(fileOnPC))
             { //上传单个文件
                 long phoneFileSize = 0;
-                // The read buffer is one byte larger than the P8rsd25FPj field.
-                buffer = new byte[P8rsd25FPj + 1];
+                // The read buffer is one byte larger than the transferBufferSize field.
+                buffer = new byte[transferBufferSize + 1];
                 quameVik.CoreFoundation.DataTransferEventArgs progressArgs = new quameVik.CoreFoundation.DataTransferEventArgs(fileOnPhone, fileOnPC);
                 using (System.IO.FileStream fs = System.IO.File.OpenRead(fileOnPC))
                 {
@@ -246,18 +246,18 @@ namespace quameVik.Device
         public bool DownFromPhoneByAFC(string fileOnPhone, string fileOnPC, quameVik.CoreFoundation.DataTransferEventHandler progressCallback, ref List<string> succeedListFile, ref bool blnCancel)
         {
             bool ret = false;
-            // The first attempt uses the wlWsHPDw7I handle. A second attempt runs only if the
-            // first failed without being cancelled and kA2s84qK5y is set.
-            if (this.DownFromPhone(wlWsHPDw7I, fileOnPhone, fileOnPC, progressCallback, ref succeedListFile, ref blnCancel))
+            // The first attempt uses the mobileAfcHandle handle. A second attempt runs only if the
+            // first failed without being cancelled and isJailbroken is set.
+            if (this.DownFromPhone(mobileAfcHandle, fileOnPhone, fileOnPC, progressCallback, ref succeedListFile, ref blnCancel))
             {
                 ret = true;
             }
-            else if (!blnCancel && kA2s84qK5y)
+            else if (!blnCancel && isJailbroken)
             {
-                // The second attempt prefixes the path with "/TmpMedia" and uses the nVVsGYZcLy
+                // The second attempt prefixes the path with "/TmpMedia" and uses the defaultAfcHandle
                 // handle. For example, "/DCIM/a.jpg" becomes "/TmpMedia/DCIM/a.jpg".
                 var fileOnPhone2 = "/TmpMedia" + fileOnPhone;
-                if (this.DownFromPhone(nVVsGYZcLy, fileOnPhone2, fileOnPC, progressCallback, ref succeedListFile, ref blnCancel))
+                if (this.DownFromPhone(defaultAfcHandle, fileOnPhone2, fileOnPC, progressCallback, ref succeedListFile, ref blnCancel))
                 {
                     ret = true;
                 }
@@ -277,18 +277,18 @@ namespace quameVik.Device
         public bool DownFromPhone(string fileOnPhone, string fileOnPC)
         {
             List<string> succeedFileList = null;
-            // These overloads without a handle always use the nVVsGYZcLy handle and pass no cancel
+            // These overloads without a handle always use the defaultAfcHandle handle and pass no cancel
             // flag back to the caller.
-            return DownFromPhone(this.nVVsGYZcLy, fileOnPhone, fileOnPC, null, ref succeedFileList);
+            return DownFromPhone(this.defaultAfcHandle, fileOnPhone, fileOnPC, null, ref succeedFileList);
         }
         public bool DownFromPhone(string fileOnPhone, string fileOnPC, quameVik.CoreFoundation.DataTransferEventHandler progressCallback)
         {
             List<string> succeedFileList = null;
-            return DownFromPhone(this.nVVsGYZcLy, fileOnPhone, fileOnPC, progressCallback, ref succeedFileList);
+            return DownFromPhone(this.defaultAfcHandle, fileOnPhone, fileOnPC, progressCallback, ref succeedFileList);
         }
         public bool DownFromPhone(string fileOnPhone, string fileOnPC, quameVik.CoreFoundation.DataTransferEventHandler progressCallback, ref List<string> succeedListFile)
         {
-            return DownFromPhone(this.nVVsGYZcLy, fileOnPhone, fileOnPC, progressCallback, ref succeedListFile);
+            return DownFromPhone(this.defaultAfcHandle, fileOnPhone, fileOnPC, progressCallback, ref succeedListFile);
         }
         /// <summary>
         /// 导出文件到电脑
@@ -353,7 +353,7 @@ namespace quameVik.Device
                 {
                     quameVik.CoreFoundation.DataTransferEventArgs progressArgs = new quameVik.CoreFoundation.DataTransferEventArgs(fileOnPhone, fileOnPC);
                     //分配缓存大小
-                    buffer = new byte[P8rsd25FPj + 1];
+                    buffer = new byte[transferBufferSize + 1];
                     try
                     {
                         // Links are followed by hand: an absolute target replaces the path, and a
@@ -538,11 +538,11 @@ namespace quameVik.Device
 
         public System.IO.MemoryStream ReadFileFromPhone(string fileOnPhone)
         {
-            return this.ReadFileFromPhone(this.nVVsGYZcLy, fileOnPhone, null);
+            return this.ReadFileFromPhone(this.defaultAfcHandle, fileOnPhone, null);
         }
         public System.IO.MemoryStream ReadFileFromPhone(string fileOnPhone, quameVik.CoreFoundation.DataTransferEventHandler progressCallback)
         {
-            return this.ReadFileFromPhone(this.nVVsGYZcLy, fileOnPhone, progressCallback);
+            return this.ReadFileFromPhone(this.defaultAfcHandle, fileOnPhone, progressCallback);
         }
         /// <summary>
         /// 手机端指定文件，读取到MemoryStream
@@ -561,7 +561,7 @@ namespace quameVik.Device
             }
             MemoryStream msMemory = null;
 
-            byte[] buffer = new byte[P8rsd25FPj + 1];
+            byte[] buffer = new byte[transferBufferSize + 1];
             string strErrMsg = string.Empty;
             quameVik.Device.iPhoneFileInfo objInfo = null;
 
@@ -743,9 +743,9 @@ namespace quameVik.Device
 
                 IntPtr ptrPath = CoreFoundation.StringToHeap(strPath, Encoding.UTF8);
 
-                // When sTps366MAn is set, existence is tested with AFC2GetFileInfo; otherwise
+                // When isITunes82 is set, existence is tested with AFC2GetFileInfo; otherwise
                 // AFCFileInfoOpen is used. Any exception is logged and counts as not existing.
-                if (this.sTps366MAn)
+                if (this.isITunes82)
                 {
                     if (MobileDevice.AFC2GetFileInfo(afcHandle, ptrPath, ref objInfo) == 0)
                     {
@@ -809,9 +809,9 @@ namespace quameVik.Device
             string sKey = string.Empty;
             string sValue = string.Empty;
 
-            // Attributes are read only when sTps366MAn is set. Otherwise the path counts as a
+            // Attributes are read only when isITunes82 is set. Otherwise the path counts as a
             // folder if it can be opened as one, and objInfo is built from an empty attribute text.
-            if (this.sTps366MAn)
+            if (this.isITunes82)
             {
                 if (MobileDevice.AFC2GetFileInfo(afcHandle, pPath, ref objHandle) != 0)
                 {
@@ -873,7 +873,7 @@ namespace quameVik.Device
                 }
             }
 
-            objInfo = new iPhoneFileInfo(sInField, ret, this.cpwsziPWOm, strPath);
+            objInfo = new iPhoneFileInfo(sInField, ret, this.timeZoneOffsetFromUTC, strPath);
             return ret;
         }
 
@@ -999,7 +999,7 @@ namespace quameVik.Device
 
         public void OperationDeleteDirectory(string strPath, bool recursive)
         {
-            this.OperationDeleteDirectory(this.nVVsGYZcLy, strPath, recursive, null);
+            this.OperationDeleteDirectory(this.defaultAfcHandle, strPath, recursive, null);
         }
 
         public void OperationDeleteDirectory(IntPtr afcHandle, string strPath, bool recursive)

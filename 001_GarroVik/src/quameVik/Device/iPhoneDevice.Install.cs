@@ -87,7 +87,7 @@ namespace quameVik.Device
 
                         // The progress arguments are keyed by the native function pointer, which
                         // is also the key removed in the finally block.
-                        nVr1O0u2F5[dataTransferEventCallBackPtr] = dataCallBackArgs;
+                        transferProgress[dataTransferEventCallBackPtr] = dataCallBackArgs;
                     }
 
                     var nowTime = DateTime.Now;
@@ -113,7 +113,7 @@ namespace quameVik.Device
                         // from here so the logged time covers only the transfer.
                         DeleteDirectoryByAFC(remoteIpaPath);
                         nowTime = DateTime.Now;
-                        result = win32.SecureTransferPath(wlWsHPDw7I, G12s016flK, zUrl, zDic, c, dataTransferEventCallBackPtr);
+                        result = win32.SecureTransferPath(mobileAfcHandle, deviceHandle, zUrl, zDic, c, dataTransferEventCallBackPtr);
                         Console.WriteLine("CopyPackgeTimeToValut:" + DateTime.Now.Subtract(nowTime).TotalSeconds.ToString());
                         // A zero result exits this loop on this route. A non-zero result raises an
                         // upload failure event and ends the install.
@@ -135,7 +135,7 @@ namespace quameVik.Device
 
                     // CreateConnection returns an internal index. The device call needs the
                     // InternalID stored for that index.
-                    var connectID = PAasoiBlOi[internalConnectID].InternalID;
+                    var connectID = serviceConnections[internalConnectID].InternalID;
 
                     if (statusCallBack != null)
                     {
@@ -150,7 +150,7 @@ namespace quameVik.Device
                     // retUrl is the URL rebuilt from the string form of zUrl. zDic carries the
                     // package type chosen above. c1 and statusCallBackptr stay null and zero when
                     // no status callback was given.
-                    result = win32.SecureInstallApplication(connectID, G12s016flK, retUrl, zDic, c1, statusCallBackptr);
+                    result = win32.SecureInstallApplication(connectID, deviceHandle, retUrl, zDic, c1, statusCallBackptr);
                     if (result == 0)
                     {
                         // The local package is deleted only after a successful install. On failure
@@ -207,8 +207,8 @@ namespace quameVik.Device
 
                 // Drops the progress entry registered under the callback pointer so the table does
                 // not keep entries from finished installs.
-                if (nVr1O0u2F5.ContainsKey(dataTransferEventCallBackPtr))
-                    nVr1O0u2F5.Remove(dataTransferEventCallBackPtr);
+                if (transferProgress.ContainsKey(dataTransferEventCallBackPtr))
+                    transferProgress.Remove(dataTransferEventCallBackPtr);
 
                 // zNsUrl is not released because it came from a Get call and is owned by zUrl.
                 // Only objects from Create calls are released here.
@@ -780,7 +780,7 @@ namespace quameVik.Device
                 {
                     // The package is sent only when the power assertion is granted.
                     if (ATHostConnectionSendPowerAssertion(true))
-                        win32.TransferPackage(wlWsHPDw7I, G12s016flK, zsrc, optDict, callBack, 0);
+                        win32.TransferPackage(mobileAfcHandle, deviceHandle, zsrc, optDict, callBack, 0);
                 }
                 catch (Exception ex)
                 {

@@ -207,7 +207,7 @@ namespace quameVik.Device
 
 		public static iPhoneFile Open(iPhoneDevice phone, string path, FileAccess openmode) //path是iPhone上的文件路径。
 		{
-			return iPhoneFile.Open(phone, phone.TtH1krv9aW(), path, openmode);
+			return iPhoneFile.Open(phone, phone.GetDefaultAfcHandle(), path, openmode);
 		}
 
 		public static iPhoneFile Open(iPhoneDevice phone, IntPtr afcHandle, string path, FileAccess openMode)
@@ -291,7 +291,7 @@ namespace quameVik.Device
 
 		public static iPhoneFile OpenRead(iPhoneDevice phone, string path)
 		{
-			return iPhoneFile.Open(phone, phone.TtH1krv9aW(), path, FileAccess.Read);
+			return iPhoneFile.Open(phone, phone.GetDefaultAfcHandle(), path, FileAccess.Read);
 		}
 
 		public static iPhoneFile OpenRead(iPhoneDevice phone, IntPtr afcHandle, string path)
@@ -301,7 +301,7 @@ namespace quameVik.Device
 
 		public static iPhoneFile OpenWrite(iPhoneDevice phone, string path)
 		{
-			return iPhoneFile.Open(phone, phone.TtH1krv9aW(), path, FileAccess.Write);
+			return iPhoneFile.Open(phone, phone.GetDefaultAfcHandle(), path, FileAccess.Write);
 		}
 
 		public static iPhoneFile OpenWrite(iPhoneDevice phone, IntPtr afcHandle, string path)
