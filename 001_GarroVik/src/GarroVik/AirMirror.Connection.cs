@@ -21,8 +21,8 @@ namespace GarroVik
         {
             try
             {
-                var dm = DisplayMode;
-                if (dm == AirFeatureTypeEnum.AirMirror || dm == AirFeatureTypeEnum.VirtualDisplay || dm == AirFeatureTypeEnum.Camera)
+                var displayMode = DisplayMode;
+                if (displayMode == AirFeatureTypeEnum.AirMirror || displayMode == AirFeatureTypeEnum.VirtualDisplay || displayMode == AirFeatureTypeEnum.Camera)
                 {
                     //屏蔽屏幕重复刷新的定时器
                     _heartBeatTimer?.Change(Timeout.Infinite, Timeout.Infinite);
@@ -66,11 +66,11 @@ namespace GarroVik
                             _noImageRefreshCount = 0;
                         }
 
-                        var content = IsCameraMode() ? new byte[] { 2 } : IsVirtualDisplayMode() ? new byte[] { 1 } : new byte[] { 0, 0, 0, 49 };
+                        var refreshRequest = IsCameraMode() ? new byte[] { 2 } : IsVirtualDisplayMode() ? new byte[] { 1 } : new byte[] { 0, 0, 0, 49 };
                         SetVncReady(false);
                         if (_vncWebSocket.IsAlive())
                         {
-                            _vncWebSocket.Send(content, 0, content.Length);
+                            _vncWebSocket.Send(refreshRequest, 0, refreshRequest.Length);
                             Log.Debug("CheckRefreshRate()2 {0}", Device?.Info);
                             GetEventWaiting().WaitOne(3000);
                         }
@@ -565,13 +565,13 @@ namespace GarroVik
             return false;
         }
 
-        void OnVdsSocectReceiveStringCallBack(object a, MessageReceivedEventArgs b)
+        void OnVdsSocectReceiveStringCallBack(object sender, MessageReceivedEventArgs e)
         {
-            if (a.Equals(_vncWebSocket) == false)
+            if (sender.Equals(_vncWebSocket) == false)
             {
                 return;
             }
-            if (b.Message.Compare("OK") || b.Message.Compare("Closed"))
+            if (e.Message.Compare("OK") || e.Message.Compare("Closed"))
             {
                 SetVncReady(true);
             }
@@ -590,9 +590,9 @@ namespace GarroVik
         /// <summary>
         /// Ons the vds socect receive buffer call back.
         /// </summary>
-        private void OnVdsSocectReceiveBufferCallBack(object a, DataReceivedEventArgs b)
+        private void OnVdsSocectReceiveBufferCallBack(object sender, DataReceivedEventArgs e)
         {
-            if (a.Equals(_vncWebSocket) == false)
+            if (sender.Equals(_vncWebSocket) == false)
             {
                 return;
             }
@@ -607,7 +607,7 @@ namespace GarroVik
                 _firstImageSeconds = -1;
                 _firstImageSeconds = (long)DateTimeHelper.GetCostSeconds(_socketOpenTime);
             }
-            var content = b.Data;
+            var content = e.Data;
             if (IsVirtualDisplayMode() || IsCameraMode())
             {
                 if (content.Length == 1)
@@ -634,8 +634,8 @@ namespace GarroVik
                 {
                     args.Rotation = ScreenRotationEnum.Normal;
                 }
-                var amode = args.ImageMode;
-                if (amode == AirFeatureTypeEnum.AirMirror || amode == AirFeatureTypeEnum.VirtualDisplay)
+                var imageMode = args.ImageMode;
+                if (imageMode == AirFeatureTypeEnum.AirMirror || imageMode == AirFeatureTypeEnum.VirtualDisplay)
                 {
                     switch (args.MsgId)
                     {
@@ -697,7 +697,7 @@ namespace GarroVik
                         }
                     }
                 }
-                else if (amode == AirFeatureTypeEnum.Camera)
+                else if (imageMode == AirFeatureTypeEnum.Camera)
                 {
                     if (IsSwitchCamera)
                     {
@@ -759,7 +759,7 @@ namespace GarroVik
                 }
                 if (args.MsgId != 99 && args.ImageData != null && args.ImageData.Length > 0)
                 {
-                    if ((int)args.Quality != 0 && args.Quality != CurrentQuality && amode == _displayMode)
+                    if ((int)args.Quality != 0 && args.Quality != CurrentQuality && imageMode == _displayMode)
                     {
                         CurrentQuality = args.Quality;
                         _airSocket.OnCallBack(AirMsgType.ChangedQuality, Device, "", GetCallbackValue("OnVdsSocectReceiveBufferCallBack"));

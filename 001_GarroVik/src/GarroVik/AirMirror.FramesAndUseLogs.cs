@@ -132,11 +132,11 @@ namespace GarroVik
             }
         }
 
-        void OnVncSocketError(Object a, SuperSocket.ClientEngine.ErrorEventArgs b)
+        void OnVncSocketError(Object sender, SuperSocket.ClientEngine.ErrorEventArgs e)
         {
             // Events from any socket other than the current one are ignored, so callbacks from a
             // replaced socket cannot affect this session.
-            if (!a.Equals(this._vncWebSocket))
+            if (!sender.Equals(this._vncWebSocket))
             {
                 return;
             }
@@ -150,7 +150,7 @@ namespace GarroVik
 
             Log.Information("VncSocket-Error", new object[]
             {
-                b.Exception,
+                e.Exception,
                 this.Device?.Info,
             });
 
@@ -159,9 +159,9 @@ namespace GarroVik
             this.OnCloseVncSocketCallBack(true, -1733006);
         }
 
-        void OnVncSocketClosed(Object a, EventArgs b)
+        void OnVncSocketClosed(Object sender, EventArgs e)
         {
-            if (!a.Equals(this._vncWebSocket))
+            if (!sender.Equals(this._vncWebSocket))
             {
                 return;
             }
@@ -177,9 +177,9 @@ namespace GarroVik
             });
         }
 
-        void OnVncSocketOpened(Object a, EventArgs b)
+        void OnVncSocketOpened(Object sender, EventArgs e)
         {
-            if (!a.Equals(this._vncWebSocket))
+            if (!sender.Equals(this._vncWebSocket))
             {
                 return;
             }
@@ -281,12 +281,12 @@ namespace GarroVik
             }
         }
 
-        private void SendSessionPacket(String a)
+        private void SendSessionPacket(String fromModule)
         {
             Log.Debug("SendSessionPacket", new object[]
             {
                 this.Device?.Info,
-                a,
+                fromModule,
             });
 
             // Both tokens come from the same timestamp, and the second is derived from the first,

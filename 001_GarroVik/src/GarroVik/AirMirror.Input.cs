@@ -14,7 +14,7 @@ namespace GarroVik
 	{
 		public void SendVncTouchEvent(AirMouseEventArgs theEvent)
 		{
-			var vncType = 0;
+			var mouseButton = 0;
 			var speed = 0;
 			//累加updata的时间
 			var now = DateTime.Now;
@@ -62,7 +62,7 @@ namespace GarroVik
 				// Only right and middle buttons change the button byte. A left click keeps 0.
 				if (theEvent.MouseType == MouseTypeEnum.RightMouse || theEvent.MouseType == MouseTypeEnum.MiddleMouse)
 				{
-					vncType = (int) theEvent.MouseType;
+					mouseButton = (int) theEvent.MouseType;
 				}
 
 				message.AddRange(97.ToBytes(1));
@@ -73,7 +73,7 @@ namespace GarroVik
 				message.AddRange(speed.ToBytes(1));
 				message.AddRange(98.ToBytes(1));
 				message.AddRange(1.ToBytes(1));
-				message.AddRange(vncType.ToBytes(1));
+				message.AddRange(mouseButton.ToBytes(1));
 				message.AddRange(99.ToBytes(1));
 				message.AddRange(2.ToBytes(1));
 				// Coordinates are truncated to int and written in 2 bytes, so values must fit that
@@ -108,7 +108,7 @@ namespace GarroVik
 				var nextTag = Device.IsWinOrMacRS ? 7 : 2;
 				message.AddRange(nextTag.ToBytes(1));
 				message.AddRange(1.ToBytes(1));
-				message.AddRange(vncType.ToBytes(1));
+				message.AddRange(mouseButton.ToBytes(1));
 				message.AddRange(3.ToBytes(1));
 				message.AddRange(2.ToBytes(1));
 				message.AddRange(((int) theEvent.Location.X).ToBytes(2));
@@ -161,8 +161,7 @@ namespace GarroVik
 				// key) or (3, 16, 3, key).
 				if (_useStream)
 				{
-					var aint = 17.ToBytes(4);
-					buf.AddRange(aint);
+					buf.AddRange(17.ToBytes(4));
 					buf.AddRange(2.ToBytes(4));
 					buf.AddRange(0.ToBytes(4));
 					buf.AddRange(((int) ckey).ToBytes(4));
@@ -202,10 +201,10 @@ namespace GarroVik
 				// the failure and drops the key.
 				var fkInt = Convert.ToInt32(fkKey);
 				var buf = new List<byte>();
-				var dataLength = 17;
+				var messageType = 17;
 				// The leading byte is a fixed type value (17), not the length of this 4-byte
 				// buffer.
-				buf.Add(Convert.ToByte(dataLength));
+				buf.Add(Convert.ToByte(messageType));
 				buf.Add(0x02);
 				buf.Add(0x00);
 				buf.Add(Convert.ToByte(fkInt));
@@ -226,8 +225,8 @@ namespace GarroVik
 				var fkInt = Convert.ToInt32(fkKey);
 				var buf = new List<byte>();
 				// AR keys use leading byte 48 in place of 17, with the same 4-byte layout.
-				var dataLength = 48;
-				buf.Add(Convert.ToByte(dataLength));
+				var messageType = 48;
+				buf.Add(Convert.ToByte(messageType));
 				buf.Add(0x02);
 				buf.Add(0x00);
 				buf.Add(Convert.ToByte(fkInt));
@@ -548,74 +547,74 @@ namespace GarroVik
 				// both Home and Homepage map to FK_Home, and unlisted keys fall back to FK_Left.
 				if (_useStream)
 				{
-					var keyInt = StreamMouseFunctionKey.FK_Left;
+					var streamKey = StreamMouseFunctionKey.FK_Left;
 					switch (fkKey)
 					{
 						case MouseFunctionKey.Left:
-							keyInt = StreamMouseFunctionKey.FK_Left;
+							streamKey = StreamMouseFunctionKey.FK_Left;
 							break;
 						case MouseFunctionKey.Right:
-							keyInt = StreamMouseFunctionKey.FK_Right;
+							streamKey = StreamMouseFunctionKey.FK_Right;
 							break;
 						case MouseFunctionKey.Up:
-							keyInt = StreamMouseFunctionKey.FK_Up;
+							streamKey = StreamMouseFunctionKey.FK_Up;
 							break;
 						case MouseFunctionKey.Down:
-							keyInt = StreamMouseFunctionKey.FK_Down;
+							streamKey = StreamMouseFunctionKey.FK_Down;
 							break;
 						case MouseFunctionKey.Home:
-							keyInt = StreamMouseFunctionKey.FK_Home;
+							streamKey = StreamMouseFunctionKey.FK_Home;
 							break;
 						case MouseFunctionKey.End:
-							keyInt = StreamMouseFunctionKey.FK_Move_End;
+							streamKey = StreamMouseFunctionKey.FK_Move_End;
 							break;
 						case MouseFunctionKey.Menu:
-							keyInt = StreamMouseFunctionKey.FK_Menu;
+							streamKey = StreamMouseFunctionKey.FK_Menu;
 							break;
 						case MouseFunctionKey.Esc:
-							keyInt = StreamMouseFunctionKey.FK_BACK;
+							streamKey = StreamMouseFunctionKey.FK_BACK;
 							break;
 						case MouseFunctionKey.Enter:
-							keyInt = StreamMouseFunctionKey.FK_Enter;
+							streamKey = StreamMouseFunctionKey.FK_Enter;
 							break;
 						case MouseFunctionKey.Homepage:
-							keyInt = StreamMouseFunctionKey.FK_Home;
+							streamKey = StreamMouseFunctionKey.FK_Home;
 							break;
 						case MouseFunctionKey.TaskList:
-							keyInt = StreamMouseFunctionKey.FK_TaskList;
+							streamKey = StreamMouseFunctionKey.FK_TaskList;
 							break;
 						case MouseFunctionKey.Delete:
-							keyInt = StreamMouseFunctionKey.FK_Delete;
+							streamKey = StreamMouseFunctionKey.FK_Delete;
 							break;
 						case MouseFunctionKey.VoiceVolumn_Up:
-							keyInt = StreamMouseFunctionKey.FK_VoiceVolumn_Up;
+							streamKey = StreamMouseFunctionKey.FK_VoiceVolumn_Up;
 							break;
 						case MouseFunctionKey.VoiceVolumn_Down:
-							keyInt = StreamMouseFunctionKey.FK_VoiceVolumn_Down;
+							streamKey = StreamMouseFunctionKey.FK_VoiceVolumn_Down;
 							break;
 						case MouseFunctionKey.LockScreen:
-							keyInt = StreamMouseFunctionKey.FK_LockScreen;
+							streamKey = StreamMouseFunctionKey.FK_LockScreen;
 							break;
 					}
 
-					fkInt = Convert.ToInt32(keyInt);
+					fkInt = Convert.ToInt32(streamKey);
 				}
 
 				if (_useStream)
 				{
-					var dataLength = 17;
+					var messageType = 17;
 
-					buf.Add(Convert.ToByte(dataLength));
+					buf.Add(Convert.ToByte(messageType));
 					buf.Add(0x02);
 					buf.Add(0x00);
 					buf.Add(Convert.ToByte(fkInt));
 				}
 				else
 				{
-					var aint = 6.ToBytes(4);
-					buf.AddRange(aint);
+					var tag = 6.ToBytes(4);
+					buf.AddRange(tag);
 					buf.AddRange(16.ToBytes(4));
-					buf.AddRange(aint);
+					buf.AddRange(tag);
 					buf.AddRange(fkInt.ToBytes(4));
 				}
 

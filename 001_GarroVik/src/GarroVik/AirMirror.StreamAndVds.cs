@@ -185,11 +185,11 @@ namespace GarroVik
 				json.Add("rootstatus", rootStatus);
 				json.Add("supportadjustvolume", _useLogFlag == true ? 1 : 0);
 				json.Add("supportadjustbrightness", _useLogValue);
-				var vMethod = json.ToString(Formatting.None);
+				var jsonText = json.ToString(Formatting.None);
 				// The JSON is encrypted with the business key before it is sent; only the debug
 				// log keeps it in plain form.
-				var param = AirHelper.GetEncryptString(vMethod, AirCommon.Get_Business_Key);
-				Log.Debug(vMethod, "DATA_Streaming_Json");
+				var param = AirHelper.GetEncryptString(jsonText, AirCommon.Get_Business_Key);
+				Log.Debug(jsonText, "DATA_Streaming_Json");
 				AirDataCollector.Shares.SendStreamingLog(param, false);
 			}
 			catch (Exception ex)
@@ -380,9 +380,8 @@ namespace GarroVik
 
 			try
 			{
-				byte byte3 = (byte)0x01;
 				message.Add(0x20);
-				message.Add(byte3);
+				message.Add(0x01);
 				message.Add((byte)gesture);
 				SendStreamRemote(message.ToArray());
 			}
@@ -433,16 +432,12 @@ namespace GarroVik
 			{
 				if (CreateWebsocketToWss("websocket_listen"))
 				{
-					string randoms = "";
-					string random_keys = "";
-					string v1_url = "";
-
-					randoms = Device.DeviceID; //deviceId;
+					var deviceId = Device.DeviceID;
 					// The random key is MD5(salt + MD5(deviceId + salt)), sent next to the device
 					// ID so the two can be checked against each other.
-					random_keys = ObjectExtension.ToMD5(Common.TOKEN_SALT + ObjectExtension.ToMD5(randoms + Common.TOKEN_SALT));
-					v1_url = string.Format("{0}?key={1}&random_key={2}", VncSocket.Url, randoms, random_keys);
-					url += string.Format("&websocket_listen={0}", WebHelper.Shares.UrlEncode(v1_url));
+					var randomKey = ObjectExtension.ToMD5(Common.TOKEN_SALT + ObjectExtension.ToMD5(deviceId + Common.TOKEN_SALT));
+					var listenUrl = string.Format("{0}?key={1}&random_key={2}", VncSocket.Url, deviceId, randomKey);
+					url += string.Format("&websocket_listen={0}", WebHelper.Shares.UrlEncode(listenUrl));
 				}
 				else
 				{
@@ -592,17 +587,17 @@ namespace GarroVik
 		/// </summary>
 		public VDSResultEnum Pause(int state = 0)
 		{
-			string method = "";
+			string url = "";
 			if (_useStream)
 			{
-				method = string.Format(AirPhoneInterface.URL_PAUSE_STREAM_VDS, state, (int)_displayMode);
+				url = string.Format(AirPhoneInterface.URL_PAUSE_STREAM_VDS, state, (int)_displayMode);
 			}
 			else
 			{
-				method = string.Format(AirPhoneInterface.URL_PAUSE_VDS, state);
+				url = string.Format(AirPhoneInterface.URL_PAUSE_VDS, state);
 			}
 
-			var result = ExecuteVdsRequest(method, true, false, true);
+			var result = ExecuteVdsRequest(url, true, false, true);
 			if (result.Code == VDSResultEnum.None)
 			{
 				if (state == 0)
@@ -619,14 +614,14 @@ namespace GarroVik
 
 		public VDSResultEnum Resume()
 		{
-			VDSResultEnum vDSResultEnum = Pause(1);
+			VDSResultEnum result = Pause(1);
 			// After resuming, only a non-stream virtual display asks for a full image, since the
 			// screen may have changed while paused.
 			if (_displayMode == AirFeatureTypeEnum.VirtualDisplay && !_useStream)
 			{
 				GetVdsFullImage();
 			}
-			return vDSResultEnum;
+			return result;
 		}
 		#endregion
 	}
