@@ -117,7 +117,7 @@ namespace GarroVik
             HaveClickSafeMode = false;
             if (Device.IsRemoteSupport)
             {
-                var sosDevice = _airSocket.SOSDevices.Find(new Predicate<AirDevice>(IsSameDevice));
+                var sosDevice = _airSocket.SOSDevices.Find(IsSameDevice);
                 if (sosDevice == null)
                 {
                     _airSocket.SOSDevices.Add(Device);
@@ -338,7 +338,6 @@ namespace GarroVik
         public void Close(string closeReason, bool stopConnect = true, bool isError = false, int errorCode = 0, bool forcedStop = false, bool checkLogout = true, bool inThread = false, bool closeSafeMode = false, Action closeAction = null)
         {
             var isrunning = IsRunning;
-            var isstoped = isrunning || (_stream?.HasStartStream ?? false);
             var runtimestamp = _runTimestamp;
             var isRemoteSupport = Device?.IsRemoteSupport ?? false;
             var ischecklogout = Device?.FileManagerController == null && isRemoteSupport == false && checkLogout;

@@ -173,7 +173,7 @@ namespace GarroVik
 				json.Add("state", state);
 				json.Add("errorcode", errorCode);
 				json.Add("errormsg", errorMsg);
-				json.Add("linktype", (int)(Device.Status == AirDeviceStatus.Lan ? 0 : 1));
+				json.Add("linktype", Device.Status == AirDeviceStatus.Lan ? 0 : 1);
 				json.Add("bwe", _bwe ? 1 : 0);
 				json.Add("version", Common.GetVersionNumber().ToString());
 				json.Add("phoneTime", waitSeconds.ToRound(2));

@@ -347,7 +347,7 @@ namespace GarroVik
 			ExecuteResult ret = GetDataFromPhoneWithRetry(string.Format(AirPhoneInterface.URL_SCREEN_LOOK, inlock), 15, 45, true, false, false, false);
 			if (ret.Code == 1)
 			{
-				result = (ret.Value as JsonObject).GetInt(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(90228)) == 1 ? true : false;
+				result = (ret.Value as JsonObject).GetInt(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(90228)) == 1;
 			}
 
 			return result;
@@ -362,7 +362,7 @@ namespace GarroVik
 			ret.ToString(), Device.Info);
 			if (ret.Code == 1)
 			{
-				result = (ret.Value as JsonObject).GetInt(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(90228)) == 1 ? true : false;
+				result = (ret.Value as JsonObject).GetInt(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(90228)) == 1;
 			}
 
             return result;
@@ -552,7 +552,7 @@ namespace GarroVik
 			ExecuteResult ret = GetDataFromPhoneWithRetry(AirPhoneInterface.URL_DEBLOCKING_SCREEN, 15, 45, true, false, false, false);
 			if (ret.Code == 1)
 			{
-				result = (ret.Value as JsonObject).GetInt(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(90228)) == 1 ? true : false;
+				result = (ret.Value as JsonObject).GetInt(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(90228)) == 1;
 			}
 
 			return result;
