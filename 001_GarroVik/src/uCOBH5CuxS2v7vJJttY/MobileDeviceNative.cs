@@ -2233,13 +2233,9 @@ namespace quameVik.Device
         {
             IntPtr type = quameVik.Device.CoreFoundation.StringToCFString(libraryId);
             IntPtr url = quameVik.Device.CoreFoundation.StringToCFString(deviceId);
-            // No options are ever passed, so the release guarded below never runs as the code
-            // stands. The guard matters only if options get built here later.
-            IntPtr options = System.IntPtr.Zero;
-            IntPtr data = ATHostConnectionCreateWithLibrary(type, url, options);
+            IntPtr data = ATHostConnectionCreateWithLibrary(type, url, IntPtr.Zero);
             quameVik.Device.CoreFoundation.CFRelease(url);
             quameVik.Device.CoreFoundation.CFRelease(type);
-            if (options != System.IntPtr.Zero) quameVik.Device.CoreFoundation.CFRelease(options);
             System.Console.WriteLine(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(136528) + data.ToString());
             return data;
         }
