@@ -119,7 +119,7 @@ namespace quameVik.Device
 			}
 			else
 			{
-				array = new byte[count - 1 + 1];
+				array = new byte[count];
 			}
 			uint num = (uint)count;
 			// num goes in as the byte count wanted and comes back as the count actually read,
