@@ -232,7 +232,7 @@ namespace quameVik.Device
 						this.installedApps = null;
 					}
 					this.StopDeviceService(ref this.syncSocket);
-					this.StopDeviceService(ref this.ypUsPJsiDj);
+					this.StopDeviceService(ref this.diagnosticsRelaySocket);
 					this.StopDeviceService(ref this.springBoardSocket);
 					this.StopDeviceService(ref this.screenshotSocket);
 					this.CloseAFCConnection(ref this.crashReportAfcHandle, true);

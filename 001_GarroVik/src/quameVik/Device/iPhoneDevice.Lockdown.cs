@@ -652,14 +652,14 @@ namespace quameVik.Device
                 if (!blnSessionFailed)
                 {
                     //获取设备重启服务
-                    if (this.StartServiceSocket("com.apple.mobile.diagnostics_relay", ref this.ypUsPJsiDj, false))
+                    if (this.StartServiceSocket("com.apple.mobile.diagnostics_relay", ref this.diagnosticsRelaySocket, false))
                     {
-                        MobileDeviceMethod.lockdown_goodbye(ypUsPJsiDj,
+                        MobileDeviceMethod.lockdown_goodbye(diagnosticsRelaySocket,
                             CoreFoundation.StringToCFString("DiagnosticsRelay"));
-                        MobileDeviceMethod.lockdown_goodbye(ypUsPJsiDj,
+                        MobileDeviceMethod.lockdown_goodbye(diagnosticsRelaySocket,
                             CoreFoundation.StringToCFString("Goodbye"));
                         subscriptionCallback = new kAMDSubscriptionCallback(connectionCallback);
-                        MobileDeviceMethod.RemoveDeviceCallback(ypUsPJsiDj,
+                        MobileDeviceMethod.RemoveDeviceCallback(diagnosticsRelaySocket,
                             subscriptionCallback, nint.Zero);
                     }
 

@@ -366,14 +366,14 @@ namespace quameVik.Device {
                 // Repeated calls while a sync is held do nothing.
                 if (deviceFile == null) {
                     var pcname = CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159600));
-					AMDSdk.AMDeviceNotificationPostNotification(ypUsPJsiDj, pcname, 0);
+					AMDSdk.AMDeviceNotificationPostNotification(diagnosticsRelaySocket, pcname, 0);
 					CoreFoundation.CFRelease(pcname);
 					// The pauses let the device handle each notification before the next step.
 					System.Threading.Thread.Sleep(200);
 					deviceFile = iPhoneFile.OpenWrite(this, E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159678));
 					System.Threading.Thread.Sleep(50);
 					pcname = CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159736));
-					AMDSdk.AMDeviceNotificationPostNotification(ypUsPJsiDj, pcname, 0);
+					AMDSdk.AMDeviceNotificationPostNotification(diagnosticsRelaySocket, pcname, 0);
 					CoreFoundation.CFRelease(pcname);
 					System.Threading.Thread.Sleep(200);
 					// The file is held locked until EndSync unlocks and closes it.
@@ -392,7 +392,7 @@ namespace quameVik.Device {
 				// Cleared even when it was already null, and the end notification is still posted.
 				deviceFile = null;
                 var pcname = CoreFoundation.StringToCFString(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(159818));
-				AMDSdk.AMDeviceNotificationPostNotification(ypUsPJsiDj, pcname, 0);
+				AMDSdk.AMDeviceNotificationPostNotification(diagnosticsRelaySocket, pcname, 0);
 				CoreFoundation.CFRelease(pcname);
 				System.Threading.Thread.Sleep(200);
 			} catch (Exception ex) {
