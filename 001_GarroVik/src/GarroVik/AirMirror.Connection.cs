@@ -346,7 +346,7 @@ namespace GarroVik
             FreeConnection(fromModule);
             if (isrunning && isError == false && isRemoteSupport == false)
             {
-                SendUseLog(2, errorCode);
+                SendUseLog((int)AirMirrorUseLogStatusEnum.Abort, errorCode);
             }
             if (isrunning)
             {

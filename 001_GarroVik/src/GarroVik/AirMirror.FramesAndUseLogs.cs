@@ -156,7 +156,7 @@ namespace GarroVik
 
             // An error ends the session through the close callback. A plain close below is only
             // logged.
-            this.OnCloseVncSocketCallBack(true, -1733006);
+            this.OnCloseVncSocketCallBack(true, (int)MCSErrorEnum.WebSocketError);
         }
 
         void OnVncSocketClosed(Object sender, EventArgs e)
