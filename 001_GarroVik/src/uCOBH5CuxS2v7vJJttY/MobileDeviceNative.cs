@@ -801,7 +801,7 @@ namespace quameVik.Device
         }
 
         /// <summary>
-        /// As with the device subscription, both delegates passed here must stay referenced by the
+        /// As with the device subscription, the four delegates passed here must stay referenced by the
         /// caller for the whole registration lifetime.
         /// </summary>
         public static int AMRestoreRegisterForDeviceNotifications(DFUNotificationCallback dfuConnectedCallback, RecoveryNotificationCallback recoveryConnectedCallback, DFUNotificationCallback dfuDisconnectedCallback, RecoveryNotificationCallback recoveryDisconnectedCallback, uint flags, ref IntPtr registration)
