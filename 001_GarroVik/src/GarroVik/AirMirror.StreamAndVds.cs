@@ -112,7 +112,6 @@ namespace GarroVik
 					waitSeconds = (float)ConnectWatch.TotalSeconds;
 					safeTurn = (float)GetTurnServerWatch.TotalSeconds;
 					safeModeSeconds = (float)RunApiWatch.TotalSeconds;
-					var safeDurationSeconds = (float)SafeModeWatch.TotalSeconds;
 					startTime = ConnectWatch.IsStarted.HasValue ? ConnectWatch.StartUnixSeconds().ToString() : "";
 					endTime = ConnectWatch.IsStarted.HasValue ? ConnectWatch.EndUnixSeconds().ToString() : "";
 				}
