@@ -15,7 +15,7 @@ namespace GarroVik
     {
         public void LinkWan(AirDevice dev, string fromModule)
         {
-            if (enHBSsZtUsL == null || dev == null || !(dev.IsAlive))
+            if (mUser == null || dev == null || !(dev.IsAlive))
             {
                 Log.Information("LinkWan {fromModule}.", fromModule);
                 return;
@@ -164,9 +164,9 @@ namespace GarroVik
                 e.CallFrom = callFrom;
                 // Every notification goes to both the direct event and the EventBus, in that
                 // order.
-                if (CnPBSipxHw7 != null)
+                if (CallBack != null)
                 {
-                    CnPBSipxHw7(this, e);
+                    CallBack(this, e);
                 }
                 EventBus.Shares.Post(e);
             }
@@ -245,7 +245,7 @@ namespace GarroVik
                 // to SocketState.
                 if (value)
                 {
-                    bZRBVvy4HQ8 = AirPushConnectState.NotConnected;
+                    _pushConnectState = AirPushConnectState.NotConnected;
                     SocketState = GarroVikStateEnum.Knockout;
                 }
             }
@@ -347,7 +347,7 @@ namespace GarroVik
                 String mKey = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_Business_Key);
 
                 String messageforusergetdevicesurl = String.Format(url, mKey.ToUpper());
-                ExecuteResult poRt = WebHelper.Shares.GetString(messageforusergetdevicesurl, SMqBS1BZFJ7, LAN_DATA_TIMEOUT, mode);
+                ExecuteResult poRt = WebHelper.Shares.GetString(messageforusergetdevicesurl, mSessionToken, LAN_DATA_TIMEOUT, mode);
                 Log.Debug("GetNormalDevices {fromModule},rt:{Code}", fromModule, poRt.Code);
                 if (poRt.NoError)
                 {
@@ -406,7 +406,7 @@ namespace GarroVik
                     // Each request asks for at most 2000 devices, starting at offset i. The next
                     // offset comes from the server's pagination data.
                     url = string.Format(AirSetting.UrlGetDevices, i, 2000);
-                    ExecuteResult poRt = WebHelper.Shares.GetString(url, SMqBS1BZFJ7, LAN_DATA_TIMEOUT, mode);
+                    ExecuteResult poRt = WebHelper.Shares.GetString(url, mSessionToken, LAN_DATA_TIMEOUT, mode);
                     if (!poRt.NoError)
                     {
                         break;
@@ -515,22 +515,22 @@ namespace GarroVik
                     {
                         // The state channel is reconnected only after the first load has
                         // completed, and only for automatic updates.
-                        if (enHBSsZtUsL.HasLoadDevices == true && autoUpdate)
+                        if (mUser.HasLoadDevices == true && autoUpdate)
                         {
                             connectWSSDeviceStateResultChannel(devices, isBiz);
                         }
-                        enHBSsZtUsL.DeviceGroups = GetUserDeviceGroups(isBiz);
+                        mUser.DeviceGroups = GetUserDeviceGroups(isBiz);
 
                         // Groups are refreshed before the device list is swapped in.
                         BizDevices = devices;
                     }
                     else
                     {
-                        if (DEOBSUqpNF6.HasLoadDevices == true && autoUpdate)
+                        if (m_rsUser.HasLoadDevices == true && autoUpdate)
                         {
                             connectWSSDeviceStateResultChannel(devices, isBiz);
                         }
-                        DEOBSUqpNF6.DeviceGroups = GetUserDeviceGroups(isBiz);
+                        m_rsUser.DeviceGroups = GetUserDeviceGroups(isBiz);
                         RSDevices = devices;
                     }
 
@@ -580,7 +580,7 @@ namespace GarroVik
                     {
                         BizDeviceGroups = newGs;
                         BizDevices = devices;
-                        if (enHBSsZtUsL != null && enHBSsZtUsL.UpdateDevicesTimer == null)
+                        if (mUser != null && mUser.UpdateDevicesTimer == null)
                         {
                             // Starts the periodic refresh once, after the first successful brief
                             // load, only when no timer exists yet.
@@ -591,7 +591,7 @@ namespace GarroVik
                     {
                         RSDeviceGroups = newGs;
                         RSDevices = devices;
-                        if (DEOBSUqpNF6 != null && DEOBSUqpNF6.UpdateDevicesTimer == null)
+                        if (m_rsUser != null && m_rsUser.UpdateDevicesTimer == null)
                         {
                             StartUpdateTimer(isBiz, 10, fromModule + "&GetBriefDevices");
                         }
@@ -630,11 +630,11 @@ namespace GarroVik
             {
                 if (isBiz)
                 {
-                    if (enHBSsZtUsL != null && enHBSsZtUsL.UpdateDevicesTimer == null)
+                    if (mUser != null && mUser.UpdateDevicesTimer == null)
                     {
                         // The first refresh fires after timer seconds, then every timer minutes.
                         // With the default 10, that is 10 s, then every 10 min.
-                        enHBSsZtUsL.UpdateDevicesTimer = new Timer(state => getDevicesFromType(state as string, null, true, isBiz), fromModule + "&StartUpdateTimer", TimeSpan.FromSeconds(timer), TimeSpan.FromMinutes(timer));
+                        mUser.UpdateDevicesTimer = new Timer(state => getDevicesFromType(state as string, null, true, isBiz), fromModule + "&StartUpdateTimer", TimeSpan.FromSeconds(timer), TimeSpan.FromMinutes(timer));
 
                         try
                         {
@@ -653,9 +653,9 @@ namespace GarroVik
                 }
                 else
                 {
-                    if (DEOBSUqpNF6 != null && DEOBSUqpNF6.UpdateDevicesTimer == null)
+                    if (m_rsUser != null && m_rsUser.UpdateDevicesTimer == null)
                     {
-                        DEOBSUqpNF6.UpdateDevicesTimer = new Timer(state => getDevicesFromType(state as string, null, true, isBiz), fromModule + "&StartUpdateTimer", TimeSpan.FromSeconds(timer), TimeSpan.FromMinutes(timer));
+                        m_rsUser.UpdateDevicesTimer = new Timer(state => getDevicesFromType(state as string, null, true, isBiz), fromModule + "&StartUpdateTimer", TimeSpan.FromSeconds(timer), TimeSpan.FromMinutes(timer));
                         try
                         {
                             var mCurrentDevices = isBiz ? BizDevices.ToList() : RSDevices.ToList();
@@ -679,7 +679,7 @@ namespace GarroVik
         public void SetAirMirrorDeactivated()
         {
             // Biz
-            if (enHBSsZtUsL != null)
+            if (mUser != null)
             {
                 // This only reads the business list; remote-support devices are not deactivated.
                 List<AirDevice> objs = BizDevices.Where((aa) =>
@@ -706,9 +706,9 @@ namespace GarroVik
             get
             {
                 int count = 0;
-                if (enHBSsZtUsL != null && enHBSsZtUsL.Devices != null)
+                if (mUser != null && mUser.Devices != null)
                 {
-                    count = enHBSsZtUsL.Devices.Count;
+                    count = mUser.Devices.Count;
                 }
                 return count;
             }
@@ -721,9 +721,9 @@ namespace GarroVik
             get
             {
                 int count = 0;
-                if (DEOBSUqpNF6 != null && DEOBSUqpNF6.Devices != null)
+                if (m_rsUser != null && m_rsUser.Devices != null)
                 {
-                    count = DEOBSUqpNF6.Devices.Count;
+                    count = m_rsUser.Devices.Count;
                 }
                 return count;
             }
@@ -735,17 +735,17 @@ namespace GarroVik
         {
             get
             {
-                if (enHBSsZtUsL != null && enHBSsZtUsL.DeviceGroups != null)
+                if (mUser != null && mUser.DeviceGroups != null)
                 {
-                    return enHBSsZtUsL.DeviceGroups;
+                    return mUser.DeviceGroups;
                 }
                 return null;
             }
             set
             {
-                if (enHBSsZtUsL != null)
+                if (mUser != null)
                 {
-                    enHBSsZtUsL.DeviceGroups = value;
+                    mUser.DeviceGroups = value;
                 }
             }
         }
@@ -756,17 +756,17 @@ namespace GarroVik
         {
             get
             {
-                if (DEOBSUqpNF6 != null && DEOBSUqpNF6.DeviceGroups != null)
+                if (m_rsUser != null && m_rsUser.DeviceGroups != null)
                 {
-                    return DEOBSUqpNF6.DeviceGroups;
+                    return m_rsUser.DeviceGroups;
                 }
                 return null;
             }
             set
             {
-                if (DEOBSUqpNF6 != null)
+                if (m_rsUser != null)
                 {
-                    DEOBSUqpNF6.DeviceGroups = value;
+                    m_rsUser.DeviceGroups = value;
                 }
             }
         }
@@ -786,16 +786,16 @@ namespace GarroVik
                 string session = "";
                 // The token is captured before Close so it can still be reported after the
                 // connection is closed.
-                string token = sfKBS6qnL4C;
+                string token = mDeviceID;
 
-                bZRBVvy4HQ8 = AirPushConnectState.NotConnected;
+                _pushConnectState = AirPushConnectState.NotConnected;
                 // Logout is announced before any teardown, while the devices and user are still in
                 // place.
                 OnCallBack(AirMsgType.Logout);
-                if (enHBSsZtUsL != null)
+                if (mUser != null)
                 {
                     accountid = AccountID;
-                    session = enHBSsZtUsL.SessionToken;
+                    session = mUser.SessionToken;
                     hwid = AirConfig.Shares.MainToken.Token;
                 }
 
@@ -861,28 +861,28 @@ namespace GarroVik
         private void SendAuthroityError(AirMsgType t, object msg)
         {
             // Any running login timer is stopped before the auth error is published.
-            if (jjtBVfFDwC6 != null)
+            if (_swLogin != null)
             {
-                jjtBVfFDwC6.Stop();
+                _swLogin.Stop();
             }
             AirLoginEventArgs e = new AirLoginEventArgs(t, msg, null, string.Empty);
-            if (vuMBSNO1a9u != null)
+            if (LoginCallBack != null)
             {
-                vuMBSNO1a9u(this, e);
+                LoginCallBack(this, e);
             }
             EventBus.Shares.Post(e);
         }
 
         private void SendAuthroityError(AirMsgType t)
         {
-            if (jjtBVfFDwC6 != null)
+            if (_swLogin != null)
             {
-                jjtBVfFDwC6.Stop();
+                _swLogin.Stop();
             }
             AirLoginEventArgs e = new AirLoginEventArgs(t, null, null, string.Empty);
-            if (vuMBSNO1a9u != null)
+            if (LoginCallBack != null)
             {
-                vuMBSNO1a9u(this, e);
+                LoginCallBack(this, e);
             }
             EventBus.Shares.Post(e);
         }

@@ -37,13 +37,13 @@ namespace GarroVik
                 // Reset before the request so a failed attempt never leaves an earlier Connected
                 // state in place.
                 SocketState = GarroVikStateEnum.None;
-                jjtBVfFDwC6 = new Stopwatch();
-                jjtBVfFDwC6.Start();
+                _swLogin = new Stopwatch();
+                _swLogin.Start();
                 // The stored token is sent only when useToken is set; otherwise an empty token
                 // goes with the password.
                 loginrst = AirHelper.UCenterLogin(acct, pwd, useToken ? utoken : "", validCode, validType, acctId);
-                jjtBVfFDwC6.Stop();
-                Log.Debug("Login BizLogin Use Time " + jjtBVfFDwC6.Elapsed);
+                _swLogin.Stop();
+                Log.Debug("Login BizLogin Use Time " + _swLogin.Elapsed);
                 if (loginrst.NoError)
                 {
                     // Prefer the parsed JsonObject; otherwise convert the value directly when it
@@ -170,9 +170,9 @@ namespace GarroVik
                 // The returned account must equal the one entered, ignoring case and surrounding
                 // spaces; otherwise a fresh login request string is built from the stored
                 // credentials and sent back.
-                if (usr != null && !usr.Account.IsEmpty() && string.Compare(usr.Account.Trim(), d7IBSOq2Pt4.Trim(), true) != 0)
+                if (usr != null && !usr.Account.IsEmpty() && string.Compare(usr.Account.Trim(), mAcct.Trim(), true) != 0)
                 {
-                    reqStr = AirHelper.GetLoginReq(d7IBSOq2Pt4, AGKBSMLtsB7, validCode, validType);
+                    reqStr = AirHelper.GetLoginReq(mAcct, mPwd, validCode, validType);
                     args = new LoginEventArgs(-1120003, reqStr, jsonObj);
                     OnMsgCallBack(AirMsgType.UserAccountDoesNotMatch, args);
                     return;
@@ -291,15 +291,15 @@ namespace GarroVik
                 AirConfig.Shares.MainToken = TokenManager.Biz.IsValid ? TokenManager.Biz : TokenManager.RS;
                 BizUser = signIn.BizUser;
                 RSUser = signIn.RSUser;
-                SMqBS1BZFJ7 = BizUser.SessionToken;
-                sfKBS6qnL4C = BizUser.DeviceID;
-                BYmBSra0AKi = BizUser.Unique_Id;
+                mSessionToken = BizUser.SessionToken;
+                mDeviceID = BizUser.DeviceID;
+                mUniqueId = BizUser.Unique_Id;
                 // A login without a session token is treated as failed even after all earlier
                 // checks pass.
-                if (SMqBS1BZFJ7.IsEmpty())
+                if (mSessionToken.IsEmpty())
                 {
                     Log.Information("sessionToken is empty");
-                    OnMsgCallBack(AirErrorCode.GetSession, "session is empty", SMqBS1BZFJ7);
+                    OnMsgCallBack(AirErrorCode.GetSession, "session is empty", mSessionToken);
                     return;
                 }
                 // Connected is set before the success message so handlers see the new state.
@@ -477,8 +477,8 @@ namespace GarroVik
         {
             // Credentials are stored before the thread check, so the account match in LoginProc
             // uses the values entered last.
-            d7IBSOq2Pt4 = acct;
-            AGKBSMLtsB7 = pwd;
+            mAcct = acct;
+            mPwd = pwd;
             // Only one login thread runs at a time; a call while one is alive is dropped.
             if (ThreadManager.Shares.IsAlive(ThreadName.Login_Biz))
             {
@@ -582,10 +582,10 @@ namespace GarroVik
                 userinfo.Add(CommonKeys.user_id, task.Pid);
                 userinfo.Add(CommonKeys.device_type, CommonKeys.mac);//电脑端定为mac，不区分具体系统
                 userinfo.Add(CommonKeys.content, task.Body);
-                userinfo.Add(CommonKeys.accountid, enHBSsZtUsL.AccountId);
+                userinfo.Add(CommonKeys.accountid, mUser.AccountId);
                 userinfo.Add(CommonKeys.biz_devicetype, AirHelper.Biz_Device_Type);
                 userinfo.Add(CommonKeys.transfer_from, (int)task.TransferFrom);
-                userinfo.Add(CommonKeys.nickname, enHBSsZtUsL.NickName);
+                userinfo.Add(CommonKeys.nickname, mUser.NickName);
 
                 JObject extraInfo = new JObject();
                 extraInfo.Add(CommonKeys.type, CommonKeys.text_start);

@@ -28,7 +28,7 @@ namespace GarroVik
                 // taken from either the business or the RS session.
                 string urlGetBizDevicesInfo = isBiz ? AirSetting.UrlGetBizDevicesInfo : AirRSUrls.UrlGetRSDeviceInfo;
                 string modeType = isBiz ? TokenManager.Biz.Mode_Type : TokenManager.RS.Mode_Type;
-                string accountId = isBiz ? enHBSsZtUsL.AccountId : DEOBSUqpNF6.AccountId;
+                string accountId = isBiz ? mUser.AccountId : m_rsUser.AccountId;
 			
                 JArray deviceIds = new JArray();
                 foreach (var device in devices) {
@@ -58,7 +58,7 @@ namespace GarroVik
                 // null result on failure.
                 string urlGetBizDevicesInfo = isBiz ? AirSetting.UrlGetBizDevicesInfo : AirRSUrls.UrlGetRSDeviceInfo;
                 string modeType = isBiz ? TokenManager.Biz.Mode_Type : TokenManager.RS.Mode_Type;
-                string accountId = isBiz ? enHBSsZtUsL.AccountId : DEOBSUqpNF6.AccountId;
+                string accountId = isBiz ? mUser.AccountId : m_rsUser.AccountId;
 
                 JArray deviceIds = new JArray();
                 deviceIds.Add(deviceId);
@@ -81,7 +81,7 @@ namespace GarroVik
         {
             // Runs only for GarroVik team accounts, either on the task's device or on the main
             // account. A task without a device is ignored.
-            if (task.Device == null || (task.Device.AccountType != AirAccountType.GarroVikTeam && enHBSsZtUsL.AccountType != AirAccountType.GarroVikTeam))
+            if (task.Device == null || (task.Device.AccountType != AirAccountType.GarroVikTeam && mUser.AccountType != AirAccountType.GarroVikTeam))
                 return;
             // The push runs on a managed thread keyed by the task pid, so the caller is not
             // blocked by the network round trips.
@@ -111,7 +111,7 @@ namespace GarroVik
                 {CommonKeys.fullname, Common.GetComputerName ()},
                 {CommonKeys.ip, Common.GetIPAddress ()},
                 {CommonKeys.port, AirFileServer.FILE_SERVER_PORT},
-                {CommonKeys.accountid, enHBSsZtUsL.AccountId },
+                {CommonKeys.accountid, mUser.AccountId },
             };
             var body = new JObject(){
                 {CommonKeys.pid, AirCommon.CreatePid ()},
@@ -139,16 +139,16 @@ namespace GarroVik
         {
             // The sender id defaults to this desktop's id and is replaced by the target device's
             // id when a device is given.
-            var fromId = sfKBS6qnL4C;
+            var fromId = mDeviceID;
             if (dev != null) {
                 fromId = dev.DeviceID;
             }
-            string pushKey = AirHelper.GetDevicePushKey(dev, sfKBS6qnL4C);
+            string pushKey = AirHelper.GetDevicePushKey(dev, mDeviceID);
             string accountKey = GetAcctKey();
             string urlPart1, urlPart2;
-            string urlPost = string.Format(AirSetting.UrlPost(enHBSsZtUsL.AccountId, out urlPart1, out urlPart2), fromId);
+            string urlPost = string.Format(AirSetting.UrlPost(mUser.AccountId, out urlPart1, out urlPart2), fromId);
 
-            var url = string.Format(AirSetting.UrlPushToDevice, urlPost, WebHelper.Shares.UrlEncode(pushKey), OPaVzZDMQJL(pushKey), pushFrom, AirSetting.Device_Type, ((int)HtEncryptionType.Encryption).ToString(), intExpire, SMqBS1BZFJ7, (dev != null ? dev.PubKeyMd5 : ""), WebHelper.Shares.UrlEncode(accountKey));
+            var url = string.Format(AirSetting.UrlPushToDevice, urlPost, WebHelper.Shares.UrlEncode(pushKey), getPubToken(pushKey), pushFrom, AirSetting.Device_Type, ((int)HtEncryptionType.Encryption).ToString(), intExpire, mSessionToken, (dev != null ? dev.PubKeyMd5 : ""), WebHelper.Shares.UrlEncode(accountKey));
             // The GCM and Apns cases read ids from dev, so they need a non-null device.
             switch (ty)
             {
@@ -288,7 +288,7 @@ namespace GarroVik
                 var root = new JObject{
                     {CommonKeys.accountid, AccountID},
                     {CommonKeys.from, AirCommon.WHERE_PC},
-                    {CommonKeys.deviceid, sfKBS6qnL4C},
+                    {CommonKeys.deviceid, mDeviceID},
                     {CommonKeys.ptype, pushType},
                     {CommonKeys.ver, Common.GetSoftVersion (true)},
                     {CommonKeys.bid, DateTimeHelper.CurrentUnixMilliseconds.ToString ()},
@@ -308,7 +308,7 @@ namespace GarroVik
         {
             var root = new JObject{
                 {CommonKeys.from, AirCommon.WHERE_PC},
-                {CommonKeys.accountid, enHBSsZtUsL.AccountId },
+                {CommonKeys.accountid, mUser.AccountId },
                 {CommonKeys.ptype, pushType},
                 {CommonKeys.ver, Common.GetSoftVersion (true)},
                 {CommonKeys.bid, DateTimeHelper.CurrentUnixMilliseconds},
@@ -338,7 +338,7 @@ namespace GarroVik
                 "",
                 bodyParam,
                 intExpire,
-                OPaVzZDMQJL(accountId),
+                getPubToken(accountId),
                 token);
             if (sendId.IsNotEmpty())
                 urlPost = string.Format("{0}&sendid={1}", urlPost, WebHelper.Shares.UrlEncode(sendId));
@@ -432,14 +432,14 @@ namespace GarroVik
         public bool SendWakeupCmd(AirDevice dev, int intExpire, string fromWhere = "")
         {
             // With no main account the wake-up is skipped and reported as success.
-            if (enHBSsZtUsL == null)
+            if (mUser == null)
                 return true;
             Log.Debug("SendHeartBeatCmd, {0}, from:{1}", dev.Info, fromWhere);
             string strPID = string.Format(AirSetting.UrlCreatePid, AirCommon.CreatePid());
             var root = new JObject{
                 {CommonKeys.action, 1},
                 {CommonKeys.pid, strPID},
-                {CommonKeys.deviceid, sfKBS6qnL4C},
+                {CommonKeys.deviceid, mDeviceID},
             };
             // The wake-up is sent unencrypted through the GCM path, so the device's GCM and FCM
             // ids are added to the URL.
@@ -455,12 +455,12 @@ namespace GarroVik
         {
             // The ping counts as sent when either the wake-up or the push_ping2 message succeeds.
             bool ret = SendWakeupCmd(dev, intExpire, "pushping");
-            if (enHBSsZtUsL != null) {
+            if (mUser != null) {
                 string cmd = "push_ping2";
                 JObject body = new JObject {
                     {CommonKeys.type, cmd },
                     {CommonKeys.sltime, DateTimeHelper.CurrentUnixSeconds },
-                    {CommonKeys.accountid, enHBSsZtUsL.AccountId },
+                    {CommonKeys.accountid, mUser.AccountId },
                     {CommonKeys.pkey, AirEncryption.Shares.PublicKey },
                 };
                 ret |= MsgPushNoPrivate(dev, body, CommonKeys.trans_msg, false);
@@ -478,7 +478,7 @@ namespace GarroVik
         public bool SendClipboardToPhone(string strContent)
         {
             // With no main account there is nothing to send to, and this is reported as success.
-            if (enHBSsZtUsL == null)
+            if (mUser == null)
                 return true;
 
             bool isSendByWebSocket = false;
@@ -518,7 +518,7 @@ namespace GarroVik
                 };
                 // The server fallback pushes to the whole account, and its body is encrypted
                 // inside MsgPushToSvr.
-                isSendByWebSocket = MsgPushToSvr(enHBSsZtUsL.AccountId, body, CommonKeys.biz_push_clip, 0, AirConfig.Shares.MainToken.Token, "");
+                isSendByWebSocket = MsgPushToSvr(mUser.AccountId, body, CommonKeys.biz_push_clip, 0, AirConfig.Shares.MainToken.Token, "");
             }
             return isSendByWebSocket;
         }

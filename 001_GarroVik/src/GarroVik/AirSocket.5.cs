@@ -17,12 +17,12 @@ namespace GarroVik
         {
 
             StopPushCheckTimer();
-            QkLBV3Y3AVs = new System.Timers.Timer()
+            _tmrListenTimer = new System.Timers.Timer()
             {
                 Interval = 20000
             };
-            QkLBV3Y3AVs.Elapsed += Check_Push_Connect;
-            QkLBV3Y3AVs.Start();
+            _tmrListenTimer.Elapsed += Check_Push_Connect;
+            _tmrListenTimer.Start();
             Log.Information("PUSH SERVER STARTED");
         }
 
@@ -31,12 +31,12 @@ namespace GarroVik
 
             try
             {
-                if (QkLBV3Y3AVs != null)
+                if (_tmrListenTimer != null)
                 {
-                    QkLBV3Y3AVs.Elapsed -= Check_Push_Connect;
-                    QkLBV3Y3AVs.Stop();
-                    QkLBV3Y3AVs.Dispose();
-                    QkLBV3Y3AVs = null;
+                    _tmrListenTimer.Elapsed -= Check_Push_Connect;
+                    _tmrListenTimer.Stop();
+                    _tmrListenTimer.Dispose();
+                    _tmrListenTimer = null;
                 }
             }
             catch (Exception ex)
@@ -50,9 +50,9 @@ namespace GarroVik
             try
             {
                 StopPushCheckTimer();
-                if (bZRBVvy4HQ8 != AirPushConnectState.Connecting &&
-                    bZRBVvy4HQ8 != AirPushConnectState.ReConnecting &&
-                    bZRBVvy4HQ8 == AirPushConnectState.Connected &&
+                if (_pushConnectState != AirPushConnectState.Connecting &&
+                    _pushConnectState != AirPushConnectState.ReConnecting &&
+                    _pushConnectState == AirPushConnectState.Connected &&
                     !PushHeartBeatMgr.Shares.HasStarted)
                 {
                     RestartPushOnNoResponse();
@@ -70,16 +70,16 @@ namespace GarroVik
             try
             {
                 Log.Information("Stopping websocket: {0}", log);
-                if (sFLBSZH8MCe != null)
+                if (_pushSocket != null)
                 {
-                    sFLBSZH8MCe.Opened -= on_ws_opened;
-                    sFLBSZH8MCe.Closed -= on_ws_closed;
-                    sFLBSZH8MCe.Error -= on_ws_error;
-                    sFLBSZH8MCe.MessageReceived -= on_ws_message;
-                    sFLBSZH8MCe.Close();
+                    _pushSocket.Opened -= on_ws_opened;
+                    _pushSocket.Closed -= on_ws_closed;
+                    _pushSocket.Error -= on_ws_error;
+                    _pushSocket.MessageReceived -= on_ws_message;
+                    _pushSocket.Close();
                 }
                 PushHeartBeatMgr.Shares.StopHeartBeat();
-                sFLBSZH8MCe = null;
+                _pushSocket = null;
             }
             catch (Exception ex)
             {
@@ -90,19 +90,19 @@ namespace GarroVik
 
         private void on_ws_opened(object sender, EventArgs e)
         {
-            if (!sender.Equals(sFLBSZH8MCe))
+            if (!sender.Equals(_pushSocket))
                 return;
             try
             {
-                IZTBV8mHcUB = System.DateTime.Now;
+                _socketOpenTime = System.DateTime.Now;
                 OnPushSocketOpened();
                 StartPushCheckTimer();
                 if (AirSetting.UseTCP)
                 {
                     string accountKey = GetAcctKey();
                     string token = GetAcctKeyHash();
-                    string enMessage = string.Format(Common.TCPSocket_Token, accountKey.Length, accountKey, token.Length, token, SMqBS1BZFJ7.Length, SMqBS1BZFJ7, AirCommon.GetMacAddress().Length, AirCommon.GetMacAddress());
-                    sFLBSZH8MCe?.Send(enMessage);
+                    string enMessage = string.Format(Common.TCPSocket_Token, accountKey.Length, accountKey, token.Length, token, mSessionToken.Length, mSessionToken, AirCommon.GetMacAddress().Length, AirCommon.GetMacAddress());
+                    _pushSocket?.Send(enMessage);
                 }
             }
             catch (Exception ex)
@@ -114,17 +114,17 @@ namespace GarroVik
 
         private void on_ws_closed(object sender, EventArgs e)
         {
-            if (!sender.Equals(sFLBSZH8MCe))
+            if (!sender.Equals(_pushSocket))
                 return;
             try
             {
-                if ((DateTime.Now - IZTBV8mHcUB).TotalSeconds < 7)
+                if ((DateTime.Now - _socketOpenTime).TotalSeconds < 7)
                 {
-                    if (gstBVQbJk3w)
+                    if (_isFromReconnect)
                     {
-                        if (VllBVXgvuYo >= int.MaxValue)
-                            VllBVXgvuYo = 0;
-                        VllBVXgvuYo++;
+                        if (_reConnectCount >= int.MaxValue)
+                            _reConnectCount = 0;
+                        _reConnectCount++;
                         ReportPushError(AirErrorCode.PushSocketClosedOnReconnect, string.Empty, string.Empty);
                     }
                     else
@@ -137,9 +137,9 @@ namespace GarroVik
                 Utility.WaitSeconds(2, null);
                 StopPush("on_web_socket_closed");
                 AirWatch.StopWait("show_connecting");
-                if (bZRBVvy4HQ8 == AirPushConnectState.Connecting || bZRBVvy4HQ8 == AirPushConnectState.ReConnecting)
+                if (_pushConnectState == AirPushConnectState.Connecting || _pushConnectState == AirPushConnectState.ReConnecting)
                     OnCallBack(AirMsgType.WebSocketListenFail);
-                else if (bZRBVvy4HQ8 == AirPushConnectState.Connected)
+                else if (_pushConnectState == AirPushConnectState.Connected)
                     RestartPushServer("on_web_socket_closed");
             }
             catch (Exception ex)
@@ -150,18 +150,18 @@ namespace GarroVik
 
         private void on_ws_error(object sender, ErrorEventArgs e)
         {
-            if (!sender.Equals(sFLBSZH8MCe))
+            if (!sender.Equals(_pushSocket))
                 return;
             try
             {
                 UseUrlPushBack = !SCNetworkReachability.Shares.NetworkIsConnected;
                 StopPushCheckTimer();
-                Log.Information("on_ws_error: state: {0} ErrorEventArgs: {1} NetworkIsConnected: {2}", bZRBVvy4HQ8, e.ToString(), SCNetworkReachability.Shares.NetworkIsConnected);
+                Log.Information("on_ws_error: state: {0} ErrorEventArgs: {1} NetworkIsConnected: {2}", _pushConnectState, e.ToString(), SCNetworkReachability.Shares.NetworkIsConnected);
                 StopPush("on_ws_error");
                 AirWatch.StopWait("show_connecting");
-                if (bZRBVvy4HQ8 == AirPushConnectState.Connecting || bZRBVvy4HQ8 == AirPushConnectState.ReConnecting)
+                if (_pushConnectState == AirPushConnectState.Connecting || _pushConnectState == AirPushConnectState.ReConnecting)
                     Handle_Connect_Fail_Message(AirErrorCode.ConnectPushSocket, e.Exception.ToString(), string.Empty);
-                else if (bZRBVvy4HQ8 == AirPushConnectState.Connected)
+                else if (_pushConnectState == AirPushConnectState.Connected)
                     RestartPushServer("on_ws_error");
             }
             catch (Exception ex)
@@ -172,16 +172,16 @@ namespace GarroVik
 
         private void on_ws_message(object sender, WebSocket4Net.MessageReceivedEventArgs e)
         {
-            if (!sender.Equals(sFLBSZH8MCe))
+            if (!sender.Equals(_pushSocket))
                 return;
-            gtGBVdxKdrK.Enqueue(e.Message);
-            while (gtGBVdxKdrK.Count > 0)
+            _socketMsgs.Enqueue(e.Message);
+            while (_socketMsgs.Count > 0)
             {
-                lock (vY2BV4oIC3u)
+                lock (_objlockSocket)
                 {
-                    if (gtGBVdxKdrK.Count > 0)
+                    if (_socketMsgs.Count > 0)
                     {
-                        string message = gtGBVdxKdrK.Dequeue();
+                        string message = _socketMsgs.Dequeue();
                         if (message.IsNotEmpty())
                         {
                             message = message.Replace("\n", "");
@@ -194,7 +194,7 @@ namespace GarroVik
 
         public string GetAcctKey()
         {
-            return AirHelper.GetPCPushKey(enHBSsZtUsL?.AccountId ?? "");
+            return AirHelper.GetPCPushKey(mUser?.AccountId ?? "");
         }
 
         private string GetAcctKeyHash()

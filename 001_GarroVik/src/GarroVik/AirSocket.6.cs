@@ -527,7 +527,7 @@ namespace GarroVik
                             break;
                         case "flow":
                             //AirUser will handle the convert
-                            enHBSsZtUsL?.ConvertDataFlow(dict);
+                            mUser?.ConvertDataFlow(dict);
                             break;
                         default:
                             Log.Information($"RecvDeviceNotify Other: action = {action}");
@@ -569,19 +569,19 @@ namespace GarroVik
                             OnCallBack(AirMsgType.Update_Biz_User_Info, body, "mqtt");
                             break;
                         case AirMqtt.Types.BizDeviceupdated: //biz_device_info_updated
-                            if (DEOBSUqpNF6.HasLoadDevices == true)
+                            if (m_rsUser.HasLoadDevices == true)
                             {
                                 OnCallBack(AirMsgType.Update_Biz_Device_Info, dict.GetObject("body"), "mqtt");
                             }
                             break;
                         case AirMqtt.Types.DeviceUpdateinfo: //device_update_info
-                            if (DEOBSUqpNF6.HasLoadDevices == true)
+                            if (m_rsUser.HasLoadDevices == true)
                             {
                                 OnCallBack(AirMsgType.Device_Update_Info, dict, "mqtt");
                             }
                             break;
                         case "biz_device_deploy":
-                            if (DEOBSUqpNF6.HasLoadDevices == true)
+                            if (m_rsUser.HasLoadDevices == true)
                             {
                                 var deployDevices = dict.GetArray(CommonKeys.DeviceIds);
                                 // Deployment and transfer work is queued on the biz_transfer_data
@@ -591,7 +591,7 @@ namespace GarroVik
                             }
                             break;
                         case AirMqtt.Types.BizDevicebingding: //biz_device_binding
-                            if (DEOBSUqpNF6.HasLoadDevices == true)
+                            if (m_rsUser.HasLoadDevices == true)
                             {
                                 HandleBizDeviceBinding(dict.GetArray(CommonKeys.DeviceIds), false);
                             }
@@ -599,7 +599,7 @@ namespace GarroVik
                         case AirMqtt.Types.BizTransferdata: // biz_transfer_data
                         case "biz_device_move_junk":
                         case "biz_device_move_box":
-                            if (DEOBSUqpNF6.HasLoadDevices == true)
+                            if (m_rsUser.HasLoadDevices == true)
                             {
                                 ThreadManager.Shares.Add("biz_transfer_data", () =>
                                 {

@@ -92,7 +92,7 @@ namespace GarroVik
 					var data = jsonObj.GetObject(CommonKeys.data);
 					if (data != null)
 					{
-						enHBSsZtUsL?.Parse(data);
+						mUser?.Parse(data);
 						OnCallBack(AirMsgType.UserAuthorizeChanged, null, true);
 					}
 
@@ -112,7 +112,7 @@ namespace GarroVik
 			bool isBiz = Convert.ToBoolean(bobj);
 
 			// With no user object, an empty id is put into the URL rather than failing.
-			string UserId = (isBiz ? enHBSsZtUsL?.AccountId : DEOBSUqpNF6?.AccountId) ?? "";
+			string UserId = (isBiz ? mUser?.AccountId : m_rsUser?.AccountId) ?? "";
 			string url = string.Format(isBiz ? AirSetting.UrlGetUserAuthinfo : AirRSUrls.UrlGetRSUserAuthinfo, UserId);
 			string mode_type = isBiz ? TokenManager.Biz.Mode_Type : TokenManager.RS.Mode_Type;
 			var execResult = WebHelper.Shares.GetString(url, LAN_DATA_TIMEOUT, true, "", 1, true, "", true, false, mode_type, false, "", 0L, true);
@@ -138,11 +138,11 @@ namespace GarroVik
 					{
 						if (isBiz)
 						{
-							enHBSsZtUsL?.ParseFeatures(data);
+							mUser?.ParseFeatures(data);
 						}
 						else
 						{
-							DEOBSUqpNF6?.ParseData(data);
+							m_rsUser?.ParseData(data);
 						}
 
 						OnCallBack(AirMsgType.UserAuthorizeChanged, null, isBiz);
@@ -171,7 +171,7 @@ namespace GarroVik
 				{
 					string url = isBiz ? AirSetting.UrlBusinessSetting : AirRSUrls.UrlRSSetting;
 					string token = isBiz ? AirConfig.Shares.MainToken.Token : TokenManager.RS.Token;
-					string UserId = (isBiz ? enHBSsZtUsL?.AccountId : DEOBSUqpNF6?.AccountId) ?? "";
+					string UserId = (isBiz ? mUser?.AccountId : m_rsUser?.AccountId) ?? "";
 					string mode_type = isBiz ? TokenManager.Biz.Mode_Type : TokenManager.RS.Mode_Type;
 					string deviceId = "zujc1K2SavBflXVrhFBm0cH7XwcEntcJdfuYuNYu7mfRName";
 					string iurl = string.Format(url, token, UserId, deviceId);
@@ -349,21 +349,21 @@ namespace GarroVik
 
 		public void RestartPushServer(string fromModule)
 		{
-			Log.Debug("RestartPushServer start", bZRBVvy4HQ8, fromModule);
+			Log.Debug("RestartPushServer start", _pushConnectState, fromModule);
 			// Only one restart thread runs at a time. A restart already in progress is aborted
 			// before a new one is queued.
-			if (bZRBVvy4HQ8 == AirPushConnectState.ReConnecting)
+			if (_pushConnectState == AirPushConnectState.ReConnecting)
 			{
 				ThreadManager.Shares.Abort(Threads.ListenReStart, "");
 			}
 
 			// State is set before the thread is added, so a second call made before the thread
 			// starts still sees ReConnecting and aborts it.
-			bZRBVvy4HQ8 = AirPushConnectState.ReConnecting;
-			gstBVQbJk3w = true;
+			_pushConnectState = AirPushConnectState.ReConnecting;
+			_isFromReconnect = true;
 			ThreadManager.Shares.Add(Threads.ListenReStart, () =>
 			{
-				string appId = enHBSsZtUsL?.AccountId ?? "";
+				string appId = mUser?.AccountId ?? "";
 				StartPushServer(true, appId, UseUrlPushBack, true, "RestartPushRealy", fromModule);
 			});
 		}
@@ -377,11 +377,11 @@ namespace GarroVik
 				// Loop exits only on Connected, or when there is no user, the socket is not
 				// connected, or the state has been set back to NotConnected elsewhere. An abort or
 				// exception also ends it through the handlers below.
-				while (bZRBVvy4HQ8 != AirPushConnectState.Connected)
+				while (_pushConnectState != AirPushConnectState.Connected)
 				{
-					if (enHBSsZtUsL == null || IsConnected == false || bZRBVvy4HQ8 == AirPushConnectState.NotConnected)
+					if (mUser == null || IsConnected == false || _pushConnectState == AirPushConnectState.NotConnected)
 					{
-						Log.Information("ReTryStartPush StopFlg", enHBSsZtUsL == null ? "mAirUser=null" : "mAirUser.Xx", IsConnected);
+						Log.Information("ReTryStartPush StopFlg", mUser == null ? "mAirUser=null" : "mAirUser.Xx", IsConnected);
 						break;
 					}
 
@@ -393,10 +393,10 @@ namespace GarroVik
 
 					// Attempt counter drives both the back-off length and the one-time failure
 					// warning below.
-					gpABSzmHlgh++;
+					mCurrentRetryCount++;
 					// Wait grows linearly with the attempt count. For example, with CnnInterval 5
 					// the third attempt waits 15 seconds plus a random part from GetRandom(5).
-					int sleepSecond = GetTimerOutTime(gpABSzmHlgh);
+					int sleepSecond = GetTimerOutTime(mCurrentRetryCount);
 					// The predicate reports network presence. WaitSeconds can then end the wait
 					// before sleepSecond is up, so a restored network is retried without waiting
 					// the full delay.
@@ -410,9 +410,9 @@ namespace GarroVik
 						return false;
 					});
 
-					Log.Debug("ReTryStartPush doing", gpABSzmHlgh, sleepSecond, SCNetworkReachability.Shares.IsNetworkConnected);
+					Log.Debug("ReTryStartPush doing", mCurrentRetryCount, sleepSecond, SCNetworkReachability.Shares.IsNetworkConnected);
 
-					string appId = enHBSsZtUsL?.AccountId ?? "";
+					string appId = mUser?.AccountId ?? "";
 
 					if (SCNetworkReachability.Shares.IsNetworkConnected)
 					{
@@ -422,14 +422,14 @@ namespace GarroVik
 						StartPushServer(true, appId, UseUrlPushBack, true, "ReTryRetMessage::" + fromMethod);
 						// Blocks for up to ConnectingTimeout seconds, converted here to
 						// milliseconds, before the state is read back and logged.
-						AirWatch.StartWait((DlFBSAIHgtf.ConnectingTimeout * 1000), "ReTryStartPush");
+						AirWatch.StartWait((_pushConfig.ConnectingTimeout * 1000), "ReTryStartPush");
 
-						Log.Debug("ReTryStartPush result", bZRBVvy4HQ8);
+						Log.Debug("ReTryStartPush result", _pushConnectState);
 
 						// Equality, not greater-or-equal, so the warning and the collected event
 						// fire once per run of failures, on the BatchRetryCount-th counted
 						// attempt. They do not fire on every later attempt.
-						if (gpABSzmHlgh == DlFBSAIHgtf.BatchRetryCount && AirConfig.Shares.NotShowPushFailure == false)
+						if (mCurrentRetryCount == _pushConfig.BatchRetryCount && AirConfig.Shares.NotShowPushFailure == false)
 						{
 							AirNotify notify = new AirNotify()
 							{
@@ -454,7 +454,7 @@ namespace GarroVik
 						// Undoes the increment above, so time spent offline does not push the
 						// back-off longer or bring the failure warning closer. The loop then tries
 						// again after another wait.
-						gpABSzmHlgh--;
+						mCurrentRetryCount--;
 					}
 				}
 			}
@@ -468,10 +468,10 @@ namespace GarroVik
 
 			// Reached after any exit, including an abort. Anything short of Connected is turned
 			// into NotConnected and reported once as WebSocketListenFail.
-			if (bZRBVvy4HQ8 != AirPushConnectState.Connected)
+			if (_pushConnectState != AirPushConnectState.Connected)
 			{
 				Log.Information("ReTryStartPush connect_to_fail");
-				bZRBVvy4HQ8 = AirPushConnectState.NotConnected;
+				_pushConnectState = AirPushConnectState.NotConnected;
 				OnCallBack(AirMsgType.WebSocketListenFail);
 			}
 		}
@@ -483,7 +483,7 @@ namespace GarroVik
 		{
 			get
 			{
-				return bZRBVvy4HQ8 == AirPushConnectState.Connected;
+				return _pushConnectState == AirPushConnectState.Connected;
 			}
 		}
 
@@ -522,7 +522,7 @@ namespace GarroVik
 		/// </summary>
 		private void StopRemoteListen(string fromModule)
 		{
-			if (sFLBSZH8MCe != null)
+			if (_pushSocket != null)
 			{
 				SendResponseCmd(fromModule + ",CloseWebSocket");
 			}
@@ -540,7 +540,7 @@ namespace GarroVik
 				connCount = 1;
 			}
 
-			int conTime = DlFBSAIHgtf.CnnInterval;
+			int conTime = _pushConfig.CnnInterval;
 			// Result is the random part plus conTime times the count. For example, with conTime 10
 			// and a count of 2 it is 20 plus GetRandom(10).
 			return (AirCommon.GetRandom(conTime) + (conTime * connCount));
@@ -563,7 +563,7 @@ namespace GarroVik
 		/// </summary>
 		public void PushPCInfo()
 		{
-			if (enHBSsZtUsL == null)
+			if (mUser == null)
 			{
 				return;
 			}
@@ -575,18 +575,18 @@ namespace GarroVik
 				pcinfo.Add("pcn", Common.GetComputerName());
 				pcinfo.Add("ip", Common.GetIPAddress());
 				pcinfo.Add("port", AirFileServer.FILE_SERVER_PORT);
-				pcinfo.Add(CommonKeys.AccountId, enHBSsZtUsL?.AccountId ?? "");
+				pcinfo.Add(CommonKeys.AccountId, mUser?.AccountId ?? "");
 				Newtonsoft.Json.Linq.JObject jObj = new Newtonsoft.Json.Linq.JObject();
 				jObj.Add("lg", AirCommon.CreatePid());
 				jObj.Add("sn", cmd);
 				jObj.Add("data", pcinfo);
-				string pcInfoUrl = string.Format(AirSetting.UrlPushToDevice, AirSetting.UrlPostNoPrivate(enHBSsZtUsL?.AccountId ?? ""), AirConfig.Shares.AppType, enHBSsZtUsL.AccountId, CommonKeys.act, WebHelper.Shares.UrlEncode(jObj.ToString()), "ms", GetMessageSign(enHBSsZtUsL?.AccountId ?? ""));
+				string pcInfoUrl = string.Format(AirSetting.UrlPushToDevice, AirSetting.UrlPostNoPrivate(mUser?.AccountId ?? ""), AirConfig.Shares.AppType, mUser.AccountId, CommonKeys.act, WebHelper.Shares.UrlEncode(jObj.ToString()), "ms", GetMessageSign(mUser?.AccountId ?? ""));
 				pcInfoUrl = WebHelper.Shares.AppendBasicInfoToUrl(pcInfoUrl, true, true);
-				WebHelper.Shares.GetString(pcInfoUrl, SMqBS1BZFJ7);
+				WebHelper.Shares.GetString(pcInfoUrl, mSessionToken);
 
-				string updatePcInfoUrl = string.Format(AirSetting.UrlUpdatePC, sfKBS6qnL4C, AirCommon.GetMacAddress(), Common.GetIPAddress(), AirFileServer.FILE_SERVER_PORT);
+				string updatePcInfoUrl = string.Format(AirSetting.UrlUpdatePC, mDeviceID, AirCommon.GetMacAddress(), Common.GetIPAddress(), AirFileServer.FILE_SERVER_PORT);
 				updatePcInfoUrl = WebHelper.Shares.AppendBasicInfoToUrl(updatePcInfoUrl, true, true);
-				WebHelper.Shares.GetString(updatePcInfoUrl, SMqBS1BZFJ7);
+				WebHelper.Shares.GetString(updatePcInfoUrl, mSessionToken);
 			}
 			catch (Exception ex)
 			{
@@ -605,7 +605,7 @@ namespace GarroVik
 			try
 			{
 				var dd = new Newtonsoft.Json.Linq.JObject();
-				dd.Add("myId", enHBSsZtUsL?.AccountId ?? "");
+				dd.Add("myId", mUser?.AccountId ?? "");
 				dd.Add("fId", fId);
 				dd.Add("fMail", fMail);
 				dd.Add("dk", Biz_DeviceID);
@@ -665,7 +665,7 @@ namespace GarroVik
 			try
 			{
 				var dd = new Newtonsoft.Json.Linq.JObject();
-				dd.Add("myId", enHBSsZtUsL?.AccountId ?? "");
+				dd.Add("myId", mUser?.AccountId ?? "");
 				dd.Add("fId", fId);
 				dd.Add("cf", operation);
 				dd.Add("dk", Biz_DeviceID);
