@@ -491,19 +491,19 @@ namespace GarroVik
                         // here is logged and does not stop the list update.
                         if (deployDevices != null && deployDevices.Count > 0)
                         {
-                            var array = deployDevices.ToArray();
+                            var deployArray = deployDevices.ToArray();
                             AirDevice[] dps = devices.ToArray();
                             foreach (var info in dps.Where
                             (
-                                dp => array.Any(obj =>
-                                    dp != null && obj.GetJsonString(CommonKeys.deviceid) == dp.DeviceID
+                                dp => deployArray.Any(deployItem =>
+                                    dp != null && deployItem.GetJsonString(CommonKeys.deviceid) == dp.DeviceID
                                 )
                             ))
                             {
                                 info.IsNewDevice = true;
                             }
                             System.Array.Clear(dps, 0, dps.Length);
-                            System.Array.Clear(array, 0, array.Length);
+                            System.Array.Clear(deployArray, 0, deployArray.Length);
                         }
                     }
                     catch (Exception e)

@@ -56,10 +56,10 @@ namespace GarroVik
                         status = (UserLoginStatusEnum)jsonObj.GetInt(CommonKeys.code);
                         if (status != UserLoginStatusEnum.Success)
                         {
-                            int code2 = (int)(status == UserLoginStatusEnum.ServicesError ? UserLoginStatusEnum.ServicesError : status);
+                            int statusCode = (int)(status == UserLoginStatusEnum.ServicesError ? UserLoginStatusEnum.ServicesError : status);
                             // The code is always made negative and offset from -1130000, so status
                             // 5 gives -1130005 and status -5 also gives -1130005.
-                            args = new LoginEventArgs(-1130000 + (code2 < 0 ? code2 : -code2), loginrst.Message ?? "", jsonObj);
+                            args = new LoginEventArgs(-1130000 + (statusCode < 0 ? statusCode : -statusCode), loginrst.Message ?? "", jsonObj);
                             switch (status)
                             {
                                 case UserLoginStatusEnum.RS_ChannelTakeup:

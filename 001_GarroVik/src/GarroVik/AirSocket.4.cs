@@ -225,7 +225,7 @@ namespace GarroVik
                         AirDataCollector.Shares.AddSendMsgPushStat(body, origialBody, AirPushState.SendFailed, ret_content, ret_code, gcmId);
                         // Errcode 65538 means the session was kicked out elsewhere. Retrying
                         // cannot help, so the knockout callback runs and the push is abandoned.
-                        if (ret_code == 65538) {
+                        if (ret_code == TOKEN_OVERDUE) {
                             OnCallbackForKnockout (null);
                             return false;
                         }
@@ -242,7 +242,7 @@ namespace GarroVik
                     }
                     // The last retry may have returned 65538 without going round the loop again,
                     // so the knockout check is repeated here.
-                    if (ret_code == 65538) 
+                    if (ret_code == TOKEN_OVERDUE) 
                     {
                         OnCallbackForKnockout (null);
                         return false;
@@ -345,17 +345,16 @@ namespace GarroVik
 
             string content = WebHelper.Shares.GetString(urlPost, LAN_DATA_TIMEOUT, false).ToString();
             Log.Information("[AirSocket][MsgPushToSvr()] {0}", content);
-            int ret = 1;
+            int attempts = 1;
             int errcode = 0;
-            // One request plus up to two retries, so three GETs in total. ret counts attempts, not
-            // a result. Errcode 65538 triggers the knockout callback and stops at once without
-            // retrying.
-            while (!IsApiReturnSucc(content, out errcode, "ServerPostMsgToDev()") && ret < 3) {
-                if (errcode == 65538) {
+            // One request plus up to two retries, so three GETs in total. Errcode 65538 triggers the
+            // knockout callback and stops at once without retrying.
+            while (!IsApiReturnSucc(content, out errcode, "ServerPostMsgToDev()") && attempts < 3) {
+                if (errcode == TOKEN_OVERDUE) {
                     OnCallbackForKnockout (null);
                     return false;
                 }
-                ret++;
+                attempts++;
                 content = WebHelper.Shares.GetString(urlPost, LAN_DATA_TIMEOUT, false).ToString();
             }
             // The last reply is parsed again, so the result reflects the final attempt and not the
@@ -372,27 +371,27 @@ namespace GarroVik
         bool IsApiReturnSucc(string content, out int outERRNO, string order)
         {
             bool ret = false;
-            outERRNO = -1;
+            errcode = -1;
             try {
                 Log.Debug ("[AirSocket][IsApiReturnSucc()][{0}]", content, order);
-                JsonObject jj = JsonParser.ParseString(content);
-                if (string.IsNullOrEmpty(content) || jj == null) {
-                    outERRNO = -10000;
+                JsonObject json = JsonParser.ParseString(content);
+                if (string.IsNullOrEmpty(content) || json == null) {
+                    errcode = -10000;
                     return ret;
                 }
-                ret = jj.GetInt(CommonKeys.errcode) == 0;
+                ret = json.GetInt(CommonKeys.errcode) == 0;
 
 
-                if (jj.GetInt(CommonKeys.error) == 0) {
-                    outERRNO = -20000;
+                if (json.GetInt(CommonKeys.error) == 0) {
+                    errcode = -20000;
                 }
-                if (jj == null || !jj.ContainsKey (CommonKeys.errcode)) 
+                if (json == null || !json.ContainsKey (CommonKeys.errcode)) 
                 {
-                    outERRNO = -30000;
+                    errcode = -30000;
                 } 
                 else 
                 {
-                    outERRNO = jj.GetInt (CommonKeys.errcode);
+                    errcode = json.GetInt (CommonKeys.errcode);
                 }
             } catch (System.Exception e) {
                 Log.Warning(e, "[AirSocket][IsApiReturnSucc()]");
@@ -404,13 +403,13 @@ namespace GarroVik
         {
             bool ret = false;
             try {
-                var jj = JsonParser.ParseString(strJson);
+                var json = JsonParser.ParseString(strJson);
                 // Errcode 65536 in the reply marks a response carrying the device's public key.
                 // The key is stored only when the field is present.
-                if (jj.GetInt(CommonKeys.errcode) == 65536) {
+                if (json.GetInt(CommonKeys.errcode) == 65536) {
                     ret = true;
-                    if (jj.ContainsKey(CommonKeys.pubkey)) {
-                        dev.PubKey = jj.GetString(CommonKeys.pubkey, false);
+                    if (json.ContainsKey(CommonKeys.pubkey)) {
+                        dev.PubKey = json.GetString(CommonKeys.pubkey, false);
                     }
                 }
             } catch (System.Exception e) {

@@ -376,9 +376,7 @@ namespace GarroVik
                         LogPerformance(timelogId, data.ContainsEx("JsonContentError") ? data.GetJsonError(dev) : data);
                     }
 
-                    // The cast assumes the parser returns a JsonObject or null; anything else
-                    // would throw here and be caught below.
-                    JsonObject dataDict = (JsonObject)JsonParser.ParseString(data);
+                    JsonObject dataDict = JsonParser.ParseString(data);
                     // Only used for the diagnostic below; a parse failure on text that is not
                     // brace-wrapped is logged, the reply is otherwise ignored.
                     var correctData = data.StartsWithEx("{") && data.EndsWithEx("}");

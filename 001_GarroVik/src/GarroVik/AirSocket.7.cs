@@ -227,14 +227,14 @@ namespace GarroVik
             {
                 JsonObject data = content.GetObject(AirmessageKeys.PData);
                 if (data == null || !data.ContainsKey(CommonKeys.notify_list)) { return; }
-                JsonArray array = data.GetArray(CommonKeys.notify_list);
+                JsonArray notifyList = data.GetArray(CommonKeys.notify_list);
 
-                foreach (IJsonType bean in array)
+                foreach (IJsonType bean in notifyList)
                 {
                     // Each entry is expected to be a JSON string holding serialized JSON. Any
                     // other element type throws on the cast and stops the remaining entries.
-                    string text = ((JsonString)bean).Value;
-                    JsonObject item = JsonParser.ParseString(text);
+                    string itemJson = ((JsonString)bean).Value;
+                    JsonObject item = JsonParser.ParseString(itemJson);
                     // Only items missing the type or data keys are treated as bare events. Each
                     // one is wrapped under the data key so RecvEvent sees the same shape as a live
                     // push. A null parse result reaches GetString here, and the outer catch then
@@ -287,9 +287,9 @@ namespace GarroVik
             {
                 if (raw == null || !raw.ContainsKey(AirmessageKeys.PData)) { return; }
 
-                JsonArray array = raw.GetArray(AirmessageKeys.PData);
-                if (array == null || array.Count == 0) return;
-                foreach (IJsonType bean in array)
+                JsonArray alerts = raw.GetArray(AirmessageKeys.PData);
+                if (alerts == null || alerts.Count == 0) return;
+                foreach (IJsonType bean in alerts)
                 {
                     if (bean is JsonObject jsonObject)
                     {
@@ -381,16 +381,16 @@ namespace GarroVik
 
         private void HandleResetServer(JsonObject data)
         {
-            bool disable = false;
+            bool resetServer = false;
             // A missing key leaves the server untouched. The push and post URLs are cleared before
             // the restart so that it does not reconnect to the old endpoints.
             if (data.ContainsKey(AirmessageKeys.reset_server))
             {
-                disable = data.GetBool(AirmessageKeys.reset_server);
-                if (disable == true)
+                resetServer = data.GetBool(AirmessageKeys.reset_server);
+                if (resetServer == true)
                 {
                     AirSetting.ClearPushAndPostUrl();
-                    RestartPushServer(string.Format(AirmessageKeys.DLocalPush_mResetServer_LocalPushXXResetServerTrue, disable));
+                    RestartPushServer(string.Format(AirmessageKeys.DLocalPush_mResetServer_LocalPushXXResetServerTrue, resetServer));
                 }
             }
         }

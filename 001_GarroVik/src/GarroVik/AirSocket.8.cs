@@ -60,9 +60,9 @@ namespace GarroVik
 		/// code 1 with data, the user object is updated and UserAuthorizeChanged is raised. Returns
 		/// true on code 1 even when data is missing.
 		/// </summary>
-		private bool GetBizUserInfo(object obj)
+		private bool GetBizUserInfo(object objAccountId)
 		{
-			string id = Convert.ToString(obj);
+			string id = Convert.ToString(objAccountId);
 			var jObj = new Newtonsoft.Json.Linq.JObject();
 			jObj.Add(AD_GetUserInfo.account_id, id);
 
@@ -104,12 +104,12 @@ namespace GarroVik
 		}
 
 		/// <summary>
-		/// bobj chooses between the business account (true) and the RS account (false). That choice
+		/// objIsBiz chooses between the business account (true) and the RS account (false). That choice
 		/// sets the URL, the mode type, and which object parses the returned data.
 		/// </summary>
-		private bool GetBizAuth(object bobj)
+		private bool GetBizAuth(object objIsBiz)
 		{
-			bool isBiz = Convert.ToBoolean(bobj);
+			bool isBiz = Convert.ToBoolean(objIsBiz);
 
 			// With no user object, an empty id is put into the URL rather than failing.
 			string UserId = (isBiz ? mUser?.AccountId : m_rsUser?.AccountId) ?? "";
@@ -160,13 +160,13 @@ namespace GarroVik
 		/// account type, while "nfcrslave" always sets AllowsUseSafeMode whichever type is asked
 		/// for.
 		/// </summary>
-		private bool GetBizSetting(object bobj)
+		private bool GetBizSetting(object objIsBiz)
 		{
 			bool result = false;
 
 			try
 			{
-				bool isBiz = Convert.ToBoolean(bobj);
+				bool isBiz = Convert.ToBoolean(objIsBiz);
 				if (this.IsValid())
 				{
 					string url = isBiz ? AirSetting.UrlBusinessSetting : AirRSUrls.UrlRSSetting;
@@ -231,9 +231,9 @@ namespace GarroVik
 		/// the business key used elsewhere in this file. Each of the two entries is stored only
 		/// when present.
 		/// </summary>
-		private bool GetBizVendorRuleDevInfo(object a)
+		private bool GetBizVendorRuleDevInfo(object objHash)
 		{
-			var res = WebHelper.Shares.GetCommonConfig(a as string, "");
+			var res = WebHelper.Shares.GetCommonConfig(objHash as string, "");
 			if (res != null && res.IsOk)
 			{
 				string retString = res.Value.ToString();
@@ -604,26 +604,26 @@ namespace GarroVik
 			AirFriend result = new AirFriend();
 			try
 			{
-				var dd = new Newtonsoft.Json.Linq.JObject();
-				dd.Add("myId", mUser?.AccountId ?? "");
-				dd.Add("fId", fId);
-				dd.Add("fMail", fMail);
-				dd.Add("dk", Biz_DeviceID);
-				dd.Add("src", 24);
-				string param = dd.ToString();
+				var request = new Newtonsoft.Json.Linq.JObject();
+				request.Add("myId", mUser?.AccountId ?? "");
+				request.Add("fId", fId);
+				request.Add("fMail", fMail);
+				request.Add("dk", Biz_DeviceID);
+				request.Add("src", 24);
+				string param = request.ToString();
 				string token = string.Empty;
 				var tokenobj = new Newtonsoft.Json.Linq.JObject();
 				tokenobj.Add("t", "friendRequest");
-				var ss = new Newtonsoft.Json.Linq.JArray();
-				ss.Add(BizUser.NickName);
-				tokenobj.Add("ns", ss);
+				var nickNames = new Newtonsoft.Json.Linq.JArray();
+				nickNames.Add(BizUser.NickName);
+				tokenobj.Add("ns", nickNames);
 
 				token = tokenobj.ToString();
 				// These entries are added after param is taken, so only the encrypted request
 				// carries them.
-				dd.Add("fo", 1);
-				dd.Add("fd", token);
-				string encryptStr = AirSetting.UrlFriend + string.Format("?data={0}", AirHelper.GetEncryptString(dd.ToString(), AirCommon.Get_Business_Key));
+				request.Add("fo", 1);
+				request.Add("fd", token);
+				string encryptStr = AirSetting.UrlFriend + string.Format("?data={0}", AirHelper.GetEncryptString(request.ToString(), AirCommon.Get_Business_Key));
 				ExecuteResult execResult = WebHelper.Shares.GetString(encryptStr);
 				if (execResult.IsOk)
 				{
@@ -664,12 +664,12 @@ namespace GarroVik
 			bool bRet = false;
 			try
 			{
-				var dd = new Newtonsoft.Json.Linq.JObject();
-				dd.Add("myId", mUser?.AccountId ?? "");
-				dd.Add("fId", fId);
-				dd.Add("cf", operation);
-				dd.Add("dk", Biz_DeviceID);
-				dd.Add("src", 24);
+				var request = new Newtonsoft.Json.Linq.JObject();
+				request.Add("myId", mUser?.AccountId ?? "");
+				request.Add("fId", fId);
+				request.Add("cf", operation);
+				request.Add("dk", Biz_DeviceID);
+				request.Add("src", 24);
 
 				// The notification token goes only with operation 1.
 				if (operation == 1)
@@ -677,15 +677,15 @@ namespace GarroVik
 					string token = string.Empty;
 					var tokenobj = new Newtonsoft.Json.Linq.JObject();
 					tokenobj.Add("t", "beFriendResponse");
-					var ss = new Newtonsoft.Json.Linq.JArray();
-					ss.Add(BizUser.NickName);
-					tokenobj.Add("ns", ss);
+					var nickNames = new Newtonsoft.Json.Linq.JArray();
+					nickNames.Add(BizUser.NickName);
+					tokenobj.Add("ns", nickNames);
 					token = tokenobj.ToString();
-					dd.Add("fo", 1);
-					dd.Add("fd", token);
+					request.Add("fo", 1);
+					request.Add("fd", token);
 				}
 
-				string encryptStr = AirSetting.UrlFriend + string.Format("?data={0}", AirHelper.GetEncryptString(dd.ToString(), AirCommon.Get_Business_Key));
+				string encryptStr = AirSetting.UrlFriend + string.Format("?data={0}", AirHelper.GetEncryptString(request.ToString(), AirCommon.Get_Business_Key));
 				ExecuteResult execResult = WebHelper.Shares.GetString(encryptStr);
 				if (execResult.IsOk)
 				{
