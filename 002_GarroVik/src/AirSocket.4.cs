@@ -357,16 +357,16 @@ namespace GarroVik
 
 		public bool CheckDataflowOvertop()
 		{
-			bool flag = false;
+			bool isOvertop = false;
 			if (User != null && User.AccountType == AirAccountType.Free)
 			{
 				// Refreshes the flow counters before comparing; only free accounts are checked,
 				// every other account type reports false.
 				User.GetDataFlow(null);
-				flag = (User.TotalDataFlow - User.UsedDataFlow <= 0);
+				isOvertop = (User.TotalDataFlow - User.UsedDataFlow <= 0);
 			}
-			Log.Information("DataflowOvertop : " + flag, Array.Empty<object>());
-			return flag;
+			Log.Information("DataflowOvertop : " + isOvertop, Array.Empty<object>());
+			return isOvertop;
 		}
 
 		public long UserMaxFileSize
@@ -1012,12 +1012,12 @@ namespace GarroVik
 		{
 			if (mUser != null)
 			{
-				List<AirDevice> list = UserDevices.Where((AirDevice aa) => aa.AirMirror.IsActivated).ToList();
-				if (list != null && list.Count > 0)
+				List<AirDevice> activatedDevices = UserDevices.Where((AirDevice aa) => aa.AirMirror.IsActivated).ToList();
+				if (activatedDevices != null && activatedDevices.Count > 0)
 				{
-					list.ForEach(delegate(AirDevice obj)
+					activatedDevices.ForEach(delegate(AirDevice device)
 					{
-						obj.SetAirMirrorDeActivated();
+						device.SetAirMirrorDeActivated();
 					});
 				}
 			}

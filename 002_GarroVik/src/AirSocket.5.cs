@@ -40,9 +40,9 @@ namespace GarroVik{
 				var result = WebHelper.ShareInstance.GetString (url);
 
 				if (result.IsOk) {
-					var obj = JsonParser.ParseString (AirHelper.GetDecryptString (result.ToString (), AirCommon.Get_Business_Key));
-					if (obj != null && obj.ContainsKey ("code")) {
-						rerr = obj.GetInt ("code");
+					var reply = JsonParser.ParseString (AirHelper.GetDecryptString (result.ToString (), AirCommon.Get_Business_Key));
+					if (reply != null && reply.ContainsKey ("code")) {
+						rerr = reply.GetInt ("code");
 					}
 				} else {
 					Log.Information ("AirSocket->SendReferrerMail -> Code={0},Message={1}", result.ReturnCode, result.Message);

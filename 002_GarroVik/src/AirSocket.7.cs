@@ -92,10 +92,10 @@ namespace GarroVik
                         var status = (UserLoginStatusEnum)jsonObj.GetInt("code");
                         if (status != UserLoginStatusEnum.Success)
                         {
-                            int code2 = (int)status;
+                            int statusCode = (int)status;
                             // The code is always made negative and offset from -1130000, so status
                             // 5 gives -1130005 and status -5 also gives -1130005.
-                            args = new LoginEventArg(-1130000 + (code2 < 0 ? code2 : -code2), loginrst.Message ?? "", jsonObj);
+                            args = new LoginEventArg(-1130000 + (statusCode < 0 ? statusCode : -statusCode), loginrst.Message ?? "", jsonObj);
                             switch (status)
                             {
                                 case UserLoginStatusEnum.RS_ChannelTakeup:
@@ -1353,14 +1353,14 @@ namespace GarroVik
             try
             {
                 Log.Debug("AirSocket.isPostSuccess -> {0}: {1}", order, content);
-                JsonObject jj = JsonParser.ParseString(content);
-                if (string.IsNullOrEmpty(content) || jj == null)
+                JsonObject json = JsonParser.ParseString(content);
+                if (string.IsNullOrEmpty(content) || json == null)
                 {
                     errcode = -10000;
                     return ret;
                 }
-                ret = jj.ContainsKey("errcode") && jj.GetInt("errcode") == 0;
-                errcode = jj.ContainsKey("errcode") ? jj.GetInt("errcode") : -30000;
+                ret = json.ContainsKey("errcode") && json.GetInt("errcode") == 0;
+                errcode = json.ContainsKey("errcode") ? json.GetInt("errcode") : -30000;
             }
             catch (Exception ex)
             {
@@ -1504,7 +1504,7 @@ namespace GarroVik
             AirFriend result = new AirFriend();
             try
             {
-                var dd = new JObject
+                var request = new JObject
                 {
                     { "myId", mUser?.AccountId ?? "" },
                     { "fId", fId },
@@ -1517,9 +1517,9 @@ namespace GarroVik
                     { "t", "friendRequest" },
                     { "ns", new JArray { mUser?.NickName } },
                 };
-                dd.Add("fo", 1);
-                dd.Add("fd", tokenobj.ToString());
-                string url = AirSetting.UrlFriend + string.Format("?data={0}", AirHelper.GetEncryptString(dd.ToString(), AirCommon.Get_Business_Key));
+                request.Add("fo", 1);
+                request.Add("fd", tokenobj.ToString());
+                string url = AirSetting.UrlFriend + string.Format("?data={0}", AirHelper.GetEncryptString(request.ToString(), AirCommon.Get_Business_Key));
                 ExecuteResult execResult = WebHelper.ShareInstance.GetString(url);
                 if (execResult.IsOk)
                 {
@@ -1561,7 +1561,7 @@ namespace GarroVik
             bool bRet = false;
             try
             {
-                var dd = new JObject
+                var request = new JObject
                 {
                     { "myId", mUser?.AccountId ?? "" },
                     { "fId", fId },
@@ -1577,10 +1577,10 @@ namespace GarroVik
                         { "t", "beFriendResponse" },
                         { "ns", new JArray { mUser?.NickName } },
                     };
-                    dd.Add("fo", 1);
-                    dd.Add("fd", tokenobj.ToString());
+                    request.Add("fo", 1);
+                    request.Add("fd", tokenobj.ToString());
                 }
-                string url = AirSetting.UrlFriend + string.Format("?data={0}", AirHelper.GetEncryptString(dd.ToString(), AirCommon.Get_Business_Key));
+                string url = AirSetting.UrlFriend + string.Format("?data={0}", AirHelper.GetEncryptString(request.ToString(), AirCommon.Get_Business_Key));
                 ExecuteResult execResult = WebHelper.ShareInstance.GetString(url);
                 if (execResult.IsOk)
                 {
