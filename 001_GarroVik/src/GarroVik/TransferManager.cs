@@ -33,27 +33,27 @@ namespace GarroVik
 		{
 			add
 			{
-				TaskActionDelegate taskActionDelegate = this.taskUpdateHandler;
-				TaskActionDelegate taskActionDelegate2;
+				TaskActionDelegate current = this.taskUpdateHandler;
+				TaskActionDelegate previous;
 				do
 				{
-					taskActionDelegate2 = taskActionDelegate;
-					TaskActionDelegate value2 = (TaskActionDelegate)Delegate.Combine(taskActionDelegate2, value);
-					taskActionDelegate = Interlocked.CompareExchange<TaskActionDelegate>(ref this.taskUpdateHandler, value2, taskActionDelegate2);
+					previous = current;
+					TaskActionDelegate updated = (TaskActionDelegate)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<TaskActionDelegate>(ref this.taskUpdateHandler, updated, previous);
 				}
-				while (taskActionDelegate != taskActionDelegate2);
+				while (current != previous);
 			}
 			remove
 			{
-				TaskActionDelegate taskActionDelegate = this.taskUpdateHandler;
-				TaskActionDelegate taskActionDelegate2;
+				TaskActionDelegate current = this.taskUpdateHandler;
+				TaskActionDelegate previous;
 				do
 				{
-					taskActionDelegate2 = taskActionDelegate;
-					TaskActionDelegate value2 = (TaskActionDelegate)Delegate.Remove(taskActionDelegate2, value);
-					taskActionDelegate = Interlocked.CompareExchange<TaskActionDelegate>(ref this.taskUpdateHandler, value2, taskActionDelegate2);
+					previous = current;
+					TaskActionDelegate updated = (TaskActionDelegate)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<TaskActionDelegate>(ref this.taskUpdateHandler, updated, previous);
 				}
-				while (taskActionDelegate != taskActionDelegate2);
+				while (current != previous);
 			}
 		}
 
@@ -61,27 +61,27 @@ namespace GarroVik
 		{
 			add
 			{
-				Action<TaskInfo, TaskActionCollection> action = this.taskUpdateForDeviceHandler;
-				Action<TaskInfo, TaskActionCollection> action2;
+				Action<TaskInfo, TaskActionCollection> current = this.taskUpdateForDeviceHandler;
+				Action<TaskInfo, TaskActionCollection> previous;
 				do
 				{
-					action2 = action;
-					Action<TaskInfo, TaskActionCollection> value2 = (Action<TaskInfo, TaskActionCollection>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Action<TaskInfo, TaskActionCollection>>(ref this.taskUpdateForDeviceHandler, value2, action2);
+					previous = current;
+					Action<TaskInfo, TaskActionCollection> updated = (Action<TaskInfo, TaskActionCollection>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Action<TaskInfo, TaskActionCollection>>(ref this.taskUpdateForDeviceHandler, updated, previous);
 				}
-				while (action != action2);
+				while (current != previous);
 			}
 			remove
 			{
-				Action<TaskInfo, TaskActionCollection> action = this.taskUpdateForDeviceHandler;
-				Action<TaskInfo, TaskActionCollection> action2;
+				Action<TaskInfo, TaskActionCollection> current = this.taskUpdateForDeviceHandler;
+				Action<TaskInfo, TaskActionCollection> previous;
 				do
 				{
-					action2 = action;
-					Action<TaskInfo, TaskActionCollection> value2 = (Action<TaskInfo, TaskActionCollection>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Action<TaskInfo, TaskActionCollection>>(ref this.taskUpdateForDeviceHandler, value2, action2);
+					previous = current;
+					Action<TaskInfo, TaskActionCollection> updated = (Action<TaskInfo, TaskActionCollection>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Action<TaskInfo, TaskActionCollection>>(ref this.taskUpdateForDeviceHandler, updated, previous);
 				}
-				while (action != action2);
+				while (current != previous);
 			}
 		}
 
@@ -89,27 +89,27 @@ namespace GarroVik
 		{
 			add
 			{
-				Action<AirDevice, TaskStatusEnum> action = this.batchTaskUpdateHandler;
-				Action<AirDevice, TaskStatusEnum> action2;
+				Action<AirDevice, TaskStatusEnum> current = this.batchTaskUpdateHandler;
+				Action<AirDevice, TaskStatusEnum> previous;
 				do
 				{
-					action2 = action;
-					Action<AirDevice, TaskStatusEnum> value2 = (Action<AirDevice, TaskStatusEnum>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Action<AirDevice, TaskStatusEnum>>(ref this.batchTaskUpdateHandler, value2, action2);
+					previous = current;
+					Action<AirDevice, TaskStatusEnum> updated = (Action<AirDevice, TaskStatusEnum>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Action<AirDevice, TaskStatusEnum>>(ref this.batchTaskUpdateHandler, updated, previous);
 				}
-				while (action != action2);
+				while (current != previous);
 			}
 			remove
 			{
-				Action<AirDevice, TaskStatusEnum> action = this.batchTaskUpdateHandler;
-				Action<AirDevice, TaskStatusEnum> action2;
+				Action<AirDevice, TaskStatusEnum> current = this.batchTaskUpdateHandler;
+				Action<AirDevice, TaskStatusEnum> previous;
 				do
 				{
-					action2 = action;
-					Action<AirDevice, TaskStatusEnum> value2 = (Action<AirDevice, TaskStatusEnum>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Action<AirDevice, TaskStatusEnum>>(ref this.batchTaskUpdateHandler, value2, action2);
+					previous = current;
+					Action<AirDevice, TaskStatusEnum> updated = (Action<AirDevice, TaskStatusEnum>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Action<AirDevice, TaskStatusEnum>>(ref this.batchTaskUpdateHandler, updated, previous);
 				}
-				while (action != action2);
+				while (current != previous);
 			}
 		}
 
@@ -190,11 +190,11 @@ namespace GarroVik
 				}
 				if (this.deviceTaskActions == null)
 					return;
-				AirSocket shares = AirSocket.Shares;
+				AirSocket socket = AirSocket.Shares;
 				foreach (TaskActionCollection actionCollection in this.deviceTaskActions.Values)
 				{
 					// Cancelling is skipped once the socket is terminating.
-					if (shares.IsTerminate)
+					if (socket.IsTerminate)
 						break;
 					for (int index = actionCollection.Count - 1; index >= 0; --index)
 					{
@@ -218,25 +218,25 @@ namespace GarroVik
 		/// Always returns a collection, creating and registering an empty one for an unknown device
 		/// id, so callers never receive null.
 		/// </summary>
-		private TaskActionCollection GetTaskActions(string a)
+		private TaskActionCollection GetTaskActions(string deviceId)
 		{
 			TaskActionCollection actionCollection;
 			lock (this.deviceTaskActions)
 			{
-				this.deviceTaskActions.TryGetValue(a, out actionCollection);
+				this.deviceTaskActions.TryGetValue(deviceId, out actionCollection);
 				if (actionCollection == null)
 				{
 					actionCollection = new TaskActionCollection();
-					this.deviceTaskActions.Add(a, actionCollection);
+					this.deviceTaskActions.Add(deviceId, actionCollection);
 				}
 			}
 			return actionCollection;
 		}
 
-		private void AddTaskAction(TaskInfo a)
+		private void AddTaskAction(TaskInfo task)
 		{
-			TaskActionCollection actionCollection = this.GetTaskActions(a.Device.DeviceID);
-			TaskAction taskAction = new TaskAction(a, null)
+			TaskActionCollection actionCollection = this.GetTaskActions(task.Device.DeviceID);
+			TaskAction taskAction = new TaskAction(task, null)
 			{
 				Socket = this.Socket
 			};
@@ -384,11 +384,11 @@ namespace GarroVik
 
 		public bool CheckBatchTask(string identity)
 		{
-			bool flag = false;
+			bool hasActiveItems = false;
 			BatchTask batchTask;
 			if (this.batchTasks.TryGetValue(identity, out batchTask))
-				flag = batchTask.Items.Any<TaskInfo>(aa => !aa.IsCancelled);
-			return flag;
+				hasActiveItems = batchTask.Items.Any<TaskInfo>(aa => !aa.IsCancelled);
+			return hasActiveItems;
 		}
 
 		public void RefreshBatchTaskUI(BatchTask batchTack, TaskStatusEnum status)
@@ -565,12 +565,12 @@ namespace GarroVik
 			List<BatchTask> batchTaskList = Enumerable.ToList<BatchTask>(this.batchTasks.Values).FindAll(aa => aa.Device.Equals(dev));
 			if (batchTaskList == null)
 				return;
-			for (int index1 = batchTaskList.Count - 1; index1 >= 0; --index1)
+			for (int batchIndex = batchTaskList.Count - 1; batchIndex >= 0; --batchIndex)
 			{
-				BatchTask batchTask = batchTaskList[index1];
-				for (int index2 = batchTask.Count - 1; index2 >= 0; --index2)
+				BatchTask batchTask = batchTaskList[batchIndex];
+				for (int taskIndex = batchTask.Count - 1; taskIndex >= 0; --taskIndex)
 				{
-					TaskInfo task = batchTask.Items[index2];
+					TaskInfo task = batchTask.Items[taskIndex];
 					this.Cancel(task, false);
 				}
 				this.batchTasks.Remove(batchTask.Identity);
@@ -634,7 +634,7 @@ namespace GarroVik
 			return this.GetTaskActions(deviceId);
 		}
 
-		private void OnScheduleTimerElapsed(object a, ElapsedEventArgs b)
+		private void OnScheduleTimerElapsed(object sender, ElapsedEventArgs e)
 		{
 			// The timer is stopped while a pass runs and restarted in finally, so passes never
 			// overlap even if one takes longer than the 1.5 s interval, and an exception still
@@ -697,10 +697,10 @@ namespace GarroVik
 		/// Central status sink for every TaskAction and TaskSocket; it stamps the time, persists
 		/// terminal states, adjusts the per-device running count and then notifies listeners.
 		/// </summary>
-		private void OnTaskUpdate(TaskInfo a, EventArgs b)
+		private void OnTaskUpdate(TaskInfo task, EventArgs e)
 		{
-			a.CompletedTime = DateTime.Now;
-			switch (a.Status)
+			task.CompletedTime = DateTime.Now;
+			switch (task.Status)
 			{
 				// In-progress states are not written to the transfer history; every other status,
 				// including Wait, triggers an update in storage.
@@ -711,20 +711,20 @@ namespace GarroVik
 				default:
 					// Completed cloud uploads get an expiry seven days from now, set before the
 					// database update so it is persisted with it.
-					if (a.IsUpload && a.IsCloud && a.Status == TaskStatusEnum.Completed)
-						a.ExpireTime = DateTime.Now.AddDays(7.0);
-					AirFileTransferDB.Shares.UpdateFileTransfer(a);
+					if (task.IsUpload && task.IsCloud && task.Status == TaskStatusEnum.Completed)
+						task.ExpireTime = DateTime.Now.AddDays(7.0);
+					AirFileTransferDB.Shares.UpdateFileTransfer(task);
 					break;
 			}
 			Log.Debug(DecodeHelper.Decode("zDjdtT5M21dkwp1v0OfurX5yuGsTqYU7z9OlmA=="), new object[1]
 			{
-				a.ToString()
+				task.ToString()
 			});
 			// A task received from no known device has no queue.
-			TaskActionCollection actionCollection = a.Device == null ? null : this.GetTaskActions(a.Device.DeviceID);
-			if (actionCollection != null && actionCollection.ContainsKey(a.Identify))
+			TaskActionCollection actionCollection = task.Device == null ? null : this.GetTaskActions(task.Device.DeviceID);
+			if (actionCollection != null && actionCollection.ContainsKey(task.Identify))
 			{
-				switch (a.Status)
+				switch (task.Status)
 				{
 					case TaskStatusEnum.Completed:
 					case TaskStatusEnum.Failed:
@@ -735,51 +735,51 @@ namespace GarroVik
 					case TaskStatusEnum.NotPermissions:
 						// SocketFailed and LengthLimit keep the action in the collection so it can
 						// be retried, and keep their slot until Continue or SetFail releases it;
-						// for Nearby transfers without a space problem they are reported as
+						// for Nearby transfers without task space problem they are reported as
 						// Failed instead, which releases the slot here as Failed does.
-						switch (a.Status)
+						switch (task.Status)
 						{
 							case TaskStatusEnum.SocketFailed:
 							case TaskStatusEnum.LengthLimit:
-								if (a.TransferFrom == AirTransferFrom.Nearby && !a.NotEnoughSpace)
+								if (task.TransferFrom == AirTransferFrom.Nearby && !task.NotEnoughSpace)
 								{
-									a.Status = TaskStatusEnum.Failed;
-									if (a.IsBusy)
-										a.Device.TaskCount--;
+									task.Status = TaskStatusEnum.Failed;
+									if (task.IsBusy)
+										task.Device.TaskCount--;
 								}
 								break;
 							default:
 								// Failed and NotPermissions also stay in the collection for retry;
 								// the other terminal states drop the action.
-								if (a.Status != TaskStatusEnum.Failed && a.Status != TaskStatusEnum.NotPermissions)
-									actionCollection.RemoveWithKey(a.Identify);
-								// Only tasks marked busy by the scheduler held a slot, so only
+								if (task.Status != TaskStatusEnum.Failed && task.Status != TaskStatusEnum.NotPermissions)
+									actionCollection.RemoveWithKey(task.Identify);
+								// Only tasks marked busy by the scheduler held task slot, so only
 								// they release one; this keeps TaskCount matching the increments
 								// in OnScheduleTimerElapsed.
-								if (a.IsBusy)
+								if (task.IsBusy)
 								{
-									a.Device.TaskCount--;
+									task.Device.TaskCount--;
 									// Deleted tasks free their slot but are not counted as
 									// completed.
-									if (!a.IsDeleting)
+									if (!task.IsDeleting)
 										++actionCollection.CompletedTaskCount;
 									Log.Information(DecodeHelper.Decode("zDjdtT5M21dkwp1v08O7mGhjqHUD3motyPivsQ=="), new object[5]
 									{
-										a.FileName,
-										a.Device.DeviceID,
-										a.Device.TaskCount,
-										a.Status,
-										a.IsBusy
+										task.FileName,
+										task.Device.DeviceID,
+										task.Device.TaskCount,
+										task.Status,
+										task.IsBusy
 									});
 								}
 								break;
 						}
 						// Text transfers are not passed to TaskCommit.
-						if (a.Type != TaskTypeEnum.Text)
-							TaskCommit.Shares.Add(a);
+						if (task.Type != TaskTypeEnum.Text)
+							TaskCommit.Shares.Add(task);
 						break;
 				}
-				switch (a.Status)
+				switch (task.Status)
 				{
 					case TaskStatusEnum.Failed:
 					case TaskStatusEnum.NotPermissions:
@@ -788,49 +788,49 @@ namespace GarroVik
 				}
 				// SetComplete runs after the count and collection bookkeeping so listeners see the
 				// finished state.
-				if (a.Status == TaskStatusEnum.Completed)
-					a.SetComplete();
-				Action<TaskInfo, TaskActionCollection> action1 = this.taskUpdateForDeviceHandler;
-				if (action1 != null)
-					action1(a, actionCollection);
+				if (task.Status == TaskStatusEnum.Completed)
+					task.SetComplete();
+				Action<TaskInfo, TaskActionCollection> handler = this.taskUpdateForDeviceHandler;
+				if (handler != null)
+					handler(task, actionCollection);
 				actionCollection.Refresh();
 			}
-			// When a cancel leaves no waiting tasks for the device, the running count is forced to
+			// When task cancel leaves no waiting tasks for the device, the running count is forced to
 			// zero to absorb any drift from missed decrements.
-			if (a.Status == TaskStatusEnum.Cancel && a.Device != null && !this.HasWaitTask(a.Device.DeviceID))
-				a.Device.TaskCount = 0;
+			if (task.Status == TaskStatusEnum.Cancel && task.Device != null && !this.HasWaitTask(task.Device.DeviceID))
+				task.Device.TaskCount = 0;
 			// A cancelled cloud download is reset and saved again, overwriting the history row
 			// written above with the cleared state.
-			if (a.IsCloud && a.IsDownload && a.Status == TaskStatusEnum.Cancel)
+			if (task.IsCloud && task.IsDownload && task.Status == TaskStatusEnum.Cancel)
 			{
-				a.Clear();
-				AirFileTransferDB.Shares.UpdateFileTransfer(a);
+				task.Clear();
+				AirFileTransferDB.Shares.UpdateFileTransfer(task);
 			}
-			this.RaiseTaskUpdate(a);
+			this.RaiseTaskUpdate(task);
 		}
 
 		/// <summary>
 		/// Completed and deleted tasks no longer need receive tracking, so they are dropped from
 		/// the receive list before listeners run.
 		/// </summary>
-		private void RaiseTaskUpdate(TaskInfo a)
+		private void RaiseTaskUpdate(TaskInfo task)
 		{
-			if (a.Status == TaskStatusEnum.Completed || a.Status == TaskStatusEnum.Deleted)
-				this.RemoveReceiveTask(a.Identify);
-			// The handler is copied to a local first so a concurrent unsubscribe between the null
+			if (task.Status == TaskStatusEnum.Completed || task.Status == TaskStatusEnum.Deleted)
+				this.RemoveReceiveTask(task.Identify);
+			// The handler is copied to task local first so task concurrent unsubscribe between the null
 			// check and the call cannot null it.
 			TaskActionDelegate handler = this.taskUpdateHandler;
 			if (handler == null)
 				return;
-			handler(a, EventArgs.Empty);
+			handler(task, EventArgs.Empty);
 		}
 
-		private void RaiseBatchTaskUpdate(AirDevice a, TaskStatusEnum b)
+		private void RaiseBatchTaskUpdate(AirDevice device, TaskStatusEnum status)
 		{
-			Action<AirDevice, TaskStatusEnum> action = this.batchTaskUpdateHandler;
-			if (action == null)
+			Action<AirDevice, TaskStatusEnum> handler = this.batchTaskUpdateHandler;
+			if (handler == null)
 				return;
-			action(a, b);
+			handler(device, status);
 		}
 	}
 }
