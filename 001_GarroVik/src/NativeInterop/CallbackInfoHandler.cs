@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using cYFU1CCMvGqVooIQsNW;
 
 namespace NativeInterop
 {
@@ -8,5 +7,5 @@ namespace NativeInterop
     /// </summary>
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate void CallbackInfoHandler(
-        ref PQnJR3CircQ5uIOexuC callback_info);
+        ref CallbackInfo callback_info);
 }
