@@ -4,9 +4,9 @@ using Foundation;
 namespace GarroVik
 {
 	/// <summary>
-	/// The part of AirSocket that the 002 set (AirSocket.cs, .2 to .5) lacks: members its callers
-	/// use. Taken from the 001 set where that set has them (BizUser, RSUser, AccountID, the RS
-	/// groups), written from the callers otherwise.
+	/// The part of AirSocket that the 002 set (AirSocket.cs, .Receive, .PushMessages, .Callbacks,
+	/// .Friend) lacks: members its callers use. Taken from the 001 set where that set has them
+	/// (BizUser, RSUser, AccountID, the RS groups), written from the callers otherwise.
 	/// </summary>
 	public partial class AirSocket : NSObject
 	{
