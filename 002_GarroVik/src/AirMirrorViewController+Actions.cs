@@ -12,7 +12,7 @@ namespace GarroVik
     /// </summary>
     public partial class AirMirrorViewController
     {
-        #region 投屏 (bodies in AirMirrorViewController.3.cs)
+        #region 投屏 (bodies in AirMirrorViewController.ARAndAnnotation.cs)
         partial void btnExitAR_Activated(object sender, EventArgs e);
         partial void btnARClear_Activated(object sender, EventArgs e);
         partial void btnARRedo_Activated(object sender, EventArgs e);

@@ -18,7 +18,7 @@ namespace GarroVik
             Customized = 1
         }
 
-#if false // second copy of AirMirrorTipActionCodeEnum (None, Action), the fuller one is built from AirMirrorViewController.7.cs
+#if false // second copy of AirMirrorTipActionCodeEnum (None, Action), the fuller one is built from AirMirrorViewController.InputAndScreenshots.cs
         private enum AirMirrorTipActionCodeEnum : int
         {
             None = 0,
