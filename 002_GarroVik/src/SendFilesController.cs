@@ -47,7 +47,7 @@ namespace GarroVik
 
         LoadTaskDetailTypeEnum _taskDetailDisplayMode;
 
-#if false // second copy of LoadTaskDetailTypeEnum (Self, Others: used nowhere), the one used is built from SendFilesController.7.cs
+#if false // second copy of LoadTaskDetailTypeEnum (Self, Others: used nowhere), the one used is built from SendFilesController.designer.cs
         enum LoadTaskDetailTypeEnum
         {
             Self,
