@@ -1,5 +1,3 @@
-extern alias WebSocketAum;
-using WebSocket4Net = WebSocketAum::WebSocket4Net;
 using SuperSocket.ClientEngine;
 using System;
 using System.Collections.Generic;
