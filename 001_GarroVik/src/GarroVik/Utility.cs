@@ -95,7 +95,7 @@ namespace GarroVik
 
 		public static void AbortThread(Thread thd)
 		{
-			if (((thd != null) ? new bool?(thd.IsAlive) : null).GetValueOrDefault())
+			if (thd != null && thd.IsAlive)
 			{
 				thd.Abort();
 			}
@@ -112,12 +112,12 @@ namespace GarroVik
 			{
 				byte[] rgbKey = Encoding.UTF8.GetBytes(pKey.PadRight(8).Substring(0, 8));
 				byte[] rgbIV = Encoding.UTF8.GetBytes(iKey);
-				byte[] array = Utility.FromHexString(decryptString);
+				byte[] encrypted = Utility.FromHexString(decryptString);
 				DESCryptoServiceProvider descryptoServiceProvider = new DESCryptoServiceProvider();
 				using (MemoryStream memoryStream = new MemoryStream())
 				{
 					CryptoStream cryptoStream = new CryptoStream(memoryStream, descryptoServiceProvider.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
-					cryptoStream.Write(array, 0, array.Length);
+					cryptoStream.Write(encrypted, 0, encrypted.Length);
 					cryptoStream.FlushFinalBlock();
 					return Encoding.UTF8.GetString(memoryStream.ToArray());
 				}
@@ -134,42 +134,37 @@ namespace GarroVik
 
 		public static byte[] FromHexString(string strData)
 		{
-			byte[] array = null;
-			bool flag = !string.IsNullOrEmpty(strData);
-			if (flag)
+			byte[] bytes = null;
+			if (!string.IsNullOrEmpty(strData))
 			{
-				int num = Convert.ToInt32(Math.Floor(strData.Length / 2d));
-				array = new byte[num];
-				int num2 = 0;
-				int num3 = num - 1;
-				for (int i = num2; i <= num3; i++)
+				int length = Convert.ToInt32(Math.Floor(strData.Length / 2d));
+				bytes = new byte[length];
+				for (int i = 0; i <= length - 1; i++)
 				{
-					array[i] = Convert.ToByte(strData.Substring(i * 2, 2), 16);
-					Console.WriteLine((int)array[i]);
+					bytes[i] = Convert.ToByte(strData.Substring(i * 2, 2), 16);
+					Console.WriteLine(bytes[i]);
 				}
 			}
-			return array;
+			return bytes;
 		}
 
 		public static void WaitSeconds(double timer, Utility.WaitSecondsDelegate waitCallback = null)
 		{
 			try
 			{
-				double num = DateAndTime.Timer;
+				double start = DateAndTime.Timer;
 				do
 				{
 					SpinWait.SpinUntil(delegate
 					{
-						bool result = false;
-						return result;
+						return false;
 					}, 50);
-					bool flag = waitCallback != null && waitCallback();
-					if (flag)
+					if (waitCallback != null && waitCallback())
 					{
 						break;
 					}
 				}
-				while (DateAndTime.Timer - num <= timer);
+				while (DateAndTime.Timer - start <= timer);
 			}
 			catch (ThreadAbortException)
 			{
@@ -209,58 +204,53 @@ namespace GarroVik
 
 		public static Encoding CheckFileEncoding(FileStream fs)
 		{
-			Encoding @default = Encoding.Default;
+			Encoding encoding = Encoding.Default;
 			try
 			{
-				byte[] array = new byte[2];
+				byte[] head = new byte[2];
 				fs.Seek(0L, SeekOrigin.Begin);
-				fs.Read(array, 0, 2);
-				string text = array[0].ToString() + array[1].ToString();
-				bool flag = text == "25586";
-				if (flag)
+				fs.Read(head, 0, 2);
+				string headBytes = head[0].ToString() + head[1].ToString();
+				if (headBytes == "25586")
 				{
-					@default = Encoding.UTF8;
+					encoding = Encoding.UTF8;
 				}
-				bool flag2 = text == "254255";
-				if (flag2)
+				if (headBytes == "254255")
 				{
-					@default = Encoding.BigEndianUnicode;
+					encoding = Encoding.BigEndianUnicode;
 				}
-				bool flag3 = text == "255254";
-				if (flag3)
+				if (headBytes == "255254")
 				{
-					@default = Encoding.Unicode;
+					encoding = Encoding.Unicode;
 				}
-				bool flag4 = object.ReferenceEquals(@default, Encoding.Default) && Utility.CheckIsUTF8(fs);
-				if (flag4)
+				if (object.ReferenceEquals(encoding, Encoding.Default) && Utility.CheckIsUTF8(fs))
 				{
-					@default = Encoding.UTF8;
+					encoding = Encoding.UTF8;
 				}
 			}
 			catch (Exception)
 			{
 			}
-			return @default;
+			return encoding;
 		}
 
 		public static bool CheckIsUTF8(FileStream fs)
 		{
 			bool result = true;
-			bool flag = false;
-			int num = 0;
+			bool foundMultiByte = false;
+			int pendingContinuation = 0;
 			int i = 0;
-			byte[] array = new byte[10000];
+			byte[] buffer = new byte[10000];
 			fs.Seek(0L, SeekOrigin.Begin);
-			while (i < 5 && !flag && result)
+			while (i < 5 && !foundMultiByte && result)
 			{
-				int num2 = 0;
-				int num3 = fs.Read(array, 0, 10000);
-				while (num2 < num)
+				int pos = 0;
+				int read = fs.Read(buffer, 0, 10000);
+				while (pos < pendingContinuation)
 				{
-					bool flag2 = array[num2] >= 128 && array[num2] <= 191 && num2 < num3;
-					if (flag2)
+					if (buffer[pos] >= 128 && buffer[pos] <= 191 && pos < read)
 					{
-						num2 = checked(num2 + 1);
+						pos = checked(pos + 1);
 					}
 					else
 					{
@@ -268,52 +258,47 @@ namespace GarroVik
 						break;
 					}
 				}
-				while (num2 < num3 && result)
+				while (pos < read && result)
 				{
-					byte b = array[num2];
-					int num4;
+					byte b = buffer[pos];
+					int sequenceLength;
 					if (b >= 252)
 					{
-						num4 = 6;
+						sequenceLength = 6;
 					}
 					else
 					{
-						bool flag3 = b >= 248 && b <= 251;
-						if (flag3)
+						if (b >= 248 && b <= 251)
 						{
-							num4 = 5;
+							sequenceLength = 5;
 						}
 						else
 						{
-							bool flag4 = b >= 240 && b <= 247;
-							if (flag4)
+							if (b >= 240 && b <= 247)
 							{
-								num4 = 4;
+								sequenceLength = 4;
 							}
 							else
 							{
-								bool flag5 = b >= 224 && b <= 239;
-								if (flag5)
+								if (b >= 224 && b <= 239)
 								{
-									num4 = 3;
+									sequenceLength = 3;
 								}
 								else
 								{
-									bool flag6 = b >= 192 && b <= 223;
-									if (flag6)
+									if (b >= 192 && b <= 223)
 									{
-										num4 = 2;
+										sequenceLength = 2;
 									}
 									else
 									{
-										bool flag7 = b <= 128;
-										if (flag7)
+										if (b <= 128)
 										{
-											num4 = 1;
+											sequenceLength = 1;
 										}
 										else
 										{
-											num4 = 0;
+											sequenceLength = 0;
 											result = false;
 										}
 									}
@@ -321,20 +306,15 @@ namespace GarroVik
 							}
 						}
 					}
-					bool flag8 = num2 + num4 <= num3;
-					if (flag8)
+					if (pos + sequenceLength <= read)
 					{
-						bool flag9 = num4 > 1;
-						if (flag9)
+						if (sequenceLength > 1)
 						{
-							flag = true;
+							foundMultiByte = true;
 						}
-						int i2 = num2 + 1;
-						int num5 = num2 + num4 - 1;
-						for (int j = i2; j <= num5; j = checked(j + 1))
+						for (int j = pos + 1; j <= pos + sequenceLength - 1; j = checked(j + 1))
 						{
-							bool flag10 = array[j] < 128 || array[j] > 191;
-							if (flag10)
+							if (buffer[j] < 128 || buffer[j] > 191)
 							{
 								result = false;
 								break;
@@ -343,9 +323,9 @@ namespace GarroVik
 					}
 					else
 					{
-						num = checked(num2 + num4 - num3);
+						pendingContinuation = checked(pos + sequenceLength - read);
 					}
-					num2 = checked(num2 + num4);
+					pos = checked(pos + sequenceLength);
 				}
 				i = checked(i + 1);
 			}
