@@ -219,7 +219,7 @@ namespace GarroVik
 			tbvDevices.ToObject<TBTableView>().SetStyle(true, ThemeColor.White);
 
 			// The last argument is true only when the user's device groups are not yet loaded.
-			loadDevices2("initControls", null, _socket.UserDeviceGroups == null);
+			loadDevices("initControls", null, _socket.UserDeviceGroups == null);
 			#endregion
 
 			#region  初始化文字颜色

@@ -292,7 +292,7 @@ namespace GarroVik
                     ThreadManager.ShareInstance.Start("loadDevices", () =>
                     {
                         updateTaskDetailDeviceName();
-                        loadDevices2("DeviceChanged");
+                        loadDevices("DeviceChanged");
                     });
                     break;
                 case AirMsgType.DeviceRemoved:
@@ -518,7 +518,7 @@ namespace GarroVik
                             // "no.devices" placeholder appears.
                             if (_socket.UserDevices.Count == 0)
                             {
-                                loadDevices2("removeDevice");
+                                loadDevices("removeDevice");
                             }
                         }
                         else
@@ -675,11 +675,11 @@ namespace GarroVik
         /// isInitinal is true, groups are skipped, so the tree holds only the placeholder if there
         /// are no devices, or nothing at all.
         /// </summary>
-        void loadDevices2(string fromModule, BusinessItem currItem = null, bool isInitinal = false)
+        void loadDevices(string fromModule, BusinessItem currItem = null, bool isInitinal = false)
         {
             if (!NSThread.IsMain)
             {
-                BeginInvokeOnMainThread(() => loadDevices2(fromModule, currItem, isInitinal));
+                BeginInvokeOnMainThread(() => loadDevices(fromModule, currItem, isInitinal));
                 return;
             }
             try
@@ -775,7 +775,7 @@ namespace GarroVik
             }
             catch (Exception e)
             {
-                Log.Warning(e, "loadDevices2");
+                Log.Warning(e, "loadDevices");
             }
         }
     }
