@@ -575,18 +575,18 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Builds a centered title from a template. When str2 contains "{0}", str1 is inserted at
-        /// that spot in black 15-point text. For example, "Sending {0} devices" with "3" gives gray
-        /// "Sending ", black "3", then gray " devices". Without a placeholder, str1 is placed
-        /// before str2.
+        /// Builds a centered title from a template. When template contains "{0}", numberText is
+        /// inserted at that spot in black 15-point text. For example, "Sending {0} devices" with "3"
+        /// gives gray "Sending ", black "3", then gray " devices". Without a placeholder, numberText
+        /// is placed before template.
         /// </summary>
-        private void setlblDistributingTitle(string str1, string str2)
+        private void setlblDistributingTitle(string numberText, string template)
         {
             var mstr = new NSMutableAttributedString();
             mstr.BeginEditing();
-            if (str2.IndexOf("{0}", StringComparison.OrdinalIgnoreCase) >= 0)
+            if (template.IndexOf("{0}", StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                var strp = str2.Split("{0}");
+                var strp = template.Split("{0}");
                 if (strp.Length > 0)
                 {
                     mstr.Append(new NSAttributedString(strp[0], foregroundColor: ThemeColor.GrayTextColor));
@@ -594,7 +594,7 @@ namespace GarroVik
 
                 // Trailing spaces are trimmed here because callers pad the number with two spaces
                 // for the no-placeholder layout.
-                mstr.Append(new NSAttributedString(str1.TrimEnd(),
+                mstr.Append(new NSAttributedString(numberText.TrimEnd(),
                                         foregroundColor: ThemeColor.BlackTextColor,
                                         font: ThemeFont.SystemFontOfSize(15)));
 
@@ -605,10 +605,10 @@ namespace GarroVik
             }
             else
             {
-                mstr.Append(new NSAttributedString(str1,
+                mstr.Append(new NSAttributedString(numberText,
                                         foregroundColor: ThemeColor.BlackTextColor,
                                         font: ThemeFont.SystemFontOfSize(15)));
-                mstr.Append(new NSAttributedString(str2, foregroundColor: ThemeColor.GrayTextColor));
+                mstr.Append(new NSAttributedString(template, foregroundColor: ThemeColor.GrayTextColor));
             }
 
             var style = new NSMutableParagraphStyle()
@@ -713,13 +713,13 @@ namespace GarroVik
             }
         }
 
-        private void setDiffFontLabel(NSTextField lbl, string str1, string str2)
+        private void setDiffFontLabel(NSTextField lbl, string largeText, string smallText)
         {
             using (var mstr = new NSMutableAttributedString())
             {
                 mstr.BeginEditing();
-                mstr.Append(new NSAttributedString(str1, font: ThemeFont.SystemFontOfSize(16)));
-                mstr.Append(new NSAttributedString(str2, font: ThemeFont.SystemFontOfSize(12)));
+                mstr.Append(new NSAttributedString(largeText, font: ThemeFont.SystemFontOfSize(16)));
+                mstr.Append(new NSAttributedString(smallText, font: ThemeFont.SystemFontOfSize(12)));
                 using (var style = new NSMutableParagraphStyle()
                 {
                     LineBreakMode = NSLineBreakMode.TruncatingMiddle,

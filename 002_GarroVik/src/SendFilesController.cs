@@ -158,11 +158,11 @@ namespace GarroVik
         /// count is 0, the parentheses and number are left out. For example, a count of 3 shows as
         /// "Title(3)".
         /// </summary>
-        void setlblSelectedTitle(string str1, int count)
+        void setlblSelectedTitle(string title, int count)
         {
             NSMutableAttributedString astr = new NSMutableAttributedString();
             astr.BeginEditing();
-            astr.Append(new NSAttributedString(str1, null, ThemeColor.BlackTextColor, null, null, null, null, 0, 0, null));
+            astr.Append(new NSAttributedString(title, null, ThemeColor.BlackTextColor, null, null, null, null, 0, 0, null));
             if (count > 0)
             {
                 astr.Append(new NSAttributedString("(", null, ThemeColor.BlackTextColor, null, null, null, null, 0, 0, null));
