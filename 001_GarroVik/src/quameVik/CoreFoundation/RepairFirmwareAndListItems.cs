@@ -1322,7 +1322,7 @@ namespace quameVik.CoreFoundation
         /// </summary>
         public static int Compare(string xKey, string yKey)
         {
-            Int32 flag = 0;
+            Int32 result = 0;
             Int32 m = xKey.IndexOf(".");
             Int32 n = yKey.IndexOf(".");
             // A key that starts with '.' has index 0 and skips the numeric compare. Two such keys
@@ -1332,11 +1332,11 @@ namespace quameVik.CoreFoundation
             {
                 if (m == n)
                 {
-                    flag = 0;
+                    result = 0;
                 }
                 else
                 {
-                    flag = n - m;
+                    result = n - m;
                 }
             }
             else
@@ -1351,9 +1351,9 @@ namespace quameVik.CoreFoundation
                 Int32.TryParse(yKey.Substring(n + 1), out b);
                 // Plain subtraction can overflow for suffixes near the Int32 limits and flip the
                 // sign. Example: int.MaxValue - (-1) wraps to a negative number.
-                flag = a - b;
+                result = a - b;
             }
-            return flag;
+            return result;
         }
 
         public BaseItem()
