@@ -143,36 +143,36 @@ namespace GarroVik
 			int state = 0;
 			switch (this.Status) {
 			case TaskStatusEnum.Wait:
-				state = this.Type == TaskTypeEnum.Audio ? 1 : 6;
+				state = this.Type == TaskTypeEnum.Audio ? TaskStateKey.Transmitting : TaskStateKey.Waiting;
 				break;
 			case TaskStatusEnum.Start:
-				state = 1;
+				state = TaskStateKey.Transmitting;
 				break;
 			case TaskStatusEnum.Completed:
-				// A completed, unread, downloaded audio item gets 13 so it can be shown
-				// differently; every other completion gets 3.
-				state = this.Type == TaskTypeEnum.Audio && !this.IsRead && this.IsDownload ? 13 : 3;
+				// A completed, unread, downloaded audio item gets UnreadStatus so it can be shown
+				// differently; every other completion gets Success.
+				state = this.Type == TaskTypeEnum.Audio && !this.IsRead && this.IsDownload ? TaskStateKey.UnreadStatus : TaskStateKey.Success;
 				break;
 			case TaskStatusEnum.Failed:
 			case TaskStatusEnum.NotPermissions:
-				state = 2;
+				state = TaskStateKey.Failure;
 				break;
 			case TaskStatusEnum.Cancel:
-				state = 5;
+				state = TaskStateKey.Cancel;
 				break;
 			case TaskStatusEnum.Connecting:
 			case TaskStatusEnum.SocketFailed:
 			case TaskStatusEnum.LengthLimit:
-				state = 4;
+				state = TaskStateKey.Connecting;
 				break;
 			case TaskStatusEnum.Refused:
-				state = 9;
+				state = TaskStateKey.RefusedAccept;
 				break;
 			case TaskStatusEnum.CancelledByOther:
-				state = 11;
+				state = TaskStateKey.CancelsSending;
 				break;
 			case TaskStatusEnum.Playing:
-				state = 12;
+				state = TaskStateKey.StatePlay;
 				break;
 
 			}
