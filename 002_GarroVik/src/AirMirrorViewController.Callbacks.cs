@@ -620,10 +620,10 @@ namespace GarroVik
 				// Only these two codes show a failure view; other close codes only reset state.
 				switch (e.ErrorCode)
 				{
-					case -1733006:
+					case (int)MCSErrorEnum.WebSocketError:
 						setViewFail(AirMirrorError.SocketError, "closeAirMirror_CallBack");
 						break;
-					case -1733003:
+					case (int)MCSErrorEnum.CantRecvHeadbeat:
 						setViewFail(AirMirrorError.CantRecvHeadbeat, "closeAirMirror_CallBack");
 						break;
 				}
