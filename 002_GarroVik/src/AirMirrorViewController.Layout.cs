@@ -41,7 +41,7 @@ namespace GarroVik
 
 				// Rotation 0 and Bottom count as portrait. Any other rotation swaps width and
 				// height in the calculations below.
-				bool isImageVertical = (int)RealRotation == 0 || RealRotation == ScreenRotationEnum.Bottom;
+				bool isImageVertical = RealRotation == ScreenRotationEnum.Normal || RealRotation == ScreenRotationEnum.Bottom;
 
 				nfloat top = 0;
 				nfloat left = 0;
