@@ -63,10 +63,10 @@ namespace GarroVik {
 			if (_pageHistoryCount > 4) {
 				buttons = allButtons;
 			} else if (_pageHistoryCount > 1) {
-				var array = new[] { btnTaskHistory1, btnTaskHistory2, btnTaskHistory3, btnTaskHistory4 };
+				var pageButtons = new[] { btnTaskHistory1, btnTaskHistory2, btnTaskHistory3, btnTaskHistory4 };
 				buttons = new NSButton[_pageHistoryCount];
 				for (var i = 0; i < _pageHistoryCount; i++) {
-					buttons[i] = array[i];
+					buttons[i] = pageButtons[i];
 				}
 			}
 
