@@ -22,7 +22,7 @@ namespace GarroVik
         private bool loadTaskDetail(int pageNum, string taskId, bool isInitial = false, LoadTaskDetailTypeEnum getType = LoadTaskDetailTypeEnum.Failure)
         {
             string uri = AirSetting.UrlBizTaskDetail;
-            JObject obj = new JObject
+            JObject body = new JObject
             {
                 {"account_id", _socket.User?.AccountId},
                 {"task_id", taskId},
@@ -33,7 +33,7 @@ namespace GarroVik
 
             // The request body is encrypted with the business key, and the reply is decrypted with
             // the same key below.
-            var postBytes = AirHelper.GetEncryptArrayForParamQ(obj.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_Business_Key);
+            var postBytes = AirHelper.GetEncryptArrayForParamQ(body.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_Business_Key);
 
             var result = new List<SendFileTaskDetailInfo>();
             var execResult = WebHelper.ShareInstance.PostData(uri,
