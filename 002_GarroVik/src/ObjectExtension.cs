@@ -273,10 +273,10 @@ namespace GarroVik
 					{
 						if (jsonType.JsonTypeCode == JsonTypeCode.String)
 						{
-							string text = (jsonType as JsonString).Value;
-							if (text.IsNotEmpty())
+							string json = (jsonType as JsonString).Value;
+							if (json.IsNotEmpty())
 							{
-								result = JsonParser.ParseString(text);
+								result = JsonParser.ParseString(json);
 							}
 						}
 					}
@@ -519,25 +519,25 @@ namespace GarroVik
 		}
 		public static NSImage GetExtensionImage(this string fileName, bool isDirectory = false)
 		{
-			string text = Path.GetExtension(fileName).ToLower().TrimStart(new char[]
+			string extension = Path.GetExtension(fileName).ToLower().TrimStart(new char[]
 			{
 
 				'.'
 			});
-			string text2 = "";
+			string iconFile = "";
 			NSImage nSImage = null;
 			// An extension-specific icon "file_<ext>.png" wins over the category lists below,
 			// which are only used when no such image exists.
-			if (text.IsNotEmpty())
+			if (extension.IsNotEmpty())
 			{
-				text2 = string.Format("file_{0}.png", text);
-				nSImage = NSImageExtension.LocalImage(text2);
+				iconFile = string.Format("file_{0}.png", extension);
+				nSImage = NSImageExtension.LocalImage(iconFile);
 				if (nSImage == null)
 				{
-					switch (text)
+					switch (extension)
 					{
 					case "app":
-						text2 = "file_files.png";
+						iconFile = "file_files.png";
 						break;
 					case "eps":
 					case "dib":
@@ -550,7 +550,7 @@ namespace GarroVik
 					case "jpe":
 					case "pcx":
 					case "gif":
-						text2 = "file_picture.png";
+						iconFile = "file_picture.png";
 						break;
 					case "ra":
 					case "mod":
@@ -572,7 +572,7 @@ namespace GarroVik
 					case "mp1":
 					case "mp2":
 					case "cda":
-						text2 = "file_music.png";
+						iconFile = "file_music.png";
 						break;
 					case "avi":
 					case "rmvb":
@@ -588,17 +588,17 @@ namespace GarroVik
 					case "ram":
 					case "viv":
 					case "mp4":
-						text2 = "file_video.png";
+						iconFile = "file_video.png";
 						break;
 					case "xls":
 					case "xlsx":
-						text2 = "file_xls.png";
+						iconFile = "file_xls.png";
 						break;
 					default:
-						text2 = "file_file.png";
+						iconFile = "file_file.png";
 						break;
 					}
-					nSImage = NSImageExtension.LocalImage(text2);
+					nSImage = NSImageExtension.LocalImage(iconFile);
 				}
 			}
 			else if (isDirectory)
@@ -614,28 +614,28 @@ namespace GarroVik
 		}
 		/// <summary>
 		/// Returns only the icon file name. The image loaded for the extension check is disposed
-		/// here, and the text2 returned for a directory is chosen without checking that the file
+		/// here, and the name returned for a directory is chosen without checking that the file
 		/// exists.
 		/// </summary>
 		public static string GetExtensionImageFile(this string fileName, bool isDirectory = false)
 		{
-			string text = Path.GetExtension(fileName).ToLower().TrimStart(new char[]
+			string extension = Path.GetExtension(fileName).ToLower().TrimStart(new char[]
 			{
 
 				'.'
 			});
-			string text2 = "";
+			string iconFile = "";
 			NSImage nSImage = null;
-			if (text.IsNotEmpty())
+			if (extension.IsNotEmpty())
 			{
-				text2 = string.Format("file_{0}.png", text);
-				nSImage = NSImageExtension.LocalImage(text2);
+				iconFile = string.Format("file_{0}.png", extension);
+				nSImage = NSImageExtension.LocalImage(iconFile);
 				if (nSImage == null)
 				{
-					switch (text)
+					switch (extension)
 					{
 					case "app":
-						text2 = "file_files.png";
+						iconFile = "file_files.png";
 						break;
 					case "eps":
 					case "dib":
@@ -648,7 +648,7 @@ namespace GarroVik
 					case "jpe":
 					case "pcx":
 					case "gif":
-						text2 = "file_picture.png";
+						iconFile = "file_picture.png";
 						break;
 					case "ra":
 					case "mod":
@@ -670,7 +670,7 @@ namespace GarroVik
 					case "mp1":
 					case "mp2":
 					case "cda":
-						text2 = "file_music.png";
+						iconFile = "file_music.png";
 						break;
 					case "avi":
 					case "rmvb":
@@ -686,21 +686,21 @@ namespace GarroVik
 					case "ram":
 					case "viv":
 					case "mp4":
-						text2 = "file_video.png";
+						iconFile = "file_video.png";
 						break;
 					case "xls":
 					case "xlsx":
-						text2 = "file_xls.png";
+						iconFile = "file_xls.png";
 						break;
 					default:
-						text2 = "file_file.png";
+						iconFile = "file_file.png";
 						break;
 					}
 				}
 			}
 			else if (isDirectory)
 			{
-				text2 = "file_files.png";
+				iconFile = "file_files.png";
 			}
 			if (nSImage == null)
 			{
@@ -710,7 +710,7 @@ namespace GarroVik
 			{
 				nSImage.DisposeEx();
 			}
-			return text2;
+			return iconFile;
 		}
 		/// <summary>
 		/// With allowEmpty set, an array whose items join to nothing yields "" rather than a string
@@ -718,21 +718,21 @@ namespace GarroVik
 		/// </summary>
 		public static string ToJoin(this string[] arr, string joinStr = "(][)", bool allowEmpty = true)
 		{
-			string text = "";
+			string joined = "";
 			if (allowEmpty)
 			{
 
 				string str = string.Join("", arr);
 				if (str.Length != 0)
 				{
-					text = string.Join(joinStr, arr);
+					joined = string.Join(joinStr, arr);
 				}
 			}
 			else
 			{
-				text = string.Join(joinStr, arr);
+				joined = string.Join(joinStr, arr);
 			}
-			return text;
+			return joined;
 		}
 		public static int GetIntFromJson(this string value, string key)
 		{
@@ -784,34 +784,34 @@ namespace GarroVik
 			}
 			else
 			{
-				int num = value.LastIndexOf(splitChar);
-				if (num != -1)
+				int index = value.LastIndexOf(splitChar);
+				if (index != -1)
 				{
-				    result = value.Substring(num + 1);
+				    result = value.Substring(index + 1);
 				}
 			}
 			return result;
 		}
 	  public static string ToDBC(this string input)
 	  {
-			char[] array = input.ToCharArray();
+			char[] chars = input.ToCharArray();
 
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < chars.Length; i++)
 			{
 				// The ideographic space U+3000 sits outside the full-width block, so it is mapped
 				// to a plain space separately.
-				if (array[i] == '　')
+				if (chars[i] == '　')
 				{
-					array[i] = ' ';
+					chars[i] = ' ';
 				}
-				else if (array[i] > '\uff00' && array[i] < '\uff5f')
+				else if (chars[i] > '\uff00' && chars[i] < '\uff5f')
 				{
 					// Maps full-width ASCII forms U+FF01..U+FF5E to U+0021..U+007E by subtracting
 					// 0xFEE0 (65248), e.g. U+FF21 becomes 'A'.
-					array[i] = (char)((int)array[i] - 65248);
+					chars[i] = (char)((int)chars[i] - 65248);
 				}
 			}
-			return new string(array);
+			return new string(chars);
 	  }
 
 		public static int ToInt32(this string str)
@@ -859,10 +859,10 @@ namespace GarroVik
 				// alternative, e.g. from a trailing ';', matches everything.
 				if (b.Contains(";"))
 				{
-					string[] array = b.Split(';', StringSplitOptions.None);
-					for (int i = 0; i < array.Length; i++)
+					string[] alternatives = b.Split(';', StringSplitOptions.None);
+					for (int i = 0; i < alternatives.Length; i++)
 					{
-						string value = array[i];
+						string value = alternatives[i];
 						if (a.IndexOf(value, comparison) >= 0)
 						{
 							result = true;
@@ -922,12 +922,12 @@ namespace GarroVik
 		}
 		public static string ToJoin(this List<LinkNode> nodes)
 		{
-			string text = "";
+			string joined = "";
 			foreach (LinkNode current in nodes)
 			{
-				text += (current.IsImage ? "" : current.Value);
+				joined += (current.IsImage ? "" : current.Value);
 			}
-			return text;
+			return joined;
 		}
 		/// <summary>
 		/// Splits text into plain and tagged runs. A tag "&lt;x&gt;...&lt;/x&gt;" whose closing
@@ -936,47 +936,47 @@ namespace GarroVik
 		/// </summary>
 		public static List<LinkNode> ToLinkNodes(this string text)
 		{
-			int num = -1;
-			int num2 = -1;
+			int start = -1;
+			int end = -1;
 			int location = 0;
 			List<LinkNode> list = new List<LinkNode>();
-			num = text.IndexOf("<", StringComparison.OrdinalIgnoreCase);
-			if (num != -1)
+			start = text.IndexOf("<", StringComparison.OrdinalIgnoreCase);
+			if (start != -1)
 			{
-				while (num != -1)
+				while (start != -1)
 				{
-					if (num > 0)
+					if (start > 0)
 					{
-						list.Add(new LinkNode(text.Substring(0, num)));
+						list.Add(new LinkNode(text.Substring(0, start)));
 					}
-					num2 = text.IndexOf(">", num, StringComparison.OrdinalIgnoreCase);
-					if (num2 != -1)
+					end = text.IndexOf(">", start, StringComparison.OrdinalIgnoreCase);
+					if (end != -1)
 					{
-						string text2 = text.Substring(num + 1, num2 - num - 1).Trim();
+						string tagName = text.Substring(start + 1, end - start - 1).Trim();
 						string value = "";
-						int num3 = -1;
-						int num4 = -1;
+						int closeStart = -1;
+						int closeEnd = -1;
 						bool matched = false;
-						num3 = text.IndexOf("</", num2, StringComparison.OrdinalIgnoreCase);
-						if (num3 >= 0)
+						closeStart = text.IndexOf("</", end, StringComparison.OrdinalIgnoreCase);
+						if (closeStart >= 0)
 						{
-							num4 = text.IndexOf(">", num3 + 2, StringComparison.OrdinalIgnoreCase);
-							// If "</" has no later ">", num4 is -1 and Substring throws; callers
+							closeEnd = text.IndexOf(">", closeStart + 2, StringComparison.OrdinalIgnoreCase);
+							// If "</" has no later ">", closeEnd is -1 and Substring throws; callers
 							// get the exception.
-							if (text.Substring(num3 + 2, num4 - num3 - 2).Trim().Compare(text2))
+							if (text.Substring(closeStart + 2, closeEnd - closeStart - 2).Trim().Compare(tagName))
 							{
-								num = num2 + 1;
-								num2 = num3;
-								value = text.Substring(num, num2 - num);
-								list.Add(new LinkNode(text2, value, location));
-								text = text.Substring(num4 + 1);
+								start = end + 1;
+								end = closeStart;
+								value = text.Substring(start, end - start);
+								list.Add(new LinkNode(tagName, value, location));
+								text = text.Substring(closeEnd + 1);
 								matched = true;
 							}
 						}
 						if (!matched)
 						{
-							list.Add(new LinkNode(text.Substring(num, num2 - num + 1)));
-							text = text.Substring(num2 + 1);
+							list.Add(new LinkNode(text.Substring(start, end - start + 1)));
+							text = text.Substring(end + 1);
 						}
 					}
 					else
@@ -984,8 +984,8 @@ namespace GarroVik
 						list.Add(new LinkNode(text));
 						break;
 					}
-					num = text.IndexOf("<", StringComparison.OrdinalIgnoreCase);
-					if (text.IsNotEmpty() && num == -1)
+					start = text.IndexOf("<", StringComparison.OrdinalIgnoreCase);
+					if (text.IsNotEmpty() && start == -1)
 					{
 						list.Add(new LinkNode(text));
 					}
@@ -997,11 +997,11 @@ namespace GarroVik
 			}
 			// Locations are recomputed at the end as running offsets over each node's Value, so
 			// the value passed to the constructor earlier is overwritten.
-			string text3 = "";
+			string joined = "";
 			foreach (LinkNode current in list)
 			{
-				current.Location = text3.Length;
-				text3 += current.Value;
+				current.Location = joined.Length;
+				joined += current.Value;
 			}
 			return list;
 		}
@@ -1014,13 +1014,13 @@ namespace GarroVik
 		{
 			// A null or empty key is returned unchanged; Compare then yields false, so no fallback
 			// lookup happens.
-			string text = string.IsNullOrEmpty(key) ? key : ResourcesHelper.GetString(key);
-			bool flag = text.Compare(key);
-			if (flag & localBusiness)
+			string localized = string.IsNullOrEmpty(key) ? key : ResourcesHelper.GetString(key);
+			bool notFound = localized.Compare(key);
+			if (notFound & localBusiness)
 			{
-				text = key.LocalBString(false);
+				localized = key.LocalBString(false);
 			}
-			return text;
+			return localized;
 		}
 		/// <summary>
 		/// Mirror of LocalString: business resources first, then the general ones, with recursion
@@ -1028,22 +1028,22 @@ namespace GarroVik
 		/// </summary>
 		public static string LocalBString(this string key, bool localString = true)
 		{
-			string text = string.IsNullOrEmpty(key) ? key : ResourcesHelper.GetBusinessString(key);
-			bool flag = text.Compare(key);
-			if (flag & localString)
+			string localized = string.IsNullOrEmpty(key) ? key : ResourcesHelper.GetBusinessString(key);
+			bool notFound = localized.Compare(key);
+			if (notFound & localString)
 			{
-				text = key.LocalString(false);
+				localized = key.LocalString(false);
 			}
-			return text;
+			return localized;
 		}
 		public static string GetValueFromArray(this string value, char split, int index)
 		{
 			string result = "";
 			// An index past the end, including any negative index, gives "" instead of throwing.
-			string[] array = value.Split(split, StringSplitOptions.None);
-			if (array.Length > index)
+			string[] parts = value.Split(split, StringSplitOptions.None);
+			if (parts.Length > index)
 			{
-				result = array[index];
+				result = parts[index];
 			}
 			return result;
 		}
@@ -1118,27 +1118,27 @@ namespace GarroVik
 		public static byte[] ToBytes(this int value, int length = 4)
 		{
 
-			byte[] array = new byte[length];
+			byte[] bytes = new byte[length];
 			for (int i = 0; i < length; i++)
 			{
 				// Writes big-endian: the lowest byte goes to the last slot, e.g. 258 with length 4
 				// gives 00 00 01 02. Lengths above 4 repeat the sign-shifted bytes because the
 				// shift count is masked to 0-31.
-				array[length - 1 - i] = (byte)(value >> i * 8 & 255);
+				bytes[length - 1 - i] = (byte)(value >> i * 8 & 255);
 			}
-			return array;
+			return bytes;
 		}
 		public static string ToWebString(this System.Collections.Specialized.NameValueCollection value)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 
 			// Keys and values are written without URL encoding.
-			foreach (string text in value.Keys)
+			foreach (string key in value.Keys)
 			{
-				string value2 = value[text];
-				stringBuilder.AppendFormat("{0}={1}&", text, value2);
+				string keyValue = value[key];
+				stringBuilder.AppendFormat("{0}={1}&", key, keyValue);
 			}
-			return ((object)stringBuilder).ToString().TrimEnd(new char[]
+			return stringBuilder.ToString().TrimEnd(new char[]
 			{
 
 				'&'
@@ -1268,13 +1268,13 @@ namespace GarroVik
 		/// </summary>
 		public static byte[] ConvertHexToBytes(this string value)
 		{
-			byte[] array = new byte[value.Length / 2];
+			byte[] bytes = new byte[value.Length / 2];
 
 			for (int i = 0; i < value.Length / 2; i++)
 			{
-				array[i] = System.Convert.ToByte(value.Substring(i * 2, 2), 16);
+				bytes[i] = System.Convert.ToByte(value.Substring(i * 2, 2), 16);
 			}
-			return array;
+			return bytes;
 		}
 		public static long ToLinuxByte(this long value)
 		{
