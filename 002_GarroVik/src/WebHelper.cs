@@ -108,18 +108,18 @@ namespace GarroVik
 						// The download is written to a ".tmp" file first, and the target is only
 						// deleted and replaced once the save succeeds. A failed save leaves any
 						// earlier file at path untouched.
-						string text = path + ".tmp";
+						string tempPath = path + ".tmp";
 						NSError nserror2;
-						nsdata.Save(text, true, out nserror2);
+						nsdata.Save(tempPath, true, out nserror2);
 						if (nserror2 == null)
 						{
 							if (File.Exists(path))
 							{
 								File.Delete(path);
 							}
-							if (ObjectExtension.IsNotEmpty(text) && File.Exists(text))
+							if (ObjectExtension.IsNotEmpty(tempPath) && File.Exists(tempPath))
 							{
-								File.Move(text, path);
+								File.Move(tempPath, path);
 							}
 							// Success is reported once the save has worked, even if the move step
 							// did nothing.
@@ -215,7 +215,7 @@ namespace GarroVik
 					{
 						if (request != null)
 						{
-							((NSObject)request).Dispose();
+							request.Dispose();
 						}
 					}
 				}
@@ -278,7 +278,7 @@ namespace GarroVik
 					{
 						if (request != null)
 						{
-							((NSObject)request).Dispose();
+							request.Dispose();
 						}
 					}
 				}
@@ -337,7 +337,7 @@ namespace GarroVik
 						{
 							if (request != null)
 							{
-								((NSObject)request).Dispose();
+								request.Dispose();
 							}
 						}
 					}
@@ -359,7 +359,7 @@ namespace GarroVik
 			{
 				Console.WriteLine("PostStringForJson in NSThread.IsMain url = {0}", url);
 			}
-			string text = "";
+			string response = "";
 			try
 			{
 				using (NSAutoreleasePool nsautoreleasePool = new NSAutoreleasePool())
@@ -386,15 +386,15 @@ namespace GarroVik
 					}
 					else if (nsdata != null && nsdata.Length > 0U)
 					{
-						text = nsdata.ToString();
+						response = nsdata.ToString();
 					}
 					if (nsurlResponse != null)
 					{
-						((NSObject)nsurlResponse).Dispose();
+						nsurlResponse.Dispose();
 					}
 					if (nsmutableUrlRequest != null)
 					{
-						((NSObject)nsmutableUrlRequest).Dispose();
+						nsmutableUrlRequest.Dispose();
 					}
 				}
 			}
@@ -405,7 +405,7 @@ namespace GarroVik
 			{
 				Log.Warning(e, "PostStringForUpload", Array.Empty<object>());
 			}
-			return text;
+			return response;
 		}
 
 		public string PostStringForGA(string url, string postDataString)
@@ -414,7 +414,7 @@ namespace GarroVik
 			{
 				Console.WriteLine("PostStringForGA in NSThread.IsMain url = {0}", url);
 			}
-			string text = "";
+			string response = "";
 			try
 			{
 				using (NSAutoreleasePool nsautoreleasePool = new NSAutoreleasePool())
@@ -438,15 +438,15 @@ namespace GarroVik
 					}
 					else if (nsdata != null && nsdata.Length > 0U)
 					{
-						text = nsdata.ToString();
+						response = nsdata.ToString();
 					}
 					if (nsurlResponse != null)
 					{
-						((NSObject)nsurlResponse).Dispose();
+						nsurlResponse.Dispose();
 					}
 					if (nsmutableUrlRequest != null)
 					{
-						((NSObject)nsmutableUrlRequest).Dispose();
+						nsmutableUrlRequest.Dispose();
 					}
 				}
 			}
@@ -457,7 +457,7 @@ namespace GarroVik
 			{
 				Log.Warning(e, "PostStringForGA", Array.Empty<object>());
 			}
-			return text;
+			return response;
 		}
 
 		public ExecuteResult GetCommonConfig(string key)
@@ -679,14 +679,14 @@ namespace GarroVik
 					}
 					else
 					{
-						string text = (string)nsdata.ToString(NSStringEncoding.UTF8);
+						string responseText = (string)nsdata.ToString(NSStringEncoding.UTF8);
 						result.Code = 1;
-						result.Value = text;
+						result.Value = responseText;
 						// The body is only parsed when it contains "\"code\"". Otherwise Code
 						// stays 1 and the raw text is returned as Value.
-						if (ObjectExtension.IsNotEmpty(text) && text.Contains("\"code\""))
+						if (ObjectExtension.IsNotEmpty(responseText) && responseText.Contains("\"code\""))
 						{
-							JsonObject dict = JsonParser.ParseString(text);
+							JsonObject dict = JsonParser.ParseString(responseText);
 							if (dict != null)
 							{
 								int code = ObjectExtension.GetInt(dict, "code");
@@ -762,14 +762,14 @@ namespace GarroVik
 
 		public string AppendBasicInfoToUrl(string url, bool addJtoken = true, bool addBasicUrl = true, string accountId = "", string mode_type = "")
 		{
-			string text = accountId;
+			string accountIdToSend = accountId;
 			// With no mode_type the Biz token is used, otherwise the token for that mode. The
 			// signed-in user's account id takes the place of the accountId argument whenever a
 			// user exists.
 			TokenInfo tokenInfo = ObjectExtension.IsEmpty(mode_type) ? TokenManager.Biz : TokenManager.Item(mode_type);
 			if (AirSocket.ShareInstance.User != null)
 			{
-				text = AirSocket.ShareInstance.User?.AccountId;
+				accountIdToSend = AirSocket.ShareInstance.User?.AccountId;
 			}
 			if (addBasicUrl)
 			{
@@ -814,9 +814,9 @@ namespace GarroVik
 					{
 						url = string.Format("{0}&mode_type={1}", url, tokenInfo.Mode_Type);
 					}
-					if (!url.Contains("account_id") && ObjectExtension.IsNotEmpty(text))
+					if (!url.Contains("account_id") && ObjectExtension.IsNotEmpty(accountIdToSend))
 					{
-						url = string.Format("{0}&account_id={1}", url, text);
+						url = string.Format("{0}&account_id={1}", url, accountIdToSend);
 					}
 					if (!url.Contains("version"))
 					{
@@ -826,11 +826,11 @@ namespace GarroVik
 			}
 			// The encrypted "jq" token is only added when an account id is known. Requests made
 			// before sign-in go out without it.
-			if (addJtoken && ObjectExtension.IsNotEmpty(text))
+			if (addJtoken && ObjectExtension.IsNotEmpty(accountIdToSend))
 			{
 				JObject jobject = new JObject();
 				jobject.Add("utoken", tokenInfo.Token);
-				jobject.Add("account_id", text);
+				jobject.Add("account_id", accountIdToSend);
 				jobject.Add("mode_type", tokenInfo.Mode_Type);
 				string encryptString = AirHelper.GetEncryptString(jobject.ToString(Formatting.None, Array.Empty<JsonConverter>()), AirCommon.Get_Business_Key);
 				if (url.Contains("?"))
@@ -877,23 +877,23 @@ namespace GarroVik
 				// open for writing.
 				using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
-					byte[] array;
+					byte[] buffer;
 					try
 					{
 						// The file is read in 4 MiB chunks, which are appended straight into the
 						// body. The whole file still ends up in memory as part of the
 						// NSMutableData.
-						array = new byte[4194304];
-						int num = 0;
-						while ((num = fileStream.Read(array, 0, array.Length)) != 0)
+						buffer = new byte[4194304];
+						int read = 0;
+						while ((read = fileStream.Read(buffer, 0, buffer.Length)) != 0)
 						{
-							nsmutableData.AppendBytes(array, 0, num);
+							nsmutableData.AppendBytes(buffer, 0, read);
 						}
-						if (array.Length != 0)
+						if (buffer.Length != 0)
 						{
-							Array.Clear(array, 0, array.Length);
+							Array.Clear(buffer, 0, buffer.Length);
 						}
-						array = null;
+						buffer = null;
 					}
 					catch
 					{
@@ -964,7 +964,7 @@ namespace GarroVik
 			{
 				using (NSAutoreleasePool nsautoreleasePool = new NSAutoreleasePool())
 				{
-					string text = "";
+					string responseText = "";
 					NSMutableUrlRequest nsmutableUrlRequest = new NSMutableUrlRequest(NSUrl.FromString(this.AppendBasicInfoToUrl(url, addJtoken, addBasicUrl, "", mode_Type)), NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, (double)timeout)
 					{
 						HttpMethod = "POST"
@@ -987,14 +987,14 @@ namespace GarroVik
 					{
 						if (nsdata != null && nsdata.Length > 0U)
 						{
-							text = (string)nsdata.ToString(NSStringEncoding.UTF8);
+							responseText = (string)nsdata.ToString(NSStringEncoding.UTF8);
 						}
 						if (nsurlResponse != null)
 						{
 							NSHttpUrlResponse nshttpUrlResponse = nsurlResponse as NSHttpUrlResponse;
 							if (nshttpUrlResponse != null && nshttpUrlResponse.StatusCode != 200L)
 							{
-								error = new NSError((NSString)text, -1 * nshttpUrlResponse.StatusCode);
+								error = new NSError((NSString)responseText, -1 * nshttpUrlResponse.StatusCode);
 							}
 						}
 						if (error != null)
@@ -1004,22 +1004,21 @@ namespace GarroVik
 						}
 						else
 						{
-							result.Value = text;
+							result.Value = responseText;
 							result.Code = 1;
-							if (ObjectExtension.IsNotEmpty(text) && text.Contains("\"code\""))
+							if (ObjectExtension.IsNotEmpty(responseText) && responseText.Contains("\"code\""))
 							{
-								JsonObject dict = JsonParser.ParseString(text);
+								JsonObject dict = JsonParser.ParseString(responseText);
 								if (dict != null)
 								{
-									int @int = ObjectExtension.GetInt(dict, "code");
-									result.Code = @int;
-									int num = @int;
+									int code = ObjectExtension.GetInt(dict, "code");
+									result.Code = code;
 									// Code 10001 falls through without leaving early, and so does
 									// a 40002 retry. Every other code returns at once with Code
 									// set to the service's code.
-									if (num <= 10001)
+									if (code <= 10001)
 									{
-										if (num == -99999)
+										if (code == -99999)
 										{
 											if (allowShowErrorTip)
 											{
@@ -1030,14 +1029,14 @@ namespace GarroVik
 											}
 											return result;
 										}
-										if (num != 10001)
+										if (code != 10001)
 										{
 											return result;
 										}
 									}
 									else
 									{
-										if (num == 40001)
+										if (code == 40001)
 										{
 											if (AirSocket.ShareInstance.IsConnected)
 											{
@@ -1045,9 +1044,9 @@ namespace GarroVik
 											}
 											return result;
 										}
-										if (num != 40002)
+										if (code != 40002)
 										{
-											if (num != 40008)
+											if (code != 40008)
 											{
 												return result;
 											}
