@@ -546,10 +546,10 @@ namespace GarroVik
 		{
 			// The value is read as 0xRRGGBB with full opacity; the top byte is ignored, so
 			// 0x336699 gives red 0x33, green 0x66, blue 0x99.
-			float number1 = (float)((float)(colorValue & 0xFF));
-			float num = (float)((colorValue & 0xFF00) >> 8);
-			float num2 = (float)((colorValue & 0xFF0000) >> 16);
-			return NSColor.FromRgba ((nfloat)num2 / 255f, num / 255f, number1 / 255f, 1);
+			float blue = (float)(colorValue & 0xFF);
+			float green = (float)((colorValue & 0xFF00) >> 8);
+			float red = (float)((colorValue & 0xFF0000) >> 16);
+			return NSColor.FromRgba ((nfloat)red / 255f, green / 255f, blue / 255f, 1);
 		}
 	}
 }
