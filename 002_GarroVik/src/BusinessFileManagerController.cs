@@ -2102,15 +2102,15 @@ namespace GarroVik
                 // Sorts numerically; suffixes that do not parse compare as 0.
                 results.Sort((x, y) =>
                 {
-                    int a = 0;
-                    int b = 0;
-                    int.TryParse(x, out a);
-                    int.TryParse(y, out b);
-                    if (a > b)
+                    int xNumber = 0;
+                    int yNumber = 0;
+                    int.TryParse(x, out xNumber);
+                    int.TryParse(y, out yNumber);
+                    if (xNumber > yNumber)
                     {
                         return 1;
                     }
-                    else if (a == b)
+                    else if (xNumber == yNumber)
                     {
                         return 0;
                     }
@@ -2121,21 +2121,21 @@ namespace GarroVik
                 });
                 for (int i = 0; i < results.Count; i ++)
 				{
-                    int num = 0;
-                    if (results[i].IsNotEmpty() && int.TryParse(results[i], out num))
+                    int number = 0;
+                    if (results[i].IsNotEmpty() && int.TryParse(results[i], out number))
                     {
                         if (i < results.Count - 1)
                         {
-                            int nn = 0;
-                            if (int.TryParse(results[i + 1], out nn) && nn - num > 1)
+                            int nextNumber = 0;
+                            if (int.TryParse(results[i + 1], out nextNumber) && nextNumber - number > 1)
                             {
-                                n = num;
+                                n = number;
                                 break;
                             }                            
                         }
-                        if (num > n)
+                        if (number > n)
                         { 
-                            n = num;
+                            n = number;
                         }
                     } 
 				}                
