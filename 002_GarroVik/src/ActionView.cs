@@ -167,7 +167,7 @@ namespace GarroVik
         {
             var pboard = sender.DraggingPasteboard;
 
-            var flag = !(Array.IndexOf(pboard.Types, "NSFilenamesPboardType") < 0);
+            var hasFileNames = !(Array.IndexOf(pboard.Types, "NSFilenamesPboardType") < 0);
             var dragingPath = pboard.GetStringForType(AirHelper.DraggingPasteboardKey);
             var dragingDir = "";
             if (dragingPath.IsNotEmpty())
@@ -180,7 +180,7 @@ namespace GarroVik
             }
             else
             {
-                if (flag)
+                if (hasFileNames)
                 {
                     return NSDragOperation.Copy;
                 }

@@ -587,11 +587,11 @@ namespace GarroVik
 				// True at most once per elapsed second since start, so callers can throttle UI
 				// refreshes.
 				var seconds = DateTimeHelper.GetCostSeconds(_startTime);
-				bool flag = (seconds - _dblSeconds) >= 1;
-				if (flag)
+				bool secondElapsed = (seconds - _dblSeconds) >= 1;
+				if (secondElapsed)
 					_dblSeconds = seconds;
 
-				return flag;
+				return secondElapsed;
 			}
 		}
 

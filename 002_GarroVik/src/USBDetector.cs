@@ -117,13 +117,13 @@ namespace GarroVik
 
         }
 
-		private static void catchUSBDevice(NSDictionary[] array)
+		private static void catchUSBDevice(NSDictionary[] devices)
         {
 			try
 			{
 				// Every vid is appended through one stream, and adb is restarted at most once per
 				// batch.
-				if (array.Length > 0)
+				if (devices.Length > 0)
 				{
                     var _ADBIniPath = Path.Combine(Path.Combine(Foundation.NSString.FromHandle(NSHomeDirectory()), ".android"), "adb_usb.ini");
 
@@ -131,9 +131,9 @@ namespace GarroVik
 					Folder.CreateFolder(Path.GetDirectoryName(_ADBIniPath));
 					using (FileStream streamWriter = new FileStream(_ADBIniPath, FileMode.Append))
 					{
-						for (uint i = 0; i < array.Length; i++)
+						for (uint i = 0; i < devices.Length; i++)
 						{
-							string Vid = (array[i].ValueForKey(new NSString("VendorID")) as NSObject).ToString();
+							string Vid = (devices[i].ValueForKey(new NSString("VendorID")) as NSObject).ToString();
 							if (Vid.Compare("0x05ac"))
 							{
 								continue;
@@ -177,10 +177,10 @@ namespace GarroVik
 			Log.Debug("findUSBDevice");
 			if (handle != IntPtr.Zero)
 			{
-				NSDictionary[] array = NSArray.ArrayFromHandle<NSDictionary>(handle);
-				Log.Debug("USB Info: {0}", array);
+				NSDictionary[] devices = NSArray.ArrayFromHandle<NSDictionary>(handle);
+				Log.Debug("USB Info: {0}", devices);
 
-				catchUSBDevice(array);
+				catchUSBDevice(devices);
 			}
 		}
 
