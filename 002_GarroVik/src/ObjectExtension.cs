@@ -97,7 +97,7 @@ namespace GarroVik
 			{
 				if (jsObj != null && jsObj.ContainsKey(strKey))
 				{
-					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					IJsonType jsonType = jsObj[strKey];
 					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
 					if (jsonTypeCode == JsonTypeCode.Boolean)
 					{
@@ -130,7 +130,7 @@ namespace GarroVik
 			{
 				if (jsObj != null && jsObj.ContainsKey(strKey))
 				{
-					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					IJsonType jsonType = jsObj[strKey];
 					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
 					if (jsonTypeCode != JsonTypeCode.Null)
 					{
@@ -162,7 +162,7 @@ namespace GarroVik
 			{
 				if (jsObj != null && jsObj.ContainsKey(strKey))
 				{
-					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					IJsonType jsonType = jsObj[strKey];
 					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
 					if (jsonTypeCode != JsonTypeCode.Null)
 					{
@@ -190,7 +190,7 @@ namespace GarroVik
 			{
 				if (jsObj != null && jsObj.ContainsKey(strKey))
 				{
-					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					IJsonType jsonType = jsObj[strKey];
 					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
 					if (jsonTypeCode != JsonTypeCode.Null)
 					{
@@ -297,14 +297,14 @@ namespace GarroVik
 			string empty = string.Empty;
 			try
 			{
-				string strKey2 = strKey;
+				string key = strKey;
 				if (jsObj != null && !jsObj.ContainsKey(strKey) && jsObj.ContainsKey(strOptionalKey))
 				{
-					strKey2 = strOptionalKey;
+					key = strOptionalKey;
 				}
-				if (jsObj != null && jsObj.ContainsKey(strKey2))
+				if (jsObj != null && jsObj.ContainsKey(key))
 				{
-					IJsonType jsonType = jsObj[strKey2] as IJsonType;
+					IJsonType jsonType = jsObj[key];
 					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
 					// Strings are returned unquoted. Other non-null values are text from ToString,
 					// or serialized JSON when saveString is set. Null and missing values give an
@@ -339,7 +339,7 @@ namespace GarroVik
 			{
 				if (jsObj != null && jsObj.ContainsKey(strKey))
 				{
-					IJsonType jsonType = jsObj[strKey] as IJsonType;
+					IJsonType jsonType = jsObj[strKey];
 					JsonTypeCode jsonTypeCode = jsonType.JsonTypeCode;
 					if (jsonTypeCode == JsonTypeCode.String)
 					{
@@ -763,9 +763,9 @@ namespace GarroVik
 		}
 		public static string ToMD5(this string value)
 		{
-			MD5 mD = MD5.Create();
-			byte[] value2 = mD.ComputeHash(Encoding.UTF8.GetBytes(value));
-			return BitConverter.ToString(value2).Replace("-", "").ToLower();
+			MD5 md5 = MD5.Create();
+			byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(value));
+			return BitConverter.ToString(hash).Replace("-", "").ToLower();
 		}
 		public static string ToEncrypt(this string value)
 		{
