@@ -451,9 +451,9 @@ namespace GarroVik
         /// Unlike IsHighlighted, this sets the flag and redraws without notifying the panel
         /// controller.
         /// </summary>
-        public void setHighlighted(bool flag)
+        public void setHighlighted(bool highlighted)
         {
-            _isHighlighted = flag;
+            _isHighlighted = highlighted;
             NeedsDisplay = true;
         }
     }
