@@ -993,8 +993,7 @@ namespace GarroVik
             string url = string.Empty;
             url = getDeviceSummaryUrlGarroVik();
 
-            ExecuteResult result = this.getDataFromPhone(url, 15, 30, false);
-            return result;
+            return this.getDataFromPhone(url, 15, 30, false);
         }
 
         /// <summary>

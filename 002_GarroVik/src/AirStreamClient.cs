@@ -640,9 +640,8 @@ namespace GarroVik
 		public static string DefaultLogFile
 		{
 			get{
-				var name1 = "Stream" + DateTime.Now.ToString("yyyyMMdd");
-				var logName = Path.Combine(Folder.LogsFolder,name1);
-				return logName;
+				var fileName = "Stream" + DateTime.Now.ToString("yyyyMMdd");
+				return Path.Combine(Folder.LogsFolder,fileName);
 			}
 		}
 
