@@ -25,11 +25,11 @@ namespace GarroVik
 
         #region Events
 
-        public EventHandler OnCommitedLoad = (EventHandler)((a, b) => { });
-        public EventHandler OnFinishedLoad = (EventHandler)((a, b) => { });
-        public EventHandler OnProvisionalLoad = (EventHandler)((a, b) => { });
-        public EventHandler OnFailedProvisionalLoad = (EventHandler)((a, b) => { });
-        public EventHandler<tbNSEventArgs> OnPerformClientRedirect = (EventHandler<tbNSEventArgs>)((a, b) => { });
+        public EventHandler OnCommitedLoad = (a, b) => { };
+        public EventHandler OnFinishedLoad = (a, b) => { };
+        public EventHandler OnProvisionalLoad = (a, b) => { };
+        public EventHandler OnFailedProvisionalLoad = (a, b) => { };
+        public EventHandler<tbNSEventArgs> OnPerformClientRedirect = (a, b) => { };
 
         #endregion
 
