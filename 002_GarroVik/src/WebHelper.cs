@@ -109,9 +109,9 @@ namespace GarroVik
 						// deleted and replaced once the save succeeds. A failed save leaves any
 						// earlier file at path untouched.
 						string tempPath = path + ".tmp";
-						NSError nserror2;
-						nsdata.Save(tempPath, true, out nserror2);
-						if (nserror2 == null)
+						NSError saveError;
+						nsdata.Save(tempPath, true, out saveError);
+						if (saveError == null)
 						{
 							if (File.Exists(path))
 							{
@@ -647,22 +647,22 @@ namespace GarroVik
 			{
 				// The timestamp is added before the basic info. It gives each GET a unique
 				// address, which keeps cached responses from being reused.
-				string str = url;
+				string requestUrl = url;
 				if (addTimeStamp)
 				{
-					string str2 = DateTimeHelper.CurrentUnixMilliseconds.ToString();
-					if (str.Contains("?"))
+					string timeStamp = DateTimeHelper.CurrentUnixMilliseconds.ToString();
+					if (requestUrl.Contains("?"))
 					{
-						str = string.Format("{0}&{1}={2}", str, "_t", str2);
+						requestUrl = string.Format("{0}&{1}={2}", requestUrl, "_t", timeStamp);
 					}
 					else
 					{
-						str = string.Format("{0}?{1}={2}", str, "_t", str2);
+						requestUrl = string.Format("{0}?{1}={2}", requestUrl, "_t", timeStamp);
 					}
 				}
-				str = this.AppendBasicInfoToUrl(str, addJtoken, true, accountId, mode_Type);
+				requestUrl = this.AppendBasicInfoToUrl(requestUrl, addJtoken, true, accountId, mode_Type);
 				NSError nserror;
-				NSData nsdata = this.sendSynchronousRequest(str, timeout, out nserror, jsonParam);
+				NSData nsdata = this.sendSynchronousRequest(requestUrl, timeout, out nserror, jsonParam);
 				if (nserror != null)
 				{
 					result.ErrorCode = new int?((int)nserror.Code);
@@ -869,10 +869,10 @@ namespace GarroVik
 					stringBuilder.AppendFormat("\r\n--{0}\r\n", boundary).AppendFormat("Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}", key, value);
 				}
 				stringBuilder.AppendFormat("\r\n--{0}\r\n", boundary).AppendFormat("Content-Disposition: form-data; name=\"file\"; filename=\"{0}\"\r\n", shortFileName).Append("Content-Type: application/octet-stream\r\n\r\n");
-				byte[] bytes = Encoding.UTF8.GetBytes(stringBuilder.ToString());
+				byte[] headerBytes = Encoding.UTF8.GetBytes(stringBuilder.ToString());
 				string footer = string.Format("\r\n--{0}--\r\n", boundary);
-				byte[] bytes2 = Encoding.UTF8.GetBytes(footer);
-				nsmutableData.AppendBytes(bytes);
+				byte[] footerBytes = Encoding.UTF8.GetBytes(footer);
+				nsmutableData.AppendBytes(headerBytes);
 				// FileShare.ReadWrite lets the file be read while another process still has it
 				// open for writing.
 				using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -902,7 +902,7 @@ namespace GarroVik
 						return null;
 					}
 				}
-				nsmutableData.AppendBytes(bytes2);
+				nsmutableData.AppendBytes(footerBytes);
 			}
 			catch (ThreadAbortException)
 			{
