@@ -485,7 +485,7 @@ namespace GarroVik
                 var lang = "";
                 var deviceId = "";
                 var deviceName = "";
-                byte[] list;
+                byte[] postBody;
 
                 // IsSubmit is true from here until the finally block, so outside code can see that
                 // a submission is running.
@@ -530,17 +530,17 @@ namespace GarroVik
                 _json.Add ("product_type", 1);
                 // The report JSON is sent encrypted with the business key. The bind request on
                 // line 500 is encrypted without one.
-                list = AirHelper.GetEncryptArrayForParamQ (_json.ToString (Formatting.None), AirCommon.Get_Business_Key);
+                postBody = AirHelper.GetEncryptArrayForParamQ (_json.ToString (Formatting.None), AirCommon.Get_Business_Key);
 
-                var ret = WebHelper.ShareInstance.PostData (AirSetting.UrlBusinessFeedback, list);
+                var ret = WebHelper.ShareInstance.PostData (AirSetting.UrlBusinessFeedback, postBody);
                 if (ret.IsOk) {
-                    var aaa = JsonParser.ParseString (ret.ToString ());
-                    if (aaa != null) {
-                        result = aaa.GetInt ("code");
+                    var reply = JsonParser.ParseString (ret.ToString ());
+                    if (reply != null) {
+                        result = reply.GetInt ("code");
                         // Image binding, log upload and the device push run only when the server
                         // returns code 1 and a non-zero feedbackid.
                         if (result == 1) {
-                            var data = aaa.GetObject ("data");
+                            var data = reply.GetObject ("data");
                             if (data != null) {
                                 var newfeedbackId = data.GetInt ("feedbackid");
                                 if (newfeedbackId != 0) {
@@ -549,17 +549,17 @@ namespace GarroVik
                                         // Only images that have finished uploading have a CloudKey
                                         // to bind. Pending or failed ones are left out of the
                                         // report.
-                                        var list2 = _lstUploadfile.FindAll (a => a.Status == TaskStatusEnum.Completed);
-                                        if (list2.Any ()) {
-                                            var json2 = new JArray ();
-                                            foreach (var item in list2) {
+                                        var uploadedFiles = _lstUploadfile.FindAll (a => a.Status == TaskStatusEnum.Completed);
+                                        if (uploadedFiles.Any ()) {
+                                            var bindings = new JArray ();
+                                            foreach (var item in uploadedFiles) {
                                                 var info = new JObject ();
                                                 info.Add ("key", item.CloudKey);
                                                 info.Add ("feedback_id", newfeedbackId);      
-                                                json2.Add (info);
+                                                bindings.Add (info);
                                             }
-                                            list = AirHelper.GetEncryptArrayForParamQ (json2.ToString (Formatting.None));
-                                            ret = WebHelper.ShareInstance.PostData (AirSetting.UrlFeedbackBind, list);
+                                            postBody = AirHelper.GetEncryptArrayForParamQ (bindings.ToString (Formatting.None));
+                                            ret = WebHelper.ShareInstance.PostData (AirSetting.UrlFeedbackBind, postBody);
                                             if (!ret.IsOk) {
                                                 Log.Information ("FeedbackControler->submitFeedback.Bind-> Code={0},Message={1}", ret.ReturnCode, ret.Message);
                                                 // A failed bind throws. The catch block logs it, and
@@ -568,9 +568,9 @@ namespace GarroVik
                                                 // then skipped.
                                                 throw new Exception (ret.Message);
                                             }
-                                            aaa = JsonParser.ParseString (ret.ToString ());
+                                            reply = JsonParser.ParseString (ret.ToString ());
                                             // Any bind reply code of 1 or more counts as success.
-                                            if (aaa.GetInt ("code") < 1) {
+                                            if (reply.GetInt ("code") < 1) {
                                                 throw new Exception ("code != 1");
                                             }
                                         }    
