@@ -573,20 +573,20 @@ namespace GarroVik
                             });
 
                             string apkVersion=AirHelper.GetGarroVikVersion(sn);
-                            bool isStarted = false;
-                            bool isStarted2 = false;
+                            bool streamMirrorStarted = false;
+                            bool airMirrorStarted = false;
 
                             // Newer app versions get both the stream mirror and the air mirror
                             // started. Older ones get only the air mirror. Either one starting
                             // counts as success.
                             if(AirDeviceExtensions.IsEqualOrGreaterV1092(apkVersion))
 							{
-                                isStarted = AirHelper.StartStreamMirrorWithoutRoot(sn);
-                                isStarted2 = AirHelper.StartAirMirrorWithoutRoot(sn);
+                                streamMirrorStarted = AirHelper.StartStreamMirrorWithoutRoot(sn);
+                                airMirrorStarted = AirHelper.StartAirMirrorWithoutRoot(sn);
                             }
 							else
 							{
-                                isStarted2 = AirHelper.StartAirMirrorWithoutRoot(sn);
+                                airMirrorStarted = AirHelper.StartAirMirrorWithoutRoot(sn);
                             }
 
                             // This gives the phone 10 s to come up before the result is reported,
@@ -594,7 +594,7 @@ namespace GarroVik
                             SpinWait.SpinUntil(() => { return false; }, 10000);
 							if (_noRootParam.IsEqual(sn))
 							{
-								if (isStarted || isStarted2)
+								if (streamMirrorStarted || airMirrorStarted)
                                 {
                                     updateWebScript(NonRootStatusEnum.Success, moduleName, sn, deviceName);
                                 }
