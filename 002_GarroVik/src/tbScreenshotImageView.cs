@@ -955,10 +955,10 @@ namespace GarroVik
                 {
                     _initialPoint = theEvent.LocationInWindow;
 
-                    NSTouch[] aa = set.ToArray<NSTouch>();
+                    NSTouch[] touches = set.ToArray<NSTouch>();
 
-                    _initialTouches[0] = aa[0];
-                    _initialTouches[1] = aa[1];
+                    _initialTouches[0] = touches[0];
+                    _initialTouches[1] = touches[1];
 
                     _currentTouches[0] = _initialTouches[0];
                     _currentTouches[1] = _initialTouches[1];
@@ -1570,11 +1570,11 @@ namespace GarroVik
                 NSSet set = theEvent.TouchesMatchingPhase(NSTouchPhase.Touching, this);
                 if ((int)set.Count == 2 && _initialTouches[0] != null)
                 {
-                    NSTouch[] aa = set.ToArray<NSTouch>();
+                    NSTouch[] touches = set.ToArray<NSTouch>();
                     _currentTouches[0] = null;
                     _currentTouches[1] = null;
 
-                    NSTouch currTouch = aa[0];
+                    NSTouch currTouch = touches[0];
                     // Touches are matched to the first finger by identity; the other touch goes in
                     // slot 1.
                     if (currTouch.Identity.Equals(_initialTouches[0].Identity))
@@ -1585,7 +1585,7 @@ namespace GarroVik
                     {
                         _currentTouches[1] = currTouch;
                     }
-                    currTouch = aa[1];
+                    currTouch = touches[1];
                     if (currTouch.Identity.Equals(_initialTouches[0].Identity))
                     {
                         _currentTouches[0] = currTouch;
@@ -1621,9 +1621,9 @@ namespace GarroVik
             {
                 NSSet set = theEvent.TouchesMatchingPhase(NSTouchPhase.Ended, this);
 
-                NSTouch[] aa = set.ToArray<NSTouch>();
+                NSTouch[] touches = set.ToArray<NSTouch>();
 
-                NSTouch currentTouch = aa[0];
+                NSTouch currentTouch = touches[0];
                 CGPoint locationPoint = CGPoint.Empty;
                 // Without a two-finger start nothing is sent.
                 if (_initialTouches.Length == 0 || _initialTouches[0] == null)
