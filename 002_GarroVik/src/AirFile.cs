@@ -21,7 +21,7 @@ namespace GarroVik
 
 	/// <summary>
 	/// AirFileItem is a child of AirFileOperateArgs
-	/// it extend NSOrject, used to charged by NSUrlConnection
+	/// it extend NSObject, used to charged by NSUrlConnection
 	/// </summary>
 	public class AirFileTransItem : NSObject
 	{
