@@ -121,11 +121,11 @@ namespace GarroVik
                                     // Subviews are matched by their own identifiers; any subview
                                     // with an identifier that is not handled is hidden, and
                                     // subviews without one are left as they are.
-                                    foreach (var item2 in cellView.Subviews)
+                                    foreach (var subview in cellView.Subviews)
                                     {
-                                        if (item2 .Identifier.IsNotEmpty())
+                                        if (subview .Identifier.IsNotEmpty())
                                         {
-                                            viewInTableIdentifier = item2.Identifier;
+                                            viewInTableIdentifier = subview.Identifier;
                                             switch (viewInTableIdentifier)
                                             {
                                                 case "name":
@@ -133,8 +133,8 @@ namespace GarroVik
                                                         // The label is filled without a null check, so a
                                                         // subview named "name" that is not a tbILabel throws
                                                         // and ends up in the catch below.
-                                                        var label = item2 as tbILabel;
-                                                        item2.Hidden = false;
+                                                        var label = subview as tbILabel;
+                                                        subview.Hidden = false;
                                                         label.NormalTextColor = ThemeColor.Black;
                                                         label.SelectedTextColor = ThemeColor.White;
                                                         label.StringValue = deviceName;
@@ -143,7 +143,7 @@ namespace GarroVik
                                                     break;
                                                 case "size":
                                                     {
-                                                        var label = item2 as tbILabel;
+                                                        var label = subview as tbILabel;
                                                         label.NormalTextColor = ThemeColor.Black;
                                                         label.SelectedTextColor = ThemeColor.White;
 
@@ -151,10 +151,10 @@ namespace GarroVik
                                                     break;
                                                 case "action_delete":
                                                     {
-                                                        item2.Hidden = false;
-                                                        if (item2.IsEqualOrSubclassOf<NSButton>())
+                                                        subview.Hidden = false;
+                                                        if (subview.IsEqualOrSubclassOf<NSButton>())
                                                         {
-                                                            var btn = item2 as NSButton;
+                                                            var btn = subview as NSButton;
                                                             // The previous image is disposed before it is
                                                             // replaced, so recycled cells do not keep one native
                                                             // image per use.
@@ -173,7 +173,7 @@ namespace GarroVik
                                                     }
                                                     break;
                                                 default:
-                                                    item2.Hidden = true;
+                                                    subview.Hidden = true;
                                                     break;
                                             }
                                         }

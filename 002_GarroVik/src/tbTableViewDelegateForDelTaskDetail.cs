@@ -110,17 +110,17 @@ namespace GarroVik
                         {
                             case "name":
                                 {
-                                    foreach (var item2 in cellView.Subviews)
+                                    foreach (var subview in cellView.Subviews)
                                     {
-                                        if (item2.Identifier.IsNotEmpty())
+                                        if (subview.Identifier.IsNotEmpty())
                                         {
-                                            viewInTableIdentifier = item2.Identifier;
+                                            viewInTableIdentifier = subview.Identifier;
                                             switch (viewInTableIdentifier)
                                             {
                                                 case "name":
                                                     {
-                                                        var label = item2 as tbILabel;
-                                                        item2.Hidden = false;
+                                                        var label = subview as tbILabel;
+                                                        subview.Hidden = false;
                                                         label.NormalTextColor = ThemeColor.Black;
                                                         label.SelectedTextColor = ThemeColor.White;
                                                         label.StringValue = deviceName;
@@ -129,8 +129,8 @@ namespace GarroVik
                                                     break;
                                                 case "icon":
                                                     {
-                                                        item2.Hidden = false;
-                                                        item2.ToolTip = string.Empty;
+                                                        subview.Hidden = false;
+                                                        subview.ToolTip = string.Empty;
                                                         var img = "biz_ic_fail_18x18";
                                                         // del_status 0 shows the distribute icon and 1 the
                                                         // success icon; -1 and any other value show the fail
@@ -148,7 +148,7 @@ namespace GarroVik
                                                                 img = "biz_ic_fail_18x18";
                                                                 break;
                                                         }
-                                                        var image = item2.ToObject<NSImageView>();
+                                                        var image = subview.ToObject<NSImageView>();
                                                         // The old image is disposed before it is replaced,
                                                         // so recycled cells do not keep earlier native
                                                         // images.
@@ -167,7 +167,7 @@ namespace GarroVik
                                                     }
                                                     break;
                                                 default:
-                                                    item2.Hidden = true;
+                                                    subview.Hidden = true;
                                                     break;
                                             }
                                         }
@@ -179,15 +179,15 @@ namespace GarroVik
                                     // Unlike the name column, subviews here are matched even
                                     // without an identifier, so every subview other than
                                     // "groupname" is hidden.
-                                    foreach (var item2 in cellView.Subviews)
+                                    foreach (var subview in cellView.Subviews)
                                     {
-                                        viewInTableIdentifier = item2.Identifier;
+                                        viewInTableIdentifier = subview.Identifier;
                                         switch (viewInTableIdentifier)
                                         {
                                             case "groupname":
                                                 {
-                                                    var label = item2 as tbILabel;
-                                                    item2.Hidden = false;
+                                                    var label = subview as tbILabel;
+                                                    subview.Hidden = false;
                                                     label.NormalTextColor = ThemeColor.BlackTextColor;
                                                     label.SelectedTextColor = ThemeColor.White;
                                                     label.StringValue = item.group_name;
@@ -195,7 +195,7 @@ namespace GarroVik
                                                 }
                                                 break;                                           
                                             default:
-                                                item2.Hidden = true;
+                                                subview.Hidden = true;
                                                 break;
                                         }
                                     }

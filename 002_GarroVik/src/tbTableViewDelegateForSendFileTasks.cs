@@ -116,17 +116,17 @@ namespace GarroVik
                                 {
                                     // Subviews with an identifier that is not handled are hidden;
                                     // subviews without one are left alone.
-                                    foreach (var item2 in cellView.Subviews)
+                                    foreach (var subview in cellView.Subviews)
                                     {
-                                        if (item2 .Identifier.IsNotEmpty())
+                                        if (subview .Identifier.IsNotEmpty())
                                         {
-                                            viewInTableIdentifier = item2.Identifier;
+                                            viewInTableIdentifier = subview.Identifier;
                                             switch (viewInTableIdentifier)
                                             {
                                                 case "name":
                                                     {
-                                                        item2.Hidden = false;
-                                                        var label = item2 as tbILabel;
+                                                        subview.Hidden = false;
+                                                        var label = subview as tbILabel;
                                                         label.NormalTextColor = ThemeColor.Black;
                                                         label.SelectedTextColor = ThemeColor.White;
                                                         label.StringValue = deviceName;
@@ -134,7 +134,7 @@ namespace GarroVik
                                                     break;
                                                 case "size":
                                                     {
-                                                        var label = item2 as tbILabel;
+                                                        var label = subview as tbILabel;
                                                         label.NormalTextColor = ThemeColor.GrayTextColor;
                                                         label.SelectedTextColor = ThemeColor.White;
                                                         // The size is passed through
@@ -145,11 +145,11 @@ namespace GarroVik
                                                     break;
                                                 case "icon":
                                                     {
-                                                        item2.Hidden = false;
-                                                        item2.ToolTip = string.Empty;
+                                                        subview.Hidden = false;
+                                                        subview.ToolTip = string.Empty;
                                                         // The old icon is disposed first, so reused cells do
                                                         // not hold on to earlier native images.
-                                                        var image = item2.ToObject<NSImageView>();
+                                                        var image = subview.ToObject<NSImageView>();
                                                         var oldImg = image.Image;
                                                         if (oldImg != null)
                                                         {
@@ -160,8 +160,8 @@ namespace GarroVik
                                                     break;
                                                 case "progress":
                                                     {
-                                                        item2.Hidden = false;
-                                                        var progressBar = item2.ToObject<tbProgressbarImageView>();
+                                                        subview.Hidden = false;
+                                                        var progressBar = subview.ToObject<tbProgressbarImageView>();
                                                         // A completed task always shows a full bar at 100,
                                                         // whatever progress value it last reported.
                                                         var progressValue = item.Status == TaskStatusEnum.Completed ? 100 : item.ProgressValue;
@@ -182,7 +182,7 @@ namespace GarroVik
                                                 case "status":
                                                     {
                               #pragma warning disable
-                                                        var label = item2.ToObject<tbILabel>();
+                                                        var label = subview.ToObject<tbILabel>();
                                                         var textColor = ThemeColor.GrayTextColor;
                                                         // The localized text holds '|'-separated parts used
                                                         // as [0] waiting, [1] failed, [2] completed; a
@@ -219,10 +219,10 @@ namespace GarroVik
                                                         // The retry button is visible only for failed tasks
                                                         // but is still wired up for all of them, so a
                                                         // recycled cell never loses its handler.
-                                                        item2.Hidden = item.Status != TaskStatusEnum.Failed;
-                                                        if (item2.IsEqualOrSubclassOf<NSButton>())
+                                                        subview.Hidden = item.Status != TaskStatusEnum.Failed;
+                                                        if (subview.IsEqualOrSubclassOf<NSButton>())
                                                         {
-                                                            var btn = item2 as NSButton;
+                                                            var btn = subview as NSButton;
                                                             var img = btn.Image;
                                                             if (img != null)
                                                             {
@@ -237,7 +237,7 @@ namespace GarroVik
                                                     }
                                                     break;
                                                 default:
-                                                    item2.Hidden = true;
+                                                    subview.Hidden = true;
                                                     break;
                                             }
                                         }
