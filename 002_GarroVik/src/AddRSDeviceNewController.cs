@@ -1595,15 +1595,15 @@ namespace GarroVik
                 }
                 viewHowto.Hidden = !(isScan | isInput);
                 if (isScan | isInput) {
-                    int mype = isScan ? 1 : 2;
+                    int spanType = isScan ? 1 : 2;
                     var popView = viewHowto.ToObject<WhiteView>();
-                    var oldMype = popView.ActionCode;
+                    var oldSpanType = popView.ActionCode;
                     // The bubble moves and reloads its GIF only when the span type changes (1 =
                     // scan, 2 = input). The first time it opens (ActionCode 0), the analytics
                     // event is sent.
-                    if (oldMype != mype) {
-                        popView.ActionCode = mype;
-                        if (oldMype == 0)
+                    if (oldSpanType != spanType) {
+                        popView.ActionCode = spanType;
+                        if (oldSpanType == 0)
                             TD.Shares.Collect(null, AirModelKey.BizBindPieUnattendUrlClick, "");
                         loadGif(isScan ? "rs_scanqrcode.gif" : "rs_inputdeploycode.gif");
                         var rect = e.TextView.Superview.Superview.ToObject<NSScrollView>().Frame;
@@ -1665,12 +1665,12 @@ namespace GarroVik
                 }
                 viewHowto.Hidden = !(isScan | isInput);
                 if (isScan | isInput) {
-                    int mype = isScan ? 1 : 2;
+                    int spanType = isScan ? 1 : 2;
                     var popView = viewHowto.ToObject<WhiteView>();
-                    var oldMype = popView.ActionCode;
-                    if (oldMype != mype) {
-                        popView.ActionCode = mype;
-                        if (oldMype == 0)
+                    var oldSpanType = popView.ActionCode;
+                    if (oldSpanType != spanType) {
+                        popView.ActionCode = spanType;
+                        if (oldSpanType == 0)
                             TD.Shares.Collect(null, AirModelKey.BizBindPieUnattendUrlClick, "");
                         loadGif(isScan ? "rs_scanqrcode.gif" : "rs_inputdeploycode.gif");
                         var rect = txtField.Superview.Superview.ToObject<NSScrollView>().Frame;
