@@ -720,15 +720,15 @@ namespace GarroVik
                     string content = result.ToString().GetJsonContent(this._device);
                     if (isValidFileContent(content))
                     {
-                        var sigle = (JObject)JsonConvert.DeserializeObject(content);
-                        if (sigle != null)
+                        var fileJson = (JObject)JsonConvert.DeserializeObject(content);
+                        if (fileJson != null)
                         {
 
                             node = new AirFileNode();
-                            node.Name = sigle.GetValue<string>("name");
-                            node.Child_Uri = sigle.GetValue<string>("child_uri");
-                            node.Uri = sigle.GetValue<string>("uri");
-                            var nodetype = sigle.GetValue<int>("type");
+                            node.Name = fileJson.GetValue<string>("name");
+                            node.Child_Uri = fileJson.GetValue<string>("child_uri");
+                            node.Uri = fileJson.GetValue<string>("uri");
+                            var nodetype = fileJson.GetValue<int>("type");
                             var type = AndroidFileTypes.Other;
                             // Types 0 and 1/2 map to file and directory. Any other value stays
                             // Other.
@@ -745,13 +745,13 @@ namespace GarroVik
                                     break;
                             }
                             node.FileType = type;
-                            node.ModifiedTimestamp = sigle.GetValue<long>("last_modified");
-                            node.Size = sigle.GetValue<long>("size");
+                            node.ModifiedTimestamp = fileJson.GetValue<long>("last_modified");
+                            node.Size = fileJson.GetValue<long>("size");
                             // last_modified here is in milliseconds. Photo rows in
                             // GetPhotosByBucket_ID use seconds for date_modified.
                             node.ModifiedDate = DateTimeHelper.ToLocaltimeFromMilliseconds(node.ModifiedTimestamp);
-                            node.Orientation = sigle.GetValue<int>("orientation");
-                            node.Attribute = (GarroVikFileAttributeEnum)sigle.GetValue<int>("fm");
+                            node.Orientation = fileJson.GetValue<int>("orientation");
+                            node.Attribute = (GarroVikFileAttributeEnum)fileJson.GetValue<int>("fm");
                             node.UpdateOrientation(node.Orientation);
                         }
                     }
@@ -4645,20 +4645,20 @@ namespace GarroVik
                         {
                             for (int j = 0; j < photos.Count; j++)
                             {
-                                var sings = photos[j] as JArray;
-                                for (int i = 0; i < sings.Count; i++)
+                                var batch = photos[j] as JArray;
+                                for (int i = 0; i < batch.Count; i++)
                                 {
                                     var node = new AirFileNode(this);
-                                    var sigle = sings[i] as JObject;
-                                    node.Title = sigle.GetValue<string>("bucket_display_name");
+                                    var photoJson = batch[i] as JObject;
+                                    node.Title = photoJson.GetValue<string>("bucket_display_name");
                                     // _data holds the full path. It is split into FatherPath and
                                     // Name further down.
-                                    node.Name = sigle.GetValue<string>("_data");
-                                    node.ID = sigle.GetValue<string>("_id");
-                                    node.ThumbnailID = sigle.GetValue<string>("bucket_id");
-                                    node.ModifiedTimestamp = sigle.GetValue<long>("date_modified");
-                                    node.Size = sigle.GetValue<long>("_size");
-                                    node.Orientation = sigle.GetValue<int>("orientation", 0);
+                                    node.Name = photoJson.GetValue<string>("_data");
+                                    node.ID = photoJson.GetValue<string>("_id");
+                                    node.ThumbnailID = photoJson.GetValue<string>("bucket_id");
+                                    node.ModifiedTimestamp = photoJson.GetValue<long>("date_modified");
+                                    node.Size = photoJson.GetValue<long>("_size");
+                                    node.Orientation = photoJson.GetValue<int>("orientation", 0);
                                     node.FileType = AndroidFileTypes.File;
                                     // Media store date_modified is in seconds, while datetaken
                                     // below is in milliseconds.
@@ -4670,7 +4670,7 @@ namespace GarroVik
                                     // Rows from the first reply array are photos and the rest are
                                     // videos. This must match the order built in getQueryPhotoUri.
                                     node.IsPhoto = j == 0;
-                                    node.CreateTimestamp = sigle.GetValue<long>("datetaken", 0);
+                                    node.CreateTimestamp = photoJson.GetValue<long>("datetaken", 0);
                                     node.CreatedDate = DateTimeHelper.ToLocaltimeFromMilliseconds(node.CreateTimestamp);
                                     node.UpdateOrientation(node.Orientation);
                                     result.Value.Add(node);
