@@ -187,8 +187,8 @@ namespace GarroVik
                 dicServerInfo.Add("channel", Common.GetChannelID());
 
                 var params0 = JsonParser.SaveString(dicServerInfo);
-                var sendA = AirHelper.GetEncryptString(params0);
-                var strUrl = string.Format(AirSetting.UrlPushCollect, sendA);
+                var encryptedParams = AirHelper.GetEncryptString(params0);
+                var strUrl = string.Format(AirSetting.UrlPushCollect, encryptedParams);
 
                 var er = WebHelper.ShareInstance.GetString(strUrl, AirSocket.ShareInstance.SessionToken, (int)SocketTimeOut.Send, AirSetting.TokenInfo.Mode_Type);
                 if (er.IsOk)
@@ -1459,11 +1459,11 @@ namespace GarroVik
                 jsonParam.Add(dicServerInfo);
 
                 var params0 = JsonParser.SaveString(jsonParam);
-                var sendA = AirHelper.GetEncryptString(params0);
+                var encryptedParams = AirHelper.GetEncryptString(params0);
 
                 var url = AirSetting.UrlLog;
 
-                var er = WebHelper.ShareInstance.PostDataForTextHtml(url, sendA, PUSH_STAT_SEND_COUNT, false);
+                var er = WebHelper.ShareInstance.PostDataForTextHtml(url, encryptedParams, PUSH_STAT_SEND_COUNT, false);
 
                 if (er.IsOk)
                 {
