@@ -281,8 +281,8 @@ namespace GarroVik
         {
             var nodes = value.ToAttributeItems();
             var font = textView.Font;
-            string ff = fontName.IsEmpty() ? font.FamilyName : fontName;
-            nfloat fs = fontSize <= 0 ? font.PointSize : (nfloat)fontSize;
+            string familyName = fontName.IsEmpty() ? font.FamilyName : fontName;
+            nfloat pointSize = fontSize <= 0 ? font.PointSize : (nfloat)fontSize;
             var ts = textView.TextStorage;
             // The range is captured before the text is replaced, because it is only valid for the
             // old text; it is rebuilt from the new value further down.
@@ -312,8 +312,8 @@ namespace GarroVik
                 {
                     continue;
                 }
-                var tmpFontName = node.FontName.IsNotEmpty() ? node.FontName : ff;
-                var tmpFontSize = node.FontSize > 0 ? (nfloat)node.FontSize : fs;
+                var tmpFontName = node.FontName.IsNotEmpty() ? node.FontName : familyName;
+                var tmpFontSize = node.FontSize > 0 ? (nfloat)node.FontSize : pointSize;
 
                 var textRange = new NSRange(node.Location, node.Value.Length);
                 if (node.Key.Compare("bold"))
@@ -407,8 +407,8 @@ namespace GarroVik
         {
             var nodes = value.ToAttributeItems();
             var font = textField.Font;
-            string ff = fontName.IsEmpty() ? font.FamilyName : fontName;
-            nfloat fs = fontSize <= 0 ? font.PointSize : (nfloat)fontSize;
+            string familyName = fontName.IsEmpty() ? font.FamilyName : fontName;
+            nfloat pointSize = fontSize <= 0 ? font.PointSize : (nfloat)fontSize;
 
             textField.StringValue = nodes.ToValue();
             // The copy is taken after StringValue is set, so fullRange covers the plain text
@@ -423,7 +423,7 @@ namespace GarroVik
             }
             else
             {
-                attributedText.AddAttribute(NSStringAttributeKey.Font, ThemeFont.FontOfSize(ff, fs), fullRange);
+                attributedText.AddAttribute(NSStringAttributeKey.Font, ThemeFont.FontOfSize(familyName, pointSize), fullRange);
             }
 
             if (textColor != null)
@@ -437,8 +437,8 @@ namespace GarroVik
                 {
                     continue;
                 }
-                var tmpFontName = node.FontName.IsNotEmpty() ? node.FontName : ff;
-                var tmpFontSize = node.FontSize > 0 ? (nfloat)node.FontSize : fs;
+                var tmpFontName = node.FontName.IsNotEmpty() ? node.FontName : familyName;
+                var tmpFontSize = node.FontSize > 0 ? (nfloat)node.FontSize : pointSize;
 
                 var textRange = new NSRange(node.Location, node.Value.Length);
                 if (node.Key.Compare("bold"))
