@@ -900,16 +900,16 @@ namespace GarroVik
 			nsp.BeginSheet (Window, code => {
 				//响应OK(1)按钮
 				if (code == 1) {
-					var rdr = nsp.Url.Path;
+					var folderPath = nsp.Url.Path;
 					string[] pathArray = null;
 					string thisMenuName = "";
 
-					AirConfig.ShareInstance.ScreenshotPath = rdr;
+					AirConfig.ShareInstance.ScreenshotPath = folderPath;
 
-					rdr = rdr.TrimEnd ('/');
-					pathArray = rdr.Split ('/');
+					folderPath = folderPath.TrimEnd ('/');
+					pathArray = folderPath.Split ('/');
 
-					thisMenuName = NSFileManager.DefaultManager.DisplayName (rdr);
+					thisMenuName = NSFileManager.DefaultManager.DisplayName (folderPath);
 					if (string.IsNullOrEmpty (thisMenuName)) {
 						thisMenuName = pathArray [pathArray.Length - 1];
 					}
@@ -1027,16 +1027,16 @@ namespace GarroVik
 			nsp.BeginSheet (Window, code => {
 				//响应OK(1)按钮
 				if (code == 1) {
-					var rdr = nsp.Url.Path;
+					var folderPath = nsp.Url.Path;
 					string[] pathArray = null;
 					string thisMenuName = "";
 
-					AirConfig.ShareInstance.ReceivedFilePath = rdr;
+					AirConfig.ShareInstance.ReceivedFilePath = folderPath;
 
-					rdr = rdr.TrimEnd ('/');
-					pathArray = rdr.Split ('/');
+					folderPath = folderPath.TrimEnd ('/');
+					pathArray = folderPath.Split ('/');
 
-					thisMenuName = NSFileManager.DefaultManager.DisplayName (rdr);
+					thisMenuName = NSFileManager.DefaultManager.DisplayName (folderPath);
 					if(string.IsNullOrEmpty(thisMenuName)) {
 						thisMenuName = pathArray [pathArray.Length - 1];
 					}
