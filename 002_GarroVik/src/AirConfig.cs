@@ -2506,10 +2506,10 @@ namespace GarroVik
         public bool IsDarkMode()
         {
             var result = false;
-            var tem = NSUserDefaults.StandardUserDefaults.PersistentDomainForName("NSGlobalDomain").ObjectForKey(new NSString("AppleInterfaceStyle"));
-            if (tem != null)
+            var interfaceStyle = NSUserDefaults.StandardUserDefaults.PersistentDomainForName("NSGlobalDomain").ObjectForKey(new NSString("AppleInterfaceStyle"));
+            if (interfaceStyle != null)
             {
-                result = tem.ToString().Compare("Dark");
+                result = interfaceStyle.ToString().Compare("Dark");
             }
             return result;
         }
