@@ -834,11 +834,11 @@ namespace GarroVik
 					// inside the animation block.
 					for (int i = 0; i < args.Length; i += 3)
 					{
-						var a = args[i].ToObject<NSView>();
-						var b = args[i + 1].ToObject<float>();
-						var c = args[i + 2].ToObject<float>();
+						var peerView = args[i].ToObject<NSView>();
+						var peerX = args[i + 1].ToObject<float>();
+						var peerY = args[i + 2].ToObject<float>();
 
-						(((NSView)a.Animator)).SetFrameOrigin(new CGPoint(b, c));
+						(((NSView)peerView.Animator)).SetFrameOrigin(new CGPoint(peerX, peerY));
 					}
 				}
 			}, () =>
