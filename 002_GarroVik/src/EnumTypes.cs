@@ -753,30 +753,30 @@ namespace GarroVik
 		RecvImage = 1,
 
 		//企业版才有的错误码
-		StartNotRootAirMirrorFail = (int)-1430003,
-		InitTimeOutToNoRoot = (int)-1430004,
-		InitTimeoutButUnlinked = (int)-1430005,
-		InitTimeoutButLinked = (int)-1430006,
-		VersionUnsupport = (int)-1430011,
+		StartNotRootAirMirrorFail = -1430003,
+		InitTimeOutToNoRoot = -1430004,
+		InitTimeoutButUnlinked = -1430005,
+		InitTimeoutButLinked = -1430006,
+		VersionUnsupport = -1430011,
 
-		StartServiceFail = (int)-1430001,
-		StopServerFail = (int)-1430002,
-		Unsupported = (int)-1430013,
+		StartServiceFail = -1430001,
+		StopServerFail = -1430002,
+		Unsupported = -1430013,
 
 		//打开无障碍导致投射失败，请参考此处
 		//无障碍--没权限
-		Accessibility_Permission_Denied = (int)-1430100,
+		Accessibility_Permission_Denied = -1430100,
 		//无障碍--无障碍服务没开启
-		Accessibility_Service_Not_Started = (int)-1430101,
+		Accessibility_Service_Not_Started = -1430101,
 		//无障碍--传入参数有误
-		Accessibility_Invalid_Input = (int)-1430102,
+		Accessibility_Invalid_Input = -1430102,
 		//无障碍--不支持该系统版本
-		Accessibility_DontSupport_Android_Version = (int)-1430103,
+		Accessibility_DontSupport_Android_Version = -1430103,
 		//无障碍--仅支持Android9.0及更新版本
-		Accessibility_OnlySupport_Android9x = (int)-1430104,
+		Accessibility_OnlySupport_Android9x = -1430104,
 
 		//规定时间内无手指操作，手机无响应
-		Accessibility_gesture_cancel = (int)-1430105,
+		Accessibility_gesture_cancel = -1430105,
 
 
 		//RTC建连失败 ice connect fail
