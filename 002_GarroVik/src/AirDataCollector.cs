@@ -713,7 +713,7 @@ namespace GarroVik
             }
             // Unlike the other handlers, bad input returns false, so when this method is queued
             // the task is retried.
-            var post = (string)sendParas[0];
+            var post = sendParas[0];
             var xhr = sendParas[1];
 
             var result = WebHelper.ShareInstance.PostStringForJson(AirSetting.UrlNewLoginStat, post, xhr);

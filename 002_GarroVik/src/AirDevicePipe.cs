@@ -119,8 +119,8 @@ namespace GarroVik
             releaseSocket();
 
             _ws = new WebSocket(url, "",
-                (List<KeyValuePair<string, string>>)null,
-                (List<KeyValuePair<string, string>>)null,
+                null,
+                null,
                 string.Format(AirSetting.UrlGarroVik, AirConfig.ShareInstance.FilterLanguageName),
                 "",
                 WebSocketVersion.None,
@@ -328,7 +328,7 @@ namespace GarroVik
 
             foreach (var msg in strMsgs)
             {
-                var dictMessage = JsonParser.ParseString(msg) as JsonObject;
+                var dictMessage = JsonParser.ParseString(msg);
                 if (dictMessage == null) { continue; }
 
                 if (dictMessage.ContainsKey("data"))

@@ -4510,13 +4510,13 @@ namespace GarroVik
             }
             // The phone expects "ids" as a JSON string holding an array, not as a nested array, so
             // the array is serialized first.
-            uriObject.Add("ids", ((JToken)idsArr).ToString(Newtonsoft.Json.Formatting.None));
-            var dataStr = ((JToken)uriObject).ToString(Newtonsoft.Json.Formatting.None);
+            uriObject.Add("ids", idsArr.ToString(Newtonsoft.Json.Formatting.None));
+            var dataStr = uriObject.ToString(Newtonsoft.Json.Formatting.None);
             jsonValue.Add("path", JToken.FromObject("/delete/ids/"));
             jsonValue.Add("data", JToken.FromObject(dataStr));
             jsonValue.Add("isEncode", 0);
 
-            return ((JToken)jsonValue).ToString(Newtonsoft.Json.Formatting.None);
+            return jsonValue.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         private string getDeletePhotoUri(string[] ids, bool isVideo)
@@ -4530,7 +4530,7 @@ namespace GarroVik
 
             JObject jsonValue = new JObject();
             jsonValue.Add("content", contentBase64);
-            return ((JToken)jsonValue).ToString(Newtonsoft.Json.Formatting.None);
+            return jsonValue.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         /// <summary>
@@ -4571,7 +4571,7 @@ namespace GarroVik
             var contentBase64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(WebHelper.ShareInstance.UrlEncode(arrJson)));
             contentBase64 = contentBase64.Replace("+", "%2B").Replace("=", "%3D").Replace("/", "%2F");
             photoJsonValue.Add("content", contentBase64);
-            return ((JToken)photoJsonValue).ToString(Newtonsoft.Json.Formatting.None);
+            return photoJsonValue.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         private string getPhotoQueryData(bool distinct, string projections, string selection, string selectionArgs, string sortOrder)
@@ -4590,12 +4590,12 @@ namespace GarroVik
                 uriObject.Add("selectionArgs", JToken.FromObject(selectionArgs));
             }
             uriObject.Add("sortOrder", JToken.FromObject(sortOrder));
-            var dataStr = ((JToken)uriObject).ToString(Newtonsoft.Json.Formatting.None);
+            var dataStr = uriObject.ToString(Newtonsoft.Json.Formatting.None);
             jsonValue.Add("path", JToken.FromObject("/query/"));
             jsonValue.Add("data", JToken.FromObject(dataStr));
             jsonValue.Add("isEncode", 0);
 
-            return ((JToken)jsonValue).ToString(Newtonsoft.Json.Formatting.None);
+            return jsonValue.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         private string getVideoQueryData(string projections, string selection, string selectionArgs, string sortOrder)
@@ -4612,12 +4612,12 @@ namespace GarroVik
             {
                 uriObject.Add("selectionArgs", JToken.FromObject(selectionArgs));
             }
-            var dataStr = ((JToken)uriObject).ToString(Newtonsoft.Json.Formatting.None);
+            var dataStr = uriObject.ToString(Newtonsoft.Json.Formatting.None);
             jsonValue.Add("path", JToken.FromObject("/query/"));
             jsonValue.Add("data", JToken.FromObject(dataStr));
             jsonValue.Add("isEncode", 0);
 
-            return ((JToken)jsonValue).ToString(Newtonsoft.Json.Formatting.None);
+            return jsonValue.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         public AirGetFilesResult GetPhotosByBucket_ID(string id)

@@ -271,7 +271,7 @@ namespace GarroVikBusiness
             {
                 json = result.JsonObject ?? JsonParser.ParseString(result.ToString());
             }
-            return json ?? new JsonObject { { "code", (long)result.ReturnCode } };
+            return json ?? new JsonObject { { "code", result.ReturnCode } };
         }
 
         /// <summary>

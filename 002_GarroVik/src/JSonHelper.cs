@@ -48,7 +48,7 @@ namespace GarroVik
                 if (!strJson.IsEmpty())
                 {
                     JsonObject json = JsonParser.ParseString(strJson);
-                    if (json != null && json.ContainsKey("err") && ((IJsonType)json["err"]).JsonTypeCode == JsonTypeCode.String)
+                    if (json != null && json.ContainsKey("err") && json["err"].JsonTypeCode == JsonTypeCode.String)
                     {
                         ret = json.GetString("err");
                         ret = Encoding.UTF8.GetString(ret.FromBase64String());

@@ -808,7 +808,7 @@ namespace GarroVik
 				{
 					// Maps full-width ASCII forms U+FF01..U+FF5E to U+0021..U+007E by subtracting
 					// 0xFEE0 (65248), e.g. U+FF21 becomes 'A'.
-					chars[i] = (char)((int)chars[i] - 65248);
+					chars[i] = (char)(chars[i] - 65248);
 				}
 			}
 			return new string(chars);
@@ -1107,7 +1107,7 @@ namespace GarroVik
 			else if (jobject.Property(name) != null)
 			{
 				// Unlike the overload above, conversion errors are not caught here.
-				result = ((Newtonsoft.Json.Linq.JToken)jobject).Value<T>(name);
+				result = jobject.Value<T>(name);
 			}
 			else
 			{

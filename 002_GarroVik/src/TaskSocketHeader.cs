@@ -253,7 +253,7 @@ namespace GarroVik
                     {
                         if (json.ContainsKey("body"))
                         {
-                            JsonObject msgJson = JsonParser.ParseString(json["body"].ToString()) as JsonObject;
+                            JsonObject msgJson = JsonParser.ParseString(json["body"].ToString());
                             if (msgJson != null)
                             {
                                 header.IsValid = true;
@@ -272,7 +272,7 @@ namespace GarroVik
 
                         if (json.ContainsKey("body"))
                         {
-                            JsonObject msgJson = JsonParser.ParseString(json["body"].ToString()) as JsonObject;
+                            JsonObject msgJson = JsonParser.ParseString(json["body"].ToString());
                             if (msgJson != null && msgJson.ContainsKey("list"))
                             {
                                 JsonArray list = msgJson["list"] as JsonArray;

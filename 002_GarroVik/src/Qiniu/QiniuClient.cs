@@ -243,7 +243,7 @@ namespace Qiniu
 			}
 			catch (Exception e)
 			{
-				return new CallRet((HttpStatusCode)0, e);
+				return new CallRet(0, e);
 			}
 			finally
 			{
@@ -257,7 +257,7 @@ namespace Qiniu
 		/// </summary>
 		static Dictionary<string, string> ParseReply(string text)
 		{
-			JsonObject json = JsonParser.ParseString(text) as JsonObject;
+			JsonObject json = JsonParser.ParseString(text);
 			if (json == null)
 			{
 				return null;
