@@ -111,10 +111,10 @@ namespace GarroVik
 			// Observers are added only when at least one button exists. They keep every button's
 			// active look in step with whether the application is frontmost.
 			if (_buttons.Count > 0) {
-				NSNotificationCenter.DefaultCenter.AddObserver ((NSString)NSApplication.DidBecomeActiveNotification, (notify) => {
+				NSNotificationCenter.DefaultCenter.AddObserver (NSApplication.DidBecomeActiveNotification, (notify) => {
 					didBecomeActiveNotification ();
 				});
-				NSNotificationCenter.DefaultCenter.AddObserver ((NSString)NSApplication.DidResignActiveNotification, (notify) => {
+				NSNotificationCenter.DefaultCenter.AddObserver (NSApplication.DidResignActiveNotification, (notify) => {
 					didResignActiveNotification ();
 				});
 			}

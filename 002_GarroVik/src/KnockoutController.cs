@@ -159,7 +159,7 @@ namespace GarroVik
                     linkNodeList = content.ToLinkNodes();
                     //设定字符属性
                     if (txtContent.Value.Length > 0)
-                        ((NSMutableAttributedString)txtContent.TextStorage).RemoveAttribute(NSStringAttributeKey.Link, new NSRange(0, txtContent.Value.Length));
+                        txtContent.TextStorage.RemoveAttribute(NSStringAttributeKey.Link, new NSRange(0, txtContent.Value.Length));
 
                     ((tbTextView)txtContent).AllowsAutoResize = true;
 
@@ -196,7 +196,7 @@ namespace GarroVik
                             // The range covers only the node's visible text, starting at its
                             // location in the joined string.
                             range = new NSRange(node.Location, node.Value.Length);
-                            ((NSMutableAttributedString)txtContent.TextStorage).AddAttribute(NSStringAttributeKey.Link, link, range);
+                            txtContent.TextStorage.AddAttribute(NSStringAttributeKey.Link, link, range);
                         }
                     }
 

@@ -106,7 +106,7 @@ namespace GarroVik
                 var pointIndex = LayoutManager.GlyphIndexForPoint(point, TextContainer);
 
                 // Convert the glyph index to a character index
-                var idx = LayoutManager.CharacterIndexForGlyphAtIndex((nuint)pointIndex);
+                var idx = LayoutManager.CharacterIndexForGlyphAtIndex(pointIndex);
 
                 var glyphRange = new NSRange((nint)pointIndex, 1);
                 var glyphRect = LayoutManager.BoundingRectForGlyphRange(glyphRange, TextContainer);
@@ -158,7 +158,7 @@ namespace GarroVik
                 var pointIndex = LayoutManager.GlyphIndexForPoint(point, TextContainer);
 
                 // Convert the glyph index to a character index
-                var idx = LayoutManager.CharacterIndexForGlyphAtIndex((nuint)pointIndex);
+                var idx = LayoutManager.CharacterIndexForGlyphAtIndex(pointIndex);
 
                 // Test if the mouse down was on the glyph or just next to it...
                 var glyphRange = new NSRange((nint)pointIndex, 1);

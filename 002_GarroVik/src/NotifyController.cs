@@ -1011,7 +1011,7 @@ namespace GarroVik
             using (NSAutoreleasePool pool = new NSAutoreleasePool()) {
                 var screenRect = NSScreen.Screens[0].Frame;
                 this.Window.InitialFirstResponder = this.Window.ContentView;
-                var owner = this.Window as Notify;
+                var owner = this.Window;
                 // 设置窗口
                 owner.BackgroundColor = NSColor.Clear;
                 owner.Level = NSWindowLevel.Status;

@@ -133,7 +133,7 @@ namespace GarroVik
 					{
 						for (uint i = 0; i < devices.Length; i++)
 						{
-							string Vid = (devices[i].ValueForKey(new NSString("VendorID")) as NSObject).ToString();
+							string Vid = devices[i].ValueForKey(new NSString("VendorID")).ToString();
 							if (Vid.Compare("0x05ac"))
 							{
 								continue;

@@ -76,7 +76,7 @@ namespace GarroVik
 				return;
 			}
 			if (IsGroupItem != null) {
-				isGroup = IsGroupItem ((NSTableView)_tableView, (int)row);
+				isGroup = IsGroupItem (_tableView, (int)row);
 			}
 			if (!isGroup) {
 				_tableView.SelectRow (row, false);
@@ -87,25 +87,25 @@ namespace GarroVik
 
 		public override nfloat GetRowHeight (NSTableView tableView, nint row)
 		{
-			if (IsGroupItem != null && IsGroupItem ((NSTableView)tableView, (int)row)) {
+			if (IsGroupItem != null && IsGroupItem (tableView, (int)row)) {
 				return GroupRowHeight;
 			}
 			if (GetHeightForRow != null) {
-				return GetHeightForRow ((NSTableView)tableView, (int)row);
+				return GetHeightForRow (tableView, (int)row);
 			}
 			return tableView.RowHeight;
 		}
 
 		public override bool IsGroupRow (NSTableView tableView, nint row)
 		{
-			return IsGroupItem != null && IsGroupItem ((NSTableView)tableView, (int)row);
+			return IsGroupItem != null && IsGroupItem (tableView, (int)row);
 		}
 
 		public override bool ShouldSelectRow (NSTableView tableView, nint row)
 		{
 			bool isGroup = false;
 			if (IsGroupItem != null) {
-				isGroup = IsGroupItem ((NSTableView)tableView, (int)row);
+				isGroup = IsGroupItem (tableView, (int)row);
 			}
 			// Listeners are told about every attempt, including rejected group rows, before the
 			// decision is returned.
@@ -137,7 +137,7 @@ namespace GarroVik
 			}
 
 			if (GetCoreGetRowView != null) {
-				return GetCoreGetRowView ((NSTableView)tableView, (int)row);
+				return GetCoreGetRowView (tableView, (int)row);
 			}
 			return null;
 		}
@@ -149,7 +149,7 @@ namespace GarroVik
 			}
 
 			if (GetTableCellViewForItem != null) {
-				return GetTableCellViewForItem ((NSTableView)tableView, tableColumn, (int)row);
+				return GetTableCellViewForItem (tableView, tableColumn, (int)row);
 			}
 			return null;
 		}

@@ -58,7 +58,7 @@ namespace GarroVik
                 if (view == null)
                 {
                     rowView = new TBTableRowView();
-                    view = (NSView)rowView;
+                    view = rowView;
 
                 }
                 else
@@ -72,7 +72,7 @@ namespace GarroVik
                 rowView.DrawGroupBackground = device.IsGroupRow;
 
                 ((TBTableRowView)view).IsGroupRow = device.IsGroupRow;
-                ((NSView)(TBTableRowView)view).Identifier = identifier;
+                ((TBTableRowView)view).Identifier = identifier;
             }
             catch (Exception ex)
             {
@@ -110,7 +110,7 @@ namespace GarroVik
                     {
                         // Group rows use the view registered under the table's own identifier, not
                         // the column's.
-                        rowView = (NSTableCellView)tableView.MakeView(((NSView)tableView).Identifier, tableView);
+                        rowView = (NSTableCellView)tableView.MakeView(tableView.Identifier, tableView);
                         foreach (var subview in rowView.Subviews)
                         {
                             if (subview.Identifier.IsNotEmpty())
@@ -286,7 +286,7 @@ namespace GarroVik
                                                             // property exists, the badge stays hidden. If the
                                                             // property is not an int, the cast throws and the
                                                             // catch below handles it.
-                                                            var prop = device.GetType().GetProperty(((NSView)subview).Identifier);
+                                                            var prop = device.GetType().GetProperty(subview.Identifier);
                                                             if (prop != null)
                                                             {
                                                                 int ret = (int)prop.GetValue(device, null);
@@ -295,11 +295,11 @@ namespace GarroVik
                                                                 subview.Hidden = ret == 0;
                                                                 if (ret > 0)
                                                                 {
-                                                                    ((NSView)subview as NSImageView).Image = ImageHelper.GetTipCountImage(ret);
+                                                                    (subview as NSImageView).Image = ImageHelper.GetTipCountImage(ret);
                                                                 }
                                                                 else
                                                                 {
-                                                                    ((NSView)subview as NSImageView).Image = null;
+                                                                    (subview as NSImageView).Image = null;
                                                                 }
                                                             }
                                                         }
@@ -316,16 +316,16 @@ namespace GarroVik
                                                                 subview.Hidden = ret == 0;
                                                                 if (ret > 0)
                                                                 {
-                                                                    ((NSView)subview as NSImageView).Image = ImageHelper.GetTipCountImage(ret);
+                                                                    (subview as NSImageView).Image = ImageHelper.GetTipCountImage(ret);
                                                                 }
                                                                 else
                                                                 {
-                                                                    ((NSView)subview as NSImageView).Image = null;
+                                                                    (subview as NSImageView).Image = null;
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                ((NSView)subview as NSImageView).Image = null;
+                                                                (subview as NSImageView).Image = null;
                                                             }
                                                         }
                                                         break;

@@ -51,7 +51,7 @@ namespace GarroVik
                 if (view == null)
                 {
                     rowView = new TBTableRowView();
-                    view = (NSView)rowView;
+                    view = rowView;
                 }
                 else
                 {
@@ -68,7 +68,7 @@ namespace GarroVik
                 rowView.CustomBackgroundColor = ThemeColor.White;
 
                 ((TBTableRowView)view).IsGroupRow = false;
-                ((NSView)(TBTableRowView)view).Identifier = identifier;
+                ((TBTableRowView)view).Identifier = identifier;
             }
             catch (Exception ex)
             {

@@ -246,7 +246,7 @@ namespace GarroVik
                                                 btnEdit.Activated += Activated;
 
 
-                                                ((NSView)btnEdit).ToolTip = "Common_remark_title".LocalBString(true);
+                                                btnEdit.ToolTip = "Common_remark_title".LocalBString(true);
                                                 break;
                                             }
 

@@ -57,7 +57,7 @@ namespace GarroVik
 
 		public void ClearAttributes()
 		{
-			this.ClearAttributes((List<AttributeNode>)null);
+			this.ClearAttributes(null);
 		}
 
 		/// <summary>
