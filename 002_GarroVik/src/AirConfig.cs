@@ -438,7 +438,7 @@ namespace GarroVik
                 if (nsmd.ContainsKey(nsKey))
                 {
                     NSString tmp = nsmd.ValueForKey(nsKey) as NSString;
-                    if (tmp != (NSString)null)
+                    if (tmp != null)
                     {
                         value = tmp.ToString();
                         tmp.Dispose();
@@ -505,7 +505,7 @@ namespace GarroVik
                     if (nsmdSection != null)
                     {
                         NSString tmp = nsmdSection.ValueForKey(new NSString(itemKey)) as NSString;
-                        if (tmp != (NSString)null)
+                        if (tmp != null)
                         {
                             value = tmp.ToString();
                             tmp.Dispose();
@@ -2746,7 +2746,7 @@ namespace GarroVik
             try
             {
                 NSString tmp = this.airConfigDict.ValueForKey(new NSString(key)) as NSString;
-                if (tmp != (NSString)null)
+                if (tmp != null)
                 {
                     value = tmp.ToString();
                     tmp.DisposeEx();
