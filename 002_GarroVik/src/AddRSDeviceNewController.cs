@@ -353,7 +353,7 @@ namespace GarroVik
             // The copy button is at least 77 points wide. Otherwise it is the button's minimum
             // width plus 12. It sits at the right edge of the code box, and the code field takes
             // the rest of the width minus an 8-point gap.
-            nfloat minBtnWidth = (nfloat)(tbtn.MinimumWidth + 12);
+            nfloat minBtnWidth = tbtn.MinimumWidth + 12;
             if (minBtnWidth < 77) {
                 minBtnWidth = 77;
             }
@@ -647,7 +647,7 @@ namespace GarroVik
             tbtn.Image = "icon_copy_white.png".LocalImage();
             tbtn.SetStyle(true, "4,4,4,4", ThemeColor.White, ThemeColor.DarkGray, true, "Button_Normal_Blue.png".LocalImage(), "Button_Normal_Blue.png".LocalImage(), "Button_Alternate_Business.png".LocalImage());
 
-            nfloat minBtnWidth = (nfloat)(tbtn.MinimumWidth + 12);
+            nfloat minBtnWidth = tbtn.MinimumWidth + 12;
             if (minBtnWidth < 77) {
                 minBtnWidth = 77;
             }
@@ -689,7 +689,7 @@ namespace GarroVik
             tbtn.SetStyle(true, "4,4,4,4", ThemeColor.White, ThemeColor.GrayTextColor, true, "Button_Normal_Blue.png".LocalImage(), "Button_Normal_Blue.png".LocalImage(), "Button_Alternate_Business.png".LocalImage());
             // This width is calculated but not used when placing the button below, which keeps its
             // frame width from the nib.
-            nfloat width = (nfloat)tbtn.MinimumWidth + 20;
+            nfloat width = tbtn.MinimumWidth + 20;
             if (width < 80) {
                 width = 80;
             }
@@ -1799,7 +1799,7 @@ namespace GarroVik
         {
             try {
                 if (node != null && node.AttachmentCell != null) {
-                    var cell = (node.AttachmentCell as NSTextAttachment).AttachmentCell;
+                    var cell = node.AttachmentCell.AttachmentCell;
                     var myCell = cell.ToObject<NSTextAttachmentCellEx>();
                     if (isHover)
                         cell.Image = myCell.HoverImage;

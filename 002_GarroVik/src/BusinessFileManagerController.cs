@@ -3182,7 +3182,7 @@ namespace GarroVik
                             }
                         }
                     });
-                    selectedIndex = (nint)items.FindIndex(a => { return a.PhotoItem.CompareTo(node); });
+                    selectedIndex = items.FindIndex(a => { return a.PhotoItem.CompareTo(node); });
                     if (selectedIndex == -1)
                     {
                         selectedIndex = 0;

@@ -166,10 +166,10 @@ namespace GarroVik
 			if (this.RootNode == null)
 			    return 0;
             else if (item == null)
-				return (Int32)this.RootNode.Children.Count;
+				return this.RootNode.Children.Count;
 			
 	        // A null item means the outline view asks for the top level.
-	        return (Int32)((BusinessItem)item).Children.Count;
+	        return ((BusinessItem)item).Children.Count;
 		}
 
         /// <summary>

@@ -404,7 +404,7 @@ namespace GarroVik
 
 							// The error text is read but not used; only the numeric code reaches
 							// setViewFail and is then mapped by postRemoteSupportUseLog.
-							int errorCode = (int)dict.GetInt("errorcode");
+							int errorCode = dict.GetInt("errorcode");
 							string errorText = dict.GetString("errortext");
 
 							setViewFail(AirSOSErrorEnum.Fail, e.Type, errorCode);
@@ -805,7 +805,7 @@ namespace GarroVik
 						int secondes = (int)_useWatch.TotalSeconds;
 						if (secondes > 0)
 						{
-							fps = (int)(_device.AirMirror.Stream?.TotalFrames / (long)secondes ?? 0);
+							fps = (int)(_device.AirMirror.Stream?.TotalFrames / secondes ?? 0);
 							avgUseRecvBuf = (_device.AirMirror.Stream?.BytesRecv / secondes).ToString();
 						}
 						avgRecvUsed = _device.AirMirror.Stream?.BytesRecv.ToString();

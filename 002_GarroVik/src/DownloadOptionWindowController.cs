@@ -99,7 +99,7 @@ namespace GarroVik
 
         private void btnClose_Activated(object sender, EventArgs e)
         {
-            onClickAction((nint)AirAlert.DefaultButton);
+            onClickAction(AirAlert.DefaultButton);
         }
 
         private void initControls()
@@ -218,17 +218,17 @@ namespace GarroVik
         {
             btnDefault.Activated += (sender, e) =>
             {
-                onClickAction((nint)AirAlert.DefaultButton);
+                onClickAction(AirAlert.DefaultButton);
             };
 
             btnAlternate.Activated += (sender, e) =>
             {
-                onClickAction((nint)AirAlert.AlternateButton);
+                onClickAction(AirAlert.AlternateButton);
             };
 
             btnOther.Activated += (sender, e) =>
             {
-                onClickAction((nint)AirAlert.OtherButton);
+                onClickAction(AirAlert.OtherButton);
             };
         }
 

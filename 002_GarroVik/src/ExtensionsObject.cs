@@ -366,7 +366,7 @@ namespace GarroVik
                     {
                         ts.AddAttribute(NSStringAttributeKey.ForegroundColor, node.TextColor, textRange);
                     }
-                    ts.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt16((short)1), textRange);
+                    ts.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt16(1), textRange);
                 }
                 // The flag fonts are applied after the key fonts, so they override any font a key
                 // branch set on the same range.
@@ -484,7 +484,7 @@ namespace GarroVik
                     }
                     else
                     {
-                        attributedText.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt16((short)1), textRange);
+                        attributedText.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt16(1), textRange);
                     }
 
                     if (node.TextColor != null)

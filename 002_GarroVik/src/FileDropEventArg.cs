@@ -222,7 +222,7 @@ namespace GarroVik
             {
                 // Returns null for an index past the end, because the children can change while
                 // the view is still asking for rows.
-                if (childIndex >= (nint)RootNode.Children.Count)
+                if (childIndex >= RootNode.Children.Count)
                 {
                     return null;
                 }
@@ -230,7 +230,7 @@ namespace GarroVik
             }
 
             AirFileNode fileNode = item as AirFileNode;
-            if (childIndex >= (nint)fileNode.Children.Count)
+            if (childIndex >= fileNode.Children.Count)
             {
                 Console.WriteLine("Get Child of {0} childIndex = {1} is null", fileNode.FullName, childIndex);
                 return null;

@@ -371,7 +371,7 @@ namespace GarroVik
 			float height, minY;
 
 			if (_displayStyle == GuidTipStyleEnum.Text) {
-				height = (float)(32);
+				height = 32;
 				// Text mode keeps the current view height when working out the vertical position,
 				// not the recomputed one.
 				minY = (float)(supView.Frame.Height - View.Frame.Height) / 2;

@@ -546,9 +546,9 @@ namespace GarroVik
 		{
 			// The value is read as 0xRRGGBB with full opacity; the top byte is ignored, so
 			// 0x336699 gives red 0x33, green 0x66, blue 0x99.
-			float blue = (float)(colorValue & 0xFF);
-			float green = (float)((colorValue & 0xFF00) >> 8);
-			float red = (float)((colorValue & 0xFF0000) >> 16);
+			float blue = colorValue & 0xFF;
+			float green = (colorValue & 0xFF00) >> 8;
+			float red = (colorValue & 0xFF0000) >> 16;
 			return NSColor.FromRgba ((nfloat)red / 255f, green / 255f, blue / 255f, 1);
 		}
 	}

@@ -576,7 +576,7 @@ namespace GarroVik
 							_dataFlowAlert.Action = (code) =>
 							{
 								_dataFlowAlert = null;
-								if (code == (nint)AirAlert.DefaultButton)
+								if (code == AirAlert.DefaultButton)
 								{
 									AirHelper.GoGarroVikPremium(AirPayFromType.DataFlowNotEnough);
 									TDConnector.ShareInstance.Collect(null, AirModelKey.Other, AirModelKey.AlertButtonBuyPremium, "", FunctionSucceed.None);
@@ -945,7 +945,7 @@ namespace GarroVik
 			string msg = string.Format("Business_Logout_Prompt".LocalBString(), _socket.User.NickName);
 			AirAlert alert = new AirAlert("", "Common_OK".LocalString(), "Common_Cancel".LocalString(), msg) {
 				Action = (code) => {
-					if (code == (nint)AirAlert.DefaultButton) {
+					if (code == AirAlert.DefaultButton) {
 						AppDelegate.ShareDelegate.SwitchAccount();
 					}
 				}

@@ -639,8 +639,8 @@ namespace GarroVik
 				var tv = sender as NSTableView;
 
 				int[] rows = new int[] {
-					(int)e.OldSelectedRow,
-					(int)e.NewSelectedRow
+					e.OldSelectedRow,
+					e.NewSelectedRow
 				};
 
 				for (int i = 0; i < rows.Length; i++) {
@@ -2284,7 +2284,7 @@ namespace GarroVik
 						return ObjectExtension.Compare (aa.DeviceID, item.AccountId) && !aa.IsVerifying;
 					});
 
-					var aRowView = NSViewExtension.MakeRowView (tbvDevices, (int)i, false);
+					var aRowView = NSViewExtension.MakeRowView (tbvDevices, i, false);
 					if (aRowView != null) {
 						foreach (var lv in aRowView.Subviews) {
 							if (!string.IsNullOrEmpty (lv.Identifier))

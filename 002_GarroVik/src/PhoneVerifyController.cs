@@ -319,7 +319,7 @@ namespace GarroVik
             // The skip sentence and bold deadline are added only when a time limit was given.
             if (_limitTime.IsNotEmpty())
             {
-				buildnum = buildnum + "\n" + string.Format(ObjectExtension.LocalString("phone_valid_skip_tip_v1"), (object)_limitTime.ToBolodStyle());
+				buildnum = buildnum + "\n" + string.Format(ObjectExtension.LocalString("phone_valid_skip_tip_v1"), _limitTime.ToBolodStyle());
             }
 
             txt.SetParagraphStyle(4, NSTextAlignment.Left, null, null, 13, true, 10);

@@ -875,7 +875,7 @@ namespace GarroVik
             {
                 return;
             }
-            var item = src.Items[(int)newRow];
+            var item = src.Items[newRow];
             displayImage(item);
         }
         NSImage getImageFromLocal(string filePath)

@@ -88,7 +88,7 @@ namespace GarroVik
 					// buttons stay visible. The text field is then narrowed to fit inside that
 					// cap.
 					if (AgentWidth > AppDelegate.ShareDelegate.MCBusinessController.Window.Frame.Width - 300) {
-						AgentWidth = (nfloat)(AppDelegate.ShareDelegate.MCBusinessController.Window.Frame.Width - 300);
+						AgentWidth = AppDelegate.ShareDelegate.MCBusinessController.Window.Frame.Width - 300;
 					   //太宽的时候，限制下，重新设定一下文本宽度,限制300，是为了按钮别被遮盖
 					   var newSize = new CGSize(AgentWidth - oldTextFiledRect.Left - horMargin, oldTextFiledRect.Height);
 					   this.txtNewname.SetFrameSize(newSize);

@@ -168,8 +168,8 @@ namespace GarroVik
 			}
 			var rect = item.Bounds;
 			rect.Location = new CGPoint(rect.Location.X + (nfloat)x, rect.Location.Y + (nfloat)y);
-			nfloat newWidth = ((nfloat)rect.Size.Width - (nfloat)x);
-			nfloat newHeight = ((nfloat)rect.Size.Height - (nfloat)y);
+			nfloat newWidth = (rect.Size.Width - (nfloat)x);
+			nfloat newHeight = (rect.Size.Height - (nfloat)y);
 			rect.Size = new CGSize(newWidth, newHeight);
 			item.Bounds = rect;
 		}

@@ -185,7 +185,7 @@ namespace GarroVik
 							// fails and is only logged.
 							request.Url = NSUrl.FromString(url.TrimStart());
 						}
-						request.TimeoutInterval = (double)timer;
+						request.TimeoutInterval = timer;
 						nsdata = NSUrlConnection.SendSynchronousRequest(request, out nsurlResponse, out error);
 						if (error == null && nsurlResponse != null)
 						{
@@ -255,7 +255,7 @@ namespace GarroVik
 					{
 						request.Url = new NSUrl(url);
 						request.HttpMethod = "GET";
-						request.TimeoutInterval = (double)timer;
+						request.TimeoutInterval = timer;
 						nsdata = NSUrlConnection.SendSynchronousRequest(request, out response, out error);
 						if (error == null && response != null)
 						{
@@ -965,7 +965,7 @@ namespace GarroVik
 				using (NSAutoreleasePool nsautoreleasePool = new NSAutoreleasePool())
 				{
 					string responseText = "";
-					NSMutableUrlRequest nsmutableUrlRequest = new NSMutableUrlRequest(NSUrl.FromString(this.AppendBasicInfoToUrl(url, addJtoken, addBasicUrl, "", mode_Type)), NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, (double)timeout)
+					NSMutableUrlRequest nsmutableUrlRequest = new NSMutableUrlRequest(NSUrl.FromString(this.AppendBasicInfoToUrl(url, addJtoken, addBasicUrl, "", mode_Type)), NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, timeout)
 					{
 						HttpMethod = "POST"
 					};
@@ -975,7 +975,7 @@ namespace GarroVik
 					}
 					nsmutableUrlRequest["Content-Length"] = postdata.Length.ToString();
 					nsmutableUrlRequest.Body = postdata;
-					nsmutableUrlRequest.TimeoutInterval = (double)timeout;
+					nsmutableUrlRequest.TimeoutInterval = timeout;
 					NSUrlResponse nsurlResponse = new NSUrlResponse();
 					NSData nsdata = NSUrlConnection.SendSynchronousRequest(nsmutableUrlRequest, out nsurlResponse, out NSError error);
 					if (error != null)
