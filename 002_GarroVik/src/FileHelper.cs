@@ -121,9 +121,9 @@ namespace GarroVik
 				if (fileStream.Length < maxLength) {
 					ret = md5CryptoServiceProvider.ComputeHash (fileStream);
 				} else {
-					byte[] array = new byte[maxLength];
-					fileStream.Read (array, 0, array.Length);
-					ret = md5CryptoServiceProvider.ComputeHash (array);
+					byte[] head = new byte[maxLength];
+					fileStream.Read (head, 0, head.Length);
+					ret = md5CryptoServiceProvider.ComputeHash (head);
 				}
 			}
 			if (ret != null) {
