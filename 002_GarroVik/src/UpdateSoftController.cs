@@ -196,25 +196,25 @@ namespace GarroVik
 		}
 
 
-		private void setlblUpdateTitle (String str1, string str2)
+		private void setlblUpdateTitle (String version, string text)
 		{
 			NSMutableAttributedString attr = new NSMutableAttributedString ();
 			attr.BeginEditing ();
 
-			if (str2.IndexOf ("{0}", StringComparison.OrdinalIgnoreCase) >= 0) {
-				string[] strArr = str2.Split (new[] { "{0}" }, StringSplitOptions.None);
+			if (text.IndexOf ("{0}", StringComparison.OrdinalIgnoreCase) >= 0) {
+				string[] strArr = text.Split (new[] { "{0}" }, StringSplitOptions.None);
 				if (strArr.Length > 0) {
 					attr.Append (new NSAttributedString (strArr [0], null, ThemeColor.GrayTextColor));
 				}
 
-				attr.Append (new NSAttributedString (" " + str1.TrimEnd (), ThemeFont.SystemFontOfSize (13), ThemeColor.BlackTextColor));
+				attr.Append (new NSAttributedString (" " + version.TrimEnd (), ThemeFont.SystemFontOfSize (13), ThemeColor.BlackTextColor));
 
 				if (strArr.Length > 1) {
 					attr.Append (new NSAttributedString (strArr [1], null, ThemeColor.GrayTextColor));
 				}
 			} else {
-				attr.Append (new NSAttributedString (str1, ThemeFont.SystemFontOfSize (13), ThemeColor.BlackTextColor));
-				attr.Append (new NSAttributedString (str2, null, ThemeColor.GrayTextColor));
+				attr.Append (new NSAttributedString (version, ThemeFont.SystemFontOfSize (13), ThemeColor.BlackTextColor));
+				attr.Append (new NSAttributedString (text, null, ThemeColor.GrayTextColor));
 			}
 
 			NSMutableParagraphStyle pStyle =new NSMutableParagraphStyle ();
