@@ -525,14 +525,14 @@ namespace GarroVik
 				'.'
 			});
 			string iconFile = "";
-			NSImage nSImage = null;
+			NSImage icon = null;
 			// An extension-specific icon "file_<ext>.png" wins over the category lists below,
 			// which are only used when no such image exists.
 			if (extension.IsNotEmpty())
 			{
 				iconFile = string.Format("file_{0}.png", extension);
-				nSImage = NSImageExtension.LocalImage(iconFile);
-				if (nSImage == null)
+				icon = NSImageExtension.LocalImage(iconFile);
+				if (icon == null)
 				{
 					switch (extension)
 					{
@@ -598,19 +598,19 @@ namespace GarroVik
 						iconFile = "file_file.png";
 						break;
 					}
-					nSImage = NSImageExtension.LocalImage(iconFile);
+					icon = NSImageExtension.LocalImage(iconFile);
 				}
 			}
 			else if (isDirectory)
 			{
-				nSImage = NSImageExtension.LocalImage("file_files.png");
+				icon = NSImageExtension.LocalImage("file_files.png");
 			}
 			// Final fallback, so the generic icon is returned when no other image loads.
-			if (nSImage == null)
+			if (icon == null)
 			{
-				nSImage = NSImageExtension.LocalImage("file_file.png");
+				icon = NSImageExtension.LocalImage("file_file.png");
 			}
-			return nSImage;
+			return icon;
 		}
 		/// <summary>
 		/// Returns only the icon file name. The image loaded for the extension check is disposed
@@ -625,12 +625,12 @@ namespace GarroVik
 				'.'
 			});
 			string iconFile = "";
-			NSImage nSImage = null;
+			NSImage icon = null;
 			if (extension.IsNotEmpty())
 			{
 				iconFile = string.Format("file_{0}.png", extension);
-				nSImage = NSImageExtension.LocalImage(iconFile);
-				if (nSImage == null)
+				icon = NSImageExtension.LocalImage(iconFile);
+				if (icon == null)
 				{
 					switch (extension)
 					{
@@ -702,13 +702,13 @@ namespace GarroVik
 			{
 				iconFile = "file_files.png";
 			}
-			if (nSImage == null)
+			if (icon == null)
 			{
-				nSImage = NSImageExtension.LocalImage("file_file.png");
+				icon = NSImageExtension.LocalImage("file_file.png");
 			}
-			if (nSImage != null)
+			if (icon != null)
 			{
-				nSImage.DisposeEx();
+				icon.DisposeEx();
 			}
 			return iconFile;
 		}
@@ -1151,15 +1151,15 @@ namespace GarroVik
 			{
 				if (File.Exists(file))
 				{
-					NSImage nSImage = new NSImage(file);
-					if (nSImage != null && nSImage.IsValid)
+					NSImage image = new NSImage(file);
+					if (image != null && image.IsValid)
 					{
 						result = true;
 					}
-					if (nSImage != null)
+					if (image != null)
 					{
-						nSImage.Dispose();
-						nSImage = null;
+						image.Dispose();
+						image = null;
 					}
 				}
 			}
@@ -1174,15 +1174,15 @@ namespace GarroVik
 			CGSize result = CGSize.Empty;
 			try
 			{
-				NSImage nSImage = fileName.ToImage(false);
-				if (nSImage != null && NSImageExtension.IsValid(nSImage))
+				NSImage image = fileName.ToImage(false);
+				if (image != null && NSImageExtension.IsValid(image))
 				{
-					result = nSImage.Size;
+					result = image.Size;
 				}
-				if (nSImage != null)
+				if (image != null)
 				{
-					nSImage.Dispose();
-					nSImage = null;
+					image.Dispose();
+					image = null;
 				}
 			}
 			catch (Exception ex)
