@@ -993,9 +993,9 @@ namespace GarroVik
                 if (tinfo.Count == 2)
                 {
                     _initialPoint = theEvent.LocationInWindow;
-                    var array = tinfo.ToArray<NSTouch>();
-                    _initialTouches[0] = array[0];
-                    _initialTouches[1] = array[1];
+                    var touches = tinfo.ToArray<NSTouch>();
+                    _initialTouches[0] = touches[0];
+                    _initialTouches[1] = touches[1];
 
                     _currentTouches[0] = _initialTouches[0];
                     _currentTouches[1] = _initialTouches[1];
@@ -1615,12 +1615,12 @@ namespace GarroVik
                 // the initial touches.
                 if (tinfo.Count == 2 && _initialTouches[0] != null)
                 {
-                    var array = tinfo.ToArray<NSTouch>();
+                    var touches = tinfo.ToArray<NSTouch>();
                     _currentTouches[0] = null;
                     _currentTouches[1] = null;
                     // The touches are matched to slots by identity to the first initial touch.
                     // Anything else goes to slot 1, so the order inside the set does not matter.
-                    var touch = array[0];
+                    var touch = touches[0];
                     if (touch.Identity.Equals(_initialTouches[0].Identity))
                     {
                         _currentTouches[0] = touch;
@@ -1629,7 +1629,7 @@ namespace GarroVik
                     {
                         _currentTouches[1] = touch;
                     }
-                    touch = array[1];
+                    touch = touches[1];
                     if (touch.Identity.Equals(_initialTouches[0].Identity))
                     {
                         _currentTouches[0] = touch;
