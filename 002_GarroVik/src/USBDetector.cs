@@ -66,11 +66,11 @@ namespace GarroVik
 				if (_ADBIniContent.IsEmpty())
 				{
                     var folder = Path.Combine(Foundation.NSString.FromHandle(NSHomeDirectory()), ".android");
-                    var _ADBIniPath = Path.Combine(folder, "adb_usb.ini");
+                    var adbIniPath = Path.Combine(folder, "adb_usb.ini");
                     Folder.CreateFolder(folder);
-					if (File.Exists(_ADBIniPath))
+					if (File.Exists(adbIniPath))
 					{
-						_ADBIniContent = File.ReadAllText(_ADBIniPath);
+						_ADBIniContent = File.ReadAllText(adbIniPath);
 					}
 				}
 				return _ADBIniContent;
@@ -91,14 +91,14 @@ namespace GarroVik
 				// not written again.
 				if (!vid.Compare("0x05ac") && !ADBIniContent.ContainsEx(vid))
 				{
-                    var _ADBIniPath = Path.Combine(Path.Combine(Foundation.NSString.FromHandle(NSHomeDirectory()), ".android"), "adb_usb.ini");
+                    var adbIniPath = Path.Combine(Path.Combine(Foundation.NSString.FromHandle(NSHomeDirectory()), ".android"), "adb_usb.ini");
 
                     var vidLine = vid + "\n";
 					// The cache is updated before the append, so a failed write still leaves the
 					// vid marked as present.
 					ADBIniContent = ADBIniContent + vidLine;
 
-					using (FileStream streamWriter = new FileStream(_ADBIniPath, FileMode.Append))
+					using (FileStream streamWriter = new FileStream(adbIniPath, FileMode.Append))
 					{
                         byte[] content = Encoding.UTF8.GetBytes(vidLine);
 						streamWriter.Write(content, 0, content.Length); 	
@@ -125,28 +125,28 @@ namespace GarroVik
 				// batch.
 				if (devices.Length > 0)
 				{
-                    var _ADBIniPath = Path.Combine(Path.Combine(Foundation.NSString.FromHandle(NSHomeDirectory()), ".android"), "adb_usb.ini");
+                    var adbIniPath = Path.Combine(Path.Combine(Foundation.NSString.FromHandle(NSHomeDirectory()), ".android"), "adb_usb.ini");
 
 					bool reStartAdb = false;
-					Folder.CreateFolder(Path.GetDirectoryName(_ADBIniPath));
-					using (FileStream streamWriter = new FileStream(_ADBIniPath, FileMode.Append))
+					Folder.CreateFolder(Path.GetDirectoryName(adbIniPath));
+					using (FileStream streamWriter = new FileStream(adbIniPath, FileMode.Append))
 					{
 						for (uint i = 0; i < devices.Length; i++)
 						{
-							string Vid = devices[i].ValueForKey(new NSString("VendorID")).ToString();
-							if (Vid.Compare("0x05ac"))
+							string vid = devices[i].ValueForKey(new NSString("VendorID")).ToString();
+							if (vid.Compare("0x05ac"))
 							{
 								continue;
 							}
 
 							// ContainsEx works on the whole file text, so a vid that appears
 							// inside a longer line also counts as present.
-							if (ADBIniContent.ContainsEx(Vid))
+							if (ADBIniContent.ContainsEx(vid))
 							{
 								continue;
 							}
 
-							var vidLine = Vid + "\n";
+							var vidLine = vid + "\n";
 							ADBIniContent = ADBIniContent + vidLine;
 
 							byte[] content = Encoding.UTF8.GetBytes(vidLine);
@@ -158,10 +158,10 @@ namespace GarroVik
 					//重启ADB
 					if (reStartAdb)
 					{
-						string AdbPath = ResourcesHelper.GetFile("Script", "adb");
+						string adbPath = ResourcesHelper.GetFile("Script", "adb");
 						// adb reads adb_usb.ini only at startup, so its server is restarted. The
 						// one-second sleep lets the old server exit.
-						string pstr = string.Format("'{0}' kill-server;sleep 1;'{0}' start-server;", AdbPath);
+						string pstr = string.Format("'{0}' kill-server;sleep 1;'{0}' start-server;", adbPath);
 						AirHelper.DoTask("/bin/bash", new string[] { "-c", pstr });
 					}
 				}
