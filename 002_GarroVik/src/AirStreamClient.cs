@@ -874,43 +874,43 @@ namespace GarroVik
 
 		void onStreamFailed(string target, int status, string error)
 		{
-			string _status = "";
+			string statusText = "";
 			switch (status) {
 			case -2000:
-				_status = "Registration failed";
+				statusText = "Registration failed";
 				break;
 			case -2002:
-				_status = "Error passing in external JSON parameter";
+				statusText = "Error passing in external JSON parameter";
 				break;
 			case -2003:
-				_status = "MQTT Connection creation error";
+				statusText = "MQTT Connection creation error";
 				break;
 			case -2004:
-				_status = "MQT Connection error 5 or more times";
+				statusText = "MQT Connection error 5 or more times";
 				break;
 			case -2005:
-				_status = "MQTT entire workflow does not exist when connecting";
+				statusText = "MQTT entire workflow does not exist when connecting";
 				break;
 			case -2006:
 			case -2007:
-				_status = "MQTT subscribe error";
+				statusText = "MQTT subscribe error";
 				break;
 			case -2008:
-				_status = "MQTT link fail";
+				statusText = "MQTT link fail";
 				break;
 			case -2010:
-				_status = "MQTT subscribe callback failed";
+				statusText = "MQTT subscribe callback failed";
 				break;
 			}
 
 			try {
-				Log.Information ("onStreamFailed->target:{2},error:{0},status:{1},descript:{3}", error, status,target,_status);
-				if (_status.IsNotEmpty ()) {
+				Log.Information ("onStreamFailed->target:{2},error:{0},status:{1},descript:{3}", error, status,target,statusText);
+				if (statusText.IsNotEmpty ()) {
 					var dev = getDevice (target);
 					if (dev != null){
 						var jobj = dev.AirMirror.GetCallbackValue ("onStreamFailed");
 						jobj.Add ("errorcode", status);
-						jobj.Add ("errortext", _status);
+						jobj.Add ("errortext", statusText);
 						_socket?.OnCallBack (AirMsgType.RtcConnectFail, dev, "", jobj);	
 					}
 				}

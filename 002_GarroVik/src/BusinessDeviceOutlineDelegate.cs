@@ -637,9 +637,9 @@ namespace GarroVik
 							itemNameView.Hidden = objitem.ItemType != BusinessItemTypeEnum.Item;
 							if (objitem.ItemType == BusinessItemTypeEnum.Item)
 							{
-								var _itemNameView = itemNameView.ToObject<NSTextField>();
-								_itemNameView.StringValue = objitem.Name;
-								_itemNameView.SetToolTip(objitem.Name);
+								var itemNameField = itemNameView.ToObject<NSTextField>();
+								itemNameField.StringValue = objitem.Name;
+								itemNameField.SetToolTip(objitem.Name);
 							}
 						}
 

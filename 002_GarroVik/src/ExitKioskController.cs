@@ -255,7 +255,7 @@ namespace GarroVik
                 window.BackgroundColor = ThemeColor.White;
                 window.ToObject<tbNSWindow>().CenterToOwner = true;
 
-                var _titleView = new TBTitleView(Window.Frame.Size, 26, StandWindowButtonEnum.None)
+                var titleView = new TBTitleView(Window.Frame.Size, 26, StandWindowButtonEnum.None)
                 {
                     DrawLeftBar = false,
                     DrawLogoImage = false,
@@ -266,15 +266,15 @@ namespace GarroVik
                     TitleColor = ThemeColor.BlackTextColor,
                 };
 
-                var button = _titleView.CloseButton;
+                var button = titleView.CloseButton;
                 if (button != null)
                 {
                     var o = button.ToObject<tbStandardWindowButton>();
                     var image = NSImageExtension.LocalImage("ic_close.png");
                     o.SetImages(image, image, image);
                 }
-                _titleView.ButtonRect = _titleView.NormalButtonRect;
-                window.ToObject<tbNSWindow>().SetTitleView(_titleView);
+                titleView.ButtonRect = titleView.NormalButtonRect;
+                window.ToObject<tbNSWindow>().SetTitleView(titleView);
                 window.ContentView.AddSubview(viewMain);
                 var windowSize = window.Frame;
 

@@ -607,17 +607,17 @@ namespace GarroVik
             nfloat left = 0;
             nfloat top = 0;
 
-            nfloat _width = 0;
+            nfloat toolbarWidth = 0;
             buttons.ForEach((obj) =>
             {
                 width += obj.Frame.Width + splitwidth;
             });
             // Width example: for two 32-point buttons, width is 8 + (32 + 8) × 2 = 88, and the
             // toolbar width is 88 + 20 × 2 = 128.
-            _width = width + space * 2;
+            toolbarWidth = width + space * 2;
             CGRect framet = this.viewTools2.Frame;
             CGRect fRoot = this.View.Frame;
-            viewTools2.Frame = new CGRect((fRoot.Width - _width) / 2, framet.Top, _width, framet.Height);
+            viewTools2.Frame = new CGRect((fRoot.Width - toolbarWidth) / 2, framet.Top, toolbarWidth, framet.Height);
             // The first button starts at 28, which is the outer space plus one gap. Each next
             // button follows its neighbour's width plus 8.
             left = space + splitwidth;
