@@ -63,89 +63,89 @@ namespace quameVik.CoreFoundation
 		/// </summary>
 		public static double GetWaveDuration(string wavFile)
 		{
-			double num = -1.0;
+			double duration = -1.0;
 			try
 			{
-				int num2 = 0;
+				int dataOffset = 0;
 				// The header is read as fixed-width fields in order, so every Read below must keep
 				// its size and position.
 				using (FileStream fileStream = new FileStream(wavFile, FileMode.Open, FileAccess.Read))
 				{
-					byte[] array = new byte[4];
-					byte[] array2 = new byte[4];
-					byte[] array3 = new byte[4];
-					fileStream.Read(array, 0, array.Length);
-					fileStream.Read(array2, 0, array2.Length);
-					fileStream.Read(array3, 0, array3.Length);
-					string @string = Encoding.ASCII.GetString(array);
-					long num3 = (long)BitConverter.ToInt32(array2, 0);
-					string string2 = Encoding.ASCII.GetString(array3);
-					if (@string.ToLower() != "riff")
+					byte[] riffIdBytes = new byte[4];
+					byte[] riffSizeBytes = new byte[4];
+					byte[] waveIdBytes = new byte[4];
+					fileStream.Read(riffIdBytes, 0, riffIdBytes.Length);
+					fileStream.Read(riffSizeBytes, 0, riffSizeBytes.Length);
+					fileStream.Read(waveIdBytes, 0, waveIdBytes.Length);
+					string riffId = Encoding.ASCII.GetString(riffIdBytes);
+					long riffSize = (long)BitConverter.ToInt32(riffSizeBytes, 0);
+					string waveId = Encoding.ASCII.GetString(waveIdBytes);
+					if (riffId.ToLower() != "riff")
 					{
-						return num;
+						return duration;
 					}
-					if (num3 <= 0L)
+					if (riffSize <= 0L)
 					{
-						return num;
+						return duration;
 					}
-					if (string2.ToLower() != "wave")
+					if (waveId.ToLower() != "wave")
 					{
-						return num;
+						return duration;
 					}
-					byte[] array4 = new byte[4];
-					byte[] array5 = new byte[4];
-					byte[] array6 = new byte[2];
-					byte[] array7 = new byte[2];
-					byte[] array8 = new byte[4];
-					byte[] array9 = new byte[4];
-					byte[] array10 = new byte[2];
-					byte[] array11 = new byte[2];
-					byte[] array12 = new byte[2];
-					fileStream.Read(array4, 0, array4.Length);
-					fileStream.Read(array5, 0, array5.Length);
-					fileStream.Read(array6, 0, array6.Length);
-					fileStream.Read(array7, 0, array7.Length);
-					fileStream.Read(array8, 0, array8.Length);
-					fileStream.Read(array9, 0, array9.Length);
-					fileStream.Read(array10, 0, array10.Length);
-					fileStream.Read(array11, 0, array11.Length);
-					string string3 = Encoding.ASCII.GetString(array4).ToLower();
-					int num4 = BitConverter.ToInt32(array5, 0);
+					byte[] fmtIdBytes = new byte[4];
+					byte[] fmtSizeBytes = new byte[4];
+					byte[] formatTagBytes = new byte[2];
+					byte[] channelsBytes = new byte[2];
+					byte[] sampleRateBytes = new byte[4];
+					byte[] byteRateBytes = new byte[4];
+					byte[] blockAlignBytes = new byte[2];
+					byte[] bitsPerSampleBytes = new byte[2];
+					byte[] extensionSizeBytes = new byte[2];
+					fileStream.Read(fmtIdBytes, 0, fmtIdBytes.Length);
+					fileStream.Read(fmtSizeBytes, 0, fmtSizeBytes.Length);
+					fileStream.Read(formatTagBytes, 0, formatTagBytes.Length);
+					fileStream.Read(channelsBytes, 0, channelsBytes.Length);
+					fileStream.Read(sampleRateBytes, 0, sampleRateBytes.Length);
+					fileStream.Read(byteRateBytes, 0, byteRateBytes.Length);
+					fileStream.Read(blockAlignBytes, 0, blockAlignBytes.Length);
+					fileStream.Read(bitsPerSampleBytes, 0, bitsPerSampleBytes.Length);
+					string fmtId = Encoding.ASCII.GetString(fmtIdBytes).ToLower();
+					int fmtSize = BitConverter.ToInt32(fmtSizeBytes, 0);
 					// This is the byte-rate field of the fmt chunk, so the length is payload bytes
 					// divided by bytes per second.
-					int num5 = BitConverter.ToInt32(array9, 0);
+					int byteRate = BitConverter.ToInt32(byteRateBytes, 0);
 					// An 18-byte fmt chunk carries a 2-byte extension size that must be skipped
 					// before the next chunk id.
-					if (num4 == 18)
+					if (fmtSize == 18)
 					{
-						fileStream.Read(array12, 0, array12.Length);
+						fileStream.Read(extensionSizeBytes, 0, extensionSizeBytes.Length);
 					}
-					if (string3.Trim() != "fmt")
+					if (fmtId.Trim() != "fmt")
 					{
-						return num;
+						return duration;
 					}
-					if (num4 <= 0)
+					if (fmtSize <= 0)
 					{
-						return num;
+						return duration;
 					}
 					// Everything after the fmt chunk counts as payload, so a file with 1,764,036
 					// bytes there at 176,400 bytes/s gives about 10.0 seconds.
-					num2 = (int)fileStream.Position;
-					byte[] array13 = new byte[4];
-					fileStream.Read(array13, 0, array13.Length);
+					dataOffset = (int)fileStream.Position;
+					byte[] nextChunkIdBytes = new byte[4];
+					fileStream.Read(nextChunkIdBytes, 0, nextChunkIdBytes.Length);
 					// A "fact" chunk adds 12 bytes that are left out of the payload.
-					if (Encoding.ASCII.GetString(array13).ToLower() == "fact")
+					if (Encoding.ASCII.GetString(nextChunkIdBytes).ToLower() == "fact")
 					{
-						num2 += 12;
+						dataOffset += 12;
 					}
 					// A zero byte rate gives infinity or NaN here, not -1.
-					num = (double)(fileStream.Length - (long)num2) / (double)num5;
+					duration = (double)(fileStream.Length - (long)dataOffset) / (double)byteRate;
 				}
 			}
 			catch
 			{
 			}
-			return num;
+			return duration;
 		}
 		/// <summary>
 		/// Returns an empty string when fewer than the requested bytes are left, so callers
@@ -154,10 +154,10 @@ namespace quameVik.CoreFoundation
 		private static string ReadString(BinaryReader reader, int bytesToRead)
 		{
 			string result = string.Empty;
-			byte[] array = new byte[bytesToRead];
-			if (reader.Read(array, 0, array.Length) == bytesToRead)
+			byte[] buffer = new byte[bytesToRead];
+			if (reader.Read(buffer, 0, buffer.Length) == bytesToRead)
 			{
-				result = Encoding.ASCII.GetString(array);
+				result = Encoding.ASCII.GetString(buffer);
 			}
 			return result;
 		}
@@ -171,103 +171,103 @@ namespace quameVik.CoreFoundation
 			List<int[]> result = null;
 			try
 			{
-				int num = 0;
+				int chunkOffset = 0;
 				using (FileStream fileStream = new FileStream(wavFile, FileMode.Open, FileAccess.Read))
 				{
 					BinaryReader binaryReader = new BinaryReader(fileStream);
-					string @string = MediaHelper.ReadString(binaryReader, 4);
-					int num2 = binaryReader.ReadInt32();
-					string string2 = MediaHelper.ReadString(binaryReader, 4);
-					if (@string.ToLower() != "riff")
+					string riffId = MediaHelper.ReadString(binaryReader, 4);
+					int riffSize = binaryReader.ReadInt32();
+					string waveId = MediaHelper.ReadString(binaryReader, 4);
+					if (riffId.ToLower() != "riff")
 					{
 						return result;
 					}
-					if (num2 <= 0)
+					if (riffSize <= 0)
 					{
 						return result;
 					}
-					if (string2.ToLower() != "wave")
+					if (waveId.ToLower() != "wave")
 					{
 						return result;
 					}
-					string string3 = MediaHelper.ReadString(binaryReader, 4);
-					int num3 = binaryReader.ReadInt32();
+					string fmtId = MediaHelper.ReadString(binaryReader, 4);
+					int fmtSize = binaryReader.ReadInt32();
 					binaryReader.ReadInt16();
-					short num4 = binaryReader.ReadInt16();
-					int num5 = binaryReader.ReadInt32();
+					short channels = binaryReader.ReadInt16();
+					int sampleRate = binaryReader.ReadInt32();
                     binaryReader.ReadInt32();
                     binaryReader.ReadInt16();
-					short num6 = binaryReader.ReadInt16();
-					samplesPerSec = num5;
-					if (num3 == 18)
+					short bitsPerSample = binaryReader.ReadInt16();
+					samplesPerSec = sampleRate;
+					if (fmtSize == 18)
 					{
 						binaryReader.ReadInt16();
 					}
-					if (string3.ToLower().Trim() != "fmt")
+					if (fmtId.ToLower().Trim() != "fmt")
 					{
 						return result;
 					}
-					if (num3 <= 0)
+					if (fmtSize <= 0)
 					{
 						return result;
 					}
-					num = (int)fileStream.Position;
-					string empty = string.Empty;
-					string text = MediaHelper.ReadString(binaryReader, 4);
+					chunkOffset = (int)fileStream.Position;
+					string chunkId = string.Empty;
+					string nextChunkId = MediaHelper.ReadString(binaryReader, 4);
 					// A "fact" or "list" chunk is skipped by its declared size plus its 8-byte
 					// header, and the next chunk id is read after it.
-					if (text == "fact" || text.ToLower() == "list")
+					if (nextChunkId == "fact" || nextChunkId.ToLower() == "list")
 					{
-						int num7 = binaryReader.ReadInt32();
-						num += num7 + 8;
-						fileStream.Seek((long)num, SeekOrigin.Begin);
-						empty = MediaHelper.ReadString(binaryReader, 4);
+						int chunkSize = binaryReader.ReadInt32();
+						chunkOffset += chunkSize + 8;
+						fileStream.Seek((long)chunkOffset, SeekOrigin.Begin);
+						chunkId = MediaHelper.ReadString(binaryReader, 4);
 					}
 					else
 					{
-						empty = text;
+						chunkId = nextChunkId;
 					}
 					// If the data chunk is still not found, 32-bit words are scanned for one of
 					// the two markers. The scan gives up after 1024 words or at the end of the
 					// stream.
-					if (empty.ToLower() != "data")
+					if (chunkId.ToLower() != "data")
 					{
-						int num8 = 1024;
+						int wordsLeft = 1024;
 						while (true)
 						{
-							int num9 = binaryReader.ReadInt32();
-							if (num9 == 1635017060 || num9 == 1096040772)
+							int word = binaryReader.ReadInt32();
+							if (word == 1635017060 || word == 1096040772)
 							{
 								break;
 							}
-							num8--;
-							if (num8 <= 0 || binaryReader.BaseStream.Position >= binaryReader.BaseStream.Length)
+							wordsLeft--;
+							if (wordsLeft <= 0 || binaryReader.BaseStream.Position >= binaryReader.BaseStream.Length)
 							{
 								return result;
 							}
 						}
 					}
 					// The bit depth is clamped to 8..32, so the divisor below is never zero.
-					if (num6 < 8)
+					if (bitsPerSample < 8)
 					{
-						num6 = 8;
+						bitsPerSample = 8;
 					}
-					else if (num6 > 32)
+					else if (bitsPerSample > 32)
 					{
-						num6 = 32;
+						bitsPerSample = 32;
 					}
 					// Frames per channel is data size / bytes per sample / channels. For example,
 					// 88,200 bytes of 16-bit stereo gives 22,050.
-					int num10 = binaryReader.ReadInt32() / (int)(num6 / 8) / (int)num4;
-					if (num6 == 8)
+					int framesPerChannel = binaryReader.ReadInt32() / (int)(bitsPerSample / 8) / (int)channels;
+					if (bitsPerSample == 8)
 					{
 						maxValuePerSample = 255;
 					}
-					else if (num6 == 16)
+					else if (bitsPerSample == 16)
 					{
 						maxValuePerSample = 32767;
 					}
-					else if (num6 == 24)
+					else if (bitsPerSample == 24)
 					{
 						maxValuePerSample = 8388607;
 					}
@@ -276,29 +276,29 @@ namespace quameVik.CoreFoundation
 						maxValuePerSample = 2147483647;
 					}
 					result = new List<int[]>();
-					for (int i = 0; i < (int)num4; i++)
+					for (int i = 0; i < (int)channels; i++)
 					{
-						result.Add(new int[num10]);
+						result.Add(new int[framesPerChannel]);
 					}
 					// Samples are interleaved by frame, so the channel loop must stay inside the
 					// frame loop.
-					for (int j = 0; j < num10; j++)
+					for (int j = 0; j < framesPerChannel; j++)
 					{
-						for (int k = 0; k < (int)num4; k++)
+						for (int k = 0; k < (int)channels; k++)
 						{
-							if (num6 == 8)
+							if (bitsPerSample == 8)
 							{
 								result[k][j] = binaryReader.ReadByte();
 							}
-							else if (num6 == 16)
+							else if (bitsPerSample == 16)
 							{
 								result[k][j] = (int)binaryReader.ReadInt16();
 							}
-							else if (num6 == 24)
+							else if (bitsPerSample == 24)
 							{
 								result[k][j] = binaryReader.ReadByte() | binaryReader.ReadByte() << 8 | (sbyte)binaryReader.ReadByte() << 16;
 							}
-							else if (num6 == 32)
+							else if (bitsPerSample == 32)
 							{
 								result[k][j] = binaryReader.ReadInt32();
 							}
@@ -325,18 +325,18 @@ namespace quameVik.CoreFoundation
 			byte[] bytes = Encoding.Unicode.GetBytes(Path.GetFileName(path));
 			for (int i = 0; i < bytes.Length; i += 2)
 			{
-				ushort num = BitConverter.ToUInt16(bytes, i);
-				if (num > 255)
+				ushort codeUnit = BitConverter.ToUInt16(bytes, i);
+				if (codeUnit > 255)
 				{
-					if (num < 8192 || num > 8303)
+					if (codeUnit < 8192 || codeUnit > 8303)
 					{
-						if (num < 12288 || num > 12351)
+						if (codeUnit < 12288 || codeUnit > 12351)
 						{
-							if (num < 19968 || num > 40895)
+							if (codeUnit < 19968 || codeUnit > 40895)
 							{
-								if (num < 65280 || num > 65519)
+								if (codeUnit < 65280 || codeUnit > 65519)
 								{
-									Debug.WriteLine(Convert.ToString((int)num, 16).PadLeft(4, '0') + "\t" + num.ToString().PadLeft(8, ' ') + "\t" + Encoding.Unicode.GetString(bytes, i, 2) + path);
+									Debug.WriteLine(Convert.ToString((int)codeUnit, 16).PadLeft(4, '0') + "\t" + codeUnit.ToString().PadLeft(8, ' ') + "\t" + Encoding.Unicode.GetString(bytes, i, 2) + path);
 									return true;
 								}
 							}
