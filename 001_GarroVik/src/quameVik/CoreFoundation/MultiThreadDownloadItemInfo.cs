@@ -551,11 +551,10 @@ namespace quameVik.CoreFoundation
             set
             {
                 this.m_Name = Common.ReplaceWinIllegalName(value);
-                int num = 200;
-                bool flag = this.m_Name.Length > num;
-                if (flag)
+                int maxNameLength = 200;
+                if (this.m_Name.Length > maxNameLength)
                 {
-                    this.m_Name = this.m_Name.Substring(this.m_Name.Length - num, num);
+                    this.m_Name = this.m_Name.Substring(this.m_Name.Length - maxNameLength, maxNameLength);
                 }
             }
         }
@@ -578,8 +577,7 @@ namespace quameVik.CoreFoundation
             // it in m_Url.
             get
             {
-                bool flag = string.IsNullOrEmpty(this.m_Url) && this.m_ListUrl.Count > 0;
-                if (flag)
+                if (string.IsNullOrEmpty(this.m_Url) && this.m_ListUrl.Count > 0)
                 {
                     this.m_Url = this.m_ListUrl[0].Key;
                 }
@@ -589,8 +587,7 @@ namespace quameVik.CoreFoundation
             // and keeps its reference value. An empty list gets new entries instead.
             set
             {
-                bool flag = this.m_ListUrl.Count > 0;
-                if (flag)
+                if (this.m_ListUrl.Count > 0)
                 {
                     this.m_ListUrl[0] = new KeyValuePair<string, string>(value, this.m_ListUrl[0].Value);
                 }
@@ -598,8 +595,7 @@ namespace quameVik.CoreFoundation
                 {
                     // AppleDownload tasks start with ten copies of the same URL, each with an
                     // empty reference. Any other source gets a single entry.
-                    bool flag2 = this.Source == TaskSource.AppleDownload;
-                    if (flag2)
+                    if (this.Source == TaskSource.AppleDownload)
                     {
                         for (int i = 0; i < 10; i++)
                         {
@@ -622,8 +618,7 @@ namespace quameVik.CoreFoundation
             // read.
             get
             {
-                bool flag = this.m_IconUrl.Length == 0 && this.Source == TaskSource.AppleDownload && this.AppleMetadata.Length > 0;
-                if (flag)
+                if (this.m_IconUrl.Length == 0 && this.Source == TaskSource.AppleDownload && this.AppleMetadata.Length > 0)
                 {
                     this.m_IconUrl = this.GetStrBetween("\"pictureUrl\":\"", "\",\"artistName\"", "\"", this.AppleMetadata);
                 }
@@ -644,61 +639,54 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                bool flag = this.m_IconCachePath.Length > 0;
                 string result;
-                if (flag)
+                if (this.m_IconCachePath.Length > 0)
                 {
                     result = this.m_IconCachePath;
                 }
                 else
                 {
-                    string text = "";
-                    bool flag2 = this.ItemId.Length > 0;
-                    if (flag2)
+                    string iconKey = "";
+                    if (this.ItemId.Length > 0)
                     {
-                        text = Common.ReplaceWinIllegalName(this.ItemId);
+                        iconKey = Common.ReplaceWinIllegalName(this.ItemId);
                     }
                     else
                     {
-                        bool flag3 = this.Identifier.Length > 0;
-                        if (flag3)
+                        if (this.Identifier.Length > 0)
                         {
-                            text = Common.ReplaceWinIllegalName(this.Identifier);
+                            iconKey = Common.ReplaceWinIllegalName(this.Identifier);
                         }
                     }
                     // With neither ItemId nor Identifier set, the getter returns the empty field
                     // and caches nothing, so a later read picks up ids that have been set since.
-                    bool flag4 = text.Length == 0;
-                    if (flag4)
+                    if (iconKey.Length == 0)
                     {
                         result = this.m_IconCachePath;
                     }
                     else
                     {
-                        string text2 = Path.Combine(Folder.CacheFolder, "RemoteImageCache");
-                        bool flag5 = !Directory.Exists(text2);
-                        if (flag5)
+                        string cachePath = Path.Combine(Folder.CacheFolder, "RemoteImageCache");
+                        if (!Directory.Exists(cachePath))
                         {
-                            Directory.CreateDirectory(text2);
+                            Directory.CreateDirectory(cachePath);
                         }
-                        text2 = Path.Combine(text2, text);
-                        bool flag6 = !Directory.Exists(text2);
-                        if (flag6)
+                        cachePath = Path.Combine(cachePath, iconKey);
+                        if (!Directory.Exists(cachePath))
                         {
-                            Directory.CreateDirectory(text2);
+                            Directory.CreateDirectory(cachePath);
                         }
-                        bool flag7 = this.Version.Length > 0;
-                        if (flag7)
+                        if (this.Version.Length > 0)
                         {
-                            text2 = Path.Combine(text2, Common.ReplaceWinIllegalName(string.Format("{0}.jpg", this.Version)));
+                            cachePath = Path.Combine(cachePath, Common.ReplaceWinIllegalName(string.Format("{0}.jpg", this.Version)));
                         }
                         else
                         {
-                            text2 = Path.Combine(text2, Common.ReplaceWinIllegalName(string.Format("{0}.jpg", text)));
+                            cachePath = Path.Combine(cachePath, Common.ReplaceWinIllegalName(string.Format("{0}.jpg", iconKey)));
                         }
                         // Once stored, the path stays fixed even if ItemId or Version changes
                         // later.
-                        this.m_IconCachePath = text2;
+                        this.m_IconCachePath = cachePath;
                         result = this.m_IconCachePath;
                     }
                 }
@@ -712,9 +700,8 @@ namespace quameVik.CoreFoundation
             // empty.
             get
             {
-                bool flag = this.m_ListUrl.Count <= 0;
                 string result;
-                if (flag)
+                if (this.m_ListUrl.Count <= 0)
                 {
                     result = string.Empty;
                 }
@@ -728,8 +715,7 @@ namespace quameVik.CoreFoundation
             // getter would then return that empty key.
             set
             {
-                bool flag = this.m_ListUrl.Count > 0;
-                if (flag)
+                if (this.m_ListUrl.Count > 0)
                 {
                     this.m_ListUrl[0] = new KeyValuePair<string, string>(this.m_ListUrl[0].Key, value);
                 }
@@ -866,9 +852,8 @@ namespace quameVik.CoreFoundation
             {
                 // An empty or null MergeFolder falls back to SaveFolder. FilePath then equals
                 // DownloadPath.
-                bool flag = string.IsNullOrEmpty(this.m_MergeFolder);
                 string result;
-                if (flag)
+                if (string.IsNullOrEmpty(this.m_MergeFolder))
                 {
                     result = this.m_SaveFolder;
                 }
@@ -903,8 +888,7 @@ namespace quameVik.CoreFoundation
                 int result = 0;
                 try
                 {
-                    bool flag = this.m_ResourceSize > 0L;
-                    if (flag)
+                    if (this.m_ResourceSize > 0L)
                     {
                         // Multiplying before dividing keeps integer precision. If the quotient
                         // does not fit in an int, Convert.ToInt32 throws, the error is logged and
@@ -949,8 +933,7 @@ namespace quameVik.CoreFoundation
             {
                 this.m_UrlId = value;
                 // A null UrlId is stored as empty, so callers can always read its Length.
-                bool flag = this.m_UrlId == null;
-                if (flag)
+                if (this.m_UrlId == null)
                 {
                     this.m_UrlId = string.Empty;
                 }
@@ -992,8 +975,7 @@ namespace quameVik.CoreFoundation
             set
             {
                 this.m_ListUrl = value;
-                bool flag = value.Count > 0;
-                if (flag)
+                if (value.Count > 0)
                 {
                     this.Url = this.m_ListUrl[0].Key;
                 }
@@ -1302,8 +1284,7 @@ namespace quameVik.CoreFoundation
             // again on every read.
             get
             {
-                bool flag = this.m_DownloadIdIniTunes.Length == 0 && this.Source == TaskSource.AppleDownload && this.AppleMetadata.Length > 0;
-                if (flag)
+                if (this.m_DownloadIdIniTunes.Length == 0 && this.Source == TaskSource.AppleDownload && this.AppleMetadata.Length > 0)
                 {
                     this.m_DownloadIdIniTunes = this.GetStrBetween("<dict><key>downloadID</key><string>", "</string>", "id", this.AppleMetadata);
                 }
@@ -1365,9 +1346,8 @@ namespace quameVik.CoreFoundation
 
         public int CompareTo(MultiThreadDownloadItemInfo other)
         {
-            bool flag = this.Sort == other.Sort;
             int result;
-            if (flag)
+            if (this.Sort == other.Sort)
             {
                 result = 0;
             }
@@ -1386,18 +1366,17 @@ namespace quameVik.CoreFoundation
         private string GetStrBetween(string key, string startsWith, string endsWith, string metaData)
         {
             string result = "";
-            bool flag = metaData.Contains(key);
-            if (flag)
+            if (metaData.Contains(key))
             {
-                int num = 0;
+                int index = 0;
                 try
                 {
-                    num = metaData.IndexOf(key, StringComparison.InvariantCulture);
-                    result = metaData.Substring(num + key.Length);
-                    num = result.IndexOf(startsWith, StringComparison.InvariantCulture);
-                    result = result.Substring(num + startsWith.Length);
-                    num = result.IndexOf(endsWith, StringComparison.InvariantCulture);
-                    result = result.Substring(0, num);
+                    index = metaData.IndexOf(key, StringComparison.InvariantCulture);
+                    result = metaData.Substring(index + key.Length);
+                    index = result.IndexOf(startsWith, StringComparison.InvariantCulture);
+                    result = result.Substring(index + startsWith.Length);
+                    index = result.IndexOf(endsWith, StringComparison.InvariantCulture);
+                    result = result.Substring(0, index);
                 }
                 catch (Exception ex)
                 {
@@ -1414,23 +1393,20 @@ namespace quameVik.CoreFoundation
         public bool DownloadJPG()
         {
             bool result = false;
-            bool flag = this.IconUrl.Length == 0;
-            if (flag)
+            if (this.IconUrl.Length == 0)
             {
                 result = result;
             }
             else
             {
-                bool flag2 = !File.Exists(this.IconCachePath);
-                if (flag2)
+                if (!File.Exists(this.IconCachePath))
                 {
                     try
                     {
                         // Anything that is not an existing local file path is treated as a remote
                         // URL and downloaded. An existing local file is copied over the cache
                         // file.
-                        bool flag3 = this.IconUrl.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) || !File.Exists(this.IconUrl);
-                        if (flag3)
+                        if (this.IconUrl.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) || !File.Exists(this.IconUrl))
                         {
                             Common.DownloadImage(this.IconUrl, 10000, this.IconCachePath);
                         }
@@ -1444,8 +1420,7 @@ namespace quameVik.CoreFoundation
                         Common.LogException(ex.ToString(), "preview download");
                     }
                 }
-                bool flag4 = File.Exists(this.IconCachePath);
-                if (flag4)
+                if (File.Exists(this.IconCachePath))
                 {
                     result = true;
                 }
@@ -1457,15 +1432,13 @@ namespace quameVik.CoreFoundation
         {
             bool result = false;
             // Null or a different runtime type never compares equal.
-            bool flag = obj == null || base.GetType() != obj.GetType();
-            if (flag)
+            if (obj == null || base.GetType() != obj.GetType())
             {
                 result = result;
             }
             else
             {
-                bool flag2 = object.ReferenceEquals(obj, this);
-                if (flag2)
+                if (object.ReferenceEquals(obj, this))
                 {
                     result = true;
                 }
@@ -1473,12 +1446,10 @@ namespace quameVik.CoreFoundation
                 {
                     // AppleDownload items are equal when their ItemId matches. Other sources
                     // compare by reference only.
-                    bool flag3 = this.Source == TaskSource.AppleDownload;
-                    if (flag3)
+                    if (this.Source == TaskSource.AppleDownload)
                     {
                         MultiThreadDownloadItemInfo multiThreadDownloadItemInfo = (MultiThreadDownloadItemInfo)obj;
-                        bool flag4 = this.ItemId == multiThreadDownloadItemInfo.ItemId;
-                        if (flag4)
+                        if (this.ItemId == multiThreadDownloadItemInfo.ItemId)
                         {
                             result = true;
                         }
