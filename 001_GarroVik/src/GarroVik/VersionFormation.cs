@@ -9,56 +9,49 @@ namespace GarroVik
 	{
 		public static long FormatVersion(string strVersion)
 		{
-			long num = 0L;
+			long version = 0L;
 			try
 			{
-				string[] array = strVersion.Replace("V", "").Split(".".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				bool flag = array != null;
-				if (flag)
+				string[] parts = strVersion.Replace("V", "").Split(".".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				if (parts != null)
 				{
-					int num2 = array.Length;
-					bool flag2 = num2 >= 1;
-					if (flag2)
+					int partCount = parts.Length;
+					if (partCount >= 1)
 					{
-						num += Convert.ToInt64(VersionFormation.LinqKeepNumber(array[0])) * 1000000000000L;
+						version += Convert.ToInt64(VersionFormation.LinqKeepNumber(parts[0])) * 1000000000000L;
 					}
-					bool flag3 = num2 >= 2;
-					if (flag3)
+					if (partCount >= 2)
 					{
-						num += Convert.ToInt64(VersionFormation.LinqKeepNumber(array[1])) * 100000000L;
+						version += Convert.ToInt64(VersionFormation.LinqKeepNumber(parts[1])) * 100000000L;
 					}
-					bool flag4 = num2 >= 3;
-					if (flag4)
+					if (partCount >= 3)
 					{
-						num += Convert.ToInt64(VersionFormation.LinqKeepNumber(array[2])) * 10000L;
+						version += Convert.ToInt64(VersionFormation.LinqKeepNumber(parts[2])) * 10000L;
 					}
-					bool flag5 = num2 >= 4;
-					if (flag5)
+					if (partCount >= 4)
 					{
-						num += Convert.ToInt64(VersionFormation.LinqKeepNumber(array[3]));
+						version += Convert.ToInt64(VersionFormation.LinqKeepNumber(parts[3]));
 					}
 				}
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.ToString());
-				long.TryParse(strVersion, out num);
+				long.TryParse(strVersion, out version);
 			}
-			bool flag6 = num == 0L;
-			if (flag6)
+			if (version == 0L)
 			{
-				num = 1000000000000L;
+				version = 1000000000000L;
 			}
-			return num;
+			return version;
 		}
 
-		private static string LinqKeepNumber(string a)
+		private static string LinqKeepNumber(string value)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			foreach (char c in a)
+			foreach (char c in value)
 			{
-				bool flag = char.IsNumber(c);
-				if (flag)
+				if (char.IsNumber(c))
 				{
 					stringBuilder.Append(c);
 				}

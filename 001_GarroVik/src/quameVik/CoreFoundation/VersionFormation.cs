@@ -12,33 +12,28 @@ namespace quameVik.CoreFoundation
             try
             {
                 // "build" becomes a separator, so "1.2build5" is read as 1.2.5.
-                string[] array = strVersion.Replace("build", ".").Split("._-".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                bool flag = array != null;
-                if (flag)
+                string[] parts = strVersion.Replace("build", ".").Split("._-".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                if (parts != null)
                 {
-                    int num = array.Length;
-                    bool flag2 = num >= 1;
-                    if (flag2)
+                    int partCount = parts.Length;
+                    if (partCount >= 1)
                     {
                         // Non-digits are stripped from each field first; a field with no digits
                         // makes Convert.ToInt32 throw, which sends the input to the fallback in
                         // the catch.
-                        result += (long)(Convert.ToInt32(VersionFormation.ReplaceNoNumChar(array[0])) * 1000000000000L);
+                        result += Convert.ToInt32(VersionFormation.ReplaceNoNumChar(parts[0])) * 1000000000000L;
                     }
-                    bool flag3 = num >= 2;
-                    if (flag3)
+                    if (partCount >= 2)
                     {
-                        result += (long)(Convert.ToInt32(VersionFormation.ReplaceNoNumChar(array[1])) * 100000000L);
+                        result += Convert.ToInt32(VersionFormation.ReplaceNoNumChar(parts[1])) * 100000000L;
                     }
-                    bool flag4 = num >= 3;
-                    if (flag4)
+                    if (partCount >= 3)
                     {
-                        result += (long)(Convert.ToInt32(VersionFormation.ReplaceNoNumChar(array[2])) * 10000L);
+                        result += Convert.ToInt32(VersionFormation.ReplaceNoNumChar(parts[2])) * 10000L;
                     }
-                    bool flag5 = num >= 4;
-                    if (flag5)
+                    if (partCount >= 4)
                     {
-                        result += (long)Convert.ToInt32(VersionFormation.ReplaceNoNumChar(array[3]));
+                        result += (long)Convert.ToInt32(VersionFormation.ReplaceNoNumChar(parts[3]));
                     }
                 }
             }
@@ -50,8 +45,7 @@ namespace quameVik.CoreFoundation
             }
             // Zero, whether from parsing or from an unreadable string, is treated as version
             // 1.0.0.0.
-            bool flag6 = result == 0L;
-            if (flag6)
+            if (result == 0L)
             {
                 result = 1000000000000L;
             }
@@ -63,8 +57,7 @@ namespace quameVik.CoreFoundation
             StringBuilder stringBuilder = new StringBuilder();
             foreach (char c in str)
             {
-                bool flag = char.IsNumber(c);
-                if (flag)
+                if (char.IsNumber(c))
                 {
                     stringBuilder.Append(c);
                 }
