@@ -150,10 +150,10 @@ namespace quameVik.Android
 			m_strLogPrefix = string.Empty;
 			m_intKeepDay = 7;
 			m_dtLastClearTime = DateTime.MinValue;
-			string text = Folder.AppFolder;
-			text = Folder.ApplicationDataFolder;
-			IsTestMode = (File.Exists(Path.Combine(text, "/TESTMODE")) || File.Exists(Path.Combine(text, "TESTMODE")));
-			ShowLog = File.Exists(Path.Combine(text, "/showlog"));
+			string dataFolder = Folder.AppFolder;
+			dataFolder = Folder.ApplicationDataFolder;
+			IsTestMode = (File.Exists(Path.Combine(dataFolder, "/TESTMODE")) || File.Exists(Path.Combine(dataFolder, "TESTMODE")));
+			ShowLog = File.Exists(Path.Combine(dataFolder, "/showlog"));
 			UseUtcTime = ((Convert.ToInt32(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours) != 8) ? true : false);
 			ServerTool.LogCallbck += OnServerLogCallback;
 		}
@@ -184,36 +184,36 @@ namespace quameVik.Android
 				{
 					keepDay = 3;
 				}
-				string text = Folder.LogFolder.TrimEnd(Path.DirectorySeparatorChar);
-				bool flag = !string.IsNullOrEmpty(LogPrefix);
+				string logFolder = Folder.LogFolder.TrimEnd(Path.DirectorySeparatorChar);
+				bool hasPrefix = !string.IsNullOrEmpty(LogPrefix);
 				string[] files = Directory.GetFiles(dirLog, "*.log", SearchOption.AllDirectories);
-				foreach (string text2 in files)
+				foreach (string file in files)
 				{
-					FileInfo fileInfo = new FileInfo(text2);
-					int num = keepDay;
-					string text3 = fileInfo.Name;
-					if (text3.Contains(FileNameAll) || text3.Contains(FileNameRtc) || text3.Contains("rtc.log") || text3.Contains("All.log"))
+					FileInfo fileInfo = new FileInfo(file);
+					int daysToKeep = keepDay;
+					string name = fileInfo.Name;
+					if (name.Contains(FileNameAll) || name.Contains(FileNameRtc) || name.Contains("rtc.log") || name.Contains("All.log"))
 					{
-						num = 0;
+						daysToKeep = 0;
 					}
-					else if (text3.Contains("MobileVedion_OldData"))
+					else if (name.Contains("MobileVedion_OldData"))
 					{
-						num = 30;
+						daysToKeep = 30;
 					}
 
-					if (fileInfo.LastWriteTime.AddDays(num).Date < DateTime.Now.Date || fileInfo.CreationTime.AddDays(num).Date < DateTime.Now.Date)
+					if (fileInfo.LastWriteTime.AddDays(daysToKeep).Date < DateTime.Now.Date || fileInfo.CreationTime.AddDays(daysToKeep).Date < DateTime.Now.Date)
 					{
 						try
 						{
 							Console.WriteLine(fileInfo.FullName);
-							File.Delete(text2);
+							File.Delete(file);
 							continue;
 						}
 						catch
 						{
 						}
 					}
-					if (fileInfo.LastWriteTime < DateTime.Now.Date && flag && fileInfo.DirectoryName == text)
+					if (fileInfo.LastWriteTime < DateTime.Now.Date && hasPrefix && fileInfo.DirectoryName == logFolder)
 					{
 						string path = Path.Combine(fileInfo.DirectoryName, fileInfo.LastWriteTime.ToString("yyyyMMdd"));
 						try
@@ -222,7 +222,7 @@ namespace quameVik.Android
 							{
 								Directory.CreateDirectory(path);
 							}
-							File.Move(text2, Path.Combine(path, fileInfo.Name));
+							File.Move(file, Path.Combine(path, fileInfo.Name));
 						}
 						catch (Exception ex)
 						{
@@ -231,16 +231,16 @@ namespace quameVik.Android
 					}
 				}
 				string[] directories = Directory.GetDirectories(dirLog);
-				foreach (string text5 in directories)
+				foreach (string dir in directories)
 				{
 					try
 					{
-						if (Directory.GetFiles(text5, "*.log", SearchOption.AllDirectories).Length == 0)
+						if (Directory.GetFiles(dir, "*.log", SearchOption.AllDirectories).Length == 0)
 						{
 							DateTime result = DateTime.Now;
-							if (DateTime.TryParseExact(Path.GetFileName(text5), "yyyyMMdd", null, DateTimeStyles.None, out result))
+							if (DateTime.TryParseExact(Path.GetFileName(dir), "yyyyMMdd", null, DateTimeStyles.None, out result))
 							{
-								Directory.Delete(text5, true);
+								Directory.Delete(dir, true);
 							}
 						}
 					}
@@ -296,7 +296,7 @@ namespace quameVik.Android
 		{
 			try
 			{
-				int num = 0;
+				int idleRounds = 0;
 				while (true)
 				{
 					if (DateTime.Now.Subtract(LastClearTime).TotalDays > 1.0)
@@ -306,15 +306,15 @@ namespace quameVik.Android
 					LogEventArgs logPopAndQueue = GetLogPopAndQueue(null);
 					if (logPopAndQueue == null)
 					{
-						num++;
-						if (num > 1000)
+						idleRounds++;
+						if (idleRounds > 1000)
 						{
 							break;
 						}
 						Thread.Sleep(10);
 						continue;
 					}
-					num = 0;
+					idleRounds = 0;
 					if (logPopAndQueue.Sender != null)
 					{
 						LogCallbackWithSender?.Invoke(logPopAndQueue.Sender, logPopAndQueue);
@@ -414,23 +414,23 @@ namespace quameVik.Android
 				{
 					ListFileName.Add(strPreview);	
 				}
-				string text = string.Format("[{0}] {1}", className, msg);
+				string line = string.Format("[{0}] {1}", className, msg);
 				string path = Folder.LogFolder;
 				DateTime dateTime = UseUtcTime ? DateTime.UtcNow : DateTime.Now;
 				if (IsTestMode || ShowLog)
 				{
-					string text2 = string.Format("{0}_{1}.log", strPreview, dateTime.ToString("yyyyMMdd"));
-					Common.Log(string.Format("[{0}] {1}", dateTime.ToString("yyyy-MM-dd HH:mm:ss"), text), text2, true, path);
+					string logFileName = string.Format("{0}_{1}.log", strPreview, dateTime.ToString("yyyyMMdd"));
+					Common.Log(string.Format("[{0}] {1}", dateTime.ToString("yyyy-MM-dd HH:mm:ss"), line), logFileName, true, path);
 				}
 				else
 				{
 					string fileName = string.Format("{0}_{1}.log", strPreview, dateTime.ToString("yyyyMMdd"));
-					text = EncryptString(text);
-					text = JsonParser.SaveString(new JsonObject
+					line = EncryptString(line);
+					line = JsonParser.SaveString(new JsonObject
 					{
 						{
 							"8d25d86017e6",
-							text
+							line
 						},
 						{
 							"148d1863f49e",
@@ -457,7 +457,7 @@ namespace quameVik.Android
 							GetNowTimestampSeconds()
 						}
 					});
-					Common.Log(string.Format("[{0}] {1}", dateTime.ToString("yyyy-MM-dd HH:mm:ss"), text), fileName, true, path);
+					Common.Log(string.Format("[{0}] {1}", dateTime.ToString("yyyy-MM-dd HH:mm:ss"), line), fileName, true, path);
 				}
 				if (showInRichTextBox)
 				{
@@ -484,14 +484,14 @@ namespace quameVik.Android
 		{
 			try
 			{
-				string text = Folder.LogFolder;
-				string text2 = LogPrefix;
-				if (!string.IsNullOrEmpty(text2))
+				string logFolder = Folder.LogFolder;
+				string prefix = LogPrefix;
+				if (!string.IsNullOrEmpty(prefix))
 				{
-					text2 += "_";
+					prefix += "_";
 				}
-				string path = Path.Combine(text, string.Format("{0}{1}_{2}.log", text2, fileName, DateTime.Now.ToString("yyyyMMdd")));
-				Folder.CheckFolder(text);
+				string path = Path.Combine(logFolder, string.Format("{0}{1}_{2}.log", prefix, fileName, DateTime.Now.ToString("yyyyMMdd")));
+				Folder.CheckFolder(logFolder);
 				if (printStack)
 				{
 					StackTrace stackTrace = new StackTrace();
@@ -563,13 +563,13 @@ namespace quameVik.Android
 					 && !Path.GetFileNameWithoutExtension(strFile).Contains("V40_ErrorLog.txt")
 					 && (extension != ".txt" || strFile.EndsWith(@"Log_Error.txt", StringComparison.OrdinalIgnoreCase)))
 				{
-					string text = "--contents";
+					string contentsMarker = "--contents";
 					using (StreamReader reader = new StreamReader(strFile, Encoding.UTF8))
 					{
 						if (string.IsNullOrEmpty(strFileDecode))
 						{
-							string text2 = string.Format("{0}_dcd{1}", Path.GetFileNameWithoutExtension(strFile), Path.GetExtension(strFile));
-							strFileDecode = Path.Combine(Path.GetDirectoryName(strFile), text2);
+							string decodedName = string.Format("{0}_dcd{1}", Path.GetFileNameWithoutExtension(strFile), Path.GetExtension(strFile));
+							strFileDecode = Path.Combine(Path.GetDirectoryName(strFile), decodedName);
 						}
 						using (StreamWriter sw = new StreamWriter(strFileDecode))
 						{
@@ -577,7 +577,7 @@ namespace quameVik.Android
 							{
                                 var lineInfo = reader.ReadLine();
 							
-                                int index = lineInfo.IndexOf(text);
+                                int index = lineInfo.IndexOf(contentsMarker);
 								if (index >= 0)
 								{
 									sw.Write(lineInfo.Substring(0, index));
@@ -635,52 +635,52 @@ namespace quameVik.Android
 		/// <returns></returns>
 		public static string LoadFile(string strPreview)
 		{
-			string empty = string.Empty;
+			string content = string.Empty;
 			try
 			{
-				string text = string.Empty;
-				string text2 = string.Empty;
-				bool flag = false;
+				string logFile = string.Empty;
+				string decodedFile = string.Empty;
+				bool isEncoded = false;
 				if (IsTestMode || ShowLog)
 				{
-					text = Path.Combine(Folder.LogFolder, string.Format("{0}_{1}.log", strPreview, DateTime.Now.ToString("yyyyMMdd")));
+					logFile = Path.Combine(Folder.LogFolder, string.Format("{0}_{1}.log", strPreview, DateTime.Now.ToString("yyyyMMdd")));
 				}
 				else
 				{
-					text = Path.Combine(Folder.LogFolder, string.Format("{0}_{1}.log", strPreview, DateTime.Now.ToString("yyyyMMdd")));
-					flag = true;
+					logFile = Path.Combine(Folder.LogFolder, string.Format("{0}_{1}.log", strPreview, DateTime.Now.ToString("yyyyMMdd")));
+					isEncoded = true;
 				}
-				if (File.Exists(text))
+				if (File.Exists(logFile))
 				{
-					string[] array = null;
-					if (flag)
+					string[] lines = null;
+					if (isEncoded)
 					{
-						text2 = Folder.GetTempFilePath();
-						DecodeFile(text, text2);
-						if (File.Exists(text2))
+						decodedFile = Folder.GetTempFilePath();
+						DecodeFile(logFile, decodedFile);
+						if (File.Exists(decodedFile))
 						{
-							array = File.ReadAllLines(text2, Encoding.UTF8);
+							lines = File.ReadAllLines(decodedFile, Encoding.UTF8);
 						}
 					}
 					else
 					{
-						array = File.ReadAllLines(text, Encoding.UTF8);
+						lines = File.ReadAllLines(logFile, Encoding.UTF8);
 					}
-					if (array != null)
+					if (lines != null)
 					{
-						int num = 0;
-						int num2 = array.Length;
-						int num3 = MaxLine / 2;
-						if (array.Length > num3)
+						int firstLine = 0;
+						int lineCount = lines.Length;
+						int maxLines = MaxLine / 2;
+						if (lines.Length > maxLines)
 						{
-							num2 = num3;
-							num = array.Length - num2;
+							lineCount = maxLines;
+							firstLine = lines.Length - lineCount;
 						}
-						empty = string.Join("\r\n", array, num, num2);
+						content = string.Join("\r\n", lines, firstLine, lineCount);
 					}
-					if (flag && File.Exists(text2))
+					if (isEncoded && File.Exists(decodedFile))
 					{
-						File.Delete(text2);
+						File.Delete(decodedFile);
 					}
 				}
 			}
@@ -688,7 +688,7 @@ namespace quameVik.Android
 			{
 				LogException(ex, "LoadFile");
 			}
-			return empty;
+			return content;
 		}
 		#endregion
 
@@ -748,14 +748,14 @@ namespace quameVik.Android
 			if (m_dicLogDataForGet.ContainsKey(strKey))
 			{
 				List<KeyValuePair<string, double>> list = m_dicLogDataForGet[strKey];
-				double num = 0.0;
+				double totalTime = 0.0;
 				StringBuilder stringBuilder = new StringBuilder();
 				foreach (KeyValuePair<string, double> item in list)
 				{
 					stringBuilder.AppendLine(string.Format("{0},time take:{1} seconds", item.Key, item.Value.ToString("F4")));
-					num += item.Value;
+					totalTime += item.Value;
 				}
-				stringBuilder.AppendLine(string.Format("total time take:{0}", num.ToString("F4")));
+				stringBuilder.AppendLine(string.Format("total time take:{0}", totalTime.ToString("F4")));
 				result = stringBuilder.ToString();
 			}
 			return result;
