@@ -42,25 +42,25 @@ namespace quameVik.CoreFoundation
             string sValue = string.Empty;
             if ((section != null) && (!string.IsNullOrEmpty(key)) && File.Exists(iniPath))
             {
-                int num = 0;
-                int num2 = 0;
-                string[] textArray1 = File.ReadAllLines(iniPath);
+                int sectionStart = 0;
+                int sectionEnd = 0;
+                string[] lines = File.ReadAllLines(iniPath);
                 if (string.IsNullOrEmpty(section))
                 {
-                    num2 = GetSectionTextPosEnd(textArray1, 0);
+                    sectionEnd = GetSectionTextPosEnd(lines, 0);
                 }
                 else
                 {
-                    num = GetSectionTextPosBegin(textArray1, section);
-                    num2 = GetSectionTextPosEnd(textArray1, num + 1);
+                    sectionStart = GetSectionTextPosBegin(lines, section);
+                    sectionEnd = GetSectionTextPosEnd(lines, sectionStart + 1);
                 }
-                if (!num.Equals(-1))
+                if (!sectionStart.Equals(-1))
                 {
-                    for (int i = num; i < num2; i++)
+                    for (int i = sectionStart; i < sectionEnd; i++)
                     {
-                        if (IsKeyValueLine(textArray1[i]))
+                        if (IsKeyValueLine(lines[i]))
                         {
-                            string[] splitText = textArray1[i].Split(new string[] { KeyDelimiter }, 2, StringSplitOptions.None);
+                            string[] splitText = lines[i].Split(new string[] { KeyDelimiter }, 2, StringSplitOptions.None);
                             string trim = splitText[0].Trim();
                             if (key.Equals(trim, StringComparison.OrdinalIgnoreCase))
                             {
@@ -114,24 +114,24 @@ namespace quameVik.CoreFoundation
             List<string> keys = new List<string>();
             if (File.Exists(sIniFileName))
             {
-                int num = 0;
-                int num2 = 0;
+                int sectionStart = 0;
+                int sectionEnd = 0;
                 string[] readText = File.ReadAllLines(sIniFileName);
                 if (readText != null && readText.Length > 0)
                 {
                     //查找节在文件中的范围
                     if (string.IsNullOrEmpty(sSection))
                     {
-                        num2 = GetSectionTextPosEnd(readText, 0);
+                        sectionEnd = GetSectionTextPosEnd(readText, 0);
                     }
                     else
                     {
-                        num = GetSectionTextPosBegin(readText, sSection);
-                        num2 = GetSectionTextPosEnd(readText, num + 1);
+                        sectionStart = GetSectionTextPosBegin(readText, sSection);
+                        sectionEnd = GetSectionTextPosEnd(readText, sectionStart + 1);
                     }
-                    if (!num.Equals(-1))
+                    if (!sectionStart.Equals(-1))
                     {
-                        for (int i = num; i < num2; i++)
+                        for (int i = sectionStart; i < sectionEnd; i++)
                         {
                             if (string.IsNullOrEmpty(readText[i]))
                                 continue;
@@ -183,34 +183,34 @@ namespace quameVik.CoreFoundation
             var alock = GetFileLock(iniPath);
             lock (alock) {
 
-                int num = 0;
-                int num2 = 0;
-                string[] textArray1 = null;
+                int sectionStart = 0;
+                int sectionEnd = 0;
+                string[] lines = null;
             try
             {
                 if (!File.Exists(iniPath))
                 {
-                    textArray1 = new String[] { "[" + section + "]", key + KeyDelimiter + value };
+                    lines = new String[] { "[" + section + "]", key + KeyDelimiter + value };
                 }
                 else {
-                    textArray1 = File.ReadAllLines(iniPath);
+                    lines = File.ReadAllLines(iniPath);
                 }
 
                 if (string.IsNullOrEmpty(section))
                 {
-                    num2 = GetSectionTextPosEnd(textArray1, 0);
+                    sectionEnd = GetSectionTextPosEnd(lines, 0);
                 }
                 else
                 {
-                    num = GetSectionTextPosBegin(textArray1, section);
-                    num2 = GetSectionTextPosEnd(textArray1, num + 1);
+                    sectionStart = GetSectionTextPosBegin(lines, section);
+                    sectionEnd = GetSectionTextPosEnd(lines, sectionStart + 1);
                 }
                 StringBuilder strbOut = new StringBuilder();
-                if (num == -1)
+                if (sectionStart == -1)
                 {
-                    for (int j = 0; j < textArray1.Length; j++)
+                    for (int j = 0; j < lines.Length; j++)
                     {
-                        strbOut.AppendLine(textArray1[j]);
+                        strbOut.AppendLine(lines[j]);
                     }
                     strbOut.AppendLine("[" + section + "]");
                     strbOut.AppendLine(key + KeyDelimiter + value);
@@ -218,31 +218,31 @@ namespace quameVik.CoreFoundation
                 }
                 else
                 {
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < sectionStart; i++)
                     {
-                        strbOut.AppendLine(textArray1[i]);
+                        strbOut.AppendLine(lines[i]);
                     }
-                    bool flag = false;
-                    for (int i = num; i < num2; i++)
+                    bool keyFound = false;
+                    for (int i = sectionStart; i < sectionEnd; i++)
                     {
-                        string line = textArray1[i];
+                        string line = lines[i];
                         if (GetKeyByKeyValueLine(line) == key)
                         {
                             strbOut.AppendLine(key + KeyDelimiter + value);
-                            flag = true;
+                            keyFound = true;
                         }
                         else
                         {
                             strbOut.AppendLine(line);
                         }
                     }
-                    if (!flag)
+                    if (!keyFound)
                     {
                         strbOut.AppendLine(key + KeyDelimiter + value);
                     }
-                    for (var i = num2; i < textArray1.Length; i++)
+                    for (var i = sectionEnd; i < lines.Length; i++)
                     {
-                        strbOut.AppendLine(textArray1[i]);
+                        strbOut.AppendLine(lines[i]);
                     }
 
 
@@ -269,33 +269,33 @@ namespace quameVik.CoreFoundation
 
             var alock = GetFileLock(iniPath);
             lock (alock) {
-             int num = 0;
-                int num2 = 0;
-                string[] textArray1 =null;
+             int sectionStart = 0;
+                int sectionEnd = 0;
+                string[] lines =null;
 
             try
             { 
-                 textArray1 = File.ReadAllLines(iniPath);
+                 lines = File.ReadAllLines(iniPath);
 
-                num = GetSectionTextPosBegin(textArray1, section);
-                num2 = GetSectionTextPosEnd(textArray1, num + 1); 
+                sectionStart = GetSectionTextPosBegin(lines, section);
+                sectionEnd = GetSectionTextPosEnd(lines, sectionStart + 1); 
                  
-                if (num == -1)
+                if (sectionStart == -1)
                 {
                      return;
                 }
                 StringBuilder strbOut = new StringBuilder();
-                for (int i = 0; i < textArray1.Length; i++)
+                for (int i = 0; i < lines.Length; i++)
                 {
-                    if (i >= num && i < num2)
+                    if (i >= sectionStart && i < sectionEnd)
                     {
-                        string line = textArray1[i].Split(new string[] { KeyDelimiter }, 2, StringSplitOptions.None)[0].Trim();
+                        string line = lines[i].Split(new string[] { KeyDelimiter }, 2, StringSplitOptions.None)[0].Trim();
                         if (key.Equals(line, StringComparison.OrdinalIgnoreCase))
                         {
                             continue;
                         }
                     }
-                    strbOut.AppendLine(textArray1[i]);
+                    strbOut.AppendLine(lines[i]);
                 }
                 File.WriteAllText(iniPath, strbOut.ToString(), Encoding.UTF8);
             }
@@ -316,27 +316,27 @@ namespace quameVik.CoreFoundation
             var alock = GetFileLock(iniPath);
             lock (alock)
             {
-                int num = 0;
-                int num2 = 0;
-                string[] textArray1 = null;
+                int sectionStart = 0;
+                int sectionEnd = 0;
+                string[] lines = null;
 
                 try
                 {
-                    textArray1 = File.ReadAllLines(iniPath);
+                    lines = File.ReadAllLines(iniPath);
 
-                    num = GetSectionTextPosBegin(textArray1, section);
-                    num2 = GetSectionTextPosEnd(textArray1, num + 1);
+                    sectionStart = GetSectionTextPosBegin(lines, section);
+                    sectionEnd = GetSectionTextPosEnd(lines, sectionStart + 1);
 
-                    if (num == -1)
+                    if (sectionStart == -1)
                     {
                         return;
                     }
                     StringBuilder strbOut = new StringBuilder();
-                    for (int i = 0; i < textArray1.Length; i++)
+                    for (int i = 0; i < lines.Length; i++)
                     {
-                        if (i < num || i >= num2)
+                        if (i < sectionStart || i >= sectionEnd)
                         {
-                            strbOut.AppendLine(textArray1[i]);
+                            strbOut.AppendLine(lines[i]);
                         }
                     }
                     File.WriteAllText(iniPath, strbOut.ToString(), Encoding.UTF8);
@@ -364,8 +364,8 @@ namespace quameVik.CoreFoundation
 
             for (int i = 0; i < textLines.Length; i++)
             {
-                string text = textLines[i];
-                if (IsSetcionLine(text) && text.Substring(1, text.Length - 2).ToLower().Equals(section.ToLower()))
+                string line = textLines[i];
+                if (IsSetcionLine(line) && line.Substring(1, line.Length - 2).ToLower().Equals(section.ToLower()))
                 {
                     return i;
                 }
