@@ -202,11 +202,11 @@ namespace GarroVik
 
                     if (request)
                     {
-                        var array = new JArray();
+                        var fileList = new JArray();
 
                         foreach (var item in Items)
                         {
-                            var obj = new JObject();
+                            var entry = new JObject();
 
                             // Items whose name contains "/@/" are left out of the request list
                             // entirely, yet they still count toward Count and TotalLength.
@@ -218,30 +218,30 @@ namespace GarroVik
 
                             // For nearby transfers the account id is sent; otherwise the device
                             // uid is sent in its place.
-                            obj.Add("account_id", Device.TransferFrom == AirTransferFrom.Nearby ? accoundId : uid);
-                            obj.Add("mac_id", uid);
-                            obj.Add("mac_name", Common.GetComputerName());
-                            obj.Add("name", item.FileName);
-                            obj.Add("size", item.FileSize);
-                            obj.Add("device_type", 24);
-                            obj.Add("transfer_from", (int)item.TransferFrom);
-                            obj.Add("target_type", item.IsDirectory ? 1 : 0);
-                            obj.Add("is_folder", item.IsDirectory ? 1 : 0);
-                            obj.Add("file_size", item.FileSize);
-                            obj.Add("file_identify", item.Identify.ToLong());
-                            obj.Add("action", (int)sendVerifyType);
-                            array.Add(obj);
+                            entry.Add("account_id", Device.TransferFrom == AirTransferFrom.Nearby ? accoundId : uid);
+                            entry.Add("mac_id", uid);
+                            entry.Add("mac_name", Common.GetComputerName());
+                            entry.Add("name", item.FileName);
+                            entry.Add("size", item.FileSize);
+                            entry.Add("device_type", 24);
+                            entry.Add("transfer_from", (int)item.TransferFrom);
+                            entry.Add("target_type", item.IsDirectory ? 1 : 0);
+                            entry.Add("is_folder", item.IsDirectory ? 1 : 0);
+                            entry.Add("file_size", item.FileSize);
+                            entry.Add("file_identify", item.Identify.ToLong());
+                            entry.Add("action", (int)sendVerifyType);
+                            fileList.Add(entry);
                         }
 
-                        JObject obj1 = new JObject();
-                        obj1.Add("list", array);
+                        JObject body = new JObject();
+                        body.Add("list", fileList);
                         // The body is sent as a JSON string nested inside the outer object, not as
                         // a child object, so the receiver must parse it a second time.
-                        json.Add("body", obj1.ToString());
+                        json.Add("body", body.ToString());
                     }
 
-                    string text = json.ToString();
-                    var data = System.Text.Encoding.UTF8.GetBytes(text);
+                    string message = json.ToString();
+                    var data = System.Text.Encoding.UTF8.GetBytes(message);
                     Int32 length = data.Length;
 
                     var sendBytes = BitConverter.GetBytes(length);
@@ -254,7 +254,7 @@ namespace GarroVik
                     Log.Information("Sent length: {Length}", length);
 
                     socket.Send(data, 0, length, System.Net.Sockets.SocketFlags.None);
-                    Log.Information("Sent data: {Data}", text);
+                    Log.Information("Sent data: {Data}", message);
 
                     byte[] recvBytes = new byte[4];
                     socket.Receive(recvBytes, 0, recvBytes.Length, System.Net.Sockets.SocketFlags.None);
