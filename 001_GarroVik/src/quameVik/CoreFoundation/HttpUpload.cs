@@ -101,43 +101,43 @@ public class HttpUpload
 			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(_postUrl));
 			using FileStream fileStream = new FileStream(_pcPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			// The boundary comes from the current tick count in hex, so it changes per upload.
-			string text = "---------------------------" + DateTime.Now.Ticks.ToString("x", NumberFormatInfo.InvariantInfo);
-			string s = BuildFormHeader(_pcPath, text);
-			byte[] bytes = Encoding.UTF8.GetBytes(s);
-			byte[] bytes2 = Encoding.ASCII.GetBytes("\r\n--" + text + "--\r\n");
+			string boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x", NumberFormatInfo.InvariantInfo);
+			string header = BuildFormHeader(_pcPath, boundary);
+			byte[] headerBytes = Encoding.UTF8.GetBytes(header);
+			byte[] trailerBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
 			// Content length must be exact: header bytes plus file size plus the closing boundary,
 			// e.g. 180 + 1000 + 48 = 1228. Files over int range overflow this cast.
-			int num = bytes.Length + (int)fileStream.Length + bytes2.Length;
+			int contentLength = headerBytes.Length + (int)fileStream.Length + trailerBytes.Length;
 			// The buffer holds at most 8192 bytes; an empty file gives a zero-length buffer and
 			// the loop never runs.
-			byte[] array = new byte[(int)Math.Min(8192L, fileStream.Length)];
+			byte[] buffer = new byte[(int)Math.Min(8192L, fileStream.Length)];
 			httpWebRequest.KeepAlive = false;
-			httpWebRequest.ContentType = "multipart/form-data; boundary=" + text;
-			httpWebRequest.ContentLength = num;
+			httpWebRequest.ContentType = "multipart/form-data; boundary=" + boundary;
+			httpWebRequest.ContentLength = contentLength;
 			// Thirty minutes, in milliseconds, to allow large files.
 			httpWebRequest.Timeout = 1800000;
 			httpWebRequest.Method = "POST";
-			_progressArgs.Total = num;
+			_progressArgs.Total = contentLength;
 			Stream requestStream = httpWebRequest.GetRequestStream();
-			requestStream.Write(bytes, 0, bytes.Length);
-			int num2 = fileStream.Read(array, 0, array.Length);
-			int num3 = 0;
+			requestStream.Write(headerBytes, 0, headerBytes.Length);
+			int bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+			int sentBytes = 0;
 			// Cancellation is checked once per chunk, so a cancel takes effect only after the
 			// current write.
-			while (num2 > 0 && !_progressArgs.Cancel)
+			while (bytesRead > 0 && !_progressArgs.Cancel)
 			{
-				requestStream.Write(array, 0, num2);
-				num2 = fileStream.Read(array, 0, array.Length);
+				requestStream.Write(buffer, 0, bytesRead);
+				bytesRead = fileStream.Read(buffer, 0, buffer.Length);
 				// The count is added after the next read, so Send runs one chunk ahead of what has
 				// been written.
-				num3 += num2;
-				_progressArgs.Send = num3;
+				sentBytes += bytesRead;
+				_progressArgs.Send = sentBytes;
 				if (_progressCallback != null)
 				{
 					_progressCallback(_progressArgs);
 				}
 			}
-			requestStream.Write(bytes2, 0, bytes2.Length);
+			requestStream.Write(trailerBytes, 0, trailerBytes.Length);
 			requestStream.Close();
 			// On cancel no response is read and the method returns an empty string.
 			if (!_progressArgs.Cancel)
@@ -178,15 +178,15 @@ public class HttpUpload
 	/// </summary>
 	private string BuildFormHeader(string filePath, string boundary)
 	{
-		string[] array = new string[1] { Path.GetFileName(filePath) };
-		string[] array2 = new string[1] { "application/octet-stream" };
+		string[] fieldNames = new string[1] { Path.GetFileName(filePath) };
+		string[] fieldValues = new string[1] { "application/octet-stream" };
 		StringBuilder stringBuilder = new StringBuilder();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < fieldNames.Length; i++)
 		{
 			stringBuilder.Append("--");
-			stringBuilder.Append(boundary).Append("\r\n").AppendFormat("Content-Disposition: form-data; name=\"{0}\"", array[i])
+			stringBuilder.Append(boundary).Append("\r\n").AppendFormat("Content-Disposition: form-data; name=\"{0}\"", fieldNames[i])
 				.Append("\r\n\r\n");
-			stringBuilder.Append(HttpUtility.UrlEncode(array2[i])).Append("\r\n");
+			stringBuilder.Append(HttpUtility.UrlEncode(fieldValues[i])).Append("\r\n");
 		}
 		stringBuilder.Append("--").Append(boundary).Append("\r\n");
 		stringBuilder.AppendFormat("Content-Disposition: form-data; name=\"file\"; filename=\"{0}\"", Path.GetFileName(filePath))
