@@ -3025,24 +3025,24 @@ namespace quameVik.Android
 
         protected RTCRtpVideo OnHandleRTP(Dictionary<object, object> dictItem)
         {
-            RTCRtpVideo obj = MyJson.DeserializeFromObject<RTCRtpVideo>(dictItem);
-            if (obj != null)
+            RTCRtpVideo rtp = MyJson.DeserializeFromObject<RTCRtpVideo>(dictItem);
+            if (rtp != null)
             {
                 RTCEventArgs e = new RTCEventArgs();
                 e.Step = RTCStep.RtcStats;
-                if (obj.IsVideo)
+                if (rtp.IsVideo)
                 {
                     // The first video sample only sets the baseline time and reports no fps. Fps
                     // values begin with the second notice.
                     if (RtpVideo == null)
                     {
-                        FirstRtpVideoTime = obj.timestamp;
+                        FirstRtpVideoTime = rtp.timestamp;
                     }
                     else
                     {
                         if (IsSource)
                         {
-                            e.Fps = obj.framesPerSecond;
+                            e.Fps = rtp.framesPerSecond;
                         }
                         else
                         {
@@ -3050,21 +3050,21 @@ namespace quameVik.Android
                             // dropped. For example, 2,500,000 ticks with 75 new frames gives sec =
                             // 2 and fps = 37. A gap under 1,000,000 gives sec = 0, and e.Fps is
                             // then left at its default.
-                            var sec = (obj.timestamp - RtpVideo.timestamp) / 1000000;
-                            var num = (obj.framesReceived - RtpVideo.framesReceived);
+                            var sec = (rtp.timestamp - RtpVideo.timestamp) / 1000000;
+                            var newFrames = (rtp.framesReceived - RtpVideo.framesReceived);
                             if (sec > 0)
                             {
-                                e.Fps = num / sec;
-                                Log($"Value:{e.Fps}----{num}/{sec}", true, false);
+                                e.Fps = newFrames / sec;
+                                Log($"Value:{e.Fps}----{newFrames}/{sec}", true, false);
                             }
                         }
                         if (FirstMinuteRtpVideo == null)
                         {
                             // The first-minute snapshot records the screen size at capture time,
                             // using the current ScreenIndex clamped to the cached screen list.
-                            if (((obj.timestamp - FirstRtpVideoTime) / 1000000) >= 60)
+                            if (((rtp.timestamp - FirstRtpVideoTime) / 1000000) >= 60)
                             {
-                                FirstMinuteRtpVideo = obj;
+                                FirstMinuteRtpVideo = rtp;
                                 var rect = GetScreenRectByIndex(ScreenIndex);
                                 FirstMinuteRtpVideo.ScreenWidth = (long)rect.Width;
                                 FirstMinuteRtpVideo.ScreenHeight = (long)rect.Height;
@@ -3074,15 +3074,15 @@ namespace quameVik.Android
                     // RtpVideo is replaced only after the delta is computed, because the fps
                     // calculation needs the previous sample.
                     RtpVideoFps = e.Fps;
-                    RtpVideo = obj;
+                    RtpVideo = rtp;
                     OnHandleSignalCallback(this, e);
                 }
                 else
                 {
-                    RtpAudio = obj;
+                    RtpAudio = rtp;
                 }
             }
-            return obj;
+            return rtp;
         }
 
         protected void OnHandleError(RTCStep step, RTCErrorType errType, string errMsg = "", string peerName = "")
