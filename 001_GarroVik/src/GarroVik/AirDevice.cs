@@ -914,31 +914,31 @@ namespace GarroVik
 			/// <value>The state of the link stat.</value>
 			public string LinkStatText {
 				get { 
-					string text = "";
+					string stateText = "";
 
 					switch (LinkState) {
 
 					case LinkDeviceStateEnum.PingLanSucc:		// ping到设备
-						text = ___CN(70752);
+						stateText = ___CN(70752);
 						break;
 
 					case LinkDeviceStateEnum.NotCheckLogin:		// 未校验登录
-						text = ___CN(156130);
+						stateText = ___CN(156130);
 						break;
 
 					case LinkDeviceStateEnum.Success:			// 设备端已连接，且通讯正常
 						if (Status == AirDeviceStatus.Lan) {
-							text = ___CN(70228);
+							stateText = ___CN(70228);
 						} else {
-							text = ___CN(156046);
+							stateText = ___CN(156046);
 						}
 						break;
 
 					default:
-						text = ___CN(156172);
+						stateText = ___CN(156172);
 						break;
 					}
-					return text;
+					return stateText;
 				}
 			}
 				
@@ -2533,7 +2533,7 @@ namespace GarroVik
 			HasLinkLan = true;
 			Log.Debug(___CN(445580), fromModule);
 
-			int num = 0;
+			int polls = 0;
 			// This blocks the caller while an older LAN thread with the same name is alive. It
 			// polls once per second, and after 31 polls, about 31 seconds, it stops waiting and
 			// goes on.
@@ -2544,8 +2544,8 @@ namespace GarroVik
 					return false;
 				}, 1000);
 
-				num++;
-				if (num > 30) {
+				polls++;
+				if (polls > 30) {
 					break;
 				}
 			}
@@ -2586,14 +2586,14 @@ namespace GarroVik
 		/// </summary>
 		public void StartLinkWan(string fromModule) {
 			HasLinkWan = true;
-			int num = 0;
+			int polls = 0;
 			// As with LAN, this waits at most about 31 seconds for the previous WAN thread. After
 			// that it adds the new thread regardless of any address.
 			while (ThreadManager.Shares.IsAlive (WanThreadName ())) {
 				SpinWait.SpinUntil(() => { return false; }, 1000);
 
-				num++;
-				if (num > 30) {
+				polls++;
+				if (polls > 30) {
 					break;	
 				}
 			}
@@ -2859,7 +2859,7 @@ namespace GarroVik
 
 				// 唤醒线程
 				string threadName = ___CN(445626) + DeviceID;
-				int num = 0;
+				int polls = 0;
 				// This waits at most about 31 seconds for a previous wakeup thread of the same
 				// name before adding a new one.
 				while (ThreadManager.Shares.IsAlive (threadName)) {
