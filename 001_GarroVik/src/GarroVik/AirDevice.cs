@@ -1439,14 +1439,14 @@ namespace GarroVik
 		}
 
 		public void GetBetaRelation() {
-			JObject obj = new JObject();
+			JObject request = new JObject();
 
 			// The request is encrypted with the business key before it goes into the URL. The
 			// reply is decrypted with the same key.
-			obj.Add("device_type", 24);
-			obj.Add("phone_app_ver", AppVersion);
+			request.Add("device_type", (int)AirDeviceType.Mac);
+			request.Add("phone_app_ver", AppVersion);
 
-			string requestString = obj.ToString(Newtonsoft.Json.Formatting.None);
+			string requestString = request.ToString(Newtonsoft.Json.Formatting.None);
 			string encryptStr = AirHelper.GetEncryptString(requestString, AirCommon.Get_Business_Key);
 			var result = WebHelper.ShareInstance.GetString(string.Format(AirSetting.UrlGetBetaRelation, encryptStr),
 										Socket.SessionToken, 30, AirSetting.TokenInfo.Mode_Type);
@@ -2867,8 +2867,8 @@ namespace GarroVik
 						return false;
 					}, 1000);
 
-					num++;
-					if (num > 30) {
+					polls++;
+					if (polls > 30) {
 						break;
 					}
 				}

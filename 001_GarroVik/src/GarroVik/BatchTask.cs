@@ -194,7 +194,7 @@ namespace GarroVik
                     json.Add("uid", uid);
                     json.Add("version", Common.GetVersionNumber());
                     json.Add("batch_id", Identity.ToLong());
-                    json.Add("device_type", 24);
+                    json.Add("device_type", (int)AirDeviceType.Mac);
                     json.Add("target_type", 6);
                     json.Add("transfer_from", (int)TransferFrom);
                     json.Add("action", (int)sendVerifyType);
@@ -223,7 +223,7 @@ namespace GarroVik
                             entry.Add("mac_name", Common.GetComputerName());
                             entry.Add("name", item.FileName);
                             entry.Add("size", item.FileSize);
-                            entry.Add("device_type", 24);
+                            entry.Add("device_type", (int)AirDeviceType.Mac);
                             entry.Add("transfer_from", (int)item.TransferFrom);
                             entry.Add("target_type", item.IsDirectory ? 1 : 0);
                             entry.Add("is_folder", item.IsDirectory ? 1 : 0);

@@ -464,7 +464,7 @@ namespace GarroVik
 				// Folder entries report size 0, except FolderStart, which announces the whole
 				// folder size so the receiver can size the job.
 				json.Add ("size", isFolder ? (fillterType == TaskType.FolderStart ? task.FileSize : 0L) : fileInfo.Length);
-				json.Add ("device_type", 24);
+				json.Add ("device_type", (int)AirDeviceType.Mac);
 				json.Add ("transfertype", (int)task.TransferFrom);
 				json.Add ("type", (int)fillterType);
 				json.Add ("md5", isFolder ? 1 : 0);
@@ -691,7 +691,7 @@ namespace GarroVik
 					JObject oJson = new JObject {
 							{ "accountid", uid},
 							{ "feedback_id", feedback_id },
-							{ "device_type", 24 },
+							{ "device_type", (int)AirDeviceType.Mac },
 							{ "type", 4 },
 							{ "transfertype", (int)task.TransferFrom },
 							{ "sessionid", task.Identify.ToLong () },

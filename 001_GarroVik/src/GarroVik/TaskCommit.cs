@@ -208,7 +208,7 @@ namespace GarroVik
                     if (info.IsDownload)
                     {
                         json.Add("device_id", JToken.FromObject(accountId));
-                        json.Add("device_os", JToken.FromObject(24.ToString()));
+                        json.Add("device_os", JToken.FromObject(((int)AirDeviceType.Mac).ToString()));
                         json.Add("device_token", JToken.FromObject(info.Device.DeviceID));
                         json.Add("device_type", JToken.FromObject(((int)info.Device.DeviceType).ToString()));
                         json.Add("file_size", JToken.FromObject(info.CompletedSize));
@@ -220,7 +220,7 @@ namespace GarroVik
                         json.Add("device_id", JToken.FromObject(info.Device.DeviceID));
                         json.Add("device_os", JToken.FromObject(((int)info.Device.DeviceType).ToString()));
                         json.Add("device_token", JToken.FromObject(accountId));
-                        json.Add("device_type", JToken.FromObject(24.ToString()));
+                        json.Add("device_type", JToken.FromObject(((int)AirDeviceType.Mac).ToString()));
                         json.Add("file_size_upload", JToken.FromObject(info.CompletedSize));
                         json.Add("start_time", JToken.FromObject(DateTimeHelper.ToUnixSeconds(info.CreateTime)));
                         json.Add("limit", JToken.FromObject(info.IsBlock ? "1" : "0"));
