@@ -15,40 +15,39 @@ namespace quameVik.CoreFoundation
 			{
 				return string.Empty;
 			}
-			char[] array = strEncode.ToCharArray();
-			byte[] array2 = new byte[array.Length];
+			char[] chars = strEncode.ToCharArray();
+			byte[] bytes = new byte[chars.Length];
 			int i = 0;
-			int num = 0;
-			while (i < array.Length)
+			int byteCount = 0;
+			while (i < chars.Length)
 			{
-				if (array[i] == '=')
+				if (chars[i] == '=')
 				{
-					if (i + 2 < array.Length && Uri.IsHexDigit(array[i + 1]) && Uri.IsHexDigit(array[i + 2]))
+					if (i + 2 < chars.Length && Uri.IsHexDigit(chars[i + 1]) && Uri.IsHexDigit(chars[i + 2]))
 					{
-						array2[num++] = Convert.ToByte(int.Parse(array[i + 1].ToString() + array[i + 2].ToString(), System.Globalization.NumberStyles.HexNumber));
+						bytes[byteCount++] = Convert.ToByte(int.Parse(chars[i + 1].ToString() + chars[i + 2].ToString(), System.Globalization.NumberStyles.HexNumber));
 						i += 2;
 					}
-					else if (i + 1 < array.Length && array[i + 1] == '\r')
+					else if (i + 1 < chars.Length && chars[i + 1] == '\r')
 					{
-						i += (i + 2 < array.Length && array[i + 2] == '\n') ? 2 : 1;
+						i += (i + 2 < chars.Length && chars[i + 2] == '\n') ? 2 : 1;
 					}
-					else if (i + 1 < array.Length && array[i + 1] == '\n')
+					else if (i + 1 < chars.Length && chars[i + 1] == '\n')
 					{
 						i += 1;
 					}
-					else if (i + 1 < array.Length)
+					else if (i + 1 < chars.Length)
 					{
-						array2[num++] = Convert.ToByte(array[i]);
+						bytes[byteCount++] = Convert.ToByte(chars[i]);
 					}
 				}
 				else
 				{
-					array2[num++] = Convert.ToByte(array[i]);
+					bytes[byteCount++] = Convert.ToByte(chars[i]);
 				}
 				i++;
 			}
-			string @string = encoding.GetString(array2, 0, num);
-			return @string;
+			return encoding.GetString(bytes, 0, byteCount);
 		}
 
 		public static string Encode(string strDecode, System.Text.Encoding encoding)
@@ -70,15 +69,15 @@ namespace quameVik.CoreFoundation
 				{
 					if (bytes[i] != 13 && bytes[i] != 10 && bytes[i] != 32)
 					{
-						string text = Convert.ToString(bytes[i], 16);
-						if (text.Length < 2)
+						string hex = Convert.ToString(bytes[i], 16);
+						if (hex.Length < 2)
 						{
-							strA = "0" + text;
+							strA = "0" + hex;
 							stringBuilder.Append("=" + strA);
 						}
 						else
 						{
-							stringBuilder.Append("=" + text);
+							stringBuilder.Append("=" + hex);
 						}
 						continue;
 					}
