@@ -131,30 +131,30 @@ namespace GarroVik
                     return;
                 }
                 string localeIdentifier = Foundation.NSLocale.CurrentLocale.LocaleIdentifier;
-                int num1 = System.TimeZoneInfo.Local.BaseUtcOffset.Hours;
+                int utcOffsetHours = System.TimeZoneInfo.Local.BaseUtcOffset.Hours;
 
-                bool flag1 = (AirConfig.Shares.CurrentUILanguage.ContainsEx("zh-CN") || localeIdentifier.ContainsEx("zh-Hans") || localeIdentifier.ContainsEx("zh-CN") || num1 == 8);
+                bool isChineseRegion = (AirConfig.Shares.CurrentUILanguage.ContainsEx("zh-CN") || localeIdentifier.ContainsEx("zh-Hans") || localeIdentifier.ContainsEx("zh-CN") || utcOffsetHours == 8);
                 bool CheckDomainResult = false;
                 if (SCNetworkReachability.Shares.NetworkIsConnected)
                 {
                     HadLoadDomain = false;
-                    int num2 = 0;
-                    if (flag1)
+                    int reachability = 0;
+                    if (isChineseRegion)
                     {
                         CheckDomainResult = true;
                     }
                     else
                     {
-                        num2 = (CheckDomainReachable() ? 1 : -1);
+                        reachability = (CheckDomainReachable() ? 1 : -1);
                     }
 
-                    Log.Information("LoadDomain--{0}--{1}--{2}--{3}", localeIdentifier, num1, CheckDomainResult, num2);
-                    if (CheckDomainResult || -1 == num2)
+                    Log.Information("LoadDomain--{0}--{1}--{2}--{3}", localeIdentifier, utcOffsetHours, CheckDomainResult, reachability);
+                    if (CheckDomainResult || -1 == reachability)
                     {
-                        int bizResult = QueryLbsDomain(String.Format(UrlGarrovikLbs, localeIdentifier, num1, num2, AirHelper.Biz_Device_Type));
+                        int bizResult = QueryLbsDomain(String.Format(UrlGarrovikLbs, localeIdentifier, utcOffsetHours, reachability, AirHelper.Biz_Device_Type));
                         if (bizResult == -1001)
                         {
-                            bizResult = QueryLbsDomain(String.Format(UrlGarrovikLbs.Replace("garrovikbiz.com", "garrovik.com"), localeIdentifier, num1, num2, AirHelper.Biz_Device_Type));
+                            bizResult = QueryLbsDomain(String.Format(UrlGarrovikLbs.Replace("garrovikbiz.com", "garrovik.com"), localeIdentifier, utcOffsetHours, reachability, AirHelper.Biz_Device_Type));
                         }
                         if (bizResult != 1)
                         {
@@ -588,13 +588,13 @@ namespace GarroVik
 
         static void GetPostUrl(string acctID, out string strRet, out string strErr)
         {
-            int num = 1;
-            int num2 = 0;
+            int maxTries = 1;
+            int tries = 0;
             strRet = "";
             strErr = "";
             while (true)
             {
-                if (num2 >= num)
+                if (tries >= maxTries)
                 {
                     break;
                 }
@@ -609,7 +609,7 @@ namespace GarroVik
                 Log.Debug("GetPostUrl--{0} {1}", result, strErr);
                 if (String.IsNullOrEmpty(result))
                 {
-                    num2++;
+                    tries++;
                     continue;
                 }
 
@@ -624,7 +624,7 @@ namespace GarroVik
                     _isClearPushAndPostUrl = false;
                     break;
                 }
-                num2++;
+                tries++;
             }
         }
 
