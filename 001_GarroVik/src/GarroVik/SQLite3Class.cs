@@ -58,14 +58,14 @@ namespace GarroVik
 					// the bulk add, and EndLoadData restores them.
 					dataTable.BeginLoadData();
 					// This one array is refilled for every row before it is added.
-					object[] array = new object[fieldCount];
+					object[] rowValues = new object[fieldCount];
 					while (sQLiteDataReader.Read())
 					{
 						for (int j = 0; j < fieldCount; j++)
 						{
-							array[j] = sQLiteDataReader[j];
+							rowValues[j] = sQLiteDataReader[j];
 						}
-						dataTable.Rows.Add(array);
+						dataTable.Rows.Add(rowValues);
 					}
 					dataTable.EndLoadData();
 					sQLiteDataReader.Close();
@@ -157,7 +157,7 @@ namespace GarroVik
 
 		public static int ExecuteNoneQuery(string sql, SQLiteConnection conn, SQLiteParameter[] paras, IDbTransaction transaction, ref string errMsg)
 		{
-			int num = 0;
+			int affectedRows = 0;
 			SQLiteCommand sQLiteCommand = null;
 			try
 			{
@@ -165,23 +165,22 @@ namespace GarroVik
 				sQLiteCommand.CommandText = sql;
 				if (paras != null && paras.Length != 0)
 				{
-					SQLiteParameter[] array = paras;
-					for (int i = 0; i < array.Length; i++)
+					for (int i = 0; i < paras.Length; i++)
 					{
-						SQLiteParameter value = array[i];
-						sQLiteCommand.Parameters.Add(value);
+						SQLiteParameter parameter = paras[i];
+						sQLiteCommand.Parameters.Add(parameter);
 					}
 				}
 				if (transaction != null)
 				{
 					sQLiteCommand.Transaction = transaction;
 				}
-				num = sQLiteCommand.ExecuteNonQuery();
+				affectedRows = sQLiteCommand.ExecuteNonQuery();
 			}
 			catch (Exception ex)
 			{
 				// -1 marks failure. On success the affected row count is returned, which can be 0.
-				num = -1;
+				affectedRows = -1;
 				errMsg = ex.ToString();
 			}
 			finally
@@ -191,7 +190,7 @@ namespace GarroVik
 					sQLiteCommand.Dispose();
 				}
 			}
-			return num;
+			return affectedRows;
 		}
 	}
 }
