@@ -50,14 +50,14 @@ namespace quameVik.CoreFoundation
                     // 获取 ReleaseID
                     object ReleaseID = regKey.GetValue("ReleaseID");
                     if (ReleaseID != null) {
-                        string s = ReleaseID.ToString();
+                        string releaseIdText = ReleaseID.ToString();
 
                         // 版本号
-                        int num = 0;
+                        int releaseId = 0;
                         // A value that does not parse leaves _Win10ReleaseID at 0 rather than
                         // throwing.
-                        if (int.TryParse(s, out num)) {
-                            _Win10ReleaseID = num;
+                        if (int.TryParse(releaseIdText, out releaseId)) {
+                            _Win10ReleaseID = releaseId;
                         }
                     }
 
@@ -70,13 +70,13 @@ namespace quameVik.CoreFoundation
                     // 获取 CurrentBuildNumber
                     object CurrentBuildNumber = regKey.GetValue("CurrentBuildNumber");
                     if (CurrentBuildNumber != null) {
-                        string s = CurrentBuildNumber.ToString();
+                        string buildNumberText = CurrentBuildNumber.ToString();
 
                         // 版本号
-                        int num = 0;
+                        int buildNumber = 0;
                         // A build number of 22000 or above, such as 22631, switches the type to
                         // Win11; lower or unparsable builds leave it unchanged.
-                        if (int.TryParse(s, out num) && num >= 22000) {
+                        if (int.TryParse(buildNumberText, out buildNumber) && buildNumber >= 22000) {
                             // 更新Windows系统为Windows 11
                             _OSType = OSType.Win11;
                         }
