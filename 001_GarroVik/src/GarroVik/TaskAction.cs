@@ -187,10 +187,10 @@ namespace GarroVik
 
 							case QINIU_CLOUD:
 								if (!task.IsValid) {
-									JsonObject obj = blockItems ["info"] as JsonObject;
+									JsonObject cloudInfo = blockItems ["info"] as JsonObject;
 
-									task.CloudKey = obj.GetString ("key", false);
-									task.CloudToken = obj.GetString ("token", false);
+									task.CloudKey = cloudInfo.GetString ("key", false);
+									task.CloudToken = cloudInfo.GetString ("token", false);
 
 								}
 								break;
@@ -375,11 +375,11 @@ namespace GarroVik
 
 							case QINIU_CLOUD:
 								if (!task.IsValid) {
-									JsonObject obj = data ["data"] as JsonObject;
+									JsonObject cloudInfo = data ["data"] as JsonObject;
 
-									if (obj != null) {
-										task.CloudKey = obj.GetString ("key", false);
-										task.CloudToken = obj.GetString ("token", false);
+									if (cloudInfo != null) {
+										task.CloudKey = cloudInfo.GetString ("key", false);
+										task.CloudToken = cloudInfo.GetString ("token", false);
 									}
 								}
 								break;
