@@ -45,7 +45,7 @@ namespace quameVik.CoreFoundation
 
         private bool blnSave;
 
-        private object obj;
+        private object syncLock;
 
         private Stopwatch sw;
 
@@ -119,7 +119,7 @@ namespace quameVik.CoreFoundation
             dictInfo = new Dictionary<string, IWThreadCountInfo>();
             MaxRetryCount = 6;
             TimeOut = 60;
-            obj = new object();
+            syncLock = new object();
             sw = new Stopwatch();
             reDownDictionary = new Dictionary<int, int>();
             listDown = new List<int>();
@@ -140,7 +140,7 @@ namespace quameVik.CoreFoundation
             dictInfo = new Dictionary<string, IWThreadCountInfo>();
             MaxRetryCount = 6;
             TimeOut = 60;
-            obj = new object();
+            syncLock = new object();
             sw = new Stopwatch();
             reDownDictionary = new Dictionary<int, int>();
             listDown = new List<int>();
@@ -779,7 +779,7 @@ namespace quameVik.CoreFoundation
         {
             try
             {
-                lock (obj)
+                lock (syncLock)
                 {
                     // The write position is From + ReceiveLength, so a resumed part appends right
                     // after the bytes it already has. For example, From 1000 with 500 received
@@ -804,7 +804,7 @@ namespace quameVik.CoreFoundation
         {
             try
             {
-                lock (obj)
+                lock (syncLock)
                 {
                     // Only the received length is rewritten here. The other fields of the record
                     // stay as CreateConfigFile or WTriggerSaveConfig wrote them.
@@ -911,7 +911,7 @@ namespace quameVik.CoreFoundation
                     {
                         ItemInfo.ResourceSize = httpWebRequest.ContentLength;
                     }
-                    lock (obj)
+                    lock (syncLock)
                     {
                         // During the first TimeOut seconds, connections are counted per URL. Every
                         // active part is also listed under its URL, so IsUseOtherUrl and the retry
@@ -1115,7 +1115,7 @@ namespace quameVik.CoreFoundation
                                         {
                                             ItemInfo.ResourceSize = e.Response.ExpectedContentLength;
                                         }
-                                        lock (obj)
+                                        lock (syncLock)
                                         {
                                             if (blnFirst)
                                             {
@@ -1330,7 +1330,7 @@ namespace quameVik.CoreFoundation
         {
             Debug.Print("IsUseOtherUrl method. Thread index is: " + index);
             Utility.WaitSeconds(0.2);
-            lock (obj)
+            lock (syncLock)
             {
                 int minIndex = -1;
                 double minThruput = -1.0;
