@@ -31,14 +31,12 @@ namespace quameVik.Android
 		/// </summary>
 		private byte[] GetLegalKey()
 		{
-			string text = Key;
-			return Encoding.ASCII.GetBytes(text);
+			return Encoding.ASCII.GetBytes(Key);
 		}
 
 		private byte[] GetLegalIV()
 		{
-			string text = IV;
-			return Encoding.ASCII.GetBytes(text);
+			return Encoding.ASCII.GetBytes(IV);
 		}
 
 		public string Encrypto(string Source)

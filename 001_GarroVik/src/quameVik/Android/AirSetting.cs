@@ -38,14 +38,14 @@ namespace quameVik.Android
 		{
 			get
 			{
-				string text = IniClass.GetIniSectionKey("Info", "UniqueID", Folder.ConfigIniFile);
-				if (string.IsNullOrEmpty(text))
+				string uniqueId = IniClass.GetIniSectionKey("Info", "UniqueID", Folder.ConfigIniFile);
+				if (string.IsNullOrEmpty(uniqueId))
 				{
 					// A generated ID is not written back; until it is assigned to UniqueID, each
 					// read returns a different 32-hex-digit value.
-					text = Guid.NewGuid().ToString("N");
+					uniqueId = Guid.NewGuid().ToString("N");
 				}
-				return text;
+				return uniqueId;
 			}
 			set
 			{
@@ -59,12 +59,12 @@ namespace quameVik.Android
 			get
 			{
 				// A missing or empty entry comes back unchanged, without decryption.
-				string text = IniClass.GetIniSectionKey("RSAKEY", "PriKey", Folder.ConfigIniFile);
-				if (!string.IsNullOrEmpty(text))
+				string privateKey = IniClass.GetIniSectionKey("RSAKEY", "PriKey", Folder.ConfigIniFile);
+				if (!string.IsNullOrEmpty(privateKey))
 				{
-					text = quameVik.CoreFoundation.Common.DecryptDES(text, mEncryptKey, mEncryptKey);
+					privateKey = quameVik.CoreFoundation.Common.DecryptDES(privateKey, mEncryptKey, mEncryptKey);
 				}
-				return text;
+				return privateKey;
 			}
 			set
 			{
@@ -77,12 +77,12 @@ namespace quameVik.Android
 		{
 			get
 			{
-				string text = IniClass.GetIniSectionKey("RSAKEY", "PubKey", Folder.ConfigIniFile);
-				if (!string.IsNullOrEmpty(text))
+				string publicKey = IniClass.GetIniSectionKey("RSAKEY", "PubKey", Folder.ConfigIniFile);
+				if (!string.IsNullOrEmpty(publicKey))
 				{
-					text = quameVik.CoreFoundation.Common.DecryptDES(text, mEncryptKey, mEncryptKey);
+					publicKey = quameVik.CoreFoundation.Common.DecryptDES(publicKey, mEncryptKey, mEncryptKey);
 				}
-				return text;
+				return publicKey;
 			}
 			set
 			{
