@@ -218,8 +218,8 @@ namespace GarroVik
 					Log.Debug ("CheckLanStatus", device?.Info) ;
 					device.Status = AirDeviceStatus.OffLine;
 				} else {
-					var obj = JsonParser.ParseJson (resp) as JsonObject;
-					if (obj != null && obj.ContainsKey (AirDeviceKeys.Port)) {
+					var reply = JsonParser.ParseJson (resp) as JsonObject;
+					if (reply != null && reply.ContainsKey (AirDeviceKeys.Port)) {
 						result = true;
 					}
 				}

@@ -295,10 +295,10 @@ namespace GarroVik
                 }
                 if (end >= 2)
                 {
-                    string text = Encoding.UTF8.GetString(received, 0, end);
+                    string completeLines = Encoding.UTF8.GetString(received, 0, end);
                     // RemoveEmptyEntries drops the empty piece after the final separator and any
                     // blank lines.
-                    string[] lines = text.Split(new[] { StringTable.Get(55500) }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] lines = completeLines.Split(new[] { StringTable.Get(55500) }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string line in lines)
                     {
                         // Lines with this prefix are filtered out and never reach MessageReceived.
