@@ -790,8 +790,8 @@ namespace quameVik.CoreFoundation {
                     }
                 }
                 if (!bAnalyse) {
-                    bool b = false;
-                    if (!IsWaitingOrDownloading(item, ref b)) {
+                    bool isWaiting = false;
+                    if (!IsWaitingOrDownloading(item, ref isWaiting)) {
                         // Merge states are kept, so a task that is merging is not pushed back to
                         // plain downloading.
                         if (item.ItemInfo.Status != TaskState.Download && item.ItemInfo.Status != TaskState.Combining && item.ItemInfo.Status != TaskState.Combined) {
@@ -897,8 +897,8 @@ namespace quameVik.CoreFoundation {
         }
 
         public bool IsWaitingOrDownloading(MultiThreadDownloadItem item) {
-            bool b = false;
-            return IsWaitingOrDownloading(item, ref b);
+            bool isWaiting = false;
+            return IsWaitingOrDownloading(item, ref isWaiting);
         }
 
         public bool IsWaitingOrDownloading(MultiThreadDownloadItem item, ref bool isWaiting) {
@@ -914,21 +914,21 @@ namespace quameVik.CoreFoundation {
 
         public bool IsWaiting(string itemId, string sku)
         {
-            bool b = false;
+            bool found = false;
             foreach (var itemValue in waitingList)
             {
                 if (itemId.Length > 0 && itemValue.ItemInfo.ItemId == itemId)
                 {
-                    b = true;
+                    found = true;
                     break;
                 }
                 if (sku.Length > 0 && itemValue.ItemInfo.Identifier == sku)
                 {
-                    b = true;
+                    found = true;
                     break;
                 }
             }
-            return b;
+            return found;
         }
 
         /// <summary>
@@ -936,7 +936,7 @@ namespace quameVik.CoreFoundation {
         /// value is always false. Callers have to read isWaiting.
         /// </summary>
         public bool IsWaitingOrDownloading(string itemId, string sku, ref bool isWaiting) {
-            bool b = false;
+            bool result = false;
             foreach (var itemValue in waitingList) {
                 if (itemId.Length > 0 && itemValue.ItemInfo.ItemId == itemId) {
                     isWaiting = true;
@@ -957,18 +957,18 @@ namespace quameVik.CoreFoundation {
                     break;
                 }
             }
-            return b;
+            return result;
         }
 
         public bool IsWaiting(string url) {
-            bool b = false;
+            bool found = false;
             foreach (var itemValue in waitingList) {
                 if (itemValue.ItemInfo.Url == url || itemValue.ItemInfo.SourceUrl == url) {
-                    b = true;
+                    found = true;
                     break;
                 }
             }
-            return b;
+            return found;
         }
 
         /// <summary>
