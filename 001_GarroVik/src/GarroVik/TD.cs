@@ -14,7 +14,7 @@ namespace GarroVik
     public class TD
     {
         private static TD _share = null;
-        private static readonly object obj = new object();
+        private static readonly object _shareLock = new object();
         public static TD Shares
         {
             get
@@ -23,7 +23,7 @@ namespace GarroVik
                 // both see null can each create an instance.
                 if (_share == null)
                 {
-                    lock (obj)
+                    lock (_shareLock)
                     {
                         _share = new TD();
                     }
