@@ -31,8 +31,8 @@ namespace GarroVik
 
 		public static DataTable ExecuteSQL(string sql, SQLiteConnection conn)
 		{
-			string empty = string.Empty;
-			return SQLite3Class.ExecuteSQL(sql, conn, ref empty);
+			string ignoredError = string.Empty;
+			return SQLite3Class.ExecuteSQL(sql, conn, ref ignoredError);
 		}
 
 		public static DataTable ExecuteSQL(string sql, SQLiteConnection conn, ref string errMsg)
@@ -151,8 +151,8 @@ namespace GarroVik
 
 		public static int ExecuteNoneQuery(string sql, SQLiteConnection conn)
 		{
-			string empty = string.Empty;
-			return SQLite3Class.ExecuteNoneQuery(sql, conn, null, null, ref empty);
+			string ignoredError = string.Empty;
+			return SQLite3Class.ExecuteNoneQuery(sql, conn, null, null, ref ignoredError);
 		}
 
 		public static int ExecuteNoneQuery(string sql, SQLiteConnection conn, SQLiteParameter[] paras, IDbTransaction transaction, ref string errMsg)

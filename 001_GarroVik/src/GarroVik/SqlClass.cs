@@ -51,8 +51,8 @@ namespace GarroVik
 
 		public static DataTable ExecuteSQL(string sql, SqliteConnection conn)
 		{
-			string empty = string.Empty;
-			return SqlClass.ExecuteSQL(sql, conn, ref empty);
+			string ignoredError = string.Empty;
+			return SqlClass.ExecuteSQL(sql, conn, ref ignoredError);
 		}
 
 		public static DataTable ExecuteSQL(string sql, SqliteConnection conn, ref string errMsg)
@@ -84,8 +84,8 @@ namespace GarroVik
 
 		public static DataSet ExecuteSqls(string sql, SqliteConnection conn)
 		{
-			string empty = string.Empty;
-			return SqlClass.ExecuteSqls(sql, conn, ref empty);
+			string ignoredError = string.Empty;
+			return SqlClass.ExecuteSqls(sql, conn, ref ignoredError);
 		}
 
 		public static DataSet ExecuteSqls(string sql, SqliteConnection conn, ref string errMsg)
@@ -173,10 +173,10 @@ namespace GarroVik
 
 		public static int ExecuteNoneQuery(string sql, SqliteConnection conn)
 		{
-			string empty = string.Empty;
+			string ignoredError = string.Empty;
 			// No parameters, no transaction, and the error text is discarded. -1 still signals
 			// failure.
-			return SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref empty);
+			return SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref ignoredError);
 		}
 
 		public static int ExecuteNoneQuery(string sql, SqliteConnection conn, SqliteParameter[] paras, SqliteTransaction transaction, ref string errMsg)
