@@ -406,17 +406,17 @@ public class VncSocketMember
 				return;
 			}
 			int schemeEnd = _url.IndexOf("://", StringComparison.Ordinal);
-			string[] array = ((schemeEnd >= 0) ? _url.Substring(schemeEnd + 3) : _url).Split(':');
+			string[] hostAndPort = ((schemeEnd >= 0) ? _url.Substring(schemeEnd + 3) : _url).Split(':');
 			// The prefix is set before the split is checked, so it changes even when host and port
 			// cannot be parsed.
 			UrlPerfix = (_url.StartsWithEx("rfb") ? "rfb" : "vnc");
 			// Host and port are only replaced when the remainder has exactly one colon. Otherwise,
 			// such as a missing port or an IPv6 literal, the previous IP and Port stay as they
 			// were.
-			if (array != null && array.Length == 2)
+			if (hostAndPort != null && hostAndPort.Length == 2)
 			{
-				_ip = array[0];
-				_port = array[1].ToInt32();
+				_ip = hostAndPort[0];
+				_port = hostAndPort[1].ToInt32();
 			}
 		}
 	}
