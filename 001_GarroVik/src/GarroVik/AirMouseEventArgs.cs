@@ -5,24 +5,24 @@ namespace GarroVik
 {
     public class AirMouseEventArgs : EventArgs
     {
-        MouseEventTypeEnum mouseType;
+        MouseEventTypeEnum mouseEventType;
         /// <summary>
         /// 事件类型 鼠标按下 移动 ...
         /// </summary>
         public MouseEventTypeEnum MouseEventType
         {
-            get { return mouseType; }
-            set { mouseType = value; }
+            get { return mouseEventType; }
+            set { mouseEventType = value; }
         }
 
-        MouseTypeEnum flag;
+        MouseTypeEnum mouseType;
         /// <summary>
         /// 左键 右键 还是中间键
         /// </summary>
         public MouseTypeEnum MouseType
         {
-            get { return flag; }
-            set { flag = value; }
+            get { return mouseType; }
+            set { mouseType = value; }
         }
 
         CGPoint location;
@@ -116,10 +116,10 @@ namespace GarroVik
                 }
             }
         }
-        public AirMouseEventArgs(CGPoint location, MouseEventTypeEnum mouseType)
+        public AirMouseEventArgs(CGPoint location, MouseEventTypeEnum mouseEventType)
         {
             this.Location = location;
-            this.MouseEventType = mouseType;
+            this.MouseEventType = mouseEventType;
             this.CrossTime = -1;
         }
     }
