@@ -210,8 +210,8 @@ namespace GarroVik
                     // Each device is disposed and the list emptied while it is locked. The
                     // property is then set to null, so the next read returns a new empty list.
                     lock (Devices) {
-                        Devices?.ForEach(obj => {
-                            obj?.Dispose(isDispose);
+                        Devices?.ForEach(device => {
+                            device?.Dispose(isDispose);
                         });
                         Devices?.Clear();
                     }

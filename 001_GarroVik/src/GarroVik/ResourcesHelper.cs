@@ -258,10 +258,10 @@ namespace GarroVik
 					var result = WebHelper.Shares.GetString(url);
 					if (result.NoError)
 					{
-						JsonObject obj = result.JsonObject == null ? JsonParser.ParseString(result.ToString()) : result.JsonObject;
-						if (obj.GetCodeValue() == 1)
+						JsonObject reply = result.JsonObject == null ? JsonParser.ParseString(result.ToString()) : result.JsonObject;
+						if (reply.GetCodeValue() == 1)
 						{
-							JsonObject data = obj.GetDataObject();
+							JsonObject data = reply.GetDataObject();
 
 							string hash = data.GetString("hash", false);
 							url = data.GetString("url", false);

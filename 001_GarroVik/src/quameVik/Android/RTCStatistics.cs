@@ -815,13 +815,13 @@ namespace quameVik.Android
         /// Unset times (DateTime.MinValue) are sent as "0". Others become whole milliseconds since
         /// 1970-01-01, so 1970-01-01 00:00:01 becomes "1000".
         /// </summary>
-        string ConvertTimeStamp(DateTime obj)
+        string ConvertTimeStamp(DateTime time)
         {
             string strResult = "0";
 
-            if (obj != DateTime.MinValue)
+            if (time != DateTime.MinValue)
             {
-                strResult = Convert.ToInt64(obj.Subtract(DateTime.Parse("1970-01-01 00:00:00")).TotalMilliseconds).ToString();
+                strResult = Convert.ToInt64(time.Subtract(DateTime.Parse("1970-01-01 00:00:00")).TotalMilliseconds).ToString();
             }
 
             return strResult;
