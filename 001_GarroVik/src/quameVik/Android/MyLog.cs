@@ -591,19 +591,19 @@ namespace quameVik.Android
 									{
 										if (jsonObject.ContainsKey("75c870c4054e") && !string.IsNullOrEmpty(jsonObject["75c870c4054e"].ToString()))
 										{
-											byte[] value = Common.DecryptDES(Common.FromHexString(jsonObject["75c870c4054e"].ToString()), GetIVBytes(), GetIVBytes(), CipherMode.CBC);
-											string @string = Encoding.UTF8.GetString(value);
-											if (!string.IsNullOrEmpty(@string))
+											byte[] extBytes = Common.DecryptDES(Common.FromHexString(jsonObject["75c870c4054e"].ToString()), GetIVBytes(), GetIVBytes(), CipherMode.CBC);
+											string ext = Encoding.UTF8.GetString(extBytes);
+											if (!string.IsNullOrEmpty(ext))
 											{
-												sw.Write(string.Format("   //Ext: {0}", @string));
+												sw.Write(string.Format("   //Ext: {0}", ext));
 											}
 										}
-										string content2 = jsonObject["8d25d86017e6"].ToString();
+										string encryptedText = jsonObject["8d25d86017e6"].ToString();
 										try
 										{
-											byte[] value2 = Common.DecryptDES(Common.FromHexString(content2), GetKeyBytes(), GetKeyBytes());
-											string @string2 = Encoding.UTF8.GetString(value2);
-											sw.WriteLine(@string2);
+											byte[] textBytes = Common.DecryptDES(Common.FromHexString(encryptedText), GetKeyBytes(), GetKeyBytes());
+											string decodedLine = Encoding.UTF8.GetString(textBytes);
+											sw.WriteLine(decodedLine);
                                         }
                                         catch
 										{
