@@ -112,37 +112,37 @@ namespace quameVik.Device
 			// The attributes are "key=value" pairs separated by ';'. Keys are matched
 			// case-insensitively. Pairs whose value contains '=' split into more than 2 parts and
 			// are skipped, and unknown keys are ignored.
-			string[] strArrays = attributes.Split(string.Concat(';').ToString().ToCharArray());
-			for (int i = 0; i < strArrays.Length; i++)
+			string[] pairs = attributes.Split(string.Concat(';').ToString().ToCharArray());
+			for (int i = 0; i < pairs.Length; i++)
 			{
-				string[] strArrays1 = strArrays[i].Split(string.Concat('=').ToString().ToCharArray());
-				if (strArrays1.Length == 2)
+				string[] pair = pairs[i].Split(string.Concat('=').ToString().ToCharArray());
+				if (pair.Length == 2)
 				{
-					string str = strArrays1[0].ToString().ToLower();
-					switch (str)
+					string key = pair[0].ToString().ToLower();
+					switch (key)
 					{
 						case "st_size":
-							this._size = strArrays1[1];
+							this._size = pair[1];
 							break;
 						case "st_mtime":
 							// long.Parse throws on a non-numeric value, which aborts construction
 							// of the object.
-							this._mtime = long.Parse(strArrays1[1]);
+							this._mtime = long.Parse(pair[1]);
 							break;
 						case "st_blocks":
-							this._blocks = strArrays1[1];
+							this._blocks = pair[1];
 							break;
 						case "st_nlink":
-							this._nlink = strArrays1[1];
+							this._nlink = pair[1];
 							break;
 						case "linktarget":
-							this._linkTarget = strArrays1[1];
+							this._linkTarget = pair[1];
 							break;
 						case "st_birthtime":
-							this._birthtime = long.Parse(strArrays1[1]);
+							this._birthtime = long.Parse(pair[1]);
 							break;
 						case "st_ifmt":
-							this._ifmt = strArrays1[1];
+							this._ifmt = pair[1];
 							break;
 					}
 				}
