@@ -478,19 +478,19 @@ namespace GarroVik
 				json.Add ("direction",task.IsCancelled ? 5 : task.IsNearbyRetry  ? 6 : 4);
 
 				var data = json.ToString ();
-				var n = UTF8Encoding.UTF8.GetBytes (data);
-				int n2 = n.Length;
-				byte[] n1 = BitConverter.GetBytes (n2);
+				var body = UTF8Encoding.UTF8.GetBytes (data);
+				int bodyLength = body.Length;
+				byte[] lengthPrefix = BitConverter.GetBytes (bodyLength);
 				// BitConverter yields host byte order, so the reversal puts the 4-byte length
 				// prefix in big-endian order on little-endian hosts, which the receiver reads
 				// before the JSON body.
-				Array.Reverse (n1);
+				Array.Reverse (lengthPrefix);
 
 				// length + data
-				handler.Send (n1, 0, n1.Length, SocketFlags.None);
-				Log.Information ("Reply length", n2);
+				handler.Send (lengthPrefix, 0, lengthPrefix.Length, SocketFlags.None);
+				Log.Information ("Reply length", bodyLength);
 
-				handler.Send (n, 0, n.Length, SocketFlags.None);
+				handler.Send (body, 0, body.Length, SocketFlags.None);
 				Log.Information ("Reply data", data);
 
 				// json respone
@@ -709,16 +709,16 @@ namespace GarroVik
 
 					var data = oJson.ToString ();
 
-					var n = UTF8Encoding.UTF8.GetBytes (data);
-					int n2 = n.Length;
-					byte[] n1 = BitConverter.GetBytes (n2);
-					Array.Reverse (n1);
+					var body = UTF8Encoding.UTF8.GetBytes (data);
+					int bodyLength = body.Length;
+					byte[] lengthPrefix = BitConverter.GetBytes (bodyLength);
+					Array.Reverse (lengthPrefix);
 
 					// length + data
-					handler.Send (n1, 0, n1.Length, SocketFlags.None);
-					Log.Information ("Reply length", n2);
+					handler.Send (lengthPrefix, 0, lengthPrefix.Length, SocketFlags.None);
+					Log.Information ("Reply length", bodyLength);
 
-					handler.Send (n, 0, n.Length, SocketFlags.None);
+					handler.Send (body, 0, body.Length, SocketFlags.None);
 					Log.Information ("Reply data", data);
 
 					// json respone
