@@ -659,13 +659,13 @@ namespace GarroVik
             RunType result = defaultType;
             try
             {
-                var str = string.Empty;
-                str = NSBundle.MainBundle.InfoDictionary.ValueForKey(new NSString("CFBundleName")).ToString();
+                var bundleName = string.Empty;
+                bundleName = NSBundle.MainBundle.InfoDictionary.ValueForKey(new NSString("CFBundleName")).ToString();
 
                 // Any bundle name other than the two listed maps to the business edition,
                 // including an unexpected or renamed bundle; defaultType is returned only when
                 // reading the key throws.
-                switch (str)
+                switch (bundleName)
                 {
                     case "GarroVik":
                         result = RunType.GarroVik;
@@ -697,10 +697,10 @@ namespace GarroVik
 
             try
             {
-                var str = NSBundle.MainBundle.InfoDictionary.ValueForKey(new NSString("CFBundleLocalizations"));
-                if (str != null)
+                var localizations = NSBundle.MainBundle.InfoDictionary.ValueForKey(new NSString("CFBundleLocalizations"));
+                if (localizations != null)
                 {
-                    r = str.ToString();
+                    r = localizations.ToString();
                 }
             }
             catch (Exception e)

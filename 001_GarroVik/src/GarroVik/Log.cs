@@ -270,10 +270,10 @@ namespace GarroVik
 			// "Warning--" prefix.
 			messageTemplate = MessageTemplateFormat("Warning", messageTemplate, propertyValues);
 
-			var s = HandlerText(messageTemplate);
+			var message = HandlerText(messageTemplate);
 			if(propertyValues != null && propertyValues.Length > 0)
-				s = propertyValues[0] + " " + s;
-			Serilog.Log.Warning(s);
+				message = propertyValues[0] + " " + message;
+			Serilog.Log.Warning(message);
 		}
 
 		public static void Warning(Exception exception, string messageTemplate, params object[] propertyValues)
@@ -302,16 +302,16 @@ namespace GarroVik
 		}
 		static string MessageTemplateFormat(string messageType, string messageTemplate, params object[] propertyValues)
 		{
-			var s = messageTemplate;
+			var message = messageTemplate;
 			var i = 0;
-			foreach (var v in propertyValues)
+			foreach (var value in propertyValues)
 			{
 				// A null value replaces its placeholder with an empty string; placeholders beyond
 				// the supplied values stay as written.
-				s = s.Replace("{p" + i + "}", v?.ToString());
+				message = message.Replace("{p" + i + "}", value?.ToString());
 				i++;
 			}
-			return $"{messageType}--{s}";
+			return $"{messageType}--{message}";
 
 		}
 
