@@ -519,8 +519,7 @@ namespace GarroVik
 
 		public static bool UseTls12(this AirDevice dev)
 		{
-			bool result = false;
-			return result;
+			return false;
 		}
 
 		public static bool IsLessVer1420(this AirDevice dev)

@@ -249,8 +249,7 @@ namespace GarroVik
             get
             {
                 DateTime now = DateTime.UtcNow;
-                double _elapsedMs = (now - _startDate).TotalSeconds;
-                return _elapsedMs;
+                return (now - _startDate).TotalSeconds;
             }
         }
 
@@ -259,8 +258,7 @@ namespace GarroVik
             get
             {
                 DateTime now = DateTime.UtcNow;
-                double _elapsedMs = (now - _startDate).TotalMilliseconds;
-                return _elapsedMs;
+                return (now - _startDate).TotalMilliseconds;
             }
         }
 

@@ -17,8 +17,7 @@ namespace GarroVik
 			// date should be the yyyyMMdd form that DefaultLogFile uses, so the name matches the
 			// files the logger writes and the cleanup parses.
 			var fileName = "GarroVik_" + date + ".Log";
-			var fileFullName = Path.Combine(Folder.LogsFolder, fileName);
-			return fileFullName;
+			return Path.Combine(Folder.LogsFolder, fileName);
 		}
 
 		/// <summary>
@@ -156,8 +155,7 @@ namespace GarroVik
 				// Recomputed on every read, so after midnight it names the new day's file while
 				// the logger still writes to the path fixed when InitLog last ran.
 				var fileName = "GarroVik_" + (DateTime.Now.ToString("yyyyMMdd")) + ".Log";
-				var fileFullName = Path.Combine(Folder.LogsFolder, fileName);
-				return fileFullName;
+				return Path.Combine(Folder.LogsFolder, fileName);
 			}
 		}
 		static Log()

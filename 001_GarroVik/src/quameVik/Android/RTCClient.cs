@@ -1816,8 +1816,7 @@ namespace quameVik.Android
             // flipped inside the combined span, then shifted by the main screen's bottom gap. For
             // example, a single 1920x1080 screen maps Y = 100 to 980.
             nfloat screenHeight = maxBottom - minTop;
-            CGPoint p = new CGPoint(posInScreen.X, screenHeight - (posInScreen.Y - minTop) + (RTCMainScreen.Bound.Bottom - maxBottom));
-            return p;
+            return new CGPoint(posInScreen.X, screenHeight - (posInScreen.Y - minTop) + (RTCMainScreen.Bound.Bottom - maxBottom));
         }
         #endregion
         #endregion

@@ -106,8 +106,7 @@ namespace quameVik.CoreFoundation
         /// </summary>
         public static string GetOSVersion()
         {
-            string sOSVersion = global::GarroVik.Common.GetOSVersion();
-            return sOSVersion;
+            return global::GarroVik.Common.GetOSVersion();
         }
 
         /// <summary>
@@ -5850,8 +5849,7 @@ namespace quameVik.CoreFoundation
 
         public static bool IsServiceStart(string serviceName)
         {
-            bool isServiceStarted = false;
-            return isServiceStarted;
+            return false;
         }
         #endregion
 

@@ -697,8 +697,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strSubfolder = DocumentFolder + "MobileSyncBackup.ini";
-                return strSubfolder;
+                return DocumentFolder + "MobileSyncBackup.ini";
             }
         }
 
@@ -709,8 +708,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strSubfolder = DocumentFolder + "AloneBackupWeChat.ini";
-                return strSubfolder;
+                return DocumentFolder + "AloneBackupWeChat.ini";
             }
         }
 
@@ -721,8 +719,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strSubfolder = DocumentFolder + "AloneBackupWeChatSpare.ini";
-                return strSubfolder;
+                return DocumentFolder + "AloneBackupWeChatSpare.ini";
             }
         }
 
@@ -733,8 +730,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strSubfolder = DocumentFolder + "AloneBackupWeChatVIPSpare.ini";
-                return strSubfolder;
+                return DocumentFolder + "AloneBackupWeChatVIPSpare.ini";
             }
         }
 
@@ -758,8 +754,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strSubfolder = DocumentFolder + "MigrationWeChatSpare.ini";
-                return strSubfolder;
+                return DocumentFolder + "MigrationWeChatSpare.ini";
             }
         }
 
@@ -1171,8 +1166,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strFolder = CacheFolder + "AppIcon" + Path.DirectorySeparatorChar;
-                return strFolder;
+                return CacheFolder + "AppIcon" + Path.DirectorySeparatorChar;
             }
         }
 
@@ -1183,8 +1177,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strFolder = CacheFolder + "DeviceIcon" + Path.DirectorySeparatorChar;
-                return strFolder;
+                return CacheFolder + "DeviceIcon" + Path.DirectorySeparatorChar;
             }
         }
 
@@ -1192,8 +1185,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strFolder = CacheFolder + "Web" + Path.DirectorySeparatorChar;
-                return strFolder;
+                return CacheFolder + "Web" + Path.DirectorySeparatorChar;
             }
         }
 
@@ -1204,8 +1196,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strFolder = CacheFolder + "Contact" + Path.DirectorySeparatorChar;
-                return strFolder;
+                return CacheFolder + "Contact" + Path.DirectorySeparatorChar;
             }
         }
 
@@ -1379,8 +1370,7 @@ namespace quameVik.CoreFoundation
         {
             get
             {
-                string strSubfolder = Path.Combine(DocumentFolder, "iCloudBackup") + Path.DirectorySeparatorChar;
-                return strSubfolder;
+                return Path.Combine(DocumentFolder, "iCloudBackup") + Path.DirectorySeparatorChar;
             }
         }
 

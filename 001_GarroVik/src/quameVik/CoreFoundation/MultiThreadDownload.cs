@@ -1074,8 +1074,7 @@ namespace quameVik.CoreFoundation {
         }
 
         public MultiThreadDownloadItemInfo AppleSoftExist(MultiThreadDownloadItemInfo newInfo) {
-            var item = downloadDB.Get_Task(newInfo, "", true);
-            return item;
+            return downloadDB.Get_Task(newInfo, "", true);
         }
 
         private List<MultiThreadDownloadItem> pauseList;
