@@ -18,30 +18,30 @@ namespace quameVik.CoreFoundation
 			{
 				return s;
 			}
-			int num = 0;
-			int num2 = -1;
+			int lineStart = 0;
+			int breakAt = -1;
 			StringBuilder stringBuilder = new StringBuilder();
 			for (int i = 0; i < s.Length; i++)
 			{
 				char c = s[i];
 				if (c == '\t' || c == ' ')
 				{
-					num2 = i;
+					breakAt = i;
 				}
 				if (i == s.Length - 1)
 				{
-					stringBuilder.Append(s.Substring(num));
+					stringBuilder.Append(s.Substring(lineStart));
 				}
-				else if (i - num >= 76)
+				else if (i - lineStart >= 76)
 				{
-					if (num2 == -1)
+					if (breakAt == -1)
 					{
-						num2 = i;
+						breakAt = i;
 					}
-					stringBuilder.Append(s.Substring(num, num2 - num) + "\r\n ");
-					i = num2;
-					num2 = -1;
-					num = i;
+					stringBuilder.Append(s.Substring(lineStart, breakAt - lineStart) + "\r\n ");
+					i = breakAt;
+					breakAt = -1;
+					lineStart = i;
 				}
 			}
 			return stringBuilder.ToString();
@@ -119,35 +119,35 @@ namespace quameVik.CoreFoundation
 			}
 			if (strValue.StartsWith("ITEM"))
 			{
-				string text = strValue;
-				int num = strValue.IndexOf(';');
-				while (num > 0)
+				string rest = strValue;
+				int semicolonIndex = strValue.IndexOf(';');
+				while (semicolonIndex > 0)
 				{
-					if (text[num - 1] != '\\')
+					if (rest[semicolonIndex - 1] != '\\')
 					{
 						return true;
 					}
-					if (num + 1 > text.Length)
+					if (semicolonIndex + 1 > rest.Length)
 					{
 						break;
 					}
-					text = text.Substring(num + 1);
-					num = text.IndexOf(';');
+					rest = rest.Substring(semicolonIndex + 1);
+					semicolonIndex = rest.IndexOf(';');
 				}
-				text = strValue;
-				int num2 = strValue.IndexOf(':');
-				while (num2 > 0)
+				rest = strValue;
+				int separatorIndex = strValue.IndexOf(':');
+				while (separatorIndex > 0)
 				{
-					if (text[num2 - 1] != '\\')
+					if (rest[separatorIndex - 1] != '\\')
 					{
 						return true;
 					}
-					if (num2 + 1 > text.Length)
+					if (separatorIndex + 1 > rest.Length)
 					{
 						break;
 					}
-					text = text.Substring(num2 + 1);
-					num2 = text.IndexOf(';');
+					rest = rest.Substring(separatorIndex + 1);
+					separatorIndex = rest.IndexOf(';');
 				}
 			}
 			return vCardHelper.StartsWithSub(strValue, "X-PHONETIC-FIRST-NAME") || vCardHelper.StartsWithSub(strValue, "ADDRESS") || (vCardHelper.StartsWithSub(strValue, "BDAY") || (vCardHelper.StartsWithSub(strValue, "N") || (vCardHelper.StartsWithSub(strValue, "NICKNAME") || (vCardHelper.StartsWithSub(strValue, "TITLE") || (vCardHelper.StartsWithSub(strValue, "FIRSTNAME") || (vCardHelper.StartsWithSub(strValue, "LASTNAME") || (vCardHelper.StartsWithSub(strValue, "IMAGE") || (vCardHelper.StartsWithSub(strValue, "MIDDLENAME") || (vCardHelper.StartsWithSub(strValue, "PREFIX") || (vCardHelper.StartsWithSub(strValue, "SUFFIX") || (vCardHelper.StartsWithSub(strValue, "XMPP") || (vCardHelper.StartsWithSub(strValue, "AIM") || (vCardHelper.StartsWithSub(strValue, "YAHOO") || (vCardHelper.StartsWithSub(strValue, "TEL") || (vCardHelper.StartsWithSub(strValue, "EMAIL") || (vCardHelper.StartsWithSub(strValue, "SKYPE") || (vCardHelper.StartsWithSub(strValue, "DATE") || (vCardHelper.StartsWithSub(strValue, "QQ") || (vCardHelper.StartsWithSub(strValue, "GOOGLE-TALK") || (vCardHelper.StartsWithSub(strValue, "ORG") || (vCardHelper.StartsWithSub(strValue, "ICQ") || (vCardHelper.StartsWithSub(strValue, "JABBER") || (vCardHelper.StartsWithSub(strValue, "ADR") || (vCardHelper.StartsWithSub(strValue, "TWITTER") || (vCardHelper.StartsWithSub(strValue, "ROLE") || (vCardHelper.StartsWithSub(strValue, "NOTE") || (vCardHelper.StartsWithSub(strValue, "SOUND") || (vCardHelper.StartsWithSub(strValue, "PHOTO") || (vCardHelper.StartsWithSub(strValue, "CATEGORIES") || (vCardHelper.StartsWithSub(strValue, "MALE") || (vCardHelper.StartsWithSub(strValue, "FAMALE") || (vCardHelper.StartsWithSub(strValue, "URL") || (vCardHelper.StartsWithSub(strValue, "MOBILE") || (vCardHelper.StartsWithSub(strValue, "WORK") || (vCardHelper.StartsWithSub(strValue, "HOME") || (vCardHelper.StartsWithSub(strValue, "PRO") || vCardHelper.StartsWithSub(strValue, "INTERNET")))))))))))))))))))))))))))))))))))));
@@ -168,8 +168,8 @@ namespace quameVik.CoreFoundation
 
 		public static List<vCard> FromFile(string[] arrFiles)
 		{
-			List<vCard> list = new List<vCard>();
-			List<string> list2 = new List<string>();
+			List<vCard> cards = new List<vCard>();
+			List<string> seenNumbers = new List<string>();
 			foreach (string path in arrFiles)
 			{
 				if (File.Exists(path))
@@ -179,64 +179,64 @@ namespace quameVik.CoreFoundation
 						Encoding encoding = Utility.CheckFileEncoding(path);
 						using (StreamReader streamReader = new StreamReader(path, encoding))
 						{
-							string text = string.Empty;
-							bool flag = false;
+							string line = string.Empty;
+							bool inCard = false;
 							StringBuilder stringBuilder = new StringBuilder();
 							while (streamReader.Peek() >= 0)
 							{
-								text = streamReader.ReadLine();
-								string text2 = text.ToUpper();
-								if (text2.Equals("BEGIN:VCARD"))
+								line = streamReader.ReadLine();
+								string upperLine = line.ToUpper();
+								if (upperLine.Equals("BEGIN:VCARD"))
 								{
-									flag = true;
+									inCard = true;
 									stringBuilder.Length = 0;
-									stringBuilder.AppendLine(text);
+									stringBuilder.AppendLine(line);
 								}
-								else if (flag)
+								else if (inCard)
 								{
-									stringBuilder.AppendLine(text);
-									if (text2.Equals("END:VCARD"))
+									stringBuilder.AppendLine(line);
+									if (upperLine.Equals("END:VCARD"))
 									{
-										flag = false;
+										inCard = false;
 										try
 										{
-											var ss = stringBuilder.ToString();
+											var cardText = stringBuilder.ToString();
 											vCard card = new vCard();
-											card.FromString(ss);
+											card.FromString(cardText);
 											if (card.Items.Count != 3)
 											{
 												if (card.PhoneNumbers.Count == 0)
 												{
-													list.Add(card);
+													cards.Add(card);
 												}
 												else if (card.PhoneNumbers.Count == 1)
 												{
-													foreach (vPhoneNumber item in card.PhoneNumbers)
+													foreach (vPhoneNumber phoneNumber in card.PhoneNumbers)
 													{
-														if (!list2.Contains(item.Value))
+														if (!seenNumbers.Contains(phoneNumber.Value))
 														{
-															list2.Add(item.Value);
-															list.Add(card);
+															seenNumbers.Add(phoneNumber.Value);
+															cards.Add(card);
 														}
 													}
 												}
 												else
 												{
-													List<string> list3 = new List<string>();
-													foreach (vPhoneNumber item2 in card.PhoneNumbers)
+													List<string> numbers = new List<string>();
+													foreach (vPhoneNumber phoneNumber in card.PhoneNumbers)
 													{
-														list3.Add(item2.Value);
+														numbers.Add(phoneNumber.Value);
 													}
-													list3.Sort();
-													string text3 = string.Empty;
-													foreach (string text4 in list3)
+													numbers.Sort();
+													string numbersKey = string.Empty;
+													foreach (string number in numbers)
 													{
-														text3 += text4;
+														numbersKey += number;
 													}
-													if (!list2.Contains(text3))
+													if (!seenNumbers.Contains(numbersKey))
 													{
-														list2.Add(text3);
-														list.Add(card);
+														seenNumbers.Add(numbersKey);
+														cards.Add(card);
 													}
 												}
 											}
@@ -256,7 +256,7 @@ namespace quameVik.CoreFoundation
 					}
 				}
 			}
-			return list;
+			return cards;
 		}
    }
 }
