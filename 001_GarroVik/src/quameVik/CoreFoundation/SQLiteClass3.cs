@@ -15,9 +15,8 @@ namespace quameVik.CoreFoundation
         /// </summary>
         public static string ReplaceSqlStr(string sql)
         {
-            bool flag = string.IsNullOrEmpty(sql);
             string result;
-            if (flag)
+            if (string.IsNullOrEmpty(sql))
             {
                 result = string.Empty;
             }
@@ -74,8 +73,7 @@ namespace quameVik.CoreFoundation
             }
             finally
             {
-                bool flag = sQLiteDataAdapter != null;
-                if (flag)
+                if (sQLiteDataAdapter != null)
                 {
                     sQLiteDataAdapter.Dispose();
                 }
@@ -99,8 +97,7 @@ namespace quameVik.CoreFoundation
             {
                 try
                 {
-                    bool flag = sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open;
-                    if (flag)
+                    if (sQLiteConnection != null && sQLiteConnection.State == ConnectionState.Open)
                     {
                         sQLiteConnection.Close();
                     }
@@ -136,8 +133,7 @@ namespace quameVik.CoreFoundation
             }
             finally
             {
-                bool flag = sQLiteCommand != null;
-                if (flag)
+                if (sQLiteCommand != null)
                 {
                     sQLiteCommand.Dispose();
                 }
@@ -158,54 +154,49 @@ namespace quameVik.CoreFoundation
         public static int ExecuteNoneQuery(string sql, SQLiteConnection conn, SQLiteParameter[] paras, SQLiteTransaction transaction, ref string errMsg)
         {
             int result;
-            bool flag = string.IsNullOrEmpty(sql);
-            if (flag)
+            if (string.IsNullOrEmpty(sql))
             {
                 result = 0;
             }
             else
             {
-                int num = 0;
+                int affectedRows = 0;
                 SQLiteCommand sQLiteCommand = null;
                 try
                 {
                     sQLiteCommand = conn.CreateCommand();
                     sQLiteCommand.CommandText = sql;
-                    bool flag2 = paras != null && paras.Length != 0;
-                    if (flag2)
+                    if (paras != null && paras.Length != 0)
                     {
-                        SQLiteParameter[] array = paras;
-                        for (int i = 0; i < array.Length; i++)
+                        for (int i = 0; i < paras.Length; i++)
                         {
-                            SQLiteParameter parameter = array[i];
+                            SQLiteParameter parameter = paras[i];
                             // Parameters are attached as they are given; names must match the
                             // placeholders in sql.
                             sQLiteCommand.Parameters.Add(parameter);
                         }
                     }
-                    bool flag3 = transaction != null;
-                    if (flag3)
+                    if (transaction != null)
                     {
                         // Without a transaction the statement runs on its own against the
                         // connection.
                         sQLiteCommand.Transaction = transaction;
                     }
-                    num = sQLiteCommand.ExecuteNonQuery();
+                    affectedRows = sQLiteCommand.ExecuteNonQuery();
                 }
                 catch (Exception ex)
                 {
-                    num = -1;
+                    affectedRows = -1;
                     errMsg = ex.Message;
                 }
                 finally
                 {
-                    bool flag4 = sQLiteCommand != null;
-                    if (flag4)
+                    if (sQLiteCommand != null)
                     {
                         sQLiteCommand.Dispose();
                     }
                 }
-                result = num;
+                result = affectedRows;
             }
             return result;
         }
