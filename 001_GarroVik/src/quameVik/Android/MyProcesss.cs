@@ -76,17 +76,17 @@ namespace quameVik.Android
 		/// </summary>
 		public static int System_GetCurrentSession(bool getSessionByCurrent = false, bool showInRichTextBox = true)
 		{
-			int num = 0;
+			int sessionId = 0;
 			MyLog.WriteLine("Start System_GetCurrentSession", "MyProcesss", showInRichTextBox: false);
-			MyLog.WriteLine($"Result: {num}", "MyProcesss", showInRichTextBox: false);
-			return num;
+			MyLog.WriteLine($"Result: {sessionId}", "MyProcesss", showInRichTextBox: false);
+			return sessionId;
 		}
 
 		public static bool System_PrepareInput(bool blnRefresh, bool showInRichTextBox = true)
 		{
-			bool flag = false;
+			bool result = false;
 			blnRefresh = true;
-			return flag;
+			return result;
 		}
 
 		/// <summary>
@@ -94,11 +94,11 @@ namespace quameVik.Android
 		/// </summary>
 		public static bool System_SetWallpaper(bool hideWallpaper, bool showInRichTextBox = true)
 		{
-			bool flag = true;
+			bool result = true;
 			MyLog.WriteLine($"System_SetWallpaper:{hideWallpaper}", "MyProcesss", showInRichTextBox: false);
-			flag = HasWallpapers(hideWallpaper);
-			MyLog.WriteLine($"Result:{flag}", "MyProcesss", showInRichTextBox: false);
-			return flag;
+			result = HasWallpapers(hideWallpaper);
+			MyLog.WriteLine($"Result:{result}", "MyProcesss", showInRichTextBox: false);
+			return result;
 		}
 
 		/// <summary>
@@ -106,10 +106,10 @@ namespace quameVik.Android
 		/// </summary>
 		public static bool System_HasWallpaper()
 		{
-			bool flag = true;
+			bool result = true;
 			MyLog.WriteLine("System_HasWallpaper", "MyProcesss", showInRichTextBox: false);
-			MyLog.WriteLine($"Result:{flag}", "MyProcesss", showInRichTextBox: false);
-			return flag;
+			MyLog.WriteLine($"Result:{result}", "MyProcesss", showInRichTextBox: false);
+			return result;
 		}
 
 		private static bool HideWallpapaers()
@@ -123,8 +123,7 @@ namespace quameVik.Android
 				wallPapers.Clear();
 				NSScreen[] screens = NSScreen.Screens;
 				NSWorkspace sharedWorkspace = NSWorkspace.SharedWorkspace;
-				NSScreen[] array = screens;
-				foreach (NSScreen nSScreen in array)
+				foreach (NSScreen nSScreen in screens)
 				{
 					Workspace item = new Workspace
 					{
