@@ -34,37 +34,37 @@ namespace quameVik.CoreFoundation
         {
             // The limit of 8 keeps any further semicolons inside the last part. Split cuts only
             // at unescaped ';', so the Replace below turns an escaped "\;" back into ';'.
-            string[] array = new Regex(@"(?<!\\);").Split(this.mValue, 8);
-            string[] array2 = new string[8];
+            string[] rawParts = new Regex(@"(?<!\\);").Split(this.mValue, 8);
+            string[] parts = new string[8];
             for (int i = 0; i < 8; i++)
             {
-                if (i < array.Length)
+                if (i < rawParts.Length)
                 {
-                    array2[i] = array[i].Replace("\\;", ";");
+                    parts[i] = rawParts[i].Replace("\\;", ";");
                 }
                 else
                 {
                     // Missing trailing parts become empty, so "1;2" yields house number "1", floor
                     // "2" and six empty parts.
-                    array2[i] = string.Empty;
+                    parts[i] = string.Empty;
                 }
             }
-            this.mHouseNumber = array2[0];
-            this.mFloor = array2[1];
+            this.mHouseNumber = parts[0];
+            this.mFloor = parts[1];
             // Street line breaks are normalised to '\n', while the stored value uses '\r' on the
             // line below.
-            this.mStreet = array2[2].Replace("\r", "\n");
-            this.mCity = array2[3];
-            this.mProvince = array2[4];
-            this.mPostalCode = array2[5];
-            this.mCountry = array2[6];
-            this.mCountryCode = array2[7];
+            this.mStreet = parts[2].Replace("\r", "\n");
+            this.mCity = parts[3];
+            this.mProvince = parts[4];
+            this.mPostalCode = parts[5];
+            this.mCountry = parts[6];
+            this.mCountryCode = parts[7];
             this.mValue = this.mValue.Replace("\\n", "\r").Replace("\n", "\r");
-            string text = vItemKey.CountryCode;
+            string countryCodeKey = vItemKey.CountryCode;
             // A country code in the extension data wins over the eighth part of the value.
-            if (this.mDictExtend.ContainsKey(text))
+            if (this.mDictExtend.ContainsKey(countryCodeKey))
             {
-                this.mCountryCode = this.mDictExtend[text];
+                this.mCountryCode = this.mDictExtend[countryCodeKey];
             }
         }
         public override string Value

@@ -127,29 +127,29 @@ namespace quameVik.CoreFoundation
         {
             // With a limit of 5, every extra segment stays in the suffix. "a;b;c;d;e;f" gives the
             // suffix "e;f".
-            string[] array = this.mValue.Split(new char[]
+            string[] rawParts = this.mValue.Split(new char[]
             {
                 ';'
             }, 5);
-            string[] array2 = new string[5];
+            string[] parts = new string[5];
             // Split never returns null, so only the count bound ends this loop.
-            for (int i = 0; array != null && i < 5; i++)
+            for (int i = 0; rawParts != null && i < 5; i++)
             {
-                if (i < array.Length)
+                if (i < rawParts.Length)
                 {
-                    array2[i] = array[i].Replace("\\;", ";");
+                    parts[i] = rawParts[i].Replace("\\;", ";");
                 }
                 else
                 {
-                    array2[i] = string.Empty;
+                    parts[i] = string.Empty;
                 }
             }
-            this.mLastName = array2[0];
-            this.mFirstName = array2[1];
-            this.mMiddleName = array2[2];
-            this.mHonorificPerfix = array2[3];
-            this.mHonorificSuffix = array2[4];
-            this.ResolveSuffix(array2[4]);
+            this.mLastName = parts[0];
+            this.mFirstName = parts[1];
+            this.mMiddleName = parts[2];
+            this.mHonorificPerfix = parts[3];
+            this.mHonorificSuffix = parts[4];
+            this.ResolveSuffix(parts[4]);
         }
         private void ResolveSuffix(string v)
         {
@@ -160,8 +160,8 @@ namespace quameVik.CoreFoundation
                     if (v.Contains(";"))
                     {
                         List<string> list = new List<string>();
-                        string[] array = v.Split(';');
-                        foreach (string item in array)
+                        string[] pieces = v.Split(';');
+                        foreach (string item in pieces)
                         {
                             list.Add(item);
                         }
