@@ -46,101 +46,101 @@ namespace quameVik.Device
 		/// </summary>
 		public static bool GetRestoreSystemFiles()
 		{
-			string text = "";
+			string setting = "";
 			bool result;
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(setting))
 			{
 				string iniSectionKey = IniClass.GetIniSectionKey("Restore", "RestoreSystemFiles", Folder.ConfigIniFile, 0);
 				if (string.IsNullOrEmpty(iniSectionKey))
 				{
-					text = "0";
+					setting = "0";
 				}
 				else
 				{
-					text = iniSectionKey;
+					setting = iniSectionKey;
 				}
 			}
-			result = (string.Compare(text, "1", true) == 0);
+			result = (string.Compare(setting, "1", true) == 0);
 			return result;
 		}
 
 		public static bool GetRestoreDontCopyBackup()
 		{
-			string text = "";
+			string setting = "";
 			bool result;
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(setting))
 			{
 				string iniSectionKey = IniClass.GetIniSectionKey("Restore", "RestoreDontCopyBackup", Folder.ConfigIniFile, 0);
 				if (string.IsNullOrEmpty(iniSectionKey))
 				{
-					text = "1";
+					setting = "1";
 				}
 				else
 				{
-					text = iniSectionKey;
+					setting = iniSectionKey;
 				}
 			}
-			result = (string.Compare(text, "1", true) == 0);
+			result = (string.Compare(setting, "1", true) == 0);
 			return result;
 		}
 
 		public static bool GetRestorePreserveSettings()
 		{
-			string text = "";
+			string setting = "";
 			bool result;
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(setting))
 			{
 				string iniSectionKey = IniClass.GetIniSectionKey("Restore", "RestorePreserveSettings", Folder.ConfigIniFile, 0);
 				if (string.IsNullOrEmpty(iniSectionKey))
 				{
-					text = "1";
+					setting = "1";
 				}
 				else
 				{
-					text = iniSectionKey;
+					setting = iniSectionKey;
 				}
 			}
-			result = (string.Compare(text, "1", true) == 0);
+			result = (string.Compare(setting, "1", true) == 0);
 			return result;
 		}
 
 		public static bool GetRestoreShouldReboot()
 		{
-			string text = "";
+			string setting = "";
 			bool result;
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(setting))
 			{
 				string iniSectionKey = IniClass.GetIniSectionKey("Restore", "RestoreShouldReboot", Folder.ConfigIniFile, 0);
 				if (string.IsNullOrEmpty(iniSectionKey))
 				{
-					text = "1";
+					setting = "1";
 				}
 				else
 				{
-					text = iniSectionKey;
+					setting = iniSectionKey;
 				}
 			}
-			result = (string.Compare(text, "1", true) == 0);
+			result = (string.Compare(setting, "1", true) == 0);
 			return result;
 		}
 
 		public static bool GetRemoveItemsNotRestored()
 		{
-			string text = "";
+			string setting = "";
 			bool result;
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(setting))
 			{
 				string iniSectionKey = IniClass.GetIniSectionKey("Restore", "RemoveItemsNotRestored", Folder.ConfigIniFile, 0);
 				if (string.IsNullOrEmpty(iniSectionKey))
 				{
-					text = "0";
+					setting = "0";
 				}
 				else
 				{
-					text = iniSectionKey;
+					setting = iniSectionKey;
 				}
 			}
-			result = (string.Compare(text, "1", true) == 0);
+			result = (string.Compare(setting, "1", true) == 0);
 			return result;
 		}
 
@@ -167,12 +167,12 @@ namespace quameVik.Device
 		/// </summary>
 		public static string GetMbsVersion()
 		{
-			string text = IniClass.GetIniSectionKey("WebServer", "MbsVersion", Folder.ConfigServerIniFile, 0);
-			if (string.IsNullOrEmpty(text))
+			string mbsVersion = IniClass.GetIniSectionKey("WebServer", "MbsVersion", Folder.ConfigServerIniFile, 0);
+			if (string.IsNullOrEmpty(mbsVersion))
 			{
-				text = "v4";
+				mbsVersion = "v4";
 			}
-			return text;
+			return mbsVersion;
 		}
 
 		public static string GetMbsUrl()
@@ -284,22 +284,22 @@ namespace quameVik.Device
 				string iniSectionKey = IniClass.GetIniSectionKey("DeviceName", strDeviceType, Folder.ConfigServerIniFile, 0);
 				if (!string.IsNullOrEmpty(iniSectionKey))
 				{
-					string[] array = iniSectionKey.Split(new char[]
+					string[] nameAndSize = iniSectionKey.Split(new char[]
 					{
 						';'
 					}, StringSplitOptions.RemoveEmptyEntries);
-					if (array.Length == 2)
+					if (nameAndSize.Length == 2)
 					{
-						result = array[0];
-                        string[] array2 = array[1].Split(new char[]
+						result = nameAndSize[0];
+                        string[] sizeParts = nameAndSize[1].Split(new char[]
                         {
                             ','
                         }, StringSplitOptions.RemoveEmptyEntries);
                         // A size with other than two ',' parts leaves screenSize untouched while
                         // the name is still taken.
-                        if (array2.Length == 2)
+                        if (sizeParts.Length == 2)
 						{
-							screenSize = new CGSize((float)Common.GetInteger(array2[0]), (float)Common.GetInteger(array2[1]));
+							screenSize = new CGSize((float)Common.GetInteger(sizeParts[0]), (float)Common.GetInteger(sizeParts[1]));
 						}
 					}
 				}
@@ -382,8 +382,8 @@ namespace quameVik.Device
 				Common.LogException(string.Format("type:{0},color:{1}", strDeviceType, strColor), "GetIconNameByDevice");
 				// Commas in the device type become underscores and the colour is appended, e.g.
 				// type "iPhone10,3" with colour "1" looks up "iPhone10_3_1".
-				string text = string.Format("{0}_{1}", strDeviceType.Replace(",", "_"), strColor);
-				result = IniClass.GetIniSectionKey("DeviceIconSizeOneTag", text, Folder.ConfigServerIniFile, 0);
+				string key = string.Format("{0}_{1}", strDeviceType.Replace(",", "_"), strColor);
+				result = IniClass.GetIniSectionKey("DeviceIconSizeOneTag", key, Folder.ConfigServerIniFile, 0);
 			}
 			catch (Exception ex)
 			{
@@ -396,16 +396,16 @@ namespace quameVik.Device
 		{
 			// -1 is returned when the key is missing or its value fails to parse.
 			int result = -1;
-			string text = string.Empty;
+			string sizeText = string.Empty;
 			try
 			{
 				// Commas are replaced so the key matches the "Type_Model" form used in the
 				// section.
 				string key = strDeviceType.Replace(",", "_");
-				text = IniClass.GetIniSectionKey("DevicesDisplaySize", key, Folder.ConfigServerIniFile, 0);
-				if (!string.IsNullOrEmpty(text))
+				sizeText = IniClass.GetIniSectionKey("DevicesDisplaySize", key, Folder.ConfigServerIniFile, 0);
+				if (!string.IsNullOrEmpty(sizeText))
 				{
-					result = Convert.ToInt32(text);
+					result = Convert.ToInt32(sizeText);
 				}
 			}
 			catch (Exception ex)
@@ -417,23 +417,23 @@ namespace quameVik.Device
 
 		public static string GetiOSUpgradePlugin(string strVer)
 		{
-			string text = string.Empty;
+			string pluginPath = string.Empty;
 			try
 			{
-				string text2 = "iOSUpgradeFile";
+				string key = "iOSUpgradeFile";
 				// With a version the key becomes "iOSUpgradeFile_<version>"; without one the
 				// unversioned key is read.
 				if (!string.IsNullOrEmpty(strVer))
 				{
-					text2 = string.Format("iOSUpgradeFile_{0}", strVer);
+					key = string.Format("iOSUpgradeFile_{0}", strVer);
 				}
-				text = IniClass.GetIniSectionKey("Pref", text2, Folder.ConfigServerIniFile, 0);
+				pluginPath = IniClass.GetIniSectionKey("Pref", key, Folder.ConfigServerIniFile, 0);
 			}
 			catch (Exception ex)
 			{
 				Common.LogException(ex.ToString(), "GetDeviceSize");
 			}
-			return text;
+			return pluginPath;
 		}
 
 		#region Fields
