@@ -63,28 +63,27 @@ namespace GarroVik
         {
             // Copies the list first so a handler can register or unregister during delivery
             // without changing the collection being walked.
-            Subscriber[] array;
+            Subscriber[] snapshot;
             lock (EventBus.Shares.subscribers)
             {
-                array = EventBus.Shares.subscribers.ToArray();
+                snapshot = EventBus.Shares.subscribers.ToArray();
             }
-            if (array.Length != 0)
+            if (snapshot.Length != 0)
             {
-                Subscriber[] array2 = array;
-                for (int i = 0; i < array2.Length; i++)
+                for (int i = 0; i < snapshot.Length; i++)
                 {
-                    var a = array2[i];
-                    foreach (var b in a.Handlers)
+                    var subscriber = snapshot[i];
+                    foreach (var handler in subscriber.Handlers)
                     {
                         // The type must match exactly, so a handler taking a base type or
                         // interface never receives derived events. A null event throws here.
-                        if (b.GetParameters()[0].ParameterType == e.GetType())
+                        if (handler.GetParameters()[0].ParameterType == e.GetType())
                         {
-                            EventBus.Shares.Dispatch(a, b, e);
+                            EventBus.Shares.Dispatch(subscriber, handler, e);
                         }
                     }
                 }
-                Array.Clear(array, 0, array.Length);
+                Array.Clear(snapshot, 0, snapshot.Length);
             }
         }
 

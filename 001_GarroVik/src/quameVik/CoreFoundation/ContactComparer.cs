@@ -16,15 +16,15 @@ namespace quameVik.CoreFoundation
 
         public int Compare(Contact objX, Contact objY)
         {
-            int num;
+            int idY;
             // Identifier mode expects numeric identifiers. Convert.ToInt32 throws on GUID strings
             // such as those the constructor assigns, and the subtraction can overflow for values
             // of opposite sign that are far apart.
             if (this.SortMode == SortMode.Identifier)
             {
-                int num2 = Convert.ToInt32(objX.Identifier);
-                num = Convert.ToInt32(objY.Identifier);
-                return (num2 - num);
+                int idX = Convert.ToInt32(objX.Identifier);
+                idY = Convert.ToInt32(objY.Identifier);
+                return (idX - idY);
             }
             string x = "";
             string y = "";

@@ -347,20 +347,20 @@ namespace quameVik.CoreFoundation
 		{
 			lock (this.MediaTasksLocker)
 			{
-				bool flag = false;
+				bool wasListed = false;
 				if (this.lstConvertingMediaTask.Contains(item))
 				{
 					this.lstConvertingMediaTask.Remove(item);
-					flag = true;
+					wasListed = true;
 				}
 				if (this.lstReadyMediaTask.Contains(item))
 				{
 					this.lstReadyMediaTask.Remove(item);
-					flag = true;
+					wasListed = true;
 				}
 				// The output file is deleted only if the task was in a list; an unlisted task
 				// keeps its file and is not cancelled.
-				if (File.Exists(item.OutputFile) & flag)
+				if (File.Exists(item.OutputFile) & wasListed)
 				{
 					try
 					{
