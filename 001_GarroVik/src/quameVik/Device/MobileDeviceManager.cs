@@ -589,10 +589,10 @@ namespace quameVik.Device
 		{
 			try
 			{
-				object[] array = e.Argument as object[];
-				string udid = array[0] as string;
-				string deviceName = array[1] as string;
-				ConnectMode connMode = (ConnectMode)array[2];
+				object[] args = e.Argument as object[];
+				string udid = args[0] as string;
+				string deviceName = args[1] as string;
+				ConnectMode connMode = (ConnectMode)args[2];
 				DateTime now = DateTime.Now;
 				iPhoneDevice iPhoneDevice = DeviceWithDeviceID(udid);
 				ConnectFailedEventArgs connectFailedEventArgs;
