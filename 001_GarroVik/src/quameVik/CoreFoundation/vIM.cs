@@ -13,9 +13,9 @@ namespace quameVik.CoreFoundation
         public static bool CheckIsIM(string strName)
         {
             bool result = false;
-            foreach (object obj in Enum.GetValues(typeof(vIMType)))
+            foreach (object imType in Enum.GetValues(typeof(vIMType)))
             {
-                if (obj.ToString().ToUpper() == strName)
+                if (imType.ToString().ToUpper() == strName)
                 {
                     result = true;
                     break;
@@ -25,36 +25,36 @@ namespace quameVik.CoreFoundation
         }
         private void ResolveValue()
         {
-            string[] array = this.mValue.Split(new char[]
+            string[] parts = this.mValue.Split(new char[]
             {
                 ':'
             });
 
             // Keeps only the text after the last ':', so "aim:name" becomes "name". Text without a
             // colon stays unchanged.
-            if (array.Length > 1)
+            if (parts.Length > 1)
             {
-                this.mValue = array[array.Length - 1];
+                this.mValue = parts[parts.Length - 1];
             }
         }
         private void ApplyConfigToParameter()
         {
             StringBuilder stringBuilder = new StringBuilder();
-            string[] array = this.mParameters.Split(new char[]
+            string[] parameters = this.mParameters.Split(new char[]
             {
                 ';'
             }, StringSplitOptions.RemoveEmptyEntries);
             // Existing ServiceType entries are dropped and one new entry is appended. Pieces that
             // do not split into exactly one key and one value are discarded.
-            foreach (string text in array)
+            foreach (string parameter in parameters)
             {
-                string[] array2 = text.Split(new char[]
+                string[] keyValue = parameter.Split(new char[]
                 {
                     '='
                 }, StringSplitOptions.RemoveEmptyEntries);
-                if (array2.Length == 2 && array2[0].ToUpper() != vItemKey.ServiceType)
+                if (keyValue.Length == 2 && keyValue[0].ToUpper() != vItemKey.ServiceType)
                 {
-                    stringBuilder.Append(text + ";");
+                    stringBuilder.Append(parameter + ";");
                 }
             }
 

@@ -147,9 +147,9 @@ namespace quameVik.Device
                                     // result stays false.
                                     if (d["Status"].GetType().BaseType == typeof(Array))
                                     {
-                                        var obj = d["Status"] as Array;
+                                        var statuses = d["Status"] as Array;
 
-                                        foreach (var item in obj)
+                                        foreach (var item in statuses)
                                         {
                                             if (item.ToString() == "CloudBackupDisabled")
                                             {
@@ -214,25 +214,25 @@ namespace quameVik.Device
 
             #region 开启权限            
 
-            object[] obj = this.Device.MobileSyncStart(syncPort, entityName) as object[];
+            object[] reply = this.Device.MobileSyncStart(syncPort, entityName) as object[];
 
-            if (obj != null)
+            if (reply != null)
             {
                 try
                 {
                     // The start reply decides CanSync; a reply with fewer than three parts is
                     // logged and leaves it unchanged.
-                    if (((object[])obj)[0].ToString() == "SDMessageProcessChanges")
+                    if (reply[0].ToString() == "SDMessageProcessChanges")
                     {
                         this.mCanSync = true;
                     }
-                    else if (((object[])obj)[0].ToString() == "SDMessageAcknowledgeChanges")
+                    else if (reply[0].ToString() == "SDMessageAcknowledgeChanges")
                     {
-                        if (((object[])obj)[2].ToString() == "SDStatusDeviceDisconnected")
+                        if (reply[2].ToString() == "SDStatusDeviceDisconnected")
                         {
                             this.mCanSync = false;
                         }
-                        else if (((object[])obj)[2].ToString() == "SDStatusRequestAnotherSync")
+                        else if (reply[2].ToString() == "SDStatusRequestAnotherSync")
                         {
                             this.mCanSync = true;
                         }
