@@ -694,12 +694,12 @@ namespace quameVik.Device
                 {
                     // Two entries mean both device types are supported. A single entry of 2 means
                     // iPad only. Anything else, including a single 1, is treated as iPhone.
-                    Array array = dict["deviceFamily"] as Array;
-                    if (array.Length == 2)
+                    Array deviceFamilies = dict["deviceFamily"] as Array;
+                    if (deviceFamilies.Length == 2)
                     {
                         info.UIDeviceFamily = UIDeviceFamily.iPhoneAndiPad;
                     }
-                    else if (array.Length == 1 && System.Convert.ToInt32(array.GetValue(0)) == 2)
+                    else if (deviceFamilies.Length == 1 && System.Convert.ToInt32(deviceFamilies.GetValue(0)) == 2)
                     {
                         info.UIDeviceFamily = UIDeviceFamily.iPad;
                     }
@@ -904,10 +904,10 @@ namespace quameVik.Device
                 }
                 else
                 {
-                    Array array = (System.Array)dict[key];
-                    if (array.Length > 0)
+                    Array iconFiles = (System.Array)dict[key];
+                    if (iconFiles.Length > 0)
                     {
-                        foreach (string strItem in array)
+                        foreach (string strItem in iconFiles)
                         {
                             if (!strItem.Contains("76x76") && !strItem.Contains("57x57") && !strItem.Contains("29x29") && !strItem.Contains("thumbnail.png"))
                             {
@@ -918,7 +918,7 @@ namespace quameVik.Device
 
                         }
                         if (strs.Count == 0)
-                            strs.Add(array.GetValue(0).ToString());
+                            strs.Add(iconFiles.GetValue(0).ToString());
                     }
                 }
             }
