@@ -1663,7 +1663,7 @@ namespace GarroVik
 											}
 
 											if (info.ContainsKey("device_type")) {
-												dev.DeviceType = (AirDeviceType)(int)info.GetInt("device_type");
+												dev.DeviceType = (AirDeviceType)info.GetInt("device_type");
 											}
 
 											if (info.ContainsKey("group_name")) {

@@ -98,7 +98,7 @@ namespace GarroVik
                     JsonObject _json = _resultx.JsonObject;
                     if (_json != null)
                     {
-                        JsonObject _info = JsonParser.ParseString(AirHelper.GetDecryptString(_json.GetString(CommonKeys.Data), Convert.FromBase64String(Common.Local_Des_Key))) as JsonObject;
+                        JsonObject _info = JsonParser.ParseString(AirHelper.GetDecryptString(_json.GetString(CommonKeys.Data), Convert.FromBase64String(Common.Local_Des_Key)));
                         if (_info != null)
                         {
                             foreach (var _domain in _info.GetObject(CommonKeys.Domain))

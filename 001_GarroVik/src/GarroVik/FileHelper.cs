@@ -93,7 +93,7 @@ namespace GarroVik
             } else if (lngsize >= 1000) {
                 // Integer division drops the fraction for kB: 1999 bytes/s shows "1kB", while
                 // the MB and GB tiers keep two decimals. Callers append "/s".
-                sizeString = ((long)lngsize / 1000).ToString("D") + "kB";
+                sizeString = (lngsize / 1000).ToString("D") + "kB";
             } else {
                 sizeString = lngsize.ToString("D") + "B";
             }

@@ -658,7 +658,7 @@ namespace quameVik.Android
                     // Bits per elapsed unit: 2,000,000 bytes over a span of 10 gives 2,000,000 * 8
                     // / 10 = 1,600,000. A span of zero or less reports 0 instead of dividing.
                     dictValues.Add("bandwidth", (spaceTime > 0 ? (Client.IsSource ? transport.bytesSent : transport.bytesReceived) * 8 / spaceTime : 0).ToString());
-                    dictValues.Add("decode_time", (video.framesDecoded > 0 ? (long)((double)video.totalDecodeTime * 1000) / video.framesDecoded : 0).ToString());
+                    dictValues.Add("decode_time", (video.framesDecoded > 0 ? (long)(video.totalDecodeTime * 1000) / video.framesDecoded : 0).ToString());
 
 
 
@@ -698,7 +698,7 @@ namespace quameVik.Android
 
                     // Average decode time in milliseconds per frame: 2.5 s over 100 frames gives
                     // 2.5 * 1000 / 100 = 25. With no decoded frames it reports 0.
-                    dictValues.Add("decode_time_oneminute", (video.framesDecoded > 0 ? (long)((double)video.totalDecodeTime * 1000) / video.framesDecoded : 0).ToString());
+                    dictValues.Add("decode_time_oneminute", (video.framesDecoded > 0 ? (long)(video.totalDecodeTime * 1000) / video.framesDecoded : 0).ToString());
                     if (Client.IsSource)
                     {
                         if (video.ScreenWidth == 0 || video.ScreenHeight == 0)

@@ -770,7 +770,7 @@ namespace quameVik.CoreFoundation
 
         public static void ClearMemory(IntPtr hData)
         {
-            ClearMemory(hData, (int)IntPtr.Size);
+            ClearMemory(hData, IntPtr.Size);
         }
 
         public static void ClearMemory(IntPtr hData, int dataLen)

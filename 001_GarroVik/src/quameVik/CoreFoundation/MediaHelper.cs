@@ -258,7 +258,7 @@ namespace quameVik.CoreFoundation
 					}
 					// Frames per channel is data size / bytes per sample / channels. For example,
 					// 88,200 bytes of 16-bit stereo gives 22,050.
-					int framesPerChannel = binaryReader.ReadInt32() / (int)(bitsPerSample / 8) / (int)channels;
+					int framesPerChannel = binaryReader.ReadInt32() / (bitsPerSample / 8) / (int)channels;
 					if (bitsPerSample == 8)
 					{
 						maxValuePerSample = 255;

@@ -174,10 +174,10 @@ namespace quameVik.CoreFoundation
 					Padding		padForm = (Padding)objValue;
 					jsonValue = new JsonObject()
 					{
-						{ "Left", ((Padding)padForm).Left },
-						{ "Right", ((Padding)padForm).Right },
-						{ "Top", ((Padding)padForm).Top },
-						{ "Bottom", ((Padding)padForm).Bottom }
+						{ "Left", padForm.Left },
+						{ "Right", padForm.Right },
+						{ "Top", padForm.Top },
+						{ "Bottom", padForm.Bottom }
 					};
 				}
 				else if (objValue is CGPoint)
@@ -254,7 +254,7 @@ namespace quameVik.CoreFoundation
 				if (objValue != null && objValue is System.Collections.Generic.IList<object>)
 				{
 					ja = new JsonArray();
-					foreach (Object item in (System.Collections.Generic.IList<Object>)(objValue as System.Collections.Generic.IList<Object>))
+					foreach (Object item in (objValue as System.Collections.Generic.IList<Object>))
 					{
 						IJsonType jsonItem = ConvertToJson(item, convertEnumToLong);
 						ja.Add(jsonItem);
@@ -327,15 +327,15 @@ namespace quameVik.CoreFoundation
 				}
 				if (objValue is JsonString)
 				{
-					ret = ((JsonString)objValue as JsonString).Value;
+					ret = ((JsonString)objValue).Value;
 				}
 				else if (objValue is JsonNumber)
 				{
-					ret = ((JsonNumber)objValue as JsonNumber).Value;
+					ret = ((JsonNumber)objValue).Value;
 				}
 				else if (objValue is JsonBoolean)
 				{
-					ret = ((JsonBoolean)objValue as JsonBoolean).Value;
+					ret = ((JsonBoolean)objValue).Value;
 				}
 				else if (objValue is JsonArray)
 				{
@@ -753,7 +753,7 @@ namespace quameVik.CoreFoundation
 							// Key and value types come from the generic arguments of the
 							// instance's runtime type. This assumes a type such as Dictionary<K,V>
 							// whose first two generic arguments are the key and value types.
-							System.Type[]	pairTypes = ((System.Collections.IDictionary)di).GetType().GetGenericArguments();
+							System.Type[]	pairTypes = di.GetType().GetGenericArguments();
 							foreach (KeyValuePair<object, object> pair in jsonDi)
 							{
 								try
@@ -1053,7 +1053,7 @@ namespace quameVik.CoreFoundation
 						//   Dictionary
 
 						System.Collections.IDictionary		di = dstValue as System.Collections.IDictionary;
-						System.Type[]						pairTypes = ((System.Collections.IDictionary)di).GetType().GetGenericArguments();
+						System.Type[]						pairTypes = di.GetType().GetGenericArguments();
 
 						foreach (KeyValuePair<String, IJsonType> pair in jsonDi)
 						{
@@ -1143,7 +1143,7 @@ namespace quameVik.CoreFoundation
 												object nodeValue = null;
 												if (jsonChildValue is JsonString)
 												{
-													nodeValue = ((JsonString)jsonChildValue as JsonString).Value;
+													nodeValue = ((JsonString)jsonChildValue).Value;
 													// An empty string is not applied to a non-string
 													// field (for example, "" for an int), so the field
 													// keeps its current value instead of failing the
@@ -1156,11 +1156,11 @@ namespace quameVik.CoreFoundation
 												}
 												else if (jsonChildValue is JsonNumber)
 												{
-													nodeValue = ((JsonNumber)jsonChildValue as JsonNumber).Value;
+													nodeValue = ((JsonNumber)jsonChildValue).Value;
 												}
 												else if (jsonChildValue is JsonBoolean)
 												{
-													nodeValue = ((JsonBoolean)jsonChildValue as JsonBoolean).Value;
+													nodeValue = ((JsonBoolean)jsonChildValue).Value;
 												}
 
 												fieldInfo.SetValue(dstValue, ChangeType(nodeValue, fieldInfo.FieldType));
@@ -1212,15 +1212,15 @@ namespace quameVik.CoreFoundation
 												object	nodeValue = null;
 												if (jsonChildValue is JsonString)
 												{
-													nodeValue = ((JsonString)jsonChildValue as JsonString).Value;
+													nodeValue = ((JsonString)jsonChildValue).Value;
 												}
 												else if (jsonChildValue is JsonNumber)
 												{
-													nodeValue = ((JsonNumber)jsonChildValue as JsonNumber).Value;
+													nodeValue = ((JsonNumber)jsonChildValue).Value;
 												}
 												else if (jsonChildValue is JsonBoolean)
 												{
-													nodeValue = ((JsonBoolean)jsonChildValue as JsonBoolean).Value;
+													nodeValue = ((JsonBoolean)jsonChildValue).Value;
 												}
 
 												MyJson.SetValueEx(propertyInfo, dstValue, ChangeType(nodeValue, propertyInfo.PropertyType));
@@ -1335,15 +1335,15 @@ namespace quameVik.CoreFoundation
 						object nodeValue = null;
 						if (objValue is JsonString)
 						{
-							nodeValue = ((JsonString)objValue as JsonString).Value;
+							nodeValue = ((JsonString)objValue).Value;
 						}
 						else if (objValue is JsonNumber)
 						{
-							nodeValue = ((JsonNumber)objValue as JsonNumber).Value;
+							nodeValue = ((JsonNumber)objValue).Value;
 						}
 						else if (objValue is JsonBoolean)
 						{
-							nodeValue = ((JsonBoolean)objValue as JsonBoolean).Value;
+							nodeValue = ((JsonBoolean)objValue).Value;
 						}
 
 						dstValue = ChangeType(nodeValue, t);
