@@ -1406,19 +1406,19 @@ namespace GarroVik
 
 		public NSImage StatusSmallIcon {
 			get {
-				var tmp = NSImageExtension.LocalImage("ic_device_offline.png");
+				var icon = NSImageExtension.LocalImage("ic_device_offline.png");
 				if (DeviceType == AirDeviceType.iOS) {
-					tmp = NSImageExtension.LocalImage("ic_device_online.png");
+					icon = NSImageExtension.LocalImage("ic_device_online.png");
 				} else {
 					if (Status == AirDeviceStatus.Wan || Status == AirDeviceStatus.Lan) {
 						if (Status == AirDeviceStatus.Lan) {
-							tmp = NSImageExtension.LocalImage("ic_device_online.png");
+							icon = NSImageExtension.LocalImage("ic_device_online.png");
 						}else{
 							if (NetOption != null) {
 								if (NetOption.UseWiFi == false) {
-									tmp = NSImageExtension.LocalImage("ic_device_date.png");
+									icon = NSImageExtension.LocalImage("ic_device_date.png");
 							} else { if (Status == AirDeviceStatus.Wan) {
-										tmp = NSImageExtension.LocalImage("ic_device_cloud.png");
+										icon = NSImageExtension.LocalImage("ic_device_cloud.png");
 									}}}
 							}
 					} else {
@@ -1426,15 +1426,15 @@ namespace GarroVik
 						// extension's online check and by UIStatus.
 						if (AirDeviceExtensions.IsOnline(this)) {
 							if (NetOption.UseWiFi || UIStatus == AirDeviceStatus.Lan) {
-								tmp = NSImageExtension.LocalImage("ic_device_online.png");
+								icon = NSImageExtension.LocalImage("ic_device_online.png");
 							} else {
-								tmp = NSImageExtension.LocalImage("ic_device_date.png");
+								icon = NSImageExtension.LocalImage("ic_device_date.png");
 							}
 						}
 					}
 				}
 
-				return tmp;
+				return icon;
 			}
 		}
 
