@@ -60,17 +60,17 @@ namespace GarroVik
 			SqliteDataAdapter sqliteDataAdapter = null;
 			// On failure this becomes null rather than an empty table, so callers must check
 			// before reading Rows.
-			DataTable result2 = new DataTable(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(360630));
+			DataTable result = new DataTable(E105d9JKAEsmmWyC4Rh.CrGpTlJlartlwwB39SD.hjZBvPduTcf(360630));
 			try
 			{
 				sqliteDataAdapter = new SqliteDataAdapter(sql, conn);
-				sqliteDataAdapter.Fill(result2);
+				sqliteDataAdapter.Fill(result);
 			}
 			catch (Exception ex)
 			{
 				// Holds the full exception text, stack trace included.
 				errMsg = ex.ToString();
-				result2 = null;
+				result = null;
 			}
 			finally
 			{
@@ -79,7 +79,7 @@ namespace GarroVik
 					sqliteDataAdapter.Dispose();
 				}
 			}
-			return result2;
+			return result;
 		}
 
 		public static DataSet ExecuteSqls(string sql, SqliteConnection conn)
@@ -92,17 +92,17 @@ namespace GarroVik
 		{
 			SqliteDataAdapter sqliteDataAdapter = null;
 			DataSet dataSet = new DataSet();
-			DataSet result2;
+			DataSet result;
 			try
 			{
 				sqliteDataAdapter = new SqliteDataAdapter(sql, conn);
 				sqliteDataAdapter.Fill(dataSet);
-				result2 = dataSet;
+				result = dataSet;
 			}
 			catch (Exception ex)
 			{
 				errMsg = ex.ToString();
-				result2 = null;
+				result = null;
 			}
 			finally
 			{
@@ -111,7 +111,7 @@ namespace GarroVik
 					sqliteDataAdapter.Dispose();
 				}
 			}
-			return result2;
+			return result;
 		}
 
 		public static SqliteConnection CreateConnection(string connectionString)
@@ -146,20 +146,20 @@ namespace GarroVik
 		{
 			SqliteCommand sqliteCommand = null;
 			IDataReader dataReader = null;
-			IDataReader result2;
+			IDataReader result;
 			try
 			{
 				sqliteCommand = conn.CreateCommand();
 				sqliteCommand.CommandText = sql;
 				// The reader is returned open and tied to conn, so the caller must close it.
 				dataReader = sqliteCommand.ExecuteReader();
-				result2 = dataReader;
+				result = dataReader;
 			}
 			catch (Exception ex)
 			{
 				errMsg = ex.ToString();
 				dataReader = null;
-				result2 = null;
+				result = null;
 			}
 			finally
 			{
@@ -168,7 +168,7 @@ namespace GarroVik
 					sqliteCommand.Dispose();
 				}
 			}
-			return result2;
+			return result;
 		}
 
 		public static int ExecuteNoneQuery(string sql, SqliteConnection conn)
@@ -181,7 +181,7 @@ namespace GarroVik
 
 		public static int ExecuteNoneQuery(string sql, SqliteConnection conn, SqliteParameter[] paras, SqliteTransaction transaction, ref string errMsg)
 		{
-			int result2 = 0;
+			int result = 0;
 			SqliteCommand sqliteCommand = null;
 			try
 			{
@@ -201,12 +201,12 @@ namespace GarroVik
 				{
 					sqliteCommand.Transaction = transaction;
 				}
-				result2 = sqliteCommand.ExecuteNonQuery();
+				result = sqliteCommand.ExecuteNonQuery();
 			}
 			catch (Exception ex)
 			{
 				// -1 marks failure. On success the affected row count is returned, which can be 0.
-				result2 = -1;
+				result = -1;
 				errMsg = ex.ToString();
 			}
 			finally
@@ -216,7 +216,7 @@ namespace GarroVik
 					sqliteCommand.Dispose();
 				}
 			}
-			return result2;
+			return result;
 		}
 	}
 }
