@@ -711,9 +711,9 @@ namespace GarroVik
             //当获取不到系统语言时，使用目前已经存在的语言文件名作为语言
             if (string.IsNullOrEmpty(r))
             {
-                var dir1 = Path.Combine(ResourceFolder, "Locales");
-                if (Directory.Exists(dir1))
-                    foreach (var tmpName in Directory.GetFiles(dir1, "*.ini"))
+                var localesFolder = Path.Combine(ResourceFolder, "Locales");
+                if (Directory.Exists(localesFolder))
+                    foreach (var tmpName in Directory.GetFiles(localesFolder, "*.ini"))
                     {
                         r = Path.GetFileNameWithoutExtension(tmpName);
                         if (r == "zh-cn") break; //优先使用zh-cn

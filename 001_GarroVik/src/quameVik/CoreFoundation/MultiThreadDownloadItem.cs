@@ -756,11 +756,11 @@ namespace quameVik.CoreFoundation
                 }
                 if (File.Exists(arg_downloadInfo.ConfigPath))
                 {
-                    FileInfo fileInfo2 = new FileInfo(arg_downloadInfo.ConfigPath);
-                    if (fileInfo2.IsReadOnly)
+                    FileInfo configFileInfo = new FileInfo(arg_downloadInfo.ConfigPath);
+                    if (configFileInfo.IsReadOnly)
                     {
                         Common.Log("Temp File is read-only---> " + arg_downloadInfo.ConfigPath);
-                        fileInfo2.IsReadOnly = false;
+                        configFileInfo.IsReadOnly = false;
                     }
                 }
                 // OpenOrCreate keeps existing contents, which is what lets a resumed download
