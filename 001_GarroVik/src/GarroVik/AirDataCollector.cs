@@ -1532,7 +1532,7 @@ namespace GarroVik
                     {"soft_version", Common.GetSoftVersion(true)},
                     {"stat_content", strStatContent},
                     {"event_count", strModelType},
-                    {"device_type", 24},
+                    {"device_type", (int)AirDeviceType.Mac},
                     {"device_guid", AirSocket.Shares.UniqueID},
                     {"event_time", lngEventTime},
                     {"log_lever", intLogLever},
