@@ -587,7 +587,7 @@ namespace GarroVik
                 {
                       { "account_id",_socket.User?.AccountId },
                       { "device_id",_socket.User?.DeviceID },
-                      { "device_type",24 },
+                      { "device_type",(int)AirDeviceType.Mac },
                       { "target_device_id",_device.DeviceID },
                       { "target_device_type",(int)_device.DeviceType },
                       { "mode_type",(int)mode_type }

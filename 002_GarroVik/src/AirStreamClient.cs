@@ -1033,7 +1033,7 @@ namespace GarroVik
 			try {
 				var json = new JObject ();
 				json.Add ("account_id", currSocket.User.AccountId);
-				json.Add ("device_type", 24);
+				json.Add ("device_type", (int)AirDeviceType.Mac);
 				json.Add ("feature_type", (int)featuretype);
 				json.Add ("target_device_id", currTargetId);
 				json.Add ("target_device_type", (int)currDevice.DeviceType);
