@@ -225,7 +225,7 @@ namespace GarroVik
 			this.IsMouseEntered = false;
 		}
 	}
-#if false // second copy of DrawCorner_Enum and DrawLineBorder_Enum, built from 002_GarroVik/src/EnumTypes.cs (this file stays for its view classes)
+#if false // second copy of DrawCorner_Enum and DrawLineBorder_Enum, built from src/GarroVik/EnumTypes.cs (this file stays for its view classes)
 	[Flags]
 	public enum DrawCorner_Enum
 	{

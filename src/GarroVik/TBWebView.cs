@@ -10,12 +10,12 @@ using WebKit;
 
 namespace GarroVik
 {
-#if false // second copies (identical), built from 002_GarroVik/src/EnumTypes.cs
+#if false // second copies (identical), built from src/GarroVik/EnumTypes.cs
     public delegate NSView HitTestDelegate(CGPoint point);
     public delegate NSDragOperation DragOperationEventHandler(NSDraggingInfo sender);
 #endif
     public delegate void TriggerSMSDelegate(string args);
-#if false // second copies (identical), built from 002_GarroVik/src/EnumTypes.cs
+#if false // second copies (identical), built from src/GarroVik/EnumTypes.cs
     public delegate void AskContactDelegate();
     public delegate void AskMessageDelegate(AskMessageActionEventArgs args);
     public delegate void AskFileUploadDelegate(AskFileUploadActionEventArgs args);
@@ -23,7 +23,7 @@ namespace GarroVik
     public delegate void FileActionDelegate(FileActionEventArgs args);
 #endif
     public delegate void TextActionDelegate(TextActionEventArgs args);
-#if false // second copies (identical), built from 002_GarroVik/src/EnumTypes.cs and HandlerDelegates.cs (AddRecipientDelegate)
+#if false // second copies (identical), built from src/GarroVik/EnumTypes.cs and HandlerDelegates.cs (AddRecipientDelegate)
     public delegate void ClearAllDelegate();
     public delegate void JsonDelegate(JToken args);
     public delegate void ShowSendSMSItemDelegate(string args);

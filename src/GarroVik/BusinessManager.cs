@@ -6,7 +6,7 @@ using Foundation;
 
 namespace GarroVik
 {
-#if false // second copy of BusinessItem, built from 001_GarroVik/src/GarroVik/BusinessItem.cs (the fuller tree node; its Id is this copy's Identifier). This file stays for BusinessOutlineViewDataSource
+#if false // second copy of BusinessItem, built from src/GarroVik/BusinessItem.cs (the fuller tree node; its Id is this copy's Identifier). This file stays for BusinessOutlineViewDataSource
     public class BusinessItem: NSObject
     {
         #region property

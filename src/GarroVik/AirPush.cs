@@ -20,7 +20,7 @@ namespace GarroVik
         Connected, //已连接
     }
 
-#if false // second copy of AirRootState, AirStreamStatsReport, AirTcpState, AirPushState (identical), built from 002_GarroVik/src/EnumTypes.cs (this file stays for AirPushConnectState)
+#if false // second copy of AirRootState, AirStreamStatsReport, AirTcpState, AirPushState (identical), built from src/GarroVik/EnumTypes.cs (this file stays for AirPushConnectState)
     /// <summary>
     /// Unknow is -1, which keeps 0 free for a known not-rooted result. The values above 1 name the
     /// method used to obtain privilege.

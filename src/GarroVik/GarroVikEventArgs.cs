@@ -40,7 +40,7 @@ namespace GarroVik
         }
     }
 
-#if false // second copy of AirEventArgs, built from 001_GarroVik/src/GarroVik/AirStreamServerNode.cs (this file stays for AirImageArgs)
+#if false // second copy of AirEventArgs, built from src/GarroVik/AirStreamServerNode.cs (this file stays for AirImageArgs)
     /// <summary>
     /// General event arguments. Error and Msg default to an empty string rather than null, and
     /// ErrorCode defaults to 0.
