@@ -164,7 +164,7 @@ namespace GarroVik
             }
         }
 
-        // The 001 callers' forms: this pipe keeps no opened flag to reset, and the third Send
+        // The forms that callers written for the second copy use: this pipe keeps no opened flag to reset, and the third Send
         // argument only names the caller for the log.
         public void Close(string fromModule, bool resetPipeIsOpened) => Close(fromModule);
 

@@ -4,8 +4,8 @@ using Foundation;
 namespace GarroVik
 {
 	/// <summary>
-	/// The part of AirSocket that the 002 set (AirSocket.cs, .Receive, .PushMessages, .Callbacks,
-	/// .Friend) lacks: members its callers use. Taken from the 001 set where that set has them
+	/// The part of AirSocket that the rest of the built set (AirSocket.cs, .Receive, .PushMessages, .Callbacks,
+	/// .Friend) lacks: members its callers use. Taken from the second copy (SecondCopies/AirSocket*.cs) where it has them
 	/// (BizUser, RSUser, AccountID, the RS groups), written from the callers otherwise.
 	/// </summary>
 	public partial class AirSocket : NSObject
@@ -13,7 +13,7 @@ namespace GarroVik
 		private AirRSUser m_rsUser = null;
 
 		/// <summary>
-		/// The business account. The 001 set keeps it as BizUser; in this set it is User.
+		/// The business account. The second copy keeps it as BizUser; in this set it is User.
 		/// </summary>
 		public AirUser BizUser
 		{

@@ -14,9 +14,9 @@ using Serilog;
 namespace GarroVik
 {
     /// <summary>
-    /// The rest of the 002 set of AirSocket: sign-in and sign-out, the device list and its groups,
+    /// The rest of the built AirSocket: sign-in and sign-out, the device list and its groups,
     /// linking a device and sending it commands, the pushes to devices and to the server, and the
-    /// notification and friend actions. Ported from the 001 set where it has the member (its
+    /// notification and friend actions. Ported from the second copy (SecondCopies/AirSocket*.cs) where it has the member (its
     /// private fields are this set's: mUser, mDeviceID, mSessionToken, _pushConfig, ...), written
     /// from the callers otherwise.
     /// </summary>

@@ -971,9 +971,9 @@ namespace GarroVik
             get { return logDomain + StringTable.Get(414088); }
         }
         /// <summary>
-        /// Paths of the three addresses only the 002 callers name (cloud and IME statistics, the
-        /// how-to-add-devices page). They are hidden strings whose table ids are not in this
-        /// source, so they read as a missing lookup does (null).
+        /// Paths of the three addresses that callers name and this class did not hold (cloud and
+        /// IME statistics, the how-to-add-devices page). They are hidden strings whose table ids
+        /// are not in this source, so they read as a missing lookup does (null).
         /// </summary>
         static readonly string pathAirCloudStat = null, pathAirIMEStat = null, pathHowToAddDevices = null;
         public string UrlAirCloudStat

@@ -1081,7 +1081,7 @@ namespace GarroVik
 		CancelConnect,
 	}
 
-#if false // second copy of ResourceStringKey (keys as constants), built from src/GarroVik/ResourceStringKey.cs: its callers use the members as button and alert titles, which 001 localizes
+#if false // second copy of ResourceStringKey (keys as constants), built from src/GarroVik/ResourceStringKey.cs: its callers use the members as button and alert titles, which the built copy localizes
 	public static class ResourceStringKey
 	{
 		//Abort 取消

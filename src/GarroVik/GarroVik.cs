@@ -127,7 +127,7 @@ namespace GarroVik
 	{
 		Unknown = 0,
 		Friend = 6,
-		Pc = 16,//this computer in a file-transfer commit (TaskCommit's to_type/from_type); the left-out 002 AirDevice.cs copy's PC
+		Pc = 16,//this computer in a file-transfer commit (TaskCommit's to_type/from_type); the left-out SecondCopies/AirDevice.cs copy's PC
 		Android = 21,
 		iOS = 22,
 		Windows = 23,
