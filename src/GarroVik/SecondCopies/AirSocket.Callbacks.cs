@@ -15,7 +15,7 @@ namespace GarroVik
     {
         public void LinkWan(AirDevice dev, string fromModule)
         {
-            if (mUser == null || dev == null || !(dev.IsAlive))
+            if (m_bizUser == null || dev == null || !(dev.IsAlive))
             {
                 Log.Information("LinkWan {fromModule}.", fromModule);
                 return;
@@ -245,7 +245,7 @@ namespace GarroVik
                 // to SocketState.
                 if (value)
                 {
-                    _pushConnectState = AirPushConnectState.NotConnected;
+                    m_pushConnectState = AirPushConnectState.NotConnected;
                     SocketState = GarroVikStateEnum.Knockout;
                 }
             }
@@ -347,7 +347,7 @@ namespace GarroVik
                 String mKey = AirHelper.GetEncryptString(json.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_Business_Key);
 
                 String messageforusergetdevicesurl = String.Format(url, mKey.ToUpper());
-                ExecuteResult poRt = WebHelper.Shares.GetString(messageforusergetdevicesurl, mSessionToken, LAN_DATA_TIMEOUT, mode);
+                ExecuteResult poRt = WebHelper.Shares.GetString(messageforusergetdevicesurl, m_sessionToken, LAN_DATA_TIMEOUT, mode);
                 Log.Debug("GetNormalDevices {fromModule},rt:{Code}", fromModule, poRt.Code);
                 if (poRt.NoError)
                 {
@@ -406,7 +406,7 @@ namespace GarroVik
                     // Each request asks for at most 2000 devices, starting at offset i. The next
                     // offset comes from the server's pagination data.
                     url = string.Format(AirSetting.UrlGetDevices, i, 2000);
-                    ExecuteResult poRt = WebHelper.Shares.GetString(url, mSessionToken, LAN_DATA_TIMEOUT, mode);
+                    ExecuteResult poRt = WebHelper.Shares.GetString(url, m_sessionToken, LAN_DATA_TIMEOUT, mode);
                     if (!poRt.NoError)
                     {
                         break;
@@ -515,11 +515,11 @@ namespace GarroVik
                     {
                         // The state channel is reconnected only after the first load has
                         // completed, and only for automatic updates.
-                        if (mUser.HasLoadDevices == true && autoUpdate)
+                        if (m_bizUser.HasLoadDevices == true && autoUpdate)
                         {
                             connectWSSDeviceStateResultChannel(devices, isBiz);
                         }
-                        mUser.DeviceGroups = GetUserDeviceGroups(isBiz);
+                        m_bizUser.DeviceGroups = GetUserDeviceGroups(isBiz);
 
                         // Groups are refreshed before the device list is swapped in.
                         BizDevices = devices;
@@ -580,7 +580,7 @@ namespace GarroVik
                     {
                         BizDeviceGroups = newGs;
                         BizDevices = devices;
-                        if (mUser != null && mUser.UpdateDevicesTimer == null)
+                        if (m_bizUser != null && m_bizUser.UpdateDevicesTimer == null)
                         {
                             // Starts the periodic refresh once, after the first successful brief
                             // load, only when no timer exists yet.
@@ -630,11 +630,11 @@ namespace GarroVik
             {
                 if (isBiz)
                 {
-                    if (mUser != null && mUser.UpdateDevicesTimer == null)
+                    if (m_bizUser != null && m_bizUser.UpdateDevicesTimer == null)
                     {
                         // The first refresh fires after timer seconds, then every timer minutes.
                         // With the default 10, that is 10 s, then every 10 min.
-                        mUser.UpdateDevicesTimer = new Timer(state => getDevicesFromType(state as string, null, true, isBiz), fromModule + "&StartUpdateTimer", TimeSpan.FromSeconds(timer), TimeSpan.FromMinutes(timer));
+                        m_bizUser.UpdateDevicesTimer = new Timer(state => getDevicesFromType(state as string, null, true, isBiz), fromModule + "&StartUpdateTimer", TimeSpan.FromSeconds(timer), TimeSpan.FromMinutes(timer));
 
                         try
                         {
@@ -679,7 +679,7 @@ namespace GarroVik
         public void SetAirMirrorDeactivated()
         {
             // Biz
-            if (mUser != null)
+            if (m_bizUser != null)
             {
                 // This only reads the business list; remote-support devices are not deactivated.
                 List<AirDevice> objs = BizDevices.Where((aa) =>
@@ -706,9 +706,9 @@ namespace GarroVik
             get
             {
                 int count = 0;
-                if (mUser != null && mUser.Devices != null)
+                if (m_bizUser != null && m_bizUser.Devices != null)
                 {
-                    count = mUser.Devices.Count;
+                    count = m_bizUser.Devices.Count;
                 }
                 return count;
             }
@@ -735,17 +735,17 @@ namespace GarroVik
         {
             get
             {
-                if (mUser != null && mUser.DeviceGroups != null)
+                if (m_bizUser != null && m_bizUser.DeviceGroups != null)
                 {
-                    return mUser.DeviceGroups;
+                    return m_bizUser.DeviceGroups;
                 }
                 return null;
             }
             set
             {
-                if (mUser != null)
+                if (m_bizUser != null)
                 {
-                    mUser.DeviceGroups = value;
+                    m_bizUser.DeviceGroups = value;
                 }
             }
         }
@@ -786,16 +786,16 @@ namespace GarroVik
                 string session = "";
                 // The token is captured before Close so it can still be reported after the
                 // connection is closed.
-                string token = mDeviceID;
+                string token = m_deviceName;
 
-                _pushConnectState = AirPushConnectState.NotConnected;
+                m_pushConnectState = AirPushConnectState.NotConnected;
                 // Logout is announced before any teardown, while the devices and user are still in
                 // place.
                 OnCallBack(AirMsgType.Logout);
-                if (mUser != null)
+                if (m_bizUser != null)
                 {
                     accountid = AccountID;
-                    session = mUser.SessionToken;
+                    session = m_bizUser.SessionToken;
                     hwid = AirConfig.Shares.MainToken.Token;
                 }
 

@@ -291,15 +291,15 @@ namespace GarroVik
                 AirConfig.Shares.MainToken = TokenManager.Biz.IsValid ? TokenManager.Biz : TokenManager.RS;
                 BizUser = signIn.BizUser;
                 RSUser = signIn.RSUser;
-                mSessionToken = BizUser.SessionToken;
-                mDeviceID = BizUser.DeviceID;
-                mUniqueId = BizUser.Unique_Id;
+                m_sessionToken = BizUser.SessionToken;
+                m_deviceName = BizUser.DeviceID;
+                m_uuidDeviceName = BizUser.Unique_Id;
                 // A login without a session token is treated as failed even after all earlier
                 // checks pass.
-                if (mSessionToken.IsEmpty())
+                if (m_sessionToken.IsEmpty())
                 {
                     Log.Information("sessionToken is empty");
-                    OnMsgCallBack(AirErrorCode.GetSession, "session is empty", mSessionToken);
+                    OnMsgCallBack(AirErrorCode.GetSession, "session is empty", m_sessionToken);
                     return;
                 }
                 // Connected is set before the success message so handlers see the new state.
@@ -582,10 +582,10 @@ namespace GarroVik
                 userinfo.Add(CommonKeys.user_id, task.Pid);
                 userinfo.Add(CommonKeys.device_type, CommonKeys.mac);//电脑端定为mac，不区分具体系统
                 userinfo.Add(CommonKeys.content, task.Body);
-                userinfo.Add(CommonKeys.accountid, mUser.AccountId);
+                userinfo.Add(CommonKeys.accountid, m_bizUser.AccountId);
                 userinfo.Add(CommonKeys.biz_devicetype, AirHelper.Biz_Device_Type);
                 userinfo.Add(CommonKeys.transfer_from, (int)task.TransferFrom);
-                userinfo.Add(CommonKeys.nickname, mUser.NickName);
+                userinfo.Add(CommonKeys.nickname, m_bizUser.NickName);
 
                 JObject extraInfo = new JObject();
                 extraInfo.Add(CommonKeys.type, CommonKeys.text_start);

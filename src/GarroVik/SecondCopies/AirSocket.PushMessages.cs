@@ -30,13 +30,13 @@ namespace GarroVik
                                 // Device events are dropped until the device list has loaded,
                                 // because the handlers look devices up in that list. Events that
                                 // arrive earlier are not queued.
-                                if (mUser.HasLoadDevices != true) break;
+                                if (m_bizUser.HasLoadDevices != true) break;
                                 OnCallBack(AirMsgType.Update_Biz_Device_Info, raw.GetObject(AirmessageKeys.PData), _MsgResponseSuccess);
                                 break;
                             }
                         case AirEvent.deviceInfo:
                             {
-                                if (mUser.HasLoadDevices != true) break;
+                                if (m_bizUser.HasLoadDevices != true) break;
                                 OnCallBack(AirMsgType.Device_Update_Info, raw, _MsgResponseSuccess);
                                 break;
                             }
@@ -107,7 +107,7 @@ namespace GarroVik
                             }
                         case AirEvent.livelayoutStart:
                             {
-                                if (mUser.HasLoadDevices == true)
+                                if (m_bizUser.HasLoadDevices == true)
                                 {
                                     JsonArray deviceIds = raw.GetArray(CommonKeys.DeviceIds);
                                     // Start notifications are raised inline with the sharing flag
@@ -118,7 +118,7 @@ namespace GarroVik
                                 break;
                             }
                         case AirEvent.livelayoutStop:
-                            if (mUser.HasLoadDevices == true)
+                            if (m_bizUser.HasLoadDevices == true)
                             {
                                 JsonArray deviceIds = raw.GetArray(CommonKeys.DeviceIds);
                                 // The stop handling is queued on the shared zone-change thread
@@ -145,7 +145,7 @@ namespace GarroVik
                             else Console.WriteLine("用户还未加载拥有的设备,socket消息被丢弃!");
                             break;
                         case AirEvent.livelayoutStop01:
-                            if (mUser.HasLoadDevices == true)
+                            if (m_bizUser.HasLoadDevices == true)
                             {
                                 JsonArray deviceIds = raw.GetArray(CommonKeys.DeviceIds);
                                 // Unlike livelayoutStop, this variant runs without a try/catch, so

@@ -50,9 +50,9 @@ namespace GarroVik
             try
             {
                 StopPushCheckTimer();
-                if (_pushConnectState != AirPushConnectState.Connecting &&
-                    _pushConnectState != AirPushConnectState.ReConnecting &&
-                    _pushConnectState == AirPushConnectState.Connected &&
+                if (m_pushConnectState != AirPushConnectState.Connecting &&
+                    m_pushConnectState != AirPushConnectState.ReConnecting &&
+                    m_pushConnectState == AirPushConnectState.Connected &&
                     !PushHeartBeatMgr.Shares.HasStarted)
                 {
                     RestartPushOnNoResponse();
@@ -101,7 +101,7 @@ namespace GarroVik
                 {
                     string accountKey = GetAcctKey();
                     string token = GetAcctKeyHash();
-                    string enMessage = string.Format(Common.TCPSocket_Token, accountKey.Length, accountKey, token.Length, token, mSessionToken.Length, mSessionToken, AirCommon.GetMacAddress().Length, AirCommon.GetMacAddress());
+                    string enMessage = string.Format(Common.TCPSocket_Token, accountKey.Length, accountKey, token.Length, token, m_sessionToken.Length, m_sessionToken, AirCommon.GetMacAddress().Length, AirCommon.GetMacAddress());
                     _pushSocket?.Send(enMessage);
                 }
             }
@@ -137,9 +137,9 @@ namespace GarroVik
                 Utility.WaitSeconds(2, null);
                 StopPush("on_web_socket_closed");
                 AirWatch.StopWait("show_connecting");
-                if (_pushConnectState == AirPushConnectState.Connecting || _pushConnectState == AirPushConnectState.ReConnecting)
+                if (m_pushConnectState == AirPushConnectState.Connecting || m_pushConnectState == AirPushConnectState.ReConnecting)
                     OnCallBack(AirMsgType.WebSocketListenFail);
-                else if (_pushConnectState == AirPushConnectState.Connected)
+                else if (m_pushConnectState == AirPushConnectState.Connected)
                     RestartPushServer("on_web_socket_closed");
             }
             catch (Exception ex)
@@ -156,12 +156,12 @@ namespace GarroVik
             {
                 UseUrlPushBack = !SCNetworkReachability.Shares.NetworkIsConnected;
                 StopPushCheckTimer();
-                Log.Information("on_ws_error: state: {0} ErrorEventArgs: {1} NetworkIsConnected: {2}", _pushConnectState, e.ToString(), SCNetworkReachability.Shares.NetworkIsConnected);
+                Log.Information("on_ws_error: state: {0} ErrorEventArgs: {1} NetworkIsConnected: {2}", m_pushConnectState, e.ToString(), SCNetworkReachability.Shares.NetworkIsConnected);
                 StopPush("on_ws_error");
                 AirWatch.StopWait("show_connecting");
-                if (_pushConnectState == AirPushConnectState.Connecting || _pushConnectState == AirPushConnectState.ReConnecting)
+                if (m_pushConnectState == AirPushConnectState.Connecting || m_pushConnectState == AirPushConnectState.ReConnecting)
                     Handle_Connect_Fail_Message(AirErrorCode.ConnectPushSocket, e.Exception.ToString(), string.Empty);
-                else if (_pushConnectState == AirPushConnectState.Connected)
+                else if (m_pushConnectState == AirPushConnectState.Connected)
                     RestartPushServer("on_ws_error");
             }
             catch (Exception ex)
@@ -194,7 +194,7 @@ namespace GarroVik
 
         public string GetAcctKey()
         {
-            return AirHelper.GetPCPushKey(mUser?.AccountId ?? "");
+            return AirHelper.GetPCPushKey(m_bizUser?.AccountId ?? "");
         }
 
         private string GetAcctKeyHash()

@@ -28,7 +28,7 @@ namespace GarroVik
                 // taken from either the business or the RS session.
                 string urlGetBizDevicesInfo = isBiz ? AirSetting.UrlGetBizDevicesInfo : AirRSUrls.UrlGetRSDeviceInfo;
                 string modeType = isBiz ? TokenManager.Biz.Mode_Type : TokenManager.RS.Mode_Type;
-                string accountId = isBiz ? mUser.AccountId : m_rsUser.AccountId;
+                string accountId = isBiz ? m_bizUser.AccountId : m_rsUser.AccountId;
 			
                 JArray deviceIds = new JArray();
                 foreach (var device in devices) {
@@ -58,7 +58,7 @@ namespace GarroVik
                 // null result on failure.
                 string urlGetBizDevicesInfo = isBiz ? AirSetting.UrlGetBizDevicesInfo : AirRSUrls.UrlGetRSDeviceInfo;
                 string modeType = isBiz ? TokenManager.Biz.Mode_Type : TokenManager.RS.Mode_Type;
-                string accountId = isBiz ? mUser.AccountId : m_rsUser.AccountId;
+                string accountId = isBiz ? m_bizUser.AccountId : m_rsUser.AccountId;
 
                 JArray deviceIds = new JArray();
                 deviceIds.Add(deviceId);
@@ -81,7 +81,7 @@ namespace GarroVik
         {
             // Runs only for GarroVik team accounts, either on the task's device or on the main
             // account. A task without a device is ignored.
-            if (task.Device == null || (task.Device.AccountType != AirAccountType.GarroVikTeam && mUser.AccountType != AirAccountType.GarroVikTeam))
+            if (task.Device == null || (task.Device.AccountType != AirAccountType.GarroVikTeam && m_bizUser.AccountType != AirAccountType.GarroVikTeam))
                 return;
             // The push runs on a managed thread keyed by the task pid, so the caller is not
             // blocked by the network round trips.
@@ -111,7 +111,7 @@ namespace GarroVik
                 {CommonKeys.fullname, Common.GetComputerName ()},
                 {CommonKeys.ip, Common.GetIPAddress ()},
                 {CommonKeys.port, AirFileServer.FILE_SERVER_PORT},
-                {CommonKeys.accountid, mUser.AccountId },
+                {CommonKeys.accountid, m_bizUser.AccountId },
             };
             var body = new JObject(){
                 {CommonKeys.pid, AirCommon.CreatePid ()},
@@ -139,16 +139,16 @@ namespace GarroVik
         {
             // The sender id defaults to this desktop's id and is replaced by the target device's
             // id when a device is given.
-            var fromId = mDeviceID;
+            var fromId = m_deviceName;
             if (dev != null) {
                 fromId = dev.DeviceID;
             }
-            string pushKey = AirHelper.GetDevicePushKey(dev, mDeviceID);
+            string pushKey = AirHelper.GetDevicePushKey(dev, m_deviceName);
             string accountKey = GetAcctKey();
             string urlPart1, urlPart2;
-            string urlPost = string.Format(AirSetting.UrlPost(mUser.AccountId, out urlPart1, out urlPart2), fromId);
+            string urlPost = string.Format(AirSetting.UrlPost(m_bizUser.AccountId, out urlPart1, out urlPart2), fromId);
 
-            var url = string.Format(AirSetting.UrlPushToDevice, urlPost, WebHelper.Shares.UrlEncode(pushKey), getPubToken(pushKey), pushFrom, AirSetting.Device_Type, ((int)HtEncryptionType.Encryption).ToString(), intExpire, mSessionToken, (dev != null ? dev.PubKeyMd5 : ""), WebHelper.Shares.UrlEncode(accountKey));
+            var url = string.Format(AirSetting.UrlPushToDevice, urlPost, WebHelper.Shares.UrlEncode(pushKey), getPubToken(pushKey), pushFrom, AirSetting.Device_Type, ((int)HtEncryptionType.Encryption).ToString(), intExpire, m_sessionToken, (dev != null ? dev.PubKeyMd5 : ""), WebHelper.Shares.UrlEncode(accountKey));
             // The GCM and Apns cases read ids from dev, so they need a non-null device.
             switch (ty)
             {
@@ -225,7 +225,7 @@ namespace GarroVik
                         AirDataCollector.Shares.AddSendMsgPushStat(body, origialBody, AirPushState.SendFailed, ret_content, ret_code, gcmId);
                         // Errcode 65538 means the session was kicked out elsewhere. Retrying
                         // cannot help, so the knockout callback runs and the push is abandoned.
-                        if (ret_code == TOKEN_OVERDUE) {
+                        if (ret_code == 65538) {
                             OnCallbackForKnockout (null);
                             return false;
                         }
@@ -242,7 +242,7 @@ namespace GarroVik
                     }
                     // The last retry may have returned 65538 without going round the loop again,
                     // so the knockout check is repeated here.
-                    if (ret_code == TOKEN_OVERDUE) 
+                    if (ret_code == 65538) 
                     {
                         OnCallbackForKnockout (null);
                         return false;
@@ -288,7 +288,7 @@ namespace GarroVik
                 var root = new JObject{
                     {CommonKeys.accountid, AccountID},
                     {CommonKeys.from, AirCommon.WHERE_PC},
-                    {CommonKeys.deviceid, mDeviceID},
+                    {CommonKeys.deviceid, m_deviceName},
                     {CommonKeys.ptype, pushType},
                     {CommonKeys.ver, Common.GetSoftVersion (true)},
                     {CommonKeys.bid, DateTimeHelper.CurrentUnixMilliseconds.ToString ()},
@@ -308,7 +308,7 @@ namespace GarroVik
         {
             var root = new JObject{
                 {CommonKeys.from, AirCommon.WHERE_PC},
-                {CommonKeys.accountid, mUser.AccountId },
+                {CommonKeys.accountid, m_bizUser.AccountId },
                 {CommonKeys.ptype, pushType},
                 {CommonKeys.ver, Common.GetSoftVersion (true)},
                 {CommonKeys.bid, DateTimeHelper.CurrentUnixMilliseconds},
@@ -350,7 +350,7 @@ namespace GarroVik
             // One request plus up to two retries, so three GETs in total. Errcode 65538 triggers the
             // knockout callback and stops at once without retrying.
             while (!IsApiReturnSucc(content, out errcode, "ServerPostMsgToDev()") && attempts < 3) {
-                if (errcode == TOKEN_OVERDUE) {
+                if (errcode == 65538) {
                     OnCallbackForKnockout (null);
                     return false;
                 }
@@ -368,7 +368,7 @@ namespace GarroVik
             return IsApiReturnSucc(content, out errcode, order);
         }
 
-        bool IsApiReturnSucc(string content, out int outERRNO, string order)
+        bool IsApiReturnSucc(string content, out int errcode, string order)
         {
             bool ret = false;
             errcode = -1;
@@ -431,14 +431,14 @@ namespace GarroVik
         public bool SendWakeupCmd(AirDevice dev, int intExpire, string fromWhere = "")
         {
             // With no main account the wake-up is skipped and reported as success.
-            if (mUser == null)
+            if (m_bizUser == null)
                 return true;
             Log.Debug("SendHeartBeatCmd, {0}, from:{1}", dev.Info, fromWhere);
             string strPID = string.Format(AirSetting.UrlCreatePid, AirCommon.CreatePid());
             var root = new JObject{
                 {CommonKeys.action, 1},
                 {CommonKeys.pid, strPID},
-                {CommonKeys.deviceid, mDeviceID},
+                {CommonKeys.deviceid, m_deviceName},
             };
             // The wake-up is sent unencrypted through the GCM path, so the device's GCM and FCM
             // ids are added to the URL.
@@ -454,12 +454,12 @@ namespace GarroVik
         {
             // The ping counts as sent when either the wake-up or the push_ping2 message succeeds.
             bool ret = SendWakeupCmd(dev, intExpire, "pushping");
-            if (mUser != null) {
+            if (m_bizUser != null) {
                 string cmd = "push_ping2";
                 JObject body = new JObject {
                     {CommonKeys.type, cmd },
                     {CommonKeys.sltime, DateTimeHelper.CurrentUnixSeconds },
-                    {CommonKeys.accountid, mUser.AccountId },
+                    {CommonKeys.accountid, m_bizUser.AccountId },
                     {CommonKeys.pkey, AirEncryption.Shares.PublicKey },
                 };
                 ret |= MsgPushNoPrivate(dev, body, CommonKeys.trans_msg, false);
@@ -477,7 +477,7 @@ namespace GarroVik
         public bool SendClipboardToPhone(string strContent)
         {
             // With no main account there is nothing to send to, and this is reported as success.
-            if (mUser == null)
+            if (m_bizUser == null)
                 return true;
 
             bool isSendByWebSocket = false;
@@ -517,7 +517,7 @@ namespace GarroVik
                 };
                 // The server fallback pushes to the whole account, and its body is encrypted
                 // inside MsgPushToSvr.
-                isSendByWebSocket = MsgPushToSvr(mUser.AccountId, body, CommonKeys.biz_push_clip, 0, AirConfig.Shares.MainToken.Token, "");
+                isSendByWebSocket = MsgPushToSvr(m_bizUser.AccountId, body, CommonKeys.biz_push_clip, 0, AirConfig.Shares.MainToken.Token, "");
             }
             return isSendByWebSocket;
         }

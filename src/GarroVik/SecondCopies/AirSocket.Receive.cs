@@ -525,7 +525,7 @@ namespace GarroVik
                             break;
                         case "flow":
                             //AirUser will handle the convert
-                            mUser?.ConvertDataFlow(dict);
+                            m_bizUser?.ConvertDataFlow(dict);
                             break;
                         default:
                             Log.Information($"RecvDeviceNotify Other: action = {action}");

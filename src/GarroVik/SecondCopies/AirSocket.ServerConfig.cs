@@ -92,7 +92,7 @@ namespace GarroVik
 					var data = jsonObj.GetObject(CommonKeys.data);
 					if (data != null)
 					{
-						mUser?.Parse(data);
+						m_bizUser?.Parse(data);
 						OnCallBack(AirMsgType.UserAuthorizeChanged, null, true);
 					}
 
@@ -112,7 +112,7 @@ namespace GarroVik
 			bool isBiz = Convert.ToBoolean(objIsBiz);
 
 			// With no user object, an empty id is put into the URL rather than failing.
-			string UserId = (isBiz ? mUser?.AccountId : m_rsUser?.AccountId) ?? "";
+			string UserId = (isBiz ? m_bizUser?.AccountId : m_rsUser?.AccountId) ?? "";
 			string url = string.Format(isBiz ? AirSetting.UrlGetUserAuthinfo : AirRSUrls.UrlGetRSUserAuthinfo, UserId);
 			string mode_type = isBiz ? TokenManager.Biz.Mode_Type : TokenManager.RS.Mode_Type;
 			var execResult = WebHelper.Shares.GetString(url, LAN_DATA_TIMEOUT, true, "", 1, true, "", true, false, mode_type, false, "", 0L, true);
@@ -138,7 +138,7 @@ namespace GarroVik
 					{
 						if (isBiz)
 						{
-							mUser?.ParseFeatures(data);
+							m_bizUser?.ParseFeatures(data);
 						}
 						else
 						{
@@ -171,7 +171,7 @@ namespace GarroVik
 				{
 					string url = isBiz ? AirSetting.UrlBusinessSetting : AirRSUrls.UrlRSSetting;
 					string token = isBiz ? AirConfig.Shares.MainToken.Token : TokenManager.RS.Token;
-					string UserId = (isBiz ? mUser?.AccountId : m_rsUser?.AccountId) ?? "";
+					string UserId = (isBiz ? m_bizUser?.AccountId : m_rsUser?.AccountId) ?? "";
 					string mode_type = isBiz ? TokenManager.Biz.Mode_Type : TokenManager.RS.Mode_Type;
 					string deviceId = "zujc1K2SavBflXVrhFBm0cH7XwcEntcJdfuYuNYu7mfRName";
 					string iurl = string.Format(url, token, UserId, deviceId);
@@ -349,21 +349,21 @@ namespace GarroVik
 
 		public void RestartPushServer(string fromModule)
 		{
-			Log.Debug("RestartPushServer start", _pushConnectState, fromModule);
+			Log.Debug("RestartPushServer start", m_pushConnectState, fromModule);
 			// Only one restart thread runs at a time. A restart already in progress is aborted
 			// before a new one is queued.
-			if (_pushConnectState == AirPushConnectState.ReConnecting)
+			if (m_pushConnectState == AirPushConnectState.ReConnecting)
 			{
 				ThreadManager.Shares.Abort(Threads.ListenReStart, "");
 			}
 
 			// State is set before the thread is added, so a second call made before the thread
 			// starts still sees ReConnecting and aborts it.
-			_pushConnectState = AirPushConnectState.ReConnecting;
+			m_pushConnectState = AirPushConnectState.ReConnecting;
 			_isFromReconnect = true;
 			ThreadManager.Shares.Add(Threads.ListenReStart, () =>
 			{
-				string appId = mUser?.AccountId ?? "";
+				string appId = m_bizUser?.AccountId ?? "";
 				StartPushServer(true, appId, UseUrlPushBack, true, "RestartPushRealy", fromModule);
 			});
 		}
@@ -377,11 +377,11 @@ namespace GarroVik
 				// Loop exits only on Connected, or when there is no user, the socket is not
 				// connected, or the state has been set back to NotConnected elsewhere. An abort or
 				// exception also ends it through the handlers below.
-				while (_pushConnectState != AirPushConnectState.Connected)
+				while (m_pushConnectState != AirPushConnectState.Connected)
 				{
-					if (mUser == null || IsConnected == false || _pushConnectState == AirPushConnectState.NotConnected)
+					if (m_bizUser == null || IsConnected == false || m_pushConnectState == AirPushConnectState.NotConnected)
 					{
-						Log.Information("ReTryStartPush StopFlg", mUser == null ? "mAirUser=null" : "mAirUser.Xx", IsConnected);
+						Log.Information("ReTryStartPush StopFlg", m_bizUser == null ? "mAirUser=null" : "mAirUser.Xx", IsConnected);
 						break;
 					}
 
@@ -412,7 +412,7 @@ namespace GarroVik
 
 					Log.Debug("ReTryStartPush doing", mCurrentRetryCount, sleepSecond, SCNetworkReachability.Shares.IsNetworkConnected);
 
-					string appId = mUser?.AccountId ?? "";
+					string appId = m_bizUser?.AccountId ?? "";
 
 					if (SCNetworkReachability.Shares.IsNetworkConnected)
 					{
@@ -424,7 +424,7 @@ namespace GarroVik
 						// milliseconds, before the state is read back and logged.
 						AirWatch.StartWait((_pushConfig.ConnectingTimeout * 1000), "ReTryStartPush");
 
-						Log.Debug("ReTryStartPush result", _pushConnectState);
+						Log.Debug("ReTryStartPush result", m_pushConnectState);
 
 						// Equality, not greater-or-equal, so the warning and the collected event
 						// fire once per run of failures, on the BatchRetryCount-th counted
@@ -468,10 +468,10 @@ namespace GarroVik
 
 			// Reached after any exit, including an abort. Anything short of Connected is turned
 			// into NotConnected and reported once as WebSocketListenFail.
-			if (_pushConnectState != AirPushConnectState.Connected)
+			if (m_pushConnectState != AirPushConnectState.Connected)
 			{
 				Log.Information("ReTryStartPush connect_to_fail");
-				_pushConnectState = AirPushConnectState.NotConnected;
+				m_pushConnectState = AirPushConnectState.NotConnected;
 				OnCallBack(AirMsgType.WebSocketListenFail);
 			}
 		}
@@ -483,7 +483,7 @@ namespace GarroVik
 		{
 			get
 			{
-				return _pushConnectState == AirPushConnectState.Connected;
+				return m_pushConnectState == AirPushConnectState.Connected;
 			}
 		}
 
@@ -563,7 +563,7 @@ namespace GarroVik
 		/// </summary>
 		public void PushPCInfo()
 		{
-			if (mUser == null)
+			if (m_bizUser == null)
 			{
 				return;
 			}
@@ -575,18 +575,18 @@ namespace GarroVik
 				pcinfo.Add("pcn", Common.GetComputerName());
 				pcinfo.Add("ip", Common.GetIPAddress());
 				pcinfo.Add("port", AirFileServer.FILE_SERVER_PORT);
-				pcinfo.Add(CommonKeys.AccountId, mUser?.AccountId ?? "");
+				pcinfo.Add(CommonKeys.AccountId, m_bizUser?.AccountId ?? "");
 				Newtonsoft.Json.Linq.JObject jObj = new Newtonsoft.Json.Linq.JObject();
 				jObj.Add("lg", AirCommon.CreatePid());
 				jObj.Add("sn", cmd);
 				jObj.Add("data", pcinfo);
-				string pcInfoUrl = string.Format(AirSetting.UrlPushToDevice, AirSetting.UrlPostNoPrivate(mUser?.AccountId ?? ""), AirConfig.Shares.AppType, mUser.AccountId, CommonKeys.act, WebHelper.Shares.UrlEncode(jObj.ToString()), "ms", GetMessageSign(mUser?.AccountId ?? ""));
+				string pcInfoUrl = string.Format(AirSetting.UrlPushToDevice, AirSetting.UrlPostNoPrivate(m_bizUser?.AccountId ?? ""), AirConfig.Shares.AppType, m_bizUser.AccountId, CommonKeys.act, WebHelper.Shares.UrlEncode(jObj.ToString()), "ms", GetMessageSign(m_bizUser?.AccountId ?? ""));
 				pcInfoUrl = WebHelper.Shares.AppendBasicInfoToUrl(pcInfoUrl, true, true);
-				WebHelper.Shares.GetString(pcInfoUrl, mSessionToken);
+				WebHelper.Shares.GetString(pcInfoUrl, m_sessionToken);
 
-				string updatePcInfoUrl = string.Format(AirSetting.UrlUpdatePC, mDeviceID, AirCommon.GetMacAddress(), Common.GetIPAddress(), AirFileServer.FILE_SERVER_PORT);
+				string updatePcInfoUrl = string.Format(AirSetting.UrlUpdatePC, m_deviceName, AirCommon.GetMacAddress(), Common.GetIPAddress(), AirFileServer.FILE_SERVER_PORT);
 				updatePcInfoUrl = WebHelper.Shares.AppendBasicInfoToUrl(updatePcInfoUrl, true, true);
-				WebHelper.Shares.GetString(updatePcInfoUrl, mSessionToken);
+				WebHelper.Shares.GetString(updatePcInfoUrl, m_sessionToken);
 			}
 			catch (Exception ex)
 			{
@@ -605,7 +605,7 @@ namespace GarroVik
 			try
 			{
 				var request = new Newtonsoft.Json.Linq.JObject();
-				request.Add("myId", mUser?.AccountId ?? "");
+				request.Add("myId", m_bizUser?.AccountId ?? "");
 				request.Add("fId", fId);
 				request.Add("fMail", fMail);
 				request.Add("dk", Biz_DeviceID);
@@ -665,7 +665,7 @@ namespace GarroVik
 			try
 			{
 				var request = new Newtonsoft.Json.Linq.JObject();
-				request.Add("myId", mUser?.AccountId ?? "");
+				request.Add("myId", m_bizUser?.AccountId ?? "");
 				request.Add("fId", fId);
 				request.Add("cf", operation);
 				request.Add("dk", Biz_DeviceID);

@@ -735,7 +735,7 @@ namespace GarroVik
 					case TaskStatusEnum.NotPermissions:
 						// SocketFailed and LengthLimit keep the action in the collection so it can
 						// be retried, and keep their slot until Continue or SetFail releases it;
-						// for Nearby transfers without task space problem they are reported as
+						// for Nearby transfers without a space problem they are reported as
 						// Failed instead, which releases the slot here as Failed does.
 						switch (task.Status)
 						{
@@ -753,7 +753,7 @@ namespace GarroVik
 								// the other terminal states drop the action.
 								if (task.Status != TaskStatusEnum.Failed && task.Status != TaskStatusEnum.NotPermissions)
 									actionCollection.RemoveWithKey(task.Identify);
-								// Only tasks marked busy by the scheduler held task slot, so only
+								// Only tasks marked busy by the scheduler held a slot, so only
 								// they release one; this keeps TaskCount matching the increments
 								// in OnScheduleTimerElapsed.
 								if (task.IsBusy)
@@ -795,7 +795,7 @@ namespace GarroVik
 					handler(task, actionCollection);
 				actionCollection.Refresh();
 			}
-			// When task cancel leaves no waiting tasks for the device, the running count is forced to
+			// When a cancel leaves no waiting tasks for the device, the running count is forced to
 			// zero to absorb any drift from missed decrements.
 			if (task.Status == TaskStatusEnum.Cancel && task.Device != null && !this.HasWaitTask(task.Device.DeviceID))
 				task.Device.TaskCount = 0;
@@ -817,7 +817,7 @@ namespace GarroVik
 		{
 			if (task.Status == TaskStatusEnum.Completed || task.Status == TaskStatusEnum.Deleted)
 				this.RemoveReceiveTask(task.Identify);
-			// The handler is copied to task local first so task concurrent unsubscribe between the null
+			// The handler is copied to a local first so a concurrent unsubscribe between the null
 			// check and the call cannot null it.
 			TaskActionDelegate handler = this.taskUpdateHandler;
 			if (handler == null)
