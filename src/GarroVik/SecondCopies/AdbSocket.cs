@@ -459,8 +459,8 @@ catch(Exception ex) {
 						string[] values = arr.Split (new string[]{" "}, StringSplitOptions.RemoveEmptyEntries);
 						if (values.Length >= 3) {
 							string devid = values [0];
-							int value0 = Common.GetInteger (values [1].Replace ("tcp", ""));
-							int value1 = Common.GetInteger (values [2].Replace ("tcp", ""));
+							int value0 = Common.GetInteger (values [1].Replace ("tcp:", ""));
+							int value1 = Common.GetInteger (values [2].Replace ("tcp:", ""));
 							string key = string.Format ("{0}_{1}", devid, value1);
 							dicPorts [key] = value0;
 							// Matches the device by substring on the whole line, so a device ID
