@@ -548,8 +548,8 @@ namespace GarroVik
                 
 				while (true)
 				{
-					// Returns null on an empty queue, which ends the thread. SendMessage starts a
-					// new thread the next time it sees no live one.
+					// Returns null on an empty queue, which ends the thread and clears mThreadSend
+					// under the lock, so the next SendMessage starts a new thread.
 					var para = GetMsg(null) as object[];
 					if (para == null || para.Length < 3) 
 					{
@@ -631,6 +631,10 @@ namespace GarroVik
 				{
 					val = mQueueSend.Dequeue();
 				}
+				else
+				{
+					mThreadSend = null;
+				}
 			}
 			return val;
 		}
@@ -640,14 +644,17 @@ namespace GarroVik
 			GetMsg(new object[] { deviceID, cmdKey, msgContent });
 			// A single sender thread drains the queue; the message is queued first so a running
 			// thread picks it up.
-			if (Utility.CheckThreadIsAlive(mThreadSend))
+			lock (mLockerSend)
 			{
-				return;
+				if (Utility.CheckThreadIsAlive(mThreadSend))
+				{
+					return;
+				}
+				//Thread 发送数据
+				mThreadSend = new Thread(OnThreadSend);
+				mThreadSend.IsBackground = true;
+				mThreadSend.Start();
 			}
-            //Thread 发送数据
-            mThreadSend = new Thread(OnThreadSend);
-			mThreadSend.IsBackground = true;
-			mThreadSend.Start();
 		}
 
 		public static void SendHeartBeat(string pid, string deviceID)

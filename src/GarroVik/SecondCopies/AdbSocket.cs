@@ -490,15 +490,18 @@ catch(Exception ex) {
         public static void SendMessage(string deviceID, string cmdKey, string msgContent)
 		{
 			msg_queue_invoke(new object[]{deviceID, cmdKey, msgContent });
-			if (!Utility.CheckThreadIsAlive (msg_thread)) {
-				msg_thread = new Thread (new ParameterizedThreadStart (msg_queue_process));
-				msg_thread.IsBackground = true;
-				msg_thread.Start ();
+			lock (msg_lock) {
+				if (!Utility.CheckThreadIsAlive (msg_thread)) {
+					msg_thread = new Thread (new ParameterizedThreadStart (msg_queue_process));
+					msg_thread.IsBackground = true;
+					msg_thread.Start ();
+				}
 			}
 		}
 		/// <summary>
 		/// Serves as both operations under one lock: a null value dequeues an item (null if the
-		/// queue is empty), and a non-null value enqueues it.
+		/// queue is empty, which also clears msg_thread so the next SendMessage starts a sender),
+		/// and a non-null value enqueues it.
 		/// </summary>
 		static object msg_queue_invoke(object value)
 		{
@@ -507,6 +510,8 @@ catch(Exception ex) {
 				if (value == null) {
 					if (msg_queue.Count > 0) {
 						item = msg_queue.Dequeue ();
+					} else {
+						msg_thread = null;
 					}
 				} else {
 					msg_queue.Enqueue (value);
