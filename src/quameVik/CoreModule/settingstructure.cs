@@ -288,7 +288,7 @@ namespace quameVik.CoreModule
 
             // Only the exact modifier combinations listed are matched, and each is shown with a
             // Mac-style label. For example, Shift+Ctrl is shown as "Cmd+" and Alt+Shift as
-            // "Opt+Shift+". Any other combination leaves the text empty.
+            // "Opt+Shift+". Any other combination adds no prefix.
             if (e.Modifiers != Keys.None)
             {
                 switch (e.Modifiers)
@@ -337,6 +337,7 @@ namespace quameVik.CoreModule
                 if (e.KeyCode != Keys.None && e.KeyCode != Keys.ControlKey && e.KeyCode != Keys.Menu && e.KeyCode != Keys.ShiftKey)
                 {
                     keyValue += (int)e.KeyCode;
+                    returnvalue += GetKeyString(e.KeyCode);
                 }
             }
             else if (e.KeyCode == Keys.Delete || e.KeyCode == Keys.Back)
@@ -355,7 +356,7 @@ namespace quameVik.CoreModule
             }
 
             // Only returnvalue is returned; keyValue is not part of the result. For Ctrl+Alt+H
-            // outside Folder.IsGarroVikCast, the result is "Opt+".
+            // outside Folder.IsGarroVikCast, the result is "Opt+H".
             return returnvalue;
         }
 
