@@ -94,6 +94,44 @@ namespace GarroVik.Tests
             }
         }
 
+        [Fact]
+        public void TasksResumedWhileStoreAppsLeaveAnalysisAreEachQueuedOnce()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "garrovik-queue-" + Guid.NewGuid().ToString("N") + ".db");
+            typeof(MultiThreadDownloadDB).GetField("sInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new MultiThreadDownloadDB(file));
+            try
+            {
+                var queue = MultiThreadDownload.Instance();
+                const int storeApps = 300;
+                // Store apps without a link go through the analysis thread, which puts each on the
+                // waiting list; meanwhile other tasks are resumed. No task has an address, so the
+                // timer starts none of them.
+                var analysis = new System.Threading.Thread(() =>
+                {
+                    for (int i = 0; i < storeApps; i++)
+                        queue.Start(new MultiThreadDownloadItem(new MultiThreadDownloadItemInfo { TaskID = i + 1, ItemId = "app" + i, Class = ResourceClass.Software, Source = TaskSource.AppleDownload, SaveFolder = "/tmp/dl", Status = TaskState.Waiting }, false));
+                });
+                analysis.Start();
+                const int resumed = 3000;
+                for (int i = 0; i < resumed; i++)
+                    queue.Start(new MultiThreadDownloadItem(new MultiThreadDownloadItemInfo { TaskID = 100000 + i, ItemId = "task" + i, Class = ResourceClass.Software, Source = TaskSource.Welmero, SaveFolder = "/tmp/dl", Status = TaskState.Download }, false));
+                analysis.Join();
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (queue.WaitingList.Count < storeApps + resumed && watch.Elapsed < TimeSpan.FromSeconds(20))
+                    System.Threading.Thread.Sleep(50);
+
+                Assert.Equal(storeApps + resumed, queue.WaitingList.Count);
+                var ids = new HashSet<long>();
+                foreach (var item in queue.WaitingList)
+                    Assert.True(ids.Add(item.ItemInfo.TaskID));
+            }
+            finally
+            {
+                SqliteConnection.ClearAllPools();
+                File.Delete(file);
+            }
+        }
+
         // The part file's members are internal to the program (the download item calls them).
         static void Call(object target, string method, params object[] args)
         {

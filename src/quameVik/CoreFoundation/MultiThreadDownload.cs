@@ -55,6 +55,7 @@ namespace quameVik.CoreFoundation {
                 // When the limit shrinks, the newest downloads are stopped and put back at the
                 // front of the waiting list, so the timer restarts them first. For example, with 5
                 // running and the limit set to 3, the last two go back to waiting.
+                lock (syncObjectPause)
                 while (downloadingList.Count > conut) {
                     var item = downloadingList[downloadingList.Count - 1];
                     downloadingList.Remove(item);
@@ -100,9 +101,11 @@ namespace quameVik.CoreFoundation {
         }
 
         private MultiThreadDownload() {
-            syncObjectPause = new object();
-            syncObectResume = new object();
-            syncObjectDelete = new object();
+            // Start, Stop, Delete, the analysis queue, the timer and the download callbacks all
+            // change the same lists, so they all take this one lock.
+            syncObjectPause = syncObj22;
+            syncObectResume = syncObj22;
+            syncObjectDelete = syncObj22;
             conut = 5;
             waitingList = new List<MultiThreadDownloadItem>();
             downloadingList = new List<MultiThreadDownloadItem>();
@@ -122,6 +125,7 @@ namespace quameVik.CoreFoundation {
             try {
                 // Nothing is scheduled while the downloading list is full. That includes plugins,
                 // so a full list of plugins also holds back every other class.
+                lock (syncObjectPause)
                 if (downloadingList.Count < conut && waitingList.Count != 0) {
                     var iCnt = 0;
                     var arrPlugins = new List<MultiThreadDownloadItem>();
@@ -236,6 +240,7 @@ namespace quameVik.CoreFoundation {
         /// </summary>
         private void MultiThreadDownload_TastStop(object sender, MultiThreadDownloadItem e) {
             //如果在取消列表中  则现在可以做删除的操作
+            lock (syncObjectPause)
             if (deleteList.Contains(e)) {
                 MultiThreadDownload_TaskDelete(sender, e);
                 if (downloadingList.Contains(e)) {
@@ -372,6 +377,7 @@ namespace quameVik.CoreFoundation {
         /// </summary>
         private void TaskChangeStatus(MultiThreadDownloadItem item, bool fireEvent) {
             downloadDB.Update_Task(item.ItemInfo);
+            lock (syncObjectPause)
             if (downloadingList.Contains(item)) {
                 downloadingList.Remove(item);
             }
@@ -564,7 +570,7 @@ namespace quameVik.CoreFoundation {
                             // inserted again after it.
                             Delete(item);
                             downloadDB.Insert_Task(info);
-                            waitingList.Add(item);
+                            lock (syncObjectPause) waitingList.Add(item);
                         } else if (newInfo.Class == ResourceClass.Software && newInfo.Source == TaskSource.AppleDownload) {
                             NewTask2(item);
                         } else {
@@ -643,7 +649,7 @@ namespace quameVik.CoreFoundation {
             if (newInfo.Class == ResourceClass.Software && newInfo.Source == TaskSource.AppleDownload) {
                 NewTask2(item);
             } else {
-                waitingList.Add(item);
+                lock (syncObjectPause) waitingList.Add(item);
             }
             return item;
         }
@@ -1198,13 +1204,15 @@ namespace quameVik.CoreFoundation {
                 MultiThreadDownloadItem nItem = UnQueueSTask(null);
                 try {
                     currentAnalyseItem = nItem;
-                    if (pauseList.Contains(nItem)) {
-                        continue;
-                    }
+                    lock (syncObjectPause) {
+                        if (pauseList.Contains(nItem)) {
+                            continue;
+                        }
 
-                    if (analyseDeleteList.Contains(nItem)) {
-                        analyseDeleteList.Remove(nItem);
-                        continue;
+                        if (analyseDeleteList.Contains(nItem)) {
+                            analyseDeleteList.Remove(nItem);
+                            continue;
+                        }
                     }
 
                     nItem.ItemInfo.Status = TaskState.Analysing;
@@ -1224,10 +1232,12 @@ namespace quameVik.CoreFoundation {
                         downloadDB.Update_Task(nItem.ItemInfo);
                         // A pause or delete that arrives during analysis still saves the Waiting
                         // status, but the task is not queued.
-                        if (pauseList.Contains(nItem) || nItem.ItemInfo.IsDeleted) {
-                            continue;
+                        lock (syncObjectPause) {
+                            if (pauseList.Contains(nItem) || nItem.ItemInfo.IsDeleted) {
+                                continue;
+                            }
+                            waitingList.Add(nItem);
                         }
-                        waitingList.Add(nItem);
                     }
                     else {
                         nItem.ItemInfo.Status = TaskState.Failed;
@@ -1238,8 +1248,10 @@ namespace quameVik.CoreFoundation {
                     Common.LogException(ex.ToString(), "ConsumeTaskS2T");
                 }
                 finally {
-                    if (nItem != null && analysingList.Contains(nItem)) {
-                        analysingList.Remove(nItem);
+                    lock (syncObjectPause) {
+                        if (nItem != null && analysingList.Contains(nItem)) {
+                            analysingList.Remove(nItem);
+                        }
                     }
                 }
 
