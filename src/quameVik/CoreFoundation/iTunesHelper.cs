@@ -395,7 +395,6 @@ namespace quameVik.CoreFoundation
 			Folder.CheckFolder(Folder.iTunesPlugin);
 			string urlKey = $"iTunesPluginUrl{(Common.IsX64 ? "x64" : "x86")}";
 			string url = IniClass.GetIniSectionKey("ITUNES", urlKey, Folder.ConfigServerIniFile);
-			string fileName = Path.GetFileName(url);
 			if (string.IsNullOrEmpty(url))
 			{
 				if (Common.IsX64)
@@ -407,6 +406,7 @@ namespace quameVik.CoreFoundation
 					url = "http://download.vendor.example/portal/download/piTun_X86_20180611.zip";
 				}
 			}
+			string fileName = Path.GetFileName(url);
 			string zipFile = Path.Combine(Folder.iTunesPlugin, fileName);
 			bool isMd5CheckNeeded = true;
 			if (CheckPluginIsReady())
