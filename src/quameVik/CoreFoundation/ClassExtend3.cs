@@ -1295,9 +1295,9 @@ namespace quameVik.CoreFoundation
         /// <returns>是否Gif图片</returns>
         public static bool IsGif(this NSImage img)
         {
-            // The image is re-encoded as TIFF before probing, so the type identifier reflects that
-            // data and not the format it was loaded from.
-            return img.GetImageType() == UTType.GIF.ToString();
+            // GetImageType probes the image re-encoded as TIFF, which no longer tells the format it
+            // was loaded from; a bitmap read from a GIF keeps the GIF's frame count.
+            return img != null && img.Representations().Any(rep => (rep as NSBitmapImageRep)?.ValueForProperty(NSBitmapImageRep.FrameCount) != null);
         }
 
         /// <summary>
