@@ -896,8 +896,8 @@ namespace quameVik.CoreFoundation
 							if (matchCount == 0)
 							{
 								// Same rule as the JSON-node path: zero matched members returns
-								// the source dictionary in place of the created instance.
-								dstValue = objValue;
+								// the supplied default (null if none) in place of the created instance.
+								dstValue = objDefaultValue;
 							}
 						}
 					}
@@ -1245,13 +1245,12 @@ namespace quameVik.CoreFoundation
 									ie.ToString()));
 							}
 						}
-						// When no public member matched any key, the result is the JsonObject
-						// itself rather than the new instance. A caller asking for type T can then
-						// get a value that is not a T, and the generic wrappers' cast to T throws.
+						// When no public member matched any key, the result is the supplied
+						// default (null if none) rather than the new instance.
 						if (matchCount == 0)
 						{
 							// 未匹配到任何字段!
-							dstValue = objValue;
+							dstValue = objDefaultValue;
 						}
 					}
 				}
