@@ -12,6 +12,11 @@ namespace GarroVik.Tests
             public int Count;
         }
 
+        public class Holder
+        {
+            public Sample[] Items;
+        }
+
         [Fact]
         public void AnObjectWithNoMatchingKeysGivesTheDefault()
         {
@@ -19,6 +24,21 @@ namespace GarroVik.Tests
             Sample given = new Sample { Name = "kept" };
             Assert.Same(given, MyJson.DeserializeFromJsonString<Sample>("{}", given));
             Assert.Null(MyJson.DeserializeFromObject<Sample>(JsonParser.ParseJson("{\"other\":1}")));
+        }
+
+        [Fact]
+        public void AnArrayOfObjectsFillsAnArrayOfClasses()
+        {
+            string text = "{\"Items\":[{\"Name\":\"a\",\"Count\":1},{\"Name\":\"b\",\"Count\":2}]}";
+
+            Holder holder = MyJson.DeserializeFromJsonString<Holder>(text);
+            Assert.Equal(2, holder.Items.Length);
+            Assert.Equal("b", holder.Items[1].Name);
+            Assert.Equal(2, holder.Items[1].Count);
+
+            holder = MyJson.DeserializeFromObject<Holder>(JsonParser.ParseJson(text));
+            Assert.Equal(2, holder.Items.Length);
+            Assert.Equal("a", holder.Items[0].Name);
         }
     }
 }

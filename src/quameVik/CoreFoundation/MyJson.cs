@@ -914,14 +914,16 @@ namespace quameVik.CoreFoundation
 							{
 								try
 								{
-									ary.Add(ChangeType(jsonChildValue, arElementType));
+									ary.Add(jsonChildValue is Dictionary<object, object> || jsonChildValue is List<object>
+										? DeserializeFromObject(arElementType, jsonChildValue, null, ignoreCase)
+										: ChangeType(jsonChildValue, arElementType));
 								}
 								catch(Exception ie)
 								{
 									Common.LogException(ie.ToString());
 								}
 							}
-							// An element that fails to convert is logged and left out, so the
+							// A plain element that fails to convert is logged and left out, so the
 							// array can be shorter than the source list.
 							dstValue = ary.ToArray(arElementType);
 						}
@@ -1266,10 +1268,13 @@ namespace quameVik.CoreFoundation
 						{
 							try
 							{
-								// Elements are first turned into plain values, then converted to
-								// the element type. An element that fails is logged and left out,
-								// so the array can be shorter than the source.
-								ary.Add(ChangeType(MyJson.ConvertFromJson(jsonChildValue), arElementType));
+								// Object and array elements are read as nested values, as a field
+								// of that type would be; other elements are first turned into plain
+								// values, then converted to the element type. A plain element that
+								// fails is logged and left out, so the array can be shorter than the source.
+								ary.Add(jsonChildValue is JsonObject || jsonChildValue is JsonArray
+									? DeserializeFromObject(arElementType, jsonChildValue, null, ignoreCase)
+									: ChangeType(MyJson.ConvertFromJson(jsonChildValue), arElementType));
 							}
 							catch(Exception ie)
 							{
