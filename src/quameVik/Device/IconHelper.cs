@@ -53,10 +53,8 @@ namespace quameVik.Device
 					dicDeviceIcons.Add(identifier, newIcon);
 					newIcon.LoadFromDevice(blnReload);
 				}
+				return dicDeviceIcons[identifier];
 			}
-			// Read after the lock is released; the key was added inside the lock, so it is present
-			// unless another thread changes the map in between.
-			return dicDeviceIcons[identifier];
 		}
 
 		public static bool CheckTuiH5Installed(iPhoneDevice device, string strContainDisplayName)
