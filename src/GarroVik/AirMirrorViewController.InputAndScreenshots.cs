@@ -1097,9 +1097,8 @@ namespace GarroVik
                 // recording.
                 var img = image != null ? image.Copy() as NSImage :
                     _recordsRotation == ScreenRotationEnum.Normal ? imgScreenshotObj.Copy() as NSImage : getRotateImage(imgScreenshotObj, _recordsRotation, "addRecordsImage");
-                // The validity check is on the image argument, not on the copy, and the copy is
-                // disposed after it is added.
-                if (!NSImageExtension.Invalid(image))
+                // The validity check is on the copy, which is disposed after it is added.
+                if (!NSImageExtension.Invalid(img))
                 {
                     _videoRecoder.AddImage(img.CGImage);
                 }
