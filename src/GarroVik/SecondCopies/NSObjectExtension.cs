@@ -138,9 +138,8 @@ namespace GarroVik
         {
             nfloat red, green, blue;
             color.GetRgb(out red, out green, out blue);
-            // Components are 0..1, so the int casts make each channel 0 or 1 before being passed
-            // on.
-            return ImageHelper.NSColorFromRgb((int)red, (int)green, (int)blue, alpha);
+            // Components are 0..1, so they are scaled to the 0 to 255 that NSColorFromRgb takes.
+            return ImageHelper.NSColorFromRgb((int)(red * 255), (int)(green * 255), (int)(blue * 255), alpha);
         }
     }
 }
