@@ -649,7 +649,7 @@ WHERE
         /// 添加应用到黑名单
         /// </summary>
         /// <returns>是否成功</returns>
-        public bool InsertBlacklist(string apkId, string title)
+        public bool InsertBlacklist(string apkId, string title, string accid)
         {
             string error = string.Empty;
             string sql = "insert into [Blacklist]({0}) values({1});\r\n";
@@ -663,6 +663,9 @@ WHERE
                 sField.Length = 0;
                 sValue.Length = 0;
 
+                sField.Append(",AccID");
+                sValue.Append(",@AccID");
+
                 sField.Append(",ApkID");
                 sValue.Append(",'" + Common.EncryptDES(apkId, mDesKey, mDesKey) + "'");
 
@@ -673,7 +676,7 @@ WHERE
                 sValue.Append(",0");
 
                 allsql += string.Format(sql, sField.ToString().TrimStart(','), sValue.ToString().TrimStart(','));
-                SqlClass.ExecuteNoneQuery(allsql, conn, null, null, ref error);
+                SqlClass.ExecuteNoneQuery(allsql, conn, new SqliteParameter[] { new SqliteParameter("@AccID", accid) }, null, ref error);
             }
             catch { }
 

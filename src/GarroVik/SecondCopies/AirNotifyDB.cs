@@ -649,8 +649,9 @@ namespace GarroVik
         /// </summary>
         /// <param name="apkId">应用ID</param>
         /// <param name="title">应用标题</param>
+        /// <param name="accid">账户UUID</param>
         /// <returns>T/F</returns>
-        public bool InsertBlacklist(string apkId, string title)
+        public bool InsertBlacklist(string apkId, string title, string accid)
         {
             string errorInfo = string.Empty;
 
@@ -664,6 +665,8 @@ namespace GarroVik
             {
                 sbField.Length = 0;
                 sbValue.Length = 0;
+                sbField.Append(@",[ACCID]");
+                sbValue.Append(@",@ACCID");
                 sbField.Append(@",[APKID]");
                 sbValue.Append(@",'" + Common.EncryptDES(apkId, DES_KEY, DES_KEY) + @"'");
                 sbField.Append(@",[TITLE]");
@@ -674,7 +677,7 @@ namespace GarroVik
                 sbValue.Append(@")");
 
                 sql += string.Format(strSql, sbField.ToString().TrimStart(','), sbValue.ToString().TrimStart(','));
-                SqlClass.ExecuteNoneQuery(sql, m_dbConnection, null, null, out errorInfo);
+                SqlClass.ExecuteNoneQuery(sql, m_dbConnection, new SqliteParameter[] { new SqliteParameter("@ACCID", accid) }, null, out errorInfo);
             }
             catch { }
             sbField = null;
