@@ -1218,12 +1218,13 @@ namespace GarroVik
         {
             var notify = _airNotify as AirNotify;
             var strtext = this.txtContent.Value;
+            var socket = _socket;
             if (strtext.IsEmpty()) {
                 return;
             }
             TDConnector.ShareInstance.Collect(null, AirModelKey.PopupNotification, AirModelKey.SendReply, "", FunctionSucceed.None);
             ThreadManager.ShareInstance.Start("NotifyController.replyAction", () => {
-                replyAction(notify, strtext);
+                replyAction(socket, notify, strtext);
             });
 
             this.CloseWindow("NotifyController.btnSend_Action");
@@ -1233,8 +1234,8 @@ namespace GarroVik
         /// On failure a notification names the app, or the application name when the app name is
         /// empty.
         /// </summary>
-        void replyAction(AirNotify notify, string replyText) {
-            var result = _socket.ClickReply(notify.Device, notify, replyText);
+        void replyAction(AirSocket socket, AirNotify notify, string replyText) {
+            var result = socket.ClickReply(notify.Device, notify, replyText);
             if (!result) {
                 try
                 {
@@ -1244,7 +1245,7 @@ namespace GarroVik
                     {
                         appName = notify.AppInfo.Name;
                     }
-                    _socket.CreateCustomNotify(notify.Device, notifyTitle, appName);
+                    socket.CreateCustomNotify(notify.Device, notifyTitle, appName);
                 }
                 catch (Exception ex)
                 {

@@ -92,6 +92,35 @@ namespace GarroVik.Tests
         }
 
         [Fact]
+        public void AReplyThatTheDeviceDoesNotTakeIsReportedAfterThePopUpCloses()
+        {
+            // The device is not linked, so each reply sent on the worker fails and a notice of the
+            // program itself says so, though the pop-up closed when Send was clicked.
+            var socket = AirSocket.ShareInstance;
+            var notices = new System.Collections.Concurrent.BlockingCollection<AirNotify>();
+            EventHandler<AirEventArgs> listen = (s, e) => { if (e.Type == AirMsgType.SocketNotify) notices.Add((AirNotify)e.Msg); };
+            socket.CallBack += listen;
+            try
+            {
+                var dev = new AirDevice { DeviceID = "dev-r", SDKApiLevel = "30" };
+                foreach (var answer in new[] { "Yes", "At noon", "See you", "Fine", "Thanks" })
+                {
+                    var popUp = new NotifyController(PhoneNotify(dev, "Lunch?", true), null, socket);
+                    popUp.ShowWindow(null);
+                    Outlet<NSButton>(popUp, "btnTool1").PerformClick(null);
+                    Outlet<NSTextView>(popUp, "txtContent").Value = answer;
+                    Outlet<NSButton>(popUp, "btnSend").PerformClick(null);
+                    Assert.True(notices.TryTake(out var notice, 10000), answer);
+                    Assert.Equal((AirNotifyType.Custom, "Chat"), (notice.NotifyType, notice.Title));
+                }
+            }
+            finally
+            {
+                socket.CallBack -= listen;
+            }
+        }
+
+        [Fact]
         public void APhoneNotificationIsReadFromTheDataTheDeviceSends()
         {
             var socket = AirSocket.ShareInstance;
