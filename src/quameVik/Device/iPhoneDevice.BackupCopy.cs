@@ -821,7 +821,7 @@ namespace quameVik.Device
             bool retVal = true;
             string strInfoPlist = Path.Combine(strBackupFolderTo, "Info.plist");
             string strManifestPlist = Path.Combine(strBackupFolderTo, "Manifest.plist");
-            string strManifestMBDB = Path.Combine(strBackupFolderTo, "Manifest.mbdb");
+            string strStatusPlist = Path.Combine(strBackupFolderTo, "Status.plist");
             try
             {
                 // Files are copied only when present, without overwrite except Manifest.plist,
@@ -835,9 +835,9 @@ namespace quameVik.Device
                 {
                     File.Copy(strManifestPlist, Path.Combine(strBackupFolderWeixin, "Manifest.plist"), true);
                 }
-                if (File.Exists(strManifestMBDB))
+                if (File.Exists(strStatusPlist))
                 {
-                    File.Copy(strManifestMBDB, Path.Combine(strBackupFolderWeixin, "Status.plist"));
+                    File.Copy(strStatusPlist, Path.Combine(strBackupFolderWeixin, "Status.plist"));
                 }
             }
             catch (Exception ex)
