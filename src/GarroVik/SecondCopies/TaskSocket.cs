@@ -464,7 +464,7 @@ namespace GarroVik
 
             if (currTaskInfo != null)
             {
-                if (currTaskInfo.Status == TaskStatusEnum.Start || currTaskInfo.Status == TaskStatusEnum.wait)
+                if (currTaskInfo.Status == TaskStatusEnum.Start || currTaskInfo.Status == TaskStatusEnum.Wait)
                 {
                     if (currTaskInfo.FileSize > 0 && currTaskInfo.CompletedSize < currTaskInfo.FileSize)
                     {
