@@ -1296,6 +1296,7 @@ namespace GarroVik
                     _socket.ClickActionThread(notify.Device, notify, WebHelper.ShareInstance.UrlEncode(key));
                 } else if (notify.NotifyType == AirNotifyType.FriendAdd) {
                     var aFrd = notify.Device as AirFriend;
+                    var socket = _socket;
                     // Friend response: 1 is accept, 2 is refuse, and 0 is sent for any other key.
                     var action = 0;
                     if (key.Compare("accept")) {
@@ -1311,8 +1312,8 @@ namespace GarroVik
                         this.BeginInvokeOnMainThread(() =>{
                             try {
                                 if (!e1.Result) {
-                                    var notifies = _socket.CreateFriendResultOfFail(aFrd);
-                                    _socket.OnCallBack(AirMsgType.SocketNotify, notifies);
+                                    var notifies = socket.CreateFriendResultOfFail(aFrd);
+                                    socket.OnCallBack(AirMsgType.SocketNotify, notifies);
                                 }
                             AppDelegate.ShareDelegate.MC?.SendAction("refreshSystem", new object[] { e1.Result });
                                 TDConnector.ShareInstance.Collect(null, AirModelKey.NotActionEvent, AirModelKey.ResponseAddFriendResult, e1.Result ? "1" : "0");

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using AppKit;
+using Foundation;
 using Mono.Data.Sqlite;
 using Xunit;
 
@@ -113,6 +114,41 @@ namespace GarroVik.Tests
                     Assert.True(notices.TryTake(out var notice, 10000), answer);
                     Assert.Equal((AirNotifyType.Custom, "Chat"), (notice.NotifyType, notice.Title));
                 }
+            }
+            finally
+            {
+                socket.CallBack -= listen;
+            }
+        }
+
+        [Fact]
+        public void AFriendRequestAnswerThatFailsIsReportedAfterThePopUpCloses()
+        {
+            // The friend server's address is hidden, so the answer fails on the worker, after
+            // Accept closed the pop-up; its notice comes back on the main thread.
+            var socket = AirSocket.ShareInstance;
+            var notices = new List<AirNotify>();
+            EventHandler<AirEventArgs> listen = (s, e) => { if (e.Type == AirMsgType.SocketNotify) notices.Add((AirNotify)e.Msg); };
+            socket.CallBack += listen;
+            try
+            {
+                using (new RemoteControlTests.MainThread())
+                {
+                    var request = new AirNotify { ApkID = "friend", Title = "Ann", Content = "wants to be friends", NotifyType = AirNotifyType.FriendAdd,
+                        Device = new AirFriend { FriendID = "f-1", NickName = "Ann" } };
+                    request.Actions.Add(new ActionObject("accept", "Accept"));
+                    request.Actions.Add(new ActionObject("refuse", "Refuse"));
+                    var popUp = new NotifyController(request, null, socket);
+                    popUp.ShowWindow(null);
+                    Outlet<NSButton>(popUp, "btnTool1").PerformClick(null);
+                    var until = DateTime.Now.AddSeconds(15);
+                    while (notices.Count == 0 && DateTime.Now < until)
+                    {
+                        // Timers that earlier tests' windows left on the main loop fire here too.
+                        try { NSRunLoop.Main.RunUntil(NSRunLoopMode.Default, NSDate.FromTimeIntervalSinceNow(0.1)); } catch (NullReferenceException) { }
+                    }
+                }
+                Assert.Equal((AirNotifyType.FriendResult, "Ann"), (notices.Single().NotifyType, notices.Single().Title));
             }
             finally
             {
