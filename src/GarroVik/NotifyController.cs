@@ -23,6 +23,7 @@ namespace GarroVik
         private bool _hasTools;
         private bool _autoClose;
         private string _identifier = "";
+        private CGRect _tool2Frame;
         private const string _cntDisableKey = "#@disable";
         private const string _cntDismissKey = "#@dismiss";
         private const string _cntReplayKey = "#@replay";
@@ -720,6 +721,8 @@ namespace GarroVik
                 // Tool state is reset for every shown notification because the same buttons serve
                 // all notification types.
                 _hasTools = false;
+                btnTool1.Hidden = false;
+                btnTool2.Frame = _tool2Frame;
                 btnTool2.Image = null;
                 switch (airNotify.NotifyType) {
                 case AirNotifyType.Phone:
@@ -1034,6 +1037,7 @@ namespace GarroVik
                 ((tbSpecialButton)this.btnTool1).DrawLineBorder = DrawLineBorder_Enum.Left | DrawLineBorder_Enum.Bottom;
                 ((tbSpecialButton)this.btnTool2).DrawLineBorder = DrawLineBorder_Enum.Left ;
                 ((tbSpecialButton)this.btnTool2).AllowsDrawTextCenter = false;
+                _tool2Frame = this.btnTool2.Frame;
                 ((tbSpecialButton)this.btnCancel).DrawLineBorder = DrawLineBorder_Enum.Top;
                 ((tbSpecialButton)this.btnSend).DrawLineBorder = DrawLineBorder_Enum.Top | DrawLineBorder_Enum.Left;
                 this.btnTool1.Activated += new EventHandler(btnTool_Activated);

@@ -93,6 +93,27 @@ namespace GarroVik.Tests
         }
 
         [Fact]
+        public void APopUpRefreshedWithAnotherNotificationShowsItsButtons()
+        {
+            // An Android 4.2 phone's notice offers only Disable, on the second button stretched
+            // over the first.
+            var popUp = new NotifyController(PhoneNotify(new AirDevice { DeviceID = "dev-42", SDKApiLevel = "17" }, "Bye", false), null, AirSocket.ShareInstance);
+            popUp.ShowWindow(null);
+            Assert.True(Outlet<NSButton>(popUp, "btnTool1").Hidden);
+
+            // Refreshed with a newer phone's message of the same chat, it lays out its buttons as
+            // a new pop-up of that message does.
+            var dev = new AirDevice { DeviceID = "dev-30", SDKApiLevel = "30" };
+            var fresh = new NotifyController(PhoneNotify(dev, "Lunch?", true), null, AirSocket.ShareInstance);
+            fresh.ShowWindow(null);
+            popUp.Refresh(PhoneNotify(dev, "Lunch?", true));
+            Assert.False(Outlet<NSButton>(popUp, "btnTool1").Hidden);
+            Assert.Equal(Outlet<NSButton>(fresh, "btnTool2").Frame, Outlet<NSButton>(popUp, "btnTool2").Frame);
+            popUp.CloseWindow();
+            fresh.CloseWindow();
+        }
+
+        [Fact]
         public void AReplyThatTheDeviceDoesNotTakeIsReportedAfterThePopUpCloses()
         {
             // The device is not linked, so each reply sent on the worker fails and a notice of the
