@@ -229,7 +229,7 @@ namespace GarroVik
             this.Identifier = DateTimeHelper.CurrentUnixMilliseconds.ToString();
             if (_mainController != null)
             {
-                (_mainController as IMainWindow).AddNotifyController(this.Identify, this);
+                (_mainController as IMainWindow).AddNotifyController(this.Identifier, this);
             }
         }
 		#endregion
