@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using GarroVik;
 using quameVik.CoreFoundation;
 using Xunit;
@@ -15,6 +17,12 @@ namespace GarroVik.Tests
         public class Holder
         {
             public Sample[] Items;
+        }
+
+        public class Sizes
+        {
+            public nint Index;
+            public nfloat Width;
         }
 
         [Fact]
@@ -39,6 +47,17 @@ namespace GarroVik.Tests
             holder = MyJson.DeserializeFromObject<Holder>(JsonParser.ParseJson(text));
             Assert.Equal(2, holder.Items.Length);
             Assert.Equal("a", holder.Items[0].Name);
+        }
+
+        [Fact]
+        public void NumbersFillNativeSizedMembers()
+        {
+            Sizes sizes = MyJson.DeserializeFromObject<Sizes>(JsonParser.ParseJson("{\"Index\":5000000000,\"Width\":2}"));
+            Assert.Equal(5000000000L, (long)sizes.Index);
+
+            sizes = MyJson.DeserializeFromObject<Sizes>(new Dictionary<object, object> { { "Index", 3L }, { "Width", 2 } });
+            Assert.Equal((nint)3, sizes.Index);
+            Assert.Equal((nfloat)2, sizes.Width);
         }
     }
 }

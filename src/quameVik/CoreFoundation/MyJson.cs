@@ -996,19 +996,18 @@ namespace quameVik.CoreFoundation
 		{
 			if(valueType == typeof(nfloat))
 			{
-				return (nfloat)(double)value;
+				return (nfloat)(double)Convert.ChangeType(value, typeof(double));
 			}
 			if(valueType == typeof(nuint))
 			{
-				return (nuint)(uint)value;
+				return (nuint)(ulong)Convert.ChangeType(value, typeof(ulong));
 			}
 			if(valueType == typeof(nint))
 			{
-				// nint/nuint/nfloat targets are unboxed through exact casts, so the boxed value
-				// must already be int, uint or double; a long or float box throws
-				// InvalidCastException before Convert.ChangeType is reached. Every other target
-				// type goes to Convert.ChangeType.
-				return (nint)(int)value;
+				// nint/nuint/nfloat targets go through Convert.ChangeType to their 64-bit type, so
+				// any number converts (JSON numbers come as double, hand-built values as int or long).
+				// Every other target type goes to Convert.ChangeType directly.
+				return (nint)(long)Convert.ChangeType(value, typeof(long));
 			}
 
 			return Convert.ChangeType(value, valueType);
