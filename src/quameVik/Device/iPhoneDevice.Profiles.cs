@@ -23,10 +23,12 @@ namespace quameVik.Device
             List<object> dicRequest = new List<object>();
             DateTime ExpiryDate = System.DateTime.Now.AddMinutes(5);
             // The offset is hours then minutes, each padded to two digits; a zone of 8 hours 0
-            // minutes gives "0800" after the prefix.
+            // minutes gives "0800" after the prefix, and one 5 hours 30 minutes west of UTC
+            // gives "-0530".
             string timezoneoff = IPHONE_SERVICE_VALUE_TIMEZONEOFFSET_HH +
-                iPhoneHelper.TimeZone.Hours.ToString().PadLeft(2,'0') +
-                iPhoneHelper.TimeZone.Minutes.ToString().PadLeft(2,'0');
+                (iPhoneHelper.TimeZone < TimeSpan.Zero ? "-" : "") +
+                Math.Abs(iPhoneHelper.TimeZone.Hours).ToString().PadLeft(2,'0') +
+                Math.Abs(iPhoneHelper.TimeZone.Minutes).ToString().PadLeft(2,'0');
 
             dicRequest.Add(IPHONE_SERVICE_KEY_NAME);
             dicRequest.Add(service);
