@@ -944,10 +944,14 @@ where fileid like '%{0}/%'";
             catch (Exception ex)
             {
                 Common.LogException(ex.ToString(), "Write");
+                throw;
             }
-            if (fs != null)
+            finally
             {
-                fs.Close();
+                if (fs != null)
+                {
+                    fs.Close();
+                }
             }
         }
 
@@ -1008,10 +1012,14 @@ where fileid like '%{0}/%'";
             catch (Exception ex)
             {
                 Common.LogException(ex.ToString(), "Write");
+                throw;
             }
-            if (fs != null)
+            finally
             {
-                fs.Close();
+                if (fs != null)
+                {
+                    fs.Close();
+                }
             }
         }
 
