@@ -1946,6 +1946,13 @@ namespace quameVik.Device
                     if (blnSync)
                     {
                         bRet = Changes(_Contacts, _Groups, exitCallBack);
+                        // On Cancel, or with no sync session, nothing was written, so the restored
+                        // contacts and groups are taken out of the held lists again.
+                        if (!bRet)
+                        {
+                            _Contacts.RemoveAll(c => c.ChangeType == ChangeType.Add);
+                            _Groups.RemoveAll(g => g.ChangeType == ChangeType.Add);
+                        }
                     }
                     else
                     {
