@@ -511,7 +511,10 @@ namespace quameVik.CoreFoundation
                 int idx = 0;
                 string strErr = string.Empty; ;
                 System.Text.StringBuilder SQLValues = new System.Text.StringBuilder();
-                string strReplace = "REPLACE INTO FlashFirmwareVersion(Version, Name, Size, SizeDescription, FirmwarePath, ProductVersion, Status,DowmloadUrl,ProductType,IsBeta,Md5,Product,DeviceName,CanRestore,CanJailbreak,BuildVersion,Sha1) VALUES('{0}', '{1}', {2}, '{3}', '{4}', '{5}', '{6}','{7}','{8}','{9}','{10}','{11}', '{12}', '{13}', '{14}', '{15}', '{16}');";
+                List<SqliteParameter> paras = new List<SqliteParameter>();
+                // The table is keyed by ID only, so REPLACE alone would add a second row; the row
+                // with the same Version and ProductType is deleted first.
+                string strReplace = "DELETE FROM FlashFirmwareVersion WHERE Version = @Version{17} AND ProductType = @ProductType{17}; REPLACE INTO FlashFirmwareVersion(Version, Name, Size, SizeDescription, FirmwarePath, ProductVersion, Status,DowmloadUrl,ProductType,IsBeta,Md5,Product,DeviceName,CanRestore,CanJailbreak,BuildVersion,Sha1) VALUES('{0}', '{1}', {2}, '{3}', '{4}', '{5}', '{6}','{7}','{8}','{9}','{10}','{11}', '{12}', '{13}', '{14}', '{15}', '{16}');";
                 foreach (FirmwareInfo model in listPackageInfo)
                 {
                     int iStatus;
@@ -529,11 +532,13 @@ namespace quameVik.CoreFoundation
                     }
                     idx++;
                     SQLValues.Append(string.Format(strReplace,
-                        SQLiteClass.ReplaceSqlStr(model.Version), SQLiteClass.ReplaceSqlStr(model.Name), model.Size, SQLiteClass.ReplaceSqlStr(model.SizeDescription), SQLiteClass.ReplaceSqlStr(model.FirmwarePath), SQLiteClass.ReplaceSqlStr(model.ProductVersion), model.Status, SQLiteClass.ReplaceSqlStr(model.DowmloadUrl), SQLiteClass.ReplaceSqlStr(model.ProductType), model.IsBata.ToString(), SQLiteClass.ReplaceSqlStr(model.Md5), SQLiteClass.ReplaceSqlStr(model.Category), SQLiteClass.ReplaceSqlStr(model.DeviceName), model.CanRestore.ToString(), model.CanJailbreak.ToString(), SQLiteClass.ReplaceSqlStr(model.BuildVersion.ToString()), SQLiteClass.ReplaceSqlStr(model.Sha1.ToString())));
+                        SQLiteClass.ReplaceSqlStr(model.Version), SQLiteClass.ReplaceSqlStr(model.Name), model.Size, SQLiteClass.ReplaceSqlStr(model.SizeDescription), SQLiteClass.ReplaceSqlStr(model.FirmwarePath), SQLiteClass.ReplaceSqlStr(model.ProductVersion), model.Status, SQLiteClass.ReplaceSqlStr(model.DowmloadUrl), SQLiteClass.ReplaceSqlStr(model.ProductType), model.IsBata.ToString(), SQLiteClass.ReplaceSqlStr(model.Md5), SQLiteClass.ReplaceSqlStr(model.Category), SQLiteClass.ReplaceSqlStr(model.DeviceName), model.CanRestore.ToString(), model.CanJailbreak.ToString(), SQLiteClass.ReplaceSqlStr(model.BuildVersion.ToString()), SQLiteClass.ReplaceSqlStr(model.Sha1.ToString()), idx));
+                    paras.Add(new SqliteParameter("@Version" + idx, model.Version ?? string.Empty));
+                    paras.Add(new SqliteParameter("@ProductType" + idx, model.ProductType ?? string.Empty));
                     if (idx == 100)
                     {
                         trans = conn.BeginTransaction();
-                        SQLiteClass.ExecuteNoneQuery(SQLValues.ToString(), conn, null, trans, out strErr);
+                        SQLiteClass.ExecuteNoneQuery(SQLValues.ToString(), conn, paras.ToArray(), trans, out strErr);
                         if (strErr.Length == 0)
                         {
                             trans.Commit();
@@ -545,12 +550,13 @@ namespace quameVik.CoreFoundation
                         }
                         idx = 0;
                         SQLValues.Length = 0;
+                        paras.Clear();
                     }
                 }
                 if (idx > 0)
                 {
                     trans = conn.BeginTransaction();
-                    SQLiteClass.ExecuteNoneQuery(SQLValues.ToString(), conn, null, trans, out strErr);
+                    SQLiteClass.ExecuteNoneQuery(SQLValues.ToString(), conn, paras.ToArray(), trans, out strErr);
                     if (strErr.Length == 0)
                     {
                         trans.Commit();
