@@ -198,7 +198,8 @@ namespace GarroVik
             action.TaskUpdate -= taskUpdate;
             action.TaskUpdate += taskUpdate;
 
-            tac.Add(action);
+            lock (_dicDevTask)
+                tac.Add(action);
         }
 
         #endregion
@@ -740,6 +741,9 @@ namespace GarroVik
                 KeyValuePair<string, TaskActionCollection>[] devs;
                 lock (_dicDevTask)
                     devs = _dicDevTask.ToArray();
+                // Adds to a device's queue and removals from it take the same lock, so the
+                // walk below never meets a queue that changes under it.
+                lock (_dicDevTask)
                 foreach (var dev in devs)
                 {
                     var tasks = dev.Value.Where((aa) => { return aa.Task.IsUpload && !aa.Task.IsBusy && aa.Task.Device.TaskCount < _deviceMaxTaskCount; });
@@ -812,7 +816,8 @@ namespace GarroVik
                         // retried; the other final states are removed.
                         if (task.Status != TaskStatusEnum.Failed && task.Status != TaskStatusEnum.NotPermissions)
                         {
-                            tac.RemoveWithKey(task.Identify);
+                            lock (_dicDevTask)
+                                tac.RemoveWithKey(task.Identify);
                         }
 
                         if (task.IsBusy)

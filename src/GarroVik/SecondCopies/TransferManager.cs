@@ -244,7 +244,8 @@ namespace GarroVik
 			// object is wired twice.
 			taskAction.TaskUpdate -= new TaskActionDelegate(this.OnTaskUpdate);
 			taskAction.TaskUpdate += new TaskActionDelegate(this.OnTaskUpdate);
-			actionCollection.Add(taskAction);
+			lock (this.deviceTaskActions)
+				actionCollection.Add(taskAction);
 		}
 
 		/// <summary>
@@ -645,6 +646,9 @@ namespace GarroVik
 				KeyValuePair<string, TaskActionCollection>[] devicePairs;
 				lock (this.deviceTaskActions)
 					devicePairs = this.deviceTaskActions.ToArray();
+				// Adds to a device's queue and removals from it take the same lock, so the
+				// walk below never meets a queue that changes under it.
+				lock (this.deviceTaskActions)
 				foreach (KeyValuePair<string, TaskActionCollection> keyValuePair in devicePairs)
 				{
 					// Picks uploads not yet running on a device with fewer than three running
@@ -752,7 +756,8 @@ namespace GarroVik
 								// Failed and NotPermissions also stay in the collection for retry;
 								// the other terminal states drop the action.
 								if (task.Status != TaskStatusEnum.Failed && task.Status != TaskStatusEnum.NotPermissions)
-									actionCollection.RemoveWithKey(task.Identify);
+									lock (this.deviceTaskActions)
+										actionCollection.RemoveWithKey(task.Identify);
 								// Only tasks marked busy by the scheduler held a slot, so only
 								// they release one; this keeps TaskCount matching the increments
 								// in OnScheduleTimerElapsed.
