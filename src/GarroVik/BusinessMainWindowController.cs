@@ -1020,7 +1020,7 @@ namespace GarroVik
                 }
                 #region BadgeLabel角标
                 string tipCount = null;
-                int resultCount = 0;
+                int resultCount = _airSocket.TipCountOfSystem + _airSocket.TipCountOfNearby;
                 // The badge is shown only when the dock-unread setting equals 1 and the count is
                 // positive.
                 if (AirConfig.ShareInstance.ShowUnreadMessagesInDock == 1 && resultCount > 0)

@@ -75,6 +75,35 @@ namespace GarroVik.Tests
         }
 
         [Fact]
+        public void TurningOnTheDockSettingShowsTheUnreadCountOnTheDockIcon()
+        {
+            // The setting's change reaches the window on the main thread only.
+            using var mainThread = new RemoteControlTests.MainThread();
+            NSApplication.SharedApplication.FinishLaunching();
+            var config = AirConfig.ShareInstance;
+            var socket = AirSocket.ShareInstance;
+            int dock = config.ShowUnreadMessagesInDock, unread = socket.TipCountOfSystem;
+            try
+            {
+                AppDelegate.ShareDelegate.ShowSetting();
+                var prefs = NSApplication.SharedApplication.Windows.Select(w => w.WindowController).OfType<BusinessSettingController>().Single();
+                config.ShowUnreadMessagesInDock = 0;
+                socket.TipCountOfSystem = 3;
+
+                config.ShowUnreadMessagesInDock = 1;
+
+                Assert.Equal("3", NSApplication.SharedApplication.DockTile.BadgeLabel);
+                prefs.Window.Close();
+            }
+            finally
+            {
+                socket.TipCountOfSystem = unread;
+                config.ShowUnreadMessagesInDock = dock;
+                config.SaveSetting();
+            }
+        }
+
+        [Fact]
         public void AccountAndTokenAreStoredEncryptedAndRestoredAtTheNextStart()
         {
             string file = ConfigFile;
