@@ -70,9 +70,11 @@ namespace GarroVik
                 var newExRes = $"{DocumentFolder}/ExtendResources";
                 var old1ExRes = $"{DocumentFolder}/Resources";
 
-                // Moves an older "Resources" folder to "ExtendResources" on each read; if the move
-                // fails the old folder stays in use.
-                var result = MoveFolder(old1ExRes, newExRes);
+                // Moves the "Resource" folder that older versions unzipped into "Resources" to
+                // "ExtendResources" on each read, leaving the resource and image caches that
+                // "Resources" now holds; if the move fails the old folder stays in use.
+                CreateFolder(newExRes);
+                var result = MoveFolder($"{old1ExRes}/Resource", $"{newExRes}/Resource");
                 if (!result)
                     newExRes = old1ExRes;
 
@@ -110,8 +112,8 @@ namespace GarroVik
                 var strPath = $"{DocumentFolder}/Resources";
                 var old1resPath = $"{DocumentFolder}/Cache/Resource";
 
-                // "Resources" here is the same folder ExtendResourceFolder moves away; which
-                // property is read first decides what "Resources" holds.
+                // "Resources" may still hold an older "Resource" folder of extended resources,
+                // which ExtendResourceFolder moves out; the caches here stay.
                 var result = MoveFolder(old1resPath, strPath);
                 if (!result)
                     strPath = old1resPath;

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using AppKit;
@@ -54,6 +55,28 @@ namespace GarroVik.Tests
             AirConfig.ShareInstance.TerminateTime = 0;
             app.Terminate(null);
             Assert.NotEqual(0L, AirConfig.ShareInstance.TerminateTime);
+        }
+
+        [Fact]
+        public void TheExtendedResourcesAreUnpackedApartFromTheResourceAndImageCaches()
+        {
+            // The start reads the resource cache for a downloaded archive before it unpacks into
+            // the extended resources folder.
+            string cached = Path.Combine(Folder.ResourceCacheFolder, "gv-start-test.zip");
+            string images = Folder.ImageCacheFolder;
+            File.WriteAllText(cached, "zip");
+            try
+            {
+                string extend = Folder.ExtendResourceFolder;
+
+                Assert.NotEqual(Folder.ResourceCacheFolder, extend);
+                Assert.True(File.Exists(cached));
+                Assert.True(Directory.Exists(images));
+            }
+            finally
+            {
+                File.Delete(cached);
+            }
         }
     }
 }
