@@ -509,9 +509,11 @@ namespace GarroVik
                 var isHorizontal = RealRotation == ScreenRotationEnum.Normal || RealRotation == ScreenRotationEnum.Bottom;
                 int video_width = isHorizontal ? (int)_imgScreenshot.Size.Width : (int)_imgScreenshot.Size.Height;
                 int video_height = isHorizontal ? (int)_imgScreenshot.Size.Height : (int)_imgScreenshot.Size.Width;
-                // The recorder is created with a fixed 10 frames per second.
-                _videoRecoder = new AirVideoRecoder(outputfile, video_width, video_height, 10, Device?.Info);
-                _videoRecoder.Create();
+                // The recorder is created with a fixed 10 frames per second, and kept only when
+                // Create succeeds, so a failed start leaves no recording running.
+                var recoder = new AirVideoRecoder(outputfile, video_width, video_height, 10, Device?.Info);
+                recoder.Create();
+                _videoRecoder = recoder;
                 addRecordsImage(null);
                 if (_isFullScreen || Device.IsRemoteSupport)
                 {

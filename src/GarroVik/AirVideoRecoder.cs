@@ -184,6 +184,7 @@ namespace GarroVik
 			catch (Exception ex)
 			{
 				Log.Warning(ex, "AirVideoRecoder.Create");
+				throw;
 			}
 		}
 
